@@ -1,0 +1,23 @@
+using Miratix.Kernel;
+using Miratix.Kernel.Server;
+using Miratix.Kernel.Business;
+using Miratix.Data;
+
+using Newtonsoft.Json;
+
+namespace Miratix.Business.Contabilidad
+{
+    /// <summary>
+    /// Every public property is serialized to JSON.
+    /// </summary>
+    [JsonObject(MemberSerialization.OptOut)]
+    public class CategoriaArticulosInfo : CatalogInfo
+    {
+        public CategoriaArticulosInfo()
+        {
+            Nombre = string.Empty;
+        }
+
+        public string Nombre { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using Miratix.Kernel.Business;
+
+
+namespace Miratix.Business.Contabilidad
+{
+    public class MapaDistribucionFacade: CatalogFacade<MapaDistribucionInfo, MapaDistribucionService>
+    {
+        public MapaDistribucionFacade():base(new MapaDistribucionService())
+        {}
+    }
+}

@@ -1,0 +1,10 @@
+using Miratix.Kernel.Business;
+
+namespace Miratix.Business.Contabilidad
+{
+    public class NotaConceptoFacade: CatalogFacade<NotaConceptoInfo, NotaConceptoService>
+    {
+        public NotaConceptoFacade():base(new NotaConceptoService())
+        {}
+    }
+}

@@ -1,0 +1,17 @@
+using Miratix.Business.Contabilidad;
+using Miratix.Business.Sales;
+using Miratix.Data;
+using Miratix.Kernel.Business;
+
+namespace Miratix.Business.Contabilidad
+{
+    /// <summary>
+    /// Holds no state or behavior.
+    /// </summary>
+    public class PolizaIngresos
+    {
+        public PolizaIngresos()
+        {
+        }
+    }
+}

@@ -1,0 +1,29 @@
+using System;
+
+using Newtonsoft.Json;
+using Miratix.Kernel.Business;
+
+namespace Miratix.Business.Contabilidad
+{
+    /// <summary>
+    /// Payroll catalog entry for a contract type, with a fiscal code and an account.
+    /// </summary>
+    [JsonObject(MemberSerialization.OptOut)]
+    public class TipoContratoInfo : CatalogInfo
+    {
+        public TipoContratoInfo()
+        {
+            Nombre = String.Empty;
+            Descripcion = String.Empty;
+            CodigoFiscal = String.Empty;
+        }
+
+        public string Nombre { get; set; }
+
+        public string Descripcion { get; set; }
+
+        public string CodigoFiscal { get; set; }
+
+        public int IdCuenta { get; set; }
+    }
+}

@@ -1,0 +1,39 @@
+using System.ComponentModel.DataAnnotations;
+using Miratix.Kernel.Business;
+using Miratix.Kernel.Data;
+using Newtonsoft.Json;
+using Details = Miratix.Kernel.Business.DetailsAttribute;
+
+namespace Miratix.Business.Credito
+{
+    /// <summary>
+    /// Adds nothing to DocumentDetail.
+    /// </summary>
+    public class DepositoDetail : DocumentDetail
+    {
+        public DepositoDetail()
+            : base()
+        {
+
+        }
+    }
+    /// <summary>
+    /// OptIn, and none of the members declared below carry JsonProperty, so Json.NET neither writes
+    /// nor reads them.
+    /// </summary>
+    [JsonObject(MemberSerialization.OptIn)]
+    public class DepositoInfo : DocumentInfo<DepositoDetail>
+    {
+        public int IdDepositoTipo { get; set; }
+        public int IdDeudor { get; set; }
+        public int IdGrupoDeudor { get; set; }
+        public int IdCuentaBancaria { get; set; }
+        public decimal Monto { get; set; }
+        public string Observaciones { get; set; }
+        public DepositoInfo()
+            : base()
+        {
+            Observaciones = string.Empty;
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using Miratix.Kernel.Business;
+
+namespace Miratix.Business.Distribucion
+{
+    /// <summary>
+    /// A light row for lists and selectors of products.
+    /// </summary>
+    public class ProductosItem : ICatalogItem
+    {
+        public int ID { get; set; }
+        public string Codigo { get; set; }
+        public string Nombre { get; set; }
+        public bool Activo { get; set; }
+        public string Estatus { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+namespace Miratix.Business.Distribucion
+{
+    /// <summary>
+    /// Supported handheld device types; Ninguna is the default zero value.
+    /// </summary>
+    public enum TipoPDA
+    {
+        Ninguna,
+        WorkAbout,
+        WorkAboutPro,
+        AndroidDevice
+    }
+}

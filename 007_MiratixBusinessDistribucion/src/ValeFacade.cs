@@ -1,0 +1,16 @@
+using Miratix.Kernel.Business;
+using Miratix.Kernel.Data;
+using Miratix.Data;
+
+namespace Miratix.Business.Distribucion
+{
+	/// <summary>
+	/// Voucher facade. It uses only the behaviour inherited from DocumentFacade.
+	/// </summary>
+	public class ValeFacade : DocumentFacade<ValeInfo, ValeDetail, ValeService>
+	{
+		public ValeFacade() : base(new ValeService())
+		{
+		}
+	}
+}

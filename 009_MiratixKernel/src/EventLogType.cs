@@ -1,0 +1,9 @@
+/// <summary>
+/// The explicit values start at 1, so 0 is not a defined member.
+/// </summary>
+public enum EventLogType
+{
+    Information = 1,
+    Warning = 2,
+    Error = 3
+}

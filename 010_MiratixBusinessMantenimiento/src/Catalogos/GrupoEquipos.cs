@@ -1,0 +1,12 @@
+namespace Miratix.Business.Mantenimiento.Catalogos
+{
+    /// <summary>
+    /// An empty internal catalog class with no members beyond its constructor.
+    /// </summary>
+    class GrupoEquipos
+    {
+        public GrupoEquipos()
+        {
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using Miratix.Business.Compras;
+using Miratix.Kernel.Business;
+using Miratix.Kernel.Common;
+using Miratix.Utils.Helpers;
+
+namespace Miratix.Business.Mantenimiento
+{
+	/// <summary>
+	/// Facade for service orders. All behaviour comes from the base document facade.
+	/// </summary>
+	public class OrdenServicioFacade: DocumentFacade<OrdenServicioInfo, OrdenServicioDetail, OrdenServicioService>
+	{
+        public OrdenServicioFacade(): base(new OrdenServicioService()) {}
+	}
+}

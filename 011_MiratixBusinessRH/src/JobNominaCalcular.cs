@@ -1,0 +1,40 @@
+using Miratix.Kernel.Queue;
+
+using System;
+using Miratix.Kernel.Server;
+using Miratix.Kernel.Business;
+using Miratix.Kernel.Data;
+using System.Data;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace Miratix.Business.RH
+{
+    public class JobNominaCalcular : IQueueable
+    {
+        public void Execute(Job job, IDbConnection connection, IDbTransaction transaction)
+        {
+            // Parameters must be JSON with "idNomina" and "proceso". If either key is missing,
+            // ToString on a null throws.
+            JObject jobInfo = JObject.Parse(job.Parameters);
+            string idNomina = jobInfo["idNomina"].ToString();
+            string proceso = jobInfo["proceso"].ToString();
+
+            // Only "Calcular" triggers a calculation. Other process values complete without
+            // action.
+            if(proceso == "Calcular")
+            {
+                var nomina = new NominaFacade();
+                nomina.CalcularNomina(job.Session.SessionID, idNomina);
+            }
+            else if (proceso == "Timbrar")
+            {
+            }
+        }
+
+        public void Enqueue(ScheduleInfo schedule, IDbConnection connection, IDbTransaction transaction = null)
+        {
+            throw new NotSupportedException();
+        }
+    }
+}

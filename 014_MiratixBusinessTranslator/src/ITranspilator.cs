@@ -1,0 +1,10 @@
+namespace Miratix.Business.Translator
+{
+    /// <summary>
+    /// Runs a transpilation described by the given info.
+    /// </summary>
+    public interface ITranspilator
+    {
+        void Transpiler(TranspilerInfo transpiler);
+    }
+}

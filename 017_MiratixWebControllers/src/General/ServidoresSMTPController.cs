@@ -1,0 +1,14 @@
+using Miratix.Kernel.General;
+using Miratix.Web.Controllers.Kernel;
+using Microsoft.AspNetCore.Mvc;
+
+namespace Miratix.Web.Controllers.General
+{
+	[Route("api/kernel/notification/servidores-smtp")]
+	public class ServidoresSMTPController : CatalogController<ServidorSMTPFacade, ServidorSMTPService, ServidorSMTPInfo>
+	{
+		public ServidoresSMTPController()
+			: base(new ServidorSMTPFacade())
+		{ }
+	}
+}

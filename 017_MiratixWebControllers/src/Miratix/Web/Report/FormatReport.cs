@@ -1,0 +1,7 @@
+namespace Miratix.Web.Report
+{
+    public enum FormatReport
+    {
+        PDF,Excel,Word
+    }
+}

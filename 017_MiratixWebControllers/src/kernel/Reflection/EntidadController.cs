@@ -1,0 +1,18 @@
+using System;
+using System.Collections.Generic;
+using Miratix.Kernel.Refklection;
+using Microsoft.AspNetCore.Mvc;
+
+namespace Miratix.Web.Controllers.Kernel.Reflection
+{
+    [Route("api/kernel/reflection/entidad")]
+    public class EntidadController : BaseController
+    {
+
+        [HttpGet("load-assemblies")]
+        public List<EntidadInfo> LoadAssemblies(Guid sesionID)
+        {
+            return null;
+        }
+    }
+}

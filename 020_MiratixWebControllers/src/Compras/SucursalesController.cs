@@ -1,0 +1,14 @@
+using Miratix.Business.Compras;
+using Miratix.Kernel.DataAccess;
+using Miratix.Web.Controllers.Kernel;
+
+namespace Miratix.Web.Controllers.Compras
+{
+    [Microsoft.AspNetCore.Mvc.Route("api/compras/sucursales")]
+    public class SucursalesController : CatalogController<SucursalFacade, SucursalService, SucursalInfo>
+    {
+        public SucursalesController() : base(new SucursalFacade())
+        {
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using Miratix.Business.Maintenance;
+using Miratix.Web.Controllers.Kernel;
+using Microsoft.AspNetCore.Mvc;
+
+namespace Miratix.Web.Controllers.Maintenance
+{
+    [Route("api/maintenance/dispositivos")]
+    public class DispositivosController : CatalogController<DispositivosFacade, DispositivosService, DispositivosInfo>
+    {
+        /// <summary>
+        /// Each controller instance builds its own facade, and the catalog endpoints are inherited
+        /// from CatalogController under this route.
+        /// </summary>
+        public DispositivosController() : base(new DispositivosFacade())
+        {
+        }
+    }
+}

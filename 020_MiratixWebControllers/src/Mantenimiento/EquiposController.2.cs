@@ -1,0 +1,27 @@
+using Miratix.Business.Mantenimiento;
+using Miratix.Web.Controllers.Administrador;
+using Miratix.Web.Controllers.Kernel;
+using Microsoft.AspNetCore.Mvc;
+
+namespace Miratix.Web.Controllers.Mantenimiento
+{
+    /// <summary>
+    /// Catalog of equipment with one extra route that refreshes lines per branch.
+    /// </summary>
+    [Route("api/mantenimiento/equipos")]
+    public sealed class EquiposController : CatalogController<EquipoFacade, EquipoService, EquipoInfo>
+    {
+        public EquiposController() : base(new EquipoFacade()) { }
+
+        [HttpPost]
+        [Route("refresh-lineas")]
+        public void RefreshLinea(int idSucursal)
+        {
+            // No try/catch here, so exceptions skip HandleException and go to the framework
+            // pipeline.
+            Facade.RefreshLinea(SessionID, idSucursal);
+        }
+
+
+    }
+}
