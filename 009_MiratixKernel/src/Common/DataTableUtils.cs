@@ -11,11 +11,10 @@ using System.Data.Common;
 
 namespace Miratix.Kernel.Common
 {
-	public sealed class DataTableUtils
+	public static class DataTableUtils
 	{
 		#region Constructors
 
-		private DataTableUtils() { }
 
 		#endregion
 
@@ -41,7 +40,7 @@ namespace Miratix.Kernel.Common
         /// <typeparam name="T">Tipo de objetos en la lista</typeparam>
         /// <param name="table">DataTable</param>
         /// <returns>Lista de objetos</returns>
-        public static List<T> ToList<T>(DataTable table)
+        public static List<T> ToList<T>(this DataTable table)
 		{
             JsonSerializerSettings settings = new JsonSerializerSettings();
             settings.NullValueHandling = NullValueHandling.Ignore;
