@@ -2,10 +2,8 @@ using System;
 using System.Data.SqlClient;
 using System.Data;
 using Miratix.Kernel.Business;
-using Miratix.Kernel.Cache;
 using Miratix.Kernel.Queue;
 using Miratix.Data;
-using Microsoft.Practices.EnterpriseLibrary.Data;
 
 namespace Miratix.Business.Analytic
 {

@@ -5,12 +5,10 @@ using System.Data;
 
 
 using Miratix.Kernel.Business;
-using Miratix.Kernel.Cache;
 using Miratix.Kernel.Queue;
 using Newtonsoft.Json;
 using Miratix.Data;
 using Newtonsoft.Json.Linq;
-using Microsoft.Practices.EnterpriseLibrary.Data;
 using System.Data.Common;
 
 namespace Miratix.Business.Analytic

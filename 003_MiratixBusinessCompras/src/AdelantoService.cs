@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using Miratix.Kernel;
-using Miratix.Kernel.Data;
 using Miratix.Kernel.Business;
 using Miratix.Data;
 using Miratix.Business.Tesoreria;

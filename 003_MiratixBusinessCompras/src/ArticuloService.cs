@@ -119,8 +119,8 @@ namespace Miratix.Business.Compras{
 		public CostoInfo CalcularCosto(int idArticulo, int IdUnidadMedida, int idProveedor, int idEmpresa){
 			CostoInfo costo = new CostoInfo();
 			try {
-				EmpresaService empresaService = new EmpresaService(SessionID, Connection, Transaction);
-				EmpresaInfo empresaInfo = empresaService.GetDetailFromCache(idEmpresa);
+				Contabilidad.EmpresaService empresaService = new Contabilidad.EmpresaService(SessionID, Connection, Transaction);
+				Contabilidad.EmpresaInfo empresaInfo = empresaService.GetDetailFromCache(idEmpresa);
 				ArticuloService artService = new ArticuloService(SessionID, Connection, Transaction);
 				ArticuloInfo artInfo = artService.GetDetailFromCache(idArticulo);
 				// When the supplier has no cost row, Importe and the discount percentages keep
@@ -170,8 +170,8 @@ namespace Miratix.Business.Compras{
 			DivisaService divisaService = new DivisaService(SessionID, Connection, Transaction);
 			TipoCambioInfo tipoCambio = divisaService.LoadTipoCambio(idDivisaOrigen, idDivisaDestino, idEmpresa);
 			//Se lee de la configuración del tipo de cambio
-			EmpresaService empresaService = new EmpresaService(SessionID, Connection, Transaction);
-			EmpresaInfo empresa = new EmpresaInfo();
+			Contabilidad.EmpresaService empresaService = new Contabilidad.EmpresaService(SessionID, Connection, Transaction);
+			Contabilidad.EmpresaInfo empresa = new Contabilidad.EmpresaInfo();
 			empresa = empresaService.GetDetailFromCache(idEmpresa);
 			if (empresa.TipoCambio == "O") return tipoCambio.PrecioOtro;
 			if (empresa.TipoCambio == "C") return tipoCambio.PrecioCompra;

@@ -2,11 +2,9 @@ using System;
 using System.Linq;
 using System.Data;
 using Miratix.Kernel;
-using Miratix.Kernel.Status;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Common;
 using Miratix.Data;
-using Miratix.Data.Species;
 
 
 namespace Miratix.Business.Compras

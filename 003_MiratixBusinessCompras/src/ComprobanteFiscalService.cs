@@ -3,7 +3,6 @@ using System.Data;
 using System.Text;
 
 using Miratix.Kernel;
-using Miratix.Kernel.Data;
 using Miratix.Kernel.Business;
 
 using Miratix.Data;

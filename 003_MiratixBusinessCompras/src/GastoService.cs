@@ -420,7 +420,7 @@ namespace Miratix.Business.Compras
                     var CPPSrv = new CuentaPorPagarService(SessionID, Connection, Transaction);
                     CPPInfo = CPPSrv.GetDetail(CPP.IdCuentaPorPagar);
                     CR.IdBeneficiario = gasto.IdBeneficiario;
-                    var suclSrv = new SucursalService(SessionID, Connection, Transaction);
+                    var suclSrv = new Tesoreria.SucursalService(SessionID, Connection, Transaction);
                     var suclInfo = suclSrv.GetDetailFromCache(gasto.IdSucursal);
                     // The voucher is paid from the branch's default cash box.
                     CR.IdCaja = suclInfo.IdCajaPredeterminada;

@@ -9,7 +9,6 @@ using Miratix.Business.Inventario;
 using Miratix.Kernel;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Common;
-using Miratix.Kernel.Plugins.Security;
 
 using Miratix.Data;
 

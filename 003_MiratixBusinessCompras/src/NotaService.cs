@@ -9,7 +9,6 @@ using Miratix.Business.Inventario;
 using Miratix.Kernel;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Common;
-using Miratix.Kernel.Plugins.Security;
 
 using Miratix.Data;
 
@@ -245,7 +244,7 @@ namespace Miratix.Business.Compras
             // then transferred taxes. They are appended to the list already in nota.Impuestos.
             foreach (ComprobanteFiscalDetail detail in nota.Comprobante.Details)
             {
-                foreach(ComprobanteFiscal.RetencionConceptoInfo retencion in detail.Impuestos.Retenciones)
+                foreach(Contabilidad.ComprobanteFiscal.RetencionConceptoInfo retencion in detail.Impuestos.Retenciones)
                 {
                     ImpuestoResumenInfo ir = new ImpuestoResumenInfo();
 
@@ -256,7 +255,7 @@ namespace Miratix.Business.Compras
                     nota.Impuestos.Add(ir);
                 }
 
-                foreach (ComprobanteFiscal.TrasladoConceptoInfo traslado in detail.Impuestos.Traslados)
+                foreach (Contabilidad.ComprobanteFiscal.TrasladoConceptoInfo traslado in detail.Impuestos.Traslados)
                 {
                     ImpuestoResumenInfo ir = new ImpuestoResumenInfo();
 

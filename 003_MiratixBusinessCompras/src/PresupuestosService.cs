@@ -7,7 +7,6 @@ using System.Text;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Common;
 using Miratix.Data;
-using Miratix.Business.Logistica;
 using Miratix.Business.Contabilidad;
 using Miratix.Business.Tesoreria;
 using Miratix.Business.General;
@@ -16,7 +15,6 @@ using Miratix.Kernel.General;
 using Microsoft.Reporting.WebForms;
 
 using Newtonsoft.Json;
-using Miratix.Business.Compras.Informes.InformesDSTableAdapters;
 
 namespace Miratix.Business.Compras
 {

@@ -18,6 +18,8 @@ namespace Miratix.Business.Compras
 {
     public class ProveedorService : CatalogService<ProveedorInfo>
     {
+        /// <summary>Esquema del catálogo ("Purchasing").</summary>
+        protected string DbSchema { get { return _CatalogSchema; } }
 
         public DataTable LoadList()
         {

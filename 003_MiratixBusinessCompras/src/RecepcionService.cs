@@ -102,7 +102,7 @@ namespace Miratix.Business.Compras
             // EntradaInfo and post nothing.
             if (Recepcion.Details.Where(item => (item.IdArticulo > 0 && item.Cantidad > 0)).Count() > 0)
             {
-                var conceptoService = new ConceptoService(this.SessionID, this.Connection, this.Transaction);
+                var conceptoService = new Inventario.ConceptoService(this.SessionID, this.Connection, this.Transaction);
                 var conceptoInfo = conceptoService.GetDetailByTag("PURCHASING_ENTRADA_COMPRA");
 
                 // The stock concept is looked up by tag. A missing configuration is an error only

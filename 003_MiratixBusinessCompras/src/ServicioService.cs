@@ -18,6 +18,8 @@ namespace Miratix.Business.Compras
     /// </summary>
     public class ServicioService: CatalogService<ServicioInfo>
     {
+        /// <summary>Esquema del catálogo ("Purchasing").</summary>
+        protected string Schema { get { return _CatalogSchema; } }
         /// <summary>
         /// Replaces servicio.Impuestos with the rows from fxServiciosImpuestos and attaches the
         /// cached tax definition to each, which CalcularImpuestos and CalcularCostoBase read
@@ -57,7 +59,7 @@ namespace Miratix.Business.Compras
                 // Rows with IdImpuesto of zero or less are skipped, so a tax added and removed
                 // before saving never reaches the database.
                 servicio.Impuestos
-                    .FindAll(i => i.State == ObjectState.DELETED && i.IdImpuesto > 0)
+                    .FindAll(i => i.State == ChangeState.DELETED && i.IdImpuesto > 0)
                     .ForEach(i =>
                     {
                         StoredProcedure SPDelete = new StoredProcedure(Schema, "ServicioImpuestoDEL", Connection, Transaction);
@@ -72,7 +74,7 @@ namespace Miratix.Business.Compras
                     });
 
                 servicio.Impuestos
-                    .FindAll(i => i.State == ObjectState.ADDED || i.State == ObjectState.MODIFIED)
+                    .FindAll(i => i.State == ChangeState.ADDED || i.State == ChangeState.MODIFIED)
                     .ForEach(i =>
                     {
                         // The same procedure serves both added and modified rows, so
@@ -151,8 +153,8 @@ namespace Miratix.Business.Compras
             CostoInfo costo = new CostoInfo();
             try
             {
-                EmpresaService empService = new EmpresaService(this.SessionID, Connection, Transaction);
-                EmpresaInfo empresa = empService.GetDetailFromCache(idEmpresa);
+                Contabilidad.EmpresaService empService = new Contabilidad.EmpresaService(this.SessionID, Connection, Transaction);
+                Contabilidad.EmpresaInfo empresa = empService.GetDetailFromCache(idEmpresa);
 
                 // Loaded through a fresh service on the same connection and transaction, so the
                 // cached detail includes the tax assignments from LoadImpuestos.
@@ -273,9 +275,9 @@ namespace Miratix.Business.Compras
                 DivisaService divisaService = new DivisaService(SessionID, Connection, Transaction);
 
                 TipoCambioInfo tipoCambio = divisaService.LoadTipoCambio(idDivisaOrigen, idDivisaDestino, idEmpresa);
-                EmpresaService empService = new EmpresaService(SessionID, Connection, Transaction);
+                Contabilidad.EmpresaService empService = new Contabilidad.EmpresaService(SessionID, Connection, Transaction);
                 
-                EmpresaInfo empresa = new EmpresaInfo();
+                Contabilidad.EmpresaInfo empresa = new Contabilidad.EmpresaInfo();
                 empresa = empService.GetDetailFromCache(idEmpresa);
                 
                 if (empresa.TipoCambio == "O")
@@ -467,7 +469,7 @@ namespace Miratix.Business.Compras
             try
             {
                 Servicio.Impuestos
-                    .FindAll(i => i.State == ObjectState.DELETED && i.ID > 0)
+                    .FindAll(i => i.State == ChangeState.DELETED && i.ID > 0)
                     .ForEach(i =>
                     {
                         StoredProcedure spDelete = new StoredProcedure(Schema, "ServiciosImpuestosDEL", Connection, Transaction);
@@ -478,7 +480,7 @@ namespace Miratix.Business.Compras
                     });
 
                 Servicio.Impuestos
-                    .FindAll(i => i.State == ObjectState.ADDED || i.State == ObjectState.MODIFIED)
+                    .FindAll(i => i.State == ChangeState.ADDED || i.State == ChangeState.MODIFIED)
                     .ForEach(i =>
                     {
                         StoredProcedure spUpdate = new StoredProcedure(Schema, "ServiciosImpuestosUPD", Connection, Transaction);

@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using Miratix.Kernel.Business;
-using Miratix.Kernel.Error;
 using Miratix.Kernel.Search;
 using Miratix.Kernel.Security;
 using Miratix.Data;

@@ -4,7 +4,6 @@ namespace Miratix.Business.Contabilidad
     using Miratix.Kernel.Common;
     using Miratix.Data;
     using Miratix.Kernel;
-    using Miratix.Kernel.Enums;
     using Miratix.Kernel.Tracing;
     using System;
     using System.Data;

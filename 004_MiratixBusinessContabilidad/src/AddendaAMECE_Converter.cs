@@ -77,7 +77,7 @@ namespace Miratix.Business.Contabilidad
                     addendaAMECE.Impuestos = new ImpuestoCollection();
                     foreach (XmlElement impuestoAdenda in impuestos)
                     {
-                        ImpuestoInfo impuesto = new ImpuestoInfo();
+                        AMECE.ImpuestoInfo impuesto = new AMECE.ImpuestoInfo();
                         string tipo = impuestoAdenda.GetAttribute("type");
                         // Types other than VAT and GST leave Tipo unset.
                         if (tipo == "VAT") impuesto.Tipo = "IVA";

@@ -2,7 +2,6 @@ using System;
 
 using Miratix.Kernel;
 using Miratix.Kernel.Business;
-using Miratix.Kernel.Server;
 using Miratix.Kernel.Common;
 using Miratix.Data;
 

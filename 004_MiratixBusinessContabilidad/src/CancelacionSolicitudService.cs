@@ -6,7 +6,6 @@ namespace Miratix.Business.Contabilidad
     using Miratix.Data;
     using Miratix.Kernel;
     using Miratix.Kernel.Business;
-    using Miratix.Kernel.Enums;
     using Miratix.Kernel.Search;
     using Miratix.Kernel.Tracing;
 

@@ -1,5 +1,4 @@
 using Miratix.Kernel;
-using Miratix.Kernel.Server;
 using Miratix.Kernel.Business;
 using Miratix.Data;
 

@@ -1,9 +1,6 @@
 using System.ServiceModel;
 using Miratix.Kernel.Business;
-using Miratix.Kernel.Business.Project.Security;
 using Miratix.Data;
-using Miratix.Utils.Configuration.Aspect.Management;
-using Miratix.Utils.Configuration.Management.Archetype;
 using Miratix.Utils;
 
 namespace Miratix.Business.Contabilidad

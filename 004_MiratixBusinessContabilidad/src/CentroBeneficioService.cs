@@ -4,7 +4,6 @@ using Miratix.Kernel.Business;
 using Miratix.Data;
 using Miratix.Utils;
 using Miratix.Kernel.General;
-using Miratix.Data.Access;
 using Miratix.Kernel.Common;
 
 namespace Miratix.Business.Contabilidad

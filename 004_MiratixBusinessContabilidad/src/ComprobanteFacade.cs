@@ -133,7 +133,7 @@ namespace Miratix.Business.Contabilidad
                         // The task opens its own connection, because the outer one is closed in
                         // finally while the task may still be running.
                         ConnectionAsync = DataServices.OpenConnection();
-                        ComprobanteService Asyncservice = new ComprobanteService(sessionID, ConnectionAsync);
+                        ComprobanteService Asyncservice = new ComprobanteService(sessionID, ConnectionAsync, null);
                         string strExcel = Asyncservice.GetComparativoComprobanteFiscal(compania, fechaIni, fechaFin, tienPoliza, noTienePoliza, existSiSatNoDorrivan, existNoSatSiDorrivan, cancSiSatNoDorrivan, cancNoSatSiDorrivan, docEmitido, docRecibido, idBranch, conditions);
 
                         // Status 2 marks the report as finished, and FileServer holds what the

@@ -5,7 +5,7 @@ using Miratix.Kernel.Business;
 
 namespace Miratix.Business.Contabilidad
 {
-    public partial class ComprobanteFiscal
+    namespace ComprobanteFiscal
     { 
         public partial class ComprobantesRelacionadosInfo
         {

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using Miratix.Business.ComprobanteFiscal;
+using Miratix.Business.Contabilidad.ComprobanteFiscal;
 using Miratix.Kernel.Business;
 using System.Collections.Generic;
 

@@ -19,7 +19,6 @@ using Miratix.Business.Contabilidad.SAT.Validacion;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Reflection;
-using Miratix.Business.Contabilidad.PAC;
 using Miratix.Business.Contabilidad.ComprobanteFiscal;
 using Miratix.Business.Utils.Barcode;
 using Miratix.Kernel.Printing;
@@ -31,7 +30,6 @@ using Miratix.Business.Utils;
 using Miratix.Business.Contabilidad.Properties;
 using Newtonsoft.Json;
 using System.Net.Mail;
-using Miratix.Business.Contabilidad.ComprobanteFiscal.Addenda;
 using static Miratix.Business.Contabilidad.Datasets.InformesDS;
 using FileInfo = Miratix.Kernel.Business.FileInfo;
 
@@ -170,8 +168,7 @@ namespace Miratix.Business.Contabilidad
 					pagoConverter.CargarComplementoPago(comprobante, xmlComprobante);
 				}
 
-				// The XPath looks for cfdi:Adenda, the spelling used in this query.
-				XmlElement xmlAdenda = (XmlElement)xmlComprobante.SelectSingleNode("/cfdi:Comprobante/cfdi:Adenda", nsManager);
+				XmlElement xmlAdenda = (XmlElement)xmlComprobante.SelectSingleNode("/cfdi:Comprobante/cfdi:Addenda", nsManager);
 
 				if (xmlAdenda != null)
 				{
@@ -1237,7 +1234,17 @@ namespace Miratix.Business.Contabilidad
 
 		protected virtual AdendaConverter GetAdendaConverter(XmlElement xmlAdenda, XmlNamespaceManager nsManager)
 		{
-			return null;
+			// El conversor se elige por el primer elemento de la addenda, el que escribe cada tipo de addenda
+			XmlElement contenido = (XmlElement)xmlAdenda.SelectSingleNode("*");
+			switch (contenido?.LocalName)
+			{
+				case "requestForPayment": return new AddendaAMECE_Converter();
+				case "AddendaOXXO": return new AddendaOxxoConverter();
+				case "DSCargaRemisionProv": return new AddendaDalvolioConverter();
+				case "Documento": return new AddendaWalMartConverter();
+				case "ADDENDA_CLEY": return new AddendaCasaLeyConverter();
+				default: return null;
+			}
 		}
 
 		protected virtual FileInfo CreateFile(String xml)
@@ -2785,8 +2792,7 @@ namespace Miratix.Business.Contabilidad
 				ComprobanteFiscalInfo comprobante = this.GetDetail(idComprobante);
 				String qrString = GetQrString(comprobante);
 				String acuse = String.Empty;
-				// Reads the Estatus property, which the Acuse must expose. An unknown name throws.
-				String Estado = this.ConsultaSAT<String>(qrString, "Estatus", out acuse, null, null);
+				String Estado = this.ConsultaSAT<String>(qrString, "Estado", out acuse, null, null);
 				Boolean validado = Estado == "Vigente";
 				this.UpdateAcuseCancelacion(comprobante.TimbreFiscal.UUID, acuse, comprobante.Identity, comprobante.FechaSys, "CONSULTA_SAT");
 
@@ -2935,7 +2941,7 @@ namespace Miratix.Business.Contabilidad
 			}
 		}
 
-		public T ConsultaSAT<T>(String qrString, String name, out String satAcuse, T defaultValue, Acuse acuse = null)
+		public T ConsultaSAT<T>(String qrString, String name, out String satAcuse, T defaultValue, SAT.Validacion.Acuse acuse = null)
 		{
 			try
 			{
@@ -2947,7 +2953,7 @@ namespace Miratix.Business.Contabilidad
 
 
 				StringWriter writer = new StringWriter();
-				XmlSerializer serializer = new XmlSerializer(typeof(Acuse));
+				XmlSerializer serializer = new XmlSerializer(typeof(SAT.Validacion.Acuse));
 				// The full Acuse is serialized to XML and handed back, so callers can store the
 				// raw answer even when they only need one field.
 				serializer.Serialize(writer, acuse);
@@ -2968,15 +2974,15 @@ namespace Miratix.Business.Contabilidad
 			}
 		}
 
-		private Acuse ConsultaSAT(String qrString)
+		private SAT.Validacion.Acuse ConsultaSAT(String qrString)
 		{
 			try
 			{
-				EndpointAddress address = new EndpointAddress("https://consultaqr.facturaelectronica.sat.gob.mx/ConsultaCFDIService.svc");
+				EndpointAddress address = new EndpointAddress(Server.Configuration.GetValue("Configuracion/Contabilidad/SAT", "UrlConsultaCFDI"));
 				Binding binding = this.GetValidationServiceBinding();
 
 				ConsultaCFDIServiceClient client = new ConsultaCFDIServiceClient(binding, address);
-				Acuse acuse = client.Consulta(qrString);
+				SAT.Validacion.Acuse acuse = client.Consulta(qrString);
 				return acuse;
 			}
 			catch (Exception exception)
@@ -3433,7 +3439,7 @@ namespace Miratix.Business.Contabilidad
 			}
 		}
 
-		private void UpdateRetencion(ComprobanteFiscalInfo comprobante, RetencionInfo retencion)
+		private void UpdateRetencion(ComprobanteFiscalInfo comprobante, ComprobanteFiscal.RetencionInfo retencion)
 		{
 			try
 			{
@@ -3458,7 +3464,7 @@ namespace Miratix.Business.Contabilidad
 		{
 			// Retentions are written before transfers. Both go through the same procedure,
 			// distinguished by the R and T flag.
-			foreach (RetencionInfo retencion in impuestos.Retenciones)
+			foreach (ComprobanteFiscal.RetencionInfo retencion in impuestos.Retenciones)
 			{
 				this.UpdateRetencion(comprobante, retencion);
 			}

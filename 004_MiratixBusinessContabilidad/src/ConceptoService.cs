@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using Miratix.Kernel.Business;
-using Miratix.Data.Access;
 
 namespace Miratix.Business.Contabilidad
 {

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 
 namespace Miratix.Business.Contabilidad
 {
+    // Repetición de IContabilizable (se compila la de IContabilizable.cs, que EntidadContable sí implementa)
+#if false
     /// <summary>
     /// Contract for records that can be posted: an identity plus company and branch ids.
     /// </summary>
@@ -18,6 +20,7 @@ namespace Miratix.Business.Contabilidad
 
         int IdBranch { get; set; }
     }
+#endif
 
     public class EntidadContable : CatalogInfo, IContabilizable
     {

@@ -26,7 +26,7 @@ namespace Miratix.Business.Contabilidad
 		{
 			try
 			{
-				int IdDivisa = CodeToID(code);
+				int IdDivisa = CodeToID(code, 0);
 				return GetDetailFromCache(IdDivisa);
 			}
 			catch (Exception ex)

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Common;
-using Miratix.Kernel.Sessions;
 using Miratix.Kernel.Serialization;
 
 using Miratix.Data;

@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Printing;
-using Miratix.Kernel.Logging;
 using Miratix.Kernel.Security;
 using Miratix.Data;
 

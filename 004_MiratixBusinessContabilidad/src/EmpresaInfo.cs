@@ -5,7 +5,6 @@ using Miratix.Kernel.Security;
 using Miratix.Utils;
 using Miratix.Kernel;
 using Miratix.Kernel.General;
-using Miratix.Kernel.Administration;
 
 namespace Miratix.Business.Contabilidad
 {

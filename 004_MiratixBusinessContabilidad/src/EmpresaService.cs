@@ -6,7 +6,6 @@ using System.Linq;
 using Miratix.Kernel.Common;
 using Miratix.Kernel.Business;
 using Miratix.Kernel;
-using Miratix.Kernel.Server;
 using Miratix.Data;
 
 using Newtonsoft.Json;
@@ -196,7 +195,7 @@ namespace Miratix.Business.Contabilidad
             try
             {
                 List<RegimenFiscal> lista = null;
-                if (Cache.Contains(key)) { lista = (List<RegimenFiscal>)Cache[key]; }
+                if (Server.Cache.Contains(key)) { lista = (List<RegimenFiscal>)Server.Cache[key]; }
 
                 else
                 {
@@ -207,7 +206,7 @@ namespace Miratix.Business.Contabilidad
                     lista = DataTableUtils.ToList<RegimenFiscal>(tabla);
                     // The list is kept for one day; changes to the regimes do not show until it
                     // expires.
-                    Cache.Add(key, lista, TimeSpan.FromDays(1));
+                    Server.Cache.Add(key, lista, TimeSpan.FromDays(1));
                 }
                 return lista;
             }
@@ -240,7 +239,7 @@ namespace Miratix.Business.Contabilidad
             List<UsoCFDI> lista = new List<UsoCFDI>();
             // The list is read from the cache but never added to it here, so the function runs on
             // every call unless other code fills that key.
-            if (Cache.Contains(key)) { lista = (List<UsoCFDI>)Cache[key]; }
+            if (Server.Cache.Contains(key)) { lista = (List<UsoCFDI>)Server.Cache[key]; }
 
             else
             {

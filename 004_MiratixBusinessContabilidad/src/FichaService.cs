@@ -4,9 +4,7 @@ using System.Data;
 
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Printing;
-using Miratix.Kernel.Logging;
 using Miratix.Kernel.Security;
-using Miratix.Kernel.Organization.Business;
 using Miratix.Data;
 
 

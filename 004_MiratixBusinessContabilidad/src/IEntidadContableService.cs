@@ -7,7 +7,6 @@ using System.Web;
 using Miratix.Data;
 using Miratix.Utils;
 using Miratix.Kernel;
-using Miratix.Kernel.Data;
 using Miratix.Kernel.Business;
 
 #endregion

@@ -4,7 +4,6 @@ using Miratix.Data;
 using Miratix.Kernel.Business;
 using System.Data;
 using Miratix.Kernel.Queue;
-using Miratix.Kernel.Server;
 
 namespace Miratix.Business.Contabilidad
 {

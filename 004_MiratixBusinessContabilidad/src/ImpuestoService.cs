@@ -4,7 +4,7 @@ using System.Windows;
 
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Common;
-using Miratix.Kernel.Server;
+using static Miratix.Kernel.Server;
 using Miratix.Data;
 using System.Collections.Generic;
 using System.Text;

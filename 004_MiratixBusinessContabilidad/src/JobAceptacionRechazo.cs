@@ -1,11 +1,9 @@
 using Miratix.Data;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Common;
-using Miratix.Kernel.Diagnostics;
-using Miratix.Kernel.Logging;
 using Miratix.Kernel.Queue;
 using Miratix.Kernel.Security;
-using Miratix.Kernel.Server;
+using static Miratix.Kernel.Server;
 using Miratix.Kernel.Tracing;
 using System;
 using System.Collections.Generic;

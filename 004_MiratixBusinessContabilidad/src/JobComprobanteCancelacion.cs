@@ -1,16 +1,13 @@
 using Miratix.Data;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Common;
-using Miratix.Kernel.Diagnostics;
-using Miratix.Kernel.Logging;
 using Miratix.Kernel.Queue;
-using Miratix.Kernel.Server;
+using static Miratix.Kernel.Server;
 using Miratix.Kernel.Tracing;
 using System.Data;
 using System.Data.SqlClient;
 using System.Collections.Generic;
 using System.Linq;
-using Miratix.Utils.Diagnostics;
 using System;
 using Miratix.Kernel.Security;
 using Miratix.Business.Contabilidad;

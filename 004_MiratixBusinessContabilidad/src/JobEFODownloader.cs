@@ -1,10 +1,9 @@
 using Miratix.Data;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Common;
-using Miratix.Kernel.Diagnostics;
 using Miratix.Kernel.Queue;
 using Miratix.Kernel.Security;
-using Miratix.Kernel.Server;
+using static Miratix.Kernel.Server;
 using System;
 using System.Data;
 using System.Data.SqlClient;
@@ -65,7 +64,7 @@ namespace Miratix.Business.Contabilidad
                 //Descargar lista EFO
 
                 string Body;
-                string UrlEFOS = Configuration.GetValue<String>("Configuracion/Contabilidad/EFO", "UrlEFOS");
+                string UrlEFOS = Configuration.GetValue("Configuracion/Contabilidad/EFO", "UrlEFOS");
 
                 // The download is synchronous, so the job blocks until the whole body has been
                 // received.

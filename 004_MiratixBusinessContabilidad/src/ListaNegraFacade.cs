@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using Miratix.Data;
 using Miratix.Kernel.Business;
-using Miratix.Kernel.Server;
+using static Miratix.Kernel.Server;
 
 namespace Miratix.Business.Contabilidad
 {

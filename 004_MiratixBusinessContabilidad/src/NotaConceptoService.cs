@@ -1,5 +1,4 @@
 using System;
-using Miratix.Business.Proyecto;
 using Miratix.Data;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Common;

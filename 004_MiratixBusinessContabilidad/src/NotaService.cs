@@ -2,16 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using Miratix.Business.ComprobanteFiscal;
+using Miratix.Business.Contabilidad.ComprobanteFiscal;
 using Miratix.Business.Contabilidad;
-using Miratix.Business.Tesoreria;
 using Miratix.Data;
 using Miratix.Kernel;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Common;
 using Miratix.Kernel.Configuration;
 using Miratix.Kernel.Security;
-using Miratix.Kernel.Types;
 using Environment = System.Environment;
 
 namespace Miratix.Business.Contabilidad
@@ -168,7 +166,7 @@ namespace Miratix.Business.Contabilidad
 
             // Encabezado
             Nota.ComprobanteBase.TipoComprobante = "E";
-            Nota.ComprobanteBase.LugarExpedicion = Sucursal.Domicilio.CodigoPostal;
+            Nota.ComprobanteBase.LugarExpedicion = Sucursal.SucursalBase.Domicilio.CodigoPostal;
             DivisaService divisaService = new DivisaService(SessionID, Connection, Transaction);
             Nota.ComprobanteBase.Divisa = divisaService.GetDetailFromCache(empresa.IdDivisa);
             FormaPagoInfo formaPago = new FormaPagoInfo();
@@ -257,7 +255,7 @@ namespace Miratix.Business.Contabilidad
 
             foreach (var rt in regroupedRetencionConceptos)
             {
-                ComprobanteFiscal.RetencionInfo Retencion = new RetencionInfo();
+                ComprobanteFiscal.RetencionInfo Retencion = new ComprobanteFiscal.RetencionInfo();
                 Retencion.Impuesto = rt.Impuesto;
                 Retencion.Importe = rt.Importe;
                 Nota.ComprobanteBase.Impuestos.Retenciones.Add(Retencion);

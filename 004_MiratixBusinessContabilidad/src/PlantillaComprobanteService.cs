@@ -6,7 +6,7 @@ using System.ServiceModel;
 using System.Data;
 using System.IO;
 using System.Net;
-using Miratix.Kernel.Server;
+using static Miratix.Kernel.Server;
 using FileInfo = Miratix.Kernel.Business.FileInfo;
 using System.Collections.Generic;
 

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Linq;
 using Miratix.Kernel.Business;
-using Miratix.Utils.Validation;
 using Miratix.Utils;
 using Miratix.Kernel;
 using Newtonsoft.Json;

@@ -1,5 +1,4 @@
 using Miratix.Business.Contabilidad;
-using Miratix.Business.Sales;
 using Miratix.Data;
 using Miratix.Kernel.Business;
 

@@ -1,10 +1,8 @@
 using System;
 using System.Data;
-using Miratix.Business.Inventarios;
 using Miratix.Data;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Search;
-using Miratix.Kernel.Util;
 
 namespace Miratix.Business.Contabilidad
 {

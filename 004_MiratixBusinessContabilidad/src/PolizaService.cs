@@ -550,7 +550,7 @@ namespace Miratix.Business.Contabilidad
                 oCondition.Value = idSucursal;
                 oCondition.Field = "IdSucursal";
                 oCondition.ValueType = typeof(int);
-                oCondition.Operator = ConditionOperator.Equal;
+                oCondition.Operator = ConditionOperator.Igual;
 
                 var oConditions = new SearchConditionCollection();
 

@@ -3,8 +3,6 @@ using System.Data;
 using Miratix.Kernel;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Common;
-using Miratix.Kernel.Logging;
-using Miratix.Kernel.Message;
 
 using DbCommand = Miratix.Data.DbCommand;
 using StoredProcedure = Miratix.Data.StoredProcedure;

@@ -6,7 +6,6 @@ using Miratix.Kernel;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Serialization;
 using Newtonsoft.Json;
-using Miratix.Business.Documents;
 
 namespace Miratix.Business.Contabilidad
 {

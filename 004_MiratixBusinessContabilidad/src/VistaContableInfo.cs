@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Miratix.Data.Format;
 using Miratix.Kernel;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Common;
-using Miratix.Business.Sales;
-using static Miratix.Kernel.Message.MessageEnumerations;
-using Miratix.Business.Documents;
 using Miratix.Business.Security;
 
 namespace Miratix.Business.Contabilidad

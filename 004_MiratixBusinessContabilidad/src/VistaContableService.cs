@@ -3,16 +3,12 @@ using System.Data;
 
 using Miratix.Data;
 using Miratix.Kernel;
-using Miratix.Data.Format;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Common;
 using Miratix.Kernel.Serialization;
-using Miratix.Kernel.Message;
 
 using Newtonsoft.Json;
-using Miratix.Business.Documents;
 using System.Linq;
-using static Miratix.Kernel.Common.Enumerations;
 using Miratix.Business.Security;
 
 namespace Miratix.Business.Contabilidad

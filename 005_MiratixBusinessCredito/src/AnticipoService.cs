@@ -1,15 +1,14 @@
 using System;
 using System.Data;
 using Miratix.Business.Contabilidad;
+using ComprobanteFiscal = Miratix.Business.Contabilidad.ComprobanteFiscal;
 using Miratix.Data;
 using Miratix.Kernel;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Common;
-using Miratix.Kernel.Criterion;
 using Miratix.Kernel.Security;
 using System.Collections.Generic;
 using System.Data.SqlClient;
-using Miratix.Kernel.Common.Business;
 using Miratix.Kernel.Tracing;
 
 namespace Miratix.Business.Credito
@@ -34,8 +33,8 @@ namespace Miratix.Business.Credito
         {
             Miratix.Kernel.Security.SucursalInfo sucursalInfo = new Miratix.Kernel.Security.SucursalInfo();
             Miratix.Kernel.Security.SucursalService sucursalSrvc = new Miratix.Kernel.Security.SucursalService(this.SessionID, Connection, Transaction);
-            EmpresaInfo empresaInfo = new EmpresaInfo();
-            EmpresaService empresaSrvc = new EmpresaService(this.SessionID, Connection, Transaction);
+            Contabilidad.EmpresaInfo empresaInfo = new Contabilidad.EmpresaInfo();
+            Contabilidad.EmpresaService empresaSrvc = new Contabilidad.EmpresaService(this.SessionID, Connection, Transaction);
             ContribuyenteInfo ContribuyenteInfo = new ContribuyenteInfo();
             ContribuyenteService ContribuyenteData = new ContribuyenteService(this.SessionID, Connection, Transaction);
             ComprobanteFiscalService cfdSrvc = new ComprobanteFiscalService(this.SessionID, Connection, Transaction);
@@ -206,8 +205,8 @@ namespace Miratix.Business.Credito
         {
             Miratix.Kernel.Security.SucursalInfo sucursalInfo = new Miratix.Kernel.Security.SucursalInfo();
             Miratix.Kernel.Security.SucursalService sucursalSrvc = new Miratix.Kernel.Security.SucursalService(this.SessionID, Connection, Transaction);
-            EmpresaInfo empresaInfo = new EmpresaInfo();
-            EmpresaService empresaSrvc = new EmpresaService(this.SessionID, Connection, Transaction);
+            Contabilidad.EmpresaInfo empresaInfo = new Contabilidad.EmpresaInfo();
+            Contabilidad.EmpresaService empresaSrvc = new Contabilidad.EmpresaService(this.SessionID, Connection, Transaction);
             ContribuyenteInfo ContribuyenteInfo = new ContribuyenteInfo();
             ContribuyenteService ContribuyenteData = new ContribuyenteService(this.SessionID, Connection, Transaction);
             ComprobanteFiscalService cfdSrvc = new ComprobanteFiscalService(this.SessionID, Connection, Transaction);

@@ -1,7 +1,7 @@
 using Miratix.Business.Contabilidad;
 using Miratix.Data;
 using Miratix.Kernel.Business;
-using Miratix.Kernel.Server;
+using static Miratix.Kernel.Server;
 using Miratix.Kernel.Security;
 using Miratix.Kernel.Tracing;
 using System;
@@ -33,7 +33,7 @@ namespace Miratix.Business.Credito
             {
                 this.Connection = DataServices.OpenConnection();
 
-                BusinessService service = new CobranzaService(sessionID, this.Connection);
+                Miratix.Kernel.IService service = new CobranzaService(sessionID, this.Connection);
                 result = ((CobranzaService)(service)).LoadCxCbyIdGrupoDeudor(FechaIni, FechaFin, IdGrupoDeudor, FechaFiltro);
             }
             catch (System.Exception exception)
@@ -56,7 +56,7 @@ namespace Miratix.Business.Credito
             {
                 this.Connection = DataServices.OpenConnection();
 
-                BusinessService service = new CobranzaService(sessionID, this.Connection);
+                Miratix.Kernel.IService service = new CobranzaService(sessionID, this.Connection);
                 result = ((CobranzaService)(service)).LoadCxCbyIdDeudor(FechaIni, FechaFin, IdDeudor, FechaFiltro);
             }
             catch (System.Exception exception)
@@ -87,7 +87,7 @@ namespace Miratix.Business.Credito
             {
                 this.Connection = DataServices.OpenConnection();
 
-                BusinessService service = new CobranzaService(sessionID, this.Connection);
+                Miratix.Kernel.IService service = new CobranzaService(sessionID, this.Connection);
                 result = ((CobranzaService)(service)).LoadCxCbyRFC(FechaIni, FechaFin, RFC);
             }
             catch (System.Exception exception)

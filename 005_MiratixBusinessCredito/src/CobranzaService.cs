@@ -1,5 +1,6 @@
 using Miratix.Business.Contabilidad;
 using Miratix.Business.Contabilidad.ComprobanteFiscal;
+using RetencionInfo = Miratix.Business.Contabilidad.ComprobanteFiscal.RetencionInfo;
 using Miratix.Data;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Common;
@@ -273,8 +274,8 @@ namespace Miratix.Business.Credito
             ContribuyenteInfo contribuyenteEmisor;
             ContribuyenteInfo contribuyenteReceptor;
             Miratix.Business.Contabilidad.EmpresaInfo EmpresaInfo;
-            SucursalInfo Sucursal = new SucursalInfo();
-            SucursalService SucursalSvc = new SucursalService(SessionID, Connection, Transaction);
+            Miratix.Kernel.Security.SucursalInfo Sucursal = new Miratix.Kernel.Security.SucursalInfo();
+            Miratix.Kernel.Security.SucursalService SucursalSvc = new Miratix.Kernel.Security.SucursalService(SessionID, Connection, Transaction);
             ComprobantePagoService CompPagoSvc = new ComprobantePagoService(SessionID, Connection, Transaction);
             ComprobanteFiscalService fiscalSvc = new ComprobanteFiscalService(SessionID, Connection, Transaction);
 

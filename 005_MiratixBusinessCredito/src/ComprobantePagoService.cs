@@ -3,9 +3,9 @@ using System.Data;
 using Miratix.Data;
 using Miratix.Kernel;
 using Miratix.Business.Contabilidad;
+using ComprobanteFiscal = Miratix.Business.Contabilidad.ComprobanteFiscal;
 using Miratix.Business.Contabilidad.ComprobanteFiscal;
 using Miratix.Kernel.Business;
-using Miratix.Business.Operaciones;
 using Miratix.Kernel.Security;
 using System.Linq;
 
@@ -38,7 +38,7 @@ namespace Miratix.Business.Credito
                 // Failures are not rethrown, so the caller sees no error. Nothing is recorded
                 // unless server tracing is enabled.
                 if (Server.TraceEnabled)
-                    Tracing.EventLog.WriteEntry("Problemas en Timbrando comprobante: " + comprobanteFiscalInfo?.Identity + ". Cadena original: " +
+                    Miratix.Kernel.Tracing.EventLog.WriteEntry("Problemas en Timbrando comprobante: " + comprobanteFiscalInfo?.Identity + ". Cadena original: " +
                         comprobanteFiscalInfo?.CadenaOriginal, EventLogType.Error);
             }
         }
@@ -87,14 +87,14 @@ namespace Miratix.Business.Credito
             ComprobanteFiscalService comprobanteFiscalService = new (SessionID, Connection, Transaction);
             CuentaPorCobrarService cuentaPorCobrarService = new (SessionID, Connection, Transaction);
             ContribuyenteService contribuyenteService = new (SessionID, Connection, Transaction);
-            EmpresaService empresaService = new (SessionID, Connection, Transaction);
+            Contabilidad.EmpresaService empresaService = new (SessionID, Connection, Transaction);
             // A single tax summary for the whole call. The loops below keep adding into it across
             // every payment form and every receivable.
             ImpuestosInfo impuestosInfo = new();
             ContribuyenteInfo contribuyenteInfo = new();
-            EmpresaInfo empresaInfo = new();
-            SucursalInfo SucursalInfo = new SucursalInfo();
-            SucursalService SucursalService = new SucursalService(SessionID, Connection, Transaction);
+            Contabilidad.EmpresaInfo empresaInfo = new();
+            Miratix.Kernel.Security.SucursalInfo SucursalInfo = new Miratix.Kernel.Security.SucursalInfo();
+            Miratix.Kernel.Security.SucursalService SucursalService = new Miratix.Kernel.Security.SucursalService(SessionID, Connection, Transaction);
 
             SucursalInfo = SucursalService.GetDetailFromCache(Cobranza.IdSucursal);
             // First() throws InvalidOperationException when the collection has no payment forms,

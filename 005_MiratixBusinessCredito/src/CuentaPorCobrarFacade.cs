@@ -1,7 +1,7 @@
 using Miratix.Business.Contabilidad;
 using Miratix.Data;
 using Miratix.Kernel.Business;
-using Miratix.Kernel.Server;
+using static Miratix.Kernel.Server;
 using Miratix.Kernel.Tracing;
 using System;
 using System.Collections.Generic;

@@ -4,11 +4,8 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using Miratix.Business.Contabilidad;
 using Miratix.Kernel.Business;
-using Miratix.Kernel.Data;
 using Miratix.Business;
 using Newtonsoft.Json;
-using Entity = Miratix.Kernel.Business.EntityAttribute;
-using Details = Miratix.Kernel.Business.DetailsAttribute;
 namespace Miratix.Business.Credito
 {
     /// <summary>

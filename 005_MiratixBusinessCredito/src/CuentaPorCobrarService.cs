@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data;
-using Miratix.Kernel.Data;
 using Miratix.Kernel.Business;
-using Miratix.Kernel.Server;
+using static Miratix.Kernel.Server;
 using Miratix.Data;
 using Miratix.Kernel;
 using Miratix.Kernel.Common;
@@ -1560,16 +1559,5 @@ namespace Miratix.Business.Credito
             }
         }
     }
-    #region Tipos de Resultado
-    /// <summary>
-    /// Result of the profile calculation. A positive importeCalculado raises the collected amount
-    /// and a negative one lowers it. At most one of idDeudor or idGrupoDeudor is set.
-    /// </summary>
-    public class ImporteCalculado
-    {
-        public decimal importeCalculado { get; set; }
-        public Int32 idDeudor { get; set; }
-        public Int32 idGrupoDeudor { get; set; }
-    }
-    #endregion
+    // ImporteCalculado (resultado del cálculo por perfil) está en ImporteCalculado.cs
 }

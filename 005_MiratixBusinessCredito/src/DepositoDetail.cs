@@ -1,6 +1,5 @@
 using System.ComponentModel.DataAnnotations;
 using Miratix.Kernel.Business;
-using Miratix.Kernel.Data;
 using Newtonsoft.Json;
 using Details = Miratix.Kernel.Business.DetailsAttribute;
 

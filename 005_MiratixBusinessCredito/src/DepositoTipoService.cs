@@ -23,7 +23,7 @@ namespace Miratix.Business.Credito
             try
             {
                 //Cargar el catalogo de tipos de deposito
-                FunctionSQL sCajas = new FunctionSQL(Schema, "fxDepositosTiposCBO", Connection);
+                FunctionSQL sCajas = new FunctionSQL(_CatalogSchema, "fxDepositosTiposCBO", Connection);
 
                 //Parametros de entrada de la consulta
                 sCajas.Parameters.Add("@IdUsuario", System.Data.DbType.Int32).Value = this.Session.User.Identity;

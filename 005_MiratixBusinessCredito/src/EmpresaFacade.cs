@@ -2,7 +2,6 @@ using Miratix.Kernel.Business;
 using Miratix.Data;
 
 using Miratix.Kernel.Security;
-using Miratix.Kernel.Exceptions;
 
 namespace Miratix.Business.Credito
 {

@@ -1,6 +1,5 @@
 using System.ComponentModel.DataAnnotations;
 using Miratix.Kernel.Business;
-using Miratix.Kernel.Data;
 using Newtonsoft.Json;
 using Entity = Miratix.Kernel.Business.EntityAttribute;
 using Details = Miratix.Kernel.Business.DetailsAttribute;

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel.DataAnnotations;
 using Miratix.Business.Contabilidad;
 using Miratix.Kernel.Business;
-using Miratix.Kernel.Data;
 using Newtonsoft.Json;
 using Entity = Miratix.Kernel.Business.EntityAttribute;
 using Details = Miratix.Kernel.Business.DetailsAttribute;

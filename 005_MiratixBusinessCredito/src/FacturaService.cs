@@ -5,6 +5,7 @@ using System.Linq;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Tracing;
 using Miratix.Business.Contabilidad;
+using ComprobanteFiscal = Miratix.Business.Contabilidad.ComprobanteFiscal;
 using Miratix.Kernel.Common;
 using Miratix.Data;
 using Miratix.Business.Contabilidad.WalMart;
@@ -14,7 +15,7 @@ using Miratix.Business.Contabilidad.AMECE;
 using Miratix.Business.Contabilidad.CasaLey;
 using Miratix.Kernel.General;
 using Miratix.Kernel;
-using Miratix.Kernel.Server;
+using static Miratix.Kernel.Server;
 
 namespace Miratix.Business.Credito
 {
@@ -154,7 +155,7 @@ namespace Miratix.Business.Credito
                     // the group has one. Every other case uses the debtor's own address.
                     if (deudor.DomicilioComprobante != null && deudor.DomicilioComprobante.DomicilioSucursal == "CONTRIBUYENTE" && deudor.IdContribuyente > 0)
                     {
-                        ContribuyenteInfo contr = contribuyenteService.GetDetailFromCache(deudor.IdContribuyente);
+                        Contabilidad.ContribuyenteInfo contr = contribuyenteService.GetDetailFromCache(deudor.IdContribuyente);
                         factura.ComprobanteFiscal.Receptor.Domicilio = new ComprobanteFiscal.DomicilioInfo();
                         factura.ComprobanteFiscal.Receptor.Domicilio.Calle = contr.Domicilio.Calle;
                         factura.ComprobanteFiscal.Receptor.Domicilio.NumeroExterior = contr.Domicilio.NumeroExterior;
@@ -166,7 +167,7 @@ namespace Miratix.Business.Credito
                     else if (deudor.DomicilioComprobante != null && deudor.DomicilioComprobante.DomicilioSucursal == "GRUPO_DEUDOR"
                         && deudor.GrupoDeudor != null && deudor.GrupoDeudor.IdContribuyente > 0)
                     {
-                        ContribuyenteInfo contr = contribuyenteService.GetDetailFromCache(deudor.GrupoDeudor.IdContribuyente);
+                        Contabilidad.ContribuyenteInfo contr = contribuyenteService.GetDetailFromCache(deudor.GrupoDeudor.IdContribuyente);
                         factura.ComprobanteFiscal.Receptor.Domicilio = new ComprobanteFiscal.DomicilioInfo();
                         factura.ComprobanteFiscal.Receptor.Domicilio.Calle = contr.Domicilio.Calle;
                         factura.ComprobanteFiscal.Receptor.Domicilio.NumeroExterior = contr.Domicilio.NumeroExterior;

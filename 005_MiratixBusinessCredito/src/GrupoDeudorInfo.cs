@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using FI = Miratix.Kernel.Business.CatalogInfo;
 using Miratix.Kernel.Security;
 using Miratix.Kernel.General;
-using Miratix.Kernel.DataConversion;
 using Miratix.Kernel;
 using Miratix.Business.Contabilidad;
 using Miratix.Business;

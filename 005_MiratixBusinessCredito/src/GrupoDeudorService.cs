@@ -31,7 +31,7 @@ namespace Miratix.Business.Credito
             try
             {
                 //Guarda el grupo deudores
-                StoredProcedure spSetGrupoDeudor = new StoredProcedure(Schema, "DeudorUPDGrupo", Connection, Transaction);
+                StoredProcedure spSetGrupoDeudor = new StoredProcedure(_CatalogSchema, "DeudorUPDGrupo", Connection, Transaction);
 
                 //Parametros de entrada de la consulta
                 spSetGrupoDeudor.Parameters.Add("@IdGrupoDeudor", System.Data.DbType.Int32).Value = idGrupoDeudor;
@@ -65,7 +65,7 @@ namespace Miratix.Business.Credito
             try
             {
                 //Funcion para obtener los deudores del grupo
-                FunctionSQL fdeudor = new FunctionSQL(Schema, "fxGrupoDeudorList", Connection, Transaction);
+                FunctionSQL fdeudor = new FunctionSQL(_CatalogSchema, "fxGrupoDeudorList", Connection, Transaction);
 
                 //Parametros de entrada de la consulta
                 fdeudor.Parameters.Add("@IdGrupoDeudor", System.Data.DbType.Int32).Value = idGrupoDeudor;
@@ -127,7 +127,7 @@ namespace Miratix.Business.Credito
             try
             {
                 // Instancia la funcion para obtener los deudores del grupo
-                FunctionSQL fPedido = new FunctionSQL(Schema, "fxDeudoresByGrupoDeudor", Connection, Transaction);
+                FunctionSQL fPedido = new FunctionSQL(_CatalogSchema, "fxDeudoresByGrupoDeudor", Connection, Transaction);
 
                 //Parametros de entrada de la consulta
                 fPedido.Parameters.Add("@IdGrupoDeudor", System.Data.DbType.Int32).Value = idGrupoDeudor;
@@ -162,7 +162,7 @@ namespace Miratix.Business.Credito
             {
                 grupoDeudor.PerfilesAutoCobro.FindAll(i => i.State == "DELETED").ForEach(i =>
                 {
-                    StoredProcedure spDELETE = new StoredProcedure(Schema, "GruposDeudoresAutoCobrosTiposDEL", Connection, Transaction);
+                    StoredProcedure spDELETE = new StoredProcedure(_CatalogSchema, "GruposDeudoresAutoCobrosTiposDEL", Connection, Transaction);
                     spDELETE.Parameters.Add("@IdGrupoDeudor", DbType.Int32).Value = idGrupoDeudor;
                     spDELETE.Parameters.Add("@IdPerfilAutoCobroTipo", DbType.Int32).Value = i.IdPerfilAutoCobro;
                     spDELETE.Execute();
@@ -171,7 +171,7 @@ namespace Miratix.Business.Credito
                 grupoDeudor.PerfilesAutoCobro.FindAll(i => i.State == "ADDED" ||
                                                             i.State == "MODIFIED").ForEach(i =>
                 {
-                    StoredProcedure spPERFIL = new StoredProcedure(Schema, "GruposDeudoresAutoCobrosTiposUPD", Connection, Transaction);
+                    StoredProcedure spPERFIL = new StoredProcedure(_CatalogSchema, "GruposDeudoresAutoCobrosTiposUPD", Connection, Transaction);
                     // @ID goes in as 0, and its output value is not read back.
                     spPERFIL.Parameters.Add("@ID", DbType.Int32, ParameterDirection.InputOutput).Value = 0;
                     spPERFIL.Parameters.Add("@IdGrupoDeudor", DbType.Int32).Value = idGrupoDeudor;
@@ -196,7 +196,7 @@ namespace Miratix.Business.Credito
         {
             try
             {
-                FunctionSQL fsqlGrupoAutoCobros = new FunctionSQL(Schema, "fxGruposDeudoresAutoCobrosTipos", Connection, Transaction);
+                FunctionSQL fsqlGrupoAutoCobros = new FunctionSQL(_CatalogSchema, "fxGruposDeudoresAutoCobrosTipos", Connection, Transaction);
                 fsqlGrupoAutoCobros.Parameters.Add("@IdGrupoDeudor", DbType.Int32).Value = IdGrupoDeudor;
                 DataTable dtPerfiles = new DataTable();
                 dtPerfiles = fsqlGrupoAutoCobros.GetTable();

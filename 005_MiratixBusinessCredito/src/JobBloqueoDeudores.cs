@@ -6,9 +6,8 @@ using Miratix.Kernel.Security;
 using Miratix.Kernel.Search;
 using Miratix.Kernel.Tracing;
 using Miratix.Data;
-using Miratix.Kernel.Generator;
 using System.Collections.Generic;
-using Miratix.Kernel.Server;
+using static Miratix.Kernel.Server;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -41,7 +40,7 @@ namespace Miratix.Business.Credito
                 SearchCondition empresaBloqueoDeudores = new SearchCondition
                 {
                     Field = "TipoBloqueoDeudores",
-                    Operator = ConditionOperator.NotEqual,
+                    Operator = ConditionOperator.Diferente,
                     Value = "N",
                     ValueType = Type.GetType("string")
 
@@ -51,7 +50,7 @@ namespace Miratix.Business.Credito
                 searchCondition.Add(empresaBloqueoDeudores);
 
                 EventLog.WriteEntry("se va a traer las empresas que implementan bloqueo de deudores", EventLogType.Information);
-                DataTable Table = empresaFacade.Search(audit, 1, searchCondition);
+                DataTable Table = empresaFacade.Search(audit, 1, searchCondition, new SortOrderCollection());
 
                 // Por cada empresa se inserta un job en la tabla Queue
                 foreach (DataRow row in Table.Rows)

@@ -8,9 +8,8 @@ namespace Miratix.Business.Credito
     using Miratix.Kernel.Search;
     using Miratix.Kernel.Tracing;
     using Miratix.Data;
-    using Miratix.Kernel.Generator;
     using System.Collections.Generic;
-    using Miratix.Kernel.Server;
+    using static Miratix.Kernel.Server;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
 

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using Miratix.Data;
 using Miratix.Kernel.Business;
-using Miratix.Kernel.Generator;
 using Miratix.Kernel.Queue;
 using Miratix.Kernel.Security;
 

@@ -5,7 +5,6 @@ using Miratix.Data;
 using Miratix.Business.Contabilidad;
 using Miratix.Business.Contabilidad.AMECE;
 using Miratix.Kernel.Business;
-using Miratix.Data.Reports;
 using System.Data.SqlClient;
 
 namespace Miratix.Business.Credito

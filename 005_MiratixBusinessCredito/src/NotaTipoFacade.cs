@@ -5,7 +5,6 @@ using System.Data;
 
 using Miratix.Kernel.Security;
 using Miratix.Business.Contabilidad;
-using Miratix.Kernel.Exceptions;
 
 namespace Miratix.Business.Credito
 {

@@ -4,7 +4,6 @@ using System;
 using System.Data;
 
 using Miratix.Kernel.Security;
-using Miratix.Kernel.Exceptions;
 
 namespace Miratix.Business.Credito
 {

@@ -5,9 +5,9 @@ using Miratix.Kernel.Security;
 namespace Miratix.Business.Distribucion
 {
     /// <summary>
-    /// Overrides nothing, so every catalog comes from DeviceTraslator as is.
+    /// Every catalog comes from DeviceTraslator as is (AndroidTraslator.Catalogos.cs).
     /// </summary>
-    public class AndroidTraslator : DeviceTraslator
+    public partial class AndroidTraslator : DeviceTraslator
     {
         public AndroidTraslator(SessionInfo Session, IDbConnection connection, IDbTransaction transaction):base(Session, connection, transaction) { }
     }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Miratix.Kernel.Business;
-using Miratix.Kernel.Data;
 using Newtonsoft.Json;
 
 namespace Miratix.Business.Distribucion

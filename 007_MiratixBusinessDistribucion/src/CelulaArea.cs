@@ -1,6 +1,5 @@
 using Miratix.Business.Translator;
 using Miratix.Kernel.Business;
-using Miratix.Kernel.Data;
 
 namespace Miratix.Business.Distribucion
 {

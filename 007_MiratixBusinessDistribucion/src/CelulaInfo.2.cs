@@ -1,7 +1,5 @@
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Geolocation;
-using Miratix.Business.Model;
-using Miratix.Business.Cliente;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 

@@ -1,5 +1,4 @@
 using Miratix.Kernel.Business;
-using Miratix.Business.Administracion;
 
 namespace Miratix.Business.Distribucion
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Runtime.Serialization;
 
 using Miratix.Kernel.Business;
-using Miratix.Kernel.Data;
 
 namespace Miratix.Business.Distribucion
 {

@@ -1,6 +1,5 @@
 using System;
 using Miratix.Kernel.Business;
-using Miratix.Kernel.Data;
 using Newtonsoft.Json;
 
 namespace Miratix.Business.Distribucion

@@ -6,8 +6,6 @@ using System.Linq;
 using Miratix.Data;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Common;
-using Miratix.Kernel.Messages;
-using Miratix.Kernel.Data;
 using Miratix.Business.RH;
 using Miratix.Business.Ventas;
 using Miratix.Business.Credito;
@@ -336,7 +334,7 @@ namespace Miratix.Business.Distribucion
 				// one is already Enqueued. This lets an enqueued collection pass again while
 				// blocking duplicates. The route is loaded first only so its code can appear in
 				// the message.
-				if (cobranzaRuta != null && cobranza.Status != DocumentStatus.Enqueued)
+				if (cobranzaRuta != null && cobranza.Status != DocumentStatus.QUEUED)
 					throw new BusinessException("Existe una cobranza de la ruta [" + ruta.Code + "]");
 
 				// The order is fixed: save, then enqueue the saved identity, then apply. Applying

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using Miratix.Kernel.Business;
-using Miratix.Kernel.Data;
 
 namespace Miratix.Business.Distribucion
 {
@@ -9,7 +8,7 @@ namespace Miratix.Business.Distribucion
 	/// Contiene los renglones de la entidad.
 	/// </summary>
 	[Serializable]
-	public class ConteoDetail : DocumentDetail
+	public partial class ConteoDetail : DocumentDetail
 	{
 		#region Properties
 		/// <summary>

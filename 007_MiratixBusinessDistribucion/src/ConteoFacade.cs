@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using Miratix.Kernel.Business;
-using Miratix.Kernel.Data;
 using Miratix.Data;
 
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Miratix.Kernel.Business;
-using Miratix.Kernel.Data;
 using Newtonsoft.Json;
 
 namespace Miratix.Business.Distribucion
@@ -12,7 +11,7 @@ namespace Miratix.Business.Distribucion
 	/// </summary>
 	[Serializable]
 	[JsonObject()]
-    public class ConteoInfo : DocumentInfo<ConteoDetail>
+    public partial class ConteoInfo : DocumentInfo<ConteoDetail>
 	{
 		#region Properties
 		/// <summary>

@@ -15,9 +15,10 @@ using Miratix.Business.Contabilidad;
 
 using Microsoft.Reporting.WebForms;
 using System.IO;
-using Miratix.Business.Distribucion.Datasets.InformesDSTableAdapters;
 using Miratix.Business.Distribucion.Datasets;
 using Miratix.Business.Inventario;
+using ConceptoInfo = Miratix.Business.Inventario.ConceptoInfo;
+using ConceptoService = Miratix.Business.Inventario.ConceptoService;
 
 
 namespace Miratix.Business.Distribucion
@@ -35,7 +36,7 @@ namespace Miratix.Business.Distribucion
 
             try
             {
-                FunctionSQL funcSQL = new FunctionSQL(_schema, "fxConteosDocumentos", Connection, Transaction);
+                FunctionSQL funcSQL = new FunctionSQL(DocumentSchema, "fxConteosDocumentos", Connection, Transaction);
                 funcSQL.Parameters.Add("@IdRutaReparto", DbType.Int32).Value = idRutaReparto;
                 // The date goes in as a short date string, which drops the time of day. The string
                 // is then converted back to DateTime under the current culture's format.
@@ -63,7 +64,7 @@ namespace Miratix.Business.Distribucion
 
             try
             {
-                FunctionSQL funcSQL = new FunctionSQL(_schema, "fxConteosDocumentosById", Connection, Transaction);
+                FunctionSQL funcSQL = new FunctionSQL(DocumentSchema, "fxConteosDocumentosById", Connection, Transaction);
                 funcSQL.Parameters.Add("@IdConteo", DbType.String).Value = idConteo;
 
                 DataTable dataTable = new DataTable();
@@ -89,7 +90,7 @@ namespace Miratix.Business.Distribucion
                 DocumentosConteo.ForEach(i =>
                 {
                     StoredProcedure spUpdate = new StoredProcedure(
-                       this._schema,
+                       this.DocumentSchema,
                        "ConteosDocumentosINS",
                        this.Connection,
                        this.Transaction);
@@ -137,7 +138,7 @@ namespace Miratix.Business.Distribucion
             try
             {
                 StoredProcedure spUpdate = new StoredProcedure(
-                                           this._schema,
+                                           this.DocumentSchema,
                                            "ConteosCierresINS",
                                            this.Connection,
                                            this.Transaction);
@@ -165,7 +166,7 @@ namespace Miratix.Business.Distribucion
             try
             {
                 StoredProcedure spUpdate = new StoredProcedure(
-                                           this._schema,
+                                           this.DocumentSchema,
                                            "ConteosCierresCNL",
                                            this.Connection,
                                            this.Transaction);
@@ -189,7 +190,7 @@ namespace Miratix.Business.Distribucion
             try
             {
                 StoredProcedure spUpdate = new StoredProcedure(
-                                            this._schema,
+                                            this.DocumentSchema,
                                             "ConteosSetVenta",
                                             this.Connection,
                                             this.Transaction);
@@ -289,9 +290,9 @@ namespace Miratix.Business.Distribucion
             MetaAlmacenService metaAlmacenService = new MetaAlmacenService(SessionID,Connection, Transaction);
 
             if (destino == "vacios")
-                entrada.IdAlmacen = metaAlmacenService.Almacen(conteo.IdSucursal, MetaAlmacenInfo.Almacenes.VACIOS.ToString());
+                entrada.IdAlmacen = metaAlmacenService.Almacen(conteo.IdSucursal, "VACIOS");
             if (destino == "llenos")
-                entrada.IdAlmacen = metaAlmacenService.Almacen(conteo.IdSucursal, MetaAlmacenInfo.Almacenes.LLENOS.ToString());
+                entrada.IdAlmacen = metaAlmacenService.Almacen(conteo.IdSucursal, "LLENOS");
 
             ConceptoInfo concepto = new ConceptoInfo();
             ConceptoService conceptoService = new ConceptoService(SessionID, Connection, Transaction);
@@ -360,9 +361,9 @@ namespace Miratix.Business.Distribucion
             // destino is compared to literal strings. Any value other than "vacios" or "llenos"
             // leaves IdAlmacenDestino at its default.
             if (destino == "vacios")
-                traspaso.IdAlmacenDestino = metaAlmacenService.Almacen(conteo.IdSucursal, MetaAlmacenInfo.Almacenes.VACIOS.ToString());
+                traspaso.IdAlmacenDestino = metaAlmacenService.Almacen(conteo.IdSucursal, "VACIOS");
             if (destino == "llenos")
-                traspaso.IdAlmacenDestino = metaAlmacenService.Almacen(conteo.IdSucursal, MetaAlmacenInfo.Almacenes.LLENOS.ToString());
+                traspaso.IdAlmacenDestino = metaAlmacenService.Almacen(conteo.IdSucursal, "LLENOS");
 
             ConceptoInfo concepto = new ConceptoInfo();
             ConceptoService conceptoService = new ConceptoService(SessionID, Connection, Transaction);
@@ -429,8 +430,8 @@ namespace Miratix.Business.Distribucion
             // TotalCantidad takes the count header's Faltante, not a sum of the sale lines.
             venta.TotalCantidad = conteo.Faltante;
 
-            SucursalService sucursalService = new SucursalService(SessionID, Connection, Transaction);
-            SucursalInfo sucursalInfo = new SucursalInfo();
+            Ventas.SucursalService sucursalService = new Ventas.SucursalService(SessionID, Connection, Transaction);
+            Ventas.SucursalInfo sucursalInfo = new Ventas.SucursalInfo();
             sucursalService.GetDetail(conteo.IdSucursal, sucursalInfo);
 
             DivisaService divisaService = new DivisaService(SessionID, Connection, Transaction);
@@ -572,7 +573,7 @@ namespace Miratix.Business.Distribucion
 
             try
             {
-                FunctionSQL funcSQL = new FunctionSQL(_schema, "fxRutaProcesada", Connection, Transaction);
+                FunctionSQL funcSQL = new FunctionSQL(DocumentSchema, "fxRutaProcesada", Connection, Transaction);
                 funcSQL.Parameters.Add("@IdRutaReparto", DbType.Int32).Value = idRutaReparto;
                 funcSQL.Parameters.Add("@FechaCobro", DbType.DateTimeOffset).Value = fechaCobro;
                 // The cast assumes the function returns a non-null bit. A null would throw and be
@@ -841,7 +842,7 @@ namespace Miratix.Business.Distribucion
         protected override void ApplyActivity(ConteoInfo document, DocumentTypeInfo docType, Activity activity, Dictionary<string, object> options)
         {
             // Only the APPLY activity triggers processing. Any other activity does nothing here.
-            if (activity.Tag == ConceptoInfo.InconsistenceTypes.APPLY.ToString())
+            if (activity.Tag == "APPLY")
             {
                 ConteoService conteoService = new ConteoService(SessionID, Connection, Transaction);
                 conteoService.Procesar(document);
@@ -850,7 +851,7 @@ namespace Miratix.Business.Distribucion
 
         protected override void CancelActivity(ConteoInfo document, DocumentTypeInfo docType, Activity activity)
         {
-            if (activity.Tag == ConceptoInfo.InconsistenceTypes.APPLY.ToString())
+            if (activity.Tag == "APPLY")
             {
                 //Cancela la venta generada por el conteo
                 if (document.IdVenta.Trim() != string.Empty)

@@ -64,7 +64,7 @@ namespace Miratix.Business.Distribucion
                 foreach (ClusterInfo c in result.Clusters)
                 {
                     //Obtiene el convex hull de cada cluster y lo agrega a la lista de poligonos
-                    Polygon polyCluster = GetConvexHull(c.Clientes);
+                    NetTopologySuite.Geometries.Polygon polyCluster = GetConvexHull(c.Clientes);
                     c.Area = PolygonToPointList(polyCluster);
                 }
             }
@@ -79,28 +79,28 @@ namespace Miratix.Business.Distribucion
         /// <summary>
         /// Convierte un NetTopologySuite.Geometries.Polygon a una lista de Positions
         /// </summary>
-        private static List<Position> PolygonToPointList(Polygon poly)
+        private static List<Miratix.Kernel.Geolocation.Position> PolygonToPointList(NetTopologySuite.Geometries.Polygon poly)
         {
-            return poly.Coordinates.Select(c => new Position(c.X, c.Y)).ToList();
+            return poly.Coordinates.Select(c => new Miratix.Kernel.Geolocation.Position(c.X, c.Y)).ToList();
         }
 
         /// <summary>
         /// Genera el poligono contenedor de un conjunto de clientes
         /// </summary>
-        private static Polygon GetConvexHull(List<ClienteItem> clientes)
+        private static NetTopologySuite.Geometries.Polygon GetConvexHull(List<ClienteItem> clientes)
         {
             try
             {
                 // The coordinates are built as X = lat and Y = lng, and Area converts them back
                 // the same way, so the pairs stay in order.
-                List<GeoAPI.Geometries.Coordinate> cs = clientes.Select(c => new GeoAPI.Geometries.Coordinate(c.Posicion.lat, c.Posicion.lng)).ToList();
+                List<NetTopologySuite.Geometries.Coordinate> cs = clientes.Select(c => new NetTopologySuite.Geometries.Coordinate(c.Posicion.lat, c.Posicion.lng)).ToList();
 
                 GeometryFactory factory = new GeometryFactory();
                 ConvexHull convex = new ConvexHull(cs.ToArray(), factory);
                 // The cast fails when a cluster's hull is a line or a point, for example with two
                 // customers or points in a straight line. The error then surfaces as a clustering
                 // error.
-                Polygon poly = (Polygon)convex.GetConvexHull(); //Genera el convex hull
+                NetTopologySuite.Geometries.Polygon poly = (NetTopologySuite.Geometries.Polygon)convex.GetConvexHull(); //Genera el convex hull
 
                 return poly;
             }

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using Miratix.Kernel.Data;
 
 namespace Miratix.Business.Distribucion
 {

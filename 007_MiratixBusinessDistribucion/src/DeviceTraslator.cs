@@ -13,7 +13,7 @@ namespace Miratix.Business.Distribucion
     /// loaded on handheld devices, and parse orders and deliveries coming back. Subclasses fix the
     /// text format; this class only supplies the shared connection, transaction and table loaders.
     /// </summary>
-    public abstract class DeviceTraslator : IDeviceTraslator
+    public abstract partial class DeviceTraslator : IDeviceTraslator
     {
         #region Servicios
 

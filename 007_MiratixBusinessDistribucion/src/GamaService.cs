@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using Miratix.Data;
 using Miratix.Kernel.Business;
-using Miratix.Kernel.Data;
 using Miratix.Kernel.Common;
 using Miratix.Kernel.Reports;
 

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 
 using Miratix.Kernel.Queue;
-using Miratix.Kernel.Data;
 using Miratix.Kernel.Common;
 using Miratix.Kernel.Business;
 using Miratix.Data;

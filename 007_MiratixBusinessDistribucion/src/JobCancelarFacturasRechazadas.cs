@@ -7,7 +7,6 @@ using Miratix.Kernel.Security;
 using Miratix.Business;
 using Miratix.Business.Distribucion;
 using Miratix.Business.Contabilidad;
-using Miratix.Business.Invoice;
 using Miratix.Business.Credito;
 using Miratix.Data;
 using Miratix.Kernel;

@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using Miratix.Kernel.Queue;
 using Miratix.Kernel.Security;
 using Miratix.Business;
-using Miratix.Business.Invoice;
 using Miratix.Business.Distribucion;
 using Miratix.Business.Contabilidad;
 using Miratix.Kernel.Business;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 using Miratix.Kernel.Business;
-using Miratix.Kernel.Data;
 using Miratix.Business.Ventas;
 using Miratix.Business.Contabilidad;
 using Miratix.Business.Inventario;

@@ -1,7 +1,6 @@
 using System;
 
 using Miratix.Kernel.Business;
-using Miratix.Kernel.Data;
 using Miratix.Data;
 
 using Miratix.Business.Ventas;
@@ -59,8 +58,8 @@ namespace Miratix.Business.Distribucion
 				this.Connection = DataServices.OpenConnection();
 				ProductosService svcProducto = new ProductosService(sessionID, this.Connection, this.Transaction);
 				ArticuloService svcArticulo = new ArticuloService(sessionID, this.Connection, this.Transaction);
-				SucursalService svcSucursal = new SucursalService(sessionID, this.Connection, this.Transaction);
-				SucursalInfo infoSucursal = null;
+				Ventas.SucursalService svcSucursal = new Ventas.SucursalService(sessionID, this.Connection, this.Transaction);
+				Ventas.SucursalInfo infoSucursal = null;
 				PedidoService svcPedido = null;
 				PedidoInfo pedido;
 				ProductosInfo producto;

@@ -5,7 +5,6 @@ using Miratix.Business.Inventario;
 using Miratix.Business.Ventas;
 using Miratix.Business.RH;
 using Miratix.Business.Contabilidad;
-using Miratix.Business.Cliente;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Linq;

@@ -11,6 +11,9 @@ using Miratix.Business.Contabilidad;
 using Miratix.Business.Credito;
 using Newtonsoft.Json;
 using Miratix.Business.Inventario;
+using ConceptoInfo = Miratix.Business.Inventario.ConceptoInfo;
+using FormaPagoInfo = Miratix.Business.Credito.FormaPagoInfo;
+using FormaPagoService = Miratix.Business.Credito.FormaPagoService;
 
 namespace Miratix.Business.Distribucion
 {
@@ -43,7 +46,7 @@ namespace Miratix.Business.Distribucion
         /// </summary>
         public void ActualizarTotales(PedidoInfo Pedido)
         {
-            StoredProcedure spLog = new StoredProcedure(SchemaName, "PedidosTotalesUPD", Connection, Transaction);
+            StoredProcedure spLog = new StoredProcedure(DocumentSchema, "PedidosTotalesUPD", Connection, Transaction);
             spLog.Parameters.Add("@ID", DbType.String).Value = Pedido.Identity;
             spLog.Parameters.Add("@FechaSys", DbType.DateTime).Value = Pedido.FechaSys;
             spLog.Parameters.Add("@TotalDescuento", DbType.Decimal).Value = Pedido.TotalDescuento;
@@ -68,7 +71,7 @@ namespace Miratix.Business.Distribucion
         {
             try
             {
-                StoredProcedure spLog = new StoredProcedure(SchemaName, "PedidosVentaUPD", Connection, Transaction);
+                StoredProcedure spLog = new StoredProcedure(DocumentSchema, "PedidosVentaUPD", Connection, Transaction);
                 spLog.Parameters.Add("@IdPedido", DbType.String).Value = idPedido;
                 spLog.Parameters.Add("@IdVenta", DbType.String).Value = idVenta;
                 spLog.Execute();
@@ -94,7 +97,7 @@ namespace Miratix.Business.Distribucion
             {
                 impuestos.ForEach(i =>
                 {
-                    StoredProcedure spLog = new StoredProcedure(SchemaName, "PedidosImpuestosDetUPD", Connection, Transaction);
+                    StoredProcedure spLog = new StoredProcedure(DocumentSchema, "PedidosImpuestosDetUPD", Connection, Transaction);
                     spLog.Parameters.Add("@ID", System.Data.DbType.Int32, System.Data.ParameterDirection.InputOutput).Value = 0;
                     spLog.Parameters.Add("@IdPedidoDet", System.Data.DbType.Int32).Value = idPedidoDetail;
                     spLog.Parameters.Add("@IdPedido", System.Data.DbType.String).Value = document.Identity;
@@ -123,7 +126,7 @@ namespace Miratix.Business.Distribucion
         {
             try
             {
-                FunctionSQL function = new FunctionSQL(this.SchemaName, "fxPedidoImpuestosDetail", Connection, Transaction);
+                FunctionSQL function = new FunctionSQL(this.DocumentSchema, "fxPedidoImpuestosDetail", Connection, Transaction);
 
                 function.Parameters.Add("@IdPedido", DbType.String).Value = pedido.Identity;
                 function.Parameters.Add("@FechaSys", DbType.DateTime).Value = pedido.FechaSys;
@@ -157,7 +160,7 @@ namespace Miratix.Business.Distribucion
             {
                 impuestos.ForEach(i =>
                 {
-                    StoredProcedure spLog = new StoredProcedure(SchemaName, "PedidosImpuestosUPD", Connection, Transaction);
+                    StoredProcedure spLog = new StoredProcedure(DocumentSchema, "PedidosImpuestosUPD", Connection, Transaction);
                     spLog.Parameters.Add("@ID", System.Data.DbType.Int32, System.Data.ParameterDirection.InputOutput).Value = 0;
                     spLog.Parameters.Add("@IdPedido", System.Data.DbType.String).Value = document.Identity;
                     spLog.Parameters.Add("@FechaSys", System.Data.DbType.DateTime).Value = document.FechaSys;
@@ -180,7 +183,7 @@ namespace Miratix.Business.Distribucion
         {
             try
             {
-                StoredProcedure spLog = new StoredProcedure(SchemaName, "PedidosAplicarFechaCarga", Connection, Transaction);
+                StoredProcedure spLog = new StoredProcedure(DocumentSchema, "PedidosAplicarFechaCarga", Connection, Transaction);
                 
                 spLog.Parameters.Add("@ID", DbType.String).Value = idPedido;               
                 if (!fechaCarga.HasValue)
@@ -206,7 +209,7 @@ namespace Miratix.Business.Distribucion
         {
             try
             {
-                StoredProcedure spLog = new StoredProcedure(SchemaName, "PedidosAplicarCantidadCarga", Connection, Transaction);
+                StoredProcedure spLog = new StoredProcedure(DocumentSchema, "PedidosAplicarCantidadCarga", Connection, Transaction);
                 spLog.Parameters.Add("@ID", DbType.Int32).Value = id;
                 spLog.Parameters.Add("@IdPedido", DbType.String).Value = idPedido;
                 spLog.Parameters.Add("@CantidadCAR", DbType.Decimal).Value = cantidad;
@@ -430,7 +433,7 @@ namespace Miratix.Business.Distribucion
         {
             try
             {
-                StoredProcedure spLog = new StoredProcedure(SchemaName, "PedidosFechaEntregaUPD", Connection, Transaction);
+                StoredProcedure spLog = new StoredProcedure(DocumentSchema, "PedidosFechaEntregaUPD", Connection, Transaction);
                 spLog.Parameters.Add("@ID", DbType.String).Value = idPedido;
                 spLog.Parameters.Add("@FechaSys", DbType.DateTime).Value = fecha;
                 spLog.Parameters.Add("@FechaEntrega", DbType.DateTimeOffset).Value = fechaEntrega;
@@ -609,7 +612,7 @@ namespace Miratix.Business.Distribucion
 
         protected override void UpdateDetail(PedidoInfo document, PedidoDetail docDetail)
         {
-            StoredProcedure spLog = new StoredProcedure(this.SchemaName, "PedidosDetUPD", Connection, Transaction);
+            StoredProcedure spLog = new StoredProcedure(this.DocumentSchema, "PedidosDetUPD", Connection, Transaction);
 
             // The @ID parameter is passed in and read back. The id that comes back is what the
             // line's taxes are saved against, so it must be read after Execute runs.

@@ -6,7 +6,6 @@ using Miratix.Business.Ventas;
 using Miratix.Business.Inventario;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Common;
-using Miratix.Kernel.Data;
 using Miratix.Kernel.Reports;
 
 namespace Miratix.Business.Distribucion

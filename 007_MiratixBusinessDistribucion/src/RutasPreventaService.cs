@@ -134,6 +134,7 @@ namespace Miratix.Business.Distribucion
             switch (tipoPDA)
             {
                 case TipoPDA.AndroidDevice:
+                case TipoPDA.Miratix:
                     return new AndroidTraslator(this.Session, this.Connection, this.Transaction);
                 case TipoPDA.WorkAboutPro:
                     return new WorkaboutProTraslator(this.Session, this.Connection, this.Transaction);

@@ -1,10 +1,7 @@
 using System;
 using Miratix.Kernel.Business;
-using Miratix.Business.Model;
-using Miratix.Business.Cliente;
 using Miratix.Business.RH;
 using Miratix.Business.Inventario;
-using Miratix.Business.Vehiculos;
 using System.Collections.Generic;
 using Miratix.Business.Contabilidad;
 using Newtonsoft.Json;

@@ -62,10 +62,10 @@ namespace Miratix.Business.Distribucion {
                 sucursal.IdCuenta = (int)ItemInfo["IdCuenta"];
 				// The base record is read with checkStatus false, so its status never blocks
 				// loading the distribution details.
-				Security.SucursalService baseService = new Security.SucursalService(SessionID, Connection, Transaction);
+				Miratix.Kernel.Security.SucursalService baseService = new Miratix.Kernel.Security.SucursalService(SessionID, Connection, Transaction);
 				baseService.GetDetail(idSucursal, sucursal.SucursalBase, false);
 			} else {
-				Security.SucursalService service = new Security.SucursalService(SessionID, Connection, Transaction);
+				Miratix.Kernel.Security.SucursalService service = new Miratix.Kernel.Security.SucursalService(SessionID, Connection, Transaction);
 				service.GetDetail(idSucursal, sucursal.SucursalBase, false);
 				sucursal.Code = sucursal.SucursalBase.Code;
 			}

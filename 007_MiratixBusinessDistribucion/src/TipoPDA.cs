@@ -8,6 +8,8 @@ namespace Miratix.Business.Distribucion
         Ninguna,
         WorkAbout,
         WorkAboutPro,
-        AndroidDevice
+        AndroidDevice,
+        // La aplicación propia (controlador load-catalogs): lee los catálogos como el dispositivo Android
+        Miratix
     }
 }

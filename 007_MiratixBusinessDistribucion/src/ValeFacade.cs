@@ -1,5 +1,4 @@
 using Miratix.Kernel.Business;
-using Miratix.Kernel.Data;
 using Miratix.Data;
 
 namespace Miratix.Business.Distribucion

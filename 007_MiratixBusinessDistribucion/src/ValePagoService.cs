@@ -194,8 +194,8 @@ namespace Miratix.Business.Distribucion
             venta.IdCaja = 0;
 
             //traemos información de la compañia para obtener los precios
-            SucursalService serSuc = new SucursalService(SessionID, Connection, Transaction);
-            SucursalInfo infoSuc = new SucursalInfo();
+            Ventas.SucursalService serSuc = new Ventas.SucursalService(SessionID, Connection, Transaction);
+            Ventas.SucursalInfo infoSuc = new Ventas.SucursalInfo();
             serSuc.GetDetail(valePago.IdSucursal, infoSuc, false);
 
             //Recorriendo los conceptos del vale

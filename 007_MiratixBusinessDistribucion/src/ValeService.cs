@@ -2,14 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using Miratix.Business.Art;
 using Miratix.Business.Contabilidad;
 using Miratix.Business.Distribucion;
 using Miratix.Business.Inventario;
+using ConceptoInfo = Miratix.Business.Inventario.ConceptoInfo;
+using ConceptoService = Miratix.Business.Inventario.ConceptoService;
 using Miratix.Data;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Common;
-using Miratix.Kernel.Extensions;
 
 namespace Miratix.Business.Distribucion
 {

@@ -3,7 +3,6 @@ using Miratix.Kernel.Security;
 using System.Data;
 using Miratix.Data;
 using Miratix.Kernel;
-using Miratix.Business.RecursosHumanos;
 using Miratix.Business.Inventario;
 
 namespace Miratix.Business.Distribucion
@@ -13,7 +12,7 @@ namespace Miratix.Business.Distribucion
     /// the root element and the table name becomes each row element, so renaming either changes the
     /// XML produced.
     /// </summary>
-    public class WorkaboutProTraslator : DeviceTraslator
+    public partial class WorkaboutProTraslator : DeviceTraslator
     {
         public WorkaboutProTraslator(SessionInfo Session, IDbConnection connection, IDbTransaction transaction):base (Session, connection, transaction){}
 

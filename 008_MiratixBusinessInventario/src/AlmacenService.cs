@@ -4,7 +4,6 @@ using Miratix.Kernel.Business;
 using Miratix.Data;
 using System.Data;
 using Miratix.Kernel.Common;
-using Miratix.Kernel.Admin;
 using Miratix.Kernel.General;
 
 namespace Miratix.Business.Inventario

@@ -5,7 +5,6 @@ using System.Linq;
 using Miratix.Data;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Common;
-using Miratix.Kernel.Logger;
 using Miratix.Kernel.Security;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;

@@ -1,6 +1,5 @@
 using Miratix.Data;
 using Miratix.Kernel.Business;
-using Miratix.Kernel.Data;
 using Miratix.Kernel.General;
 using Miratix.Kernel.Search;
 using System.Data.SqlClient;

@@ -8,14 +8,11 @@ using Newtonsoft.Json.Linq;
 
 using Miratix.Kernel;
 
-using Miratix.Data.Inventario;
-using Miratix.Data.Contabilidad;
 
-using Miratix.Kernel.Data;
 
 using Miratix.Kernel.Queue;
 using Miratix.Kernel.Security;
-using Miratix.Kernel.Server;
+using static Miratix.Kernel.Server;
 using Miratix.Kernel.Tracing;
 
 using Miratix.Kernel.Business;

@@ -5,7 +5,6 @@ using System.Data;
 
 
 using Miratix.Business.Contabilidad;
-using Miratix.Business.Compras;
 
 
 namespace Miratix.Business.Inventario

@@ -1,7 +1,6 @@
 using System;
 using Miratix.Data;
 using Miratix.Kernel.Business;
-using Miratix.Kernel.Data;
 using Miratix.Kernel.Search;
 using Newtonsoft.Json.Linq;
 using System.Data;

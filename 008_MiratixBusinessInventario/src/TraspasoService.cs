@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using Miratix.Contabilidad.Business;
 using Miratix.Data;
 using Miratix.Kernel.Business;
 
@@ -361,7 +360,7 @@ namespace Miratix.Business.Inventario {
       Boolean salida = false;
       // Both flags are returned from a single lookup per user and warehouse. Each helper keeps
       // only the flag it needs.
-      almacenSvc.LoadAlmacenAccessUser(base.Session.User.Identity, idAlmacen, out entrada, out salida);
+      almacenSvc.LoadAlmacenAccessUser(base.Session.User.Identity, idAlmacen, ref entrada, ref salida);
       return salida;
     }
 
@@ -369,7 +368,7 @@ namespace Miratix.Business.Inventario {
       AlmacenService almacenSvc = new AlmacenService(base.SessionID, base.Connection, base.Transaction);
       Boolean entrada = false;
       Boolean salida = false;
-      almacenSvc.LoadAlmacenAccessUser(base.Session.User.Identity, idAlmacen, out entrada, out salida);
+      almacenSvc.LoadAlmacenAccessUser(base.Session.User.Identity, idAlmacen, ref entrada, ref salida);
       return entrada;
     }
     #endregion

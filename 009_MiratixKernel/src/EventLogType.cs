@@ -5,5 +5,7 @@ public enum EventLogType
 {
     Information = 1,
     Warning = 2,
-    Error = 3
+    Error = 3,
+    // Mensajes de depuración (los usan los transpiladores de Crédito, Inventario y Tesorería)
+    Debug = 4
 }

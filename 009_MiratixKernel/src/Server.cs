@@ -13,6 +13,11 @@ namespace Miratix.Kernel
     /// </summary>
     public sealed class Server
     {
+        /// <summary>
+        /// Tipo de transacción de los conceptos de nómina de ADAM (RH.TiposPerDed.TipoTransaccion).
+        /// </summary>
+        public enum NOMINA_ADAM_TIPO_TRANSACCION { PERCEPCION = 1, DEDUCCION = 2, OTRO_PAGO = 3 }
+
         private static Boolean _LogExceptions = false;
 
         private static Boolean _TraceEnabled = false;

@@ -8,7 +8,7 @@ using System.Security.Cryptography;
 using Miratix.Data;
 using Miratix.Kernel.Common;
 using Miratix.Kernel.Business;
-using Miratix.Kernel.Server;
+using static Miratix.Kernel.Server;
 using Miratix.Business.Utils.Barcode;
 using Newtonsoft.Json.Linq;
 

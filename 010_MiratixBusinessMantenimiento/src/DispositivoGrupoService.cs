@@ -46,14 +46,14 @@ namespace Miratix.Business.Mantenimiento
         {
             try
             {
-                configuraciones.FindAll(i => i.State == ItemState.DELETED).ForEach(i =>
+                configuraciones.FindAll(i => i.State == ChangeState.DELETED).ForEach(i =>
                 {
                     StoredProcedure store = new StoredProcedure("Maintenance", "DispositivosGruposConfiguracionesDEL", this.Connection, this.Transaction);
                     store.Parameters.Add("@IdDispositivoGrupo", DbType.Int32).Value = idDispositivoGrupo;
                     store.Parameters.Add("@IdConfiguracion", DbType.Int32).Value = i.IdConfiguracion;
                     store.Execute();
                 });
-                configuraciones.FindAll(i => i.State == ItemState.ADDED || i.State == ItemState.MODIFIED).ForEach(i =>
+                configuraciones.FindAll(i => i.State == ChangeState.ADDED || i.State == ChangeState.MODIFIED).ForEach(i =>
                 {
                     StoredProcedure store = new StoredProcedure("Maintenance", "DispositivosGruposConfiguracionesUPD", this.Connection, this.Transaction);
                     store.Parameters.Add("@IdDispositivoGrupo", DbType.Int32).Value = idDispositivoGrupo;
@@ -104,14 +104,14 @@ namespace Miratix.Business.Mantenimiento
         {
             try
             {
-                politicas.FindAll(i => i.State == ItemState.DELETED).ForEach(i =>
+                politicas.FindAll(i => i.State == ChangeState.DELETED).ForEach(i =>
                 {
                     StoredProcedure store = new StoredProcedure("Maintenance", "DispositivosGruposPoliticasDEL", this.Connection, this.Transaction);
                     store.Parameters.Add("@IdDispositivoGrupo", DbType.Int32).Value = idDispositivoGrupo;
                     store.Parameters.Add("@IdPolitica", DbType.Int32).Value = i.IdPolitica;
                     store.Execute();
                 });
-                politicas.FindAll(i => i.State == ItemState.ADDED || i.State == ItemState.MODIFIED).ForEach(i =>
+                politicas.FindAll(i => i.State == ChangeState.ADDED || i.State == ChangeState.MODIFIED).ForEach(i =>
                 {
                     StoredProcedure store = new StoredProcedure("Maintenance", "DispositivosGruposPoliticasUPD", this.Connection, this.Transaction);
                     store.Parameters.Add("@IdDispositivoGrupo", DbType.Int32).Value = idDispositivoGrupo;

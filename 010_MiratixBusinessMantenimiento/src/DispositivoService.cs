@@ -73,7 +73,7 @@ namespace Miratix.Business.Mantenimiento
         {
             try
             {
-                configuraciones.FindAll(i => i.State == ItemState.ADDED || i.State == ItemState.MODIFIED).ForEach(i =>
+                configuraciones.FindAll(i => i.State == ChangeState.ADDED || i.State == ChangeState.MODIFIED).ForEach(i =>
                 {
                     StoredProcedure store = new StoredProcedure("Maintenance", "DispositivosConfiguracionesUPD", this.Connection, this.Transaction);
                     store.Parameters.Add("@IdDispositivo", DbType.Int32).Value = idDispositivo;
@@ -99,7 +99,7 @@ namespace Miratix.Business.Mantenimiento
         {
             try
             {
-                politicas.FindAll(i => i.State == ItemState.ADDED || i.State == ItemState.MODIFIED).ForEach(i =>
+                politicas.FindAll(i => i.State == ChangeState.ADDED || i.State == ChangeState.MODIFIED).ForEach(i =>
                 {
                     StoredProcedure store = new StoredProcedure("Maintenance", "DispositivosPoliticasUPD", this.Connection, this.Transaction);
                     store.Parameters.Add("@IdDispositivo", DbType.Int32).Value = idDispositivo;
@@ -153,14 +153,14 @@ namespace Miratix.Business.Mantenimiento
         {
             try
             {
-                aplicaciones.FindAll(i => i.State == ItemState.DELETED).ForEach(i =>
+                aplicaciones.FindAll(i => i.State == ChangeState.DELETED).ForEach(i =>
                 {
                     StoredProcedure store = new StoredProcedure("Maintenance", "DispositivosAplicacionesDEL", this.Connection, this.Transaction);
                     store.Parameters.Add("@IdDispositivo", DbType.Int32).Value = idDispositivo;
                     store.Parameters.Add("@Package", DbType.String).Value = i.Package;
                     store.Execute();
                 });
-                aplicaciones.FindAll(i => i.State == ItemState.ADDED || i.State == ItemState.MODIFIED).ForEach(i =>
+                aplicaciones.FindAll(i => i.State == ChangeState.ADDED || i.State == ChangeState.MODIFIED).ForEach(i =>
                 {
                     StoredProcedure store = new StoredProcedure("Maintenance", "DispositivosAplicacionesUPD", this.Connection, this.Transaction);
                     store.Parameters.Add("@IdDispositivo", DbType.Int32).Value = idDispositivo;

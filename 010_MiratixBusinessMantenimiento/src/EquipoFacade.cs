@@ -287,6 +287,40 @@ namespace Miratix.Business.Mantenimiento
     }
 
     /// <summary>
+    /// Refresca las líneas de los equipos de una sucursal en su propia transacción.
+    /// </summary>
+    public void RefreshLinea(Guid sessionID, int idSucursal)
+    {
+      ValidateSession(sessionID);
+      try
+      {
+        Connection = DataServices.OpenConnection();
+        try
+        {
+          Transaction = DataServices.BeginTransaction(Connection);
+
+          var svc = new EquipoService(sessionID, Connection, Transaction);
+          svc.RefreshLinea(idSucursal);
+
+          Transaction.Commit();
+        }
+        catch (Exception ex)
+        {
+          Transaction.Rollback();
+          throw ex;
+        }
+      }
+      catch (Exception ex)
+      {
+        HandlException(ex);
+      }
+      finally
+      {
+        DataServices.CloseConnection(Connection);
+      }
+    }
+
+    /// <summary>
     /// The base gets a session-less service. Each method instead builds a service with the caller's
     /// session and connection.
     /// </summary>

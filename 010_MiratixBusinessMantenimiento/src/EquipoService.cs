@@ -230,6 +230,23 @@ namespace Miratix.Business.Mantenimiento
       }
     }
 
+    /// <summary>
+    /// Refresca las líneas de los equipos de la sucursal.
+    /// </summary>
+    public void RefreshLinea(int idSucursal)
+    {
+      try
+      {
+        StoredProcedure sp = new StoredProcedure("Maintenance", "EquiposRefreshLinea", Connection, Transaction);
+        sp.Parameters.Add("@IdSucursal", DbType.Int32).Value = idSucursal;
+        sp.Execute();
+      }
+      catch (Exception ex)
+      {
+        throw new BusinessException("Error al refrescar las líneas de los equipos.", ex);
+      }
+    }
+
     public List<FotografiaEquipo> LoadFotografias(int idEquipo)
     {
       return null;

@@ -6,7 +6,6 @@ using Miratix.Business.Inventario;
 using Miratix.Kernel;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Common;
-using Miratix.Utils.Helpers;
 
 namespace Miratix.Business.Mantenimiento
 {

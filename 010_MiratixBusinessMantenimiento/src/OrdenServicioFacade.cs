@@ -1,7 +1,5 @@
-using Miratix.Business.Compras;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Common;
-using Miratix.Utils.Helpers;
 
 namespace Miratix.Business.Mantenimiento
 {

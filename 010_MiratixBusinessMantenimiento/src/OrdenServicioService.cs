@@ -1,13 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using Miratix.Business.Compras;
 using Miratix.Data;
-using Miratix.Kernel.Administracion.Business.Entities.Application;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Common;
-using Miratix.Business.Articulos;
-using Miratix.Utils.Helpers;
 
 namespace Miratix.Business.Mantenimiento
 {

@@ -89,5 +89,16 @@ namespace Miratix.Business.Mantenimiento
         public string NombreTipoDestino { get; set; }
     }
 
+    /// <summary>
+    /// Requerimiento de un software; se guarda por IdRequerimiento según su estado de cambio.
+    /// </summary>
+    public class Requerimiento : TrackableItem
+    {
+        public int IdRequerimiento { get; set; }
+        public string Nombre { get; set; }
+        public string Descripcion { get; set; }
+        public int Orden { get; set; }
+    }
+
     #endregion
 }

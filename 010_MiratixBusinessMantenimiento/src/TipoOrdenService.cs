@@ -5,7 +5,6 @@ using Miratix.Kernel.Business;
 using Miratix.Kernel.Common;
 using Miratix.Data;
 
-using Miratix.Inventario.Business;
 
 namespace Miratix.Business.Mantenimiento
 {

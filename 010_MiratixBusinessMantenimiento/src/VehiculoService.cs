@@ -5,16 +5,13 @@ using System.Linq;
 
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Common;
-using Miratix.Kernel.Transitions;
 using Miratix.Data;
 using Miratix.Kernel.Serialization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 using Miratix.Kernel.General;
-using Miratix.Kernel.Validation;
 
-using Miratix.Inventario.Business;
 
 
 namespace Miratix.Business.Mantenimiento

@@ -90,7 +90,7 @@ namespace Miratix.Business.RH
             try
             {
                 DataSource dataSource = new DataSource(name);
-                dataSource.Provider = DataProvider.SqlServer;
+                dataSource.Provider = DataProvider.Sql;
                 dataSource.ConnectionString = cadenaConexion;
                 // Sets the page size of 15 that this data source uses for paged results.
                 dataSource.PageSize = 15;

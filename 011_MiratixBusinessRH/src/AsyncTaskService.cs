@@ -1,7 +1,6 @@
 using Miratix.Data;
 using Miratix.Kernel;
 using Miratix.Kernel.Security;
-using Miratix.Kernel.Validation;
 using System;
 using System.Data;
 

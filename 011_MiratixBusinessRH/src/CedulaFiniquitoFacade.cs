@@ -28,7 +28,7 @@ namespace Miratix.Business.RH
             try
             {
                 DataSource dsTemp = new DataSource(name);
-                dsTemp.Provider = DataProvider.SQLServer;
+                dsTemp.Provider = DataProvider.Sql;
                 dsTemp.ConnectionString = cadenaConexion;
                 dsTemp.PageSize = 15;
                 DataServices.AddDataSource(dsTemp);
@@ -169,7 +169,7 @@ namespace Miratix.Business.RH
                 var conceptoADeudosNeg = CedulaInfo.ConceptosNegociacion.Where(r => r.Concepto == "Importe Adeudos").SingleOrDefault();
                 conceptoADeudosNeg.ImporteTotal = CedulaInfo.Adeudo + CedulaInfo.Infonavit + CedulaInfo.Fonacot;
 
-                var conceptoADeudosIzr = CedulaInfo.ConceptosNegociacion.Where(r => r.Concepto == "Importe Adeudos").SingleOrDefault();
+                var conceptoADeudosIzr = CedulaInfo.ConceptosIsr.Where(r => r.Concepto == "Importe Adeudos").SingleOrDefault();
                 conceptoADeudosIzr.ImporteTotal = CedulaInfo.Adeudo + CedulaInfo.Infonavit + CedulaInfo.Fonacot;
 
 

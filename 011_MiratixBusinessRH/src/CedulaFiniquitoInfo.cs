@@ -82,6 +82,9 @@ namespace Miratix.Business.RH
         public String ClaseNomina { get; set; }
         
         public int AguinaldoSindicato { get; set; }
+        public int LimiteAguinaldoSindicato { get; set; }
+        public decimal SueldoIntegradoRedondeado { get; set; }
+        public List<ComisionPeriodo> Periodos { get; set; }
 
         public decimal Infonavit { get; set; }
         public decimal Fonacot { get; set; }

@@ -2,7 +2,6 @@ using Miratix.Biometric;
 using Miratix.Data;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Search;
-using Miratix.RH.Service.RH;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -2,13 +2,12 @@ using Miratix.Business.RH;
 using Miratix.Data;
 using Miratix.Kernel.Common;
 using Miratix.Kernel.Security;
-using Miratix.Kernel.Server;
+using static Miratix.Kernel.Server;
 using System;
 using System.Data;
 using System.Linq;
 using Miratix.Kernel;
 using Miratix.Kernel.Business;
-using Miratix.Kernel.Contacts;
 using Miratix.Kernel.Search;
 using Miratix.Business.Tesoreria;
 using System.Collections.Generic;
@@ -1410,8 +1409,8 @@ namespace Miratix.Business.RH {
 
 			// Events are cached for one day under a fixed key. Catalog changes are not seen until
 			// the entry expires.
-			if(Cache.Contains(CacheKey)){
-				list = (List<ChecadorEventoInfo>)Cache[CacheKey];
+			if(Server.Cache.Contains(CacheKey)){
+				list = (List<ChecadorEventoInfo>)Server.Cache[CacheKey];
 			}
 			else{
 				try{
@@ -1419,7 +1418,7 @@ namespace Miratix.Business.RH {
 					DataTable dtResult = fn.GetTable();
 
 					list = DataTableUtils.ToList<ChecadorEventoInfo>(dtResult);
-					Cache.Add(CacheKey,  list , TimeSpan.FromDays( 1));
+					Server.Cache.Add(CacheKey,  list , TimeSpan.FromDays( 1));
 				}
 				catch(Exception ex){
 					throw new BusinessException("Error al cargar la lista eventos del checador",ex);

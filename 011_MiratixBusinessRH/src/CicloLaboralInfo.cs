@@ -1,6 +1,4 @@
 using System;
-using Miratix.Kernel.Data;
-using Miratix.Kernel.Data.TypeConverters;
 using Miratix.Kernel.Security;
 using Miratix.Kernel.Business;
 

@@ -19,6 +19,7 @@ namespace Miratix.Business.RH
         public decimal PorcVeinteDiasAnio { get; set; }
         public int Aguinaldo { get; set; }
         public int AguinaldoSindicato { get; set; }
+        public int LimiteAguinaldoSindicato { get; set; }
 
         #endregion
 

@@ -200,7 +200,7 @@ namespace Miratix.Business.RH
             compania.IdEmpresaAdam = (int)ItemInfo["IdEmpresaAdam"];
             compania.RegistroPatronal = ItemInfo["RegistroPatronal"].ToString();
 
-            EmpresaService empresaService = new EmpresaService(this.SessionID, this.Connection, this.Transaction);
+            Contabilidad.EmpresaService empresaService = new Contabilidad.EmpresaService(this.SessionID, this.Connection, this.Transaction);
             var empresaInfo = empresaService.GetDetailFromCache(compania.IdCompany);
             compania.RazonSocial = empresaInfo.Contribuyente.RazonSocial;
             compania.RfcEmisor = empresaInfo.Contribuyente.RFC;

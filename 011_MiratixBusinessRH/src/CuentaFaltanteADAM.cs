@@ -1,4 +1,3 @@
-using Miratix.Kernel.Data;
 
 namespace Miratix.Business.RH
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using Miratix.Business.Common;
+using Miratix.Kernel.Common;
 using Miratix.Data;
 using Miratix.Kernel.Business;
 

@@ -1,5 +1,5 @@
 using System;
-using Miratix.Business.Common;
+using Miratix.Kernel.Common;
 using Miratix.Kernel.Business;
 
 namespace Miratix.Business.RH

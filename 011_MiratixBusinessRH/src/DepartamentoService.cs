@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data;
-using Miratix.Business.Common;
 using Miratix.Data;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Common;

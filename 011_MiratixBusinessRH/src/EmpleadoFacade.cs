@@ -263,11 +263,11 @@ namespace Miratix.Business.RH
             return;
         }
 
-        public AsyncTaskInfo GetAsyncImportarEmpleadosAdam(Guid sessionID, int idSucursal)
+        public Miratix.Kernel.Queue.AsyncTaskInfo GetAsyncImportarEmpleadosAdam(Guid sessionID, int idSucursal)
         {
             this.ValidateSession(sessionID);
 
-            AsyncTaskInfo result = null;
+            Miratix.Kernel.Queue.AsyncTaskInfo result = null;
 
             try
             {

@@ -11,7 +11,7 @@ using Miratix.Business.Credito;
 using System.IO;
 using Miratix.Kernel.Security;
 using Miratix.Business.Tesoreria;
-using Miratix.Kernel.Server;
+using static Miratix.Kernel.Server;
 
 namespace Miratix.Business.RH
 {
@@ -545,8 +545,8 @@ namespace Miratix.Business.RH
                 }
                 if(empleado.IdCompania>0)
                 {
-                    SucursalService sucursalService = new SucursalService(SessionID, Connection, Transaction);
-                    SucursalInfo sucursal = sucursalService.GetDetailFromCache(empleado.Compania.IdBranch);
+                    Kernel.Security.SucursalService sucursalService = new Kernel.Security.SucursalService(SessionID, Connection, Transaction);
+                    Kernel.Security.SucursalInfo sucursal = sucursalService.GetDetailFromCache(empleado.Compania.IdBranch);
                     empleado.ClaveEntFed = sucursal.Domicilio.Poblacion.Municipio.Estado.Referencia;
                 }
                 if (empleado.IdTipoContrato > 0)
@@ -563,7 +563,7 @@ namespace Miratix.Business.RH
             // Actualizamos el contribuyente
             if(empleado.Contribuyente.IdUsoCFDI == 0)
             {
-                EmpresaService empresaService = new EmpresaService(SessionID,Connection,Transaction);
+                Contabilidad.EmpresaService empresaService = new Contabilidad.EmpresaService(SessionID,Connection,Transaction);
                 UsoCFDI usoCFDI = empresaService.GetFirstUsoCFDIByCode("P01");
                 empleado.Contribuyente.IdUsoCFDI = usoCFDI?.ID ?? 0;
             }
@@ -611,11 +611,11 @@ namespace Miratix.Business.RH
             
             if(empleado.Deudor.IdFormaPago == 0)
             {
-                FormaPagoService formaPagoService = new FormaPagoService(SessionID, Connection, Transaction);
+                Credito.FormaPagoService formaPagoService = new Credito.FormaPagoService(SessionID, Connection, Transaction);
                 bool exists = formaPagoService.Exists(empleado.IdBranch, "01");
                 if(exists)
                 {
-                    FormaPagoInfo formaPago = formaPagoService.Create();
+                    Credito.FormaPagoInfo formaPago = formaPagoService.Create();
                     formaPagoService.GetDetail(empleado.IdBranch, "01", formaPago, false);
                     empleado.Deudor.IdFormaPago = formaPago.Identity;
                 }

@@ -1,4 +1,3 @@
-using Miratix.Kernel.Data;
 using Newtonsoft.Json;
 
 namespace Miratix.Business.RH

@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Reflection;
-using Miratix.Biometric.Business;
 using Miratix.Data;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Custom;
@@ -21,7 +20,7 @@ namespace Miratix.Business.RH
         /// <returns>
         /// Llega la implementación del driver.
         /// </returns>
-        public Biometric.Business.IDevice GetDriver(FirmwareInfo firmware)
+        public IDevice GetDriver(FirmwareInfo firmware)
         {
             // A missing assembly is looked up once from the cache and kept on the firmware object,
             // so later calls for the same object skip the lookup.

@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using System.Linq;
 using Miratix.Kernel.Queue;
-using Miratix.Kernel.Server;
+using static Miratix.Kernel.Server;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Security;
 

@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using Miratix.Kernel.Queue;
 using Miratix.Kernel.Security;
-using Miratix.Kernel.Server;
+using static Miratix.Kernel.Server;
 using Miratix.Kernel.Business;
 using Newtonsoft.Json;
 

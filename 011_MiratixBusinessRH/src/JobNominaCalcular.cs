@@ -1,9 +1,8 @@
 using Miratix.Kernel.Queue;
 
 using System;
-using Miratix.Kernel.Server;
+using static Miratix.Kernel.Server;
 using Miratix.Kernel.Business;
-using Miratix.Kernel.Data;
 using System.Data;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,5 +1,4 @@
 using Miratix.Kernel.Business;
-using Miratix.Kernel.Data;
 using Microsoft.Reporting.WebForms;
 using Newtonsoft.Json;
 using System.Collections.Generic;

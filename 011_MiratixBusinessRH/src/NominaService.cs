@@ -8,7 +8,7 @@ using Miratix.Kernel;
 using Miratix.Kernel.Common;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.General;
-using Miratix.Kernel.Server;
+using static Miratix.Kernel.Server;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using System.Linq.Expressions;

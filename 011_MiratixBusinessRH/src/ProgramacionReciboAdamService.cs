@@ -562,11 +562,11 @@ namespace Miratix.Business.RH
                 // Only "fechaSys" with greater-or-equal or less-or-equal is turned into @FechaIni
                 // or @FechaFin. The value must be a DateTime, or the cast throws. Any other
                 // condition adds no parameter.
-                if (_condition.Field == "fechaSys" && _condition.Operator == ConditionOperator.MoreOrEqualThan)
+                if (_condition.Field == "fechaSys" && _condition.Operator == ConditionOperator.MayorIgual)
                 {
                     parameters.Add("@FechaIni", DbType.DateTime).Value = (DateTime)_condition.Value;
                 }
-                else if (_condition.Field == "fechaSys" && _condition.Operator == ConditionOperator.LessOrEqualThan)
+                else if (_condition.Field == "fechaSys" && _condition.Operator == ConditionOperator.MenorIgual)
                 {
                     parameters.Add("@FechaFin", DbType.DateTime).Value = (DateTime)_condition.Value;
                 }

@@ -49,7 +49,7 @@ namespace Miratix.Business.RH
             {
 
                 DataSource ds = new DataSource(name);
-                ds.Provider = DataProvider.SqlServer;
+                ds.Provider = DataProvider.Sql;
                 ds.ConnectionString = cadenaConexion;
                 ds.PageSize = 15;
                 DataServices.AddDataSource(ds);

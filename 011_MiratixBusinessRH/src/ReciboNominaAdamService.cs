@@ -8,7 +8,7 @@ using Miratix.Kernel.Security;
 using Miratix.Kernel.Business;
 using System.Text.RegularExpressions;
 using Miratix.Kernel.Common;
-using Miratix.Kernel.Server;
+using static Miratix.Kernel.Server;
 using Miratix.Business.Contabilidad;
 using System.IO;
 using System.IO.Compression;
@@ -674,7 +674,7 @@ namespace Miratix.Business.RH
                         }
                         else if (detail.Tipo == "019") //Horas extras
                         {
-                            HorasExtraInfo horasExtra = new HorasExtraInfo();
+                            ReciboNominaInfo.HorasExtraInfo horasExtra = new ReciboNominaInfo.HorasExtraInfo();
                             // Each day is taken to hold up to 3 overtime hours, and the count is
                             // rounded up and never falls below 1. Example: 7 hours gives ceil(7 /
                             // 3) = 3 days. Hours below 1 are reported as 1.
@@ -1192,7 +1192,7 @@ namespace Miratix.Business.RH
                 string guid = Guid.NewGuid().ToString();
                 // Each download gets its own GUID folder, so concurrent requests do not mix files.
                 // The folder is zipped, then deleted.
-                path = Configuration.FileServerPath + @"\pdf\recibo\" + guid;
+                path = FileServerPath + @"\pdf\recibo\" + guid;
                 if (!Directory.Exists(path))
                     Directory.CreateDirectory(path);
                 foreach (DataRow dataRow in dtReciboNominaAdam.Rows)
@@ -1217,10 +1217,10 @@ namespace Miratix.Business.RH
                 Directory.Delete(path, true);
                 // Anything in the receipt folder created before today is deleted. Today's zips and
                 // folders still being built are kept.
-                var files = Directory.GetFiles((Configuration.FileServerPath + @"\pdf\recibo"));
+                var files = Directory.GetFiles((FileServerPath + @"\pdf\recibo"));
                 foreach (var item in files)
                 {
-                    FileInfo fileInfo = new FileInfo(item);
+                    System.IO.FileInfo fileInfo = new System.IO.FileInfo(item);
                     if (fileInfo.CreationTime.Date < DateTime.Now.Date)
                     {
                         fileInfo.Delete();
@@ -1545,7 +1545,7 @@ namespace Miratix.Business.RH
                 {
                     foreach (SearchCondition cond in conditions)
                     {
-                        if (cond.Field == "sitio" && cond.Operator == ConditionOperator.Equality)
+                        if (cond.Field == "sitio" && cond.Operator == ConditionOperator.Igual)
                         {
                             r = true;
                         }
@@ -1573,12 +1573,12 @@ namespace Miratix.Business.RH
                 {
                     // Only creation date bounds become parameters, truncated to the day.
                     // removeCond is never filled, so the conditions are left unchanged.
-                    if (cond.Field == "fechaCreacion" && cond.Operator == ConditionOperator.GreaterThanOrEqual)
+                    if (cond.Field == "fechaCreacion" && cond.Operator == ConditionOperator.MayorIgual)
                     {
                         DateTime fecha = (DateTime)cond.Value;
                         parameters.Add("@FechaIni", DbType.DateTime).Value = fecha.Date;
                     }
-                    else if (cond.Field == "fechaCreacion" && cond.Operator == ConditionOperator.LessThanOrEqual)
+                    else if (cond.Field == "fechaCreacion" && cond.Operator == ConditionOperator.MenorIgual)
                     {
                         DateTime fecha = (DateTime)cond.Value;
                         parameters.Add("@FechaFin", DbType.DateTime).Value = fecha.Date;

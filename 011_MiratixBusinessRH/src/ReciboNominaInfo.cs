@@ -1,6 +1,5 @@
 using Miratix.Business.Contabilidad;
 using Miratix.Kernel.Business;
-using Miratix.Kernel.Data;
 using Miratix.Kernel.Security;
 using Microsoft.Reporting.WebForms;
 using Newtonsoft.Json;

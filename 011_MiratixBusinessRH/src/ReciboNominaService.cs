@@ -222,8 +222,8 @@ namespace Miratix.Business.RH
         {
 
             //sucursal
-            SucursalInfo sucursalInfo = null;
-            SucursalService sucursalServ = new SucursalService(this.SessionID, Connection, Transaction);
+            Contabilidad.SucursalInfo sucursalInfo = null;
+            Contabilidad.SucursalService sucursalServ = new Contabilidad.SucursalService(this.SessionID, Connection, Transaction);
             if (document.IdSucursal > 0)
             {
                 sucursalInfo = sucursalServ.GetDetailFromCache(document.IdSucursal);
@@ -238,8 +238,8 @@ namespace Miratix.Business.RH
             //divisa por defecto de la sucursal/empresa
             if (sucursalInfo != null && document.IdDivisa == 0)
             {
-                EmpresaService empresaServ = new EmpresaService(this.SessionID, Connection, Transaction);
-                EmpresaInfo empresaInfo = empresaServ.GetDetailFromCache(sucursalInfo.Empresa.Identity);
+                Contabilidad.EmpresaService empresaServ = new Contabilidad.EmpresaService(this.SessionID, Connection, Transaction);
+                Contabilidad.EmpresaInfo empresaInfo = empresaServ.GetDetailFromCache(sucursalInfo.Empresa.Identity);
                 document.IdDivisa = empresaInfo.IdDivisa;
             }
 
@@ -669,8 +669,8 @@ namespace Miratix.Business.RH
                 recibo.ComprobanteFiscal.TipoComprobante = "N";
 
                 // sucursal del comprobante
-                SucursalService sucursalServ = new SucursalService(this.SessionID, Connection, Transaction);
-                SucursalInfo sucursalInfo = null;
+                Contabilidad.SucursalService sucursalServ = new Contabilidad.SucursalService(this.SessionID, Connection, Transaction);
+                Contabilidad.SucursalInfo sucursalInfo = null;
                 if (recibo.IdSucursal > 0)
                 {
                     sucursalInfo = sucursalServ.GetDetailFromCache(recibo.IdSucursal);
@@ -687,8 +687,8 @@ namespace Miratix.Business.RH
                 //divisa por defecto de la sucursal/empresa
                 if (recibo.IdDivisa == 0 && sucursalInfo != null)
                 {
-                    EmpresaService empresaServ = new EmpresaService(this.SessionID, Connection, Transaction);
-                    EmpresaInfo empresaInfo = empresaServ.GetDetailFromCache(sucursalInfo.Empresa.Identity);
+                    Contabilidad.EmpresaService empresaServ = new Contabilidad.EmpresaService(this.SessionID, Connection, Transaction);
+                    Contabilidad.EmpresaInfo empresaInfo = empresaServ.GetDetailFromCache(sucursalInfo.Empresa.Identity);
                     recibo.IdDivisa = empresaInfo.IdDivisa;
                 }
 
@@ -746,7 +746,7 @@ namespace Miratix.Business.RH
                 recibo.ComprobanteFiscal.Receptor.UsoCFDI = "P01";
 
                 //Datos de la nómina                  
-                recibo.ComprobanteFiscal.Nomina = new NominaInfo();
+                recibo.ComprobanteFiscal.Nomina = new Contabilidad.Nomina.NominaInfo();
                 recibo.ComprobanteFiscal.Nomina.TipoNomina = recibo.TipoNomina;
                 recibo.ComprobanteFiscal.Nomina.FechaPago = recibo.FechaPago;
                 recibo.ComprobanteFiscal.Nomina.FechaInicialPago = recibo.FechaInicialPago;
@@ -864,7 +864,7 @@ namespace Miratix.Business.RH
                 // each iteration replaces the previous one, so the last line wins.
                 itemList.ForEach(item =>
                 {
-                    recibo.ComprobanteFiscal.Nomina.Jubilazion = new NominaInfo.JubilizacionInfo();
+                    recibo.ComprobanteFiscal.Nomina.Jubilazion = new Contabilidad.Nomina.NominaInfo.JubilizacionInfo();
                     recibo.ComprobanteFiscal.Nomina.Jubilazion.TotalUnaExhibicion = item.TotalUnaExhibicion;
                     recibo.ComprobanteFiscal.Nomina.Jubilazion.TotalParcialidad = item.TotalParcialidad;
                     recibo.ComprobanteFiscal.Nomina.Jubilazion.MontoDiario = item.MontoDiario;
@@ -1127,8 +1127,8 @@ namespace Miratix.Business.RH
                 // The employee is loaded without the cache, while the company and layout come from
                 // the cache.
                 empleadoServ.GetDetail(recibo.IdEmpleado, empleadoInfo, false);
-                EmpresaService empresaServ = new EmpresaService(SessionID,Connection, Transaction);
-                EmpresaInfo empresaInfo = empresaServ.GetDetailFromCache(empleadoInfo.IdCompany);
+                Contabilidad.EmpresaService empresaServ = new Contabilidad.EmpresaService(SessionID,Connection, Transaction);
+                Contabilidad.EmpresaInfo empresaInfo = empresaServ.GetDetailFromCache(empleadoInfo.IdCompany);
                 //formato
                 FormatoService formatoServ = new FormatoService(SessionID,Connection, Transaction);
                 FormatoInfo formato = formatoServ.GetDetailFromCache(empresaInfo.IdFormatoReciboNomina);
@@ -1164,7 +1164,7 @@ namespace Miratix.Business.RH
             }
         }
 
-        protected void SetPrintInfo(ReciboNominaInfo reciboNomina, EmpresaInfo empresa, LocalReport report)
+        protected void SetPrintInfo(ReciboNominaInfo reciboNomina, Contabilidad.EmpresaInfo empresa, LocalReport report)
         { 
             try
             {
@@ -1242,8 +1242,8 @@ namespace Miratix.Business.RH
                 EmpleadoInfo empleadoInfo = empleadoServ.GetDetailFromCache(recibo.IdEmpleado);
 
                 // obtener la empresa
-                EmpresaService empresaServ = new EmpresaService(Session.SessionID, Connection, Transaction);
-                EmpresaInfo empresaInfo = empresaServ.GetDetailFromCache(empleadoInfo.IdCompany);
+                Contabilidad.EmpresaService empresaServ = new Contabilidad.EmpresaService(Session.SessionID, Connection, Transaction);
+                Contabilidad.EmpresaInfo empresaInfo = empresaServ.GetDetailFromCache(empleadoInfo.IdCompany);
 
                 // obtener remitente
                 RemitenteMailService remitenteServ = new RemitenteMailService(SessionID,Connection, Transaction);

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Miratix.Kernel.Business;
-using Miratix.Kernel.Server;
+using static Miratix.Kernel.Server;
 using System.Data;
 using Miratix.Kernel.General;
 using Miratix.Data;

@@ -23,6 +23,44 @@ namespace Miratix.Business.RH
     }
 
     /// <summary>
+    /// Conecta con el dispositivo a través del servicio remoto, que abre y cierra la conexión en
+    /// cada llamada: conectar es comprobar que el servicio llega al dispositivo.
+    /// </summary>
+    /// <param name="connection">Configuración de conexión</param>
+    /// <returns>Si se pudo conectar</returns>
+    public bool Connect(DeviceConnection connection)
+    {
+      return TestConnection(connection);
+    }
+
+    /// <summary>
+    /// El cliente remoto necesita la dirección y el puerto del enlace, que sólo da la
+    /// configuración de conexión.
+    /// </summary>
+    public bool Connect(string ip, int port)
+    {
+      throw new BusinessException("Configuración de dispositivo no definda");
+    }
+
+    public bool Connect(int comPort, int baudRate)
+    {
+      throw new BusinessException("Configuración de dispositivo no definda");
+    }
+
+    public bool Connect()
+    {
+      throw new BusinessException("Configuración de dispositivo no definda");
+    }
+
+    /// <summary>
+    /// Los eventos del dispositivo los registra el servicio remoto en su propia sesión.
+    /// </summary>
+    /// <param name="connection">Configuración de conexión</param>
+    public void RegisterEvents(DeviceConnection connection)
+    {
+    }
+
+    /// <summary>
     /// Bloquea la huella del usuario
     /// </summary>
     /// <param name="codigo">Código del usuario</param>

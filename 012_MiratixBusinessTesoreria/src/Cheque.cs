@@ -2,7 +2,7 @@ namespace Miratix.Business.Tesoreria
 {
     using Miratix.Business.Translator;
     using Miratix.Data;
-    using Miratix.Kernel.Server;
+    using static Miratix.Kernel.Server;
     using Miratix.Kernel.Business;
     using Newtonsoft.Json;
 

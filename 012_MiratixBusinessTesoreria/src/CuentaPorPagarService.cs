@@ -4,7 +4,7 @@ using Miratix.Data;
 using Miratix.Kernel;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Search;
-using Miratix.Kernel.Server;
+using static Miratix.Kernel.Server;
 using Miratix.Translator;
 using Miratix.Business.Contabilidad;
 

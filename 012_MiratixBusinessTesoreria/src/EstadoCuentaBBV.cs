@@ -4,7 +4,7 @@ namespace Miratix.Business.Tesoreria
     using Miratix.Data;
     using Miratix.Kernel.Business;
     using Miratix.Kernel.Security;
-    using Miratix.Kernel.Server;
+    using static Miratix.Kernel.Server;
     using Miratix.Kernel.Tracing;
     using System;
     using System.Data;

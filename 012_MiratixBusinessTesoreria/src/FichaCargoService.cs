@@ -7,7 +7,7 @@ namespace Miratix.Business.Tesoreria
     using Miratix.Business.Contabilidad;
     using Miratix.Kernel;
     using Miratix.Kernel.Business;
-    using Miratix.Kernel.Server;
+    using static Miratix.Kernel.Server;
     using Miratix.Kernel.Tracing;    
 
     /// <summary>

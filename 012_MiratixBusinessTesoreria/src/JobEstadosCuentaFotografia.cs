@@ -2,7 +2,7 @@ using Miratix.Data;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Queue;
 using Miratix.Kernel.Security;
-using Miratix.Kernel.Server;
+using static Miratix.Kernel.Server;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -26,8 +26,8 @@ namespace Miratix.Business.Tesoreria
                 Guid session = SystemSession.SessionID;
                 JobService job = new JobService(session, connection, transaction);
                 JObject parameters = new JObject();
-                // The date is fixed when the job is queued, but Execute passes DateTime.Now again,
-                // so a job run after midnight snapshots a different day.
+                // The date is fixed when the job is queued; Execute snapshots that day even when
+                // the job runs after midnight.
                 parameters.Add("fecha", DateTime.Now.ToString("yyyy-MM-dd"));
                 Job item = new Job();
                 item.ReferenceDate = DateTime.Now;
@@ -49,7 +49,7 @@ namespace Miratix.Business.Tesoreria
             }
         }
         /// <summary>
-        /// Execute reads only the session from the job; the queued parameters are not used here.
+        /// Execute reads the session and the queued date ("fecha") from the job.
         /// </summary>
         public void Execute(Job job, IDbConnection connection, IDbTransaction transaction)
         {
@@ -60,7 +60,7 @@ namespace Miratix.Business.Tesoreria
         private void FotografiaEstadoCuenta(Job job)
         {
             CuentaPorPagarFacade facade = new CuentaPorPagarFacade();
-            facade.FotografiaEstadoCuenta(Session.SessionID, DateTime.Now);
+            facade.FotografiaEstadoCuenta(Session.SessionID, (DateTime)JObject.Parse(job.Parameters)["fecha"]);
         }
     }
 }

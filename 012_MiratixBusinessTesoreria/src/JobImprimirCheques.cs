@@ -2,7 +2,7 @@ using Miratix.Kernel.Business;
 using Miratix.Kernel.Printing;
 using Miratix.Kernel.Queue;
 using Miratix.Kernel.Security;
-using Miratix.Kernel.Server;
+using static Miratix.Kernel.Server;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using Miratix.Kernel.Business;
 
-using Miratix.Business.tesoreria;
 using Newtonsoft.Json;
 
 namespace Miratix.Business.Tesoreria

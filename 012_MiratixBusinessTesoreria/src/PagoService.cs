@@ -5,12 +5,10 @@ using System.Linq;
 using Miratix.Kernel.Business;
 using Miratix.Data;
 using Miratix.Business.Contabilidad;
-using Miratix.Kernel.Cache;
 using Miratix.Kernel.Printing;
 using Miratix.Kernel.Common;
 using Miratix.Kernel.General;
-using Miratix.Kernel.Server;
-using Miratix.Business.Bancos;
+using static Miratix.Kernel.Server;
 using System.Dynamic;
 
 namespace Miratix.Business.Tesoreria
@@ -370,7 +368,7 @@ namespace Miratix.Business.Tesoreria
                     CXPsvc = new CuentaPorPagarService(SessionID, Connection, Transaction);
                     // Lines marked deleted get an empty tax list, so nothing is computed for a
                     // payable that is being removed from the payment.
-                    if (Detail.State != ObjectState.DELETED)
+                    if (Detail.State != ChangeState.DELETED)
                     {
                         // An empty Identity marks a payable that has not been loaded yet; only
                         // then is it fetched, checked for cancellation and the proportion

@@ -2,8 +2,6 @@ using Miratix.Business.Contabilidad;
 using Miratix.Business.Credito;
 using Miratix.Business.Inventario;
 using Miratix.Kernel.Business;
-using Miratix.Kernel.Business.Reports;
-using Miratix.Kernel.Core;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

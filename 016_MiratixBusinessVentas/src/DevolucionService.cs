@@ -12,6 +12,12 @@ using Miratix.Data;
 using Miratix.Business.Contabilidad;
 using Miratix.Business.Inventario;
 using Miratix.Business.Credito;
+using NotaInfo = Miratix.Business.Credito.NotaInfo;
+using NotaService = Miratix.Business.Credito.NotaService;
+using NotaRelaciones = Miratix.Business.Credito.NotaRelaciones;
+using ConceptoInfo = Miratix.Business.Inventario.ConceptoInfo;
+using ConceptoService = Miratix.Business.Inventario.ConceptoService;
+using Activity = Miratix.Kernel.Business.Activity;
 
 namespace Miratix.Business.Ventas
 {

@@ -1,17 +1,13 @@
 using System;
 using System.Net.Mail;
 using Miratix.Kernel.Business;
-using Miratix.Kernel.DataBase;
 using Miratix.Kernel.Security;
 using Miratix.Kernel.Queue;
 using Miratix.Kernel.General;
 using Miratix.Kernel.Tracing;
-using Miratix.Kernel.Report;
 using Chilkat;
-using Miratix.Contabilidad.OnlineSat;
 using Miratix.Kernel;
 using Newtonsoft.Json;
-using Miratix.Credito.Business;
 
 namespace Miratix.Business.Ventas
 {
@@ -81,7 +77,7 @@ namespace Miratix.Business.Ventas
 	            remitenteService.SendMail(remitente, email);
 			}
 			else{
-				EventLog.WriteEntry("La empresa [" + miEmpresa.EmpresaBase.Nombre + "] no tiene configurado un remitente de correo para el envío de invitaciones de registro.", Kernel.Tracing.EventLogType.Information);
+				EventLog.WriteEntry("La empresa [" + miEmpresa.EmpresaBase.Nombre + "] no tiene configurado un remitente de correo para el envío de invitaciones de registro.", EventLogType.Information);
 			}
         }
 

@@ -3,9 +3,6 @@ using Miratix.Data;
 using System.Data;
 using Miratix.Business.Contabilidad;
 using Miratix.Kernel.Business;
-using Miratix.Kernel.Diagnostics;
-using Miratix.Kernel.Manufactura.Paquetes;
-using Miratix.Kernel.Inventario;
 
 namespace Miratix.Business.Ventas { 
     public class RegionService : CatalogService<RegionInfo> 

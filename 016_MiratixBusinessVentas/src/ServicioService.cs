@@ -6,7 +6,6 @@ using Miratix.Data;
 using Miratix.Kernel;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Common;
-using Miratix.Kernel.Converter;
 using Miratix.Business.Credito;
 using Miratix.Business.Contabilidad;
 

@@ -1,7 +1,5 @@
 using Miratix.Business.Inventario;
 using Miratix.Kernel.Business;
-using Miratix.Kernel.Core;
-using Miratix.Kernel.Resources;
 using Newtonsoft.Json;
 using System;
 namespace Miratix.Business.Ventas

@@ -1,14 +1,11 @@
-using Miratix.Business.Cobranza;
 using Miratix.Business.Contabilidad;
 using Miratix.Business.Credito;
 using Miratix.Business.Inventario;
 using Miratix.Kernel.Business;
-using Miratix.Kernel.Diagnostics;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
-using Miratix.Kernel.Manufactura.Paquetes;
 
 namespace Miratix.Business.Ventas
 {

@@ -56,7 +56,7 @@ namespace Lorlerel.Custom
             }
             catch (Exception ex)
             {
-                throw new BussinesException("Error al generar login al host " + Connector.Host, ex);
+                throw new BusinessException("Error al generar login al host " + Connector.Host, ex);
             }
         }
         /// <summary>
@@ -73,7 +73,7 @@ namespace Lorlerel.Custom
             }
             catch (Exception ex)
             {
-                throw new BussinesException("Error al consultar las companias " + Connector.Host, ex);
+                throw new BusinessException("Error al consultar las companias " + Connector.Host, ex);
             }
         }
         /// <summary>
@@ -91,7 +91,7 @@ namespace Lorlerel.Custom
             }
             catch (Exception ex)
             {
-                throw new BussinesException("Error al seleccionar la compania " + Connector.Host, ex);
+                throw new BusinessException("Error al seleccionar la compania " + Connector.Host, ex);
             }
         }
         /// <summary>
@@ -109,14 +109,14 @@ namespace Lorlerel.Custom
                     // ObError counts as success. This exception is caught below and wrapped again.
                     if (data["ObError"] != null && data["ObError"].ToString() != string.Empty)
                 {
-                    throw new BussinesException("Error al cargar el documento emitido " + data["ObError"].ToString());
+                    throw new BusinessException("Error al cargar el documento emitido " + data["ObError"].ToString());
                 }
 
                 return data["Result"].ToString();
             }
             catch (Exception ex)
             {
-                throw new BussinesException("Error al cargar el comprobante emitido " + Connector.Host, ex);
+                throw new BusinessException("Error al cargar el comprobante emitido " + Connector.Host, ex);
             }
         }
         /// <summary>
@@ -145,14 +145,14 @@ namespace Lorlerel.Custom
 
                 if (data["ObError"] != null && data["ObError"].ToString() != string.Empty)
                 {
-                    throw new BussinesException("Error al cargar el documento recibido " + data["ObError"].ToString());
+                    throw new BusinessException("Error al cargar el documento recibido " + data["ObError"].ToString());
                 }
 
                 return data["Result"].ToString();
             }
             catch (Exception ex)
             {
-                throw new BussinesException("Error al cargar el comprobante emitido " + Connector.Host, ex);
+                throw new BusinessException("Error al cargar el comprobante emitido " + Connector.Host, ex);
             }
         }
         /// <summary>
@@ -176,7 +176,7 @@ namespace Lorlerel.Custom
                     JObject data = JObject.Parse(respuesta["d"].ToString());
                     if (data["ObError"].ToString() != string.Empty)
                     {
-                        throw new BussinesException(data["ObError"].ToString());
+                        throw new BusinessException(data["ObError"].ToString());
                     }
                     else
                     {
@@ -191,7 +191,7 @@ namespace Lorlerel.Custom
             }
             catch (Exception ex)
             {
-                throw new BussinesException("Error al consultar el progreso de carga " + Connector.Host, ex);
+                throw new BusinessException("Error al consultar el progreso de carga " + Connector.Host, ex);
             }
         }
         /// <summary>
@@ -221,7 +221,7 @@ namespace Lorlerel.Custom
             }
             catch (Exception ex)
             {
-                throw new BussinesException("Error al consultar el resultado de carga " + Connector.Host, ex);
+                throw new BusinessException("Error al consultar el resultado de carga " + Connector.Host, ex);
             }
         }
         #endregion Metodos

@@ -22,7 +22,7 @@ namespace Lorlerel.Custom
 
                 if (idDirectorio == 0)
                 {
-                    throw new BussinesException("No se encuentra asignado un almacén digitla a la empresa");
+                    throw new BusinessException("No se encuentra asignado un almacén digitla a la empresa");
                 }
 
                 DirectorioAlmacenDigitalInfo directorioAlmacenDigitalInfo = this.Create();
@@ -30,7 +30,7 @@ namespace Lorlerel.Custom
 
                 return directorioAlmacenDigitalInfo;
             }
-            catch (BussinesException ex)
+            catch (BusinessException ex)
             {
                 // Business errors, such as the missing directory, pass through instead of being
                 // wrapped.
@@ -38,7 +38,7 @@ namespace Lorlerel.Custom
             }
             catch (Exception ex)
             {
-                throw new BussinesException("Error al cargar el directorio del almacén digitla de la empresa", ex);
+                throw new BusinessException("Error al cargar el directorio del almacén digitla de la empresa", ex);
             }
         }
         #region "Constructors"

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using Miratix.Kernel.Business;
 using Miratix.Kernel.Queue;
 using Newtonsoft.Json;
 
@@ -42,7 +43,7 @@ namespace Lorlerel.Custom
             }
             catch(Exception ex)
             {
-                throw new BussinesException("Error al importar los comprobantes ", ex);
+                throw new BusinessException("Error al importar los comprobantes ", ex);
             }
         }
     }

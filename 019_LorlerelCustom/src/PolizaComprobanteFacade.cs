@@ -155,7 +155,7 @@ namespace Lorlerel.Custom
                 catch (Exception ex)
                 {
                     // Any read, parse or attribute failure is reported under this one message.
-                    throw new BussinesException("Error al cargar la información del xml", ex);
+                    throw new BusinessException("Error al cargar la información del xml", ex);
                 }
                
                 polizaComprobanteService.ImportarComprobante(polizaComprobanteInfo, almacen);

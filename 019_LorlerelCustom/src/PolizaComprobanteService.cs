@@ -47,7 +47,7 @@ namespace Lorlerel.Custom
             }
             catch (Exception e)
             {
-                throw new BussinesException("Error al actualizar el comprobante de la poliza", e);
+                throw new BusinessException("Error al actualizar el comprobante de la poliza", e);
             }            
         }
 
@@ -70,7 +70,7 @@ namespace Lorlerel.Custom
             }
             catch (Exception e)
             {
-                throw new BussinesException("Error al actualizar el comprobante de la poliza", e);
+                throw new BusinessException("Error al actualizar el comprobante de la poliza", e);
             }
         }
 
@@ -111,7 +111,7 @@ namespace Lorlerel.Custom
             }
             catch (Exception e)
             {
-                throw new BussinesException("Error al consultar el comprobante", e);
+                throw new BusinessException("Error al consultar el comprobante", e);
             }
             return polizaComprobante;
         }
@@ -140,13 +140,13 @@ namespace Lorlerel.Custom
                 polizaComprobante.Error = string.Empty;
                 return GetPolizaComprobante(polizaComprobante);
             }
-            catch (BussinesException e)
+            catch (BusinessException e)
             {
                 throw e;
             }
             catch (Exception e)
             {
-                throw new BussinesException("Error al consultar el comprobante de la poliza", e);
+                throw new BusinessException("Error al consultar el comprobante de la poliza", e);
             }
         }
 
@@ -168,7 +168,7 @@ namespace Lorlerel.Custom
             }
             catch (Exception e)
             {
-                throw new BussinesException("Error al cargar las asociciones de la póliza", e);
+                throw new BusinessException("Error al cargar las asociciones de la póliza", e);
             }
         }
 
@@ -191,12 +191,12 @@ namespace Lorlerel.Custom
                 Table.Parameters.Add("@UUID", DbType.String).Value = uuid;
                 var comprobante = Table.GetScalar();
                 // An invoice that is missing or has a NULL column fails the same way as an
-                // unsupported origin, with a BussinesException.
+                // unsupported origin, with a BusinessException.
                 if (comprobante != null && comprobante != DBNull.Value)
                 {
                     return GeneraXmlTemporal(comprobante.ToString());                    
                 }
-                throw new BussinesException("El comprobante no fue encontrado " + comprobanteOrigen + " " + comprobanteOrigen);
+                throw new BusinessException("El comprobante no fue encontrado " + comprobanteOrigen + " " + comprobanteOrigen);
             }
             else if (comprobanteOrigen == "Onili2.Accounting.Comprobantes")
             {
@@ -216,11 +216,11 @@ namespace Lorlerel.Custom
                 {
                     return GeneraXmlTemporal(comprobante.ToString());
                 }
-                throw new BussinesException("El comprobante no fue encontrado " + comprobanteOrigen + " " + comprobanteOrigen);                
+                throw new BusinessException("El comprobante no fue encontrado " + comprobanteOrigen + " " + comprobanteOrigen);                
             }
             else
             {
-                throw new BussinesException("Origen no soportado " + comprobanteOrigen + " " + comprobanteOrigen);
+                throw new BusinessException("Origen no soportado " + comprobanteOrigen + " " + comprobanteOrigen);
             }
         }
 
@@ -294,7 +294,7 @@ namespace Lorlerel.Custom
                             // This is caught by the inner handler: the message goes into
                             // comprobante.Error, and the finally block still deletes the temporary
                             // file and saves the record.
-                            throw new BussinesException("Connection timeout");
+                            throw new BusinessException("Connection timeout");
                         }
                         else
                         {
@@ -387,13 +387,13 @@ namespace Lorlerel.Custom
                 almacen.SetCompania(guidEmpresa);
                 return almacen;
             }
-            catch (BussinesException e)
+            catch (BusinessException e)
             {
                 throw e;
             }
             catch (Exception e)
             {
-                throw new BussinesException("Error al establecer una comunicación con el almacén digital", e);
+                throw new BusinessException("Error al establecer una comunicación con el almacén digital", e);
             }
         }
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
-using Miratix.Data.DAO.CommandText.Utils;
 
 namespace Miratix.Business.Contabilidad.AMECE
 {

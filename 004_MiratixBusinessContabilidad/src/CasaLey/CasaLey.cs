@@ -3,10 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using Miratix.Data;
-using Miratix.Data.AccesoDatos;
-using Miratix.Data.Seguridad;
-using Miratix.Data.Contabilidad;
-using Miratix.Data.Exceptions;
 
 namespace Miratix.Business.Contabilidad.CasaLey
 {

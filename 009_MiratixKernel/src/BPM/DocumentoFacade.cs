@@ -1053,7 +1053,7 @@ namespace Miratix.Kernel.BPM
                     {
                         // The session is refreshed from the server's session table so the hooks
                         // see the current session state for this id.
-                        this.Session = this.Server.Sessions[sessionID];
+                        this.Session = Server.Sessions[sessionID];
                         var service_1 = new DocumentoService(sessionID, Connection);
                         var documentInfo = service_1.GetDetailFromCache(instance.IdDocumento);
                         var versionInfo = service_1.LoadVersion(documentInfo.Identity, instance.Version);
@@ -1135,7 +1135,7 @@ namespace Miratix.Kernel.BPM
             // CloseConnection. The hook still receives that same Connection object.
             if (result != null)
             {
-                this.Session = this.Server.Sessions[sessionID];
+                this.Session = Server.Sessions[sessionID];
                 var service_1 = new DocumentoService(sessionID, Connection);
                 var documentInfo = service_1.GetDetailFromCache(instance.IdDocumento);
                 var versionInfo = service_1.LoadVersion(documentInfo.Identity, instance.Version);

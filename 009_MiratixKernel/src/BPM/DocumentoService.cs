@@ -6,17 +6,14 @@ using System.Data;
 using System.Xml;
 using System.Reflection;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Bson;
 using Newtonsoft.Json.Linq;
 using Miratix.Data;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Common;
 using Miratix.Kernel.Serialization;
 using Miratix.Kernel.Tracing;
-using Miratix.Kernel.Notifications;
 using Miratix.Kernel.Configuration;
 using Miratix.Kernel.Custom;
-using Miratix.Kernel.Enums;
 using Miratix.Kernel;
 using Miratix.Kernel.Security;
 

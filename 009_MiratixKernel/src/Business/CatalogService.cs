@@ -69,6 +69,11 @@ namespace Miratix.Kernel.Business
         protected string CacheKeyRoot { get; private set; }
         protected string EntityName { get; private set; }
 
+        /// <summary>
+        /// Esquema (módulo) del catálogo
+        /// </summary>
+        protected string ModuleName { get { return _CatalogSchema; } }
+
 
         public CatalogService(string schema, string catalogTable, Guid sessionID)
         {
@@ -403,6 +408,19 @@ namespace Miratix.Kernel.Business
         {
             int itemID = CodeToID(code, idBranch);
             GetDetail(itemID, info, checkStatus);
+        }
+
+        /// <summary>
+        /// Sin revisar el estatus, como las cargas internas de registros relacionados.
+        /// </summary>
+        public void GetDetail(int itemID, catalog info)
+        {
+            GetDetail(itemID, info, false);
+        }
+
+        public void GetDetail(int idBranch, string code, catalog info)
+        {
+            GetDetail(idBranch, code, info, false);
         }
 
         /// <summary>

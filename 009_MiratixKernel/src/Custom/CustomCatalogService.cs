@@ -67,14 +67,14 @@ namespace Miratix.Kernel.Custom
 
 			try
 			{
-				if (this.Server.Cache.Contains(key))
+				if (Server.Cache.Contains(key))
 				{
-					list = (List<CatalogOptions>)this.Server.Cache[key];
+					list = (List<CatalogOptions>)Server.Cache[key];
 				}
 				else
 				{
 					list = this.Load(idEmpresa);
-					this.Server.Cache.Add(key, list, TimeSpan.FromDays(1.0));
+					Server.Cache.Add(key, list, TimeSpan.FromDays(1.0));
 				}
 			}
 			catch (Exception ex)
@@ -106,7 +106,7 @@ namespace Miratix.Kernel.Custom
 					sp.Parameters.Add("@DuracionCache", DbType.Int32).Value = options.DuracionCache;
 					sp.Parameters.Add("@TipoSincronizacion", DbType.String).Value = options.TipoSincronizacion;
 					sp.Execute();
-					this.Server.Cache.Remove(CACHE_KEY + "_" + idEmpresa.ToString());
+					Server.Cache.Remove(CACHE_KEY + "_" + idEmpresa.ToString());
 				}
 			}
 			catch (Exception ex)

@@ -3,7 +3,6 @@ using System.Data;
 
 using Miratix.Data;
 using Miratix.Kernel.Business;
-using Miratix.Data.Helper;
 using Miratix.Kernel.Common;
 using Miratix.Kernel.Geolocation;
 

@@ -75,6 +75,28 @@ namespace Miratix.Kernel.Notification
             return m;
         }
 
+        /// <summary>
+        /// Envía el mensaje a los suscriptores del origen con la etiqueta indicada.
+        /// </summary>
+        public MessageInfo Send(string sourceTag, MessageInfo message)
+        {
+            MessageInfo m = null;
+            try
+            {
+                var ms = new MessageSourceService(SessionID, Connection, Transaction);
+                int id = ms.GetID(sourceTag);
+                if (id > 0)
+                    m = Send(id, message);
+                else
+                    throw new BusinessException("No se encontró un origen de notificaciones con la etiqueta: " + sourceTag);
+            }
+            catch (Exception ex)
+            {
+                throw new BusinessException("Error al enviar el mensaje.", ex);
+            }
+            return m;
+        }
+
         public MessageInfo Send(int idOrigen, MessageInfo message)
         {
             MessageInfo messageInfo = null;

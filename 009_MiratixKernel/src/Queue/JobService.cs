@@ -228,7 +228,7 @@ namespace Miratix.Kernel.Queue
                     job.ScheduleDate = (DateTimeOffset)row["FechaProgramada"];
                     // Loaded jobs run under the server's system session, not the session of the
                     // caller or the creator.
-                    job.Session = this.Server.SystemSession;
+                    job.Session = Server.SystemSession;
                     job.Parameters = row["Parametros"].ToString();
 
                     if (row["FechaInicio"] != DBNull.Value)

@@ -5,7 +5,6 @@ using Miratix.Kernel.Security;
 using Miratix.Kernel.Business;
 using Miratix.Data;
 using System.Reflection;
-using Miratix.Kernel.Classification;
 using Miratix.Kernel.Custom;
 
 namespace Miratix.Kernel.Refklection

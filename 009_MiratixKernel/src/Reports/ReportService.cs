@@ -4,7 +4,6 @@ using System.Data;
 using Miratix.Kernel.Security;
 using Miratix.Kernel.Business;
 using Miratix.Data;
-using Miratix.Kernel.Classification;
 using Miratix.Kernel.Custom;
 using Microsoft.Reporting.WinForms;
    

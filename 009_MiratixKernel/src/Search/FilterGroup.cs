@@ -1,7 +1,6 @@
 using Miratix.Kernel.Business;
 using Miratix.Data;
 
-using Miratix.Kernel.Data;
 
 namespace Miratix.Kernel.Search
 {

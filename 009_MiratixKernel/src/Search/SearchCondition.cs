@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using Miratix.Kernel.Data;
 using Miratix.Kernel.Serialization;
 using Newtonsoft.Json;
 

@@ -30,7 +30,7 @@ namespace Miratix.Kernel.Security
             crypt.CryptAlgorithm = "aes";
             crypt.CipherMode = "ecb";
             crypt.KeyLength = 256;
-            crypt.SetEncodedKey(key, "acii");
+            crypt.SetEncodedKey(key, "ascii");
             crypt.EncodingMode = "base64";
             return crypt.DecryptStringENC(text);            
         }
@@ -45,7 +45,7 @@ namespace Miratix.Kernel.Security
             crypt.CryptAlgorithm = "aes";
             crypt.CipherMode = "ecb";
             crypt.KeyLength = 256;
-            crypt.SetEncodedKey(key, "acii");
+            crypt.SetEncodedKey(key, "ascii");
             crypt.EncodingMode = "base64";
             return crypt.EncryptStringENC(text);            
         }

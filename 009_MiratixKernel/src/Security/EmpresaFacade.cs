@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using Miratix.Data;
 using Miratix.Kernel.Business;
-using Miratix.Kernel.Entity;
 using Miratix.Kernel.Tracing;
 namespace Miratix.Kernel.Security
 {

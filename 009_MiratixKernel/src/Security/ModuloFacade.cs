@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Miratix.Kernel.Business;
-using Miratix.Kernel.Entity;
 using Miratix.Data;
 
 namespace Miratix.Kernel.Security

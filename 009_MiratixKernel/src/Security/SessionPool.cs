@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data;
+using System.Security;
 using Miratix.Data;
 using Miratix.Kernel.Common;
 using Miratix.Kernel.Business;

@@ -1,5 +1,4 @@
 using System;
-using Miratix.Business.RH.Catalogs;
 using Miratix.Kernel.Common;
 using Miratix.Kernel.Business;
 

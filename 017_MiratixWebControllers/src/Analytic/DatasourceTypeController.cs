@@ -1,8 +1,6 @@
 using System;
 using System.Data;
-using Miratix.Kernel.Query;
 using Miratix.Business.Analytic;
-using Miratix.Utils;
 using Microsoft.AspNetCore.Mvc;
 using Miratix.Kernel.Security;
 using Newtonsoft.Json.Linq;

@@ -1,6 +1,4 @@
-using Miratix.Kernel.Query;
 using Miratix.Business.Analytic;
-using Miratix.Utils;
 using Microsoft.AspNetCore.Mvc;
 using Miratix.Kernel.Security;
 using Newtonsoft.Json.Linq;

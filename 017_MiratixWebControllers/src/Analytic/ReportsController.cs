@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Miratix.Kernel.Query;
 using Miratix.Kernel.Queue;
 using Miratix.Business.Analytic;
 using Miratix.Kernel.Security;
-using Miratix.Utils;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -10,6 +10,9 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Text;
+using ComprobanteFiscalInfo = Miratix.Business.Compras.ComprobanteFiscalInfo;
+using ComprobanteFiscalService = Miratix.Business.Compras.ComprobanteFiscalService;
+using ComprobanteFiscalFacade = Miratix.Business.Compras.ComprobanteFiscalFacade;
 
 namespace Miratix.Web.Controllers.Compras
 {

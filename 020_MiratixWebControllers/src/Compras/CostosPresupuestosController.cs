@@ -1,5 +1,4 @@
 using Miratix.Business.Compras;
-using Miratix.Business.Produccion;
 using Miratix.Kernel.Business;
 using Miratix.Web.Controllers.Kernel;
 using Microsoft.AspNetCore.Mvc;

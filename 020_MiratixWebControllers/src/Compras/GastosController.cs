@@ -1,6 +1,5 @@
 using Miratix.Business;
 using Miratix.Business.Compras;
-using Miratix.Business.Produccion;
 using Miratix.Kernel.Business;
 using Miratix.Web.Controllers.Kernel;
 using Microsoft.AspNetCore.Mvc;

@@ -1,6 +1,5 @@
 using Miratix.Business.Compras;
 using Miratix.Kernel.Business;
-using Miratix.Kernel.ProcessManager;
 using Miratix.Kernel.Security;
 using Miratix.Web.Controllers.Kernel;
 using Microsoft.AspNetCore.Mvc;

@@ -1,7 +1,6 @@
 using Miratix.Business.Compras;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Common;
-using Miratix.Kernel.DataAccess;
 using Miratix.Kernel.General;
 using Miratix.Kernel.Search;
 using Miratix.Web.Controllers.Kernel;

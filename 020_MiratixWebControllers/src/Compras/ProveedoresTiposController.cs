@@ -1,6 +1,5 @@
 using Miratix.Business.Compras;
 using Miratix.Kernel.Business;
-using Miratix.Kernel.DataAccess;
 using Miratix.Web.Controllers.Kernel;
 using Microsoft.AspNetCore.Mvc;
 using System;

@@ -1,5 +1,4 @@
 using Miratix.Business.Compras;
-using Miratix.Kernel.DataAccess;
 using Miratix.Web.Controllers.Kernel;
 
 namespace Miratix.Web.Controllers.Compras

@@ -1,5 +1,4 @@
 using Miratix.Business.Credito;
-using Miratix.Business.Produccion;
 using Miratix.Kernel;
 using Miratix.Kernel.Queue;
 using Miratix.Kernel.Search;

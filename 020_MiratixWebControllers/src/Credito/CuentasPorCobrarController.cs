@@ -4,7 +4,7 @@ using Miratix.Web;
 using Miratix.Web.Controllers.Kernel;
 using System;
 
-using Miratix.Kernel.Server;
+using static Miratix.Kernel.Server;
 using Miratix.Kernel;
 using FensaLin.Custom.Dorrivan;
 using Microsoft.AspNetCore.Mvc;

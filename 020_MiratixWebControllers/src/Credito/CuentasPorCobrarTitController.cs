@@ -1,6 +1,5 @@
 using Miratix.Business.Credito;
 using Miratix.Web.Controllers.Kernel;
-using Miratix.Web.Models;
 using System;
 using System.Collections.Generic;
 using System.Data;

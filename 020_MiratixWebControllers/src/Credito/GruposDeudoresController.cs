@@ -5,7 +5,6 @@ using System.Data;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Cors;
 using Microsoft.AspNetCore.Http;
-using Miratix.Kernel.Data;
 
 namespace Miratix.Web.Controllers.Credito
 {

@@ -1,5 +1,4 @@
 using Miratix.Business.Credito;
-using Miratix.Kernel.Data;
 using Miratix.Web.Controllers.Kernel;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Cors;

@@ -1,4 +1,4 @@
-using Miratix.Kernel.Server;
+using static Miratix.Kernel.Server;
 using Miratix.Web.Controllers.Kernel;
 using Lorlerel.Custom;
 using Lorlerel.Custom.ADD;

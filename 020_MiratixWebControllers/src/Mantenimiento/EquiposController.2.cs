@@ -1,5 +1,4 @@
 using Miratix.Business.Mantenimiento;
-using Miratix.Web.Controllers.Administrador;
 using Miratix.Web.Controllers.Kernel;
 using Microsoft.AspNetCore.Mvc;
 
@@ -9,10 +8,8 @@ namespace Miratix.Web.Controllers.Mantenimiento
     /// Catalog of equipment with one extra route that refreshes lines per branch.
     /// </summary>
     [Route("api/mantenimiento/equipos")]
-    public sealed class EquiposController : CatalogController<EquipoFacade, EquipoService, EquipoInfo>
+    public sealed partial class EquiposController : CatalogController<EquipoFacade, EquipoService, EquipoInfo>
     {
-        public EquiposController() : base(new EquipoFacade()) { }
-
         [HttpPost]
         [Route("refresh-lineas")]
         public void RefreshLinea(int idSucursal)

@@ -12,7 +12,7 @@ namespace Miratix.Web.Controllers.Mantenimiento
     /// failure, not empty lists.
     /// </summary>
     [Route("api/mantenimiento/equipos")]
-    public class EquiposController : CatalogController<EquipoFacade, EquipoService, EquipoInfo>
+    public partial class EquiposController : CatalogController<EquipoFacade, EquipoService, EquipoInfo>
     {
         public EquiposController() : base(new EquipoFacade()) { }
 

@@ -1,4 +1,3 @@
-using Miratix.Business.Kernel;
 using Miratix.Business.Mantenimiento;
 using Miratix.Web.Controllers.Kernel;
 using Microsoft.AspNetCore.Mvc;

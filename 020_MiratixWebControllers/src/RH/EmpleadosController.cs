@@ -1,6 +1,5 @@
 using Miratix.Business;
 using Miratix.Business.RH;
-using Miratix.Data.RH;
 using Miratix.Kernel.Business;
 using Miratix.Web.Controllers.Kernel;
 using Microsoft.AspNetCore.Mvc;

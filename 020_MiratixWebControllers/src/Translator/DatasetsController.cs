@@ -1,5 +1,4 @@
 using Miratix.Business.Translator;
-using Miratix.Kernel.Translator;
 using Miratix.Web.Controllers.Kernel;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;

@@ -1,6 +1,5 @@
 using Miratix.Business.Translator;
 using Miratix.Kernel.Printing;
-using Miratix.Kernel.Reporting;
 using Miratix.Web.Controllers.Kernel;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;

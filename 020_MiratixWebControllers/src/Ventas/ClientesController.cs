@@ -144,9 +144,9 @@ namespace Miratix.Web.Controllers.Ventas
             try
             {
                 Facade.ClienteClearCache(SessionID, idCliente);
-                var creditoFacede = new Business.Credito.DeudorFacade();
+                var creditoFacede = new Miratix.Business.Credito.DeudorFacade();
                 creditoFacede.DeudorClearCache(SessionID, idDeudor);
-                var contabilidadFacade = new Business.Contabilidad.ContribuyenteFacade();
+                var contabilidadFacade = new Miratix.Business.Contabilidad.ContribuyenteFacade();
                 contabilidadFacade.ContribuyenteClearCache(SessionID, idContribuyente);
 
             }

@@ -1,7 +1,6 @@
 using System;
 using Miratix.Business.Ventas;
 using Miratix.Kernel.Printing;
-using Miratix.Kernel.Reporting;
 using Miratix.Web.Controllers.Kernel;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;

@@ -6,7 +6,6 @@ using Miratix.Kernel.Search;
 using Miratix.Kernel.Security;
 using Miratix.Web.Controllers.Kernel;
 using Microsoft.AspNetCore.Mvc;
-using SessionContext = Miratix.Web.Authorization.SessionContext;
 
 namespace Miratix.Web.Controllers.Ventas
 {

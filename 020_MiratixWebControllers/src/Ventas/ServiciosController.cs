@@ -1,6 +1,5 @@
 using Miratix.Business.Ventas;
 using Miratix.Web.Controllers.Kernel;
-using Miratix.Web.Authorization;
 using System;
 using System.Data;
 using Microsoft.AspNetCore.Mvc;

@@ -1,7 +1,6 @@
 using Microsoft.AspNetCore.Mvc;
 
 using Miratix.Web.Controllers.Kernel;
-using Miratix.Web.Authorization;
 
 using Miratix.Business.Ventas;
 

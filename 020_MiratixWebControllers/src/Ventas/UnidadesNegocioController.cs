@@ -2,7 +2,6 @@ using Miratix.Business.Ventas;
 using Miratix.Kernel.Common;
 using Miratix.Kernel.Security;
 using Miratix.Web.Controllers.Kernel;
-using Miratix.Web.Authorization;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -5,12 +5,9 @@ using Miratix.Business.Credito;
 using Miratix.Business.Ventas;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Common;
-using Miratix.Kernel.Messaging.Email;
 using Miratix.Web.Controllers.Kernel;
-using Miratix.Web.Authorization;
 
 using Microsoft.AspNetCore.Mvc;
-using Miratix.Kernel.Profile;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Data;

@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using Miratix.Business.Ventas;
+using Miratix.Ventas.Schema.Registro;
 using Miratix.Web.Controllers.Kernel;
 using Microsoft.AspNetCore.Mvc;
 

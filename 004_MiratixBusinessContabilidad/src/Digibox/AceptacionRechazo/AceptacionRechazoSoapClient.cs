@@ -8,19 +8,7 @@ namespace Miratix.Business.Contabilidad.Digibox.AceptacionRechazo {
         
         public AceptacionRechazoSoapClient() {
         }
-        
-        public AceptacionRechazoSoapClient(string endpointConfigurationName) : 
-                base(endpointConfigurationName) {
-        }
-        
-        public AceptacionRechazoSoapClient(string endpointConfigurationName, string remoteAddress) : 
-                base(endpointConfigurationName, remoteAddress) {
-        }
-        
-        public AceptacionRechazoSoapClient(string endpointConfigurationName, System.ServiceModel.EndpointAddress remoteAddress) : 
-                base(endpointConfigurationName, remoteAddress) {
-        }
-        
+
         public AceptacionRechazoSoapClient(System.ServiceModel.Channels.Binding binding, System.ServiceModel.EndpointAddress remoteAddress) : 
                 base(binding, remoteAddress) {
         }

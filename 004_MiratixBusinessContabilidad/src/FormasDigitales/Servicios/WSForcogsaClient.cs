@@ -11,18 +11,6 @@ namespace Miratix.Business.Contabilidad.FormasDigitales.Servicios
         {
         }
 
-        public WSForcogsaClient(string endpointConfigurationName) : base(endpointConfigurationName)
-        {
-        }
-
-        public WSForcogsaClient(string endpointConfigurationName, string remoteAddress) : base(endpointConfigurationName, remoteAddress)
-        {
-        }
-
-        public WSForcogsaClient(string endpointConfigurationName, System.ServiceModel.EndpointAddress remoteAddress) : base(endpointConfigurationName, remoteAddress)
-        {
-        }
-
         public WSForcogsaClient(System.ServiceModel.Channels.Binding binding, System.ServiceModel.EndpointAddress remoteAddress) : base(binding, remoteAddress)
         {
         }

@@ -2,7 +2,6 @@ using Miratix.Kernel.Business;
 using Miratix.Kernel.Search;
 using Miratix.Kernel.Tracing;
 using Miratix.Data;
-using Miratix.Kernel.Generator;
 using Miratix.Kernel.Security;
 
 namespace Miratix.Business.Credito.Catalogos.Services

@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 
 namespace Miratix.Kernel.Queue.Services
 {
-    public class AsyncTaskService : Miratix.Kernel.Queue.Services.Service
+    public class AsyncTaskService : Miratix.Kernel.Service
     {
         public event EventHandler OnTaskFinalized;
         public event EventHandler OnTaskCanceled;

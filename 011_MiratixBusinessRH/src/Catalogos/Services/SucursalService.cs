@@ -1,8 +1,6 @@
 using System.Data.SqlClient;
 
 using Miratix.Kernel.Business;
-using Miratix.Kernel.Data;
-using Miratix.Kernel.Catalogs;
 using Miratix.Data;
 using Miratix.Business.RH.Catalogos.Models;
 

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 
 using Miratix.Kernel.Business;
-using Miratix.Kernel.DataCore;
 
 namespace Miratix.Business.Security
 {

@@ -10,11 +10,9 @@ using Miratix.Business.Inventario;
 using Miratix.Business.RH;
 using Miratix.Business.Contabilidad;
 using Miratix.Kernel.Custom;
-using Miratix.Kernel.Reporting;
 using Miratix.Kernel.Business;
-using Miratix.Kernel.Messages;
-using Miratix.Kernel.Translator;
 using Miratix.Translator;
+using ComprobanteFiscalInfo = Miratix.Business.Compras.ComprobanteFiscalInfo;
 
 namespace FensaLin.Custom.Compras
 {

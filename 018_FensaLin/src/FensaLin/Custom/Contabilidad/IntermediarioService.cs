@@ -40,7 +40,8 @@ namespace FensaLin.Custom.Contabilidad
             respuesta.Folio = Folio;
 
             var cliente = new HttpClient();
-            cliente.BaseAddress = new Uri("http://erp.example:9093/");
+            // La API de Miratix es este mismo servidor: su dirección sale de la configuración (Server:HostingUrl)
+            cliente.BaseAddress = new Uri(Miratix.Kernel.Server.HostingUrl.TrimEnd('/') + "/");
             cliente.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
             HttpResponseMessage response = cliente.GetAsync("api/kernel/security/usuarios/login?userName=admin&password=PASSWORD_PLACEHOLDER&workstation=").Result;
                 

@@ -1,6 +1,8 @@
 using Miratix.Business.Contabilidad;
+using Miratix.Business.Credito;
 using Miratix.Business.Translator;
 using Miratix.Kernel;
+using static Miratix.Kernel.Server;
 using Miratix.Kernel.Business;
 using System;
 using System.Data;
@@ -17,7 +19,7 @@ namespace FensaLin.Custom.Credito
     {
         public void Transpiler(TranspilerInfo transpiler)
         {
-            Miratix.Kernel.Tracing.EventLog.WriteEntry("Transpiler data input", Miratix.Kernel.Tracing.EventLogType.Debug);
+            Miratix.Kernel.Tracing.EventLog.WriteEntry("Transpiler data input", EventLogType.Debug);
             try
             {
                 var data = transpiler.DatasetInput.Data;

@@ -4,7 +4,7 @@ namespace FensaLin.Custom.Credito
     using System.Linq;
     using Miratix.Kernel.Business;
     using Miratix.Business.Credito;
-    using Miratix.Kernel.Server;
+    using static Miratix.Kernel.Server;
     using Miratix.Kernel.Security;
     using Miratix.Kernel.Tracing;
     using Miratix.Data;

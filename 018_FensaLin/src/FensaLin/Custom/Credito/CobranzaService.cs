@@ -95,9 +95,9 @@ namespace FensaLin.Custom.Credito
             {
                 foreach (SearchCondition cond in conditions)
                 {
-                    if (cond.Field == "fecha" && cond.Operator == ConditionOperator.GreaterThanOrEqual)
+                    if (cond.Field == "fecha" && cond.Operator == ConditionOperator.MayorIgual)
                         parameters.Add("@FechaIni", DbType.DateTime).Value = (DateTime)cond.Value;
-                    else if (cond.Field == "fecha" && cond.Operator == ConditionOperator.LessThan)
+                    else if (cond.Field == "fecha" && cond.Operator == ConditionOperator.Menor)
                         parameters.Add("@FechaFin", DbType.DateTime).Value = (DateTime)cond.Value;
                     else
                         ConditionssTemp.Add(cond);

@@ -9,7 +9,7 @@ namespace FensaLin.Custom.Credito
     using Miratix.Business.Credito;
     using Miratix.Business.Contabilidad;
     using Miratix.Kernel.Business;
-    using Miratix.Kernel.Server;
+    using static Miratix.Kernel.Server;
     using System.Globalization;
     using Miratix.Kernel.Business;
     using System.Net.Http;

@@ -10,7 +10,7 @@ namespace FensaLin.Custom.Credito
     using Miratix.Business.Credito;
     using Miratix.Business.Contabilidad;
     using Miratix.Kernel.Business;
-    using Miratix.Kernel.Server;
+    using static Miratix.Kernel.Server;
     using Miratix.Kernel.Business;
     using System.Net.Http;
 
@@ -51,7 +51,7 @@ namespace FensaLin.Custom.Credito
         /// Extrae los valores enviados por el modulo(parametros configurados) y los carga a las variables del formato
         /// </summary>
         /// <param name="dataset">Dataset del que extraeremos los parametros</param>
-        protected void LoadDefaultParamters(DatasetInfo dataset)
+        protected void LoadDefaultParamters(Miratix.Business.Translator.DatasetInfo dataset)
         {
             try
             {
@@ -160,8 +160,8 @@ namespace FensaLin.Custom.Credito
                 _Cobranza = new CobranzaInfo();
                 _Cobranza.IdCobroTipo = 1;
 
-                SucursalFacade facade = new SucursalFacade();
-                SucursalInfo sucursal = facade.GetDetailFromCache(Session.SessionID, idSucursal);
+                Miratix.Business.Credito.SucursalFacade facade = new Miratix.Business.Credito.SucursalFacade();
+                Miratix.Business.Credito.SucursalInfo sucursal = facade.GetDetailFromCache(Session.SessionID, idSucursal);
 
                 _Cobranza.IdCaja = sucursal.IdCajaPredeterminada;
                 _Cobranza.IdSucursal = idSucursal;
@@ -253,7 +253,7 @@ namespace FensaLin.Custom.Credito
                 if (_Cobranza.Details.Count == 0)
                     throw new BusinessException("La cobranza no cuenta con detalles de pago");
 
-                CobranzaFacade facade = new CobranzaFacade();
+                Miratix.Business.Credito.CobranzaFacade facade = new Miratix.Business.Credito.CobranzaFacade();
                 return facade.Update(Session.SessionID, _Cobranza);
             }
             catch (BusinessException exception)

@@ -2,18 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using Miratix.Business.Common;
 using Miratix.Data;
-using Miratix.Business.Core;
 using Miratix.Kernel.Business;
-using Miratix.Business.BPM;
 using Miratix.Kernel.Search;
 using Miratix.Kernel;
 using Miratix.Kernel.Common;
 using Miratix.Kernel.Security;
 using Miratix.Kernel.Queue.Services;
 using Miratix.Kernel.Queue;
-using Miratix.Kernel.Security.Security;
 using Miratix.Business.Distribucion;
 using Newtonsoft.Json.Linq;
 

@@ -5,7 +5,7 @@ using Miratix.Data;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Queue;
 using Miratix.Kernel.Security;
-using Miratix.Kernel.Server;
+using static Miratix.Kernel.Server;
 
 namespace FensaLin.Custom.Distribucion
 {

@@ -4,7 +4,7 @@ using Miratix.Kernel.Business;
 using Miratix.Kernel.Common;
 using Miratix.Kernel.Queue;
 using Miratix.Kernel.Security;
-using Miratix.Kernel.Server;
+using static Miratix.Kernel.Server;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -1,34 +1,22 @@
 using System;
 using System.Collections.Generic;
-using Miratix.Business.Common;
 using Miratix.Data;
-using Miratix.Business.Core;
 using Miratix.Kernel.Business;
-using Miratix.Business.BPM;
 using Miratix.Kernel.Search;
 using Miratix.Kernel;
 using System.Data;
 using Miratix.Kernel.Common;
 using Miratix.Business.Translator;
 using Miratix.Business.Distribucion;
-using Miratix.Business.CTE;
 using Miratix.Kernel.Security;
 using Miratix.Kernel.Queue.Services;
 using Miratix.Kernel.Queue;
-using Miratix.Kernel.Queue.Common;
-using Miratix.Kernel.Security.Security;
-using Miratix.Kernel.Profile;
-using Miratix.Data.Validation;
 using Miratix.Kernel.BPM;
 using Newtonsoft.Json.Linq;
 using Miratix.Business.RH;
 using Newtonsoft.Json;
 
-using Miratix.Kernel.Common.Configuration.Shared;
 using Miratix.Kernel.Tracing;
-using Miratix.Business.Entities;
-using Miratix.Kernel.Search.Helpers;
-using Miratix.Kernel.Reflection;
 
 namespace FensaLin.Custom.Distribucion
 {

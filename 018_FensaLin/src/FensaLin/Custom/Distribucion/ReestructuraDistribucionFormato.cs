@@ -1,12 +1,9 @@
-using Miratix.Business.Constants;
 using Miratix.Business.Translator;
-using Miratix.Business.Documents;
 using Miratix.Kernel.Business;
 using Newtonsoft.Json;
 using System;
 using Miratix.Data;
 using Miratix.Kernel.Security;
-using static Miratix.Business.Tags;
 using Miratix.Kernel.Search;
 
 namespace FensaLin.Custom.Distribucion

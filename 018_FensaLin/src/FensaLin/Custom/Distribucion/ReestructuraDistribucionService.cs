@@ -1,19 +1,16 @@
-using Miratix.Business.Documents;
 using Miratix.Business.Translator;
 using Miratix.Data;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Common;
 using Miratix.Kernel.Search;
 using Miratix.Kernel.Security;
-using Miratix.Kernel.Server;
+using static Miratix.Kernel.Server;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using static Miratix.Business.Constants.Status;
-using static Miratix.Business.Tags;
 
 namespace FensaLin.Custom.Distribucion
 {
@@ -296,11 +293,11 @@ namespace FensaLin.Custom.Distribucion
             {
                 foreach (var condition in conditions)
                 {
-                    if (condition.Field == "fecha" && condition.Operator == ConditionOperator.GreaterThanOrEqual)
+                    if (condition.Field == "fecha" && condition.Operator == ConditionOperator.MayorIgual)
                     {
                         parameters.Add("@FechaIni", DbType.DateTime).Value = (DateTime)condition.Value;
                     }
-                    else if (condition.Field == "fecha" && condition.Operator == ConditionOperator.LessThanOrEqual)
+                    else if (condition.Field == "fecha" && condition.Operator == ConditionOperator.MenorIgual)
                     {
                         parameters.Add("@FechaFin", DbType.DateTime).Value = (DateTime)condition.Value;
                     }

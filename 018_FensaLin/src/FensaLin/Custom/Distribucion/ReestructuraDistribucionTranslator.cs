@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 using Miratix.Data;
-using Miratix.Business.Inventarios;
 using Miratix.Kernel;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Security;

@@ -1,5 +1,4 @@
 using Miratix.Kernel.Business;
-using Miratix.Business.Constants;
 using System;
 using System.Collections.Generic;
 

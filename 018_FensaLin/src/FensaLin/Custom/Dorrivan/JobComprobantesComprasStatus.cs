@@ -4,7 +4,7 @@ using Miratix.Data;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Queue;
 using Miratix.Kernel.Security;
-using Miratix.Kernel.Server;
+using static Miratix.Kernel.Server;
 using Miratix.Kernel.Tracing;
 
 

@@ -2,7 +2,7 @@ using Miratix.Data;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Queue;
 using Miratix.Kernel.Security;
-using Miratix.Kernel.Server;
+using static Miratix.Kernel.Server;
 using System;
 using System.Data;
 using System.IO;

@@ -2,7 +2,7 @@ using System;
 using Miratix.Kernel.Queue;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Notification;
-using Miratix.Kernel.Server;
+using static Miratix.Kernel.Server;
 using Miratix.Kernel.Tracing;
 using System.Data;
 using Miratix.Data;
@@ -26,6 +26,14 @@ namespace FensaLin.Custom.Dorrivan
         /// </summary>
         public virtual void Execute(Job job, IDbConnection connection, IDbTransaction transaction)
         {
+        }
+
+        /// <summary>
+        /// Este job sólo se ejecuta desde entradas ya encoladas (sus parámetros los pone quien lo encola), no se programa.
+        /// </summary>
+        public void Enqueue(ScheduleInfo schedule, IDbConnection connection, IDbTransaction transaction = null)
+        {
+            throw new BusinessException("Method not supported");
         }
 
         public void GenerarPedido(Job job, IDbConnection connection, IDbTransaction transaction, bool anticipada)

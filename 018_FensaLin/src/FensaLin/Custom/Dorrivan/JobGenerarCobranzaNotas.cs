@@ -3,11 +3,13 @@ using Miratix.Data;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Queue;
 using Miratix.Kernel.Security;
-using Miratix.Kernel.Server;
+using static Miratix.Kernel.Server;
 using Miratix.Kernel.Tracing;
 using System;
 using System.Data;
 using System.IO;
+using SucursalInfo = Miratix.Business.Credito.SucursalInfo;
+using SucursalService = Miratix.Business.Credito.SucursalService;
 
 namespace FensaLin.Custom.Dorrivan
 {
@@ -25,6 +27,14 @@ namespace FensaLin.Custom.Dorrivan
         private IDbTransaction Transaction;
 
         #endregion
+
+        /// <summary>
+        /// Este job sólo se ejecuta desde entradas ya encoladas (sus parámetros los pone quien lo encola), no se programa.
+        /// </summary>
+        public void Enqueue(ScheduleInfo schedule, IDbConnection connection, IDbTransaction transaction = null)
+        {
+            throw new BusinessException("Method not supported");
+        }
 
         #region crear cobranza
 

@@ -3,7 +3,7 @@ using Miratix.Kernel.Queue;
 using Miratix.Kernel.Business;
 using Miratix.Business.Distribucion;
 using Miratix.Kernel.Notification;
-using Miratix.Kernel.Server;
+using static Miratix.Kernel.Server;
 using Miratix.Kernel.Tracing;
 using System.Data;
 

@@ -17,6 +17,14 @@ namespace FensaLin.Custom.Dorrivan
     public class JobGenerarPedido : IQueueable
     {
 
+        /// <summary>
+        /// Este job sólo se ejecuta desde entradas ya encoladas (sus parámetros los pone quien lo encola), no se programa.
+        /// </summary>
+        public void Enqueue(ScheduleInfo schedule, IDbConnection connection, IDbTransaction transaction = null)
+        {
+            throw new BusinessException("Method not supported");
+        }
+
         //-- Ejecutar job
         public void Execute(Job job, IDbConnection connection, IDbTransaction transaction)
         {

@@ -4,7 +4,7 @@ using System.Data;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Queue;
 using Miratix.Kernel.Tracing;
-using Miratix.Kernel.Server;
+using static Miratix.Kernel.Server;
 namespace FensaLin.Custom.Dorrivan
 {
     /// <summary>

@@ -21,6 +21,14 @@ namespace FensaLin.Custom.Dorrivan
 
         #endregion
 
+        /// <summary>
+        /// Este job sólo se ejecuta desde entradas ya encoladas (sus parámetros los pone quien lo encola), no se programa.
+        /// </summary>
+        public void Enqueue(ScheduleInfo schedule, IDbConnection connection, IDbTransaction transaction = null)
+        {
+            throw new BusinessException("Method not supported");
+        }
+
         public void Execute(Job job, IDbConnection connection, IDbTransaction transaction)
         {
             // The queue connection and transaction are stored but not used by the transfer

@@ -10,6 +10,10 @@ using Miratix.Kernel.Search;
 using Miratix.Kernel.Tracing;
 using Miratix.Business.Distribucion;
 using System.Threading.Tasks;
+using CobranzaInfo = Miratix.Business.Credito.CobranzaInfo;
+using CobranzaService = Miratix.Business.Credito.CobranzaService;
+using FormaPagoInfo = Miratix.Business.Credito.FormaPagoInfo;
+using FormaPagoService = Miratix.Business.Credito.FormaPagoService;
 
 namespace FensaLin.Custom.Dorrivan
 {
@@ -1376,9 +1380,11 @@ namespace FensaLin.Custom.Dorrivan
                             }
 
                             //Desglose de abonos
+                            // El servidor enlazado de Dorrivan sale de la configuración (Configuracion/Custom/Dorrivan, ServidorEnlazado)
+                            string servidorEnlazado = Miratix.Kernel.Server.Configuration.GetValue("Configuracion/Custom/Dorrivan", "ServidorEnlazado");
                             query = " SELECT Importe AS MontoAbono, Fecha AS FechaAbono" +
-" FROM [192.168.113.6].Dorrivan.Credit.EstadosCuenta EC" +
-" JOIN [192.168.113.6].Dorrivan.Credit.Conceptos C" +
+" FROM [" + servidorEnlazado + "].Dorrivan.Credit.EstadosCuenta EC" +
+" JOIN [" + servidorEnlazado + "].Dorrivan.Credit.Conceptos C" +
 " ON C.IdConcepto = EC.IdConcepto" +
 " WHERE Fecha BETWEEN '20170101' AND '20180131'" +
 " AND C.Afectador = 'A'  " +//Abono

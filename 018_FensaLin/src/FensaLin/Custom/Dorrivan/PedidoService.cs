@@ -14,6 +14,10 @@ using Miratix.Business.Credito;
 using Miratix.Business.Ventas;
 using Miratix.Business.Distribucion;
 using Miratix.Kernel.Security;
+using NotaInfo = Miratix.Business.Credito.NotaInfo;
+using NotaService = Miratix.Business.Credito.NotaService;
+using FormaPagoInfo = Miratix.Business.Credito.FormaPagoInfo;
+using FormaPagoService = Miratix.Business.Credito.FormaPagoService;
 
 namespace FensaLin.Custom.Dorrivan
 {
@@ -125,12 +129,12 @@ namespace FensaLin.Custom.Dorrivan
                 {
                     // Only "fecha" conditions with >= or <= become the @FechaIni and @FechaFin
                     // parameters. The value must be a DateTime.
-                    if (condition.Field == "fecha" && condition.Operator == ConditionOperator.GreaterThanOrEqual)
+                    if (condition.Field == "fecha" && condition.Operator == ConditionOperator.MayorIgual)
                     {
                         // La fecha de: (es >=)
                         parameters.Add("@FechaIni", DbType.DateTime).Value = (DateTime)condition.Value;
                     }
-                    else if (condition.Field == "fecha" && condition.Operator == ConditionOperator.LessThanOrEqual)
+                    else if (condition.Field == "fecha" && condition.Operator == ConditionOperator.MenorIgual)
                     {
                         // La fecha de: (es <=)
                         parameters.Add("@FechaFin", DbType.DateTime).Value = (DateTime)condition.Value;
@@ -887,7 +891,7 @@ namespace FensaLin.Custom.Dorrivan
                     // The receivable is reloaded after the step, and rounding is applied before
                     // reading Saldo, so the payment matches the final balance.
                     CxC = cxcService.GetDetail(CxC.Identity);
-                    CxC = cxcService.RedondeoPorDiferenciaFiscal(CxC);
+                    CxC = cxcService.RedondeoPorDiferenciaFiscal(CxC, null);
                     // Objetos 
                     CobranzaFormaPagoDetail autoCobranza = new CobranzaFormaPagoDetail();
 

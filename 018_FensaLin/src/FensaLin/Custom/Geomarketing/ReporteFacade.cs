@@ -10,7 +10,6 @@ using Miratix.Kernel.Queue.Services;
 using Miratix.Kernel.Queue;
 using Miratix.Kernel.Search;
 using Miratix.Kernel.Security;
-using Miratix.Kernel.Security.Security;
 using Miratix.Business.Analytic;
 using Newtonsoft.Json;
 

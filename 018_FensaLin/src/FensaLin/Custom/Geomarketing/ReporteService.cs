@@ -9,12 +9,10 @@ using Miratix.Kernel;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Common;
 using Miratix.Kernel.BPM;
-using Miratix.Business.BPM;
 using Miratix.Kernel.Queue.Services;
 using Miratix.Kernel.Security;
 using Miratix.Kernel.Queue;
 using Miratix.Kernel.Search;
-using Miratix.Kernel.Security.Security;
 using Miratix.Business.Analytic;
 using Newtonsoft.Json;
 

@@ -4,18 +4,14 @@ using System.Data;
 using Miratix.Data;
 using Miratix.Business.Contabilidad;
 using Miratix.Business.RH;
-using Miratix.Business.Inventarios;
 using Miratix.Business.Compras;
-using Miratix.Business.Credit;
 using Miratix.Business.Tesoreria;
 using Miratix.Kernel;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Common;
-using Miratix.Kernel.Security.Security;
 using Miratix.Kernel.BPM;
 using Miratix.Kernel.Queue.Services;
 using Miratix.Kernel.Security;
-using Miratix.Kernel.Translator;
 using Miratix.Kernel.Custom;
 
 namespace FensaLin.Custom.Nixtla

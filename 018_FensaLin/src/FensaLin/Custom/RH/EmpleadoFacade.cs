@@ -3,7 +3,6 @@ using Miratix.Business.RH;
 using Miratix.Data;
 using Miratix.Kernel;
 using Miratix.Kernel.Business;
-using Miratix.Kernel.Logger;
 using Miratix.Kernel.Security;
 
 using Newtonsoft.Json;

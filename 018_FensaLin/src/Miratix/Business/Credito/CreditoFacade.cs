@@ -4,7 +4,6 @@ using Miratix.Kernel;
 using Miratix.Kernel.Security;
 using Miratix.Kernel.Business;
 using Miratix.Data;
-using Miratix.Business.Logger;
 using Miratix.Kernel.Common;
 using Miratix.Kernel.Queue;
 

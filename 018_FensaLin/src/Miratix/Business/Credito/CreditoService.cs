@@ -4,7 +4,6 @@ using System.Data;
 using Miratix.Kernel;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Common;
-using Miratix.Kernel.Logger;
 using Miratix.Kernel.Security;
 using Miratix.Data;
 

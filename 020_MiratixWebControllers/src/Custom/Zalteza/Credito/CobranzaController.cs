@@ -1,9 +1,6 @@
-using Miratix.Business.Credito;
 using Miratix.Kernel.Search;
 using Miratix.Web.Controllers.Kernel;
-using Miratix.Web.Models;
 using FensaLin.Custom.Credito;
-using FensaLin.Custom.Inventario;
 using Microsoft.AspNetCore.Mvc;
 using System;
 

@@ -1,21 +1,14 @@
-using Miratix.Business.Common.Models;
-using Miratix.Business.Entities;
-using Miratix.Business.Catalogs.Models;
 using Miratix.Data;
 using Miratix.Kernel;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Common;
 using System.Net.Http;
-using Miratix.Business.Core.Models;
 using Miratix.Kernel.Search;
-using Miratix.Business.Catalogs.Helpers.SearchHelper;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using System.Net.Http.Headers;
-using Miratix.Business.Rest.Models;
 using Miratix.Kernel.Security;
 using System.Data.SqlClient;
-using Miratix.Business.Core.Services;
 using FensaLin.Custom.Lockers.Models;
 
 namespace FensaLin.Custom.Lockers.Services

@@ -1,0 +1,154 @@
+// Mensajes y tipos del servicio WSForcogsa del PAC Formas Digitales (parte faltante del proxy generado del servicio).
+namespace Miratix.Business.Contabilidad.FormasDigitales.Servicios
+{
+    using System.ServiceModel;
+    using System.Xml.Schema;
+    using System.Xml.Serialization;
+
+    [MessageContract(WrapperName = "Autenticar", WrapperNamespace = "http://wservicios/", IsWrapped = true)]
+    public class AutenticarRequest
+    {
+        [MessageBodyMember(Namespace = "", Order = 0)]
+        [XmlElement(Form = XmlSchemaForm.Unqualified)]
+        public string usuario;
+
+        [MessageBodyMember(Namespace = "", Order = 1)]
+        [XmlElement(Form = XmlSchemaForm.Unqualified)]
+        public string contrasena;
+    }
+
+    [MessageContract(WrapperName = "AutenticarResponse", WrapperNamespace = "http://wservicios/", IsWrapped = true)]
+    public class AutenticarResponse
+    {
+        [MessageBodyMember(Namespace = "", Order = 0)]
+        [XmlElement(Form = XmlSchemaForm.Unqualified)]
+        public wsAutenticarResponse @return;
+    }
+
+    [MessageContract(WrapperName = "Timbrar", WrapperNamespace = "http://wservicios/", IsWrapped = true)]
+    public class TimbrarRequest
+    {
+        [MessageBodyMember(Namespace = "", Order = 0)]
+        [XmlElement(Form = XmlSchemaForm.Unqualified)]
+        public string cfd;
+
+        [MessageBodyMember(Namespace = "", Order = 1)]
+        [XmlElement(Form = XmlSchemaForm.Unqualified)]
+        public string token;
+    }
+
+    [MessageContract(WrapperName = "TimbrarResponse", WrapperNamespace = "http://wservicios/", IsWrapped = true)]
+    public class TimbrarResponse
+    {
+        [MessageBodyMember(Namespace = "", Order = 0)]
+        [XmlElement(Form = XmlSchemaForm.Unqualified)]
+        public wsTimbradoResponse @return;
+    }
+
+    [MessageContract(WrapperName = "Cancelacion_1", WrapperNamespace = "http://wservicios/", IsWrapped = true)]
+    public class Cancelacion_1Request
+    {
+        [MessageBodyMember(Namespace = "", Order = 0)]
+        [XmlElement(Form = XmlSchemaForm.Unqualified)]
+        public string rfcEmisor;
+
+        [MessageBodyMember(Namespace = "", Order = 1)]
+        [XmlElement(Form = XmlSchemaForm.Unqualified)]
+        public string fecha;
+
+        [MessageBodyMember(Namespace = "", Order = 2)]
+        [XmlElement("folios", Form = XmlSchemaForm.Unqualified)]
+        public string[] folios;
+
+        [MessageBodyMember(Namespace = "", Order = 3)]
+        [XmlElement(Form = XmlSchemaForm.Unqualified, DataType = "base64Binary")]
+        public byte[] publicKey;
+
+        [MessageBodyMember(Namespace = "", Order = 4)]
+        [XmlElement(Form = XmlSchemaForm.Unqualified, DataType = "base64Binary")]
+        public byte[] privateKey;
+
+        [MessageBodyMember(Namespace = "", Order = 5)]
+        [XmlElement(Form = XmlSchemaForm.Unqualified)]
+        public string password;
+
+        [MessageBodyMember(Namespace = "", Order = 6)]
+        [XmlElement(Form = XmlSchemaForm.Unqualified)]
+        public string token;
+    }
+
+    [MessageContract(WrapperName = "Cancelacion_1Response", WrapperNamespace = "http://wservicios/", IsWrapped = true)]
+    public class Cancelacion_1Response
+    {
+        [MessageBodyMember(Namespace = "", Order = 0)]
+        [XmlElement(Form = XmlSchemaForm.Unqualified)]
+        public wsCancelacionResponse @return;
+    }
+
+    [MessageContract(WrapperName = "Cancelacion_2", WrapperNamespace = "http://wservicios/", IsWrapped = true)]
+    public class Cancelacion_2Request
+    {
+        [MessageBodyMember(Namespace = "", Order = 0)]
+        [XmlElement(Form = XmlSchemaForm.Unqualified)]
+        public string rfcEmisor;
+
+        [MessageBodyMember(Namespace = "", Order = 1)]
+        [XmlElement(Form = XmlSchemaForm.Unqualified)]
+        public string fecha;
+
+        [MessageBodyMember(Namespace = "", Order = 2)]
+        [XmlElement("folios", Form = XmlSchemaForm.Unqualified)]
+        public string[] folios;
+
+        [MessageBodyMember(Namespace = "", Order = 3)]
+        [XmlElement(Form = XmlSchemaForm.Unqualified)]
+        public SignatureType signatureType;
+
+        [MessageBodyMember(Namespace = "", Order = 4)]
+        [XmlElement(Form = XmlSchemaForm.Unqualified)]
+        public string token;
+    }
+
+    [MessageContract(WrapperName = "Cancelacion_2Response", WrapperNamespace = "http://wservicios/", IsWrapped = true)]
+    public class Cancelacion_2Response
+    {
+        [MessageBodyMember(Namespace = "", Order = 0)]
+        [XmlElement(Form = XmlSchemaForm.Unqualified)]
+        public wsCancelacionResponse @return;
+    }
+
+    /// <summary>
+    /// Tipo de firma de Cancelacion_2 (operación que el código no usa; sus valores no aparecen en él).
+    /// </summary>
+    [XmlType(Namespace = "http://wservicios/")]
+    public enum SignatureType
+    {
+    }
+
+    [XmlType(Namespace = "http://wservicios/")]
+    public class wsAutenticarResponse
+    {
+        [XmlElement(Form = XmlSchemaForm.Unqualified)]
+        public string token { get; set; }
+    }
+
+    [XmlType(Namespace = "http://wservicios/")]
+    public class wsTimbradoResponse
+    {
+        [XmlElement(Form = XmlSchemaForm.Unqualified)]
+        public string cfdi { get; set; }
+
+        [XmlElement(Form = XmlSchemaForm.Unqualified)]
+        public string codigo { get; set; }
+
+        [XmlElement(Form = XmlSchemaForm.Unqualified)]
+        public string mensaje { get; set; }
+    }
+
+    [XmlType(Namespace = "http://wservicios/")]
+    public class wsCancelacionResponse
+    {
+        [XmlElement(Form = XmlSchemaForm.Unqualified)]
+        public string acuse { get; set; }
+    }
+}

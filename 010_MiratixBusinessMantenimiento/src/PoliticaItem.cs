@@ -1,0 +1,19 @@
+using Miratix.Kernel.Business;
+using System;
+
+namespace Miratix.Business.Mantenimiento
+{
+    /// <summary>
+    /// Renglón ligero de políticas, usado en los resultados de búsqueda.
+    /// </summary>
+    public class PoliticaItem : ICatalogItem
+    {
+        #region Propiedades
+        public Int32 ID { get; set; }
+        public String Codigo { get; set; }
+        public String Nombre { get; set; }
+        public Boolean Activo { get; set; }
+        public String Estatus { get; set; }
+        #endregion
+    }
+}

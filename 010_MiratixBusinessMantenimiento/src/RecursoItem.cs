@@ -1,0 +1,19 @@
+using Miratix.Kernel.Business;
+using System;
+
+namespace Miratix.Business.Mantenimiento
+{
+    /// <summary>
+    /// Renglón ligero de recursos, usado en búsquedas y en los recursos asignados a una orden.
+    /// </summary>
+    public class RecursoItem : ICatalogItem
+    {
+        #region Propiedades
+        public Int32 ID { get; set; }
+        public String Codigo { get; set; }
+        public String Nombre { get; set; }
+        public Boolean Activo { get; set; }
+        public String Estatus { get; set; }
+        #endregion
+    }
+}

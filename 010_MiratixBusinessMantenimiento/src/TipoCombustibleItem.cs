@@ -1,0 +1,19 @@
+using Miratix.Kernel.Business;
+using System;
+
+namespace Miratix.Business.Mantenimiento
+{
+    /// <summary>
+    /// Renglón ligero de tipos de combustible, usado en el combo.
+    /// </summary>
+    public class TipoCombustibleItem : ICatalogItem
+    {
+        #region Propiedades
+        public Int32 ID { get; set; }
+        public String Codigo { get; set; }
+        public String Nombre { get; set; }
+        public Boolean Activo { get; set; }
+        public String Estatus { get; set; }
+        #endregion
+    }
+}

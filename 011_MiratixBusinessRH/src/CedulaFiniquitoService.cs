@@ -1,0 +1,558 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using Miratix.Data;
+using Miratix.Kernel.Business;
+using Miratix.Kernel.Common;
+using Miratix.Kernel.Reports;
+
+namespace Miratix.Business.RH
+{
+    /// <summary>
+    /// Cédulas de finiquito ("RH"/"CedulasFiniquitos"). La fachada crea una instancia sobre la base
+    /// principal y otra sobre la base ADAM de la compañía (o sobre "LorlerelEsp" para el adeudo):
+    /// cada consulta corre en la conexión con la que se construyó el servicio. Las funciones de la
+    /// base ADAM están en su esquema dbo; las de la base principal en RH.
+    /// </summary>
+    public class CedulaFiniquitoService : CatalogService<CedulaFiniquitoInfo>
+    {
+        #region Constructores
+        public CedulaFiniquitoService(Guid sessionID, IDbConnection connection, IDbTransaction transaction)
+            : base("RH", "CedulasFiniquitos", sessionID)
+        {
+            Connection = connection;
+            Transaction = transaction;
+        }
+
+        public CedulaFiniquitoService(Guid sessionID, IDbConnection connection)
+            : this(sessionID, connection, null)
+        { }
+
+        public CedulaFiniquitoService(Guid sessionID)
+            : this(sessionID, null)
+        { }
+
+        internal CedulaFiniquitoService()
+            : this(Guid.Empty)
+        { }
+        #endregion
+
+        public override CedulaFiniquitoInfo Create()
+        {
+            return new CedulaFiniquitoInfo();
+        }
+
+        #region Base principal
+
+        public List<ComisionPeriodo> GetPeriodos(string numEmpleado, string compania)
+        {
+            try
+            {
+                FunctionSQL fn = new FunctionSQL("RH", "fxCedulasFiniquitosPeriodos", Connection, Transaction);
+                fn.Parameters.Add("@NumEmpleado", DbType.String).Value = numEmpleado;
+                fn.Parameters.Add("@Compania", DbType.String).Value = compania;
+                return fn.GetTable().ToList<ComisionPeriodo>();
+            }
+            catch (Exception ex)
+            {
+                throw new BusinessException("Error al cargar los periodos del empleado.", ex);
+            }
+        }
+
+        public DateTime LoadUltimoDiaLaborado(string numEmpleado)
+        {
+            try
+            {
+                FunctionSQL fn = new FunctionSQL("RH", "fxEmpleadoUltimoDiaLaborado", Connection, Transaction);
+                fn.Parameters.Add("@NumEmpleado", DbType.String).Value = numEmpleado;
+                object value = fn.GetScalar();
+                // Sin checadas registradas el último día laborado es hoy.
+                return value == null || value == DBNull.Value ? DateTime.Now.Date : Convert.ToDateTime(value);
+            }
+            catch (Exception ex)
+            {
+                throw new BusinessException("Error al obtener el último día laborado.", ex);
+            }
+        }
+
+        public int GetPeriodicidadPago(int idEmpleado)
+        {
+            try
+            {
+                FunctionSQL fn = new FunctionSQL("RH", "fxEmpleadoPeriodicidadPago", Connection, Transaction);
+                fn.Parameters.Add("@IdEmpleado", DbType.Int32).Value = idEmpleado;
+                return Convert.ToInt32(fn.GetScalar());
+            }
+            catch (Exception ex)
+            {
+                throw new BusinessException("Error al obtener la periodicidad de pago.", ex);
+            }
+        }
+
+        /// <summary>
+        /// Carga la clase de nómina del empleado (porcentajes de primas y días de aguinaldo).
+        /// </summary>
+        public void LoadPrestaciones(CedulaFiniquitoInfo cedula)
+        {
+            try
+            {
+                FunctionSQL fn = new FunctionSQL("RH", "fxCedulasFiniquitosPrestaciones", Connection, Transaction);
+                fn.Parameters.Add("@IdClaseNomina", DbType.Int32).Value = cedula.Empleado.IdClaseNomina;
+                ClaseNomina clase = fn.GetTable().ToList<ClaseNomina>().FirstOrDefault();
+                if (clase == null)
+                    throw new BusinessException("El empleado no tiene clase de nómina con prestaciones.");
+                cedula.Clase = clase;
+                cedula.ClaseNomina = clase.Clase;
+            }
+            catch (BusinessException ex)
+            {
+                throw ex;
+            }
+            catch (Exception ex)
+            {
+                throw new BusinessException("Error al cargar las prestaciones.", ex);
+            }
+        }
+
+        public string GetPersonaAutoriza(int idClaseNomina, int nivel)
+        {
+            try
+            {
+                FunctionSQL fn = new FunctionSQL("RH", "fxFiniquitosAutorizacionPersona", Connection, Transaction);
+                fn.Parameters.Add("@IdClaseNomina", DbType.Int32).Value = idClaseNomina;
+                fn.Parameters.Add("@Nivel", DbType.Int32).Value = nivel;
+                object value = fn.GetScalar();
+                return value == null || value == DBNull.Value ? string.Empty : value.ToString();
+            }
+            catch (Exception ex)
+            {
+                throw new BusinessException("Error al obtener la persona que autoriza.", ex);
+            }
+        }
+
+        public void LoadVacacionesGeneradas(CedulaFiniquitoInfo cedula)
+        {
+            try
+            {
+                FunctionSQL fn = new FunctionSQL("RH", "fxEmpleadoVacacionesGeneradas", Connection, Transaction);
+                fn.Parameters.Add("@IdEmpleado", DbType.Int32).Value = cedula.Empleado.Identity;
+                fn.Parameters.Add("@FechaBaja", DbType.Date).Value = cedula.FechaBaja;
+                cedula.DiasVacacionesGeneradas = Convert.ToDecimal(fn.GetScalar());
+                cedula.TotalDiasVacaciones = cedula.DiasVacacionesGeneradas + cedula.DiasVacacionesPendiente;
+            }
+            catch (Exception ex)
+            {
+                throw new BusinessException("Error al cargar las vacaciones generadas.", ex);
+            }
+        }
+
+        public void LoadAdeudoIncentivo(CedulaFiniquitoInfo cedula, string compania)
+        {
+            cedula.Incentivos = GetAdeudo("fxEmpleadoAdeudoIncentivo", cedula, compania);
+        }
+
+        public void LoadAdeudoComisiones(CedulaFiniquitoInfo cedula, string compania)
+        {
+            cedula.Comisiones = GetAdeudo("fxEmpleadoAdeudoComisiones", cedula, compania);
+        }
+
+        private decimal GetAdeudo(string funcion, CedulaFiniquitoInfo cedula, string compania)
+        {
+            try
+            {
+                FunctionSQL fn = new FunctionSQL("RH", funcion, Connection, Transaction);
+                fn.Parameters.Add("@Compania", DbType.String).Value = compania;
+                fn.Parameters.Add("@NumEmpleado", DbType.String).Value = cedula.Empleado.Code;
+                fn.Parameters.Add("@FechaBaja", DbType.Date).Value = cedula.FechaBaja;
+                return Convert.ToDecimal(fn.GetScalar());
+            }
+            catch (Exception ex)
+            {
+                throw new BusinessException("Error al cargar los adeudos del empleado.", ex);
+            }
+        }
+
+        public void LoadConceptosNegociacion(CedulaFiniquitoInfo cedula)
+        {
+            cedula.ConceptosNegociacion.AddRange(LoadConceptos("NEGOCIACION"));
+        }
+
+        public void LoadConceptosApoyo(CedulaFiniquitoInfo cedula)
+        {
+            cedula.ConceptosApoyo.AddRange(LoadConceptos("APOYO"));
+        }
+
+        public void LoadConceptosIsrOrdinario(CedulaFiniquitoInfo cedula)
+        {
+            cedula.ConceptosIsr.AddRange(LoadConceptos("ISR_ORDINARIO"));
+        }
+
+        /// <summary>
+        /// Los conceptos de despido injustificado, justificado, parte proporcional y percepciones
+        /// adeudadas forman parte de la negociación.
+        /// </summary>
+        public void LoadConceptosInjustificado(CedulaFiniquitoInfo cedula)
+        {
+            cedula.ConceptosNegociacion.AddRange(LoadConceptos("INJUSTIFICADO"));
+        }
+
+        public void LoadConceptosJustificado(CedulaFiniquitoInfo cedula)
+        {
+            cedula.ConceptosNegociacion.AddRange(LoadConceptos("JUSTIFICADO"));
+        }
+
+        public void LoadConceptosParteProporcional(CedulaFiniquitoInfo cedula)
+        {
+            cedula.ConceptosNegociacion.AddRange(LoadConceptos("PARTE_PROPORCIONAL"));
+        }
+
+        public void LoadConceptosPercepcionesAdeudadas(CedulaFiniquitoInfo cedula)
+        {
+            cedula.ConceptosNegociacion.AddRange(LoadConceptos("PERCEPCIONES_ADEUDADAS"));
+        }
+
+        public void LoadConceptosPrevio(CedulaFiniquitoInfo cedula)
+        {
+            cedula.ConceptosPrevio.AddRange(LoadConceptos("PREVIO"));
+        }
+
+        private List<CedulaConcepto> LoadConceptos(string seccion)
+        {
+            try
+            {
+                FunctionSQL fn = new FunctionSQL("RH", "fxConceptosFiniquitosSeccion", Connection, Transaction);
+                fn.Parameters.Add("@Seccion", DbType.String).Value = seccion;
+                return fn.GetTable().ToList<CedulaConcepto>();
+            }
+            catch (Exception ex)
+            {
+                throw new BusinessException("Error al cargar los conceptos del finiquito.", ex);
+            }
+        }
+
+        public void LoadSeguros(CedulaFiniquitoInfo cedula)
+        {
+            try
+            {
+                FunctionSQL fn = new FunctionSQL("RH", "fxSegurosIMSS", Connection, Transaction);
+                cedula.Seguros.AddRange(fn.GetTable().ToList<SeguroIMSS>());
+            }
+            catch (Exception ex)
+            {
+                throw new BusinessException("Error al cargar los seguros.", ex);
+            }
+        }
+
+        public List<RescisionLaboral> LoadRescisionesLaborales()
+        {
+            try
+            {
+                FunctionSQL fn = new FunctionSQL("RH", "fxRescisionesLaborales", Connection, Transaction);
+                return fn.GetTable().ToList<RescisionLaboral>();
+            }
+            catch (Exception ex)
+            {
+                throw new BusinessException("Error al cargar las rescisiones laborales.", ex);
+            }
+        }
+
+        public decimal LoadAdedudosEmpleado(string compania, string numEmpleado, DateTime fecha)
+        {
+            try
+            {
+                FunctionSQL fn = new FunctionSQL("RH", "fxEmpleadoAdeudos", Connection, Transaction);
+                fn.Parameters.Add("@Compania", DbType.String).Value = compania;
+                fn.Parameters.Add("@NumEmpleado", DbType.String).Value = numEmpleado;
+                fn.Parameters.Add("@Fecha", DbType.Date).Value = fecha;
+                return Convert.ToDecimal(fn.GetScalar());
+            }
+            catch (Exception ex)
+            {
+                throw new BusinessException("Error al consultar el adeudo del empleado.", ex);
+            }
+        }
+
+        public DataTable GetComisionEmpleado(DateTime ultimoDiaLaborado, string numEmpleado, int idEmpresa)
+        {
+            try
+            {
+                FunctionSQL fn = new FunctionSQL("RH", "fxEmpleadoComisiones", Connection, Transaction);
+                fn.Parameters.Add("@Fecha", DbType.Date).Value = ultimoDiaLaborado;
+                fn.Parameters.Add("@NumEmpleado", DbType.String).Value = numEmpleado;
+                fn.Parameters.Add("@IdEmpresa", DbType.Int32).Value = idEmpresa;
+                return fn.GetTable();
+            }
+            catch (Exception ex)
+            {
+                throw new BusinessException("Error al consultar las comisiones del empleado.", ex);
+            }
+        }
+
+        public decimal GetAdeudoDias(string numEmpleado, DateTime fechaBaja)
+        {
+            try
+            {
+                FunctionSQL fn = new FunctionSQL("RH", "fxEmpleadoAdeudoDias", Connection, Transaction);
+                fn.Parameters.Add("@NumEmpleado", DbType.String).Value = numEmpleado;
+                fn.Parameters.Add("@FechaBaja", DbType.Date).Value = fechaBaja;
+                return Convert.ToDecimal(fn.GetScalar());
+            }
+            catch (Exception ex)
+            {
+                throw new BusinessException("Error al calcular los días adeudados.", ex);
+            }
+        }
+
+        public decimal GetAusentismo(string numEmpleado, DateTime fechaAntiguedad, DateTime fechaBaja)
+        {
+            try
+            {
+                FunctionSQL fn = new FunctionSQL("RH", "fxEmpleadoAusentismo", Connection, Transaction);
+                fn.Parameters.Add("@NumEmpleado", DbType.String).Value = numEmpleado;
+                fn.Parameters.Add("@FechaIni", DbType.Date).Value = fechaAntiguedad;
+                fn.Parameters.Add("@FechaFin", DbType.Date).Value = fechaBaja;
+                return Convert.ToDecimal(fn.GetScalar());
+            }
+            catch (Exception ex)
+            {
+                throw new BusinessException("Error al calcular el ausentismo.", ex);
+            }
+        }
+
+        public List<TarifaPagoProvicional> GetTarifaPagoProvicional(int idCompania)
+        {
+            try
+            {
+                FunctionSQL fn = new FunctionSQL("RH", "fxTarifasPagosProvisionales", Connection, Transaction);
+                fn.Parameters.Add("@IdCompania", DbType.Int32).Value = idCompania;
+                return fn.GetTable().ToList<TarifaPagoProvicional>();
+            }
+            catch (Exception ex)
+            {
+                throw new BusinessException("Error al cargar la tarifa de pagos provisionales.", ex);
+            }
+        }
+
+        /// <summary>
+        /// El renglón de la tarifa cuyo rango (límite inferior a superior) contiene el importe; null
+        /// si ninguno lo contiene.
+        /// </summary>
+        public TarifaPagoProvicional GetTarifaPagoProvicional(int idCompania, decimal importe)
+        {
+            return GetTarifaPagoProvicional(idCompania)
+                .FirstOrDefault(t => importe >= t.LimiteInferior && importe <= t.LimiteSuperior);
+        }
+
+        public List<SubsidioEmpleo> GetSubsidioEmpleo(int idCompania)
+        {
+            try
+            {
+                FunctionSQL fn = new FunctionSQL("RH", "fxSubsidiosEmpleo", Connection, Transaction);
+                fn.Parameters.Add("@IdCompania", DbType.Int32).Value = idCompania;
+                return fn.GetTable().ToList<SubsidioEmpleo>();
+            }
+            catch (Exception ex)
+            {
+                throw new BusinessException("Error al cargar la tabla de subsidio al empleo.", ex);
+            }
+        }
+
+        public SubsidioEmpleo GetSubsidioEmpleo(int idCompania, decimal importe)
+        {
+            return GetSubsidioEmpleo(idCompania)
+                .FirstOrDefault(s => importe >= s.LimiteInferior && importe <= s.LimiteSuperior);
+        }
+
+        #endregion
+
+        #region Base ADAM de la compañía
+
+        /// <summary>
+        /// Datos de ingreso del trabajador en ADAM: antigüedad, departamento, bodega, puesto,
+        /// sindicalización y último aguinaldo.
+        /// </summary>
+        public void LoadIngresoInformacionAdam(CedulaFiniquitoInfo cedula, string compania)
+        {
+            try
+            {
+                FunctionSQL fn = new FunctionSQL("dbo", "fxTrabajadorIngreso", Connection, Transaction);
+                fn.Parameters.Add("@Compania", DbType.String).Value = compania;
+                fn.Parameters.Add("@Trabajador", DbType.String).Value = cedula.Empleado.Code;
+                DataTable table = fn.GetTable();
+                if (table.Rows.Count == 0)
+                    throw new BusinessException("El empleado no se encuentra en ADAM.");
+
+                DataRow row = table.Rows[0];
+                cedula.IdEmpleado = cedula.Empleado.Identity;
+                cedula.FechaAntiguedad = Convert.ToDateTime(row["FechaAntiguedad"]);
+                cedula.Departamento = row["Departamento"].ToString();
+                cedula.Bodega = row["Bodega"].ToString();
+                cedula.Puesto = row["Puesto"].ToString();
+                cedula.Sindicalizado = Convert.ToBoolean(row["Sindicalizado"]);
+                if (row["FechaUltimoAguinaldo"] != DBNull.Value)
+                    cedula.FechaUltimoAguinaldo = Convert.ToDateTime(row["FechaUltimoAguinaldo"]);
+            }
+            catch (BusinessException ex)
+            {
+                throw ex;
+            }
+            catch (Exception ex)
+            {
+                throw new BusinessException("Error al cargar la información de ingreso de ADAM.", ex);
+            }
+        }
+
+        public void LoadVariables(CedulaFiniquitoInfo cedula, string compania)
+        {
+            try
+            {
+                FunctionSQL fn = new FunctionSQL("dbo", "fxTrabajadorVariables", Connection, Transaction);
+                fn.Parameters.Add("@Compania", DbType.String).Value = compania;
+                fn.Parameters.Add("@Trabajador", DbType.String).Value = cedula.Empleado.Code;
+                cedula.Variables.AddRange(fn.GetTable().ToList<Variable>());
+            }
+            catch (Exception ex)
+            {
+                throw new BusinessException("Error al cargar las variables del trabajador.", ex);
+            }
+        }
+
+        public decimal LoadSueldoAcumulado(string compania, string numEmpleado, DateTime fechaBaja)
+        {
+            return GetImporteAdam("fxTrabajadorSueldoAcumulado", compania, numEmpleado, fechaBaja);
+        }
+
+        public decimal LoadSueldoUltimaNomina(string compania, string numEmpleado, DateTime fechaBaja)
+        {
+            return GetImporteAdam("fxTrabajadorSueldoUltimaNomina", compania, numEmpleado, fechaBaja);
+        }
+
+        private decimal GetImporteAdam(string funcion, string compania, string numEmpleado, DateTime fecha)
+        {
+            try
+            {
+                FunctionSQL fn = new FunctionSQL("dbo", funcion, Connection, Transaction);
+                fn.Parameters.Add("@Compania", DbType.String).Value = compania;
+                fn.Parameters.Add("@Trabajador", DbType.String).Value = numEmpleado;
+                fn.Parameters.Add("@Fecha", DbType.Date).Value = fecha;
+                object value = fn.GetScalar();
+                return value == null || value == DBNull.Value ? 0 : Convert.ToDecimal(value);
+            }
+            catch (Exception ex)
+            {
+                throw new BusinessException("Error al consultar el sueldo en ADAM.", ex);
+            }
+        }
+
+        public decimal GetAcumuladoImporteConcepto(int concepto, string compania, string numEmpleado, DateTime fecha)
+        {
+            try
+            {
+                FunctionSQL fn = new FunctionSQL("dbo", "fxAcumuladoImporteConcepto", Connection, Transaction);
+                fn.Parameters.Add("@Concepto", DbType.Int32).Value = concepto;
+                fn.Parameters.Add("@Compania", DbType.String).Value = compania;
+                fn.Parameters.Add("@Trabajador", DbType.String).Value = numEmpleado;
+                fn.Parameters.Add("@Fecha", DbType.Date).Value = fecha;
+                object value = fn.GetScalar();
+                return value == null || value == DBNull.Value ? 0 : Convert.ToDecimal(value);
+            }
+            catch (Exception ex)
+            {
+                throw new BusinessException("Error al consultar el acumulado del concepto.", ex);
+            }
+        }
+
+        /// <summary>
+        /// Descuentos vigentes de Infonavit y Fonacot del trabajador.
+        /// </summary>
+        public void LoadInfonavitFonacot(CedulaFiniquitoInfo cedula, string compania)
+        {
+            try
+            {
+                FunctionSQL fn = new FunctionSQL("dbo", "fxTrabajadorInfonavitFonacot", Connection, Transaction);
+                fn.Parameters.Add("@Compania", DbType.String).Value = compania;
+                fn.Parameters.Add("@Trabajador", DbType.String).Value = cedula.Empleado.Code;
+                DataTable table = fn.GetTable();
+                cedula.Infonavit = table.Rows.Count > 0 ? Convert.ToDecimal(table.Rows[0]["Infonavit"]) : 0;
+                cedula.Fonacot = table.Rows.Count > 0 ? Convert.ToDecimal(table.Rows[0]["Fonacot"]) : 0;
+                cedula.InfonavitOrFonacot = cedula.Infonavit > 0 || cedula.Fonacot > 0;
+            }
+            catch (Exception ex)
+            {
+                throw new BusinessException("Error al cargar Infonavit y Fonacot.", ex);
+            }
+        }
+
+        public void LoadVacacionesPendientes(CedulaFiniquitoInfo cedula, string compania)
+        {
+            try
+            {
+                FunctionSQL fn = new FunctionSQL("dbo", "fxTrabajadorVacacionesPendientes", Connection, Transaction);
+                fn.Parameters.Add("@Compania", DbType.String).Value = compania;
+                fn.Parameters.Add("@Trabajador", DbType.String).Value = cedula.Empleado.Code;
+                fn.Parameters.Add("@Fecha", DbType.Date).Value = cedula.FechaBaja;
+                object value = fn.GetScalar();
+                cedula.DiasVacacionesPendiente = value == null || value == DBNull.Value ? 0 : Convert.ToDecimal(value);
+                cedula.TotalDiasVacaciones = cedula.DiasVacacionesGeneradas + cedula.DiasVacacionesPendiente;
+            }
+            catch (Exception ex)
+            {
+                throw new BusinessException("Error al cargar las vacaciones pendientes.", ex);
+            }
+        }
+
+        #endregion
+
+        #region Impresos
+
+        /// <summary>
+        /// La cédula, el adeudo y el kárdex se imprimen en el servidor de reportes; la ruta de cada
+        /// reporte la da la configuración "Configuracion/RH/Finiquitos".
+        /// </summary>
+        public byte[] GenerarCedulaFiniquito(int idCedulaFiniquito)
+        {
+            return Imprimir("ReporteCedula", "IdCedulaFiniquito", idCedulaFiniquito.ToString());
+        }
+
+        public byte[] LoadCedulaFiniquitoAdeudo(EmpleadoInfo empleado)
+        {
+            return Imprimir("ReporteAdeudo", "NumEmpleado", empleado.Code);
+        }
+
+        public byte[] LoadKardexAsistencia(string numEmpleado, DateTime fechaIni, DateTime fechaFin)
+        {
+            return Imprimir("ReporteKardex", "NumEmpleado", numEmpleado,
+                "FechaIni", fechaIni.ToString("yyyy-MM-dd"), "FechaFin", fechaFin.ToString("yyyy-MM-dd"));
+        }
+
+        private byte[] Imprimir(string claveReporte, params string[] parametros)
+        {
+            try
+            {
+                ReporteInfo reporte = new ReporteInfo();
+                reporte.Path = Miratix.Kernel.Server.Configuration.GetValue("Configuracion/RH/Finiquitos", claveReporte);
+                reporte.Format = "PDF";
+                for (int i = 0; i < parametros.Length; i += 2)
+                {
+                    ParametroInfo parametro = new ParametroInfo();
+                    parametro.Name = parametros[i];
+                    parametro.Values = new List<string>() { parametros[i + 1] };
+                    reporte.Parametros.Add(parametro);
+                }
+                reporte = new ReportService(SessionID, Connection, Transaction).LoadReporte(reporte);
+                return Convert.FromBase64String(reporte.Content);
+            }
+            catch (BusinessException ex)
+            {
+                throw ex;
+            }
+            catch (Exception ex)
+            {
+                throw new BusinessException("Error al imprimir el reporte del finiquito.", ex);
+            }
+        }
+
+        #endregion
+    }
+}
