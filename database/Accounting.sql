@@ -96,3 +96,16 @@ returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language sql as
     select "IdBanco", "Codigo", "Nombre" from Accounting.Bancos
     where ("IdSucursal" = $1 or $1 = 0) and ("Codigo" ilike '%' || $2 || '%' or "Nombre" ilike '%' || $2 || '%')
 $$;
+
+-- Catálogos de Contabilidad registrados para la empresa semilla (opciones de CatalogService; ver DB.md).
+insert into dbo.CatalogosCustom ("Entidad", "IdEmpresa") values
+    ('Accounting.Bancos', 1)
+on conflict do nothing;
+
+-- Direcciones de servicios de fuera que el código lee de la configuración: apuntan a 127.0.0.1 (no hay servidor ahí;
+-- en producción se ponen las reales). SAT: consulta de estado del CFDI (ComprobanteFiscalService.ConsultaSAT);
+-- EFO: lista de contribuyentes del artículo 69-B (JobEFODownloader).
+insert into dbo.ParametrosConfiguracion ("Path", "Key", "Value") values
+    ('Configuracion/Contabilidad/SAT', 'UrlConsultaCFDI', 'https://127.0.0.1:44300/ConsultaCFDIService.svc'),
+    ('Configuracion/Contabilidad/EFO', 'UrlEFOS', 'http://127.0.0.1:44301/Listado_Completo_69-B.csv')
+on conflict do nothing;

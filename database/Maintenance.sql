@@ -100,3 +100,8 @@ $$;
 create or replace function Maintenance.UPD() returns void language sql as $$
     select
 $$;
+
+-- Registro de los catálogos escritos aquí (dbo.fxCatalogosCustom).
+insert into dbo.CatalogosCustom ("Entidad", "IdEmpresa") values
+    ('Maintenance.TiposCombustible', 1)
+on conflict do nothing;

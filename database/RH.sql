@@ -94,3 +94,8 @@ returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language sql as
     select "IdMotivo", "Codigo", "Nombre" from RH.Motivos
     where "Activo" and ("IdSucursal" = $2 or $2 = 0) order by "Nombre"
 $$;
+
+-- Registro de los catálogos escritos aquí (dbo.fxCatalogosCustom).
+insert into dbo.CatalogosCustom ("Entidad", "IdEmpresa") values
+    ('RH.Motivos', 1)
+on conflict do nothing;

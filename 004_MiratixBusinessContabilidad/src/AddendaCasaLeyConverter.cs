@@ -35,8 +35,8 @@ namespace Miratix.Business.Contabilidad
                 adendaCasaLey.Proveedor = cabeceraAdenda.GetAttribute("PROVEEDOR");
                 adendaCasaLey.GLN_Tienda = cabeceraAdenda.GetAttribute("CENTRO");
                 adendaCasaLey.OrdenCompra = cabeceraAdenda.GetAttribute("NUMERO_ENTRADA");
-                // The entry date uses the compact yyyyMMdd format, unlike the other addendas.
-                adendaCasaLey.Fecha = DateTime.ParseExact(cabeceraAdenda.GetAttribute("FECHA_DE_ENTRADA"), "yyyyMMdd", CultureInfo.InvariantCulture);
+                // The entry date is read in the yyyy-MM-dd form that AddendaCasaLeyInfo.CreateAdenda writes.
+                adendaCasaLey.Fecha = DateTime.ParseExact(cabeceraAdenda.GetAttribute("FECHA_DE_ENTRADA"), "yyyy-MM-dd", CultureInfo.InvariantCulture);
                 adendaCasaLey.GLN_Comprador = cabeceraAdenda.GetAttribute("PROVEEDOR_SAP");
                 adendaCasaLey.IdDocumento = cabeceraAdenda.GetAttribute("NO_REMISION");
                 adendaCasaLey.Descuento = decimal.Parse(cabeceraAdenda.GetAttribute("DESCUENTO"));

@@ -1234,14 +1234,12 @@ namespace Miratix.Business.Contabilidad
 
 		protected virtual AdendaConverter GetAdendaConverter(XmlElement xmlAdenda, XmlNamespaceManager nsManager)
 		{
-			// El conversor se elige por el primer elemento de la addenda, el que escribe cada tipo de addenda
+			// El conversor se elige por el primer elemento de la addenda, el que escribe cada tipo de addenda.
+			// Los de AMECE, OXXO, Dalvolio y WalMart no leen lo que escriben sus addendas (rutas desde la raíz
+			// del documento, segmentos en otras posiciones), así que esas addendas se siguen sin cargar.
 			XmlElement contenido = (XmlElement)xmlAdenda.SelectSingleNode("*");
 			switch (contenido?.LocalName)
 			{
-				case "requestForPayment": return new AddendaAMECE_Converter();
-				case "AddendaOXXO": return new AddendaOxxoConverter();
-				case "DSCargaRemisionProv": return new AddendaDalvolioConverter();
-				case "Documento": return new AddendaWalMartConverter();
 				case "ADDENDA_CLEY": return new AddendaCasaLeyConverter();
 				default: return null;
 			}

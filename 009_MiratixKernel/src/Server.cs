@@ -35,7 +35,7 @@ namespace Miratix.Kernel
         /// <summary>
         /// Built from the default server name; Initialize replaces it with the configured folder.
         /// </summary>
-        private static String _ApplicationDataFolder = System.Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\" + _ServerName;
+        private static String _ApplicationDataFolder = Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), _ServerName);
 
         private static Boolean _AllowMiltipleSessions = true;
         /// <summary>
@@ -251,7 +251,7 @@ namespace Miratix.Kernel
         /// </summary>
         public static void Initialize(String serverName)
         {
-            Initialize(serverName, String.Empty, String.Empty, String.Empty, Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\" + serverName, false, false);
+            Initialize(serverName, String.Empty, String.Empty, String.Empty, Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), serverName), false, false);
         }
     }
 }

@@ -41,6 +41,13 @@ namespace SqlServer
             public string[] ArgNames;
             public string[] ArgModes;
             public string ReturnType;
+            public bool ReturnsSet;
+
+            /// <summary>Función con parámetros INOUT/OUT y una sola fila: esa fila son los valores de salida.</summary>
+            public bool ReturnsOutputs
+            {
+                get { return !ReturnsSet && ArgModes != null && ArgModes.Any(m => m == "b" || m == "o"); }
+            }
         }
 
         private static readonly ConcurrentDictionary<string, ProcInfo[]> ProcCache = new ConcurrentDictionary<string, ProcInfo[]>();
@@ -176,7 +183,19 @@ select x.name from pg_proc p
                 foreach (string v in st.Variables)
                     if (!values.ContainsKey(v))
                         throw new TdsError(137, "Must declare the scalar variable \"@" + v + "\".");
-            return Run(statements, values, false);
+            try
+            {
+                return Run(statements, values, false);
+            }
+            catch (PostgresException ex) when (ex.SqlState == "42703")
+            {
+                // Columna desconocida: puede ser una tabla creada después de leer el catálogo.
+                LoadColumns(true);
+                List<PgStatement> again = SqlTranslator.Translate(sql, _columns);
+                if (string.Join(";", again.Select(s => s.Sql)) == string.Join(";", statements.Select(s => s.Sql)))
+                    throw;
+                return Run(again, values, false);
+            }
         }
 
         /// <summary>
@@ -225,20 +244,14 @@ select x.name from pg_proc p
                 throw;
             }
 
-            // La fila de una función con parámetros INOUT son los valores de salida.
-            var byRef = parameters.Where(p => p.ByRef).ToList();
-            if (byRef.Count > 0 && result.Sets.Count > 0)
+            // La fila de una función con parámetros INOUT son los valores de salida, no un resultado.
+            if (proc.ReturnsOutputs && result.Sets.Count > 0)
             {
                 ResultSet first = result.Sets[0];
-                bool allOutputs = first.Columns.All(c => byRef.Any(p => string.Equals(ArgName(proc, p.BareName), c.Name, StringComparison.OrdinalIgnoreCase)
-                    || string.Equals(p.BareName, c.Name, StringComparison.OrdinalIgnoreCase)));
-                if (allOutputs)
-                {
-                    result.Sets.RemoveAt(0);
-                    if (first.Rows.Count > 0)
-                        for (int i = 0; i < first.Columns.Count; i++)
-                            outputs[first.Columns[i].Name] = first.Rows[0][i];
-                }
+                result.Sets.RemoveAt(0);
+                if (first.Rows.Count > 0)
+                    for (int i = 0; i < first.Columns.Count; i++)
+                        outputs[first.Columns[i].Name] = first.Rows[0][i];
             }
             return result;
         }
@@ -285,7 +298,8 @@ select x.name from pg_proc p
             {
                 var list = new List<ProcInfo>();
                 const string sql = @"
-select n.nspname::text, p.proname::text, p.prokind::text, p.proargnames, p.proargmodes::text[], p.prorettype::regtype::text
+select n.nspname::text, p.proname::text, p.prokind::text, p.proargnames, p.proargmodes::text[], p.prorettype::regtype::text,
+       p.proretset
   from pg_proc p join pg_namespace n on n.oid = p.pronamespace
  where lower(n.nspname) = lower($1) and lower(p.proname) = lower($2)";
                 using (var cmd = new NpgsqlCommand(sql, _conn))
@@ -301,7 +315,8 @@ select n.nspname::text, p.proname::text, p.prokind::text, p.proargnames, p.proar
                                 Kind = reader.GetString(2)[0],
                                 ArgNames = reader.IsDBNull(3) ? null : (string[])reader.GetValue(3),
                                 ArgModes = reader.IsDBNull(4) ? null : (string[])reader.GetValue(4),
-                                ReturnType = reader.GetString(5)
+                                ReturnType = reader.GetString(5),
+                                ReturnsSet = reader.GetBoolean(6)
                             });
                 }
                 found = list.ToArray();

@@ -1,5 +1,5 @@
 // Sustituye a SQL Server: traduce el texto T-SQL que manda el código (lotes y sp_executesql) al
-// dialecto de PostgreSQL: corchetes, TOP, ISNULL, GETDATE, COUNT, SET de sesión, variables @x y
+// dialecto de PostgreSQL: corchetes, TOP, ISNULL, GETDATE, COUNT, LIKE, SET de sesión, variables @x y
 // la grafía de las columnas (ver /work/brief/DB.md, "Sustituto TDS").
 using System;
 using System.Collections.Generic;
@@ -30,14 +30,26 @@ namespace SqlServer
             public bool IsSym(string s) { return Kind == K.Sym && Text == s; }
         }
 
-        // Palabras que nunca se toman por columna.
+        // Palabras que nunca se toman por columna: las reservadas de T-SQL (allí una columna con ese
+        // nombre sólo se escribe entre corchetes, y los corchetes sí se resuelven) y algunas de SQL.
         private static readonly HashSet<string> Keywords = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
         {
-            "SELECT","FROM","WHERE","AND","OR","NOT","IN","IS","NULL","LIKE","ILIKE","BETWEEN","EXISTS","AS","ON","JOIN",
-            "INNER","LEFT","RIGHT","FULL","OUTER","CROSS","APPLY","UNION","ALL","DISTINCT","ORDER","BY","GROUP","HAVING",
-            "ASC","DESC","CASE","WHEN","THEN","ELSE","END","INSERT","INTO","VALUES","UPDATE","SET","DELETE","TOP","WITH",
-            "OVER","PARTITION","LIMIT","OFFSET","TRUE","FALSE","ESCAPE","DEFAULT","EXCEPT","INTERSECT","ANY","SOME",
-            "LATERAL","USING","RETURNING","CALL","COLLATE","NULLS","FIRST","LAST"
+            "ADD","ALL","ALTER","AND","ANY","AS","ASC","AUTHORIZATION","BACKUP","BEGIN","BETWEEN","BREAK","BROWSE","BULK",
+            "BY","CASCADE","CASE","CHECK","CHECKPOINT","CLOSE","CLUSTERED","COALESCE","COLLATE","COLUMN","COMMIT",
+            "COMPUTE","CONSTRAINT","CONTAINS","CONTINUE","CONVERT","CREATE","CROSS","CURRENT","CURRENT_DATE",
+            "CURRENT_TIME","CURRENT_TIMESTAMP","CURRENT_USER","CURSOR","DATABASE","DEALLOCATE","DECLARE","DEFAULT",
+            "DELETE","DENY","DESC","DISTINCT","DISTRIBUTED","DOUBLE","DROP","ELSE","END","ESCAPE","EXCEPT","EXEC",
+            "EXECUTE","EXISTS","EXIT","EXTERNAL","FETCH","FILE","FILLFACTOR","FOR","FOREIGN","FREETEXT","FROM","FULL",
+            "FUNCTION","GOTO","GRANT","GROUP","HAVING","HOLDLOCK","IDENTITY","IF","IN","INDEX","INNER","INSERT",
+            "INTERSECT","INTO","IS","JOIN","KEY","KILL","LEFT","LIKE","LINENO","MERGE","NATIONAL","NOCHECK",
+            "NONCLUSTERED","NOT","NULL","NULLIF","OF","OFF","OFFSETS","ON","OPEN","OPTION","OR","ORDER","OUTER","OVER",
+            "PERCENT","PIVOT","PLAN","PRIMARY","PRINT","PROC","PROCEDURE","PUBLIC","RAISERROR","READ","REFERENCES",
+            "REPLICATION","RESTORE","RESTRICT","RETURN","REVERT","REVOKE","RIGHT","ROLLBACK","ROWCOUNT","RULE","SAVE",
+            "SCHEMA","SELECT","SESSION_USER","SET","SETUSER","SHUTDOWN","SOME","STATISTICS","SYSTEM_USER","TABLE",
+            "TABLESAMPLE","TEXTSIZE","THEN","TO","TOP","TRAN","TRANSACTION","TRIGGER","TRUNCATE","UNION","UNIQUE",
+            "UNPIVOT","UPDATE","USE","USER","VALUES","VARYING","VIEW","WAITFOR","WHEN","WHERE","WHILE","WITH",
+            "ILIKE","LIMIT","OFFSET","TRUE","FALSE","APPLY","PARTITION","LATERAL","USING","RETURNING","CALL","NULLS",
+            "FIRST","LAST","RETURNS","LANGUAGE","INOUT","OUT"
         };
 
         // Palabras tras las que viene el nombre de un objeto (tabla, vista, función).
@@ -131,6 +143,14 @@ namespace SqlServer
                     sb.Append('\'');
                     t.Kind = K.Str; t.Text = sb.ToString(); i = j + 1;
                 }
+                else if (c == '$' && DollarTag(s, i) != null)
+                {
+                    // Texto entre $etiqueta$ de PostgreSQL (cuerpos de funciones): va tal cual.
+                    string tag = DollarTag(s, i);
+                    int end = s.IndexOf(tag, i + tag.Length, StringComparison.Ordinal);
+                    end = end < 0 ? n : end + tag.Length;
+                    t.Kind = K.Str; t.Text = s.Substring(i, end - i); i = end;
+                }
                 else if (c == '[' || c == '"')
                 {
                     char close = c == '[' ? ']' : '"';
@@ -186,6 +206,13 @@ namespace SqlServer
                 toks.Add(t);
             }
             return toks;
+        }
+
+        private static string DollarTag(string s, int i)
+        {
+            int j = i + 1;
+            while (j < s.Length && (char.IsLetter(s[j]) || s[j] == '_')) j++;
+            return j < s.Length && s[j] == '$' ? s.Substring(i, j - i + 1) : null;
         }
 
         private static IEnumerable<List<Tok>> Split(List<Tok> toks)
@@ -406,7 +433,8 @@ namespace SqlServer
                 if (isKeyword)
                 {
                     aliasPos = false;
-                    put(tok.Text, tok.Space);
+                    // SQL Server compara texto sin distinguir mayúsculas (intercalación CI).
+                    put(upper == "LIKE" ? "ILIKE" : tok.Text, tok.Space);
                     objectPos = ObjectIntro.Contains(tok.Text);
                     if (upper == "AS" && cur.Cast)
                         TranslateCastType(t, ref i, put);

@@ -328,7 +328,15 @@ namespace SqlServer
                     object value;
                     if (!outputs.TryGetValue(p.BareName, out value))
                         value = p.Value;
-                    w.ReturnValue(i, p.Name, TdsColumn.ForParam(p.Type), value);
+                    TdsColumn type = TdsColumn.ForParam(p.Type);
+                    if (type.Kind == TdsKind.Decimal && value is decimal d)
+                    {
+                        // Como SQL Server, que devuelve la salida con el tipo del procedimiento: no se
+                        // recortan los decimales a la escala con que el cliente mandó la entrada.
+                        type.Precision = 38;
+                        type.Scale = (byte)Math.Max(type.Scale, (decimal.GetBits(d)[3] >> 16) & 0xFF);
+                    }
+                    w.ReturnValue(i, p.Name, type, value);
                 }
                 w.Done(TdsWriter.TokenDoneProc, final, 0, 0);
             }

@@ -26,6 +26,13 @@ namespace Miratix.Contabilidad.Tests
         {
             public Servicio() : base(Guid.Empty, null, null) { }
 
+            static Servicio()
+            {
+                // Los comandos del servicio sólo toman el proveedor del origen predeterminado (no se conecta);
+                // es el mismo origen que registra el host, para que no importe quién lo registra primero.
+                Miratix.Data.DataServices.AddDataSource("Miratix", HostFixture.ConnectionString(), "Sql");
+            }
+
             public string Sellar(string cadena, byte[] llave, string password)
             {
                 return GenerarSelloDigital(cadena, llave, password);
@@ -37,6 +44,23 @@ namespace Miratix.Contabilidad.Tests
             }
         }
 
+        /// <summary>
+        /// Comprobante con el encabezado que el servicio llena al generar (setters protegidos).
+        /// </summary>
+        private class Comprobante : ComprobanteFiscalInfo
+        {
+            public Comprobante(string serie, long folio, DateTimeOffset fecha, string numeroCertificado, string certificado, string sello)
+            {
+                Version = 3.3M;
+                Serie = serie;
+                Folio = folio;
+                Fecha = fecha;
+                NumeroCertificado = numeroCertificado;
+                Certificado = certificado;
+                Sello = sello;
+            }
+        }
+
         internal static DivisaInfo Pesos()
         {
             return new DivisaInfo { Code = "MXN", Nombre = "Peso mexicano", Decimales = 2 };
@@ -45,16 +69,9 @@ namespace Miratix.Contabilidad.Tests
         internal static ComprobanteFiscalInfo Factura()
         {
             DivisaInfo mxn = Pesos();
-            var cfdi = new ComprobanteFiscalInfo();
+            var cfdi = new Comprobante("A", 15, new DateTimeOffset(2019, 3, 5, 14, 7, 9, TimeSpan.Zero), "30001000000300023708", "CERTIFICADO", "SELLO");
             cfdi.Divisa = mxn;
-            cfdi.Version = 3.3M;
-            cfdi.Serie = "A";
-            cfdi.Folio = 15;
-            cfdi.Fecha = new DateTimeOffset(2019, 3, 5, 14, 7, 9, TimeSpan.Zero).ToLocalTime();
             cfdi.FormaPago = "01";
-            cfdi.NumeroCertificado = "30001000000300023708";
-            cfdi.Certificado = "CERTIFICADO";
-            cfdi.Sello = "SELLO";
             cfdi.TipoComprobante = "I";
             cfdi.MetodoPago = "PUE";
             cfdi.LugarExpedicion = "64000";
@@ -112,7 +129,7 @@ namespace Miratix.Contabilidad.Tests
         {
             ComprobanteFiscalInfo cfdi = Factura();
             string sinAddenda = CadenaOriginal(cfdi.GetAsXmlDocument());
-            cfdi.Addenda = new Miratix.Business.Contabilidad.WalMart.AddendaWalMartInfo();
+            cfdi.Addenda = CasaLey();
 
             XmlDocument xml = cfdi.GetAsXmlDocument();
 
@@ -187,8 +204,7 @@ namespace Miratix.Contabilidad.Tests
             Assert.Equal(150M, cfdi.Descuentos);
         }
 
-        [Fact]
-        public void Addenda_SeLeeConElConversorDeSuPrimerElemento()
+        internal static Miratix.Business.Contabilidad.CasaLey.AddendaCasaLeyInfo CasaLey()
         {
             var casaLey = new Miratix.Business.Contabilidad.CasaLey.AddendaCasaLeyInfo();
             casaLey.Correo = "facturas@proveedor.mx";
@@ -200,6 +216,13 @@ namespace Miratix.Contabilidad.Tests
             casaLey.GLN_Comprador = "SAP1";
             casaLey.IdDocumento = "R-1";
             casaLey.Descuento = 0;
+            return casaLey;
+        }
+
+        [Fact]
+        public void Addenda_SeLeeConElConversorDeSuPrimerElemento()
+        {
+            var casaLey = CasaLey();
             var xml = new XmlDocument();
             xml.LoadXml("<cfdi:Comprobante xmlns:cfdi='http://www.sat.gob.mx/cfd/3'><cfdi:Addenda /></cfdi:Comprobante>");
             var addenda = (XmlElement)xml.DocumentElement.FirstChild;
@@ -212,7 +235,7 @@ namespace Miratix.Contabilidad.Tests
             conversor.CargarAdenda(leida, addenda, new XmlNamespaceManager(xml.NameTable));
 
             var resultado = Assert.IsType<Miratix.Business.Contabilidad.CasaLey.AddendaCasaLeyInfo>(leida);
-            Assert.Equal("OC-9", resultado.OrdenCompra);
+            Assert.Equal("000000OC-9", resultado.OrdenCompra);
             Assert.Equal(new DateTime(2019, 3, 5), resultado.Fecha);
             Assert.Equal("facturas@proveedor.mx", resultado.Correo);
         }

@@ -51,7 +51,7 @@ namespace Miratix.Kernel.Tests
             EventLog.WriteEntry("Segunda entrada", EventLogType.Warning, "PC01", "Pruebas", EventLogRepository.File);
 
             // El mismo nombre que arma Tracing.EventLog (un archivo XML por día bajo la carpeta de datos).
-            string file = fixture.DataFolder + "\\Log\\Log" + DateTime.Today.ToString("ddMMyyyy") + ".xml";
+            string file = Path.Combine(fixture.DataFolder, "Log", "Log" + DateTime.Today.ToString("ddMMyyyy") + ".xml");
             var log = new EventLogDS();
             log.ReadXml(file);
 

@@ -14,7 +14,7 @@
   <xsl:template match="/">|<xsl:apply-templates select="/cfdi:Comprobante" />||</xsl:template>
 
   <xsl:template match="*">
-    <xsl:for-each select="@*[not(self::xsi:schemaLocation)]">
+    <xsl:for-each select="@*[not(local-name() = 'schemaLocation' and namespace-uri() = 'http://www.w3.org/2001/XMLSchema-instance')]">
       <xsl:if test="not(parent::cfdi:Comprobante) or (local-name() != 'Sello' and local-name() != 'Certificado')">|<xsl:value-of select="normalize-space(.)" /></xsl:if>
     </xsl:for-each>
     <xsl:apply-templates select="*" />

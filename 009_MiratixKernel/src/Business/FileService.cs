@@ -39,6 +39,8 @@ namespace Miratix.Kernel.Business
 		}
 
         private const string TEMP_FOLDER = "_temp_";
+        // Separador de carpetas del sistema en que corre el servidor (el código original usaba "\\")
+        private static readonly string PathSeparator = Path.DirectorySeparatorChar.ToString();
 
         public TemporaryFileInfo Save(TemporaryFileInfo temporaryFile)
         {
@@ -69,12 +71,12 @@ namespace Miratix.Kernel.Business
                 info.Content = temporaryFile.Content;
                 //Guardar el archivo físico
 
-                string tempFolder = Server.FileServerPath + @"\" + TEMP_FOLDER;
+                string tempFolder = Server.FileServerPath + PathSeparator + TEMP_FOLDER;
                 if (!Directory.Exists(tempFolder))
                     Directory.CreateDirectory(tempFolder);
 
                 //String.Empty representa la raíz del file system
-                info.FilePath = TEMP_FOLDER + @"\" + info.ID.ToString().ToLower() + "." + fileExt;
+                info.FilePath = TEMP_FOLDER + PathSeparator + info.ID.ToString().ToLower() + "." + fileExt;
                 using (FileStream fs = System.IO.File.Create(ResolveServerPath(info.FilePath)))
                 {
                     fs.Write(temporaryFile.Content, 0, temporaryFile.Content.Length);
@@ -94,7 +96,7 @@ namespace Miratix.Kernel.Business
         {
             try
             {
-                DirectoryInfo di = new DirectoryInfo(Server.FileServerPath + @"\" + TEMP_FOLDER);
+                DirectoryInfo di = new DirectoryInfo(Server.FileServerPath + PathSeparator + TEMP_FOLDER);
                 IEnumerable<System.IO.FileInfo> expiredFiles = di.GetFiles().Where(f => f.CreationTime < DateTime.Now.AddDays(-7));
                 int filesCount = expiredFiles.Count();
                 if (filesCount > 0)
@@ -128,9 +130,9 @@ namespace Miratix.Kernel.Business
 
         private string ResolveServerPath(string relativePath)
         {
-            string root = Path.GetFullPath(Server.FileServerPath + @"\");
-            string full = Path.GetFullPath(Server.FileServerPath + @"\" + relativePath);
-            if (!(full + @"\").StartsWith(root, StringComparison.OrdinalIgnoreCase))
+            string root = Path.GetFullPath(Server.FileServerPath + PathSeparator);
+            string full = Path.GetFullPath(Server.FileServerPath + PathSeparator + relativePath);
+            if (!(full + PathSeparator).StartsWith(root, StringComparison.OrdinalIgnoreCase))
                 throw new BusinessException("La ruta del archivo está fuera del servidor de archivos: " + relativePath);
             return full;
         }
@@ -263,13 +265,13 @@ namespace Miratix.Kernel.Business
 					Directory.CreateDirectory(typeFolder);
 
 				//Carpeta que corresponde al PROPIETARIO del archivo
-				string ownerFolder = ResolveServerPath(file.ContentType.ToLower() + @"\" + file.Owner.ToLower());
+				string ownerFolder = ResolveServerPath(file.ContentType.ToLower() + PathSeparator + file.Owner.ToLower());
 				if (!Directory.Exists(ownerFolder))
 					Directory.CreateDirectory(ownerFolder);	
 
 
 				//String.Empty representa la raíz del file system
-				info.FilePath = file.ContentType.ToLower() + @"\" + file.Owner.ToLower() + @"\" + info.ID.ToString().ToLower() + "." + fileExt ;
+				info.FilePath = file.ContentType.ToLower() + PathSeparator + file.Owner.ToLower() + PathSeparator + info.ID.ToString().ToLower() + "." + fileExt ;
 				using (FileStream fs = System.IO.File.Create(ResolveServerPath(info.FilePath)))
 				{
 					fs.Write(file.Content, 0, file.Content.Length);
@@ -301,7 +303,7 @@ namespace Miratix.Kernel.Business
 					FileInfo info =  Load(fileID);
 
 					using (FileStream fs = System.IO.File.Open(
-						Server.FileServerPath + @"\" + info.FilePath,
+						Server.FileServerPath + PathSeparator + info.FilePath,
 						FileMode.Create))
 					{
 						fs.Write(content, 0, content.Length);
@@ -381,7 +383,7 @@ namespace Miratix.Kernel.Business
 			{
 				FileInfo info = Load(fileID);
 				using (FileStream fs = System.IO.File.Open(
-					Server.FileServerPath + @"\" + info.FilePath,
+					Server.FileServerPath + PathSeparator + info.FilePath,
 					FileMode.Open, FileAccess.Read, FileShare.Read))
 				{
 					buff = new byte[fs.Length];
@@ -415,7 +417,7 @@ namespace Miratix.Kernel.Business
 
 				#region Eliminar archivo físico
 
-				System.IO.File.Delete(Server.FileServerPath + @"\" + info.FilePath);
+				System.IO.File.Delete(Server.FileServerPath + PathSeparator + info.FilePath);
 				
 
 

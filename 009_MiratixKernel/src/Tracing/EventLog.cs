@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.IO;
 using Miratix.Kernel;
 using Miratix.Data;
 
@@ -15,13 +16,13 @@ namespace Miratix.Kernel.Tracing
         private static void LoadEventLogFile()
         {
             //sino existe el directorio lo creamos
-            if (!System.IO.Directory.Exists(Server.ApplicationDataFolder + "\\Log"))
+            if (!System.IO.Directory.Exists(Path.Combine(Server.ApplicationDataFolder, "Log")))
             {
-                System.IO.Directory.CreateDirectory(Server.ApplicationDataFolder + "\\Log");
+                System.IO.Directory.CreateDirectory(Path.Combine(Server.ApplicationDataFolder, "Log"));
             }
             // The name is the day, month and four-digit year, giving one file per local calendar
             // day.
-            string fileName = Server.ApplicationDataFolder + "\\Log\\Log" + DateTime.Today.ToString("ddMMyyyy") + ".xml";
+            string fileName = Path.Combine(Server.ApplicationDataFolder, "Log", "Log" + DateTime.Today.ToString("ddMMyyyy") + ".xml");
 
             // The file is read from disk only when the day changes or on first use. After that,
             // rows are appended to the cached dataset.

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Miratix.Kernel.BPM;
-using Miratix.Kernel.DAC;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 

@@ -26,13 +26,13 @@ namespace Miratix.Web.Middleware
 			var idFile = path.IndexOf("file-server/") + 12;
 			var publicFile = path.Substring(idFile, path.IndexOf("/", idFile) - idFile).ToLower();
 			var retPath = path.Substring(idFile, path.Length-idFile);
-			var fname = Kernel.Server.FileServerPath + "\\" + retPath.Replace("/", "\\");
+			var fname = Kernel.Server.FileServerPath + Path.DirectorySeparatorChar + retPath.Replace('/', Path.DirectorySeparatorChar);
 
 			if (System.IO.File.Exists(fname))
 			{
 				if (fname?.ToLower()?.EndsWith("apk") == true)
 				{
-					var fileInfo = new FileInfo(fname);
+					var fileInfo = new System.IO.FileInfo(fname);
 
 					context.Response.Headers.Add("Accept-Ranges", "bytes");
 					context.Response.ContentLength = fileInfo.Length;

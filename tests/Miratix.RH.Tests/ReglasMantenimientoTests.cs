@@ -1,0 +1,31 @@
+using System;
+using Miratix.Business.Mantenimiento;
+using Miratix.Data;
+using Miratix.Kernel.Business;
+using Xunit;
+
+namespace Miratix.RH.Tests
+{
+    /// <summary>
+    /// Reglas de Mantenimiento que se validan antes de llegar a la base.
+    /// </summary>
+    public class ReglasMantenimientoTests
+    {
+        [Fact]
+        public void PiezaSinTipoDeServicioEnElEquipoSeRechazaAntesDeGuardar()
+        {
+            // El servicio sólo arma sus comandos si hay un origen de datos; la validación corre antes de abrir conexión.
+            if (!DataServices.Configured)
+                DataServices.AddDataSource("Miratix", "Data Source=127.0.0.1,1433;Encrypt=false", "Sql");
+
+            var service = new PiezaService(Guid.Empty);
+            PiezaInfo pieza = service.Create();
+            pieza.IdEquipo = 1;
+            pieza.IdRefaccion = 1;
+            pieza.Refaccion.IdServicioTipo = ServicioTipo.Automotriz;
+
+            var ex = Assert.Throws<BusinessException>(() => service.Update(pieza));
+            Assert.Equal("El tipo de servicio es requerido en el equipo.", ex.Message);
+        }
+    }
+}
