@@ -9,6 +9,7 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Miratix.Data;
 using Miratix.Kernel;
+using Miratix.Kernel.Queue;
 using Miratix.Web.Middleware;
 
 namespace Miratix.Web
@@ -42,8 +43,13 @@ namespace Miratix.Web
             Directory.CreateDirectory(serverConfig.FileServerPath);
             Server.Initialize(serverConfig);
 
-            // 4. Lo que el kernel deja a su anfitrión: aquí se arranca el ejecutor de la cola (IQueueable,
-            //    schedules) cuando exista.
+            // 4. Lo que el kernel deja a su anfitrión: el ejecutor de la cola (IQueueable, schedules), que se
+            //    detiene con la aplicación. "Cola:IntervaloSegundos" cambia la espera entre revisiones.
+            QueueRunner queueRunner = new QueueRunner();
+            if (config["Cola:IntervaloSegundos"] != null)
+                queueRunner.Interval = TimeSpan.FromSeconds(config.GetValue<double>("Cola:IntervaloSegundos"));
+            queueRunner.Start();
+            app.Lifetime.ApplicationStopping.Register(queueRunner.Stop);
 
             app.UseMiddleware<ErrorHandlingMiddleware>();
             // Map quitaría el prefijo de Request.Path, que el middleware busca completo.

@@ -155,3 +155,44 @@ language sql as $$
     from Credit.Cortes where "IdCaja" = $1 and "FechaApertura" >= $2 and "FechaApertura" < $3 + interval '1 day'
     order by "FechaApertura"
 $$;
+
+-- Accesos de usuarios a las cajas (CajaService.LoadCajasAccesos/InsertarAcceso/RemoverAcceso, LoadListByUser)
+create table if not exists Credit.CajasAccesos (
+    "IdCaja" integer not null,
+    "IdUsuario" integer not null,
+    primary key ("IdCaja", "IdUsuario")
+);
+
+create or replace function Credit.CajasAccesosINS(IdCaja integer, IdUsuario integer) returns void language sql as $$
+    insert into Credit.CajasAccesos ("IdCaja", "IdUsuario") values ($1, $2) on conflict do nothing
+$$;
+
+create or replace function Credit.CajasAccesosDEL(IdCaja integer, IdUsuario integer) returns void language sql as $$
+    delete from Credit.CajasAccesos where "IdCaja" = $1 and "IdUsuario" = $2
+$$;
+
+-- Usuarios con acceso a la caja, como UsuarioItem (ID, Codigo, Nombre, Correo, Dominio, Activo, Estatus)
+create or replace function Credit.fxCajasAccesosLST(IdCaja integer)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "Correo" varchar, "Dominio" varchar, "Activo" boolean, "Estatus" varchar)
+language sql as $$
+    select u."IdUsuario", u."Codigo", coalesce(p."Nombre", u."Codigo")::varchar, coalesce(u."Correo", '')::varchar,
+           coalesce(u."DomainUser", '')::varchar, u."Activo", case when u."Activo" then 'Activo' else 'Inactivo' end::varchar
+    from Credit.CajasAccesos a join dbo.Usuarios u on u."IdUsuario" = a."IdUsuario"
+    left join dbo.Personas p on p."IdPersona" = u."IdPersona"
+    where a."IdCaja" = $1
+    order by u."Codigo"
+$$;
+
+-- Cajas activas de la sucursal a las que el usuario tiene acceso
+create or replace function Credit.fxCajasCBO(IdUsuario integer, IdSucursal integer)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language sql as $$
+    select c."IdCaja", c."Codigo", c."Nombre" from Credit.Cajas c
+    join Credit.CajasAccesos a on a."IdCaja" = c."IdCaja" and a."IdUsuario" = $1
+    where c."IdSucursal" = $2 and c."Activo"
+    order by c."Nombre"
+$$;
+
+-- Catálogos de Crédito registrados para la empresa semilla (dbo.fxCatalogosCustom)
+insert into dbo.CatalogosCustom ("Entidad", "IdEmpresa") values
+    ('Credit.Cajas', 1)
+on conflict do nothing;

@@ -94,3 +94,8 @@ returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language sql as
     select "IdMarca", "Codigo", "Nombre" from Sales.Marcas
     where ("IdSucursal" = $1 or $1 = 0) and ("Codigo" ilike '%' || $2 || '%' or "Nombre" ilike '%' || $2 || '%')
 $$;
+
+-- Catálogos de Ventas registrados para la empresa semilla (dbo.fxCatalogosCustom)
+insert into dbo.CatalogosCustom ("Entidad", "IdEmpresa") values
+    ('Sales.Marcas', 1)
+on conflict do nothing;

@@ -1,4 +1,5 @@
 using System;
+using Miratix.Business.Compras;
 using Miratix.Business.Contabilidad;
 using Miratix.Business.Tesoreria;
 using Xunit;
@@ -13,6 +14,23 @@ namespace Miratix.Compras.Tests
         private static ImpuestoDetailInfo Impuesto(string tipoAplicacion, decimal baseImpuesto, decimal tasa)
         {
             return new ImpuestoDetailInfo { TipoAplicacion = tipoAplicacion, Base = baseImpuesto, TasaOCuota = tasa, Impuesto = new ImpuestoInfo() };
+        }
+
+        [Fact]
+        public void CostoArticulo_DescuentosEnCascada()
+        {
+            // El costo de compra de un artículo aplica los descuentos del proveedor uno tras otro, cada uno sobre lo que
+            // quedó de los anteriores (no todos sobre el costo).
+            var service = new ArticuloService(Guid.Empty);
+            var descuentos = new DescuentosInfo { PorcentajeDescuento1 = 0.10m, PorcentajeDescuento2 = 0.05m, PorcentajeDescuento3 = 0.5m };
+
+            service.LoadDescuentosProveedor(1, 1, 100m, descuentos);
+
+            Assert.Equal(10m, descuentos.Descuento1);
+            Assert.Equal(4.5m, descuentos.Descuento2);
+            Assert.Equal(42.75m, descuentos.Descuento3);
+            Assert.Equal(0m, descuentos.Descuento4);
+            Assert.Equal(57.25m, descuentos.Total);
         }
 
         [Fact]

@@ -30,7 +30,7 @@ namespace Miratix.Contabilidad.Tests
             {
                 // Los comandos del servicio sólo toman el proveedor del origen predeterminado (no se conecta);
                 // es el mismo origen que registra el host, para que no importe quién lo registra primero.
-                Miratix.Data.DataServices.AddDataSource("Miratix", HostFixture.ConnectionString(), "Sql");
+                Miratix.Data.DataServices.AddDataSource("Miratix", MiratixHost.ConnectionString(), "Sql");
             }
 
             public string Sellar(string cadena, byte[] llave, string password)

@@ -15,8 +15,10 @@ namespace Miratix.RH.Tests
         public void PiezaSinTipoDeServicioEnElEquipoSeRechazaAntesDeGuardar()
         {
             // El servicio sólo arma sus comandos si hay un origen de datos; la validación corre antes de abrir conexión.
-            if (!DataServices.Configured)
-                DataServices.AddDataSource("Miratix", "Data Source=127.0.0.1,1433;Encrypt=false", "Sql");
+            // Mismo origen que registra el host de las pruebas (MiratixHost), por si éste arranca después en el proceso.
+            string puerto = Environment.GetEnvironmentVariable("MIRATIX_SQL_PORT") ?? "1433";
+            DataServices.AddDataSource("Miratix",
+                "Data Source=127.0.0.1," + puerto + ";Initial Catalog=miratix;User ID=sa;Password=Miratix.2024;Encrypt=false", "Sql");
 
             var service = new PiezaService(Guid.Empty);
             PiezaInfo pieza = service.Create();

@@ -195,7 +195,7 @@ namespace Miratix.Kernel.Printing
             try
             {
                 // obtener la dirección temporal
-                string sPath = AppDomain.CurrentDomain.BaseDirectory + "\\Temp";
+                string sPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Temp");
                 // Downloaded to a unique name under the application's Temp folder; the file is not
                 // deleted afterwards.
                 string sFileName = sPath + "//" + Guid.NewGuid().ToString() + "." + FileExtension;

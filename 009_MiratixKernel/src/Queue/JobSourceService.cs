@@ -91,9 +91,7 @@ namespace Miratix.Kernel.Queue
                 FunctionSQL fxSales = new FunctionSQL("dbo", "fxJobQueueByTag", Connection, Transaction);
 
                 fxSales.Parameters.Add("@SourceTag", DbType.String).Value = sourceTag;
-                // This parameter name has no "@" prefix, unlike its neighbours; binding relies on
-                // the data layer's handling of names.
-                fxSales.Parameters.Add("FechaIni", DbType.DateTimeOffset).Value = fechaInicial;
+                fxSales.Parameters.Add("@FechaIni", DbType.DateTimeOffset).Value = fechaInicial;
                 fxSales.Parameters.Add("@FechaFin", DbType.DateTimeOffset).Value = fechaFinal;
 
                 DataTable result = fxSales.GetTable();
@@ -121,7 +119,7 @@ namespace Miratix.Kernel.Queue
                 FunctionSQL fxSales = new FunctionSQL("dbo", "fxJobQueueSearch", Connection, Transaction);
 
                 fxSales.Parameters.Add("@IdJobOrigen", DbType.Int32).Value = idJobOrigen;
-                fxSales.Parameters.Add("FechaIni", DbType.DateTimeOffset).Value = fechaInicial;
+                fxSales.Parameters.Add("@FechaIni", DbType.DateTimeOffset).Value = fechaInicial;
                 fxSales.Parameters.Add("@FechaFin", DbType.DateTimeOffset).Value = fechaFinal;
 
                 DataTable result = fxSales.GetTable();

@@ -110,7 +110,7 @@ namespace Miratix.Kernel.Queue
                     {
                         try
                         {
-                            CreateQueueable(source, connection).Enqueue(schedule, connection);
+                            CreateQueueable(source, connection, null).Enqueue(schedule, connection);
                         }
                         catch (Exception ex)
                         {
@@ -159,7 +159,7 @@ namespace Miratix.Kernel.Queue
             IDbTransaction transaction = DataServices.BeginTransaction(connection);
             try
             {
-                CreateQueueable(job.Source, connection).Execute(job, connection, transaction);
+                CreateQueueable(job.Source, connection, transaction).Execute(job, connection, transaction);
                 transaction.Commit();
             }
             catch (Exception ex)
@@ -173,11 +173,12 @@ namespace Miratix.Kernel.Queue
         }
 
         /// <summary>
-        /// Crea la instancia de la clase del origen desde su ensamblado registrado.
+        /// Crea la instancia de la clase del origen desde su ensamblado registrado (con la transacción
+        /// abierta en la conexión, si la hay).
         /// </summary>
-        private IQueueable CreateQueueable(JobSourceInfo source, IDbConnection connection)
+        private IQueueable CreateQueueable(JobSourceInfo source, IDbConnection connection, IDbTransaction transaction)
         {
-            EnsambladoService ensambladoService = new EnsambladoService(Server.SystemSession.SessionID, connection);
+            EnsambladoService ensambladoService = new EnsambladoService(Server.SystemSession.SessionID, connection, transaction);
             EnsambladoInfo ensamblado = ensambladoService.GetDetailFromCache(source.IdEnsamblado);
 
             Assembly asm = Assembly.Load(ensamblado.AssemblyName);

@@ -5,7 +5,7 @@ using Microsoft.AspNetCore.Mvc;
 namespace Miratix.Web.Controllers.General
 {
 	[Route("api/kernel/notification/servidores-smtp")]
-	public class ServidoresSMTPController : CatalogController<ServidorSMTPFacade, ServidorSMTPService, ServidorSMTPInfo>
+	public class ServidoresSMTPController : CatalogController<ServidorSMTPFacade, ServidorSMTPService, Miratix.Kernel.General.ServidorSMTPInfo>
 	{
 		public ServidoresSMTPController()
 			: base(new ServidorSMTPFacade())
