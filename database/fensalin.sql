@@ -99,3 +99,7 @@ $$;
 
 
 insert into dbo.CatalogosCustom ("Entidad", "IdEmpresa") values ('fensalin.Lockers', 1) on conflict do nothing;
+
+-- Servidor enlazado de Dorrivan (PedidoFacade, desglose de abonos): un parámetro de configuración que apunta a esta máquina
+insert into dbo.ParametrosConfiguracion ("Path", "Key", "Value") values ('Configuracion/Custom/Dorrivan', 'ServidorEnlazado', '127.0.0.1')
+on conflict do nothing;

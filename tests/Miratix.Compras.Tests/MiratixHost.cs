@@ -1,0 +1,107 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net.Http;
+using System.Net.Sockets;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Miratix.Web;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Miratix.Compras.Tests
+{
+    /// <summary>
+    /// (Copia del fixture de tests/Miratix.Web.Tests.) Arranque de Miratix.Web en proceso (WebApplicationFactory) contra el sustituto de SQL Server, una vez por
+    /// ensamblado de pruebas. Reutilizable: cópialo (cambiando el namespace) o referencia este proyecto.
+    /// - Base: el sustituto en 127.0.0.1, puerto MIRATIX_SQL_PORT o 1433 (.ci/run lo levanta con stubs/SqlServer/start);
+    ///   si no responde, lo levanta este fixture con ese mismo script.
+    /// - Carpetas del servidor (datos, file-server) en un directorio temporal propio.
+    /// - Program.cs lee la configuración antes de construir el host, por eso va en variables de entorno.
+    /// </summary>
+    public class MiratixHost : IDisposable
+    {
+        public WebApplicationFactory<Program> Factory { get; }
+        public string Carpeta { get; }
+
+        public MiratixHost()
+        {
+            string puerto = Environment.GetEnvironmentVariable("MIRATIX_SQL_PORT") ?? "1433";
+            AsegurarSustituto(int.Parse(puerto));
+
+            Carpeta = Path.Combine(Path.GetTempPath(), "miratix-web-tests-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("DataSources__0__ConnectionString",
+                "Data Source=127.0.0.1," + puerto + ";Initial Catalog=miratix;User ID=sa;Password=Miratix.2024;Encrypt=false");
+            Environment.SetEnvironmentVariable("Server__ApplicationDataFolder", Path.Combine(Carpeta, "datos"));
+            Environment.SetEnvironmentVariable("Server__FileServerPath", Path.Combine(Carpeta, "file-server"));
+
+            Factory = new WebApplicationFactory<Program>();
+            Factory.CreateClient().Dispose();
+        }
+
+        /// <summary>
+        /// Inicia sesión por HTTP y devuelve un cliente que manda la sesión en la cabecera Miratix-sessionID.
+        /// </summary>
+        public HttpClient Entrar(string usuario = "admin", string password = "admin")
+        {
+            HttpClient client = Factory.CreateClient();
+            HttpResponseMessage r = client.GetAsync("api/kernel/security/usuarios/login?userName=" + Uri.EscapeDataString(usuario) +
+                "&password=" + Uri.EscapeDataString(password) + "&workstation=PRUEBAS").Result;
+            string cuerpo = r.Content.ReadAsStringAsync().Result;
+            Assert.True(r.IsSuccessStatusCode && cuerpo != string.Empty, "No se pudo iniciar sesión como " + usuario + ": " + cuerpo);
+            client.DefaultRequestHeaders.Add("Miratix-sessionID", (string)JObject.Parse(cuerpo)["sessionID"]);
+            return client;
+        }
+
+        private static void AsegurarSustituto(int puerto)
+        {
+            if (Responde(puerto))
+                return;
+            string raiz = RaizDelRepositorio();
+            var psi = new ProcessStartInfo("bash", "stubs/SqlServer/start " + puerto) { WorkingDirectory = raiz };
+            using (Process p = Process.Start(psi))
+            {
+                p.WaitForExit();
+                if (p.ExitCode != 0)
+                    throw new InvalidOperationException("stubs/SqlServer/start terminó con " + p.ExitCode);
+            }
+        }
+
+        private static bool Responde(int puerto)
+        {
+            try
+            {
+                using (var tcp = new TcpClient())
+                {
+                    tcp.Connect("127.0.0.1", puerto);
+                    return true;
+                }
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// La carpeta de Miratix.Web la anota Microsoft.AspNetCore.Mvc.Testing en MvcTestingAppManifest.json; su padre es la raíz.
+        /// </summary>
+        private static string RaizDelRepositorio()
+        {
+            JObject manifiesto = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "MvcTestingAppManifest.json")));
+            foreach (var par in manifiesto.Properties())
+                if (par.Name.StartsWith("Miratix.Web,"))
+                    return Path.GetFullPath(Path.Combine((string)par.Value, ".."));
+            throw new InvalidOperationException("Miratix.Web no está en MvcTestingAppManifest.json");
+        }
+
+        public void Dispose()
+        {
+            Factory.Dispose();
+            if (Directory.Exists(Carpeta))
+                Directory.Delete(Carpeta, true);
+        }
+    }
+
+    [CollectionDefinition("Host")]
+    public class HostCollection : ICollectionFixture<MiratixHost> { }
+}
