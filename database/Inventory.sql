@@ -308,3 +308,15 @@ insert into dbo.CatalogosCustom ("Entidad", "IdEmpresa") values
     ('Inventory.UnidadesMedidaTipo', 1),
     ('Inventory.UnidadesMedida', 1)
 on conflict do nothing;
+
+-- Orígenes de la cola (dbo.JobOrigenes, Codigo = etiqueta con que el código encola) de esta parte: la clase IQueueable
+-- que los ejecuta, en el ensamblado Miratix.Business.Inventario.
+insert into dbo.Ensamblados ("Codigo", "IdEmpresa", "IdSucursal", "Nombre", "Ensamblado")
+select 'MIRATIX_INVENTARIO', 1, 1, 'Miratix Inventario', 'Miratix.Business.Inventario'
+where not exists (select 1 from dbo.Ensamblados where "Ensamblado" = 'Miratix.Business.Inventario');
+
+insert into dbo.JobOrigenes ("Codigo", "IdEmpresa", "IdSucursal", "Nombre", "IdEnsamblado", "Clase", "MaxReintentos")
+select j.codigo, 1, 1, j.nombre, e."IdEnsamblado", j.clase, 0
+from (values ('INVENTORY_PROVISION', 'Ajustes de provisión de almacenes', 'Miratix.Business.Inventario.JobAjusteProvision')) as j(codigo, nombre, clase)
+cross join (select "IdEnsamblado" from dbo.Ensamblados where "Ensamblado" = 'Miratix.Business.Inventario' order by "IdEnsamblado" limit 1) e
+on conflict do nothing;

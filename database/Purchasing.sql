@@ -108,3 +108,15 @@ $$;
 insert into dbo.CatalogosCustom ("Entidad", "IdEmpresa") values
     ('Purchasing.TiposRequisicion', 1)
 on conflict do nothing;
+
+-- Orígenes de la cola (dbo.JobOrigenes, Codigo = etiqueta con que el código encola) de esta parte: la clase IQueueable
+-- que los ejecuta, en el ensamblado Miratix.Business.Compras.
+insert into dbo.Ensamblados ("Codigo", "IdEmpresa", "IdSucursal", "Nombre", "Ensamblado")
+select 'MIRATIX_COMPRAS', 1, 1, 'Miratix Compras', 'Miratix.Business.Compras'
+where not exists (select 1 from dbo.Ensamblados where "Ensamblado" = 'Miratix.Business.Compras');
+
+insert into dbo.JobOrigenes ("Codigo", "IdEmpresa", "IdSucursal", "Nombre", "IdEnsamblado", "Clase", "MaxReintentos")
+select j.codigo, 1, 1, j.nombre, e."IdEnsamblado", j.clase, 0
+from (values ('PURCHASING_PORTAL_CONFIRM', 'Confirmación de registro al portal de proveedores', 'Miratix.Business.Compras.JobEnviarRegistroPortal')) as j(codigo, nombre, clase)
+cross join (select "IdEnsamblado" from dbo.Ensamblados where "Ensamblado" = 'Miratix.Business.Compras' order by "IdEnsamblado" limit 1) e
+on conflict do nothing;

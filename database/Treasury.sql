@@ -115,3 +115,16 @@ $$;
 insert into dbo.CatalogosCustom ("Entidad", "IdEmpresa") values
     ('Treasury.PagosTipo', 1)
 on conflict do nothing;
+
+-- Orígenes de la cola (dbo.JobOrigenes, Codigo = etiqueta con que el código encola) de esta parte: la clase IQueueable
+-- que los ejecuta, en el ensamblado Miratix.Business.Tesoreria.
+insert into dbo.Ensamblados ("Codigo", "IdEmpresa", "IdSucursal", "Nombre", "Ensamblado")
+select 'MIRATIX_TESORERIA', 1, 1, 'Miratix Tesorería', 'Miratix.Business.Tesoreria'
+where not exists (select 1 from dbo.Ensamblados where "Ensamblado" = 'Miratix.Business.Tesoreria');
+
+insert into dbo.JobOrigenes ("Codigo", "IdEmpresa", "IdSucursal", "Nombre", "IdEnsamblado", "Clase", "MaxReintentos")
+select j.codigo, 1, 1, j.nombre, e."IdEnsamblado", j.clase, 0
+from (values ('TREAS_EDO_CTA_FOTO', 'Fotografía de estados de cuenta de proveedores', 'Miratix.Business.Tesoreria.JobEstadosCuentaFotografia'),
+       ('TREASURY_IMPRESION_CHEQUES', 'Impresión de cheques', 'Miratix.Business.Tesoreria.JobImprimirCheques')) as j(codigo, nombre, clase)
+cross join (select "IdEnsamblado" from dbo.Ensamblados where "Ensamblado" = 'Miratix.Business.Tesoreria' order by "IdEnsamblado" limit 1) e
+on conflict do nothing;
