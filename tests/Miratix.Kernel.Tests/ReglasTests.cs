@@ -101,5 +101,27 @@ namespace Miratix.Kernel.Tests
             Assert.Equal("(Un Peso 00/100 USD)", Number.ToText(1m, "O", "USD"));
             Assert.Equal("un millon ", Number.ToText(1000000m, "Mi"));
         }
+
+        [Fact]
+        public void CodeGenerator_QrDelComprobanteSeLeeDeVuelta()
+        {
+            string texto = "https://verificacfdi.facturaelectronica.sat.gob.mx/default.aspx?id=5C3A&re=AAA010101AAA&tt=116.00";
+
+            using (System.Drawing.Bitmap imagen = new System.Drawing.Bitmap(Miratix.Business.Utils.Barcode.CodeGenerator.GenerateQrCode(texto)))
+            {
+                Assert.Equal(250, imagen.Width);
+                byte[] rgb = new byte[imagen.Width * imagen.Height * 3];
+                for (int y = 0; y < imagen.Height; y++)
+                    for (int x = 0; x < imagen.Width; x++)
+                    {
+                        System.Drawing.Color c = imagen.GetPixel(x, y);
+                        int i = (y * imagen.Width + x) * 3;
+                        rgb[i] = c.R; rgb[i + 1] = c.G; rgb[i + 2] = c.B;
+                    }
+                ZXing.Result leido = new ZXing.BarcodeReaderGeneric().Decode(
+                    new ZXing.RGBLuminanceSource(rgb, imagen.Width, imagen.Height, ZXing.RGBLuminanceSource.BitmapFormat.RGB24));
+                Assert.Equal(texto, leido.Text);
+            }
+        }
     }
 }
