@@ -95,6 +95,23 @@ namespace Miratix.Custom.Tests
             Assert.Single(tabla["columns"]);
             Assert.Single(tabla["rows"]);
             Assert.Equal("Origen " + codigoOrigen, (string)tabla["rows"][0]["cells"][0]["text"]);
+
+            // La misma consulta como tarea asíncrona del kernel: corre en segundo plano y su estado se lee por la API de la cola.
+            string arreglo = Uri.EscapeDataString("[{\"Codigo\":\"" + codigoOrigen + "\"}]");
+            r = client.GetAsync("api/analytic/queries/get-async-datasource-api?idQuery=" + idConsulta + "&idDatasource=" + idOrigen + "&values=" + arreglo).Result;
+            cuerpo = r.Content.ReadAsStringAsync().Result;
+            Assert.True(r.IsSuccessStatusCode, cuerpo);
+            int idTarea = (int)JObject.Parse(cuerpo)["idAsyncTask"];
+            JObject detalle = null;
+            for (int i = 0; i < 100; i++)
+            {
+                detalle = JObject.Parse(client.GetStringAsync("api/kernel/queue/async/get-detail?idAsyncTask=" + idTarea).Result);
+                if ((bool)detalle["completo"] || (bool)detalle["error"])
+                    break;
+                System.Threading.Thread.Sleep(100);
+            }
+            Assert.True((bool)detalle["completo"], (string)detalle["errorEjecucion"]);
+            Assert.Contains("Origen " + codigoOrigen, (string)detalle["result"]);
         }
 
         [Fact]

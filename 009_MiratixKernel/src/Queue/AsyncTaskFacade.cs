@@ -24,6 +24,7 @@ namespace Miratix.Kernel.Queue
                 Connection = DataServices.OpenConnection();
                 var asyncTaskService = new AsyncTaskService(sessionID, Connection, Transaction);
                 asyncTaskService.OnTaskFinalized += OnTaskFinalized;
+                asyncTaskService.OnTaskCanceled += OnTaskCanceled;
                 result = asyncTaskService.QueueTask(element, nameMethod, parameters);
             }
             catch (Exception e)

@@ -39,8 +39,8 @@ namespace Miratix.Kernel.Queue.Services
                     asyncTask.HoraFin = DateTimeOffset.Now;
                     asyncTask.Cancelado = true;
                     asyncTask.Ejecutando = false;
-                    // The handler runs only if the token is cancelled. An event with no
-                    // subscribers throws NullReferenceException here.
+                    // The handler runs only if the token is cancelled; AsyncTaskFacade subscribes
+                    // to the event to store the cancelled state.
                     OnTaskCanceled.Invoke(asyncTask, new EventArgs());
                 });
                 asyncTask = Update(asyncTask);
