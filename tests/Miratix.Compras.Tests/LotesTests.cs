@@ -4,6 +4,7 @@ using System.Linq;
 using Miratix.Business.Inventario;
 using Miratix.Data;
 using Xunit;
+using Miratix.Web.Tests;
 
 namespace Miratix.Compras.Tests
 {

@@ -11,6 +11,7 @@ using Miratix.Business.Contabilidad.ComprobanteFiscal;
 using Miratix.Business.Contabilidad.Nomina;
 using Miratix.Kernel.Business;
 using Xunit;
+using Miratix.Web.Tests;
 
 namespace Miratix.Contabilidad.Tests
 {

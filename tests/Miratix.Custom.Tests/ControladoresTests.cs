@@ -8,6 +8,7 @@ using Miratix.Data;
 using Miratix.Kernel.Custom;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using Miratix.Web.Tests;
 
 namespace Miratix.Custom.Tests
 {

@@ -3,6 +3,7 @@ using System.Net.Http;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using Miratix.Web.Tests;
 
 namespace Miratix.RH.Tests
 {

@@ -3,6 +3,7 @@ using Miratix.Business.Mantenimiento;
 using Miratix.Data;
 using Miratix.Kernel.Business;
 using Xunit;
+using Miratix.Web.Tests;
 
 namespace Miratix.RH.Tests
 {

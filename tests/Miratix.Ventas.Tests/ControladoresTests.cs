@@ -11,6 +11,7 @@ using Miratix.Kernel;
 using Miratix.Kernel.Security;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using Miratix.Web.Tests;
 
 namespace Miratix.Ventas.Tests
 {

@@ -11,7 +11,7 @@ namespace Miratix.Web.Tests
 {
     /// <summary>
     /// Arranque de Miratix.Web en proceso (WebApplicationFactory) contra el sustituto de SQL Server, una vez por
-    /// ensamblado de pruebas. Reutilizable: cópialo (cambiando el namespace) o referencia este proyecto.
+    /// ensamblado de pruebas. Los demás proyectos de pruebas compilan este mismo archivo (Compile Include con Link).
     /// - Base: el sustituto en 127.0.0.1, puerto MIRATIX_SQL_PORT o 1433 (.ci/run lo levanta con stubs/SqlServer/start);
     ///   si no responde, lo levanta este fixture con ese mismo script.
     /// - Carpetas del servidor (datos, file-server) en un directorio temporal propio.
@@ -19,7 +19,7 @@ namespace Miratix.Web.Tests
     /// </summary>
     public class MiratixHost : IDisposable
     {
-        public WebApplicationFactory<Program> Factory { get; }
+        public WebApplicationFactory<Miratix.Web.Program> Factory { get; }
         public string Carpeta { get; }
 
         public MiratixHost()
@@ -28,13 +28,21 @@ namespace Miratix.Web.Tests
             AsegurarSustituto(int.Parse(puerto));
 
             Carpeta = Path.Combine(Path.GetTempPath(), "miratix-web-tests-" + Guid.NewGuid().ToString("N"));
-            Environment.SetEnvironmentVariable("DataSources__0__ConnectionString",
-                "Data Source=127.0.0.1," + puerto + ";Initial Catalog=miratix;User ID=sa;Password=Miratix.2024;Encrypt=false");
+            Environment.SetEnvironmentVariable("DataSources__0__ConnectionString", ConnectionString());
             Environment.SetEnvironmentVariable("Server__ApplicationDataFolder", Path.Combine(Carpeta, "datos"));
             Environment.SetEnvironmentVariable("Server__FileServerPath", Path.Combine(Carpeta, "file-server"));
 
-            Factory = new WebApplicationFactory<Program>();
+            Factory = new WebApplicationFactory<Miratix.Web.Program>();
             Factory.CreateClient().Dispose();
+        }
+
+        /// <summary>
+        /// Cadena del origen predeterminado "Miratix": el sustituto en 127.0.0.1, puerto MIRATIX_SQL_PORT o 1433.
+        /// </summary>
+        public static string ConnectionString()
+        {
+            string puerto = Environment.GetEnvironmentVariable("MIRATIX_SQL_PORT") ?? "1433";
+            return "Data Source=127.0.0.1," + puerto + ";Initial Catalog=miratix;User ID=sa;Password=Miratix.2024;Encrypt=false";
         }
 
         /// <summary>
