@@ -31,7 +31,9 @@ begin
 end $$;
 create function tds_prueba.fxPaisesLST(IdUsuario integer, IdSucursal integer)
     returns table (""ID"" integer, ""Codigo"" varchar, ""Nombre"" varchar) language sql as $$
-    select ""IdPais"", ""Codigo"", ""Nombre"" from tds_prueba.Paises $$;";
+    select ""IdPais"", ""Codigo"", ""Nombre"" from tds_prueba.Paises $$;
+create function tds_prueba.fxPaisesExists(Id integer) returns boolean language sql as $$
+    select exists (select 1 from tds_prueba.Paises where ""IdPais"" = $1) $$;";
 
         public BaseDeDatosFixture()
         {
@@ -115,6 +117,10 @@ create function tds_prueba.fxPaisesLST(IdUsuario integer, IdSucursal integer)
             Assert.Equal(id, GuardarPais(id, "ID1B"));
 
             IDbConnection connection = DataServices.OpenConnection();
+            var existe = new FunctionSQL("tds_prueba", "fxPaisesExists", connection);
+            existe.Parameters.Add("@Id", DbType.Int32).Value = id;
+            Assert.True((bool)existe.GetScalar());
+
             var fx = new FunctionSQL("tds_prueba", "fxPaisesLST", connection);
             fx.Parameters.Add("@IdUsuario", DbType.Int32).Value = 1;
             fx.Parameters.Add("@IdSucursal", DbType.Int32).Value = 1;
