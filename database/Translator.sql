@@ -394,3 +394,13 @@ insert into dbo.CatalogosCustom ("Entidad", "IdEmpresa") values
     ('Translator.Datasets', 1),
     ('Translator.Transpilers', 1)
 on conflict do nothing;
+
+-- Origen de la cola con que se encolan las transpilaciones (JobTranspiler.TAG), en el ensamblado Miratix.Business.Translator.
+insert into dbo.Ensamblados ("Codigo", "IdEmpresa", "IdSucursal", "Nombre", "Ensamblado")
+select 'MIRATIX_TRANSLATOR', 1, 1, 'Miratix Translator', 'Miratix.Business.Translator'
+where not exists (select 1 from dbo.Ensamblados where "Ensamblado" = 'Miratix.Business.Translator');
+
+insert into dbo.JobOrigenes ("Codigo", "IdEmpresa", "IdSucursal", "Nombre", "IdEnsamblado", "Clase", "MaxReintentos")
+select 'TRANSLATOR_TRANSPILER', 1, 1, 'Transpilación del Translator', e."IdEnsamblado", 'Miratix.Business.Translator.JobTranspiler', 0
+from (select "IdEnsamblado" from dbo.Ensamblados where "Ensamblado" = 'Miratix.Business.Translator' order by "IdEnsamblado" limit 1) e
+on conflict do nothing;

@@ -136,6 +136,7 @@ namespace Miratix.Business.Tesoreria
             // recognised by that value and not by DateTime.MinValue.
             this.FechaPrimerMovimiento = new DateTime(1900, 1, 1);
             this.FechaUltimoMovimiento = new DateTime(1900, 1, 1);
+            this.FechaAfectacion = DateTimeOffset.Now;
             this.SaldoInicial = 0;
             this.SaldoFinal = 0;
             this.ChequesGirados = 0;

@@ -77,30 +77,11 @@ namespace Miratix.Web.Tests
         }
 
         /// <summary>
-        /// El origen TRANSLATOR_TRANSPILER (clase Miratix.Business.Translator.JobTranspiler) por las rutas de catálogo,
-        /// si aún no está registrado. Devuelve sus reintentos permitidos.
+        /// El origen TRANSLATOR_TRANSPILER de la semilla (clase Miratix.Business.Translator.JobTranspiler): sus reintentos permitidos.
         /// </summary>
         private int OrigenTranspilador()
         {
-            HttpResponseMessage r = client.GetAsync(Cola + "job-sources/get-detail-code?idBranch=0&code=" + Transpilador).Result;
-            if (r.IsSuccessStatusCode)
-                return (int)JObject.Parse(r.Content.ReadAsStringAsync().Result)["maxReintentos"];
-
-            r = client.GetAsync("api/kernel/custom/ensamblados/get-detail-code?idBranch=0&code=TRANSLATOR").Result;
-            JObject ensamblado = r.IsSuccessStatusCode
-                ? JObject.Parse(r.Content.ReadAsStringAsync().Result)
-                : (JObject)Enviar("api/kernel/custom/ensamblados/update", new JObject
-                {
-                    ["code"] = "TRANSLATOR", ["idCompany"] = 1, ["idBranch"] = 1,
-                    ["nombre"] = "Translator", ["assemblyName"] = "Miratix.Business.Translator"
-                });
-
-            JToken origen = Enviar(Cola + "job-sources/update", new JObject
-            {
-                ["code"] = Transpilador, ["idCompany"] = 1, ["idBranch"] = 1, ["nombre"] = "Transpilador",
-                ["idEnsamblado"] = ensamblado["identity"], ["clase"] = "Miratix.Business.Translator.JobTranspiler", ["maxReintentos"] = 0
-            });
-            return (int)origen["maxReintentos"];
+            return (int)Leer(Cola + "job-sources/get-detail-code?idBranch=0&code=" + Transpilador)["maxReintentos"];
         }
 
         /// <summary>
