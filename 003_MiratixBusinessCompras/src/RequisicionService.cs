@@ -6,9 +6,9 @@ using Miratix.Kernel.Business;
 namespace Miratix.Business.Compras
 {
     /// <summary>
-    /// Service for requisition documents. A requisition carries its article or service, quantity
-    /// and references on the header, so it has no detail table; the shared load, save and
-    /// activity flow lives in the DocumentService base.
+    /// Servicio de los documentos de requisición. La requisición lleva su artículo o servicio, la
+    /// cantidad y las referencias en el encabezado, por eso no tiene tabla de detalle; la carga, el
+    /// guardado y el flujo de actividades son los de la base DocumentService.
     /// </summary>
     public class RequisicionService : DocumentService<RequisicionInfo, RequisicionDetail>
     {
@@ -87,7 +87,7 @@ namespace Miratix.Business.Compras
         }
 
         /// <summary>
-        /// Requisitions keep their data on the header, so there are no detail rows to write.
+        /// La requisición guarda sus datos en el encabezado: no hay renglones de detalle que escribir.
         /// </summary>
         protected override void UpdateDetail(RequisicionInfo document, RequisicionDetail docDetail)
         {

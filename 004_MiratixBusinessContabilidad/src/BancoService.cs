@@ -6,7 +6,7 @@ using Miratix.Kernel.Business;
 namespace Miratix.Business.Contabilidad
 {
     /// <summary>
-    /// Catalog service for banks (Accounting.Bancos): name, fiscal code and linked account.
+    /// Catálogo de bancos (Accounting.Bancos): nombre, código fiscal y cuenta contable.
     /// </summary>
     public class BancoService : CatalogService<BancoInfo>
     {

@@ -7,12 +7,12 @@ using Miratix.Data;
 namespace Miratix.Business.Contabilidad
 {
     /// <summary>
-    /// Catalog service for withholdings (Accounting.Retenciones).
+    /// Catálogo de retenciones (Accounting.Retenciones).
     /// </summary>
     public class RetencionService : CatalogService<RetencionInfo>
     {
         /// <summary>
-        /// Lists the withholding types for a company.
+        /// Lista los tipos de retención de una empresa.
         /// </summary>
         public DataTable LoadTipos(int idEmpresa)
         {

@@ -7,8 +7,8 @@ using System.Data;
 namespace Miratix.Business.Inventario
 {
     /// <summary>
-    /// Catalog service for Inventory.UnidadesMedida. Each unit carries its type, conversion factor,
-    /// base and package flags and its fiscal category (Contabilidad).
+    /// Catálogo de Inventory.UnidadesMedida. Cada unidad lleva su tipo, su factor de conversión, si es
+    /// base o empaque y su categoría fiscal (Contabilidad).
     /// </summary>
     public class UnidadMedidaService : CatalogService<UnidadMedidaInfo>
     {
@@ -17,7 +17,7 @@ namespace Miratix.Business.Inventario
         #region Metodos Publicos
 
         /// <summary>
-        /// Returns the units for combos sorted by Nombre.
+        /// Devuelve las unidades para combos, ordenadas por Nombre.
         /// </summary>
         public DataTable LoadList()
         {
@@ -34,7 +34,7 @@ namespace Miratix.Business.Inventario
         }
 
         /// <summary>
-        /// Returns the units that belong to one unit-of-measure type.
+        /// Devuelve las unidades de un tipo de unidad de medida.
         /// </summary>
         public DataTable LoadList(int idUnidadMedidaTipo)
         {

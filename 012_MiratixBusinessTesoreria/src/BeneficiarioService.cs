@@ -7,8 +7,8 @@ using Miratix.Kernel.Business;
 namespace Miratix.Business.Tesoreria
 {
     /// <summary>
-    /// Payee service on schema "Treasury" and table "Beneficiarios". Suppliers (TipoBeneficiario
-    /// "P") and employees ("E") are payees; IdReferencia points to the supplier or employee.
+    /// Catálogo de beneficiarios (Treasury.Beneficiarios). Son beneficiarios los proveedores
+    /// (TipoBeneficiario "P") y los empleados ("E"); IdReferencia apunta al proveedor o al empleado.
     /// </summary>
     public class BeneficiarioService : CatalogService<BeneficiarioInfo>
     {
