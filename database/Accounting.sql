@@ -97,7 +97,7 @@ returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language sql as
     where ("IdSucursal" = $1 or $1 = 0) and ("Codigo" ilike '%' || $2 || '%' or "Nombre" ilike '%' || $2 || '%')
 $$;
 
--- Catálogos de Contabilidad registrados para la empresa semilla (opciones de CatalogService; ver DB.md).
+-- Catálogos de Contabilidad registrados para la empresa semilla (opciones de CatalogService; ver README.md, "Reglas para escribir objetos").
 insert into dbo.CatalogosCustom ("Entidad", "IdEmpresa") values
     ('Accounting.Bancos', 1)
 on conflict do nothing;

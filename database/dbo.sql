@@ -1,6 +1,6 @@
 -- == Apoyo del sustituto TDS ==
--- Sustituye a SQL Server: lo que stubs/SqlServer necesita en la base PostgreSQL (reglas en /work/brief/DB.md,
--- "Sustituto TDS"). Este archivo se carga primero; los objetos dbo del producto van debajo de esta sección.
+-- Sustituye a SQL Server: lo que stubs/SqlServer necesita en la base PostgreSQL (reglas en README.md,
+-- "La base de datos: sustituto de SQL Server sobre PostgreSQL"). Este archivo se carga primero; los objetos dbo del producto van debajo de esta sección.
 create schema if not exists dbo;
 
 -- bit ↔ boolean: el texto SQL del código compara y asigna columnas bit con 0/1 (WHERE Reprocesada=0,
@@ -2041,7 +2041,7 @@ create or replace function dbo.fxSesionSystem() returns uuid language sql stable
                     '00000000-0000-0000-0000-000000000000'::uuid)
 $$;
 
--- Opciones de catálogos por empresa (Custom/CustomCatalogService; registro: /work/brief/DB.md, "Catálogos")
+-- Opciones de catálogos por empresa (Custom/CustomCatalogService; registro: README.md, "Reglas para escribir objetos")
 create table dbo.CatalogosCustom (
     "Entidad" varchar(100) not null,
     "IdEmpresa" integer not null,

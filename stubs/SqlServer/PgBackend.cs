@@ -435,7 +435,7 @@ select n.nspname::text, p.proname::text, p.prokind::text, p.proargnames, p.proar
             return set;
         }
 
-        /// <summary>Tipo TDS de una columna según su tipo en PostgreSQL (ver tabla de DB.md).</summary>
+        /// <summary>Tipo TDS de una columna según su tipo en PostgreSQL (correspondencia de tipos de TdsTypes.cs).</summary>
         private static TdsColumn ColumnFor(string name, string pgType, Type clr, List<object[]> rows, int k)
         {
             var c = new TdsColumn { Name = name };

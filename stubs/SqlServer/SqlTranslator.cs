@@ -1,6 +1,6 @@
 // Sustituye a SQL Server: traduce el texto T-SQL que manda el código (lotes y sp_executesql) al
 // dialecto de PostgreSQL: corchetes, TOP, ISNULL, GETDATE, COUNT, LIKE, SET de sesión, variables @x y
-// la grafía de las columnas (ver /work/brief/DB.md, "Sustituto TDS").
+// la grafía de las columnas (ver README.md, "La base de datos: sustituto de SQL Server sobre PostgreSQL").
 using System;
 using System.Collections.Generic;
 using System.Text;
