@@ -66,3 +66,9 @@ begin
     end if;
 end $do$;
 -- == Fin de cola ==
+
+-- ==== Kernel (009) ====
+insert into dbo.CatalogosCustom ("Entidad", "IdEmpresa") values ('Documents.Tipos', 1) on conflict do nothing;
+
+-- Tipo del documento de ejemplo de 013 (MovimientoService, Inventory.MovimientosTit)
+select Documents.TipoSemilla('INV_ENT', 'Entrada de inventario (ejemplo)', array['CAPTURA:Capturar:Capturado', 'AUTORIZA:Autorizar:Autorizado', 'APLICA:Aplicar:Aplicado']);
