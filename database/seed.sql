@@ -72,3 +72,10 @@ insert into dbo.CatalogosCustom ("Entidad", "IdEmpresa") values ('Documents.Tipo
 
 -- Tipo del documento de ejemplo de 013 (MovimientoService, Inventory.MovimientosTit)
 select Documents.TipoSemilla('INV_ENT', 'Entrada de inventario (ejemplo)', array['CAPTURA:Capturar:Capturado', 'AUTORIZA:Autorizar:Autorizado', 'APLICA:Aplicar:Aplicado']);
+
+-- Listas que ningún código escribe y que los catálogos piden: la categoría de módulos 1 (ModuloService.Create pone los
+-- nodos nuevos en ella) y los tipos de proceso (ProcesoService exige uno)
+insert into dbo.ModulosCategorias ("IdModuloCategoria", "Nombre") overriding system value values (1, 'General');
+insert into dbo.ProcesosTipos ("IdProcesoTipo", "Nombre") overriding system value values (1, 'Catálogo'), (2, 'Documento'), (3, 'Reporte'), (4, 'Proceso');
+select setval(pg_get_serial_sequence('dbo.moduloscategorias', 'IdModuloCategoria'), 1);
+select setval(pg_get_serial_sequence('dbo.procesostipos', 'IdProcesoTipo'), 4);
