@@ -2897,15 +2897,13 @@ returns table ("Identity" integer, "Codigo" varchar, "Nombre" varchar, "IdPadre"
 $$;
 
 create or replace function dbo.fxModulosHierarchy(IdEmpresa integer, IdPadre integer)
-returns table ("Identity" integer, "Codigo" varchar, "Nombre" varchar, "IdPadre" integer, "Orden" integer, "Nivel" integer,
-               "Path" varchar, "IsLeaf" boolean, "NamedPath" varchar, "Activo" boolean) language sql stable as $$
+returns setof dbo.Modulos language sql stable as $$
     with recursive h as (
         select t.* from dbo.Modulos t where (t."IdEmpresa" = $1 or $1 = 0) and t."IdPadre" = $2
         union all
         select t.* from dbo.Modulos t join h on t."IdPadre" = h."IdModulo"
     )
-    select h."IdModulo", h."Codigo", h."Nombre", h."IdPadre", h."Orden", h."Nivel", h."Path", h."IsLeaf", h."NamedPath", h."Activo"
-    from h order by h."Path"
+    select * from h order by h."Path"
 $$;
 
 -- Recalcula nivel, ruta y ruta con nombres del nodo y de sus descendientes, y la marca de hoja de su padre.
@@ -2971,6 +2969,7 @@ create or replace function dbo.ProcesosUPD(
     IdModulo integer default null,
     Descripcion varchar default null,
     IdProcesoTipo integer default null,
+    Orden integer default null,
     ImageFile varchar default null,
     Url varchar default null,
     Parametros varchar default null
@@ -2978,8 +2977,8 @@ create or replace function dbo.ProcesosUPD(
 #variable_conflict use_variable
 begin
     if Id = 0 then
-        insert into dbo.Procesos ("Codigo", "IdEmpresa", "IdSucursal", "PCUpdate", "UserCreate", "UserUpdate", "Nombre", "IdModulo", "Descripcion", "IdProcesoTipo", "ImageFile", "Url", "Parametros")
-        values (Codigo, IdEmpresa, IdSucursal, PCUpdate, UserUpdate, UserUpdate, coalesce(Nombre, ''), coalesce(IdModulo, 0), coalesce(Descripcion, ''), coalesce(IdProcesoTipo, 0), coalesce(ImageFile, ''), coalesce(Url, ''), coalesce(Parametros, ''))
+        insert into dbo.Procesos ("Codigo", "IdEmpresa", "IdSucursal", "PCUpdate", "UserCreate", "UserUpdate", "Nombre", "IdModulo", "Descripcion", "IdProcesoTipo", "Orden", "ImageFile", "Url", "Parametros")
+        values (Codigo, IdEmpresa, IdSucursal, PCUpdate, UserUpdate, UserUpdate, coalesce(Nombre, ''), coalesce(IdModulo, 0), coalesce(Descripcion, ''), coalesce(IdProcesoTipo, 0), coalesce(Orden, 0), coalesce(ImageFile, ''), coalesce(Url, ''), coalesce(Parametros, ''))
         returning "IdProceso" into Id;
     else
         update dbo.Procesos set
@@ -2993,6 +2992,7 @@ begin
             "IdModulo" = coalesce(IdModulo, "IdModulo"),
             "Descripcion" = coalesce(Descripcion, "Descripcion"),
             "IdProcesoTipo" = coalesce(IdProcesoTipo, "IdProcesoTipo"),
+            "Orden" = coalesce(Orden, "Orden"),
             "ImageFile" = coalesce(ImageFile, "ImageFile"),
             "Url" = coalesce(Url, "Url"),
             "Parametros" = coalesce(Parametros, "Parametros")
