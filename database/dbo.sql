@@ -4236,14 +4236,16 @@ $$;
 
 -- Búsquedas con filtro propio (CodigoPostalService/AsentamientoHumanoService.Search)
 create or replace function dbo.fxCodigosPostalesSearch(IdBranch integer, Keyword varchar, IdEstado integer)
-returns table ("ID" integer, "Codigo" varchar, "CodigoPostal" varchar, "Referencia" varchar) language sql stable as $$
-    select "IdCodigoPostal", "Codigo", "CodigoPostal", "Referencia" from dbo.CodigosPostales
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "IdEstado" integer, "Activo" boolean, "Estatus" varchar) language sql stable as $$
+    select "IdCodigoPostal", "Codigo", ("CodigoPostal" || ' ' || "Referencia")::varchar, "IdEstado", "Activo", case when "Activo" then 'Activo' else 'Inactivo' end
+    from dbo.CodigosPostales
     where ("IdEstado" = $3 or $3 = 0) and ("CodigoPostal" ilike $2 || '%' or "Referencia" ilike '%' || $2 || '%')
 $$;
 
 create or replace function dbo.fxAsentamientosHumanosSearch(IdBranch integer, Keyword varchar, CodigoPostal varchar)
-returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "CodigoPostal" varchar, "IdPoblacion" integer, "IdMunicipio" integer) language sql stable as $$
-    select "IdAsentamientoHumano", "Codigo", "Nombre", "CodigoPostal", "IdPoblacion", "IdMunicipio" from dbo.AsentamientosHumanos
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "CodigoPostal" varchar, "Activo" boolean, "Estatus" varchar) language sql stable as $$
+    select "IdAsentamientoHumano", "Codigo", "Nombre", "CodigoPostal", "Activo", case when "Activo" then 'Activo' else 'Inactivo' end
+    from dbo.AsentamientosHumanos
     where ("CodigoPostal" = $3 or coalesce($3, '') = '') and ("Nombre" ilike '%' || $2 || '%' or "Codigo" ilike '%' || $2 || '%')
 $$;
 
