@@ -79,3 +79,22 @@ insert into dbo.ModulosCategorias ("IdModuloCategoria", "Nombre") overriding sys
 insert into dbo.ProcesosTipos ("IdProcesoTipo", "Nombre") overriding system value values (1, 'Catálogo'), (2, 'Documento'), (3, 'Reporte'), (4, 'Proceso');
 select setval(pg_get_serial_sequence('dbo.moduloscategorias', 'IdModuloCategoria'), 1);
 select setval(pg_get_serial_sequence('dbo.procesostipos', 'IdProcesoTipo'), 4);
+
+-- ==== Inventario (008) ====
+-- Tipos de documento que buscan por etiqueta EntradaService, SalidaService, TraspasoService y TransferenciaService, con su
+-- flujo; cada paso lleva la actividad del mismo Tag, que el servicio ejecuta al avanzar (APPLY aplica al inventario;
+-- la transferencia se aparta, se envía y al recibirse (ACEPTAR, con idAlmacenDestino) se aplica).
+select Documents.TipoSemilla('INVENTORY_ENTRADA', 'Entrada de almacén', array['APPLY:Aplicar:Aplicada']);
+select Documents.TipoSemilla('INVENTORY_SALIDA', 'Salida de almacén', array['APPLY:Aplicar:Aplicada']);
+select Documents.TipoSemilla('INVENTORY_TRASPASO', 'Traspaso entre almacenes', array['APPLY:Aplicar:Aplicado']);
+select Documents.TipoSemilla('INVENTORY_TRANSFERENCIA', 'Transferencia entre sucursales',
+    array['APARTAR:Apartar:Apartada', 'TRANSITAR:Enviar:En tránsito', 'ACEPTAR:Recibir:Recibida']);
+insert into Documents.Actividades ("IdTipoDocumento", "Tag", "Descripcion", "Orden")
+select w."IdTipoDocumento", w."Tag", w."ActionText", w."IdWorkflowStep"
+from Documents.Workflow w join Documents.Tipos t on t."IdTipo" = w."IdTipoDocumento"
+where t."Codigo" in ('INVENTORY_ENTRADA', 'INVENTORY_SALIDA', 'INVENTORY_TRASPASO', 'INVENTORY_TRANSFERENCIA');
+insert into Documents.WorkflowActividades ("IdTipoDocumento", "IdWorkflowStep", "IdActividad")
+select w."IdTipoDocumento", w."IdWorkflowStep", a."IdActividad"
+from Documents.Workflow w join Documents.Actividades a on a."IdTipoDocumento" = w."IdTipoDocumento" and a."Tag" = w."Tag"
+join Documents.Tipos t on t."IdTipo" = w."IdTipoDocumento"
+where t."Codigo" in ('INVENTORY_ENTRADA', 'INVENTORY_SALIDA', 'INVENTORY_TRASPASO', 'INVENTORY_TRANSFERENCIA');
