@@ -1248,7 +1248,7 @@ create table if not exists Credit.DeudoresBloqueados (
     "IdDeudor" integer not null references Credit.Deudores ("IdDeudor") on delete cascade,
     "FechaIni" date not null,
     "FechaFin" date null,
-    "TipoBloqueo" varchar(1) not null
+    "TipoBloqueo" varchar(10) not null
 );
 
 -- Bloquea los deudores activos de la empresa con cuentas por cobrar vencidas a la fecha, según el tipo de bloqueo de la
@@ -1470,4 +1470,1603 @@ insert into dbo.CatalogosCustom ("Entidad", "IdEmpresa") values
     ('Credit.CobrosTipos', 1), ('Credit.Conceptos', 1), ('Credit.DepositosTipos', 1), ('Credit.FormasPago', 1),
     ('Credit.PerfilesAutoCobrosTipos', 1), ('Credit.Cajeros', 1), ('Credit.NotasTipos', 1), ('Credit.GruposDeudores', 1),
     ('Credit.Deudores', 1), ('Credit.Empresas', 1), ('Credit.Sucursales', 1)
+on conflict do nothing;
+
+-- ---- Documentos (convenciones de database/Documents.sql) ----
+
+-- Credit.CuentasPorCobrarTit: cuenta por cobrar (CuentaPorCobrarService, tipo CREDIT_CUENTAPORCOBRAR). El saldo nace en 0
+-- y lo mueven los cargos y abonos del estado de cuenta (Credit.EstadosCuentaUPD); serie, folio y UUID son los del
+-- comprobante fiscal asignado (Credit.fxComprobanteDatos).
+create table if not exists Credit.CuentasPorCobrarTit (
+    "IdCuentaPorCobrarTit" varchar(18) primary key,
+    "FechaSys" date not null,
+    "FechaCreacion" timestamptz not null default now(),
+    "FechaAfectacion" timestamptz not null default now(),
+    "IdSucursal" integer not null default 0,
+    "IdStatus" integer not null default 1,
+    "IdWorkflowStep" integer not null default 0,
+    "StartStep" timestamptz null,
+    "EndStep" timestamptz null,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserUpdate" integer not null default 0,
+    "IdDeudor" integer not null default 0,
+    "CondicionesPago" varchar(10) not null default '',
+    "IdOrigen" integer not null default 0,
+    "IdConcepto" integer not null default 0,
+    "Vencimiento" date not null,
+    "IdDocumentoRef" varchar(50) not null default '',
+    "FechaDocumentoRef" date not null default '1900-01-01',
+    "ReferenciaAlf" varchar(100) not null default '',
+    "ReferenciaNum" bigint not null default 0,
+    "IdCFDSerie" integer not null default 0,
+    "SubTotal" numeric(18,4) not null default 0,
+    "Descuentos" numeric(18,4) not null default 0,
+    "ImpuestosTrasladados" numeric(18,4) not null default 0,
+    "ImpuestosRetenidos" numeric(18,4) not null default 0,
+    "Total" numeric(18,4) not null default 0,
+    "Saldo" numeric(18,4) not null default 0,
+    "NumPagos" integer not null default 0,
+    "IdDivisa" integer not null default 0,
+    "TipoCambio" numeric(18,6) not null default 1,
+    "Observaciones" varchar(1000) not null default '',
+    "OrdenCompra" varchar(100) not null default '',
+    "FechaOrdenCompra" date null,
+    "NumRemision" varchar(100) not null default '',
+    "FechaRemision" date null,
+    "FechaEntrega" date null,
+    "FormaPago" varchar(10) not null default '',
+    "IdCobranzaTit" varchar(18) not null default '',
+    "FechaCobranza" date not null default '1900-01-01',
+    "IdFactura" varchar(18) not null default '',
+    "FechaFactura" date not null default '1900-01-01',
+    "IdComprobanteTit" varchar(18) not null default '',
+    "FechaComprobante" date not null default '1900-01-01'
+);
+create index if not exists cxc_deudor on Credit.CuentasPorCobrarTit ("IdDeudor", "IdStatus");
+
+-- Vencimiento sin fecha (año 1900): la fecha del documento más los días de crédito del deudor. Si cambia el total de una
+-- cuenta por cobrar ya cobrada, sus cobranzas quedan por recalcular (Credit.CobranzasTitRecalculos).
+create or replace function Credit.CuentasPorCobrarTitUPD(INOUT ID varchar, FechaSys timestamp, FechaCreacion timestamptz, IdSucursal integer,
+    UserUpdate integer, PCUpdate varchar, FechaAfectacion timestamptz, IdDeudor integer, CondicionesPago varchar, IdOrigen integer,
+    IdConcepto integer, Vencimiento timestamp, IdDocumentoRef varchar, FechaDocumentoRef timestamp, ReferenciaAlf varchar, ReferenciaNum bigint,
+    IdCFDSerie integer, SubTotal numeric, Descuentos numeric, ImpuestosTrasladados numeric, ImpuestosRetenidos numeric, Total numeric,
+    IdDivisa integer, TipoCambio numeric, Observaciones varchar, OrdenCompra varchar, NumRemision varchar, FormaPago varchar,
+    FechaOrdenCompra timestamp, FechaRemision timestamp, FechaEntrega timestamp) returns varchar language plpgsql as $$
+#variable_conflict use_variable
+declare venc date; anterior numeric;
+begin
+    venc := Vencimiento::date;
+    select t."Total" into anterior from Credit.CuentasPorCobrarTit t where t."IdCuentaPorCobrarTit" = ID;
+    if venc is null or extract(year from venc) < 1901 then
+        venc := FechaSys::date + coalesce((select d."DiasCredito" from Credit.Deudores d where d."IdDeudor" = IdDeudor), 0);
+    end if;
+    if coalesce(ID, '') = '' then
+        ID := Documents.FolioNuevo('CREDIT_CUENTAPORCOBRAR', IdSucursal, FechaSys::date);
+        insert into Credit.CuentasPorCobrarTit ("IdCuentaPorCobrarTit", "FechaSys", "FechaCreacion", "FechaAfectacion", "IdSucursal", "UserUpdate",
+            "PCUpdate", "IdDeudor", "Vencimiento")
+        values (ID, FechaSys::date, FechaCreacion, coalesce(FechaAfectacion, FechaCreacion), IdSucursal, UserUpdate, coalesce(PCUpdate, ''),
+            IdDeudor, venc);
+    end if;
+    update Credit.CuentasPorCobrarTit t set "IdSucursal" = IdSucursal, "UserUpdate" = UserUpdate, "PCUpdate" = coalesce(PCUpdate, ''),
+        "LastUpdate" = localtimestamp, "FechaAfectacion" = coalesce(FechaAfectacion, t."FechaAfectacion"), "IdDeudor" = IdDeudor,
+        "CondicionesPago" = coalesce(CondicionesPago, ''), "IdOrigen" = IdOrigen, "IdConcepto" = IdConcepto, "Vencimiento" = venc,
+        "IdDocumentoRef" = coalesce(IdDocumentoRef, ''), "FechaDocumentoRef" = coalesce(FechaDocumentoRef::date, '1900-01-01'),
+        "ReferenciaAlf" = coalesce(ReferenciaAlf, ''), "ReferenciaNum" = coalesce(ReferenciaNum, 0), "IdCFDSerie" = IdCFDSerie,
+        "SubTotal" = SubTotal, "Descuentos" = Descuentos, "ImpuestosTrasladados" = ImpuestosTrasladados, "ImpuestosRetenidos" = ImpuestosRetenidos,
+        "Total" = Total, "IdDivisa" = IdDivisa, "TipoCambio" = TipoCambio, "Observaciones" = coalesce(Observaciones, ''),
+        "OrdenCompra" = coalesce(OrdenCompra, ''), "NumRemision" = coalesce(NumRemision, ''), "FormaPago" = coalesce(FormaPago, ''),
+        "FechaOrdenCompra" = FechaOrdenCompra::date, "FechaRemision" = FechaRemision::date, "FechaEntrega" = FechaEntrega::date
+    where t."IdCuentaPorCobrarTit" = ID;
+    if anterior <> Total then
+        insert into Credit.CobranzasTitRecalculos ("IdCobranzaTit", "IdSucursal", "IdStatus", "IdWorkflowStep", "TotalOriginal")
+        select c."IdCobranzaTit", c."IdSucursal", c."IdStatus", c."IdWorkflowStep", c."Total" from Credit.CobranzasTit c
+        where c."IdStatus" <> 0
+          and exists (select 1 from Credit.CobranzasDet d where d."IdCobranzaTit" = c."IdCobranzaTit" and d."IdCuentaPorCobrarTit" = ID)
+        on conflict ("IdCobranzaTit") do update set "IdStatus" = excluded."IdStatus", "IdWorkflowStep" = excluded."IdWorkflowStep",
+            "TotalOriginal" = excluded."TotalOriginal", "Reprocesada" = false;
+    end if;
+end $$;
+
+create or replace function Credit.fxCuentasPorCobrarTitSEL(ID varchar, IdUsuario integer)
+returns table ("IdCuentaPorCobrarTit" varchar, "FechaSys" date, "FechaCreacion" timestamptz, "FechaAfectacion" timestamptz, "IdSucursal" integer,
+    "LastUpdate" timestamp, "PCUpdate" varchar, "UserUpdate" integer, "IdStatus" integer, "IdWorkflowStep" integer,
+    "IdDeudor" integer, "CondicionesPago" varchar, "IdOrigen" integer, "IdConcepto" integer, "Vencimiento" date, "IdDocumentoRef" varchar,
+    "FechaDocumentoRef" date, "IdCobranzaTit" varchar, "FechaCobranza" date, "ReferenciaAlf" varchar, "ReferenciaNum" bigint, "IdCFDSerie" integer,
+    "FolioFactura" bigint, "UUID" uuid, "Serie" varchar, "IdFactura" varchar, "FechaFactura" date, "IdComprobanteTit" varchar,
+    "FechaComprobante" date, "SubTotal" numeric, "Total" numeric, "Saldo" numeric, "IdDivisa" integer, "TipoCambio" numeric, "Observaciones" varchar,
+    "NumPagos" integer, "OrdenCompra" varchar, "NumRemision" varchar, "FormaPago" varchar, "FechaOrdenCompra" date, "FechaRemision" date,
+    "FechaEntrega" date)
+language sql stable as $$
+    select t."IdCuentaPorCobrarTit", t."FechaSys", t."FechaCreacion", t."FechaAfectacion", t."IdSucursal", t."LastUpdate", t."PCUpdate", t."UserUpdate",
+           t."IdStatus", t."IdWorkflowStep", t."IdDeudor", t."CondicionesPago", t."IdOrigen", t."IdConcepto", t."Vencimiento", t."IdDocumentoRef",
+           t."FechaDocumentoRef", t."IdCobranzaTit", t."FechaCobranza", t."ReferenciaAlf", t."ReferenciaNum", t."IdCFDSerie", c.Folio,
+           c.UUID, c.Serie, t."IdFactura", t."FechaFactura", t."IdComprobanteTit", t."FechaComprobante", t."SubTotal", t."Total", t."Saldo",
+           t."IdDivisa", t."TipoCambio", t."Observaciones", t."NumPagos", t."OrdenCompra", t."NumRemision", t."FormaPago", t."FechaOrdenCompra",
+           t."FechaRemision", t."FechaEntrega"
+    from Credit.CuentasPorCobrarTit t cross join Credit.fxComprobanteDatos(t."IdComprobanteTit") c where t."IdCuentaPorCobrarTit" = $1
+$$;
+
+create or replace function Credit.CuentasPorCobrarTit(ID varchar) returns boolean language sql stable as $$
+    select exists (select 1 from Credit.CuentasPorCobrarTit where "IdCuentaPorCobrarTit" = $1)
+$$;
+
+create or replace function Credit.CuentasPorCobrarTitDEL(ID varchar) returns void language sql as $$
+    delete from Credit.CuentasPorCobrarTit where "IdCuentaPorCobrarTit" = $1
+$$;
+
+create or replace function Credit.fxCuentasPorCobrarTitLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" varchar, "FechaSys" date, "Vencimiento" date, "IdDeudor" integer, "Deudor" varchar, "CondicionesPago" varchar,
+    "Serie" varchar, "FolioFactura" bigint, "Total" numeric, "Saldo" numeric, "IdStatus" integer, "Estatus" varchar, "IdWorkflowStep" integer,
+    "WorkflowStep" varchar) language sql stable as $$
+    select t."IdCuentaPorCobrarTit", t."FechaSys", t."Vencimiento", t."IdDeudor", coalesce(d."Nombre", '')::varchar, t."CondicionesPago",
+           c.Serie, c.Folio, t."Total", t."Saldo", t."IdStatus", (array['Cancelado', 'Borrador', 'Activo', 'Procesando'])[t."IdStatus" + 1]::varchar,
+           t."IdWorkflowStep", Documents.fxWorkflowStepTexto(left(t."IdCuentaPorCobrarTit", 3)::int, t."IdWorkflowStep")
+    from Credit.CuentasPorCobrarTit t left join Credit.Deudores d on d."IdDeudor" = t."IdDeudor"
+    cross join Credit.fxComprobanteDatos(t."IdComprobanteTit") c
+    where t."IdSucursal" = $2 or $2 = 0
+$$;
+
+create or replace function Credit.fxCuentasPorCobrarTitSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" varchar, "FechaSys" date, "Deudor" varchar, "Total" numeric, "Saldo" numeric) language sql stable as $$
+    select t."IdCuentaPorCobrarTit", t."FechaSys", coalesce(d."Nombre", '')::varchar, t."Total", t."Saldo"
+    from Credit.CuentasPorCobrarTit t left join Credit.Deudores d on d."IdDeudor" = t."IdDeudor"
+    where (t."IdSucursal" = $1 or $1 = 0)
+      and (t."IdCuentaPorCobrarTit" ilike '%' || $2 || '%' or d."Nombre" ilike '%' || $2 || '%' or t."ReferenciaAlf" ilike '%' || $2 || '%')
+$$;
+
+create or replace function Credit.CuentasPorCobrarTitWorkflowNext(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update Credit.CuentasPorCobrarTit set "IdStatus" = 2, "IdWorkflowStep" = $2, "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, $2, now()), "UserUpdate" = $3, "PCUpdate" = $4, "LastUpdate" = localtimestamp
+    where "IdCuentaPorCobrarTit" = $1
+$$;
+
+create or replace function Credit.CuentasPorCobrarTitWorkflowPrev(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update Credit.CuentasPorCobrarTit set "IdWorkflowStep" = Documents.fxCallStackTop($1), "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, Documents.fxCallStackTop($1), now()), "UserUpdate" = $3, "PCUpdate" = $4,
+        "LastUpdate" = localtimestamp
+    where "IdCuentaPorCobrarTit" = $1
+$$;
+
+-- Partidas de la cuenta por cobrar con sus descuentos en cascada
+create table if not exists Credit.CuentasPorCobrarDet (
+    "IdCuentaPorCobrarDet" integer generated by default as identity primary key,
+    "IdCuentaPorCobrarTit" varchar(18) not null references Credit.CuentasPorCobrarTit on delete cascade,
+    "FechaSys" date not null,
+    "IdConcepto" integer not null default 0,
+    "CodigoConcepto" varchar(50) not null default '',
+    "DescripcionConcepto" varchar(1000) not null default '',
+    "ClaveProductoServicio" varchar(20) not null default '',
+    "IdClasificacion" integer not null default 0,
+    "IdCuenta" integer not null default 0,
+    "IdReferenciaOrigen" integer not null default 0,
+    "Cantidad" numeric(18,6) not null default 0,
+    "IdUnidadMedida" integer not null default 0,
+    "PrecioUnitario" numeric(18,6) not null default 0,
+    "IdFlujo" integer not null default 0,
+    "PorcDescuento1" numeric(18,6) not null default 0,
+    "PorcDescuento2" numeric(18,6) not null default 0,
+    "PorcDescuento3" numeric(18,6) not null default 0,
+    "PorcDescuento4" numeric(18,6) not null default 0,
+    "PorcDescuento5" numeric(18,6) not null default 0,
+    "MontoDesc1" numeric(18,6) not null default 0,
+    "MontoDesc2" numeric(18,6) not null default 0,
+    "MontoDesc3" numeric(18,6) not null default 0,
+    "MontoDesc4" numeric(18,6) not null default 0,
+    "MontoDesc5" numeric(18,6) not null default 0,
+    "GTIN" varchar(50) not null default ''
+);
+
+create or replace function Credit.CuentasPorCobrarDetUPD(INOUT ID integer, IdDocumento varchar, FechaSys timestamp, IdConcepto integer,
+    CodigoConcepto varchar, DescripcionConcepto varchar, ClaveProductoServicio varchar, IdClasificacion integer, IdCuenta integer,
+    IdReferenciaOrigen integer, Cantidad numeric, IdUnidadMedida integer, PrecioUnitario numeric, IdFlujo integer, PorcDescuento1 numeric,
+    PorcDescuento2 numeric, PorcDescuento3 numeric, PorcDescuento4 numeric, PorcDescuento5 numeric, MontoDesc1 numeric, MontoDesc2 numeric,
+    MontoDesc3 numeric, MontoDesc4 numeric, MontoDesc5 numeric, GTIN varchar) returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if coalesce(ID, 0) = 0 then
+        insert into Credit.CuentasPorCobrarDet ("IdCuentaPorCobrarTit", "FechaSys") values (IdDocumento, FechaSys::date)
+        returning "IdCuentaPorCobrarDet" into ID;
+    end if;
+    update Credit.CuentasPorCobrarDet set "IdConcepto" = IdConcepto, "CodigoConcepto" = coalesce(CodigoConcepto, ''),
+        "DescripcionConcepto" = coalesce(DescripcionConcepto, ''), "ClaveProductoServicio" = coalesce(ClaveProductoServicio, ''),
+        "IdClasificacion" = IdClasificacion, "IdCuenta" = IdCuenta, "IdReferenciaOrigen" = IdReferenciaOrigen, "Cantidad" = Cantidad,
+        "IdUnidadMedida" = IdUnidadMedida, "PrecioUnitario" = PrecioUnitario, "IdFlujo" = IdFlujo, "PorcDescuento1" = PorcDescuento1,
+        "PorcDescuento2" = PorcDescuento2, "PorcDescuento3" = PorcDescuento3, "PorcDescuento4" = PorcDescuento4, "PorcDescuento5" = PorcDescuento5,
+        "MontoDesc1" = MontoDesc1, "MontoDesc2" = MontoDesc2, "MontoDesc3" = MontoDesc3, "MontoDesc4" = MontoDesc4, "MontoDesc5" = MontoDesc5,
+        "GTIN" = coalesce(GTIN, '')
+    where "IdCuentaPorCobrarDet" = ID and "IdCuentaPorCobrarTit" = IdDocumento;
+end $$;
+
+create or replace function Credit.CuentasPorCobrarDetDEL(ID integer, IdDocumento varchar) returns void language sql as $$
+    delete from Credit.CuentasPorCobrarDet where "IdCuentaPorCobrarDet" = $1 and "IdCuentaPorCobrarTit" = $2
+$$;
+
+create or replace function Credit.fxCuentasPorCobrarTitDetail(IdDocumento varchar, IdUsuario integer)
+returns table ("ID" integer, "Fecha" date, "IdConcepto" integer, "CodigoConcepto" varchar, "DescripcionConcepto" varchar,
+    "ClaveProductoServicio" varchar, "IdClasificacion" integer, "IdCuenta" integer, "IdReferenciaOrigen" integer, "Cantidad" numeric,
+    "IdUnidadMedida" integer, "PrecioUnitario" numeric, "IdFlujo" integer, "GTIN" varchar, "PorcDescuento1" numeric, "PorcDescuento2" numeric,
+    "PorcDescuento3" numeric, "PorcDescuento4" numeric, "PorcDescuento5" numeric, "MontoDesc1" numeric, "MontoDesc2" numeric,
+    "MontoDesc3" numeric, "MontoDesc4" numeric, "MontoDesc5" numeric)
+language sql stable as $$
+    select "IdCuentaPorCobrarDet", "FechaSys", "IdConcepto", "CodigoConcepto", "DescripcionConcepto", "ClaveProductoServicio", "IdClasificacion",
+           "IdCuenta", "IdReferenciaOrigen", "Cantidad", "IdUnidadMedida", "PrecioUnitario", "IdFlujo", "GTIN", "PorcDescuento1", "PorcDescuento2",
+           "PorcDescuento3", "PorcDescuento4", "PorcDescuento5", "MontoDesc1", "MontoDesc2", "MontoDesc3", "MontoDesc4", "MontoDesc5"
+    from Credit.CuentasPorCobrarDet where "IdCuentaPorCobrarTit" = $1 order by "IdCuentaPorCobrarDet"
+$$;
+
+-- Impuestos por partida y su resumen por documento
+create table if not exists Credit.CuentasPorCobrarImpuestosDet (
+    "IdCuentaPorCobrarDet" integer not null references Credit.CuentasPorCobrarDet on delete cascade,
+    "IdCuentaPorCobrarTit" varchar(18) not null,
+    "FechaSys" date not null,
+    "IdImpuesto" integer not null,
+    "TipoAplicacion" varchar(1) not null,
+    "Base" numeric(18,6) not null default 0,
+    "TipoFactor" varchar(10) not null default '',
+    "TasaOCuota" numeric(18,6) not null default 0,
+    "Importe" numeric(18,6) not null default 0,
+    "Clasificacion" varchar(20) not null default '',
+    primary key ("IdCuentaPorCobrarDet", "IdImpuesto", "TipoAplicacion")
+);
+
+create or replace function Credit.CuentasPorCobrarImpuestosDetUPD(IdCuentaPorCobrarDet integer, IdCuentaPorCobrarTit varchar, FechaSys timestamp,
+    IdImpuesto integer, TipoAplicacion varchar, Base numeric, TipoFactor varchar, TasaOCuota numeric, Importe numeric, Clasificacion varchar)
+returns void language sql as $$
+    insert into Credit.CuentasPorCobrarImpuestosDet values ($1, $2, $3::date, $4, $5, $6, coalesce($7, ''), $8, $9, coalesce($10, ''))
+    on conflict ("IdCuentaPorCobrarDet", "IdImpuesto", "TipoAplicacion") do update set "Base" = excluded."Base", "TipoFactor" = excluded."TipoFactor",
+        "TasaOCuota" = excluded."TasaOCuota", "Importe" = excluded."Importe", "Clasificacion" = excluded."Clasificacion"
+$$;
+
+create or replace function Credit.fxCuentasPorCobrarTitImpuestosDetail(IdDocumento varchar)
+returns table ("ID" integer, "IdImpuesto" integer, "TipoAplicacion" varchar, "TipoFactor" varchar, "TasaOCuota" numeric, "Base" numeric,
+    "Clasificacion" varchar) language sql stable as $$
+    select "IdCuentaPorCobrarDet", "IdImpuesto", "TipoAplicacion", "TipoFactor", "TasaOCuota", "Base", "Clasificacion"
+    from Credit.CuentasPorCobrarImpuestosDet where "IdCuentaPorCobrarTit" = $1 order by "IdCuentaPorCobrarDet", "IdImpuesto"
+$$;
+
+create table if not exists Credit.CuentasPorCobrarImpuestosTit (
+    "IdCuentaPorCobrarTit" varchar(18) not null references Credit.CuentasPorCobrarTit on delete cascade,
+    "FechaSys" date not null,
+    "IdImpuesto" integer not null,
+    "TipoAplicacion" varchar(1) not null,
+    "Importe" numeric(18,6) not null default 0,
+    primary key ("IdCuentaPorCobrarTit", "IdImpuesto", "TipoAplicacion")
+);
+
+create or replace function Credit.CuentasPorCobrarImpuestosTitUPD(IdCuentaPorCobrarTit varchar, FechaSys timestamp, IdImpuesto integer,
+    TipoAplicacion varchar, Importe numeric) returns void language sql as $$
+    insert into Credit.CuentasPorCobrarImpuestosTit values ($1, $2::date, $3, $4, $5)
+    on conflict ("IdCuentaPorCobrarTit", "IdImpuesto", "TipoAplicacion") do update set "Importe" = excluded."Importe"
+$$;
+
+create or replace function Credit.fxCuentasPorCobrarTitImpuestosSEL(IdDocumento varchar)
+returns table ("IdImpuesto" integer, "TipoAplicacion" varchar, "Importe" numeric) language sql stable as $$
+    select "IdImpuesto", "TipoAplicacion", "Importe" from Credit.CuentasPorCobrarImpuestosTit where "IdCuentaPorCobrarTit" = $1 order by "IdImpuesto"
+$$;
+
+-- Formas de pago declaradas en la cuenta por cobrar (CuentaPorCobrarService.UpdateFormaPago)
+create table if not exists Credit.CuentasPorCobrarFormasPago (
+    "IdCuentaPorCobrarTit" varchar(18) not null references Credit.CuentasPorCobrarTit on delete cascade,
+    "IdFormaPago" integer not null,
+    "Monto" numeric(18,4) not null default 0,
+    "Cambio" numeric(18,4) not null default 0,
+    "Referencia" varchar(250) not null default '',
+    primary key ("IdCuentaPorCobrarTit", "IdFormaPago")
+);
+
+create or replace function Credit.CuentasPorCobrarFormaPagoUPD(IdCuentaPorCobrarTit varchar, IdFormaPago integer, Monto numeric, Cambio numeric,
+    Referencia varchar, UpdateHeader boolean) returns void language sql as $$
+    insert into Credit.CuentasPorCobrarFormasPago values ($1, $2, $3, $4, coalesce($5, ''))
+    on conflict ("IdCuentaPorCobrarTit", "IdFormaPago") do update set "Monto" = excluded."Monto", "Cambio" = excluded."Cambio", "Referencia" = excluded."Referencia";
+    update Credit.CuentasPorCobrarTit set "LastUpdate" = localtimestamp where "IdCuentaPorCobrarTit" = $1 and $6
+$$;
+
+create or replace function Credit.CuentasPorCobrarFormasPagoDEL(IdCuentaPorCobrarTit varchar) returns void language sql as $$
+    delete from Credit.CuentasPorCobrarFormasPago where "IdCuentaPorCobrarTit" = $1
+$$;
+
+-- Comprobantes relacionados (CFDI) de la cuenta por cobrar
+create table if not exists Credit.CuentasPorCobrarComprobantesRel (
+    "IdCuentaPorCobrarTit" varchar(18) not null references Credit.CuentasPorCobrarTit on delete cascade,
+    "IdComprobante" varchar(18) not null,
+    "FechaComprobante" date not null,
+    "TipoRelacion" varchar(5) not null default '',
+    primary key ("IdCuentaPorCobrarTit", "IdComprobante")
+);
+
+-- Datos del comprobante fiscal de Contabilidad (Accounting.Comprobantes), leídos por nombre de columna
+create or replace function Credit.fxComprobanteDatos(IdComprobante varchar, out Serie varchar, out Folio bigint, out UUID uuid)
+language plpgsql stable as $$
+#variable_conflict use_variable
+declare j jsonb;
+begin
+    Serie := ''; Folio := 0; UUID := '00000000-0000-0000-0000-000000000000';
+    if coalesce(IdComprobante, '') = '' then
+        return;
+    end if;
+    select to_jsonb(c) into j from Accounting.Comprobantes c where c."IdComprobante" = IdComprobante;
+    Serie := coalesce(j ->> 'Serie', '');
+    Folio := coalesce(nullif(regexp_replace(coalesce(j ->> 'Folio', ''), '[^0-9]', '', 'g'), '')::bigint, 0);
+    UUID := coalesce(nullif(j ->> 'UUID', '')::uuid, UUID);
+end $$;
+
+create or replace function Credit.CuentasPorCobrarComprobantesRelUPD(IdCuentaPorCobrarTit varchar, IdComprobante varchar, FechaComprobante timestamp,
+    TipoRelacion varchar) returns void language sql as $$
+    insert into Credit.CuentasPorCobrarComprobantesRel values ($1, $2, $3::date, coalesce($4, ''))
+    on conflict ("IdCuentaPorCobrarTit", "IdComprobante") do update set "FechaComprobante" = excluded."FechaComprobante",
+        "TipoRelacion" = excluded."TipoRelacion"
+$$;
+
+create or replace function Credit.CuentasPorCobrarComprobantesRelDEL(IdCuentaPorCobrarTit varchar) returns void language sql as $$
+    delete from Credit.CuentasPorCobrarComprobantesRel where "IdCuentaPorCobrarTit" = $1
+$$;
+
+create or replace function Credit.fxCuentasPorCobrarTitRelacionesDetail(IdCuentaPorCobrarTit varchar, Fecha timestamp)
+returns table ("IdComprobante" varchar, "FechaComprobante" date, "TipoRelacion" varchar, "UUID" uuid) language sql stable as $$
+    select r."IdComprobante", r."FechaComprobante", r."TipoRelacion", c.UUID
+    from Credit.CuentasPorCobrarComprobantesRel r join Credit.CuentasPorCobrarTit t on t."IdCuentaPorCobrarTit" = r."IdCuentaPorCobrarTit"
+    cross join Credit.fxComprobanteDatos(r."IdComprobante") c
+    where r."IdCuentaPorCobrarTit" = $1 and t."FechaSys" = $2::date
+$$;
+
+-- Asigna (o quita, con '') el comprobante fiscal y la factura de la cuenta por cobrar
+create or replace function Credit.CuentasPorCobrarComprobanteSet(IdCuentaPorCobrarTit varchar, IdComprobante varchar, IdFactura varchar)
+returns void language sql as $$
+    update Credit.CuentasPorCobrarTit t set "IdComprobanteTit" = coalesce($2, ''),
+        "FechaComprobante" = coalesce(Documents.fxDocumentDate(nullif($2, '')), '1900-01-01'),
+        "IdFactura" = coalesce($3, ''), "FechaFactura" = coalesce(Documents.fxDocumentDate(nullif($3, '')), '1900-01-01'),
+        "LastUpdate" = localtimestamp
+    where t."IdCuentaPorCobrarTit" = $1
+$$;
+
+create or replace function Credit.CuentasPorCobrarTitComprobanteUPD(ID varchar, FechaSys timestamp, IdComprobante varchar) returns void language sql as $$
+    update Credit.CuentasPorCobrarTit t set "IdComprobanteTit" = $3, "FechaComprobante" = coalesce(Documents.fxDocumentDate($3), '1900-01-01'),
+        "LastUpdate" = localtimestamp
+    where t."IdCuentaPorCobrarTit" = $1 and t."FechaSys" = $2::date
+$$;
+
+-- Cobranza automática que liquidó la cuenta por cobrar (CuentaPorCobrarService.MarcarCobranza)
+create or replace function Credit.CuentasPorCobrarCobranzaSet(IdCuentaPorCobrarTit varchar, FechaCuentaPorCobrar timestamp, IdCobranzaTit varchar,
+    FechaCobranza timestamp) returns void language sql as $$
+    update Credit.CuentasPorCobrarTit set "IdCobranzaTit" = coalesce($3, ''), "FechaCobranza" = coalesce($4::date, '1900-01-01'),
+        "LastUpdate" = localtimestamp
+    where "IdCuentaPorCobrarTit" = $1 and "FechaSys" = $2::date
+$$;
+
+-- Datos de addenda capturados después de emitir (CuentaPorCobrarService.ModificarAddenda)
+create or replace function Credit.ModificarAddendaUPD(IdCuentaPorCobrarTit varchar, OrdenCompra varchar, FechaOrdenCompra timestamp,
+    NumRemision varchar, FechaRemision timestamp, FechaEntrega timestamp) returns void language sql as $$
+    update Credit.CuentasPorCobrarTit set "OrdenCompra" = coalesce($2, ''), "FechaOrdenCompra" = $3::date, "NumRemision" = coalesce($4, ''),
+        "FechaRemision" = $5::date, "FechaEntrega" = $6::date, "LastUpdate" = localtimestamp
+    where "IdCuentaPorCobrarTit" = $1
+$$;
+
+-- Cuentas por cobrar por documento de origen (venta, pedido)
+create or replace function Credit.fxCuentasPorCobrarExistByDocumentRef(IdDocumentoRef varchar, FechaDocumentoRef timestamp) returns boolean
+language sql stable as $$
+    select exists (select 1 from Credit.CuentasPorCobrarTit where "IdDocumentoRef" = $1 and "FechaDocumentoRef" = $2::date and "IdStatus" <> 0)
+$$;
+
+create or replace function Credit.fxCuentasPorCobrarByDocumentRef(IdDocumentoRef varchar, FechaDocumentoRef timestamp) returns varchar
+language sql stable as $$
+    select "IdCuentaPorCobrarTit" from Credit.CuentasPorCobrarTit
+    where "IdDocumentoRef" = $1 and "FechaDocumentoRef" = $2::date and "IdStatus" <> 0
+    order by "FechaSys" desc, "IdCuentaPorCobrarTit" desc limit 1
+$$;
+
+-- Cuentas por cobrar activas aún sin comprobante fiscal, de un deudor ('D') o de los deudores de un grupo ('G'; otro valor: todas)
+create or replace function Credit.fxCuentasPorCobrarFacturacionPendienteList(IdSucursal integer, TipoActor varchar, IdActor integer,
+    FechaIni timestamp, FechaFin timestamp)
+returns table ("id" varchar, "fecha" date, "IdDeudor" integer, "CodigoDeudor" varchar, "Deudor" varchar, "CondicionesPago" varchar,
+    "Subtotal" numeric, "Descuentos" numeric, "ImpuestosTrasladados" numeric, "ImpuestosRetenidos" numeric, "Total" numeric, "Saldo" numeric,
+    "IdContribuyente" integer, "Sel" boolean) language sql stable as $$
+    select t."IdCuentaPorCobrarTit", t."FechaSys", t."IdDeudor", d."Codigo", d."Nombre", t."CondicionesPago", t."SubTotal", t."Descuentos",
+           t."ImpuestosTrasladados", t."ImpuestosRetenidos", t."Total", t."Saldo", d."IdContribuyente", false
+    from Credit.CuentasPorCobrarTit t join Credit.Deudores d on d."IdDeudor" = t."IdDeudor"
+    where t."IdStatus" = 2 and t."IdComprobanteTit" = '' and (t."IdSucursal" = $1 or $1 = 0)
+      and t."FechaSys" between $4::date and $5::date
+      and case upper(coalesce($2, '')) when 'D' then t."IdDeudor" = $3 when 'G' then d."IdGrupoDeudor" = $3 else true end
+    order by t."FechaSys", t."IdCuentaPorCobrarTit"
+$$;
+
+-- Búsqueda de cuentas por cobrar como CuentaPorCobrarItem (CuentaPorCobrarService.SearchCuentasPorCobrar)
+create or replace function Credit.fxCuentasPorCobrarSearch(IdBranch integer, Keyword varchar, IdDeudor integer, IdGrupoDeudor integer)
+returns table ("id" varchar, "fecha" date, "IdDeudor" integer, "CondicionesPago" varchar, "Subtotal" numeric, "Descuentos" numeric,
+    "ImpuestosTrasladados" numeric, "ImpuestosRetenidos" numeric, "Total" numeric, "Saldo" numeric, "IdContribuyente" integer, "Serie" varchar,
+    "Contribuyente" varchar, "Origen" varchar, "CodigoDeudor" varchar, "Deudor" varchar, "Sel" boolean, "Nombre" varchar)
+language sql stable as $$
+    select t."IdCuentaPorCobrarTit", t."FechaSys", t."IdDeudor", t."CondicionesPago", t."SubTotal", t."Descuentos", t."ImpuestosTrasladados",
+           t."ImpuestosRetenidos", t."Total", t."Saldo", d."IdContribuyente", c.Serie, coalesce(r."RazonSocial", d."Nombre")::varchar,
+           t."IdDocumentoRef", d."Codigo", d."Nombre", false, d."Nombre"
+    from Credit.CuentasPorCobrarTit t join Credit.Deudores d on d."IdDeudor" = t."IdDeudor"
+    left join Credit.RazonSocialComprobantes r on r."ID" = d."IdDeudor"
+    cross join Credit.fxComprobanteDatos(t."IdComprobanteTit") c
+    where t."IdStatus" <> 0 and (t."IdSucursal" = $1 or $1 = 0)
+      and ($3 = 0 or t."IdDeudor" = $3) and ($4 = 0 or d."IdGrupoDeudor" = $4)
+      and (coalesce($2, '') = '' or t."IdCuentaPorCobrarTit" ilike '%' || $2 || '%' or d."Nombre" ilike '%' || $2 || '%'
+           or t."ReferenciaAlf" ilike '%' || $2 || '%' or c.Serie || c.Folio::text ilike '%' || $2 || '%')
+    order by t."FechaSys" desc, t."IdCuentaPorCobrarTit" desc
+$$;
+
+-- Si el comprobante fiscal de la cuenta por cobrar está timbrado (UUID asignado)
+create or replace function Credit.VerificarComprobanteTimbrado(IdCuentaPorCobrarTit varchar) returns boolean language sql stable as $$
+    select coalesce((select c.UUID <> '00000000-0000-0000-0000-000000000000'
+                     from Credit.CuentasPorCobrarTit t cross join Credit.fxComprobanteDatos(t."IdComprobanteTit") c
+                     where t."IdCuentaPorCobrarTit" = $1), false)
+$$;
+
+-- Estado de cuenta: movimientos de cada cuenta por cobrar. El afectador del concepto decide si el importe es cargo
+-- (suma al saldo) o abono ('R', resta y cuenta como pago); las cancelaciones llegan con el importe negativo.
+create table if not exists Credit.EstadosCuenta (
+    "IdEstadoCuenta" integer generated by default as identity primary key,
+    "FechaMovimiento" date not null,
+    "IdCuentaPorCobrarTit" varchar(18) not null references Credit.CuentasPorCobrarTit on delete cascade,
+    "FechaCuentaPorCobrar" date not null,
+    "IdDeudor" integer not null,
+    "IdConcepto" integer not null,
+    "ReferenciaAlf" varchar(100) not null default '',
+    "ReferenciaNum" bigint not null default 0,
+    "Cargo" numeric(18,4) not null default 0,
+    "Abono" numeric(18,4) not null default 0,
+    "Observaciones" varchar(1000) not null default '',
+    "IdCobranzaTit" varchar(18) not null default '',
+    "FechaCobranza" date null,
+    "CreateDate" timestamp not null default localtimestamp
+);
+create index if not exists edocta_cxc on Credit.EstadosCuenta ("IdCuentaPorCobrarTit", "FechaCuentaPorCobrar");
+
+create or replace function Credit.EstadosCuentaUPD(INOUT IdEstadoCuenta integer, Fecha timestamp, IdCuentaPorCobrarTit varchar, IdDeudor integer,
+    IdConcepto integer, ReferenciaAlf varchar, ReferenciaNum bigint, Importe numeric, Observaciones varchar, IdCobranzaTit varchar,
+    FechaCobranza timestamp) returns integer language plpgsql as $$
+#variable_conflict use_variable
+declare af varchar; cxc Credit.CuentasPorCobrarTit; cargo numeric := 0; abono numeric := 0;
+begin
+    select c."Afectador" into af from Credit.Conceptos c where c."IdConcepto" = IdConcepto;
+    if not found then
+        raise exception 'El concepto % del estado de cuenta no existe.', IdConcepto;
+    end if;
+    select * into cxc from Credit.CuentasPorCobrarTit t where t."IdCuentaPorCobrarTit" = IdCuentaPorCobrarTit;
+    if not found then
+        raise exception 'La cuenta por cobrar % no existe.', IdCuentaPorCobrarTit;
+    end if;
+    if upper(af) = 'R' then abono := Importe; else cargo := Importe; end if;
+    insert into Credit.EstadosCuenta ("FechaMovimiento", "IdCuentaPorCobrarTit", "FechaCuentaPorCobrar", "IdDeudor", "IdConcepto", "ReferenciaAlf",
+        "ReferenciaNum", "Cargo", "Abono", "Observaciones", "IdCobranzaTit", "FechaCobranza")
+    values (Fecha::date, IdCuentaPorCobrarTit, cxc."FechaSys", coalesce(nullif(IdDeudor, 0), cxc."IdDeudor"), IdConcepto, coalesce(ReferenciaAlf, ''),
+        coalesce(ReferenciaNum, 0), cargo, abono, coalesce(Observaciones, ''), coalesce(IdCobranzaTit, ''), nullif(FechaCobranza::date, '1900-01-01'))
+    returning "IdEstadoCuenta" into IdEstadoCuenta;
+    update Credit.CuentasPorCobrarTit t set "Saldo" = t."Saldo" + cargo - abono, "NumPagos" = t."NumPagos" + sign(abono)::int,
+        "LastUpdate" = localtimestamp
+    where t."IdCuentaPorCobrarTit" = IdCuentaPorCobrarTit;
+end $$;
+
+-- Fotografía del estado de cuenta (JobEstadosCuentaFotografia): el saldo de cada cuenta por cobrar activa al cierre del
+-- día, según sus movimientos hasta esa fecha. Rehacerla el mismo día la reemplaza.
+create table if not exists Credit.EstadosCuentaFotografia (
+    "Fecha" date not null,
+    "IdCuentaPorCobrarTit" varchar(18) not null,
+    "FechaCuentaPorCobrar" date not null,
+    "IdDeudor" integer not null,
+    "IdSucursal" integer not null,
+    "Vencimiento" date not null,
+    "Cargos" numeric(18,4) not null,
+    "Abonos" numeric(18,4) not null,
+    "Saldo" numeric(18,4) not null,
+    "DiasVencido" integer not null,
+    primary key ("Fecha", "IdCuentaPorCobrarTit")
+);
+
+create or replace function Credit.EstadoCuentaFotografia(Fecha timestamp) returns void language sql as $$
+    delete from Credit.EstadosCuentaFotografia where "Fecha" = $1::date;
+    insert into Credit.EstadosCuentaFotografia
+    select $1::date, t."IdCuentaPorCobrarTit", t."FechaSys", t."IdDeudor", t."IdSucursal", t."Vencimiento", m.cargos, m.abonos,
+           m.cargos - m.abonos, greatest($1::date - t."Vencimiento", 0)
+    from Credit.CuentasPorCobrarTit t
+    join (select e."IdCuentaPorCobrarTit", sum(e."Cargo") as cargos, sum(e."Abono") as abonos
+          from Credit.EstadosCuenta e where e."FechaMovimiento" <= $1::date group by e."IdCuentaPorCobrarTit") m
+      on m."IdCuentaPorCobrarTit" = t."IdCuentaPorCobrarTit"
+    where t."IdStatus" <> 0 and m.cargos - m.abonos <> 0
+$$;
+
+-- Cierre de créditos de una sucursal (JobCierreCredito): por deudor, cargos, abonos y saldo de sus cuentas por cobrar de
+-- la sucursal a la fecha del cierre; rehacerlo el mismo día lo reemplaza.
+create table if not exists Credit.CierresCreditos (
+    "IdSucursal" integer not null,
+    "Fecha" date not null,
+    "IdDeudor" integer not null,
+    "CuentasPorCobrar" integer not null,
+    "Cargos" numeric(18,4) not null,
+    "Abonos" numeric(18,4) not null,
+    "Saldo" numeric(18,4) not null,
+    "SaldoVencido" numeric(18,4) not null,
+    primary key ("IdSucursal", "Fecha", "IdDeudor")
+);
+
+create or replace function Credit.CierreCreditos(IdSucursalDorrivan integer) returns void language sql as $$
+    delete from Credit.CierresCreditos where "IdSucursal" = $1 and "Fecha" = current_date;
+    insert into Credit.CierresCreditos
+    select $1, current_date, t."IdDeudor", count(*), sum(m.cargos), sum(m.abonos), sum(m.cargos - m.abonos),
+           sum(case when t."Vencimiento" < current_date then m.cargos - m.abonos else 0 end)
+    from Credit.CuentasPorCobrarTit t
+    join (select e."IdCuentaPorCobrarTit", sum(e."Cargo") as cargos, sum(e."Abono") as abonos
+          from Credit.EstadosCuenta e where e."FechaMovimiento" <= current_date group by e."IdCuentaPorCobrarTit") m
+      on m."IdCuentaPorCobrarTit" = t."IdCuentaPorCobrarTit"
+    where t."IdSucursal" = $1 and t."IdStatus" <> 0
+    group by t."IdDeudor"
+$$;
+
+-- Credit.CobranzasTit: cobranza (CobranzaService, tipo CREDIT_COBRANZA). Al crearla toma el corte abierto de su caja y
+-- el siguiente folio dentro del corte.
+create table if not exists Credit.CobranzasTit (
+    "IdCobranzaTit" varchar(18) primary key,
+    "FechaSys" date not null,
+    "FechaCreacion" timestamptz not null default now(),
+    "FechaAfectacion" timestamptz not null default now(),
+    "IdSucursal" integer not null default 0,
+    "IdStatus" integer not null default 1,
+    "IdWorkflowStep" integer not null default 0,
+    "StartStep" timestamptz null,
+    "EndStep" timestamptz null,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserUpdate" integer not null default 0,
+    "IdCobroTipo" integer not null default 0,
+    "IdCaja" integer not null default 0,
+    "IdCorte" uuid not null default '00000000-0000-0000-0000-000000000000',
+    "FolioCorte" integer not null default 0,
+    "CondicionesPago" varchar(10) not null default '',
+    "IdCuentaPorCobrarTit" varchar(18) not null default '',
+    "FechaCuentaPorCobrar" date null,
+    "ReferenciaAlf" varchar(100) not null default '',
+    "ReferenciaNum" bigint not null default 0,
+    "Observaciones" varchar(1000) not null default '',
+    "SubTotal" numeric(18,4) not null default 0,
+    "Descuentos" numeric(18,4) not null default 0,
+    "ImpuestosTrasladados" numeric(18,4) not null default 0,
+    "ImpuestosRetenidos" numeric(18,4) not null default 0,
+    "Total" numeric(18,4) not null default 0,
+    "IdDeposito" varchar(18) not null default '',
+    "FechaDeposito" date not null default '1900-01-01',
+    "IdComprobantePago" varchar(18) not null default '',
+    "FechaComprobantePago" date not null default '1900-01-01'
+);
+
+-- FechaAfectacion sin fecha (año 1 de CobranzaInfo): la de creación
+create or replace function Credit.CobranzasTitUPD(INOUT ID varchar, FechaSys timestamp, FechaCreacion timestamptz, IdSucursal integer,
+    UserUpdate integer, PCUpdate varchar, FechaAfectacion timestamptz, IdCobroTipo integer, IdCaja integer, CondicionesPago varchar,
+    IdCuentaPorCobrarTit varchar, FechaCuentaPorCobrar timestamp, ReferenciaAlf varchar, ReferenciaNum bigint, Observaciones varchar,
+    SubTotal numeric, Descuentos numeric, ImpuestosTrasladados numeric, ImpuestosRetenidos numeric, Total numeric, IdDeposito varchar,
+    FechaDeposito timestamp) returns varchar language plpgsql as $$
+#variable_conflict use_variable
+declare corte uuid;
+begin
+    if FechaAfectacion is null or extract(year from FechaAfectacion) < 1900 then
+        FechaAfectacion := FechaCreacion;
+    end if;
+    if coalesce(ID, '') = '' then
+        ID := Documents.FolioNuevo('CREDIT_COBRANZA', IdSucursal, FechaSys::date);
+        corte := Credit.fxCorteActual(IdCaja);
+        insert into Credit.CobranzasTit ("IdCobranzaTit", "FechaSys", "FechaCreacion", "IdSucursal", "IdCaja", "IdCorte", "FolioCorte")
+        values (ID, FechaSys::date, FechaCreacion, IdSucursal, IdCaja, corte,
+                (select coalesce(max(c."FolioCorte"), 0) + 1 from Credit.CobranzasTit c where c."IdCorte" = corte));
+    end if;
+    update Credit.CobranzasTit t set "IdSucursal" = IdSucursal, "UserUpdate" = UserUpdate, "PCUpdate" = coalesce(PCUpdate, ''),
+        "LastUpdate" = localtimestamp, "FechaAfectacion" = FechaAfectacion, "IdCobroTipo" = IdCobroTipo, "IdCaja" = IdCaja,
+        "CondicionesPago" = coalesce(CondicionesPago, ''), "IdCuentaPorCobrarTit" = coalesce(IdCuentaPorCobrarTit, ''),
+        "FechaCuentaPorCobrar" = nullif(FechaCuentaPorCobrar::date, '1900-01-01'), "ReferenciaAlf" = coalesce(ReferenciaAlf, ''),
+        "ReferenciaNum" = coalesce(ReferenciaNum, 0), "Observaciones" = coalesce(Observaciones, ''), "SubTotal" = SubTotal,
+        "Descuentos" = Descuentos, "ImpuestosTrasladados" = ImpuestosTrasladados, "ImpuestosRetenidos" = ImpuestosRetenidos, "Total" = Total,
+        "IdDeposito" = coalesce(IdDeposito, ''), "FechaDeposito" = coalesce(FechaDeposito::date, '1900-01-01')
+    where t."IdCobranzaTit" = ID;
+end $$;
+
+create or replace function Credit.fxCobranzasTitSEL(ID varchar, IdUsuario integer)
+returns table ("IdCobranzaTit" varchar, "FechaSys" date, "FechaCreacion" timestamptz, "FechaAfectacion" timestamptz, "IdSucursal" integer,
+    "LastUpdate" timestamp, "PCUpdate" varchar, "UserUpdate" integer, "IdStatus" integer, "IdWorkflowStep" integer, "IdCobroTipo" integer,
+    "IdCaja" integer, "IdCorte" uuid, "FolioCorte" integer, "CondicionesPago" varchar, "Observaciones" varchar, "ReferenciaNum" bigint,
+    "ReferenciaAlf" varchar, "IdDeposito" varchar, "FechaDeposito" date, "IdComprobantePago" varchar, "FechaComprobantePago" date,
+    "IdCuentaPorCobrarTit" varchar, "FechaCuentaPorCobrar" date, "Total" numeric)
+language sql stable as $$
+    select t."IdCobranzaTit", t."FechaSys", t."FechaCreacion", t."FechaAfectacion", t."IdSucursal", t."LastUpdate", t."PCUpdate", t."UserUpdate",
+           t."IdStatus", t."IdWorkflowStep", t."IdCobroTipo", t."IdCaja", t."IdCorte", t."FolioCorte", t."CondicionesPago", t."Observaciones",
+           t."ReferenciaNum", t."ReferenciaAlf", t."IdDeposito", t."FechaDeposito", t."IdComprobantePago", t."FechaComprobantePago",
+           t."IdCuentaPorCobrarTit", t."FechaCuentaPorCobrar", t."Total"
+    from Credit.CobranzasTit t where t."IdCobranzaTit" = $1
+$$;
+
+create or replace function Credit.CobranzasTit(ID varchar) returns boolean language sql stable as $$
+    select exists (select 1 from Credit.CobranzasTit where "IdCobranzaTit" = $1)
+$$;
+
+create or replace function Credit.CobranzasTitDEL(ID varchar) returns void language sql as $$
+    delete from Credit.CobranzasTit where "IdCobranzaTit" = $1
+$$;
+
+create or replace function Credit.fxCobranzasTitLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" varchar, "FechaSys" date, "Caja" varchar, "FolioCorte" integer, "CobroTipo" varchar, "CondicionesPago" varchar, "Total" numeric,
+    "IdStatus" integer, "Estatus" varchar, "IdWorkflowStep" integer, "WorkflowStep" varchar) language sql stable as $$
+    select t."IdCobranzaTit", t."FechaSys", coalesce(k."Nombre", '')::varchar, t."FolioCorte", coalesce(c."Nombre", '')::varchar, t."CondicionesPago",
+           t."Total", t."IdStatus", (array['Cancelado', 'Borrador', 'Activo', 'Procesando'])[t."IdStatus" + 1]::varchar, t."IdWorkflowStep",
+           Documents.fxWorkflowStepTexto(left(t."IdCobranzaTit", 3)::int, t."IdWorkflowStep")
+    from Credit.CobranzasTit t left join Credit.Cajas k on k."IdCaja" = t."IdCaja"
+    left join Credit.CobrosTipos c on c."IdCobroTipo" = t."IdCobroTipo"
+    where t."IdSucursal" = $2 or $2 = 0
+$$;
+
+create or replace function Credit.fxCobranzasTitSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" varchar, "FechaSys" date, "ReferenciaAlf" varchar, "Observaciones" varchar, "Total" numeric) language sql stable as $$
+    select "IdCobranzaTit", "FechaSys", "ReferenciaAlf", "Observaciones", "Total" from Credit.CobranzasTit
+    where ("IdSucursal" = $1 or $1 = 0)
+      and ("IdCobranzaTit" ilike '%' || $2 || '%' or "ReferenciaAlf" ilike '%' || $2 || '%' or "Observaciones" ilike '%' || $2 || '%')
+$$;
+
+create or replace function Credit.CobranzasTitWorkflowNext(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update Credit.CobranzasTit set "IdStatus" = 2, "IdWorkflowStep" = $2, "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, $2, now()), "UserUpdate" = $3, "PCUpdate" = $4, "LastUpdate" = localtimestamp
+    where "IdCobranzaTit" = $1
+$$;
+
+create or replace function Credit.CobranzasTitWorkflowPrev(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update Credit.CobranzasTit set "IdWorkflowStep" = Documents.fxCallStackTop($1), "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, Documents.fxCallStackTop($1), now()), "UserUpdate" = $3, "PCUpdate" = $4,
+        "LastUpdate" = localtimestamp
+    where "IdCobranzaTit" = $1
+$$;
+
+-- Comprobante de pago (CFDI) generado por la cobranza (ComprobantePagoService.Generar)
+create or replace function Credit.CobranzasTitSetComprobantePago(IdCobranzaTit varchar, IdComprobantePago varchar, FechaComprobantePago timestamp)
+returns void language sql as $$
+    update Credit.CobranzasTit set "IdComprobantePago" = coalesce($2, ''), "FechaComprobantePago" = coalesce($3::date, '1900-01-01'),
+        "LastUpdate" = localtimestamp
+    where "IdCobranzaTit" = $1
+$$;
+
+-- Partidas: lo que se abona a cada cuenta por cobrar
+create table if not exists Credit.CobranzasDet (
+    "IdCobranzaDet" integer generated by default as identity primary key,
+    "IdCobranzaTit" varchar(18) not null references Credit.CobranzasTit on delete cascade,
+    "Fecha" date not null,
+    "IdCuentaPorCobrarTit" varchar(18) not null references Credit.CuentasPorCobrarTit,
+    "FechaCuentaPorCobrar" date not null,
+    "Proporcion" numeric(18,10) not null default 0,
+    "Importe" numeric(18,4) not null default 0,
+    "Subtotal" numeric(18,4) not null default 0,
+    "Descuentos" numeric(18,4) not null default 0,
+    "ImpuestosTrasladados" numeric(18,4) not null default 0,
+    "ImpuestosRetenidos" numeric(18,4) not null default 0
+);
+create index if not exists cobranzasdet_cxc on Credit.CobranzasDet ("IdCuentaPorCobrarTit");
+
+create or replace function Credit.CobranzasDetUPD(INOUT Id integer, IdDocumento varchar, Fecha timestamp, IdCuentaPorCobrarTit varchar,
+    FechaCuentaPorCobrar timestamp, Proporcion numeric, Importe numeric, Subtotal numeric, Descuentos numeric, ImpuestosTrasladados numeric,
+    ImpuestosRetenidos numeric) returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if coalesce(Id, 0) = 0 then
+        insert into Credit.CobranzasDet ("IdCobranzaTit", "Fecha", "IdCuentaPorCobrarTit", "FechaCuentaPorCobrar")
+        values (IdDocumento, Fecha::date, IdCuentaPorCobrarTit,
+                coalesce(nullif(FechaCuentaPorCobrar::date, '1900-01-01'), Documents.fxDocumentDate(IdCuentaPorCobrarTit)))
+        returning "IdCobranzaDet" into Id;
+    end if;
+    update Credit.CobranzasDet set "IdCuentaPorCobrarTit" = IdCuentaPorCobrarTit,
+        "FechaCuentaPorCobrar" = coalesce(nullif(FechaCuentaPorCobrar::date, '1900-01-01'), Documents.fxDocumentDate(IdCuentaPorCobrarTit)),
+        "Proporcion" = Proporcion, "Importe" = Importe, "Subtotal" = Subtotal, "Descuentos" = Descuentos,
+        "ImpuestosTrasladados" = ImpuestosTrasladados, "ImpuestosRetenidos" = ImpuestosRetenidos
+    where "IdCobranzaDet" = Id and "IdCobranzaTit" = IdDocumento;
+end $$;
+
+create or replace function Credit.CobranzasDetDEL(ID integer, IdDocumento varchar) returns void language sql as $$
+    delete from Credit.CobranzasDet where "IdCobranzaDet" = $1 and "IdCobranzaTit" = $2
+$$;
+
+-- Clave de la moneda de la cuenta por cobrar (Accounting.Divisas; sin divisa, la nacional)
+create or replace function Credit.fxClaveMoneda(IdDivisa integer) returns varchar language plpgsql stable as $$
+#variable_conflict use_variable
+declare clave varchar;
+begin
+    if coalesce(IdDivisa, 0) > 0 then
+        select d."Codigo" into clave from Accounting.Divisas d where d."IdDivisa" = IdDivisa;
+    end if;
+    return coalesce(clave, 'MXN');
+end $$;
+
+-- Renglones de cuentas por cobrar para cobrar: los de la cobranza (fxCobranzasTitDetail) o los pendientes de un deudor,
+-- grupo o RFC (fxCobranzaPendientesBy*), como CobranzaDetail. Saldo es el actual; SaldoFin, el que queda tras el importe
+-- mientras la cobranza no se aplica. Sin cobranza, el importe propuesto es el saldo.
+create type Credit.CobranzaRenglon as ("ID" integer, "IdCuentaPorCobrarTit" varchar, "FechaCuentaPorCobrar" date, "Importe" numeric,
+    "CondicionesPago" varchar, "CondicionesPagoText" varchar, "IdContribuyente" integer, "IdDeudor" integer, "Deudor" varchar,
+    "ReferenciaAlf" varchar, "ReferenciaNum" bigint, "Vencimiento" date, "IdDocumentoRef" varchar, "UUID" varchar, "Serie" varchar,
+    "FolioFactura" bigint, "Total" numeric, "Saldo" numeric, "SaldoFin" numeric, "ClaveMoneda" varchar, "CancelacionPendiente" boolean,
+    "Subtotal" numeric, "Descuentos" numeric, "Proporcion" numeric);
+
+create or replace function Credit.fxCobranzaRenglones(IdCobranzaTit varchar, IdCuentas varchar[])
+returns setof Credit.CobranzaRenglon language sql stable as $$
+    select coalesce(r."IdCobranzaDet", 0), t."IdCuentaPorCobrarTit", t."FechaSys", coalesce(r."Importe", t."Saldo"), t."CondicionesPago",
+           (case t."CondicionesPago" when 'C' then 'Crédito' when 'E' then 'Contado' else t."CondicionesPago" end)::varchar,
+           d."IdContribuyente", t."IdDeudor", d."Nombre", t."ReferenciaAlf", t."ReferenciaNum", t."Vencimiento", t."IdDocumentoRef",
+           coalesce(nullif(c.UUID, '00000000-0000-0000-0000-000000000000')::varchar, ''), c.Serie, c.Folio, t."Total", t."Saldo",
+           case when coalesce(k."IdStatus", 1) = 1 then t."Saldo" - coalesce(r."Importe", t."Saldo") else t."Saldo" end,
+           Credit.fxClaveMoneda(t."IdDivisa"), false, coalesce(r."Subtotal", t."SubTotal"), coalesce(r."Descuentos", t."Descuentos"),
+           coalesce(r."Proporcion", 1)
+    from Credit.CuentasPorCobrarTit t join Credit.Deudores d on d."IdDeudor" = t."IdDeudor"
+    cross join Credit.fxComprobanteDatos(t."IdComprobanteTit") c
+    left join Credit.CobranzasDet r on r."IdCobranzaTit" = $1 and r."IdCuentaPorCobrarTit" = t."IdCuentaPorCobrarTit"
+    left join Credit.CobranzasTit k on k."IdCobranzaTit" = r."IdCobranzaTit"
+    where r."IdCobranzaDet" is not null or t."IdCuentaPorCobrarTit" = any ($2)
+    order by t."Vencimiento", t."IdCuentaPorCobrarTit", r."IdCobranzaDet"
+$$;
+
+create or replace function Credit.fxCobranzasTitDetail(IdDocumento varchar, IdUsuario integer)
+returns setof Credit.CobranzaRenglon language sql stable as $$
+    select * from Credit.fxCobranzaRenglones($1, array[]::varchar[])
+$$;
+
+-- Cuentas por cobrar activas con saldo; FechaFiltro 'V...' filtra por vencimiento, otro valor por fecha del documento
+create or replace function Credit.fxCobranzaPendientes(FechaIni timestamp, FechaFin timestamp, FechaFiltro varchar, IdDeudores integer[])
+returns varchar[] language sql stable as $$
+    select coalesce(array_agg(t."IdCuentaPorCobrarTit"), array[]::varchar[]) from Credit.CuentasPorCobrarTit t
+    where t."IdStatus" = 2 and t."Saldo" > 0 and t."IdDeudor" = any ($4)
+      and case when upper(coalesce($3, '')) like 'V%' then t."Vencimiento" else t."FechaSys" end between $1::date and $2::date
+$$;
+
+create or replace function Credit.fxCobranzaPendientesByDeudor(FechaIni timestamp, FechaFin timestamp, IdDeudor integer, FechaFiltro varchar)
+returns setof Credit.CobranzaRenglon language sql stable as $$
+    select * from Credit.fxCobranzaRenglones(null, Credit.fxCobranzaPendientes($1, $2, $4, array[$3]))
+$$;
+
+create or replace function Credit.fxCobranzaPendientesByGrupoDeudor(FechaIni timestamp, FechaFin timestamp, IdGrupoDeudor integer, FechaFiltro varchar)
+returns setof Credit.CobranzaRenglon language sql stable as $$
+    select * from Credit.fxCobranzaRenglones(null, Credit.fxCobranzaPendientes($1, $2, $4,
+        array(select d."IdDeudor" from Credit.Deudores d where d."IdGrupoDeudor" = $3)))
+$$;
+
+-- Por RFC: los deudores cuyo contribuyente (Accounting.Contribuyentes) tiene ese RFC
+create or replace function Credit.fxCobranzaPendientesByRFC(FechaIni timestamp, FechaFin timestamp, RFC varchar)
+returns setof Credit.CobranzaRenglon language plpgsql stable as $$
+#variable_conflict use_variable
+declare deudores integer[];
+begin
+    select array_agg(d."IdDeudor") into deudores from Credit.Deudores d
+    where d."IdContribuyente" in (select c."IdContribuyente" from Accounting.Contribuyentes c where upper(to_jsonb(c) ->> 'RFC') = upper(RFC));
+    return query select * from Credit.fxCobranzaRenglones(null, Credit.fxCobranzaPendientes(FechaIni, FechaFin, 'F', coalesce(deudores, array[]::integer[])));
+end $$;
+
+-- Formas de pago con que se cobró y lo que cada una abonó a cada cuenta por cobrar (CobranzaService.UpdateFormaPago)
+create table if not exists Credit.CobranzasFormasPago (
+    "IdCobranzaTit" varchar(18) not null references Credit.CobranzasTit on delete cascade,
+    "IdFormaPago" integer not null,
+    "Monto" numeric(18,4) not null default 0,
+    "Cambio" numeric(18,4) not null default 0,
+    "Referencia" varchar(250) not null default '',
+    "IdBanco" integer not null default 0,
+    "CuentaOrdenante" varchar(50) not null default '',
+    "IdCuentaBeneficiario" integer not null default 0,
+    "CuentaBeneficiario" varchar(50) not null default '',
+    "RfcOrdenante" varchar(20) not null default '',
+    "RfcBeneficiario" varchar(20) not null default '',
+    "NumeroOperacion" varchar(100) not null default '',
+    "TipoCadenaPago" varchar(10) not null default '',
+    "Fecha" timestamptz not null default '0001-01-01 00:00:00+00',
+    primary key ("IdCobranzaTit", "IdFormaPago")
+);
+
+create table if not exists Credit.CobranzasFormasPagoDetail (
+    "IdCobranzaTit" varchar(18) not null references Credit.CobranzasTit on delete cascade,
+    "IdFormaPago" integer not null,
+    "IdCuentaPorCobrarTit" varchar(18) not null references Credit.CuentasPorCobrarTit,
+    "Importe" numeric(18,4) not null default 0,
+    primary key ("IdCobranzaTit", "IdFormaPago", "IdCuentaPorCobrarTit")
+);
+
+-- Una forma de pago repetida suma su monto. UpdateHeader: marca la cobranza como modificada.
+create or replace function Credit.CobranzasFormasPagoUPD(IdCobranzaTit varchar, IdFormaPago integer, Monto numeric, Cambio numeric,
+    Referencia varchar, IdBanco integer, CuentaOrdenante varchar, IdCuentaBeneficiario integer, CuentaBeneficiario varchar,
+    RfcOrdenante varchar, RfcBeneficiario varchar, NumeroOperacion varchar, TipoCadenaPago varchar, Fecha timestamptz, UpdateHeader boolean)
+returns void language sql as $$
+    insert into Credit.CobranzasFormasPago values ($1, $2, $3, $4, coalesce($5, ''), $6, coalesce($7, ''), $8, coalesce($9, ''), coalesce($10, ''),
+        coalesce($11, ''), coalesce($12, ''), coalesce($13, ''), coalesce($14, '0001-01-01 00:00:00+00'))
+    on conflict ("IdCobranzaTit", "IdFormaPago") do update set "Monto" = Credit.CobranzasFormasPago."Monto" + excluded."Monto",
+        "Cambio" = Credit.CobranzasFormasPago."Cambio" + excluded."Cambio", "Referencia" = excluded."Referencia", "IdBanco" = excluded."IdBanco",
+        "CuentaOrdenante" = excluded."CuentaOrdenante", "IdCuentaBeneficiario" = excluded."IdCuentaBeneficiario",
+        "CuentaBeneficiario" = excluded."CuentaBeneficiario", "RfcOrdenante" = excluded."RfcOrdenante", "RfcBeneficiario" = excluded."RfcBeneficiario",
+        "NumeroOperacion" = excluded."NumeroOperacion", "TipoCadenaPago" = excluded."TipoCadenaPago", "Fecha" = excluded."Fecha";
+    update Credit.CobranzasTit set "LastUpdate" = localtimestamp where "IdCobranzaTit" = $1 and $15
+$$;
+
+create or replace function Credit.CobranzasFormasPagoDEL(IdCobranzaTit varchar) returns void language sql as $$
+    delete from Credit.CobranzasFormasPagoDetail where "IdCobranzaTit" = $1;
+    delete from Credit.CobranzasFormasPago where "IdCobranzaTit" = $1
+$$;
+
+create or replace function Credit.CobranzasFormasPagoDetailINS(IdCobranzaTit varchar, IdCuentaPorCobrarTit varchar, IdFormaPago integer, Importe numeric)
+returns void language sql as $$
+    insert into Credit.CobranzasFormasPagoDetail values ($1, $3, $2, $4)
+    on conflict ("IdCobranzaTit", "IdFormaPago", "IdCuentaPorCobrarTit") do update set "Importe" = Credit.CobranzasFormasPagoDetail."Importe" + excluded."Importe"
+$$;
+
+create or replace function Credit.fxCobranzasPagosDetail(IdDocumento varchar)
+returns table ("IdFormaPago" integer, "Monto" numeric, "Cambio" numeric, "Referencia" varchar, "NumeroOperacion" varchar, "CuentaOrdenante" varchar,
+    "IdCuentaBeneficiario" integer, "CuentaBeneficiario" varchar, "RfcOrdenante" varchar, "RfcBeneficiario" varchar, "IdBanco" integer,
+    "TipoCadenaPago" varchar, "Fecha" timestamptz) language sql stable as $$
+    select "IdFormaPago", "Monto", "Cambio", "Referencia", "NumeroOperacion", "CuentaOrdenante", "IdCuentaBeneficiario", "CuentaBeneficiario",
+           "RfcOrdenante", "RfcBeneficiario", "IdBanco", "TipoCadenaPago", "Fecha"
+    from Credit.CobranzasFormasPago where "IdCobranzaTit" = $1 order by "Monto" desc, "IdFormaPago"
+$$;
+
+create or replace function Credit.fxCobranzasFormasPagoDetailCxC(IdCobranzaTit varchar, IdFormaPago integer)
+returns table ("IdCuentaPorCobrar" varchar, "FechaCuentaPorCobrar" date, "Importe" numeric) language sql stable as $$
+    select f."IdCuentaPorCobrarTit", t."FechaSys", f."Importe"
+    from Credit.CobranzasFormasPagoDetail f join Credit.CuentasPorCobrarTit t on t."IdCuentaPorCobrarTit" = f."IdCuentaPorCobrarTit"
+    where f."IdCobranzaTit" = $1 and f."IdFormaPago" = $2 order by f."IdCuentaPorCobrarTit"
+$$;
+
+-- Impuestos que cubre la cobranza, por partida y en resumen (CobranzaService.SaveImpuestosDetail/SaveImpuestos)
+create table if not exists Credit.CobranzasImpuestosDet (
+    "ID" integer generated by default as identity primary key,
+    "IdCobranzaDet" integer not null references Credit.CobranzasDet on delete cascade,
+    "IdCobranzaTit" varchar(18) not null,
+    "FechaSys" date not null,
+    "IdImpuesto" integer not null,
+    "Base" numeric(18,6) not null default 0,
+    "TipoFactor" varchar(10) not null default '',
+    "TasaOCuota" numeric(18,6) not null default 0,
+    "Importe" numeric(18,6) not null default 0,
+    "TipoAplicacion" varchar(1) not null,
+    "Clasificacion" varchar(20) not null default '',
+    unique ("IdCobranzaDet", "IdImpuesto", "TipoAplicacion", "TasaOCuota")
+);
+
+create or replace function Credit.CobranzasImpuestosDetUPD(INOUT ID integer, IdCobranzaDet integer, IdCobranzaTit varchar, FechaSys timestamp,
+    IdImpuesto integer, Base numeric, TipoFactor varchar, TasaOCuota numeric, Importe numeric, TipoAplicacion varchar, Clasificacion varchar)
+returns integer language sql as $$
+    insert into Credit.CobranzasImpuestosDet ("IdCobranzaDet", "IdCobranzaTit", "FechaSys", "IdImpuesto", "Base", "TipoFactor", "TasaOCuota", "Importe",
+        "TipoAplicacion", "Clasificacion")
+    values ($2, $3, $4::date, $5, $6, coalesce($7, ''), $8, $9, $10, coalesce($11, ''))
+    on conflict ("IdCobranzaDet", "IdImpuesto", "TipoAplicacion", "TasaOCuota") do update set "Base" = excluded."Base",
+        "TipoFactor" = excluded."TipoFactor", "Importe" = excluded."Importe", "Clasificacion" = excluded."Clasificacion"
+    returning "ID"
+$$;
+
+create or replace function Credit.fxCobranzasImpuestosDetail(IdCobranzaTit varchar, FechaSys timestamp)
+returns table ("IdDetail" integer, "IdImpuesto" integer, "Base" numeric, "TipoFactor" varchar, "TasaOCuota" numeric, "TipoAplicacion" varchar,
+    "Clasificacion" varchar) language sql stable as $$
+    select "IdCobranzaDet", "IdImpuesto", "Base", "TipoFactor", "TasaOCuota", "TipoAplicacion", "Clasificacion"
+    from Credit.CobranzasImpuestosDet where "IdCobranzaTit" = $1 and "FechaSys" = $2::date order by "IdCobranzaDet", "IdImpuesto"
+$$;
+
+create table if not exists Credit.CobranzasImpuestos (
+    "ID" integer generated by default as identity primary key,
+    "IdCobranzaTit" varchar(18) not null references Credit.CobranzasTit on delete cascade,
+    "FechaSys" date not null,
+    "IdImpuesto" integer not null,
+    "Importe" numeric(18,6) not null default 0,
+    "TipoAplicacion" varchar(1) not null,
+    unique ("IdCobranzaTit", "IdImpuesto", "TipoAplicacion")
+);
+
+create or replace function Credit.CobranzasImpuestosUPD(INOUT ID integer, IdCobranzaTit varchar, FechaSys timestamp, IdImpuesto integer,
+    Importe numeric, TipoAplicacion varchar) returns integer language sql as $$
+    insert into Credit.CobranzasImpuestos ("IdCobranzaTit", "FechaSys", "IdImpuesto", "Importe", "TipoAplicacion") values ($2, $3::date, $4, $5, $6)
+    on conflict ("IdCobranzaTit", "IdImpuesto", "TipoAplicacion") do update set "Importe" = excluded."Importe"
+    returning "ID"
+$$;
+
+-- Cobranza automática por redondeo hecha para la cobranza dada ('' si no hay): la de tipo IdCobroTipoRedondeo de la
+-- empresa que la referencia (CobranzaService.CobranzaPorRedondeo)
+create or replace function Credit.fxCobranzaTitAutoredondeoID(IdCobranzatit varchar) returns varchar language sql stable as $$
+    select coalesce((select r."IdCobranzaTit" from Credit.CobranzasTit r
+                     join dbo.Sucursales s on s."IdSucursal" = r."IdSucursal"
+                     join Credit.Empresas e on e."IdEmpresa" = s."IdEmpresa"
+                     where r."ReferenciaAlf" = $1 and r."IdCobroTipo" = e."IdCobroTipoRedondeo" and r."IdStatus" <> 0
+                     order by r."IdCobranzaTit" desc limit 1), '')
+$$;
+
+-- Cobranzas de redondeo contra el comprobante fiscal que abonaron a la cuenta por cobrar (tipo
+-- IdCobroTipoRedondeoComprobante de la empresa de la sucursal)
+create or replace function Credit.fxGetCobranzaRedondeo(IdCuentaPorCobrar varchar, IdSucursal integer)
+returns table ("IdCobranzaTit" varchar, "FechaSys" date, "Importe" numeric) language sql stable as $$
+    select c."IdCobranzaTit", c."FechaSys", d."Importe"
+    from Credit.CobranzasTit c join Credit.CobranzasDet d on d."IdCobranzaTit" = c."IdCobranzaTit"
+    join dbo.Sucursales s on s."IdSucursal" = $2
+    join Credit.Empresas e on e."IdEmpresa" = s."IdEmpresa"
+    where d."IdCuentaPorCobrarTit" = $1 and c."IdCobroTipo" = e."IdCobroTipoRedondeoComprobante" and c."IdStatus" <> 0
+    order by c."IdCobranzaTit" desc
+$$;
+
+-- Cobranzas por recalcular (CobranzaFacade.Reprocesar las lee y CobranzaService.Recalcular las marca Reprocesada)
+create table if not exists Credit.CobranzasTitRecalculos (
+    "IdCobranzaTit" varchar(18) primary key references Credit.CobranzasTit on delete cascade,
+    "IdSucursal" integer not null,
+    "IdStatus" integer not null,
+    "IdWorkflowStep" integer not null,
+    "TotalOriginal" numeric(18,4) not null,
+    "Reprocesada" boolean not null default false
+);
+
+-- Credit.Facturas: factura de una o varias cuentas por cobrar (FacturaService, tipo CREDIT_FACTURAS), con su comprobante fiscal
+create table if not exists Credit.Facturas (
+    "IdFactura" varchar(18) primary key,
+    "FechaSys" date not null,
+    "FechaCreacion" timestamptz not null default now(),
+    "FechaAfectacion" timestamptz not null default now(),
+    "IdSucursal" integer not null default 0,
+    "IdStatus" integer not null default 1,
+    "IdWorkflowStep" integer not null default 0,
+    "StartStep" timestamptz null,
+    "EndStep" timestamptz null,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserUpdate" integer not null default 0,
+    "IdDeudor" integer not null default 0,
+    "IdComprobante" varchar(18) not null default '',
+    "FechaComprobante" date not null default '1900-01-01',
+    "IdCorte" varchar(36) not null default '',
+    "Referencia" varchar(100) not null default '',
+    "FechaReferencia" date not null default '1901-01-01',
+    "IdEmpresa" integer not null default 0
+);
+
+create or replace function Credit.FacturasUPD(INOUT ID varchar, FechaSys timestamp, FechaCreacion timestamptz, IdSucursal integer,
+    UserUpdate integer, PCUpdate varchar, FechaAfectacion timestamptz, IdDeudor integer, IdComprobante varchar, FechaComprobante timestamp,
+    Referencia varchar, FechaReferencia timestamp, IdEmpresa integer) returns varchar language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if coalesce(ID, '') = '' then
+        ID := Documents.FolioNuevo('CREDIT_FACTURAS', IdSucursal, FechaSys::date);
+        insert into Credit.Facturas ("IdFactura", "FechaSys", "FechaCreacion", "IdSucursal") values (ID, FechaSys::date, FechaCreacion, IdSucursal);
+    end if;
+    update Credit.Facturas t set "IdSucursal" = IdSucursal, "UserUpdate" = UserUpdate, "PCUpdate" = coalesce(PCUpdate, ''),
+        "LastUpdate" = localtimestamp, "FechaAfectacion" = coalesce(FechaAfectacion, t."FechaCreacion"), "IdDeudor" = IdDeudor,
+        "IdComprobante" = coalesce(IdComprobante, ''), "FechaComprobante" = coalesce(FechaComprobante::date, '1900-01-01'),
+        "Referencia" = coalesce(Referencia, ''), "FechaReferencia" = coalesce(FechaReferencia::date, '1901-01-01'), "IdEmpresa" = IdEmpresa
+    where t."IdFactura" = ID;
+end $$;
+
+create or replace function Credit.fxFacturasSEL(ID varchar, IdUsuario integer)
+returns table ("IdFactura" varchar, "FechaSys" date, "FechaCreacion" timestamptz, "FechaAfectacion" timestamptz, "IdSucursal" integer, "LastUpdate" timestamp,
+    "PCUpdate" varchar, "UserUpdate" integer, "IdStatus" integer, "IdWorkflowStep" integer, "IdDeudor" integer, "IdComprobante" varchar, "FechaComprobante" date, "IdCorte" varchar,
+    "Referencia" varchar, "FechaReferencia" date, "IdEmpresa" integer)
+language sql stable as $$
+    select t."IdFactura", t."FechaSys", t."FechaCreacion", t."FechaAfectacion", t."IdSucursal", t."LastUpdate", t."PCUpdate", t."UserUpdate", t."IdStatus",
+           t."IdWorkflowStep", t."IdDeudor", t."IdComprobante", t."FechaComprobante", t."IdCorte", t."Referencia",
+           t."FechaReferencia", t."IdEmpresa"
+    from Credit.Facturas t where t."IdFactura" = $1
+$$;
+
+-- Cambia el comprobante de la factura (CuentaPorCobrarService.RegenerarFactura)
+create or replace function Credit.FacturasComprobanteUPD(ID varchar, FechaSys timestamp, IdComprobante varchar) returns void language sql as $$
+    update Credit.Facturas set "IdComprobante" = $3, "FechaComprobante" = coalesce(Documents.fxDocumentDate($3), '1900-01-01'), "LastUpdate" = localtimestamp
+    where "IdFactura" = $1 and "FechaSys" = $2::date
+$$;
+
+create table if not exists Credit.FacturasDet (
+    "IdFacturaDet" integer generated by default as identity primary key,
+    "IdFactura" varchar(18) not null references Credit.Facturas on delete cascade,
+    "FechaSys" date not null,
+    "IdCuentaPorCobrarTit" varchar(18) not null references Credit.CuentasPorCobrarTit,
+    "FechaCuentaPorCobrar" date not null,
+    unique ("IdFactura", "IdCuentaPorCobrarTit")
+);
+
+create or replace function Credit.FacturasDetUPD(Id integer, IdFactura varchar, FechaSys timestamp, IdCuentaPorCobrarTit varchar,
+    FechaCuentaPorCobrar timestamp) returns void language sql as $$
+    insert into Credit.FacturasDet ("IdFactura", "FechaSys", "IdCuentaPorCobrarTit", "FechaCuentaPorCobrar") values ($2, $3::date, $4, $5::date)
+    on conflict ("IdFactura", "IdCuentaPorCobrarTit") do update set "FechaCuentaPorCobrar" = excluded."FechaCuentaPorCobrar"
+$$;
+
+create or replace function Credit.FacturasDetDEL(ID integer, IdDocumento varchar) returns void language sql as $$
+    delete from Credit.FacturasDet where "IdFacturaDet" = $1 and "IdFactura" = $2
+$$;
+
+create or replace function Credit.fxFacturasDetail(IdDocumento varchar, IdUsuario integer)
+returns table ("ID" integer, "IdCuentaPorCobrarTit" varchar, "FechaCuentaPorCobrar" date) language sql stable as $$
+    select "IdFacturaDet", "IdCuentaPorCobrarTit", "FechaCuentaPorCobrar" from Credit.FacturasDet where "IdFactura" = $1 order by "IdFacturaDet"
+$$;
+
+-- Facturas como FacturaItem, por deudor o grupo (0: todos) y texto (FacturaService.SearchFacturas)
+create or replace function Credit.fxFacturasSearch(IdBranch integer, Keyword varchar, IdDeudor integer, IdGrupoDeudor integer)
+returns table ("Id" varchar, "IdFactura" varchar, "IdComprobante" varchar, "Serie" varchar, "Folio" varchar, "Nombre" varchar, "UUID" varchar)
+language sql stable as $$
+    select t."IdFactura", t."IdFactura", t."IdComprobante", c.Serie, c.Folio::varchar, coalesce(d."Nombre", '')::varchar,
+           coalesce(nullif(c.UUID, '00000000-0000-0000-0000-000000000000')::varchar, '')
+    from Credit.Facturas t left join Credit.Deudores d on d."IdDeudor" = t."IdDeudor"
+    cross join Credit.fxComprobanteDatos(t."IdComprobante") c
+    where t."IdStatus" <> 0 and (t."IdSucursal" = $1 or $1 = 0) and ($3 = 0 or t."IdDeudor" = $3) and ($4 = 0 or d."IdGrupoDeudor" = $4)
+      and (coalesce($2, '') = '' or t."IdFactura" ilike '%' || $2 || '%' or d."Nombre" ilike '%' || $2 || '%' or t."Referencia" ilike '%' || $2 || '%'
+           or c.Serie || c.Folio::text ilike '%' || $2 || '%')
+    order by t."FechaSys" desc, t."IdFactura" desc
+$$;
+
+create or replace function Credit.Facturas(ID varchar) returns boolean language sql stable as $$
+    select exists (select 1 from Credit.Facturas where "IdFactura" = $1)
+$$;
+
+create or replace function Credit.FacturasDEL(ID varchar) returns void language sql as $$
+    delete from Credit.Facturas where "IdFactura" = $1
+$$;
+
+create or replace function Credit.fxFacturasLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" varchar, "FechaSys" date, "Deudor" varchar, "Referencia" varchar, "IdStatus" integer, "Estatus" varchar, "IdWorkflowStep" integer, "WorkflowStep" varchar)
+language sql stable as $$
+    select t."IdFactura", t."FechaSys", coalesce(d."Nombre", '')::varchar, t."Referencia", t."IdStatus", (array['Cancelado', 'Borrador', 'Activo', 'Procesando'])[t."IdStatus" + 1]::varchar,
+           t."IdWorkflowStep", Documents.fxWorkflowStepTexto(left(t."IdFactura", 3)::int, t."IdWorkflowStep")
+    from Credit.Facturas t left join Credit.Deudores d on d."IdDeudor" = t."IdDeudor"
+    where t."IdSucursal" = $2 or $2 = 0
+$$;
+
+create or replace function Credit.fxFacturasSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" varchar, "FechaSys" date, "Deudor" varchar) language sql stable as $$
+    select t."IdFactura", t."FechaSys", coalesce(d."Nombre", '')::varchar from Credit.Facturas t left join Credit.Deudores d on d."IdDeudor" = t."IdDeudor"
+    where (t."IdSucursal" = $1 or $1 = 0) and (t."IdFactura" ilike '%' || $2 || '%' or d."Nombre" ilike '%' || $2 || '%')
+$$;
+
+create or replace function Credit.FacturasWorkflowNext(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update Credit.Facturas set "IdStatus" = 2, "IdWorkflowStep" = $2, "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, $2, now()), "UserUpdate" = $3, "PCUpdate" = $4, "LastUpdate" = localtimestamp
+    where "IdFactura" = $1
+$$;
+
+create or replace function Credit.FacturasWorkflowPrev(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update Credit.Facturas set "IdWorkflowStep" = Documents.fxCallStackTop($1), "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, Documents.fxCallStackTop($1), now()), "UserUpdate" = $3, "PCUpdate" = $4,
+        "LastUpdate" = localtimestamp
+    where "IdFactura" = $1
+$$;
+
+-- Credit.Notas: nota de crédito a deudor o grupo (NotaService, tipo CREDIT_NOTA) sobre la nota de Contabilidad, con las
+-- cuentas por cobrar que abona (Credit.NotasRelaciones) y la cobranza que genera
+create table if not exists Credit.Notas (
+    "IdNota" varchar(18) primary key,
+    "FechaSys" date not null,
+    "FechaCreacion" timestamptz not null default now(),
+    "FechaAfectacion" timestamptz not null default now(),
+    "IdSucursal" integer not null default 0,
+    "IdStatus" integer not null default 1,
+    "IdWorkflowStep" integer not null default 0,
+    "StartStep" timestamptz null,
+    "EndStep" timestamptz null,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserUpdate" integer not null default 0,
+    "IdNotaTipo" integer not null default 0,
+    "IdDeudor" integer not null default 0,
+    "IdGrupoDeudor" integer not null default 0,
+    "IdNotaContabilidad" varchar(18) not null default '',
+    "FechaNotaContabilidad" date not null default '1900-01-01',
+    "IdCobranzaTit" varchar(18) null,
+    "FechaCobranza" date null
+);
+
+create or replace function Credit.NotasUPD(INOUT ID varchar, FechaSys timestamp, FechaCreacion timestamptz, IdSucursal integer,
+    UserUpdate integer, PCUpdate varchar, IdNotaTipo integer, IdDeudor integer, IdGrupoDeudor integer, IdNotaContabilidad varchar,
+    FechaNotaContabilidad timestamp) returns varchar language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if coalesce(ID, '') = '' then
+        ID := Documents.FolioNuevo('CREDIT_NOTA', IdSucursal, FechaSys::date);
+        insert into Credit.Notas ("IdNota", "FechaSys", "FechaCreacion", "FechaAfectacion", "IdSucursal")
+        values (ID, FechaSys::date, FechaCreacion, FechaCreacion, IdSucursal);
+    end if;
+    update Credit.Notas t set "IdSucursal" = IdSucursal, "UserUpdate" = UserUpdate, "PCUpdate" = coalesce(PCUpdate, ''), "LastUpdate" = localtimestamp,
+        "IdNotaTipo" = IdNotaTipo, "IdDeudor" = IdDeudor, "IdGrupoDeudor" = IdGrupoDeudor, "IdNotaContabilidad" = coalesce(IdNotaContabilidad, ''),
+        "FechaNotaContabilidad" = coalesce(FechaNotaContabilidad::date, '1900-01-01')
+    where t."IdNota" = ID;
+end $$;
+
+create or replace function Credit.fxNotasSEL(ID varchar, IdUsuario integer)
+returns table ("IdNota" varchar, "FechaSys" date, "FechaCreacion" timestamptz, "FechaAfectacion" timestamptz, "IdSucursal" integer, "LastUpdate" timestamp,
+    "PCUpdate" varchar, "UserUpdate" integer, "IdStatus" integer, "IdWorkflowStep" integer, "IdNotaTipo" integer, "IdDeudor" integer, "IdGrupoDeudor" integer, "IdNotaContabilidad" varchar,
+    "FechaNotaContabilidad" date, "IdCobranzaTit" varchar, "FechaCobranza" date)
+language sql stable as $$
+    select t."IdNota", t."FechaSys", t."FechaCreacion", t."FechaAfectacion", t."IdSucursal", t."LastUpdate", t."PCUpdate", t."UserUpdate", t."IdStatus",
+           t."IdWorkflowStep", t."IdNotaTipo", t."IdDeudor", t."IdGrupoDeudor", t."IdNotaContabilidad", t."FechaNotaContabilidad",
+           t."IdCobranzaTit", t."FechaCobranza"
+    from Credit.Notas t where t."IdNota" = $1
+$$;
+
+create table if not exists Credit.NotasRelaciones (
+    "IdNotaRelacion" integer generated by default as identity primary key,
+    "IdNota" varchar(18) not null references Credit.Notas on delete cascade,
+    "IdCuentaPorCobrar" varchar(18) not null references Credit.CuentasPorCobrarTit,
+    "SaldoInicial" numeric(18,4) not null default 0,
+    "Importe" numeric(18,4) not null default 0,
+    "SaldoFinal" numeric(18,4) not null default 0,
+    "IdCobranzaTit" varchar(18) not null default '',
+    unique ("IdNota", "IdCuentaPorCobrar")
+);
+
+create or replace function Credit.NotasRelacionesINS(IdNota varchar, IdCuentaPorCobrar varchar, SaldoInicial numeric, Importe numeric,
+    SaldoFinal numeric, IdCobranzaTit varchar) returns void language sql as $$
+    insert into Credit.NotasRelaciones ("IdNota", "IdCuentaPorCobrar", "SaldoInicial", "Importe", "SaldoFinal", "IdCobranzaTit")
+    values ($1, $2, $3, $4, $5, coalesce($6, ''))
+    on conflict ("IdNota", "IdCuentaPorCobrar") do update set "SaldoInicial" = excluded."SaldoInicial", "Importe" = excluded."Importe",
+        "SaldoFinal" = excluded."SaldoFinal", "IdCobranzaTit" = excluded."IdCobranzaTit"
+$$;
+
+create or replace function Credit.NotasRelacionesDelAll(IdNota varchar) returns void language sql as $$
+    delete from Credit.NotasRelaciones where "IdNota" = $1
+$$;
+
+create or replace function Credit.fxNotasRelacionesLST(IdNota varchar)
+returns table ("IdNotaRelacion" integer, "IdCuentaPorCobrar" varchar, "SaldoInicial" numeric, "Importe" numeric, "SaldoFinal" numeric,
+    "IdCobranzaTit" varchar, "idDocumentoRef" varchar, "FechaCuentaPorCobrar" date, "Deudor" varchar, "Serie" varchar, "FolioFactura" bigint,
+    "Vencimiento" date, "CondicionesPagoText" varchar, "Saldo" numeric) language sql stable as $$
+    select r."IdNotaRelacion", r."IdCuentaPorCobrar", r."SaldoInicial", r."Importe", r."SaldoFinal", r."IdCobranzaTit", t."IdDocumentoRef",
+           t."FechaSys", coalesce(d."Nombre", '')::varchar, c.Serie, c.Folio, t."Vencimiento",
+           (case t."CondicionesPago" when 'C' then 'Crédito' when 'E' then 'Contado' else t."CondicionesPago" end)::varchar, t."Saldo"
+    from Credit.NotasRelaciones r join Credit.CuentasPorCobrarTit t on t."IdCuentaPorCobrarTit" = r."IdCuentaPorCobrar"
+    left join Credit.Deudores d on d."IdDeudor" = t."IdDeudor"
+    cross join Credit.fxComprobanteDatos(t."IdComprobanteTit") c
+    where r."IdNota" = $1 order by r."IdNotaRelacion"
+$$;
+
+-- Fija en cada relación el saldo de la cuenta por cobrar antes y después del importe de la nota (el abono lo hace la
+-- cobranza que genera la nota)
+create or replace function Credit.NotasRelacionesAfectaSaldo(IdNota varchar) returns void language sql as $$
+    update Credit.NotasRelaciones r set "SaldoInicial" = t."Saldo", "SaldoFinal" = t."Saldo" - r."Importe"
+    from Credit.CuentasPorCobrarTit t where t."IdCuentaPorCobrarTit" = r."IdCuentaPorCobrar" and r."IdNota" = $1
+$$;
+
+create or replace function Credit.NotasSetCobranza(IdNota varchar, IdCobranzaTit varchar) returns void language sql as $$
+    update Credit.Notas set "IdCobranzaTit" = $2, "FechaCobranza" = Documents.fxDocumentDate($2), "LastUpdate" = localtimestamp where "IdNota" = $1;
+    update Credit.NotasRelaciones set "IdCobranzaTit" = coalesce($2, '') where "IdNota" = $1
+$$;
+
+create or replace function Credit.Notas(ID varchar) returns boolean language sql stable as $$
+    select exists (select 1 from Credit.Notas where "IdNota" = $1)
+$$;
+
+create or replace function Credit.NotasDEL(ID varchar) returns void language sql as $$
+    delete from Credit.Notas where "IdNota" = $1
+$$;
+
+create or replace function Credit.fxNotasLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" varchar, "FechaSys" date, "NotaTipo" varchar, "Deudor" varchar, "IdStatus" integer, "Estatus" varchar, "IdWorkflowStep" integer, "WorkflowStep" varchar)
+language sql stable as $$
+    select t."IdNota", t."FechaSys", coalesce(n."Nombre", '')::varchar, coalesce(d."Nombre", g."Nombre", '')::varchar, t."IdStatus", (array['Cancelado', 'Borrador', 'Activo', 'Procesando'])[t."IdStatus" + 1]::varchar,
+           t."IdWorkflowStep", Documents.fxWorkflowStepTexto(left(t."IdNota", 3)::int, t."IdWorkflowStep")
+    from Credit.Notas t left join Credit.NotasTipos n on n."IdNotaTipo" = t."IdNotaTipo" left join Credit.Deudores d on d."IdDeudor" = t."IdDeudor" left join Credit.GruposDeudores g on g."IdGrupoDeudor" = t."IdGrupoDeudor"
+    where t."IdSucursal" = $2 or $2 = 0
+$$;
+
+create or replace function Credit.fxNotasSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" varchar, "FechaSys" date, "Deudor" varchar) language sql stable as $$
+    select t."IdNota", t."FechaSys", coalesce(d."Nombre", g."Nombre", '')::varchar from Credit.Notas t left join Credit.NotasTipos n on n."IdNotaTipo" = t."IdNotaTipo" left join Credit.Deudores d on d."IdDeudor" = t."IdDeudor" left join Credit.GruposDeudores g on g."IdGrupoDeudor" = t."IdGrupoDeudor"
+    where (t."IdSucursal" = $1 or $1 = 0) and (t."IdNota" ilike '%' || $2 || '%' or d."Nombre" ilike '%' || $2 || '%' or g."Nombre" ilike '%' || $2 || '%')
+$$;
+
+create or replace function Credit.NotasWorkflowNext(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update Credit.Notas set "IdStatus" = 2, "IdWorkflowStep" = $2, "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, $2, now()), "UserUpdate" = $3, "PCUpdate" = $4, "LastUpdate" = localtimestamp
+    where "IdNota" = $1
+$$;
+
+create or replace function Credit.NotasWorkflowPrev(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update Credit.Notas set "IdWorkflowStep" = Documents.fxCallStackTop($1), "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, Documents.fxCallStackTop($1), now()), "UserUpdate" = $3, "PCUpdate" = $4,
+        "LastUpdate" = localtimestamp
+    where "IdNota" = $1
+$$;
+
+-- Credit.Anticipos: anticipo de un deudor o grupo (AnticipoService, tipo CREDIT_ANTICIPO), con sus comprobantes de ingreso y egreso
+create table if not exists Credit.Anticipos (
+    "IdAnticipo" varchar(18) primary key,
+    "FechaSys" date not null,
+    "FechaCreacion" timestamptz not null default now(),
+    "FechaAfectacion" timestamptz not null default now(),
+    "IdSucursal" integer not null default 0,
+    "IdStatus" integer not null default 1,
+    "IdWorkflowStep" integer not null default 0,
+    "StartStep" timestamptz null,
+    "EndStep" timestamptz null,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserUpdate" integer not null default 0,
+    "Concepto" varchar(250) not null default '',
+    "Importe" numeric(18,4) not null default 0,
+    "IdImpuesto" integer not null default 0,
+    "BaseImpuesto" numeric(18,4) not null default 0,
+    "TipoFactor" varchar(10) not null default '',
+    "TasaOCuota" numeric(18,6) not null default 0,
+    "ImporteImpuesto" numeric(18,4) not null default 0,
+    "IdDeudor" integer not null default 0,
+    "IdGrupoDeudor" integer not null default 0,
+    "IdFormaPago" integer not null default 0,
+    "IdBanco" integer not null default 0,
+    "Cuenta" varchar(50) not null default '',
+    "IdComprobanteIngreso" varchar(18) not null default '',
+    "FechaComprobanteIngreso" date not null default '1900-01-01',
+    "IdComprobanteEgreso" varchar(18) not null default '',
+    "FechaComprobanteEgreso" date not null default '1900-01-01',
+    "IdCaja" integer not null default 0,
+    "IdCorte" uuid not null default '00000000-0000-0000-0000-000000000000',
+    "Referencia" varchar(100) not null default '',
+    "FechaReferencia" date not null default '1900-01-01'
+);
+
+create or replace function Credit.AnticiposUPD(INOUT ID varchar, FechaSys timestamp, FechaCreacion timestamptz, IdSucursal integer,
+    UserUpdate integer, PCUpdate varchar, Concepto varchar, Importe numeric, IdImpuesto integer, BaseImpuesto numeric, TipoFactor varchar,
+    TasaOCuota numeric, ImporteImpuesto numeric, IdDeudor integer, IdGrupoDeudor integer, IdFormaPago integer, IdBanco integer, Cuenta varchar,
+    IdComprobanteIngreso varchar, FechaComprobanteIngreso timestamp, IdComprobanteEgreso varchar, FechaComprobanteEgreso timestamp,
+    IdCaja integer, IdCorte uuid, Referencia varchar, FechaReferencia timestamp) returns varchar language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if coalesce(ID, '') = '' then
+        ID := Documents.FolioNuevo('CREDIT_ANTICIPO', IdSucursal, FechaSys::date);
+        insert into Credit.Anticipos ("IdAnticipo", "FechaSys", "FechaCreacion", "FechaAfectacion", "IdSucursal")
+        values (ID, FechaSys::date, FechaCreacion, FechaCreacion, IdSucursal);
+    end if;
+    update Credit.Anticipos t set "IdSucursal" = IdSucursal, "UserUpdate" = UserUpdate, "PCUpdate" = coalesce(PCUpdate, ''),
+        "LastUpdate" = localtimestamp, "Concepto" = coalesce(Concepto, ''), "Importe" = Importe, "IdImpuesto" = IdImpuesto,
+        "BaseImpuesto" = BaseImpuesto, "TipoFactor" = coalesce(TipoFactor, ''), "TasaOCuota" = TasaOCuota, "ImporteImpuesto" = ImporteImpuesto,
+        "IdDeudor" = IdDeudor, "IdGrupoDeudor" = IdGrupoDeudor, "IdFormaPago" = IdFormaPago, "IdBanco" = IdBanco, "Cuenta" = coalesce(Cuenta, ''),
+        "IdComprobanteIngreso" = coalesce(IdComprobanteIngreso, ''), "FechaComprobanteIngreso" = coalesce(FechaComprobanteIngreso::date, '1900-01-01'),
+        "IdComprobanteEgreso" = coalesce(IdComprobanteEgreso, ''), "FechaComprobanteEgreso" = coalesce(FechaComprobanteEgreso::date, '1900-01-01'),
+        "IdCaja" = IdCaja, "IdCorte" = case when IdCaja > 0 and IdCorte = '00000000-0000-0000-0000-000000000000' then Credit.fxCorteActual(IdCaja) else coalesce(IdCorte, t."IdCorte") end,
+        "Referencia" = coalesce(Referencia, ''), "FechaReferencia" = coalesce(FechaReferencia::date, '1900-01-01')
+    where t."IdAnticipo" = ID;
+end $$;
+
+create or replace function Credit.fxAnticiposSEL(ID varchar, IdUsuario integer)
+returns table ("IdAnticipo" varchar, "FechaSys" date, "FechaCreacion" timestamptz, "FechaAfectacion" timestamptz, "IdSucursal" integer, "LastUpdate" timestamp,
+    "PCUpdate" varchar, "UserUpdate" integer, "IdStatus" integer, "IdWorkflowStep" integer, "Concepto" varchar, "Importe" numeric, "IdImpuesto" integer, "BaseImpuesto" numeric,
+    "TipoFactor" varchar, "TasaOCuota" numeric, "ImporteImpuesto" numeric, "IdDeudor" integer, "IdGrupoDeudor" integer, "IdFormaPago" integer,
+    "IdBanco" integer, "Cuenta" varchar, "IdComprobanteIngreso" varchar, "FechaComprobanteIngreso" date, "IdComprobanteEgreso" varchar,
+    "FechaComprobanteEgreso" date, "IdCaja" integer, "IdCorte" uuid, "Referencia" varchar, "FechaReferencia" date)
+language sql stable as $$
+    select t."IdAnticipo", t."FechaSys", t."FechaCreacion", t."FechaAfectacion", t."IdSucursal", t."LastUpdate", t."PCUpdate", t."UserUpdate", t."IdStatus",
+           t."IdWorkflowStep", t."Concepto", t."Importe", t."IdImpuesto", t."BaseImpuesto", t."TipoFactor", t."TasaOCuota",
+           t."ImporteImpuesto", t."IdDeudor", t."IdGrupoDeudor", t."IdFormaPago", t."IdBanco", t."Cuenta", t."IdComprobanteIngreso",
+           t."FechaComprobanteIngreso", t."IdComprobanteEgreso", t."FechaComprobanteEgreso", t."IdCaja", t."IdCorte", t."Referencia", t."FechaReferencia"
+    from Credit.Anticipos t where t."IdAnticipo" = $1
+$$;
+
+create or replace function Credit.AnticiposComprobanteIngresoUPD(IdAnticipo varchar, IdComprobanteIngreso varchar) returns void language sql as $$
+    update Credit.Anticipos set "IdComprobanteIngreso" = coalesce($2, ''),
+        "FechaComprobanteIngreso" = coalesce(Documents.fxDocumentDate(nullif($2, '')), '1900-01-01'), "LastUpdate" = localtimestamp
+    where "IdAnticipo" = $1
+$$;
+
+create or replace function Credit.AnticiposComprobanteEgresoUPD(IdAnticipo varchar, IdComprobanteEgreso varchar) returns void language sql as $$
+    update Credit.Anticipos set "IdComprobanteEgreso" = coalesce($2, ''),
+        "FechaComprobanteEgreso" = coalesce(Documents.fxDocumentDate(nullif($2, '')), '1900-01-01'), "LastUpdate" = localtimestamp
+    where "IdAnticipo" = $1
+$$;
+
+-- Anticipos como AnticipoItem (AnticipoService.SearchAnticipos y la búsqueda por palabra de DocumentService)
+create or replace function Credit.fxAnticiposSearch(IdBranch integer, Keyword varchar)
+returns table ("Id" varchar, "Nombre" varchar, "status" varchar, "workflowTag" varchar) language sql stable as $$
+    select t."IdAnticipo", coalesce(d."Nombre", g."Nombre", '')::varchar,
+           (array['Cancelado', 'Borrador', 'Activo', 'Procesando'])[t."IdStatus" + 1]::varchar, coalesce(w."Tag", '')::varchar
+    from Credit.Anticipos t left join Credit.Deudores d on d."IdDeudor" = t."IdDeudor"
+    left join Credit.GruposDeudores g on g."IdGrupoDeudor" = t."IdGrupoDeudor"
+    left join Documents.Workflow w on w."IdTipoDocumento" = left(t."IdAnticipo", 3)::int and w."IdWorkflowStep" = t."IdWorkflowStep"
+    where (t."IdSucursal" = $1 or $1 = 0)
+      and (coalesce($2, '') = '' or t."IdAnticipo" ilike '%' || $2 || '%' or d."Nombre" ilike '%' || $2 || '%' or g."Nombre" ilike '%' || $2 || '%'
+           or t."Referencia" ilike '%' || $2 || '%')
+    order by t."FechaSys" desc, t."IdAnticipo" desc
+$$;
+
+create or replace function Credit.Anticipos(ID varchar) returns boolean language sql stable as $$
+    select exists (select 1 from Credit.Anticipos where "IdAnticipo" = $1)
+$$;
+
+create or replace function Credit.AnticiposDEL(ID varchar) returns void language sql as $$
+    delete from Credit.Anticipos where "IdAnticipo" = $1
+$$;
+
+create or replace function Credit.fxAnticiposLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" varchar, "FechaSys" date, "Deudor" varchar, "Importe" numeric, "IdStatus" integer, "Estatus" varchar, "IdWorkflowStep" integer, "WorkflowStep" varchar)
+language sql stable as $$
+    select t."IdAnticipo", t."FechaSys", coalesce(d."Nombre", g."Nombre", '')::varchar, t."Importe", t."IdStatus", (array['Cancelado', 'Borrador', 'Activo', 'Procesando'])[t."IdStatus" + 1]::varchar,
+           t."IdWorkflowStep", Documents.fxWorkflowStepTexto(left(t."IdAnticipo", 3)::int, t."IdWorkflowStep")
+    from Credit.Anticipos t left join Credit.Deudores d on d."IdDeudor" = t."IdDeudor" left join Credit.GruposDeudores g on g."IdGrupoDeudor" = t."IdGrupoDeudor"
+    where t."IdSucursal" = $2 or $2 = 0
+$$;
+
+create or replace function Credit.AnticiposWorkflowNext(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update Credit.Anticipos set "IdStatus" = 2, "IdWorkflowStep" = $2, "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, $2, now()), "UserUpdate" = $3, "PCUpdate" = $4, "LastUpdate" = localtimestamp
+    where "IdAnticipo" = $1
+$$;
+
+create or replace function Credit.AnticiposWorkflowPrev(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update Credit.Anticipos set "IdWorkflowStep" = Documents.fxCallStackTop($1), "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, Documents.fxCallStackTop($1), now()), "UserUpdate" = $3, "PCUpdate" = $4,
+        "LastUpdate" = localtimestamp
+    where "IdAnticipo" = $1
+$$;
+
+-- Credit.Depositos: depósito de un deudor o grupo a una cuenta bancaria (DepositoService, tipo CREDIT_DEPOSIT); la cobranza
+-- que lo usa lo avanza o regresa (CobranzaService.AvanzarDeposito/RetrocederDeposito)
+create table if not exists Credit.Depositos (
+    "IdDeposito" varchar(18) primary key,
+    "FechaSys" date not null,
+    "FechaCreacion" timestamptz not null default now(),
+    "FechaAfectacion" timestamptz not null default now(),
+    "IdSucursal" integer not null default 0,
+    "IdStatus" integer not null default 1,
+    "IdWorkflowStep" integer not null default 0,
+    "StartStep" timestamptz null,
+    "EndStep" timestamptz null,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserUpdate" integer not null default 0,
+    "IdDepositoTipo" integer not null default 0,
+    "IdDeudor" integer not null default 0,
+    "IdGrupoDeudor" integer not null default 0,
+    "IdCuentaBancaria" integer not null default 0,
+    "Monto" numeric(18,4) not null default 0,
+    "Observaciones" varchar(1000) not null default ''
+);
+
+create or replace function Credit.DepositosUPD(INOUT ID varchar, FechaSys timestamp, FechaCreacion timestamptz, IdSucursal integer,
+    UserUpdate integer, PCUpdate varchar, FechaAfectacion timestamptz, IdDepositoTipo integer, IdDeudor integer, IdGrupoDeudor integer,
+    IdCuentaBancaria integer, Monto numeric, Observaciones varchar) returns varchar language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if coalesce(ID, '') = '' then
+        ID := Documents.FolioNuevo('CREDIT_DEPOSIT', IdSucursal, FechaSys::date);
+        insert into Credit.Depositos ("IdDeposito", "FechaSys", "FechaCreacion", "IdSucursal") values (ID, FechaSys::date, FechaCreacion, IdSucursal);
+    end if;
+    update Credit.Depositos t set "IdSucursal" = IdSucursal, "UserUpdate" = UserUpdate, "PCUpdate" = coalesce(PCUpdate, ''),
+        "LastUpdate" = localtimestamp,
+        "FechaAfectacion" = case when FechaAfectacion is null or extract(year from FechaAfectacion) < 1900 then t."FechaCreacion" else FechaAfectacion end,
+        "IdDepositoTipo" = IdDepositoTipo, "IdDeudor" = IdDeudor, "IdGrupoDeudor" = IdGrupoDeudor, "IdCuentaBancaria" = IdCuentaBancaria,
+        "Monto" = Monto, "Observaciones" = coalesce(Observaciones, '')
+    where t."IdDeposito" = ID;
+end $$;
+
+create or replace function Credit.fxDepositosSEL(ID varchar, IdUsuario integer)
+returns table ("IdDeposito" varchar, "FechaSys" date, "FechaCreacion" timestamptz, "FechaAfectacion" timestamptz, "IdSucursal" integer, "LastUpdate" timestamp,
+    "PCUpdate" varchar, "UserUpdate" integer, "IdStatus" integer, "IdWorkflowStep" integer, "IdDepositoTipo" integer, "IdDeudor" integer, "IdGrupoDeudor" integer, "IdCuentaBancaria" integer,
+    "Monto" numeric, "Observaciones" varchar)
+language sql stable as $$
+    select t."IdDeposito", t."FechaSys", t."FechaCreacion", t."FechaAfectacion", t."IdSucursal", t."LastUpdate", t."PCUpdate", t."UserUpdate", t."IdStatus",
+           t."IdWorkflowStep", t."IdDepositoTipo", t."IdDeudor", t."IdGrupoDeudor", t."IdCuentaBancaria", t."Monto", t."Observaciones"
+    from Credit.Depositos t where t."IdDeposito" = $1
+$$;
+
+-- Depósitos como DepositoItem (DepositoService.SearchDepositos y la búsqueda por palabra de DocumentService)
+create or replace function Credit.fxDepositosSearch(IdBranch integer, Keyword varchar)
+returns table ("Id" varchar, "Nombre" varchar, "status" varchar, "workflowTag" varchar) language sql stable as $$
+    select t."IdDeposito", coalesce(d."Nombre", g."Nombre", '')::varchar,
+           (array['Cancelado', 'Borrador', 'Activo', 'Procesando'])[t."IdStatus" + 1]::varchar, coalesce(w."Tag", '')::varchar
+    from Credit.Depositos t left join Credit.Deudores d on d."IdDeudor" = t."IdDeudor"
+    left join Credit.GruposDeudores g on g."IdGrupoDeudor" = t."IdGrupoDeudor"
+    left join Documents.Workflow w on w."IdTipoDocumento" = left(t."IdDeposito", 3)::int and w."IdWorkflowStep" = t."IdWorkflowStep"
+    where (t."IdSucursal" = $1 or $1 = 0)
+      and (coalesce($2, '') = '' or t."IdDeposito" ilike '%' || $2 || '%' or d."Nombre" ilike '%' || $2 || '%' or g."Nombre" ilike '%' || $2 || '%'
+           or t."Observaciones" ilike '%' || $2 || '%')
+    order by t."FechaSys" desc, t."IdDeposito" desc
+$$;
+
+create or replace function Credit.Depositos(ID varchar) returns boolean language sql stable as $$
+    select exists (select 1 from Credit.Depositos where "IdDeposito" = $1)
+$$;
+
+create or replace function Credit.DepositosDEL(ID varchar) returns void language sql as $$
+    delete from Credit.Depositos where "IdDeposito" = $1
+$$;
+
+create or replace function Credit.fxDepositosLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" varchar, "FechaSys" date, "Deudor" varchar, "Monto" numeric, "IdStatus" integer, "Estatus" varchar, "IdWorkflowStep" integer, "WorkflowStep" varchar)
+language sql stable as $$
+    select t."IdDeposito", t."FechaSys", coalesce(d."Nombre", g."Nombre", '')::varchar, t."Monto", t."IdStatus", (array['Cancelado', 'Borrador', 'Activo', 'Procesando'])[t."IdStatus" + 1]::varchar,
+           t."IdWorkflowStep", Documents.fxWorkflowStepTexto(left(t."IdDeposito", 3)::int, t."IdWorkflowStep")
+    from Credit.Depositos t left join Credit.Deudores d on d."IdDeudor" = t."IdDeudor" left join Credit.GruposDeudores g on g."IdGrupoDeudor" = t."IdGrupoDeudor"
+    where t."IdSucursal" = $2 or $2 = 0
+$$;
+
+create or replace function Credit.DepositosWorkflowNext(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update Credit.Depositos set "IdStatus" = 2, "IdWorkflowStep" = $2, "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, $2, now()), "UserUpdate" = $3, "PCUpdate" = $4, "LastUpdate" = localtimestamp
+    where "IdDeposito" = $1
+$$;
+
+create or replace function Credit.DepositosWorkflowPrev(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update Credit.Depositos set "IdWorkflowStep" = Documents.fxCallStackTop($1), "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, Documents.fxCallStackTop($1), now()), "UserUpdate" = $3, "PCUpdate" = $4,
+        "LastUpdate" = localtimestamp
+    where "IdDeposito" = $1
+$$;
+
+-- Credit.ComprobantesPago: complemento de pago de una cobranza (ComprobantePagoService, tipo CREDIT_COMPROBANTEPAGO)
+create table if not exists Credit.ComprobantesPago (
+    "IdComprobantePago" varchar(18) primary key,
+    "FechaSys" date not null,
+    "FechaCreacion" timestamptz not null default now(),
+    "FechaAfectacion" timestamptz not null default now(),
+    "IdSucursal" integer not null default 0,
+    "IdStatus" integer not null default 1,
+    "IdWorkflowStep" integer not null default 0,
+    "StartStep" timestamptz null,
+    "EndStep" timestamptz null,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserUpdate" integer not null default 0,
+    "IdComprobanteFiscal" varchar(18) not null default '',
+    "FechaComprobanteFiscal" date not null default '1900-01-01'
+);
+
+create or replace function Credit.ComprobantesPagoUPD(INOUT ID varchar, FechaSys timestamp, FechaCreacion timestamptz, IdSucursal integer,
+    UserUpdate integer, PCUpdate varchar, IdComprobanteFiscal varchar, FechaComprobanteFiscal timestamp) returns varchar language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if coalesce(ID, '') = '' then
+        ID := Documents.FolioNuevo('CREDIT_COMPROBANTEPAGO', IdSucursal, FechaSys::date);
+        insert into Credit.ComprobantesPago ("IdComprobantePago", "FechaSys", "FechaCreacion", "FechaAfectacion", "IdSucursal")
+        values (ID, FechaSys::date, FechaCreacion, FechaCreacion, IdSucursal);
+    end if;
+    update Credit.ComprobantesPago t set "IdSucursal" = IdSucursal, "UserUpdate" = UserUpdate, "PCUpdate" = coalesce(PCUpdate, ''),
+        "LastUpdate" = localtimestamp, "IdComprobanteFiscal" = coalesce(IdComprobanteFiscal, ''),
+        "FechaComprobanteFiscal" = coalesce(FechaComprobanteFiscal::date, '1900-01-01')
+    where t."IdComprobantePago" = ID;
+end $$;
+
+create or replace function Credit.fxComprobantesPagoSEL(ID varchar, IdUsuario integer)
+returns table ("IdComprobantePago" varchar, "FechaSys" date, "FechaCreacion" timestamptz, "FechaAfectacion" timestamptz, "IdSucursal" integer,
+    "LastUpdate" timestamp, "PCUpdate" varchar, "UserUpdate" integer, "IdStatus" integer, "IdWorkflowStep" integer, "IdComprobanteFiscal" varchar,
+    "FechaComprobanteFiscal" date)
+language sql stable as $$
+    select t."IdComprobantePago", t."FechaSys", t."FechaCreacion", t."FechaAfectacion", t."IdSucursal", t."LastUpdate", t."PCUpdate", t."UserUpdate",
+           t."IdStatus", t."IdWorkflowStep", t."IdComprobanteFiscal", t."FechaComprobanteFiscal"
+    from Credit.ComprobantesPago t where t."IdComprobantePago" = $1
+$$;
+
+-- Cambia el comprobante fiscal del complemento (CobranzaService.Sustituir)
+create or replace function Credit.ComprobantesPagoComprobanteFiscalUPD(ID varchar, FechaSys timestamp, IdComprobante varchar) returns void language sql as $$
+    update Credit.ComprobantesPago set "IdComprobanteFiscal" = $3, "FechaComprobanteFiscal" = coalesce(Documents.fxDocumentDate($3), '1900-01-01'),
+        "LastUpdate" = localtimestamp
+    where "IdComprobantePago" = $1 and "FechaSys" = $2::date
+$$;
+
+create table if not exists Credit.ComprobantesPagoDet (
+    "IdComprobantePagoDet" integer generated by default as identity primary key,
+    "IdComprobantePago" varchar(18) not null references Credit.ComprobantesPago on delete cascade,
+    "FechaSys" date not null,
+    "IdCuentaPorCobrarTit" varchar(18) not null references Credit.CuentasPorCobrarTit,
+    "FechaCuentaPorCobrar" date not null,
+    "Importe" numeric(18,4) not null default 0,
+    "SaldoIni" numeric(18,4) not null default 0,
+    "SaldoFin" numeric(18,4) not null default 0
+);
+
+create or replace function Credit.ComprobantesPagoDetUPD(ID integer, IdComprobantePago varchar, FechaSys timestamp, IdCuentaPorCobrarTit varchar,
+    FechaCuentaPorCobrar timestamp, Importe numeric, SaldoIni numeric, SaldoFin numeric) returns void language plpgsql as $$
+#variable_conflict use_variable
+begin
+    update Credit.ComprobantesPagoDet set "IdCuentaPorCobrarTit" = IdCuentaPorCobrarTit, "FechaCuentaPorCobrar" = FechaCuentaPorCobrar::date,
+        "Importe" = Importe, "SaldoIni" = SaldoIni, "SaldoFin" = SaldoFin
+    where "IdComprobantePagoDet" = ID and "IdComprobantePago" = IdComprobantePago;
+    if not found then
+        insert into Credit.ComprobantesPagoDet ("IdComprobantePago", "FechaSys", "IdCuentaPorCobrarTit", "FechaCuentaPorCobrar", "Importe", "SaldoIni", "SaldoFin")
+        values (IdComprobantePago, FechaSys::date, IdCuentaPorCobrarTit, FechaCuentaPorCobrar::date, Importe, SaldoIni, SaldoFin);
+    end if;
+end $$;
+
+create or replace function Credit.ComprobantesPagoDetDEL(ID integer, IdDocumento varchar) returns void language sql as $$
+    delete from Credit.ComprobantesPagoDet where "IdComprobantePagoDet" = $1 and "IdComprobantePago" = $2
+$$;
+
+create or replace function Credit.fxComprobantesPagoDetail(IdDocumento varchar, IdUsuario integer)
+returns table ("ID" integer, "IdCuentaPorCobrarTit" varchar, "FechaCuentaPorCobrar" date, "Importe" numeric, "SaldoIni" numeric, "SaldoFin" numeric)
+language sql stable as $$
+    select "IdComprobantePagoDet", "IdCuentaPorCobrarTit", "FechaCuentaPorCobrar", "Importe", "SaldoIni", "SaldoFin"
+    from Credit.ComprobantesPagoDet where "IdComprobantePago" = $1 order by "IdComprobantePagoDet"
+$$;
+
+create or replace function Credit.ComprobantesPago(ID varchar) returns boolean language sql stable as $$
+    select exists (select 1 from Credit.ComprobantesPago where "IdComprobantePago" = $1)
+$$;
+
+create or replace function Credit.ComprobantesPagoDEL(ID varchar) returns void language sql as $$
+    delete from Credit.ComprobantesPago where "IdComprobantePago" = $1
+$$;
+
+create or replace function Credit.fxComprobantesPagoLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" varchar, "FechaSys" date, "IdComprobanteFiscal" varchar, "IdStatus" integer, "Estatus" varchar, "IdWorkflowStep" integer, "WorkflowStep" varchar)
+language sql stable as $$
+    select t."IdComprobantePago", t."FechaSys", t."IdComprobanteFiscal", t."IdStatus", (array['Cancelado', 'Borrador', 'Activo', 'Procesando'])[t."IdStatus" + 1]::varchar,
+           t."IdWorkflowStep", Documents.fxWorkflowStepTexto(left(t."IdComprobantePago", 3)::int, t."IdWorkflowStep")
+    from Credit.ComprobantesPago t
+    where t."IdSucursal" = $2 or $2 = 0
+$$;
+
+create or replace function Credit.fxComprobantesPagoSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" varchar, "FechaSys" date) language sql stable as $$
+    select t."IdComprobantePago", t."FechaSys" from Credit.ComprobantesPago t
+    where (t."IdSucursal" = $1 or $1 = 0) and (t."IdComprobantePago" ilike '%' || $2 || '%' or t."IdComprobanteFiscal" ilike '%' || $2 || '%')
+$$;
+
+create or replace function Credit.ComprobantesPagoWorkflowNext(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update Credit.ComprobantesPago set "IdStatus" = 2, "IdWorkflowStep" = $2, "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, $2, now()), "UserUpdate" = $3, "PCUpdate" = $4, "LastUpdate" = localtimestamp
+    where "IdComprobantePago" = $1
+$$;
+
+create or replace function Credit.ComprobantesPagoWorkflowPrev(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update Credit.ComprobantesPago set "IdWorkflowStep" = Documents.fxCallStackTop($1), "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, Documents.fxCallStackTop($1), now()), "UserUpdate" = $3, "PCUpdate" = $4,
+        "LastUpdate" = localtimestamp
+    where "IdComprobantePago" = $1
+$$;
+
+-- Afectaciones al préstamo hechas por el cobro automático (CuentaPorCobrarService.PrestamosAfectacionesSet): la cobranza
+-- cobró el saldo (Cargo) más el importe calculado por los perfiles (Abono). JobPrestamosAfectaciones genera una nota por
+-- cada una pendiente y la marca con ella.
+create table if not exists Credit.PrestamosAfectaciones (
+    "IdPrestamoAfectacion" integer generated by default as identity primary key,
+    "IdCuentaPorCobrar" varchar(18) not null references Credit.CuentasPorCobrarTit,
+    "Cargo" numeric(18,4) not null default 0,
+    "Abono" numeric(18,4) not null default 0,
+    "IdDeudor" integer not null default 0,
+    "IdGrupoDeudor" integer not null default 0,
+    "IdNota" varchar(18) null,
+    "CreateDate" timestamp not null default localtimestamp
+);
+
+create or replace function Credit.PrestamosAfectacionesINS(IdCuentaPorCobrar varchar, Cargo numeric, Abono numeric, IdDeudor integer, IdGrupoDeudor integer)
+returns void language sql as $$
+    insert into Credit.PrestamosAfectaciones ("IdCuentaPorCobrar", "Cargo", "Abono", "IdDeudor", "IdGrupoDeudor") values ($1, $2, $3, $4, $5)
+$$;
+
+create or replace function Credit.PrestamosAfectacionesSetNota(IdCxC varchar, IdNota varchar) returns void language sql as $$
+    update Credit.PrestamosAfectaciones set "IdNota" = $2 where "IdCuentaPorCobrar" = $1 and "IdNota" is null
+$$;
+
+create or replace function Credit.fxPrestamosAfectacionesExists(IdCuentaPorCobrar varchar) returns boolean language sql stable as $$
+    select exists (select 1 from Credit.PrestamosAfectaciones where "IdCuentaPorCobrar" = $1)
+$$;
+
+create or replace function Credit.fxPrestamosAfectacionesGet(IdCuentaPorCobrar varchar)
+returns table ("IdPrestamoAfectacion" integer, "IdCuentaPorCobrar" varchar, "Cargo" numeric, "Abono" numeric, "IdDeudor" integer,
+    "IdGrupoDeudor" integer, "IdNota" varchar, "CreateDate" timestamp) language sql stable as $$
+    select "IdPrestamoAfectacion", "IdCuentaPorCobrar", "Cargo", "Abono", "IdDeudor", "IdGrupoDeudor", "IdNota", "CreateDate"
+    from Credit.PrestamosAfectaciones where "IdCuentaPorCobrar" = $1 order by "IdPrestamoAfectacion"
+$$;
+
+create or replace function Credit.fxPrestamosAfectacionesPendientes()
+returns table ("IdPrestamoAfectacion" integer, "IdCuentaPorCobrar" varchar, "Cargo" numeric, "Abono" numeric, "IdDeudor" integer,
+    "IdGrupoDeudor" integer) language sql stable as $$
+    select "IdPrestamoAfectacion", "IdCuentaPorCobrar", "Cargo", "Abono", "IdDeudor", "IdGrupoDeudor"
+    from Credit.PrestamosAfectaciones where "IdNota" is null and "Abono" <> 0 order by "IdPrestamoAfectacion"
+$$;
+
+-- Concepto del cargo por venta a crédito: CuentaPorCobrarService.CargoEstadoCuenta lee su Id del parámetro
+-- Configuracion/Credito/Conceptos:VentaCredito
+insert into Credit.Conceptos ("Codigo", "IdEmpresa", "IdSucursal", "Nombre", "Afectador")
+values ('VENTA_CREDITO', 1, 0, 'Venta a crédito', 'S')
+on conflict do nothing;
+
+insert into dbo.ParametrosConfiguracion ("Path", "Key", "Value")
+select 'Configuracion/Credito/Conceptos', 'VentaCredito', c."IdConcepto"::text from Credit.Conceptos c where c."Codigo" = 'VENTA_CREDITO' and c."IdSucursal" = 0
+on conflict do nothing;
+
+-- Orígenes de la cola que el código encola por su TAG (JobBloqueoDeudores, JobEstadosCuentaFotografia), en el ensamblado
+-- Miratix.Business.Credito
+insert into dbo.Ensamblados ("Codigo", "IdEmpresa", "IdSucursal", "Nombre", "Ensamblado")
+select 'MIRATIX_CREDITO', 1, 1, 'Miratix Crédito', 'Miratix.Business.Credito'
+where not exists (select 1 from dbo.Ensamblados where "Ensamblado" = 'Miratix.Business.Credito');
+
+insert into dbo.JobOrigenes ("Codigo", "IdEmpresa", "IdSucursal", "Nombre", "IdEnsamblado", "Clase", "MaxReintentos")
+select j.codigo, 1, 1, j.nombre, e."IdEnsamblado", j.clase, 0
+from (values ('CREDIT_DEUDORES_BLOCK', 'Bloqueo de deudores', 'Miratix.Business.Credito.JobBloqueoDeudores'),
+             ('CREDIT_EDO_CTA_FOTO', 'Fotografía del estado de cuenta', 'Miratix.Business.Credito.JobEstadosCuentaFotografia')) j(codigo, nombre, clase)
+cross join (select "IdEnsamblado" from dbo.Ensamblados where "Ensamblado" = 'Miratix.Business.Credito' order by "IdEnsamblado" limit 1) e
 on conflict do nothing;
