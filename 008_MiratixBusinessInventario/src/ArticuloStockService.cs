@@ -497,7 +497,7 @@ namespace Miratix.Business.Inventario
 
             // A duplicate code is rejected only for new items, those with Identity 0. Updates skip
             // this check.
-            if (this.Exists(this.Session.User.Identity, info.Code) && info.Identity == 0)
+            if (this.Exists(info.IdBranch, info.Code) && info.Identity == 0)
                 throw new BusinessException("El código del Artículo ya existe");
 
             return base.ValidateInfo(info);

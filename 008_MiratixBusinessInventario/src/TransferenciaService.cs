@@ -354,10 +354,10 @@ namespace Miratix.Business.Inventario {
             transferencia.Flete = (Decimal)DocInfo["Flete"];
             transferencia.Referencia = DocInfo["Referencia"].ToString();
 
-            // FechaRecepcion is read only when FechaEnvio is null.
             if (DocInfo["FechaEnvio"] != DBNull.Value) {
                 transferencia.FechaEnvio = (DateTime)DocInfo["FechaEnvio"];
-            } else if (DocInfo["FechaRecepcion"] != DBNull.Value) {
+            }
+            if (DocInfo["FechaRecepcion"] != DBNull.Value) {
                 transferencia.FechaRecepcion = (DateTime)DocInfo["FechaRecepcion"];
             }
 

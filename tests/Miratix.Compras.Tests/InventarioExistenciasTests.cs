@@ -1,3 +1,4 @@
+using System;
 using System.Data;
 using System.Linq;
 using System.Net.Http;
@@ -126,6 +127,8 @@ namespace Miratix.Compras.Tests
             JToken recibida = Detalle(ruta, transferencia);
             Assert.Equal(inv.Almacen2, (int)recibida["idAlmacenDestino"]);
             Assert.Equal(4m, (decimal)recibida["details"].Single()["cantidadRecibida"]);
+            Assert.NotEqual(default(DateTime), (DateTime)recibida["fechaEnvio"]);
+            Assert.NotEqual(default(DateTime), (DateTime)recibida["fechaRecepcion"]);
         }
 
         [Fact]
@@ -201,6 +204,10 @@ namespace Miratix.Compras.Tests
             var almacen = (JObject)inv.Enviar(HttpMethod.Get, "api/inventario/almacenes/create", null);
             almacen.Merge(new JObject { ["code"] = InventarioBase.Codigo(), ["idBranch"] = 1, ["nombre"] = "Sin área" });
             Assert.Contains("Debe pertenecer a un area", inv.Error(HttpMethod.Post, "api/inventario/almacenes/update", almacen));
+
+            JObject articulo = (JObject)inv.Enviar(HttpMethod.Get, "api/inventory/articulos-stock/get-detail-id?itemID=" + inv.Articulo(), null);
+            articulo["identity"] = 0;
+            Assert.Contains("El código del Artículo ya existe", inv.Error(HttpMethod.Post, "api/inventory/articulos-stock/update", articulo));
         }
     }
 }
