@@ -368,6 +368,22 @@ namespace SqlServer
                 bool isKeyword = tok.Kind == K.Ident && Keywords.Contains(tok.Text);
                 bool callFollows = next != null && next.IsSym("(");
 
+                if ((tok.Kind == K.Ident || tok.Kind == K.QIdent) && !isKeyword && IsXmlValue(t, i) && !(prev != null && prev.IsSym(".")))
+                {
+                    // Columna.value('xpath', 'tipo') de los tipos xml → xpath de PostgreSQL; NULL si no hay nodo.
+                    string col = columns.TryGetValue(LowerAscii(tok.Text), out string colName) ? Quote(colName) : tok.Text;
+                    string path = t[i + 4].Text, type = t[i + 6].Text.Trim('\'').Trim();
+                    int paren = type.IndexOf('(');
+                    string baseType = paren < 0 ? type : type.Substring(0, paren), mapped;
+                    if (TypeNames.TryGetValue(baseType, out mapped))
+                        type = mapped + (paren < 0 ? "" : type.Substring(paren));
+                    type = type.Replace("varchar(max)", "text");
+                    put("CASE WHEN xpath_exists(" + path + ", " + col + "::xml) THEN cast((xpath('string(' || " + path + " || ')', "
+                        + col + "::xml))[1]::text as " + type + ") END", tok.Space);
+                    i += 7;
+                    continue;
+                }
+
                 if (upper == "TOP" && prev != null && (prev.Is("SELECT") || prev.Is("DISTINCT") || prev.Is("ALL")))
                 {
                     // TOP n | TOP (expr) → LIMIT al cerrar este SELECT.
@@ -492,6 +508,13 @@ namespace SqlServer
                 put("LIMIT " + top.Limit, true);
             st.Sql = sb.ToString();
             return st;
+        }
+
+        /// <summary>¿Empieza en i la forma columna.value('xpath', 'tipo')?</summary>
+        private static bool IsXmlValue(List<Tok> t, int i)
+        {
+            return i + 7 < t.Count && t[i + 1].IsSym(".") && t[i + 2].Is("value") && t[i + 3].IsSym("(") && t[i + 4].Kind == K.Str
+                && t[i + 5].IsSym(",") && t[i + 6].Kind == K.Str && t[i + 7].IsSym(")");
         }
 
         /// <summary>Tras AS dentro de CAST: tipo de T-SQL → tipo de PostgreSQL; (max) se quita.</summary>
