@@ -138,7 +138,7 @@ namespace Miratix.Kernel.BPM
                         {
                               DbCommand spDeleted = new DbCommand("Bpm.DatasetsCamposDEL", Connection, Transaction);
                               spDeleted.CommandType = CommandType.StoredProcedure;
-                              spDeleted.Parameters.Add("@IdDatasetCampo", DbType.Int32).Value = row["IdDatasetCampo"];
+                              spDeleted.Parameters.Add("@IdDatasetCampo", DbType.Int32).Value = row["ID"];
                               spDeleted.ExecuteNonQuery();
                         }
 
@@ -150,13 +150,13 @@ namespace Miratix.Kernel.BPM
                               spUpdate.CommandType = CommandType.StoredProcedure;
                               // The id goes in and comes back out. It is written back into the row
                               // so the row holds the id the database assigned.
-                              spUpdate.Parameters.Add("@IdDatasetCampo", DbType.Int32, ParameterDirection.InputOutput).Value = row["IdDatasetCampo"];
+                              spUpdate.Parameters.Add("@IdDatasetCampo", DbType.Int32, ParameterDirection.InputOutput).Value = row["ID"];
                               spUpdate.Parameters.Add("@IdDataSet", DbType.Int32).Value = idDataset;
                               spUpdate.Parameters.Add("@XmlPath", DbType.String).Value = row["XmlPath"];
                               spUpdate.Parameters.Add("@Nombre", DbType.String).Value = row["Nombre"];
                               spUpdate.Parameters.Add("@IdTipoDato", DbType.Int32).Value = row["IdTipoDato"];
                               spUpdate.ExecuteNonQuery();
-                              row["IdDatasetCampo"] = spUpdate.Parameters["@IdDatasetCampo"].Value;
+                              row["ID"] = spUpdate.Parameters["@IdDatasetCampo"].Value;
                         }
                   }
                   catch (Exception ex)
@@ -177,7 +177,7 @@ namespace Miratix.Kernel.BPM
                         {
                               DbCommand spDeleted = new DbCommand("Bpm.DatasetsFiltrosDEL", Connection, Transaction);
                               spDeleted.CommandType = CommandType.StoredProcedure;
-                              spDeleted.Parameters.Add("@IdDatasetFiltro", DbType.Int32).Value = row["IdDatasetFiltro"];
+                              spDeleted.Parameters.Add("@IdDatasetFiltro", DbType.Int32).Value = row["ID"];
                               spDeleted.ExecuteNonQuery();
                         }
 
@@ -189,13 +189,13 @@ namespace Miratix.Kernel.BPM
                               spUpdate.CommandType = CommandType.StoredProcedure;
                               // In/out id, as for fields. The value the database assigns is copied
                               // back into the row.
-                              spUpdate.Parameters.Add("@IdDatasetFiltro", DbType.Int32, ParameterDirection.InputOutput).Value = row["IdDatasetFiltro"];
+                              spUpdate.Parameters.Add("@IdDatasetFiltro", DbType.Int32, ParameterDirection.InputOutput).Value = row["ID"];
                               spUpdate.Parameters.Add("@IdDataSet", DbType.Int32).Value = idDataset;
                               spUpdate.Parameters.Add("@XmlPath", DbType.String).Value = row["XmlPath"];
                               spUpdate.Parameters.Add("@Parametro", DbType.String).Value = row["Parametro"];
                               spUpdate.Parameters.Add("@IdTipoDato", DbType.Int32).Value = row["IdTipoDato"];
                               spUpdate.ExecuteNonQuery();
-                              row["IdDatasetFiltro"] = spUpdate.Parameters["@IdDatasetFiltro"].Value;
+                              row["ID"] = spUpdate.Parameters["@IdDatasetFiltro"].Value;
                         }
                   }
                   catch (Exception ex)
