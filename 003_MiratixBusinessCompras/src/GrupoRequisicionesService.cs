@@ -104,6 +104,7 @@ namespace Miratix.Business.Compras
 
             sp.Parameters.Add("@IdRequisicion", DbType.String).Value = docDetail.IdRequisicion;
             sp.Parameters.Add("@FechaRequisicion", DbType.DateTime).Value = docDetail.FechaRequisicion;
+            sp.Parameters.Add("@IdGrupoRequisiciones", DbType.String).Value = document.Identity;
 
             sp.Execute();
         }

@@ -58,6 +58,11 @@ namespace SqlServer
             "FROM","JOIN","UPDATE","INTO","TABLE","APPLY","CALL"
         };
 
+        private static readonly HashSet<string> SystemVariables = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+        {
+            "ROWCOUNT","IDENTITY","ERROR","TRANCOUNT","VERSION","SPID","FETCH_STATUS","SERVERNAME","DATEFIRST","LANGUAGE"
+        };
+
         private static readonly HashSet<string> StatementStart = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
         {
             "SELECT","INSERT","UPDATE","DELETE","WITH","EXEC","EXECUTE","MERGE","DECLARE","IF","BEGIN","CREATE","ALTER",
@@ -345,7 +350,9 @@ namespace SqlServer
                 if (tok.Kind == K.Var)
                 {
                     objectPos = aliasPos = false;
-                    if (tok.Text.StartsWith("@@"))
+                    // @@ROWCOUNT y demás variables del sistema pasan tal cual; otro nombre con @@ es un parámetro
+                    // (SQL Server los acepta: RecepcionSinOCService manda @@IdRecepcionSinOC).
+                    if (tok.Text.StartsWith("@@") && SystemVariables.Contains(tok.Text.Substring(2)))
                     {
                         put(tok.Text, tok.Space);
                         continue;
