@@ -196,3 +196,39 @@ $$;
 insert into dbo.CatalogosCustom ("Entidad", "IdEmpresa") values
     ('Credit.Cajas', 1)
 on conflict do nothing;
+
+-- ==== Contabilidad: comprobantes fiscales (004) ====
+-- RFC por revisar con el PAC (JobValidarRFC, ContribuyenteService): los contribuyentes activos que hoy no se han
+-- consultado, por contribuyente y por RFC y empresa.
+create or replace function Credit.fxContribuyentesVerificaciones()
+returns table ("IdContribuyente" integer, "RFC" varchar, "IdEmpresa" integer) language sql stable as $$
+    select c."IdContribuyente", c."RFC", c."IdEmpresa" from Accounting.Contribuyentes c
+    where c."Activo" and not exists (select 1 from Accounting.ContribuyentesVerificaciones v
+                                     where (v."IdContribuyente" = c."IdContribuyente" or v."RFC" = c."RFC") and v."Fecha"::date = current_date)
+    order by 1
+$$;
+
+create or replace function Credit.fxContribuyentesVerificacionesRFC()
+returns table ("RFC" varchar, "IdEmpresa" integer) language sql stable as $$
+    select distinct c."RFC", c."IdEmpresa" from Accounting.Contribuyentes c
+    where c."Activo" and c."IdEmpresa" > 0
+      and not exists (select 1 from Accounting.ContribuyentesVerificaciones v where v."RFC" = c."RFC" and v."Fecha"::date = current_date)
+    order by 1, 2
+$$;
+
+-- ComprobanteFiscalService.EnvioFacturasLST: comprobantes timbrados de la empresa con destino y el último trabajo de
+-- envío a ese destino (IdJob 0 si no se ha encolado); reset-envio-facturas encola o reinicia los que se elijan.
+create or replace function Credit.fxFacturasEnvioJobLST(IdEmpresa integer, FechaIni timestamptz, FechaFin timestamptz)
+returns table ("IdComprobante" varchar, "Serie" varchar, "Folio" bigint, "FechaComprobante" timestamptz, "RFCReceptor" varchar,
+    "NombreReceptor" varchar, "IdComprobanteDestino" integer, "Destino" varchar, "IdJob" integer, "Completado" boolean,
+    "CantidadErrores" integer, "ErrorEjecucion" text) language sql stable as $$
+    select c."IdComprobante", c."Serie", c."Folio", c."FechaComprobante", c."RFCReceptor", c."NombreReceptor", c."IdComprobanteDestino",
+        d."Nombre", coalesce(j."IdJobQueue", 0), coalesce(j."Completado", false), coalesce(j."CantidadErrores", 0), j."ErrorEjecucion"
+    from Accounting.Comprobantes c
+    join Accounting.ComprobantesDestinos d on d."IdComprobanteDestino" = c."IdComprobanteDestino"
+    left join lateral (select q."IdJobQueue", q."Completado", q."CantidadErrores", q."ErrorEjecucion"::text from dbo.JobQueue q
+                       join dbo.JobOrigenes o on o."IdJobOrigen" = q."IdJobOrigen" and o."Codigo" = 'ACCOUNTING_COMPROBANTES_DESTINOS'
+                       where q."Referencia" = c."IdComprobante" order by q."IdJobQueue" desc limit 1) j on true
+    where c."IdEmpresa" = $1 and c."UUID" <> '' and not c."Cancelado" and c."FechaSys" between $2::date and $3::date
+    order by c."FechaSys", c."Serie", c."Folio"
+$$;

@@ -231,3 +231,25 @@ insert into dbo.CatalogosCustom ("Entidad", "IdEmpresa") values
     ('Distribution.Gamas', 1),
     ('Distribution.RutasPreventa', 1)
 on conflict do nothing;
+
+-- ==== Contabilidad: comprobantes fiscales (004) ====
+-- Firmas de recibido de los pedidos (archivos en disco). ListaNegraFacade.EliminarFirmas (y JobEliminarFirmas de
+-- FensaLin) borra el archivo y su registro cuando el pedido pasa de los días que se guardan
+-- (Configuracion/Distribucion/Firmas, DiasConservar; 90 si no está).
+create table if not exists Distribution.FirmasPedidos (
+    "IdPedidoTit" varchar(18) not null,
+    "FechaPedido" date not null,
+    "Firma" varchar(500) not null,
+    primary key ("IdPedidoTit", "FechaPedido")
+);
+
+create or replace function Distribution.fxGetFirmasBorrar()
+returns table ("IdPedidoTit" varchar, "FechaPedido" date, "Firma" varchar) language sql stable as $$
+    select "IdPedidoTit", "FechaPedido", "Firma" from Distribution.FirmasPedidos
+    where "FechaPedido" < current_date - coalesce(dbo.fxParamGetValue('Configuracion/Distribucion/Firmas', 'DiasConservar')::int, 90)
+    order by "FechaPedido"
+$$;
+
+create or replace function Distribution.FirmasPedidosDEL(IdPedidoTit varchar, FechaPedido date) returns void language sql as $$
+    delete from Distribution.FirmasPedidos where "IdPedidoTit" = $1 and "FechaPedido" = $2
+$$;

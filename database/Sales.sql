@@ -99,3 +99,17 @@ $$;
 insert into dbo.CatalogosCustom ("Entidad", "IdEmpresa") values
     ('Sales.Marcas', 1)
 on conflict do nothing;
+
+-- ==== Contabilidad: comprobantes fiscales (004) ====
+-- Portal de clientes (ComprobanteFiscalService.PortalClientes): los comprobantes timbrados del contribuyente del deudor
+-- del cliente entre dos fechas. Lee Sales.Clientes (016) y Credit.Deudores (005).
+create or replace function Sales.fxComprobantesPortalClientes(IdCliente integer, FechaIni timestamptz, FechaFin timestamptz)
+returns table ("IdComprobante" varchar, "FechaComprobante" timestamptz, "Serie" varchar, "Folio" bigint, "UUID" varchar,
+    "RFCReceptor" varchar, "NombreReceptor" varchar, "Total" numeric, "Cancelado" boolean) language sql stable as $$
+    select c."IdComprobante", c."FechaComprobante", c."Serie", c."Folio", c."UUID", c."RFCReceptor", c."NombreReceptor", c."Total", c."Cancelado"
+    from Sales.Clientes s
+    join Credit.Deudores d on d."IdDeudor" = s."IdDeudor"
+    join Accounting.Comprobantes c on c."IdContribuyente" = d."IdContribuyente" and d."IdContribuyente" > 0
+    where s."IdCliente" = $1 and c."UUID" <> '' and c."FechaComprobante" between $2 and $3
+    order by c."FechaComprobante" desc
+$$;

@@ -79,3 +79,50 @@ insert into dbo.ModulosCategorias ("IdModuloCategoria", "Nombre") overriding sys
 insert into dbo.ProcesosTipos ("IdProcesoTipo", "Nombre") overriding system value values (1, 'Catálogo'), (2, 'Documento'), (3, 'Reporte'), (4, 'Proceso');
 select setval(pg_get_serial_sequence('dbo.moduloscategorias', 'IdModuloCategoria'), 1);
 select setval(pg_get_serial_sequence('dbo.procesostipos', 'IdProcesoTipo'), 4);
+
+-- ==== Contabilidad: comprobantes fiscales (004) ====
+-- Tipos de documento que los servicios buscan por su etiqueta. El comprobante fiscal no avanza por pasos (se activa al
+-- guardarse); la cancelación va APLICAR (manda la cancelación al SAT) y de ahí AUTORIZAR o RECHAZAR.
+select Documents.TipoSemilla('ACCOUNTING_COMPROBANTE', 'Comprobante fiscal', array[]::varchar[]);
+select Documents.TipoSemilla('ACCOUNTING_CANCELACION', 'Cancelación de comprobante fiscal',
+    array['APLICAR:Solicitar cancelación:Cancelación solicitada', 'AUTORIZAR:Autorizar:Cancelación autorizada', 'RECHAZAR:Rechazar:Cancelación rechazada']);
+update Documents.Workflow w set "NextStep" = 0 from Documents.Tipos t
+where t."IdTipo" = w."IdTipoDocumento" and t."Codigo" = 'ACCOUNTING_CANCELACION' and w."Tag" = 'AUTORIZAR';
+-- Actividades de cada paso (ComprobanteCancelacionService.ApplyActivity)
+insert into Documents.Actividades ("IdTipoDocumento", "Tag", "Descripcion", "Orden")
+select t."IdTipo", a.tag, a.descripcion, a.orden from Documents.Tipos t,
+    (values ('CANCELAR_SAT', 'Cancelar los comprobantes ante el SAT', 1), ('CANCELAR_COMPROBANTE', 'Cancelar el comprobante en el sistema', 2),
+            ('CANCELAR_RECHAZAR', 'Rechazo de la cancelación', 3)) a(tag, descripcion, orden)
+where t."Codigo" = 'ACCOUNTING_CANCELACION'
+  and not exists (select 1 from Documents.Actividades x where x."IdTipoDocumento" = t."IdTipo" and x."Tag" = a.tag);
+insert into Documents.WorkflowActividades ("IdTipoDocumento", "IdWorkflowStep", "IdActividad")
+select w."IdTipoDocumento", w."IdWorkflowStep", a."IdActividad"
+from Documents.Workflow w join Documents.Tipos t on t."IdTipo" = w."IdTipoDocumento"
+join Documents.Actividades a on a."IdTipoDocumento" = t."IdTipo"
+    and a."Tag" = case w."Tag" when 'APLICAR' then 'CANCELAR_SAT' when 'AUTORIZAR' then 'CANCELAR_COMPROBANTE' else 'CANCELAR_RECHAZAR' end
+where t."Codigo" = 'ACCOUNTING_CANCELACION'
+on conflict do nothing;
+
+-- Orígenes de los trabajos de la cola de la parte (Job*.cs, ensamblado Miratix.Business.Contabilidad). Los tres
+-- primeros se encolan también desde una programación (dbo.Schedules ligada en dbo.JobSchedules).
+insert into dbo.Ensamblados ("Codigo", "IdEmpresa", "IdSucursal", "Nombre", "Ensamblado")
+select 'MIRATIX_CONTABILIDAD', 1, 1, 'Miratix Contabilidad', 'Miratix.Business.Contabilidad'
+where not exists (select 1 from dbo.Ensamblados where "Ensamblado" = 'Miratix.Business.Contabilidad');
+
+insert into dbo.JobOrigenes ("Codigo", "IdEmpresa", "IdSucursal", "Nombre", "IdEnsamblado", "Clase", "MaxReintentos")
+select j.codigo, 1, 1, j.nombre, e."IdEnsamblado", 'Miratix.Business.Contabilidad.' || j.clase, j.reintentos
+from (values
+    ('ACCOUNTING_ACEPTACION_RECHAZO', 'Solicitudes de cancelación pendientes de respuesta', 'JobAceptacionRechazo', 0),
+    ('ACCOUNTING_COMPROBAR_CANCELACION', 'Cancelaciones en proceso ante el SAT', 'JobComprobanteCancelacion', 0),
+    ('ACCOUNTING_EFO_DOWNLOAD', 'Descarga de la lista de EFO del SAT', 'JobEFODownloader', 2),
+    ('ACCOUNTING_SEND_CFD', 'Envío de comprobante fiscal por correo', 'JobEnviarComprobante', 2),
+    ('ACCOUNTING_COMPROBANTES_DESTINOS', 'Envío de comprobante fiscal a su destino', 'JobEnviarComprobantesDestinos', 2),
+    ('ACCOUNTING_COMPROBANTES_EXPORT', 'Exportación de comprobantes fiscales', 'JobExportarComprobantes', 0),
+    ('ACCOUNTING_COMPROBANTES_DOWNLOAD', 'Descarga de comprobantes fiscales (PDF y XML)', 'JobDescargarComprobantes', 0),
+    ('ACCOUNTING_VALIDAR_COMPROBANTES', 'Vigencia en el SAT de los comprobantes del día', 'JobValidarComprobante', 0),
+    ('ACCOUNTING_VALIDAR_RFC', 'RFC inscritos de los contribuyentes', 'JobValidarRFC', 0),
+    ('ACCOUNTING_PLANTILLAS_COMPROBANTES', 'Descarga de plantillas del CFDI', 'JobPlantillaComprobante', 0)
+) j(codigo, nombre, clase, reintentos)
+join lateral (select "IdEnsamblado" from dbo.Ensamblados where "Ensamblado" = 'Miratix.Business.Contabilidad' order by 1 limit 1) e on true
+on conflict do nothing;
+-- == Fin de Contabilidad: comprobantes fiscales ==
