@@ -8,11 +8,11 @@ namespace Miratix.Business.Contabilidad.FormasDigitales.Servicios
     [MessageContract(WrapperName = "Autenticar", WrapperNamespace = "http://wservicios/", IsWrapped = true)]
     public class AutenticarRequest
     {
-        [MessageBodyMember(Namespace = "", Order = 0)]
+        [MessageBodyMember(Namespace = "http://wservicios/", Order = 0)]
         [XmlElement(Form = XmlSchemaForm.Unqualified)]
         public string usuario;
 
-        [MessageBodyMember(Namespace = "", Order = 1)]
+        [MessageBodyMember(Namespace = "http://wservicios/", Order = 1)]
         [XmlElement(Form = XmlSchemaForm.Unqualified)]
         public string contrasena;
     }
@@ -20,7 +20,7 @@ namespace Miratix.Business.Contabilidad.FormasDigitales.Servicios
     [MessageContract(WrapperName = "AutenticarResponse", WrapperNamespace = "http://wservicios/", IsWrapped = true)]
     public class AutenticarResponse
     {
-        [MessageBodyMember(Namespace = "", Order = 0)]
+        [MessageBodyMember(Namespace = "http://wservicios/", Order = 0)]
         [XmlElement(Form = XmlSchemaForm.Unqualified)]
         public wsAutenticarResponse @return;
     }
@@ -28,11 +28,11 @@ namespace Miratix.Business.Contabilidad.FormasDigitales.Servicios
     [MessageContract(WrapperName = "Timbrar", WrapperNamespace = "http://wservicios/", IsWrapped = true)]
     public class TimbrarRequest
     {
-        [MessageBodyMember(Namespace = "", Order = 0)]
+        [MessageBodyMember(Namespace = "http://wservicios/", Order = 0)]
         [XmlElement(Form = XmlSchemaForm.Unqualified)]
         public string cfd;
 
-        [MessageBodyMember(Namespace = "", Order = 1)]
+        [MessageBodyMember(Namespace = "http://wservicios/", Order = 1)]
         [XmlElement(Form = XmlSchemaForm.Unqualified)]
         public string token;
     }
@@ -40,7 +40,7 @@ namespace Miratix.Business.Contabilidad.FormasDigitales.Servicios
     [MessageContract(WrapperName = "TimbrarResponse", WrapperNamespace = "http://wservicios/", IsWrapped = true)]
     public class TimbrarResponse
     {
-        [MessageBodyMember(Namespace = "", Order = 0)]
+        [MessageBodyMember(Namespace = "http://wservicios/", Order = 0)]
         [XmlElement(Form = XmlSchemaForm.Unqualified)]
         public wsTimbradoResponse @return;
     }
@@ -48,31 +48,31 @@ namespace Miratix.Business.Contabilidad.FormasDigitales.Servicios
     [MessageContract(WrapperName = "Cancelacion_1", WrapperNamespace = "http://wservicios/", IsWrapped = true)]
     public class Cancelacion_1Request
     {
-        [MessageBodyMember(Namespace = "", Order = 0)]
+        [MessageBodyMember(Namespace = "http://wservicios/", Order = 0)]
         [XmlElement(Form = XmlSchemaForm.Unqualified)]
         public string rfcEmisor;
 
-        [MessageBodyMember(Namespace = "", Order = 1)]
+        [MessageBodyMember(Namespace = "http://wservicios/", Order = 1)]
         [XmlElement(Form = XmlSchemaForm.Unqualified)]
         public string fecha;
 
-        [MessageBodyMember(Namespace = "", Order = 2)]
+        [MessageBodyMember(Namespace = "http://wservicios/", Order = 2)]
         [XmlElement("folios", Form = XmlSchemaForm.Unqualified)]
         public string[] folios;
 
-        [MessageBodyMember(Namespace = "", Order = 3)]
+        [MessageBodyMember(Namespace = "http://wservicios/", Order = 3)]
         [XmlElement(Form = XmlSchemaForm.Unqualified, DataType = "base64Binary")]
         public byte[] publicKey;
 
-        [MessageBodyMember(Namespace = "", Order = 4)]
+        [MessageBodyMember(Namespace = "http://wservicios/", Order = 4)]
         [XmlElement(Form = XmlSchemaForm.Unqualified, DataType = "base64Binary")]
         public byte[] privateKey;
 
-        [MessageBodyMember(Namespace = "", Order = 5)]
+        [MessageBodyMember(Namespace = "http://wservicios/", Order = 5)]
         [XmlElement(Form = XmlSchemaForm.Unqualified)]
         public string password;
 
-        [MessageBodyMember(Namespace = "", Order = 6)]
+        [MessageBodyMember(Namespace = "http://wservicios/", Order = 6)]
         [XmlElement(Form = XmlSchemaForm.Unqualified)]
         public string token;
     }
@@ -80,7 +80,7 @@ namespace Miratix.Business.Contabilidad.FormasDigitales.Servicios
     [MessageContract(WrapperName = "Cancelacion_1Response", WrapperNamespace = "http://wservicios/", IsWrapped = true)]
     public class Cancelacion_1Response
     {
-        [MessageBodyMember(Namespace = "", Order = 0)]
+        [MessageBodyMember(Namespace = "http://wservicios/", Order = 0)]
         [XmlElement(Form = XmlSchemaForm.Unqualified)]
         public wsCancelacionResponse @return;
     }
@@ -88,23 +88,23 @@ namespace Miratix.Business.Contabilidad.FormasDigitales.Servicios
     [MessageContract(WrapperName = "Cancelacion_2", WrapperNamespace = "http://wservicios/", IsWrapped = true)]
     public class Cancelacion_2Request
     {
-        [MessageBodyMember(Namespace = "", Order = 0)]
+        [MessageBodyMember(Namespace = "http://wservicios/", Order = 0)]
         [XmlElement(Form = XmlSchemaForm.Unqualified)]
         public string rfcEmisor;
 
-        [MessageBodyMember(Namespace = "", Order = 1)]
+        [MessageBodyMember(Namespace = "http://wservicios/", Order = 1)]
         [XmlElement(Form = XmlSchemaForm.Unqualified)]
         public string fecha;
 
-        [MessageBodyMember(Namespace = "", Order = 2)]
+        [MessageBodyMember(Namespace = "http://wservicios/", Order = 2)]
         [XmlElement("folios", Form = XmlSchemaForm.Unqualified)]
         public string[] folios;
 
-        [MessageBodyMember(Namespace = "", Order = 3)]
+        [MessageBodyMember(Namespace = "http://wservicios/", Order = 3)]
         [XmlElement(Form = XmlSchemaForm.Unqualified)]
         public SignatureType signatureType;
 
-        [MessageBodyMember(Namespace = "", Order = 4)]
+        [MessageBodyMember(Namespace = "http://wservicios/", Order = 4)]
         [XmlElement(Form = XmlSchemaForm.Unqualified)]
         public string token;
     }
@@ -112,17 +112,19 @@ namespace Miratix.Business.Contabilidad.FormasDigitales.Servicios
     [MessageContract(WrapperName = "Cancelacion_2Response", WrapperNamespace = "http://wservicios/", IsWrapped = true)]
     public class Cancelacion_2Response
     {
-        [MessageBodyMember(Namespace = "", Order = 0)]
+        [MessageBodyMember(Namespace = "http://wservicios/", Order = 0)]
         [XmlElement(Form = XmlSchemaForm.Unqualified)]
         public wsCancelacionResponse @return;
     }
 
     /// <summary>
-    /// Tipo de firma de Cancelacion_2 (operación que el código no usa; sus valores no aparecen en él).
+    /// Tipo de firma de Cancelacion_2 (operación que el código no usa; sus valores no aparecen en él). XmlSerializer no
+    /// acepta un enum sin valores, y sin él no se arma ninguna operación del cliente: el único valor es el CSD del emisor.
     /// </summary>
     [XmlType(Namespace = "http://wservicios/")]
     public enum SignatureType
     {
+        CSD
     }
 
     [XmlType(Namespace = "http://wservicios/")]
