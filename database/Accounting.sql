@@ -3832,6 +3832,842 @@ returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "IdBanco" integ
     order by c."Codigo"
 $$;
 
+-- ---------------------------------------------------------------- Ejercicios y periodos
+-- Documentos según las convenciones de database/Documents.sql. Estatus: '' nuevo, 'A' abierto, 'C' cerrado.
+
+-- Etiqueta del paso de flujo de un documento (el tipo son los tres primeros caracteres de su llave)
+create or replace function Accounting.fxPasoTag(ID varchar, IdWorkflowStep integer) returns varchar language sql stable as $$
+    select coalesce((select w."Tag" from Documents.Workflow w where w."IdTipoDocumento" = left($1, 3)::int and w."IdWorkflowStep" = $2), '')
+$$;
+
+-- Fecha de apertura o cierre aún no puesta: el cliente manda DateTimeOffset.MinValue
+create or replace function Accounting.fxFechaNula(Fecha timestamptz) returns timestamptz language sql immutable as $$
+    select case when $1 is null or $1 < '1900-01-02' then null else $1 end
+$$;
+
+create table if not exists Accounting.Ejercicios (
+    "IdEjercicio" varchar(18) primary key,
+    "FechaSys" date not null,
+    "FechaCreacion" timestamptz not null default now(),
+    "FechaAfectacion" timestamptz not null default now(),
+    "IdSucursal" integer not null default 0,
+    "IdStatus" integer not null default 1,
+    "IdWorkflowStep" integer not null default 0,
+    "StartStep" timestamptz null,
+    "EndStep" timestamptz null,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserUpdate" integer not null default 0,
+    "IdEmpresa" integer not null,
+    "Nombre" varchar(100) not null default '',
+    "FechaIni" timestamptz not null,
+    "FechaFin" timestamptz not null,
+    "FechaApertura" timestamptz null,
+    "FechaCierre" timestamptz null,
+    "IdEjercicioTipo" integer not null default 0,
+    "Estatus" varchar(1) not null default '',
+    check ("FechaIni" <= "FechaFin")
+);
+
+create table if not exists Accounting.Periodos (
+    "IdPeriodo" varchar(18) primary key,
+    "FechaSys" date not null,
+    "FechaCreacion" timestamptz not null default now(),
+    "FechaAfectacion" timestamptz not null default now(),
+    "IdSucursal" integer not null default 0,
+    "IdStatus" integer not null default 1,
+    "IdWorkflowStep" integer not null default 0,
+    "StartStep" timestamptz null,
+    "EndStep" timestamptz null,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserUpdate" integer not null default 0,
+    "IdEjercicio" varchar(18) not null references Accounting.Ejercicios on delete cascade,
+    "FechaEjercicio" date not null,
+    "IdMes" integer not null check ("IdMes" between 1 and 12),
+    "FechaIni" timestamptz not null,
+    "FechaFin" timestamptz not null,
+    "FechaApertura" timestamptz null,
+    "FechaCierre" timestamptz null,
+    "Estatus" varchar(1) not null default '',
+    check ("FechaIni" <= "FechaFin")
+);
+
+create or replace function Accounting.EjerciciosUPD(INOUT ID varchar, FechaSys timestamp, FechaCreacion timestamptz, IdSucursal integer,
+    UserUpdate integer, PCUpdate varchar, FechaAfectacion timestamptz, Nombre varchar, FechaIni timestamptz, FechaFin timestamptz,
+    FechaApertura timestamptz default null, FechaCierre timestamptz default null, IdEjercicioTipo integer default 0, IdEmpresa integer default 0)
+returns varchar language plpgsql as $$
+#variable_conflict use_variable
+declare empresa integer := coalesce(nullif(IdEmpresa, 0), (select s."IdEmpresa" from dbo.Sucursales s where s."IdSucursal" = IdSucursal));
+begin
+    if empresa is null then
+        raise exception 'Se debe indicar la empresa o la sucursal del ejercicio.';
+    end if;
+    if exists (select 1 from Accounting.Ejercicios e where e."IdEmpresa" = empresa and e."IdEjercicioTipo" = coalesce(IdEjercicioTipo, 0)
+               and e."IdEjercicio" <> coalesce(ID, '') and e."IdStatus" <> 0 and e."FechaIni" <= FechaFin and FechaIni <= e."FechaFin") then
+        raise exception 'El rango de fechas del ejercicio se traslapa con otro ejercicio de la empresa.';
+    end if;
+    if coalesce(ID, '') = '' then
+        ID := Documents.FolioNuevo('ACCOUNTING_EXERCISE', IdSucursal, FechaSys::date);
+        insert into Accounting.Ejercicios ("IdEjercicio", "FechaSys", "FechaCreacion", "FechaAfectacion", "IdSucursal", "UserUpdate", "PCUpdate",
+            "IdEmpresa", "Nombre", "FechaIni", "FechaFin", "FechaApertura", "FechaCierre", "IdEjercicioTipo")
+        values (ID, FechaSys::date, FechaCreacion, coalesce(FechaAfectacion, FechaCreacion), IdSucursal, UserUpdate, coalesce(PCUpdate, ''),
+            empresa, coalesce(Nombre, ''), FechaIni, FechaFin, Accounting.fxFechaNula(FechaApertura), Accounting.fxFechaNula(FechaCierre),
+            coalesce(IdEjercicioTipo, 0));
+    else
+        update Accounting.Ejercicios set "IdSucursal" = IdSucursal, "UserUpdate" = UserUpdate, "PCUpdate" = coalesce(PCUpdate, ''),
+            "LastUpdate" = localtimestamp, "FechaAfectacion" = coalesce(FechaAfectacion, "FechaAfectacion"), "Nombre" = coalesce(Nombre, ''),
+            "FechaIni" = FechaIni, "FechaFin" = FechaFin, "IdEjercicioTipo" = coalesce(IdEjercicioTipo, 0), "IdEmpresa" = empresa
+        where "IdEjercicio" = ID and "IdStatus" = 1;
+        if not found then
+            raise exception 'El ejercicio % no existe o ya no es un borrador.', ID;
+        end if;
+    end if;
+end $$;
+
+create or replace function Accounting.fxEjerciciosSEL(ID varchar, IdUsuario integer)
+returns table ("IdEjercicio" varchar, "FechaSys" date, "FechaCreacion" timestamptz, "FechaAfectacion" timestamptz, "IdSucursal" integer,
+    "LastUpdate" timestamp, "PCUpdate" varchar, "UserUpdate" integer, "IdStatus" integer, "IdWorkflowStep" integer, "StartStep" timestamptz,
+    "EndStep" timestamptz, "IdEmpresa" integer, "Nombre" varchar, "FechaIni" timestamptz, "FechaFin" timestamptz, "FechaApertura" timestamptz,
+    "FechaCierre" timestamptz, "IdEjercicioTipo" integer, "Estatus" varchar) language sql stable as $$
+    select "IdEjercicio", "FechaSys", "FechaCreacion", "FechaAfectacion", "IdSucursal", "LastUpdate", "PCUpdate", "UserUpdate", "IdStatus",
+        "IdWorkflowStep", "StartStep", "EndStep", "IdEmpresa", "Nombre", "FechaIni", "FechaFin", "FechaApertura", "FechaCierre",
+        "IdEjercicioTipo", "Estatus"
+    from Accounting.Ejercicios where "IdEjercicio" = $1
+$$;
+
+create or replace function Accounting.EjerciciosDEL(ID varchar) returns void language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if exists (select 1 from Accounting.Ejercicios where "IdEjercicio" = ID and ("IdStatus" <> 1 or "Estatus" <> '')) then
+        raise exception 'Sólo se puede eliminar un ejercicio en borrador que no se ha abierto.';
+    end if;
+    delete from Accounting.Ejercicios where "IdEjercicio" = ID;
+end $$;
+
+create or replace function Accounting.Ejercicios(ID varchar) returns boolean language sql stable as $$
+    select exists (select 1 from Accounting.Ejercicios where "IdEjercicio" = $1)
+$$;
+
+create or replace function Accounting.fxEjerciciosLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" varchar, "FechaSys" date, "Nombre" varchar, "FechaIni" timestamptz, "FechaFin" timestamptz, "Estatus" varchar,
+    "IdEmpresa" integer, "IdStatus" integer, "Status" varchar, "IdWorkflowStep" integer, "WorkflowStep" varchar) language sql stable as $$
+    select e."IdEjercicio", e."FechaSys", e."Nombre", e."FechaIni", e."FechaFin", e."Estatus", e."IdEmpresa", e."IdStatus",
+        (array['Cancelado', 'Borrador', 'Activo', 'Procesando'])[e."IdStatus" + 1]::varchar, e."IdWorkflowStep",
+        Documents.fxWorkflowStepTexto(left(e."IdEjercicio", 3)::int, e."IdWorkflowStep")
+    from Accounting.Ejercicios e
+    where $2 = 0 or e."IdEmpresa" = (select s."IdEmpresa" from dbo.Sucursales s where s."IdSucursal" = $2)
+$$;
+
+create or replace function Accounting.fxEjerciciosSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" varchar, "Nombre" varchar, "FechaIni" timestamptz, "FechaFin" timestamptz, "Estatus" varchar) language sql stable as $$
+    select e."IdEjercicio", e."Nombre", e."FechaIni", e."FechaFin", e."Estatus" from Accounting.Ejercicios e
+    where ($1 = 0 or e."IdEmpresa" = (select s."IdEmpresa" from dbo.Sucursales s where s."IdSucursal" = $1))
+      and (e."IdEjercicio" ilike '%' || $2 || '%' or e."Nombre" ilike '%' || $2 || '%')
+$$;
+
+create or replace function Accounting.EjerciciosWorkflowNext(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update Accounting.Ejercicios set "IdStatus" = 2, "IdWorkflowStep" = $2, "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, $2, now()), "UserUpdate" = $3, "PCUpdate" = $4, "LastUpdate" = localtimestamp
+    where "IdEjercicio" = $1
+$$;
+
+create or replace function Accounting.EjerciciosWorkflowPrev(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update Accounting.Ejercicios set "IdWorkflowStep" = Documents.fxCallStackTop($1), "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, Documents.fxCallStackTop($1), now()), "UserUpdate" = $3, "PCUpdate" = $4,
+        "LastUpdate" = localtimestamp
+    where "IdEjercicio" = $1
+$$;
+
+-- Nuevo ejercicio de la empresa (EmpresaService.nuevoEjercicio): el año que sigue al último, o el actual si no hay
+-- ninguno, con sus doce periodos mensuales. Queda sin abrir.
+create or replace function Accounting.EjercicioADD(IdEmpresa integer) returns void language plpgsql as $$
+#variable_conflict use_variable
+declare
+    sucursal integer := (select min(s."IdSucursal") from dbo.Sucursales s where s."IdEmpresa" = IdEmpresa);
+    anio integer := coalesce((select extract(year from max(e."FechaFin"))::int + 1 from Accounting.Ejercicios e
+                              where e."IdEmpresa" = IdEmpresa and e."IdStatus" <> 0), extract(year from current_date)::int);
+    inicio timestamptz := make_date(anio, 1, 1);
+    ejercicio varchar;
+    mes integer;
+begin
+    if sucursal is null then
+        raise exception 'La empresa % no tiene sucursales.', IdEmpresa;
+    end if;
+    ejercicio := Accounting.EjerciciosUPD('', current_date::timestamp, now(), sucursal, 0, '', now(), 'Ejercicio ' || anio,
+        inicio, make_date(anio, 12, 31)::timestamptz, null, null, 0, IdEmpresa);
+    for mes in 1 .. 12 loop
+        perform Accounting.PeriodosUPD('', current_date::timestamp, now(), sucursal, 0, '', now(), ejercicio, current_date::timestamp, mes,
+            make_date(anio, mes, 1)::timestamptz, (make_date(anio, mes, 1) + interval '1 month' - interval '1 day')::timestamptz, null, null);
+    end loop;
+end $$;
+
+create or replace function Accounting.EjercicioAbrir(IdEjercicio varchar) returns void language plpgsql as $$
+#variable_conflict use_variable
+declare estatus varchar;
+begin
+    select e."Estatus" into estatus from Accounting.Ejercicios e where e."IdEjercicio" = IdEjercicio;
+    if not found then
+        raise exception 'El ejercicio % no existe.', IdEjercicio;
+    end if;
+    update Accounting.Ejercicios set "Estatus" = 'A', "FechaApertura" = coalesce("FechaApertura", now()), "FechaCierre" = null,
+        "LastUpdate" = localtimestamp
+    where "IdEjercicio" = IdEjercicio;
+end $$;
+
+-- Cierra el ejercicio: todos sus periodos cerrados. Guarda el saldo final de cada cuenta en el ejercicio.
+create or replace function Accounting.EjercicioCerrar(IdEjercicio varchar) returns void language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if not exists (select 1 from Accounting.Ejercicios e where e."IdEjercicio" = IdEjercicio and e."Estatus" = 'A') then
+        raise exception 'El ejercicio % no está abierto.', IdEjercicio;
+    end if;
+    if Accounting.fxPeriodosSinCerrar(IdEjercicio) then
+        raise exception 'No se puede cerrar el ejercicio, existen periodos sin cerrar.';
+    end if;
+    delete from Accounting.SaldosEjercicio s where s."IdEjercicio" = IdEjercicio;
+    insert into Accounting.SaldosEjercicio ("IdEjercicio", "IdCuenta", "Cargos", "Abonos", "SaldoFinal")
+    select IdEjercicio, c."IdCuenta", coalesce(sum(s."Cargos"), 0), coalesce(sum(s."Abonos"), 0),
+        Accounting.fxSaldoCuenta(c."IdCuenta", (select e."FechaFin" + interval '1 day' from Accounting.Ejercicios e where e."IdEjercicio" = IdEjercicio))
+    from Accounting.Cuentas c
+    left join Accounting.Saldos s on s."IdCuenta" = c."IdCuenta"
+        and s."IdPeriodo" in (select p."IdPeriodo" from Accounting.Periodos p where p."IdEjercicio" = IdEjercicio)
+    where c."IdEmpresa" = (select e."IdEmpresa" from Accounting.Ejercicios e where e."IdEjercicio" = IdEjercicio)
+    group by c."IdCuenta";
+    update Accounting.Ejercicios set "Estatus" = 'C', "FechaCierre" = now(), "LastUpdate" = localtimestamp where "IdEjercicio" = IdEjercicio;
+end $$;
+
+create table if not exists Accounting.SaldosEjercicio (
+    "IdEjercicio" varchar(18) not null references Accounting.Ejercicios on delete cascade,
+    "IdCuenta" integer not null,
+    "Cargos" numeric(18,4) not null,
+    "Abonos" numeric(18,4) not null,
+    "SaldoFinal" numeric(18,4) not null,
+    primary key ("IdEjercicio", "IdCuenta")
+);
+
+create or replace function Accounting.fxPeriodosSinCerrar(ID varchar) returns boolean language sql stable as $$
+    select exists (select 1 from Accounting.Periodos p where p."IdEjercicio" = $1 and p."IdStatus" <> 0 and p."Estatus" <> 'C')
+$$;
+
+create or replace function Accounting.fxPeriodosActivos(ID varchar) returns boolean language sql stable as $$
+    select exists (select 1 from Accounting.Periodos p where p."IdEjercicio" = $1 and p."IdStatus" <> 0 and p."Estatus" = 'A')
+$$;
+
+create or replace function Accounting.fxEjerciciosList(IdEmpresa integer, SoloAbiertos boolean)
+returns table ("ID" varchar, "IdEjercicio" varchar, "Nombre" varchar, "FechaIni" timestamptz, "FechaFin" timestamptz,
+    "FechaApertura" timestamptz, "FechaCierre" timestamptz, "Estatus" varchar, "IdEjercicioTipo" integer) language sql stable as $$
+    select e."IdEjercicio", e."IdEjercicio", e."Nombre", e."FechaIni", e."FechaFin", e."FechaApertura", e."FechaCierre", e."Estatus", e."IdEjercicioTipo"
+    from Accounting.Ejercicios e
+    where e."IdEmpresa" = $1 and e."IdStatus" <> 0 and (not $2 or e."Estatus" = 'A')
+$$;
+
+create or replace function Accounting.fxGetUltimoEjercicio(IdEmpresa integer) returns integer language sql stable as $$
+    select coalesce((select extract(year from max(e."FechaIni"))::int from Accounting.Ejercicios e where e."IdEmpresa" = $1 and e."IdStatus" <> 0), 0)
+$$;
+
+-- Periodos del ejercicio con sus cargos y abonos afectados
+create or replace function Accounting.fxEjercicioSEL(IdEjercicio varchar, SoloAbiertos boolean)
+returns table ("ID" varchar, "IdPeriodo" varchar, "IdEjercicio" varchar, "Orden" integer, "IdMes" integer, "Nombre" varchar,
+    "FechaIni" timestamptz, "FechaFin" timestamptz, "FechaApertura" timestamptz, "FechaCierre" timestamptz, "Estatus" varchar,
+    "Cargos" numeric, "Abonos" numeric) language sql stable as $$
+    select p."IdPeriodo", p."IdPeriodo", p."IdEjercicio", p."IdMes", p."IdMes", Accounting.fxNombreMes(p."IdMes"), p."FechaIni", p."FechaFin",
+        p."FechaApertura", p."FechaCierre", p."Estatus",
+        coalesce((select sum(s."Cargos") from Accounting.Saldos s join Accounting.Cuentas c on c."IdCuenta" = s."IdCuenta"
+                  where s."IdPeriodo" = p."IdPeriodo" and c."IdPadre" = 0), 0),
+        coalesce((select sum(s."Abonos") from Accounting.Saldos s join Accounting.Cuentas c on c."IdCuenta" = s."IdCuenta"
+                  where s."IdPeriodo" = p."IdPeriodo" and c."IdPadre" = 0), 0)
+    from Accounting.Periodos p
+    where p."IdEjercicio" = $1 and p."IdStatus" <> 0 and (not $2 or p."Estatus" = 'A')
+$$;
+
+create or replace function Accounting.fxNombreMes(IdMes integer) returns varchar language sql immutable as $$
+    select (array['Enero', 'Febrero', 'Marzo', 'Abril', 'Mayo', 'Junio', 'Julio', 'Agosto', 'Septiembre', 'Octubre', 'Noviembre',
+                  'Diciembre'])[$1]::varchar
+$$;
+
+-- Periodo abierto vigente de la empresa (el que cubre hoy; si no, el último abierto)
+create or replace function Accounting.fxPeriodoByEmpresa(IdEmpresa integer)
+returns table ("IdPeriodo" varchar, "IdEjercicio" varchar, "Ejercicio" varchar, "IdMes" integer, "Mes" varchar, "FechaIni" timestamptz,
+    "FechaFin" timestamptz, "Estatus" varchar) language sql stable as $$
+    select p."IdPeriodo", e."IdEjercicio", e."Nombre", p."IdMes", Accounting.fxNombreMes(p."IdMes"), p."FechaIni", p."FechaFin", p."Estatus"
+    from Accounting.Periodos p join Accounting.Ejercicios e on e."IdEjercicio" = p."IdEjercicio"
+    where e."IdEmpresa" = $1 and e."Estatus" = 'A' and p."Estatus" = 'A'
+    order by (now() >= p."FechaIni" and now() < p."FechaFin" + interval '1 day') desc, p."FechaIni" desc
+    limit 1
+$$;
+
+-- Abrir un periodo pide su ejercicio abierto; cerrarlo, que no esté cerrado ya
+create or replace function Accounting.PeriodoAbrir(IdPeriodo varchar) returns void language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if not exists (select 1 from Accounting.Periodos p where p."IdPeriodo" = IdPeriodo) then
+        raise exception 'El periodo % no existe.', IdPeriodo;
+    end if;
+    if not exists (select 1 from Accounting.Periodos p join Accounting.Ejercicios e on e."IdEjercicio" = p."IdEjercicio"
+                   where p."IdPeriodo" = IdPeriodo and e."Estatus" = 'A') then
+        raise exception 'El ejercicio del periodo no está abierto.';
+    end if;
+    update Accounting.Periodos set "Estatus" = 'A', "FechaApertura" = coalesce("FechaApertura", now()), "FechaCierre" = null,
+        "LastUpdate" = localtimestamp
+    where "IdPeriodo" = IdPeriodo;
+end $$;
+
+create or replace function Accounting.PeriodoCerrar(IdPeriodo varchar) returns void language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if not exists (select 1 from Accounting.Periodos p where p."IdPeriodo" = IdPeriodo and p."Estatus" <> 'C') then
+        raise exception 'El periodo % no existe o ya está cerrado.', IdPeriodo;
+    end if;
+    update Accounting.Periodos set "Estatus" = 'C', "FechaCierre" = now(), "LastUpdate" = localtimestamp where "IdPeriodo" = IdPeriodo;
+end $$;
+
+create or replace function Accounting.PeriodosUPD(INOUT ID varchar, FechaSys timestamp, FechaCreacion timestamptz, IdSucursal integer,
+    UserUpdate integer, PCUpdate varchar, FechaAfectacion timestamptz, IdEjercicio varchar, FechaEjercicio timestamp, IdMes integer,
+    FechaIni timestamptz, FechaFin timestamptz, FechaApertura timestamptz default null, FechaCierre timestamptz default null)
+returns varchar language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if not exists (select 1 from Accounting.Ejercicios e where e."IdEjercicio" = IdEjercicio) then
+        raise exception 'El ejercicio % no existe.', IdEjercicio;
+    end if;
+    if coalesce(ID, '') = '' then
+        ID := Documents.FolioNuevo('ACCOUNTING_PERIODO', IdSucursal, FechaSys::date);
+        insert into Accounting.Periodos ("IdPeriodo", "FechaSys", "FechaCreacion", "FechaAfectacion", "IdSucursal", "UserUpdate", "PCUpdate",
+            "IdEjercicio", "FechaEjercicio", "IdMes", "FechaIni", "FechaFin", "FechaApertura", "FechaCierre")
+        values (ID, FechaSys::date, FechaCreacion, coalesce(FechaAfectacion, FechaCreacion), IdSucursal, coalesce(UserUpdate, 0),
+            coalesce(PCUpdate, ''), IdEjercicio, coalesce(FechaEjercicio::date, Documents.fxDocumentDate(IdEjercicio)), IdMes, FechaIni, FechaFin,
+            Accounting.fxFechaNula(FechaApertura), Accounting.fxFechaNula(FechaCierre));
+    else
+        update Accounting.Periodos set "IdSucursal" = IdSucursal, "UserUpdate" = coalesce(UserUpdate, 0), "PCUpdate" = coalesce(PCUpdate, ''),
+            "LastUpdate" = localtimestamp, "IdEjercicio" = IdEjercicio, "IdMes" = IdMes, "FechaIni" = FechaIni, "FechaFin" = FechaFin
+        where "IdPeriodo" = ID and "IdStatus" = 1;
+        if not found then
+            raise exception 'El periodo % no existe o ya no es un borrador.', ID;
+        end if;
+    end if;
+end $$;
+
+-- Un periodo no puede traslapar a otro de un ejercicio del mismo tipo y empresa
+create or replace function Accounting.fxPeriodosColisionFechas(ID varchar, FechaIni timestamptz, FechaFin timestamptz, IdSucursal integer,
+    IdEjercicio varchar) returns boolean language sql stable as $$
+    select exists (
+        select 1 from Accounting.Periodos p join Accounting.Ejercicios e on e."IdEjercicio" = p."IdEjercicio"
+        join Accounting.Ejercicios x on x."IdEjercicio" = $5 and x."IdEmpresa" = e."IdEmpresa" and x."IdEjercicioTipo" = e."IdEjercicioTipo"
+        where p."IdPeriodo" <> coalesce($1, '') and p."IdStatus" <> 0 and p."FechaIni" <= $3 and $2 <= p."FechaFin")
+$$;
+
+create or replace function Accounting.fxPeriodosSEL(ID varchar, IdUsuario integer)
+returns table ("IdPeriodo" varchar, "FechaSys" date, "FechaCreacion" timestamptz, "FechaAfectacion" timestamptz, "IdSucursal" integer,
+    "LastUpdate" timestamp, "PCUpdate" varchar, "UserUpdate" integer, "IdStatus" integer, "IdWorkflowStep" integer, "StartStep" timestamptz,
+    "EndStep" timestamptz, "IdEjercicio" varchar, "FechaEjercicio" date, "IdMes" integer, "FechaIni" timestamptz, "FechaFin" timestamptz,
+    "FechaApertura" timestamptz, "FechaCierre" timestamptz, "Estatus" varchar) language sql stable as $$
+    select "IdPeriodo", "FechaSys", "FechaCreacion", "FechaAfectacion", "IdSucursal", "LastUpdate", "PCUpdate", "UserUpdate", "IdStatus",
+        "IdWorkflowStep", "StartStep", "EndStep", "IdEjercicio", "FechaEjercicio", "IdMes", "FechaIni", "FechaFin", "FechaApertura",
+        "FechaCierre", "Estatus"
+    from Accounting.Periodos where "IdPeriodo" = $1
+$$;
+
+create or replace function Accounting.PeriodosDEL(ID varchar) returns void language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if exists (select 1 from Accounting.Periodos where "IdPeriodo" = ID and ("IdStatus" <> 1 or "Estatus" <> '')) then
+        raise exception 'Sólo se puede eliminar un periodo en borrador que no se ha abierto.';
+    end if;
+    delete from Accounting.Periodos where "IdPeriodo" = ID;
+end $$;
+
+create or replace function Accounting.Periodos(ID varchar) returns boolean language sql stable as $$
+    select exists (select 1 from Accounting.Periodos where "IdPeriodo" = $1)
+$$;
+
+create or replace function Accounting.fxPeriodosLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" varchar, "FechaSys" date, "IdEjercicio" varchar, "Ejercicio" varchar, "IdMes" integer, "Mes" varchar,
+    "FechaIni" timestamptz, "FechaFin" timestamptz, "Estatus" varchar, "IdStatus" integer, "Status" varchar, "IdWorkflowStep" integer,
+    "WorkflowStep" varchar) language sql stable as $$
+    select p."IdPeriodo", p."FechaSys", p."IdEjercicio", e."Nombre", p."IdMes", Accounting.fxNombreMes(p."IdMes"), p."FechaIni", p."FechaFin",
+        p."Estatus", p."IdStatus", (array['Cancelado', 'Borrador', 'Activo', 'Procesando'])[p."IdStatus" + 1]::varchar, p."IdWorkflowStep",
+        Documents.fxWorkflowStepTexto(left(p."IdPeriodo", 3)::int, p."IdWorkflowStep")
+    from Accounting.Periodos p join Accounting.Ejercicios e on e."IdEjercicio" = p."IdEjercicio"
+    where $2 = 0 or e."IdEmpresa" = (select s."IdEmpresa" from dbo.Sucursales s where s."IdSucursal" = $2)
+$$;
+
+-- La llaman DocumentService.Search y PeriodoService.SearchPeriodos (columnas de PeriodoItem)
+create or replace function Accounting.fxPeriodosSearch(IdSucursal integer, Keyword varchar)
+returns table ("Id" varchar, "Nombre" varchar, "Mes" varchar, "Ejercicio" varchar, "FechaApertura" timestamptz, "FechaCierre" timestamptz,
+    "status" varchar, "workflowTag" varchar) language sql stable as $$
+    select p."IdPeriodo", Accounting.fxNombreMes(p."IdMes") || ' ' || e."Nombre", Accounting.fxNombreMes(p."IdMes"), e."Nombre",
+        p."FechaApertura", p."FechaCierre", p."Estatus", Accounting.fxPasoTag(p."IdPeriodo", p."IdWorkflowStep")
+    from Accounting.Periodos p join Accounting.Ejercicios e on e."IdEjercicio" = p."IdEjercicio"
+    where ($1 = 0 or e."IdEmpresa" = (select s."IdEmpresa" from dbo.Sucursales s where s."IdSucursal" = $1))
+      and (p."IdPeriodo" ilike '%' || $2 || '%' or e."Nombre" ilike '%' || $2 || '%' or Accounting.fxNombreMes(p."IdMes") ilike '%' || $2 || '%')
+    order by p."FechaIni"
+$$;
+
+-- El flujo de un periodo lo abre (paso ABRIR) y lo cierra (paso CERRAR); al regresar se deshace
+create or replace function Accounting.PeriodosWorkflowNext(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language plpgsql as $$
+#variable_conflict use_variable
+declare tag varchar := Accounting.fxPasoTag(ID, IdWorkflowStep);
+begin
+    if tag = 'ABRIR' then perform Accounting.PeriodoAbrir(ID); end if;
+    if tag = 'CERRAR' then perform Accounting.PeriodoCerrar(ID); end if;
+    update Accounting.Periodos set "IdStatus" = 2, "IdWorkflowStep" = IdWorkflowStep, "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left(ID, 3)::int, IdWorkflowStep, now()), "UserUpdate" = UserUpdate, "PCUpdate" = PCUpdate,
+        "LastUpdate" = localtimestamp
+    where "IdPeriodo" = ID;
+end $$;
+
+create or replace function Accounting.PeriodosWorkflowPrev(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language plpgsql as $$
+#variable_conflict use_variable
+declare tag varchar := Accounting.fxPasoTag(ID, IdWorkflowStep);
+begin
+    if tag = 'CERRAR' then
+        update Accounting.Periodos set "Estatus" = 'A', "FechaCierre" = null where "IdPeriodo" = ID;
+    elsif tag = 'ABRIR' then
+        if exists (select 1 from Accounting.PolizasTit t where t."IdPeriodo" = ID and t."Afectada") then
+            raise exception 'El periodo tiene pólizas afectadas.';
+        end if;
+        update Accounting.Periodos set "Estatus" = '', "FechaApertura" = null where "IdPeriodo" = ID;
+    end if;
+    update Accounting.Periodos set "IdWorkflowStep" = Documents.fxCallStackTop(ID), "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left(ID, 3)::int, Documents.fxCallStackTop(ID), now()), "UserUpdate" = UserUpdate,
+        "PCUpdate" = PCUpdate, "LastUpdate" = localtimestamp
+    where "IdPeriodo" = ID;
+end $$;
+
+-- ---------------------------------------------------------------- Pólizas y su afectación
+-- Tipos de póliza del SAT (ingresos, egresos, diario): el código sólo los lee
+create table if not exists Accounting.PolizasTipos (
+    "IdPolizaTipo" integer primary key,
+    "Codigo" varchar(10) not null unique,
+    "Nombre" varchar(50) not null
+);
+
+create or replace function Accounting.fxPolizasTipoCBO()
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language sql stable as $$
+    select "IdPolizaTipo", "Codigo", "Nombre" from Accounting.PolizasTipos order by 1
+$$;
+
+-- Orígenes de las pólizas: 0 automática (contabilización por lote), 1 manual, 2 por documento
+create table if not exists Accounting.PolizasOrigenes (
+    "IdPolizaOrigen" integer primary key,
+    "Nombre" varchar(50) not null
+);
+
+create or replace function Accounting.fxPolizasOrigenesList()
+returns table ("ID" integer, "Nombre" varchar) language sql stable as $$
+    select "IdPolizaOrigen", "Nombre" from Accounting.PolizasOrigenes order by 1
+$$;
+
+create table if not exists Accounting.PolizasTit (
+    "IdPolizaTit" varchar(18) primary key,
+    "FechaSys" date not null,
+    "FechaCreacion" timestamptz not null default now(),
+    "FechaAfectacion" timestamptz not null default now(),
+    "IdSucursal" integer not null default 0,
+    "IdStatus" integer not null default 1,
+    "IdWorkflowStep" integer not null default 0,
+    "StartStep" timestamptz null,
+    "EndStep" timestamptz null,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserUpdate" integer not null default 0,
+    "IdEmpresa" integer not null default 0,
+    "Folio" integer not null default 0,
+    "IdPeriodo" varchar(18) not null default '',
+    "FechaPeriodo" date not null default '1900-01-01',
+    "IdPolizaTipo" integer not null default 0,
+    "IdPolizaOrigen" integer not null default 0,
+    "IdPolizaPerfil" integer not null default 0,
+    "IdDivisa" integer not null default 0,
+    "TipoCambio" numeric(18,6) not null default 1,
+    "Cargos" numeric(18,4) not null default 0,
+    "Abonos" numeric(18,4) not null default 0,
+    "Concepto" varchar(500) not null default '',
+    "ImportacionEstatus" varchar(50) not null default '',
+    "HoraContabilizacion" timestamp null,
+    "Afectada" boolean not null default false
+);
+
+create table if not exists Accounting.PolizasDet (
+    "IdPolizaDet" integer generated by default as identity primary key,
+    "IdPolizaTit" varchar(18) not null references Accounting.PolizasTit on delete cascade,
+    "FechaSys" date not null,
+    "IdCuenta" integer not null references Accounting.Cuentas,
+    "Afectador" varchar(1) not null check ("Afectador" in ('C', 'A')),
+    "Importe" numeric(18,4) not null,
+    "IdIndicador" integer not null default 0,
+    "IdCentroCosto" integer not null default 0,
+    "IdCentroBeneficio" integer not null default 0,
+    "IdSegmentoNegocio" integer not null default 0,
+    "IdReferencia" varchar(50) not null default '',
+    "FechaReferencia" timestamp not null default '1900-01-01',
+    "Referencia" varchar(250) not null default '',
+    "Orden" varchar(50) not null default '',
+    "Notas" varchar(500) not null default '',
+    "Consecutivo" integer not null default 0,
+    "SaldoIni" numeric(18,4) not null default 0,
+    "SaldoFin" numeric(18,4) not null default 0,
+    "Hora" timestamp not null default localtimestamp
+);
+create index if not exists polizasdet_cuenta on Accounting.PolizasDet ("IdCuenta");
+
+-- Cargos y abonos afectados por cuenta (y sus cuentas padre) y periodo
+create table if not exists Accounting.Saldos (
+    "IdCuenta" integer not null,
+    "IdPeriodo" varchar(18) not null,
+    "Cargos" numeric(18,4) not null default 0,
+    "Abonos" numeric(18,4) not null default 0,
+    primary key ("IdCuenta", "IdPeriodo")
+);
+
+-- Periodo abierto de la empresa que cubre la fecha
+create or replace function Accounting.fxPeriodoFecha(IdEmpresa integer, Fecha timestamptz) returns varchar language sql stable as $$
+    select p."IdPeriodo" from Accounting.Periodos p join Accounting.Ejercicios e on e."IdEjercicio" = p."IdEjercicio"
+    where e."IdEmpresa" = $1 and e."IdStatus" <> 0 and p."IdStatus" <> 0 and $2 >= p."FechaIni" and $2 < p."FechaFin" + interval '1 day'
+    order by (p."Estatus" = 'A' and e."Estatus" = 'A') desc limit 1
+$$;
+
+-- 1 si la cuenta es de naturaleza deudora, -1 si acreedora
+create or replace function Accounting.fxNaturaleza(IdCuenta integer) returns integer language sql stable as $$
+    select case when t."Naturaleza" = 'A' then -1 else 1 end
+    from Accounting.Cuentas c left join Accounting.CuentasTipos t on t."IdCuentaTipo" = c."IdCuentaTipo" where c."IdCuenta" = $1
+$$;
+
+-- Saldo de una cuenta (con sus subcuentas) con lo afectado antes de la fecha, según su naturaleza
+create or replace function Accounting.fxSaldoCuenta(IdCuenta integer, Fecha timestamptz) returns numeric language sql stable as $$
+    with recursive sub as (
+        select $1 as id union all select c."IdCuenta" from Accounting.Cuentas c join sub on c."IdPadre" = sub.id
+    )
+    select coalesce(sum(case d."Afectador" when 'C' then d."Importe" else -d."Importe" end), 0) * Accounting.fxNaturaleza($1)
+    from Accounting.PolizasDet d join Accounting.PolizasTit t on t."IdPolizaTit" = d."IdPolizaTit"
+    where d."IdCuenta" in (select id from sub) and t."Afectada" and t."FechaAfectacion" < $2
+$$;
+
+create or replace function Accounting.PolizasTitUPD(INOUT ID varchar, FechaSys timestamp, FechaCreacion timestamptz, IdSucursal integer,
+    UserUpdate integer, PCUpdate varchar, FechaAfectacion timestamptz, Folio integer default 0, IdPolizaTipo integer default 0,
+    IdPolizaOrigen integer default 0, IdPolizaPerfil integer default 0, IdDivisa integer default 0, TipoCambio numeric default 1,
+    Cargos numeric default 0, Abonos numeric default 0, Concepto varchar default '')
+returns varchar language plpgsql as $$
+#variable_conflict use_variable
+declare
+    empresa integer := (select s."IdEmpresa" from dbo.Sucursales s where s."IdSucursal" = IdSucursal);
+    periodo varchar := coalesce(Accounting.fxPeriodoFecha(empresa, FechaAfectacion), '');
+begin
+    if round(coalesce(Cargos, 0), 2) <> round(coalesce(Abonos, 0), 2) then
+        raise exception 'Los montos de la poliza no cuadran.';
+    end if;
+    if coalesce(ID, '') = '' then
+        ID := Documents.FolioNuevo('ACCOUNTING_POLIZA', IdSucursal, FechaSys::date);
+        insert into Accounting.PolizasTit ("IdPolizaTit", "FechaSys", "FechaCreacion", "FechaAfectacion", "IdSucursal", "UserUpdate", "PCUpdate",
+            "IdEmpresa", "Folio", "IdPeriodo", "FechaPeriodo", "IdPolizaTipo", "IdPolizaOrigen", "IdPolizaPerfil", "IdDivisa", "TipoCambio",
+            "Cargos", "Abonos", "Concepto")
+        values (ID, FechaSys::date, FechaCreacion, FechaAfectacion, IdSucursal, UserUpdate, coalesce(PCUpdate, ''), coalesce(empresa, 0),
+            case when coalesce(Folio, 0) > 0 then Folio else
+                (select coalesce(max(t."Folio"), 0) + 1 from Accounting.PolizasTit t
+                 where t."IdEmpresa" = coalesce(empresa, 0) and t."IdPolizaTipo" = coalesce(IdPolizaTipo, 0) and t."IdPeriodo" = periodo) end,
+            periodo, coalesce((select p."FechaSys" from Accounting.Periodos p where p."IdPeriodo" = periodo), '1900-01-01'),
+            coalesce(IdPolizaTipo, 0), coalesce(IdPolizaOrigen, 0), coalesce(IdPolizaPerfil, 0), coalesce(IdDivisa, 0),
+            coalesce(nullif(TipoCambio, 0), 1), coalesce(Cargos, 0), coalesce(Abonos, 0), coalesce(Concepto, ''));
+    else
+        update Accounting.PolizasTit set "IdSucursal" = IdSucursal, "IdEmpresa" = coalesce(empresa, 0), "UserUpdate" = UserUpdate,
+            "PCUpdate" = coalesce(PCUpdate, ''), "LastUpdate" = localtimestamp, "FechaAfectacion" = FechaAfectacion, "IdPeriodo" = periodo,
+            "FechaPeriodo" = coalesce((select p."FechaSys" from Accounting.Periodos p where p."IdPeriodo" = periodo), '1900-01-01'),
+            "Folio" = case when coalesce(Folio, 0) > 0 then Folio else "Folio" end, "IdPolizaTipo" = coalesce(IdPolizaTipo, 0),
+            "IdPolizaOrigen" = coalesce(IdPolizaOrigen, 0), "IdPolizaPerfil" = coalesce(IdPolizaPerfil, 0), "IdDivisa" = coalesce(IdDivisa, 0),
+            "TipoCambio" = coalesce(nullif(TipoCambio, 0), 1), "Cargos" = coalesce(Cargos, 0), "Abonos" = coalesce(Abonos, 0),
+            "Concepto" = coalesce(Concepto, '')
+        where "IdPolizaTit" = ID and "IdStatus" = 1;
+        if not found then
+            raise exception 'La póliza % no existe o ya no es un borrador.', ID;
+        end if;
+    end if;
+end $$;
+
+create or replace function Accounting.fxPolizasTitSEL(ID varchar, IdUsuario integer)
+returns table ("IdPolizaTit" varchar, "FechaSys" date, "FechaCreacion" timestamptz, "FechaAfectacion" timestamptz, "IdSucursal" integer,
+    "LastUpdate" timestamp, "PCUpdate" varchar, "UserUpdate" integer, "IdStatus" integer, "IdWorkflowStep" integer, "StartStep" timestamptz,
+    "EndStep" timestamptz, "IdEmpresa" integer, "Folio" integer, "IdPeriodo" varchar, "FechaPeriodo" date, "IdPolizaTipo" integer,
+    "IdPolizaOrigen" integer, "IdPolizaPerfil" integer, "IdDivisa" integer, "TipoCambio" numeric, "Cargos" numeric, "Abonos" numeric,
+    "Concepto" varchar, "ImportacionEstatus" varchar, "HoraContabilizacion" timestamp, "Afectada" boolean) language sql stable as $$
+    select "IdPolizaTit", "FechaSys", "FechaCreacion", "FechaAfectacion", "IdSucursal", "LastUpdate", "PCUpdate", "UserUpdate", "IdStatus",
+        "IdWorkflowStep", "StartStep", "EndStep", "IdEmpresa", "Folio", "IdPeriodo", "FechaPeriodo", "IdPolizaTipo", "IdPolizaOrigen",
+        "IdPolizaPerfil", "IdDivisa", "TipoCambio", "Cargos", "Abonos", "Concepto", "ImportacionEstatus", "HoraContabilizacion", "Afectada"
+    from Accounting.PolizasTit where "IdPolizaTit" = $1
+$$;
+
+create or replace function Accounting.fxPolizasTitDetail(IdDocumento varchar, IdUsuario integer)
+returns table ("ID" integer, "Fecha" timestamp, "IdCuenta" integer, "Afectador" varchar, "Importe" numeric, "SaldoIni" numeric,
+    "SaldoFin" numeric, "IdIndicador" integer, "IdCentroCosto" integer, "IdCentroBeneficio" integer, "IdSegmentoNegocio" integer,
+    "CuentaText" varchar, "ConceptoText" varchar, "SegmentoNegocioText" varchar, "IdReferencia" varchar, "FechaReferencia" timestamp,
+    "Referencia" varchar, "Orden" varchar, "Notas" varchar, "Consecutivo" integer, "Hora" timestamp) language sql stable as $$
+    select d."IdPolizaDet", d."FechaSys"::timestamp, d."IdCuenta", d."Afectador", d."Importe", d."SaldoIni", d."SaldoFin", d."IdIndicador",
+        d."IdCentroCosto", d."IdCentroBeneficio", d."IdSegmentoNegocio", c."Codigo", c."Nombre", coalesce(s."Nombre", ''), d."IdReferencia",
+        d."FechaReferencia", d."Referencia", d."Orden", d."Notas", d."Consecutivo", d."Hora"
+    from Accounting.PolizasDet d join Accounting.Cuentas c on c."IdCuenta" = d."IdCuenta"
+    left join Accounting.SegmentosNegocio s on s."IdSegmentoNegocio" = d."IdSegmentoNegocio"
+    where d."IdPolizaTit" = $1 order by d."Consecutivo", d."IdPolizaDet"
+$$;
+
+create or replace function Accounting.PolizasDetUPD(INOUT ID integer, IdDocumento varchar, FechaSys timestamp, IdCuenta integer, Afectador varchar,
+    Importe numeric, IdIndicador integer default 0, IdCentroCosto integer default 0, IdCentroBeneficio integer default 0,
+    IdSegmentoNegocio integer default 0, IdReferencia varchar default '', FechaReferencia timestamp default '1900-01-01',
+    Referencia varchar default '', Orden varchar default '', Notas varchar default '', Consecutivo integer default 0)
+returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if not exists (select 1 from Accounting.PolizasTit t where t."IdPolizaTit" = IdDocumento and t."IdStatus" = 1) then
+        raise exception 'La póliza % no existe o ya no es un borrador.', IdDocumento;
+    end if;
+    update Accounting.PolizasDet set "IdCuenta" = IdCuenta, "Afectador" = Afectador, "Importe" = Importe, "IdIndicador" = coalesce(IdIndicador, 0),
+        "IdCentroCosto" = coalesce(IdCentroCosto, 0), "IdCentroBeneficio" = coalesce(IdCentroBeneficio, 0),
+        "IdSegmentoNegocio" = coalesce(IdSegmentoNegocio, 0), "IdReferencia" = coalesce(IdReferencia, ''),
+        "FechaReferencia" = coalesce(FechaReferencia, '1900-01-01'), "Referencia" = coalesce(Referencia, ''), "Orden" = coalesce(Orden, ''),
+        "Notas" = coalesce(Notas, ''), "Consecutivo" = coalesce(Consecutivo, 0)
+    where "IdPolizaDet" = ID and "IdPolizaTit" = IdDocumento;
+    if not found then
+        insert into Accounting.PolizasDet ("IdPolizaTit", "FechaSys", "IdCuenta", "Afectador", "Importe", "IdIndicador", "IdCentroCosto",
+            "IdCentroBeneficio", "IdSegmentoNegocio", "IdReferencia", "FechaReferencia", "Referencia", "Orden", "Notas", "Consecutivo")
+        values (IdDocumento, FechaSys::date, IdCuenta, Afectador, Importe, coalesce(IdIndicador, 0), coalesce(IdCentroCosto, 0),
+            coalesce(IdCentroBeneficio, 0), coalesce(IdSegmentoNegocio, 0), coalesce(IdReferencia, ''), coalesce(FechaReferencia, '1900-01-01'),
+            coalesce(Referencia, ''), coalesce(Orden, ''), coalesce(Notas, ''),
+            case when coalesce(Consecutivo, 0) > 0 then Consecutivo
+                 else (select coalesce(max(d."Consecutivo"), 0) + 1 from Accounting.PolizasDet d where d."IdPolizaTit" = IdDocumento) end)
+        returning "IdPolizaDet" into ID;
+    end if;
+    -- Los totales del encabezado siguen a los renglones
+    update Accounting.PolizasTit t set
+        "Cargos" = coalesce((select sum(d."Importe") from Accounting.PolizasDet d where d."IdPolizaTit" = IdDocumento and d."Afectador" = 'C'), 0),
+        "Abonos" = coalesce((select sum(d."Importe") from Accounting.PolizasDet d where d."IdPolizaTit" = IdDocumento and d."Afectador" = 'A'), 0)
+    where t."IdPolizaTit" = IdDocumento;
+end $$;
+
+create or replace function Accounting.PolizasDetDEL(ID integer, IdDocumento varchar) returns void language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if not exists (select 1 from Accounting.PolizasTit t where t."IdPolizaTit" = IdDocumento and t."IdStatus" = 1) then
+        raise exception 'La póliza % no existe o ya no es un borrador.', IdDocumento;
+    end if;
+    delete from Accounting.PolizasDet where "IdPolizaDet" = ID and "IdPolizaTit" = IdDocumento;
+end $$;
+
+create or replace function Accounting.PolizasTitDEL(ID varchar) returns void language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if exists (select 1 from Accounting.PolizasTit where "IdPolizaTit" = ID and ("IdStatus" <> 1 or "Afectada")) then
+        raise exception 'Sólo se puede eliminar una póliza en borrador.';
+    end if;
+    delete from Accounting.PolizasTit where "IdPolizaTit" = ID;
+end $$;
+
+create or replace function Accounting.PolizasTit(ID varchar) returns boolean language sql stable as $$
+    select exists (select 1 from Accounting.PolizasTit where "IdPolizaTit" = $1)
+$$;
+
+create or replace function Accounting.fxPolizasTitLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" varchar, "FechaSys" date, "FechaAfectacion" timestamptz, "Folio" integer, "IdPolizaTipo" integer, "PolizaTipo" varchar,
+    "Concepto" varchar, "Cargos" numeric, "Abonos" numeric, "IdPeriodo" varchar, "Afectada" boolean, "IdSucursal" integer, "IdStatus" integer,
+    "Status" varchar, "IdWorkflowStep" integer, "WorkflowStep" varchar) language sql stable as $$
+    select t."IdPolizaTit", t."FechaSys", t."FechaAfectacion", t."Folio", t."IdPolizaTipo", coalesce(pt."Nombre", ''), t."Concepto", t."Cargos",
+        t."Abonos", t."IdPeriodo", t."Afectada", t."IdSucursal", t."IdStatus",
+        (array['Cancelado', 'Borrador', 'Activo', 'Procesando'])[t."IdStatus" + 1]::varchar, t."IdWorkflowStep",
+        Documents.fxWorkflowStepTexto(left(t."IdPolizaTit", 3)::int, t."IdWorkflowStep")
+    from Accounting.PolizasTit t left join Accounting.PolizasTipos pt on pt."IdPolizaTipo" = t."IdPolizaTipo"
+    where t."IdSucursal" = $2 or $2 = 0
+$$;
+
+create or replace function Accounting.fxPolizasTitSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" varchar, "FechaAfectacion" timestamptz, "Folio" integer, "Concepto" varchar, "Cargos" numeric) language sql stable as $$
+    select "IdPolizaTit", "FechaAfectacion", "Folio", "Concepto", "Cargos" from Accounting.PolizasTit
+    where ("IdSucursal" = $1 or $1 = 0) and ("IdPolizaTit" ilike '%' || $2 || '%' or "Concepto" ilike '%' || $2 || '%' or "Folio"::text = $2)
+$$;
+
+-- Afecta (Signo 1) o desafecta (Signo -1) la póliza: cada renglón suma a los cargos o abonos del periodo de la cuenta y de
+-- sus cuentas padre, y al saldo de cada una según su naturaleza; el renglón guarda el saldo de su cuenta antes y después.
+create or replace function Accounting.PolizaAfectar(ID varchar, Signo integer) returns void language plpgsql as $$
+#variable_conflict use_variable
+declare
+    tit Accounting.PolizasTit;
+    periodo varchar;
+    d record;
+    cta integer;
+    saldo numeric;
+begin
+    select * into tit from Accounting.PolizasTit t where t."IdPolizaTit" = ID for update;
+    if not found then
+        raise exception 'La póliza % no existe.', ID;
+    end if;
+    if (Signo > 0) = tit."Afectada" then
+        raise exception 'La póliza % %.', ID, case when tit."Afectada" then 'ya está afectada' else 'no está afectada' end;
+    end if;
+    periodo := Accounting.fxPeriodoFecha(tit."IdEmpresa", tit."FechaAfectacion");
+    if periodo is null or not exists (select 1 from Accounting.Periodos p join Accounting.Ejercicios e on e."IdEjercicio" = p."IdEjercicio"
+                                      where p."IdPeriodo" = periodo and p."Estatus" = 'A' and e."Estatus" = 'A') then
+        raise exception 'No hay un periodo abierto para la fecha de afectación de la póliza (%).', to_char(tit."FechaAfectacion", 'DD/MM/YYYY');
+    end if;
+    if not exists (select 1 from Accounting.PolizasDet x where x."IdPolizaTit" = ID) then
+        raise exception 'La poliza debe contener al menos un movimiento.';
+    end if;
+    if (select round(coalesce(sum(case x."Afectador" when 'C' then x."Importe" else -x."Importe" end), 0), 2)
+        from Accounting.PolizasDet x where x."IdPolizaTit" = ID) <> 0 then
+        raise exception 'Los montos de la poliza no cuadran.';
+    end if;
+    for d in select x.*, c."Afectable", c."Codigo" as "CuentaCodigo", c."Path" from Accounting.PolizasDet x
+             join Accounting.Cuentas c on c."IdCuenta" = x."IdCuenta"
+             where x."IdPolizaTit" = ID order by x."Consecutivo", x."IdPolizaDet" loop
+        if not d."Afectable" then
+            raise exception 'La cuenta % no es afectable.', d."CuentaCodigo";
+        end if;
+        select c."Saldo" into saldo from Accounting.Cuentas c where c."IdCuenta" = d."IdCuenta";
+        for cta in select unnest(string_to_array(coalesce(nullif(d."Path", ''), d."IdCuenta"::text), '.'))::int loop
+            insert into Accounting.Saldos as s ("IdCuenta", "IdPeriodo", "Cargos", "Abonos")
+            values (cta, periodo, case when d."Afectador" = 'C' then Signo * d."Importe" else 0 end,
+                    case when d."Afectador" = 'A' then Signo * d."Importe" else 0 end)
+            on conflict ("IdCuenta", "IdPeriodo") do update set "Cargos" = s."Cargos" + excluded."Cargos", "Abonos" = s."Abonos" + excluded."Abonos";
+            update Accounting.Cuentas c set
+                "Saldo" = c."Saldo" + Signo * Accounting.fxNaturaleza(cta) * case d."Afectador" when 'C' then d."Importe" else -d."Importe" end,
+                "FechaUltMovto" = case when Signo > 0 then greatest(coalesce(c."FechaUltMovto", '1900-01-01'), tit."FechaAfectacion"::timestamp)
+                                       else c."FechaUltMovto" end
+            where c."IdCuenta" = cta;
+        end loop;
+        if Signo > 0 then
+            update Accounting.PolizasDet x set "SaldoIni" = saldo, "SaldoFin" = (select c."Saldo" from Accounting.Cuentas c where c."IdCuenta" = d."IdCuenta")
+            where x."IdPolizaDet" = d."IdPolizaDet";
+        end if;
+    end loop;
+    update Accounting.PolizasTit t set "Afectada" = Signo > 0, "IdPeriodo" = periodo,
+        "FechaPeriodo" = (select p."FechaSys" from Accounting.Periodos p where p."IdPeriodo" = periodo),
+        "HoraContabilizacion" = case when Signo > 0 then localtimestamp end
+    where t."IdPolizaTit" = ID;
+end $$;
+
+-- Flujo de la póliza: al entrar al paso AFECTAR se afecta; al regresar de él se desafecta
+create or replace function Accounting.PolizasTitWorkflowNext(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if Accounting.fxPasoTag(ID, IdWorkflowStep) = 'AFECTAR' then
+        perform Accounting.PolizaAfectar(ID, 1);
+    end if;
+    update Accounting.PolizasTit set "IdStatus" = 2, "IdWorkflowStep" = IdWorkflowStep, "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left(ID, 3)::int, IdWorkflowStep, now()), "UserUpdate" = UserUpdate, "PCUpdate" = PCUpdate,
+        "LastUpdate" = localtimestamp
+    where "IdPolizaTit" = ID;
+end $$;
+
+create or replace function Accounting.PolizasTitWorkflowPrev(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if Accounting.fxPasoTag(ID, IdWorkflowStep) = 'AFECTAR' and exists (select 1 from Accounting.PolizasTit where "IdPolizaTit" = ID and "Afectada") then
+        perform Accounting.PolizaAfectar(ID, -1);
+    end if;
+    update Accounting.PolizasTit set "IdWorkflowStep" = Documents.fxCallStackTop(ID), "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left(ID, 3)::int, Documents.fxCallStackTop(ID), now()), "UserUpdate" = UserUpdate,
+        "PCUpdate" = PCUpdate, "LastUpdate" = localtimestamp
+    where "IdPolizaTit" = ID;
+end $$;
+
+-- Marcas de exportación a otro sistema (PolizaService.Exportar/MarcarExportacion; ExportacionStatusEnum: -1 en cola, 0 exportada, 1 error)
+create table if not exists Accounting.PolizasTitImportacionLog (
+    "IdLog" integer generated by default as identity primary key,
+    "IdPolizaTit" varchar(18) not null references Accounting.PolizasTit on delete cascade,
+    "Fecha" timestamp not null default localtimestamp,
+    "Resultado" integer not null,
+    "Mensaje" text not null default ''
+);
+
+create or replace function Accounting.PolizasTitImportar(IdPolizaTit varchar) returns void language plpgsql as $$
+#variable_conflict use_variable
+begin
+    update Accounting.PolizasTit t set "ImportacionEstatus" = to_char(localtimestamp, 'YYYY-MM-DD HH24:MI:SS') where t."IdPolizaTit" = IdPolizaTit;
+    if not found then
+        raise exception 'La póliza % no existe.', IdPolizaTit;
+    end if;
+    insert into Accounting.PolizasTitImportacionLog ("IdPolizaTit", "Resultado", "Mensaje") values (IdPolizaTit, -1, 'En cola de exportación');
+end $$;
+
+create or replace function Accounting.PolizasTitImportarMarcar(IdPolizaTit varchar, Resultado integer, ErrorMessage varchar) returns void language plpgsql as $$
+#variable_conflict use_variable
+begin
+    update Accounting.PolizasTit t set "ImportacionEstatus" = to_char(localtimestamp, 'YYYY-MM-DD HH24:MI:SS') where t."IdPolizaTit" = IdPolizaTit;
+    if not found then
+        raise exception 'La póliza % no existe.', IdPolizaTit;
+    end if;
+    insert into Accounting.PolizasTitImportacionLog ("IdPolizaTit", "Resultado", "Mensaje") values (IdPolizaTit, Resultado, coalesce(ErrorMessage, ''));
+end $$;
+
+create or replace function Accounting.fxPolizasTitLogList(IdPolizaTit varchar)
+returns table ("ID" integer, "Fecha" timestamp, "Resultado" integer, "Estatus" varchar, "Mensaje" text) language sql stable as $$
+    select l."IdLog", l."Fecha", l."Resultado", case l."Resultado" when -1 then 'En cola' when 0 then 'Exportada' else 'Error' end::varchar, l."Mensaje"
+    from Accounting.PolizasTitImportacionLog l where l."IdPolizaTit" = $1 order by l."Fecha" desc, l."IdLog" desc
+$$;
+
+-- Pólizas de la empresa pendientes de exportar (marcadas y sin exportación exitosa posterior)
+create or replace function Accounting.fxPolizasImportacionLogList(IdEmpresa integer, IdServicio integer)
+returns table ("IdPolizaTit" varchar, "Folio" integer, "FechaAfectacion" timestamptz, "Concepto" varchar, "Cargos" numeric,
+    "ImportacionEstatus" varchar, "UltimoResultado" integer, "UltimoMensaje" text) language sql stable as $$
+    select t."IdPolizaTit", t."Folio", t."FechaAfectacion", t."Concepto", t."Cargos", t."ImportacionEstatus", l."Resultado", l."Mensaje"
+    from Accounting.PolizasTit t
+    left join lateral (select x."Resultado", x."Mensaje" from Accounting.PolizasTitImportacionLog x where x."IdPolizaTit" = t."IdPolizaTit"
+                       order by x."IdLog" desc limit 1) l on true
+    where t."IdEmpresa" = $1 and t."ImportacionEstatus" <> '' and coalesce(l."Resultado", -1) <> 0
+    order by t."FechaAfectacion"
+$$;
+
+-- Asociaciones de los renglones de la póliza con comprobantes fiscales (UUID)
+create table if not exists Accounting.Asociaciones (
+    "IdAsociacion" integer generated by default as identity primary key,
+    "IdPolizaTit" varchar(18) not null references Accounting.PolizasTit on delete cascade,
+    "FechaSys" date not null,
+    "IdCuenta" integer not null,
+    "Consecutivo" integer not null,
+    "UUID" varchar(40) not null,
+    "IdCFDSerie" integer not null default 0,
+    "Folio" bigint not null default 0,
+    unique ("IdPolizaTit", "IdCuenta", "Consecutivo", "UUID")
+);
+
+create or replace function Accounting.AsociacionesUPD(IdPolizaTit varchar, FechaSys timestamp, IdCuenta integer, Consecutivo integer, UUID varchar,
+    IdCFDSerie integer default 0, Folio bigint default 0, INOUT ID integer default 0) returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if not exists (select 1 from Accounting.PolizasTit t where t."IdPolizaTit" = IdPolizaTit) then
+        raise exception 'La póliza % no existe.', IdPolizaTit;
+    end if;
+    insert into Accounting.Asociaciones as a ("IdPolizaTit", "FechaSys", "IdCuenta", "Consecutivo", "UUID", "IdCFDSerie", "Folio")
+    values (IdPolizaTit, FechaSys::date, IdCuenta, Consecutivo, upper(UUID), coalesce(IdCFDSerie, 0), coalesce(Folio, 0))
+    on conflict ("IdPolizaTit", "IdCuenta", "Consecutivo", "UUID") do update set "IdCFDSerie" = excluded."IdCFDSerie", "Folio" = excluded."Folio"
+    returning a."IdAsociacion" into ID;
+end $$;
+
+create or replace function Accounting.AsociacionesDEL(IdPolizaTit varchar, FechaSys timestamp, IdCuenta integer, Consecutivo integer, UUID varchar)
+returns void language sql as $$
+    delete from Accounting.Asociaciones where "IdPolizaTit" = $1 and "IdCuenta" = $3 and "Consecutivo" = $4 and "UUID" = upper($5)
+$$;
+
+create or replace function Accounting.fxPolizasTitAsociacionesSEL(IdPolizaTit varchar)
+returns table ("ID" integer, "idCuenta" integer, "cuenta" varchar, "consecutivo" integer, "uuid" varchar, "idCFDSerie" integer, "folio" bigint)
+language sql stable as $$
+    select a."IdAsociacion", a."IdCuenta", c."Codigo", a."Consecutivo", a."UUID", a."IdCFDSerie", a."Folio"
+    from Accounting.Asociaciones a left join Accounting.Cuentas c on c."IdCuenta" = a."IdCuenta"
+    where a."IdPolizaTit" = $1 order by a."Consecutivo", a."IdAsociacion"
+$$;
+
+-- Rehace las asociaciones de las pólizas afectadas del día con los UUID que quedaron en su referencia
+create or replace function Accounting.PolizasAsociacionesRefresh(IdPolizaTit timestamp) returns void language sql as $$
+    insert into Accounting.Asociaciones ("IdPolizaTit", "FechaSys", "IdCuenta", "Consecutivo", "UUID")
+    select d."IdPolizaTit", d."FechaSys", d."IdCuenta", d."Consecutivo", upper(d."Referencia")
+    from Accounting.PolizasDet d join Accounting.PolizasTit t on t."IdPolizaTit" = d."IdPolizaTit"
+    where t."FechaAfectacion"::date = $1::date and t."Afectada"
+      and d."Referencia" ~* '^[0-9a-f]{8}-[0-9a-f]{4}-[0-9a-f]{4}-[0-9a-f]{4}-[0-9a-f]{12}$'
+    on conflict do nothing
+$$;
+
 -- Catálogos fijos que la aplicación sólo lee (no tienen captura): naturaleza de las cuentas y catálogos del SAT
 insert into Accounting.CuentasTipos ("IdEmpresa", "Codigo", "Nombre", "Naturaleza") values
     (0, 'ACTIVO', 'Activo', 'D'), (0, 'PASIVO', 'Pasivo', 'A'), (0, 'CAPITAL', 'Capital', 'A'),
@@ -3856,6 +4692,9 @@ insert into Accounting.RegimenesFiscales ("IdRegimenFiscal", "Nombre", "Fisica",
     (625, 'Régimen de las Actividades Empresariales con ingresos a través de Plataformas Tecnológicas', true, false),
     (626, 'Régimen Simplificado de Confianza', true, true)
 on conflict do nothing;
+
+insert into Accounting.PolizasTipos values (1, 'I', 'Ingresos'), (2, 'E', 'Egresos'), (3, 'D', 'Diario') on conflict do nothing;
+insert into Accounting.PolizasOrigenes values (0, 'Contabilización por lote'), (1, 'Manual'), (2, 'Por documento') on conflict do nothing;
 
 -- Catálogos y jerarquías de contabilidad registrados para la empresa semilla (opciones de CatalogService)
 insert into dbo.CatalogosCustom ("Entidad", "IdEmpresa") values

@@ -79,3 +79,16 @@ insert into dbo.ModulosCategorias ("IdModuloCategoria", "Nombre") overriding sys
 insert into dbo.ProcesosTipos ("IdProcesoTipo", "Nombre") overriding system value values (1, 'Catálogo'), (2, 'Documento'), (3, 'Reporte'), (4, 'Proceso');
 select setval(pg_get_serial_sequence('dbo.moduloscategorias', 'IdModuloCategoria'), 1);
 select setval(pg_get_serial_sequence('dbo.procesostipos', 'IdProcesoTipo'), 4);
+-- ==== Contabilidad: contabilidad general (004) ====
+-- Tipos de documento de contabilidad y sus flujos (ver database/Documents.sql). El ejercicio corre las actividades
+-- OPEN y CLOSE de EjercicioService; el periodo se abre y cierra en sus pasos; la póliza se afecta en AFECTAR.
+select Documents.TipoSemilla('ACCOUNTING_EXERCISE', 'Ejercicio contable', array['ABRIR:Abrir:Abierto', 'CERRAR:Cerrar:Cerrado']);
+select Documents.TipoSemilla('ACCOUNTING_PERIODO', 'Periodo contable', array['ABRIR:Abrir:Abierto', 'CERRAR:Cerrar:Cerrado']);
+select Documents.TipoSemilla('ACCOUNTING_POLIZA', 'Póliza contable', array['CAPTURA:Capturar:Capturada', 'AFECTAR:Afectar:Afectada']);
+insert into Documents.Actividades ("IdTipoDocumento", "Tag", "Descripcion", "Orden")
+select t."IdTipo", a.tag, a.descripcion, a.orden from Documents.Tipos t
+cross join (values ('OPEN', 'Abrir el ejercicio y generar sus periodos', 1), ('CLOSE', 'Cerrar el ejercicio', 2)) a(tag, descripcion, orden)
+where t."Codigo" = 'ACCOUNTING_EXERCISE';
+insert into Documents.WorkflowActividades ("IdTipoDocumento", "IdWorkflowStep", "IdActividad")
+select a."IdTipoDocumento", case a."Tag" when 'OPEN' then 1 else 2 end, a."IdActividad"
+from Documents.Actividades a join Documents.Tipos t on t."IdTipo" = a."IdTipoDocumento" where t."Codigo" = 'ACCOUNTING_EXERCISE';
