@@ -1932,9 +1932,11 @@ returns table ("IdDepartamento" integer, "Codigo" varchar, "Nombre" varchar, "Ti
 $$;
 
 create or replace function Purchasing.fxDepartamentosByCentralUser(IdCentral integer, IdUsuario integer, IdSucursal integer)
-returns table ("IdDepartamento" integer, "Codigo" varchar, "Nombre" varchar, "TipoPresupuesto" varchar, "CapturaDetallada" boolean,
-               "IdCentroCosto" integer, "IdCaja" integer) language sql stable as $$
-    select d.* from Purchasing.fxDepartamentosByUser($2, $3) d
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "TipoPresupuesto" varchar, "CapturaDetallada" boolean,
+               "descripcionTipoPresupuesto" varchar, "Activo" boolean, "Estatus" varchar) language sql stable as $$
+    select d."IdDepartamento", d."Codigo", d."Nombre", d."TipoPresupuesto", d."CapturaDetallada", Purchasing.fxTipoPresupuestoTexto(d."TipoPresupuesto"),
+           true, 'Activo'::varchar
+    from Purchasing.fxDepartamentosByUser($2, $3) d
     where exists (select 1 from Purchasing.CentralesDepartamentos l where l."IdCentral" = $1 and l."IdDepartamento" = d."IdDepartamento")
 $$;
 
@@ -4325,18 +4327,13 @@ $$;
 -- Liga directa de un comprobante con un documento (api/compras/comprobantes/marcar-documento-rel); '' la quita.
 create or replace function Purchasing.ComprobanteDocumentoRelSet(IdComprobante varchar, IdDocumentoRef varchar) returns void language plpgsql as $$
 #variable_conflict use_variable
-declare actual varchar;
 begin
-    select "IdRecepcionTit" into actual from Purchasing.Comprobantes where "IdComprobante" = IdComprobante;
-    if not found then
-        raise exception 'El comprobante fiscal % no existe.', IdComprobante;
-    end if;
-    if coalesce(IdDocumentoRef, '') <> '' and actual <> '' and actual <> IdDocumentoRef then
-        raise exception 'El comprobante fiscal ya está relacionado con el documento %.', actual;
-    end if;
     update Purchasing.Comprobantes set "IdRecepcionTit" = coalesce(IdDocumentoRef, ''), "FechaRecepcion" = Documents.fxDocumentDate(IdDocumentoRef),
         "LastUpdate" = localtimestamp
     where "IdComprobante" = IdComprobante;
+    if not found then
+        raise exception 'El comprobante fiscal % no existe.', IdComprobante;
+    end if;
 end $$;
 
 -- Actividad CXP: la cuenta por pagar de Tesorería que generó la recepción

@@ -105,6 +105,8 @@ namespace Miratix.Business.Compras
                 {
                     personaService.GetDetail(idPersona, persona, false);
                 }
+                else
+                    persona.IdCompany = Session.User.IdCompany;
                 persona.Nombre = nombre;
                 persona.ApellidoPaterno = apellidoPat;
                 persona.ApellidoMaterno = apellidoMat;
@@ -696,6 +698,7 @@ namespace Miratix.Business.Compras
                         usr.IdCompany = prov.IdCompany;
                         usr.Password = password;
                         usr.Persona.Nombre = prov.Nombre;
+                        usr.Persona.IdCompany = prov.IdCompany;
                         usr.Correo = prov.Correo;
 
                         var usrR = usrService.Update(usr);
@@ -732,6 +735,7 @@ namespace Miratix.Business.Compras
                     usr.IdCompany = prov.IdCompany;
                     usr.Password = password;
                     usr.Persona.Nombre = prov.Nombre;
+                    usr.Persona.IdCompany = prov.IdCompany;
                     usr.Correo = correo;
 
                     var usrR = usrService.Update(usr);
