@@ -776,7 +776,8 @@ $$;
 create or replace function Accounting.fxListaNegraSearch(IdSucursal integer, Keyword varchar)
 returns table ("ID" integer, "Codigo" varchar, "RFC" varchar, "NombreContribuyente" varchar) language sql stable as $$
     select "IdListaNegra", "Codigo", "RFC", "NombreContribuyente" from Accounting.ListaNegra
-    where ("IdSucursal" = $1 or $1 = 0) and ("RFC" ilike '%' || $2 || '%' or "NombreContribuyente" ilike '%' || $2 || '%')
+    where ("IdSucursal" = $1 or $1 = 0)
+      and ("Codigo" ilike '%' || $2 || '%' or "RFC" ilike '%' || $2 || '%' or "NombreContribuyente" ilike '%' || $2 || '%')
 $$;
 
 -- ContribuyenteService.InListaNegraEFO: cuántas veces está el RFC en la lista de la empresa como EFO (situación presunta

@@ -4,7 +4,7 @@
 // - PAC Formas Digitales (PAC_FormasDigitales.cs con FormasDigitales/*): Autenticar, Timbrar y Cancelacion_1.
 // - Consulta de estado de CFDI del SAT (SAT/ConsultaCFDIService.cs), por https: el cliente exige seguridad de transporte.
 // - Recepción de CFD de Dalvolio (Dalvolio/wseDocRecibo.cs).
-// - Lista de contribuyentes del artículo 69-B (EFO) que descarga JobEFODownloader (GET /sat/Listado_Completo_69-B.csv).
+// - Lista de contribuyentes del artículo 69-B (EFO) que descarga JobEFODownloader (GET /Listado_Completo_69-B.csv).
 // Escucha sólo en 127.0.0.1: http en "Puerto" y https en "PuertoTls" (appsettings.json, o --Puerto N en la línea de
 // órdenes). El estado (certificado y llave propios, UUID timbrados y cancelados, CFD recibidos) queda en "Datos".
 using System;
@@ -41,7 +41,7 @@ namespace Timbrado
             });
             WebApplication app = builder.Build();
 
-            app.MapGet("/sat/Listado_Completo_69-B.csv", () =>
+            app.MapGet("/Listado_Completo_69-B.csv", () =>
                 Results.File(Path.Combine(AppContext.BaseDirectory, "Listado_Completo_69-B.csv"), "text/csv; charset=utf-8"));
             app.MapGet("/digibox/rfc/{rfc}", (string rfc, string token) => servicios.ConsultaRfc(rfc, token));
             app.MapPost("/{**ruta}", servicios.Atender);

@@ -894,6 +894,8 @@ namespace Miratix.Kernel.Business
 				FXSelect.Parameters.Add("@ID", DbType.String).Value = documentId;
 				FXSelect.Parameters.Add("@IdUsuario", DbType.Int32).Value = Session.User.Identity;
 			}
+			// Un mismo servicio lee varios documentos (p. ej. la validación de los comprobantes del día).
+			FXSelect.Parameters["@ID"].Value = documentId;
 
 			if (Connection.State == ConnectionState.Closed)
 				throw new BusinessException("La conexión a la base de datos no ha sido abierta o ya se cerró.");

@@ -35,6 +35,8 @@ namespace Miratix.Kernel.General
             {
                 FileService fileService = new FileService(SessionID, Connection, Transaction);
                 formato.Archivo = fileService.Load(Guid.Parse(formato.IdArchivo));
+                // Quien imprime lee la definición del reporte de Archivo.Content.
+                formato.Archivo.Content = fileService.GetContent(formato.Archivo.ID);
             }
         }
 
