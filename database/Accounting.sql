@@ -4668,6 +4668,1312 @@ create or replace function Accounting.PolizasAsociacionesRefresh(IdPolizaTit tim
     on conflict do nothing
 $$;
 
+-- Las vistas contables y los documentos contables comparten la numeración: sus entidades e importes se guardan juntos
+create sequence if not exists Accounting.OrigenesContables_seq;
+
+-- Accounting.VistasContables: vistas contables: el objeto (tabla o vista) de donde salen los movimientos de un perfil de póliza, su llave, su referencia, sus entidades y sus importes (VistaContableService)
+create table if not exists Accounting.VistasContables (
+    "IdVistaContable" integer primary key default nextval('Accounting.OrigenesContables_seq'),
+    "Codigo" varchar(50) not null default '',
+    "IdEmpresa" integer not null default 0,
+    "IdSucursal" integer not null default 0,
+    "Activo" boolean not null default true,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "CreateDate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserCreate" integer not null default 0,
+    "UserUpdate" integer not null default 0,
+    "ActivateDate" timestamp not null default localtimestamp,
+    "DeactivateDate" timestamp null,
+    "Nombre" varchar(250) not null default '',
+    "Schema" varchar(250) not null default '',
+    "Objeto" varchar(250) not null default '',
+    "IdObjeto" varchar(250) not null default '',
+    "Referencia" varchar(250) not null default '',
+    "IdPolizaOrigen" integer not null default 0,
+    "IdDocumentoTipo" integer not null default 0,
+    unique ("Codigo", "IdSucursal")
+);
+
+create or replace function Accounting.VistasContablesUPD(
+    INOUT Id integer,
+    Codigo varchar,
+    IdEmpresa integer,
+    IdSucursal integer,
+    UserUpdate integer,
+    PCUpdate varchar,
+    Nombre varchar default null,
+    Schema varchar default null,
+    Objeto varchar default null,
+    IdObjeto varchar default null,
+    Referencia varchar default null,
+    IdPolizaOrigen integer default null,
+    IdDocumentoTipo integer default null
+) returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if Id = 0 then
+        insert into Accounting.VistasContables ("Codigo", "IdEmpresa", "IdSucursal", "PCUpdate", "UserCreate", "UserUpdate", "Nombre", "Schema", "Objeto", "IdObjeto", "Referencia", "IdPolizaOrigen", "IdDocumentoTipo")
+        values (Codigo, IdEmpresa, IdSucursal, PCUpdate, UserUpdate, UserUpdate, coalesce(Nombre, ''), coalesce(Schema, ''), coalesce(Objeto, ''), coalesce(IdObjeto, ''), coalesce(Referencia, ''), coalesce(IdPolizaOrigen, 0), coalesce(IdDocumentoTipo, 0))
+        returning "IdVistaContable" into Id;
+    else
+        update Accounting.VistasContables set
+            "Codigo" = Codigo,
+            "UserUpdate" = UserUpdate,
+            "PCUpdate" = PCUpdate,
+            "LastUpdate" = localtimestamp,
+            "Nombre" = coalesce(Nombre, ''),
+            "Schema" = coalesce(Schema, ''),
+            "Objeto" = coalesce(Objeto, ''),
+            "IdObjeto" = coalesce(IdObjeto, ''),
+            "Referencia" = coalesce(Referencia, ''),
+            "IdPolizaOrigen" = coalesce(IdPolizaOrigen, 0),
+            "IdDocumentoTipo" = coalesce(IdDocumentoTipo, 0),
+            "IdEmpresa" = IdEmpresa,
+            "IdSucursal" = IdSucursal
+        where "IdVistaContable" = Id;
+    end if;
+end $$;
+
+create or replace function Accounting.fxVistasContablesSEL(Id integer, IdUsuario integer)
+returns table ("IdVistaContable" integer, "Codigo" varchar, "IdSucursal" integer, "IdEmpresa" integer, "Activo" boolean, "LastUpdate" timestamp, "CreateDate" timestamp, "PCUpdate" varchar, "UserCreate" integer, "UserUpdate" integer, "ActivateDate" timestamp, "DeactivateDate" timestamp, "Nombre" varchar, "Schema" varchar, "Objeto" varchar, "IdObjeto" varchar, "Referencia" varchar, "IdPolizaOrigen" integer, "IdDocumentoTipo" integer)
+language sql stable as $$
+    select t."IdVistaContable", t."Codigo", t."IdSucursal", t."IdEmpresa", t."Activo", t."LastUpdate", t."CreateDate", t."PCUpdate", t."UserCreate", t."UserUpdate", t."ActivateDate", t."DeactivateDate", t."Nombre", t."Schema", t."Objeto", t."IdObjeto", t."Referencia", t."IdPolizaOrigen", t."IdDocumentoTipo"
+    from Accounting.VistasContables t where t."IdVistaContable" = $1
+$$;
+
+create or replace function Accounting.VistasContablesDEL(Id integer) returns void language sql as $$
+    delete from Accounting.VistasContables where "IdVistaContable" = $1
+$$;
+
+create or replace function Accounting.VistasContablesStatus(Id integer, Activo boolean, IdUsuario integer) returns void language sql as $$
+    update Accounting.VistasContables set "Activo" = $2, "UserUpdate" = $3, "LastUpdate" = localtimestamp,
+        "ActivateDate" = case when $2 then localtimestamp else "ActivateDate" end,
+        "DeactivateDate" = case when $2 then null else localtimestamp end
+    where "IdVistaContable" = $1
+$$;
+
+create or replace function Accounting.fxVistasContablesExists(Id integer) returns boolean language sql stable as $$
+    select exists (select 1 from Accounting.VistasContables where "IdVistaContable" = $1)
+$$;
+
+create or replace function Accounting.fxVistasContablesID(Codigo varchar, IdSucursal integer) returns integer language sql stable as $$
+    select coalesce((select "IdVistaContable" from Accounting.VistasContables where "Codigo" = $1 and "IdSucursal" = $2 limit 1), 0)
+$$;
+
+create or replace function Accounting.fxVistasContablesLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "IdEmpresa" integer, "Activo" boolean, "Estatus" varchar) language sql stable as $$
+    select "IdVistaContable", "Codigo", "Nombre", "IdEmpresa", "Activo", case when "Activo" then 'Activo' else 'Inactivo' end
+    from Accounting.VistasContables where "IdSucursal" in ($2, 0) or $2 = 0
+$$;
+
+create or replace function Accounting.fxVistasContablesSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language sql stable as $$
+    select "IdVistaContable", "Codigo", "Nombre" from Accounting.VistasContables
+    where ("IdSucursal" in ($1, 0) or $1 = 0) and ("Codigo" ilike '%' || $2 || '%' or "Nombre" ilike '%' || $2 || '%')
+$$;
+
+-- Accounting.DocumentosContables: documentos contables: el objeto de un tipo de documento con sus entidades e importes (DocumentoContableService)
+create table if not exists Accounting.DocumentosContables (
+    "IdDocumentoContable" integer primary key default nextval('Accounting.OrigenesContables_seq'),
+    "Codigo" varchar(50) not null default '',
+    "IdEmpresa" integer not null default 0,
+    "IdSucursal" integer not null default 0,
+    "Activo" boolean not null default true,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "CreateDate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserCreate" integer not null default 0,
+    "UserUpdate" integer not null default 0,
+    "ActivateDate" timestamp not null default localtimestamp,
+    "DeactivateDate" timestamp null,
+    "IdDocumentoTipo" integer not null default 0,
+    "Schema" varchar(250) not null default '',
+    "Objeto" varchar(250) not null default '',
+    "IdObjeto" varchar(250) not null default '',
+    "Referencia" varchar(250) not null default '',
+    unique ("Codigo", "IdSucursal")
+);
+
+create or replace function Accounting.DocumentosContablesUPD(
+    INOUT Id integer,
+    Codigo varchar,
+    IdEmpresa integer,
+    IdSucursal integer,
+    UserUpdate integer,
+    PCUpdate varchar,
+    IdDocumentoTipo integer default null,
+    Schema varchar default null,
+    Objeto varchar default null,
+    IdObjeto varchar default null,
+    Referencia varchar default null
+) returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if Id = 0 then
+        insert into Accounting.DocumentosContables ("Codigo", "IdEmpresa", "IdSucursal", "PCUpdate", "UserCreate", "UserUpdate", "IdDocumentoTipo", "Schema", "Objeto", "IdObjeto", "Referencia")
+        values (Codigo, IdEmpresa, IdSucursal, PCUpdate, UserUpdate, UserUpdate, coalesce(IdDocumentoTipo, 0), coalesce(Schema, ''), coalesce(Objeto, ''), coalesce(IdObjeto, ''), coalesce(Referencia, ''))
+        returning "IdDocumentoContable" into Id;
+    else
+        update Accounting.DocumentosContables set
+            "Codigo" = Codigo,
+            "UserUpdate" = UserUpdate,
+            "PCUpdate" = PCUpdate,
+            "LastUpdate" = localtimestamp,
+            "IdDocumentoTipo" = coalesce(IdDocumentoTipo, 0),
+            "Schema" = coalesce(Schema, ''),
+            "Objeto" = coalesce(Objeto, ''),
+            "IdObjeto" = coalesce(IdObjeto, ''),
+            "Referencia" = coalesce(Referencia, ''),
+            "IdEmpresa" = IdEmpresa,
+            "IdSucursal" = IdSucursal
+        where "IdDocumentoContable" = Id;
+    end if;
+end $$;
+
+create or replace function Accounting.fxDocumentosContablesSEL(Id integer, IdUsuario integer)
+returns table ("IdDocumentoContable" integer, "Codigo" varchar, "IdSucursal" integer, "IdEmpresa" integer, "Activo" boolean, "LastUpdate" timestamp, "CreateDate" timestamp, "PCUpdate" varchar, "UserCreate" integer, "UserUpdate" integer, "ActivateDate" timestamp, "DeactivateDate" timestamp, "IdDocumentoTipo" integer, "Schema" varchar, "Objeto" varchar, "IdObjeto" varchar, "Referencia" varchar)
+language sql stable as $$
+    select t."IdDocumentoContable", t."Codigo", t."IdSucursal", t."IdEmpresa", t."Activo", t."LastUpdate", t."CreateDate", t."PCUpdate", t."UserCreate", t."UserUpdate", t."ActivateDate", t."DeactivateDate", t."IdDocumentoTipo", t."Schema", t."Objeto", t."IdObjeto", t."Referencia"
+    from Accounting.DocumentosContables t where t."IdDocumentoContable" = $1
+$$;
+
+create or replace function Accounting.DocumentosContablesDEL(Id integer) returns void language sql as $$
+    delete from Accounting.DocumentosContables where "IdDocumentoContable" = $1
+$$;
+
+create or replace function Accounting.DocumentosContablesStatus(Id integer, Activo boolean, IdUsuario integer) returns void language sql as $$
+    update Accounting.DocumentosContables set "Activo" = $2, "UserUpdate" = $3, "LastUpdate" = localtimestamp,
+        "ActivateDate" = case when $2 then localtimestamp else "ActivateDate" end,
+        "DeactivateDate" = case when $2 then null else localtimestamp end
+    where "IdDocumentoContable" = $1
+$$;
+
+create or replace function Accounting.fxDocumentosContablesExists(Id integer) returns boolean language sql stable as $$
+    select exists (select 1 from Accounting.DocumentosContables where "IdDocumentoContable" = $1)
+$$;
+
+create or replace function Accounting.fxDocumentosContablesID(Codigo varchar, IdSucursal integer) returns integer language sql stable as $$
+    select coalesce((select "IdDocumentoContable" from Accounting.DocumentosContables where "Codigo" = $1 and "IdSucursal" = $2 limit 1), 0)
+$$;
+
+create or replace function Accounting.fxDocumentosContablesLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "IdEmpresa" integer, "Activo" boolean, "Estatus" varchar) language sql stable as $$
+    select "IdDocumentoContable", "Codigo", "Codigo", "IdEmpresa", "Activo", case when "Activo" then 'Activo' else 'Inactivo' end
+    from Accounting.DocumentosContables where "IdSucursal" in ($2, 0) or $2 = 0
+$$;
+
+create or replace function Accounting.fxDocumentosContablesSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language sql stable as $$
+    select "IdDocumentoContable", "Codigo", "Codigo" from Accounting.DocumentosContables
+    where ("IdSucursal" in ($1, 0) or $1 = 0) and ("Codigo" ilike '%' || $2 || '%' or "Codigo" ilike '%' || $2 || '%')
+$$;
+
+-- Accounting.PolizasPerfiles: perfiles de póliza (PolizaPerfilService; api/accounting/poliza-perfil). Modalidad D detallada o R resumida por cuenta; Rango D por día; el tipo de documento sale de su vista contable
+create table if not exists Accounting.PolizasPerfiles (
+    "IdPolizaPerfil" integer generated by default as identity primary key,
+    "Codigo" varchar(50) not null default '',
+    "IdEmpresa" integer not null default 0,
+    "IdSucursal" integer not null default 0,
+    "Activo" boolean not null default true,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "CreateDate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserCreate" integer not null default 0,
+    "UserUpdate" integer not null default 0,
+    "ActivateDate" timestamp not null default localtimestamp,
+    "DeactivateDate" timestamp null,
+    "Nombre" varchar(250) not null default '',
+    "IdPolizaTipo" integer not null default 0,
+    "IdVistaContable" integer not null default 0,
+    "Modalidad" varchar(250) not null default '',
+    "Variante" boolean not null default false,
+    "IdWorkflowStep" integer not null default 0,
+    "Rango" varchar(250) not null default '',
+    "IdRacFijo" integer not null default 0,
+    "Pivote" varchar(250) not null default '',
+    "IdDocumentoTipo" integer not null default 0,
+    unique ("Codigo", "IdSucursal")
+);
+
+create or replace function Accounting.PolizasPerfilesUPD(
+    INOUT Id integer,
+    Codigo varchar,
+    IdEmpresa integer,
+    IdSucursal integer,
+    UserUpdate integer,
+    PCUpdate varchar,
+    Nombre varchar default null,
+    IdPolizaTipo integer default null,
+    IdVistaContable integer default null,
+    Modalidad varchar default null,
+    Variante boolean default null,
+    IdWorkflowStep integer default null,
+    Rango varchar default null,
+    IdRacFijo integer default null
+) returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if Id = 0 then
+        insert into Accounting.PolizasPerfiles ("Codigo", "IdEmpresa", "IdSucursal", "PCUpdate", "UserCreate", "UserUpdate", "Nombre", "IdPolizaTipo", "IdVistaContable", "Modalidad", "Variante", "IdWorkflowStep", "Rango", "IdRacFijo")
+        values (Codigo, IdEmpresa, IdSucursal, PCUpdate, UserUpdate, UserUpdate, coalesce(Nombre, ''), coalesce(IdPolizaTipo, 0), coalesce(IdVistaContable, 0), coalesce(Modalidad, ''), coalesce(Variante, false), coalesce(IdWorkflowStep, 0), coalesce(Rango, ''), coalesce(IdRacFijo, 0))
+        returning "IdPolizaPerfil" into Id;
+    else
+        update Accounting.PolizasPerfiles set
+            "Codigo" = Codigo,
+            "UserUpdate" = UserUpdate,
+            "PCUpdate" = PCUpdate,
+            "LastUpdate" = localtimestamp,
+            "Nombre" = coalesce(Nombre, ''),
+            "IdPolizaTipo" = coalesce(IdPolizaTipo, 0),
+            "IdVistaContable" = coalesce(IdVistaContable, 0),
+            "Modalidad" = coalesce(Modalidad, ''),
+            "Variante" = coalesce(Variante, false),
+            "IdWorkflowStep" = coalesce(IdWorkflowStep, 0),
+            "Rango" = coalesce(Rango, ''),
+            "IdRacFijo" = coalesce(IdRacFijo, 0),
+            "IdEmpresa" = IdEmpresa,
+            "IdSucursal" = IdSucursal
+        where "IdPolizaPerfil" = Id;
+    end if;
+    update Accounting.PolizasPerfiles p set "IdDocumentoTipo" = coalesce((select v."IdDocumentoTipo" from Accounting.VistasContables v
+        where v."IdVistaContable" = p."IdVistaContable"), 0) where p."IdPolizaPerfil" = Id;
+end $$;
+
+create or replace function Accounting.fxPolizasPerfilesSEL(Id integer, IdUsuario integer)
+returns table ("IdPolizaPerfil" integer, "Codigo" varchar, "IdSucursal" integer, "IdEmpresa" integer, "Activo" boolean, "LastUpdate" timestamp, "CreateDate" timestamp, "PCUpdate" varchar, "UserCreate" integer, "UserUpdate" integer, "ActivateDate" timestamp, "DeactivateDate" timestamp, "Nombre" varchar, "IdPolizaTipo" integer, "IdVistaContable" integer, "Modalidad" varchar, "Variante" boolean, "IdWorkflowStep" integer, "Rango" varchar, "IdRacFijo" integer, "Pivote" varchar, "IdDocumentoTipo" integer)
+language sql stable as $$
+    select t."IdPolizaPerfil", t."Codigo", t."IdSucursal", t."IdEmpresa", t."Activo", t."LastUpdate", t."CreateDate", t."PCUpdate", t."UserCreate", t."UserUpdate", t."ActivateDate", t."DeactivateDate", t."Nombre", t."IdPolizaTipo", t."IdVistaContable", t."Modalidad", t."Variante", t."IdWorkflowStep", t."Rango", t."IdRacFijo", t."Pivote", t."IdDocumentoTipo"
+    from Accounting.PolizasPerfiles t where t."IdPolizaPerfil" = $1
+$$;
+
+create or replace function Accounting.PolizasPerfilesDEL(Id integer) returns void language sql as $$
+    delete from Accounting.PolizasPerfiles where "IdPolizaPerfil" = $1
+$$;
+
+create or replace function Accounting.PolizasPerfilesStatus(Id integer, Activo boolean, IdUsuario integer) returns void language sql as $$
+    update Accounting.PolizasPerfiles set "Activo" = $2, "UserUpdate" = $3, "LastUpdate" = localtimestamp,
+        "ActivateDate" = case when $2 then localtimestamp else "ActivateDate" end,
+        "DeactivateDate" = case when $2 then null else localtimestamp end
+    where "IdPolizaPerfil" = $1
+$$;
+
+create or replace function Accounting.fxPolizasPerfilesExists(Id integer) returns boolean language sql stable as $$
+    select exists (select 1 from Accounting.PolizasPerfiles where "IdPolizaPerfil" = $1)
+$$;
+
+create or replace function Accounting.fxPolizasPerfilesID(Codigo varchar, IdSucursal integer) returns integer language sql stable as $$
+    select coalesce((select "IdPolizaPerfil" from Accounting.PolizasPerfiles where "Codigo" = $1 and "IdSucursal" = $2 limit 1), 0)
+$$;
+
+create or replace function Accounting.fxPolizasPerfilesLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "IdEmpresa" integer, "Activo" boolean, "Estatus" varchar) language sql stable as $$
+    select "IdPolizaPerfil", "Codigo", "Nombre", "IdEmpresa", "Activo", case when "Activo" then 'Activo' else 'Inactivo' end
+    from Accounting.PolizasPerfiles where "IdSucursal" in ($2, 0) or $2 = 0
+$$;
+
+create or replace function Accounting.fxPolizasPerfilesSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language sql stable as $$
+    select "IdPolizaPerfil", "Codigo", "Nombre" from Accounting.PolizasPerfiles
+    where ("IdSucursal" in ($1, 0) or $1 = 0) and ("Codigo" ilike '%' || $2 || '%' or "Nombre" ilike '%' || $2 || '%')
+$$;
+
+-- Accounting.RacTit: reglas de afectación contable de un perfil: sus movimientos en Accounting.RacDet (RacService)
+create table if not exists Accounting.RacTit (
+    "IdRacTit" integer generated by default as identity primary key,
+    "Codigo" varchar(50) not null default '',
+    "IdEmpresa" integer not null default 0,
+    "IdSucursal" integer not null default 0,
+    "Activo" boolean not null default true,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "CreateDate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserCreate" integer not null default 0,
+    "UserUpdate" integer not null default 0,
+    "ActivateDate" timestamp not null default localtimestamp,
+    "DeactivateDate" timestamp null,
+    "Nombre" varchar(250) not null default '',
+    "IdPolizaPerfil" integer not null default 0,
+    unique ("Codigo", "IdSucursal")
+);
+
+create or replace function Accounting.RacTitUPD(
+    INOUT Id integer,
+    Codigo varchar,
+    IdEmpresa integer,
+    IdSucursal integer,
+    UserUpdate integer,
+    PCUpdate varchar,
+    Nombre varchar default null,
+    IdPolizaPerfil integer default null
+) returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if Id = 0 then
+        insert into Accounting.RacTit ("Codigo", "IdEmpresa", "IdSucursal", "PCUpdate", "UserCreate", "UserUpdate", "Nombre", "IdPolizaPerfil")
+        values (Codigo, IdEmpresa, IdSucursal, PCUpdate, UserUpdate, UserUpdate, coalesce(Nombre, ''), coalesce(IdPolizaPerfil, 0))
+        returning "IdRacTit" into Id;
+    else
+        update Accounting.RacTit set
+            "Codigo" = Codigo,
+            "UserUpdate" = UserUpdate,
+            "PCUpdate" = PCUpdate,
+            "LastUpdate" = localtimestamp,
+            "Nombre" = coalesce(Nombre, ''),
+            "IdPolizaPerfil" = coalesce(IdPolizaPerfil, 0),
+            "IdEmpresa" = IdEmpresa,
+            "IdSucursal" = IdSucursal
+        where "IdRacTit" = Id;
+    end if;
+end $$;
+
+create or replace function Accounting.fxRacTitSEL(Id integer, IdUsuario integer)
+returns table ("IdRacTit" integer, "Codigo" varchar, "IdSucursal" integer, "IdEmpresa" integer, "Activo" boolean, "LastUpdate" timestamp, "CreateDate" timestamp, "PCUpdate" varchar, "UserCreate" integer, "UserUpdate" integer, "ActivateDate" timestamp, "DeactivateDate" timestamp, "Nombre" varchar, "IdPolizaPerfil" integer)
+language sql stable as $$
+    select t."IdRacTit", t."Codigo", t."IdSucursal", t."IdEmpresa", t."Activo", t."LastUpdate", t."CreateDate", t."PCUpdate", t."UserCreate", t."UserUpdate", t."ActivateDate", t."DeactivateDate", t."Nombre", t."IdPolizaPerfil"
+    from Accounting.RacTit t where t."IdRacTit" = $1
+$$;
+
+create or replace function Accounting.RacTitDEL(Id integer) returns void language sql as $$
+    delete from Accounting.RacTit where "IdRacTit" = $1
+$$;
+
+create or replace function Accounting.RacTitStatus(Id integer, Activo boolean, IdUsuario integer) returns void language sql as $$
+    update Accounting.RacTit set "Activo" = $2, "UserUpdate" = $3, "LastUpdate" = localtimestamp,
+        "ActivateDate" = case when $2 then localtimestamp else "ActivateDate" end,
+        "DeactivateDate" = case when $2 then null else localtimestamp end
+    where "IdRacTit" = $1
+$$;
+
+create or replace function Accounting.fxRacTitExists(Id integer) returns boolean language sql stable as $$
+    select exists (select 1 from Accounting.RacTit where "IdRacTit" = $1)
+$$;
+
+create or replace function Accounting.fxRacTitID(Codigo varchar, IdSucursal integer) returns integer language sql stable as $$
+    select coalesce((select "IdRacTit" from Accounting.RacTit where "Codigo" = $1 and "IdSucursal" = $2 limit 1), 0)
+$$;
+
+create or replace function Accounting.fxRacTitLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "IdEmpresa" integer, "Activo" boolean, "Estatus" varchar) language sql stable as $$
+    select "IdRacTit", "Codigo", "Nombre", "IdEmpresa", "Activo", case when "Activo" then 'Activo' else 'Inactivo' end
+    from Accounting.RacTit where "IdSucursal" in ($2, 0) or $2 = 0
+$$;
+
+create or replace function Accounting.fxRacTitSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language sql stable as $$
+    select "IdRacTit", "Codigo", "Nombre" from Accounting.RacTit
+    where ("IdSucursal" in ($1, 0) or $1 = 0) and ("Codigo" ilike '%' || $2 || '%' or "Nombre" ilike '%' || $2 || '%')
+$$;
+
+-- Accounting.MapasDistribuciones: mapas de distribución de un perfil de póliza (MapaDistribucionService; api/contabilidad/mapas-distribuciones)
+create table if not exists Accounting.MapasDistribuciones (
+    "IdMapaDistribucion" integer generated by default as identity primary key,
+    "Codigo" varchar(50) not null default '',
+    "IdEmpresa" integer not null default 0,
+    "IdSucursal" integer not null default 0,
+    "Activo" boolean not null default true,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "CreateDate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserCreate" integer not null default 0,
+    "UserUpdate" integer not null default 0,
+    "ActivateDate" timestamp not null default localtimestamp,
+    "DeactivateDate" timestamp null,
+    "Nombre" varchar(250) not null default '',
+    "IdPolizaPerfil" integer not null default 0,
+    "Concepto" varchar(250) not null default '',
+    "CodeConcepto" varchar(250) not null default '',
+    "IdEsquema" integer not null default 0,
+    unique ("Codigo", "IdSucursal")
+);
+
+create or replace function Accounting.MapasDistribucionesUPD(
+    INOUT Id integer,
+    Codigo varchar,
+    IdEmpresa integer,
+    IdSucursal integer,
+    UserUpdate integer,
+    PCUpdate varchar,
+    Nombre varchar default null,
+    IdPolizaPerfil integer default null,
+    Concepto varchar default null,
+    CodeConcepto varchar default null,
+    IdEsquema integer default null
+) returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if Id = 0 then
+        insert into Accounting.MapasDistribuciones ("Codigo", "IdEmpresa", "IdSucursal", "PCUpdate", "UserCreate", "UserUpdate", "Nombre", "IdPolizaPerfil", "Concepto", "CodeConcepto", "IdEsquema")
+        values (Codigo, IdEmpresa, IdSucursal, PCUpdate, UserUpdate, UserUpdate, coalesce(Nombre, ''), coalesce(IdPolizaPerfil, 0), coalesce(Concepto, ''), coalesce(CodeConcepto, ''), coalesce(IdEsquema, 0))
+        returning "IdMapaDistribucion" into Id;
+    else
+        update Accounting.MapasDistribuciones set
+            "Codigo" = Codigo,
+            "UserUpdate" = UserUpdate,
+            "PCUpdate" = PCUpdate,
+            "LastUpdate" = localtimestamp,
+            "Nombre" = coalesce(Nombre, ''),
+            "IdPolizaPerfil" = coalesce(IdPolizaPerfil, 0),
+            "Concepto" = coalesce(Concepto, ''),
+            "CodeConcepto" = coalesce(CodeConcepto, ''),
+            "IdEsquema" = coalesce(IdEsquema, 0),
+            "IdEmpresa" = IdEmpresa,
+            "IdSucursal" = IdSucursal
+        where "IdMapaDistribucion" = Id;
+    end if;
+end $$;
+
+create or replace function Accounting.fxMapasDistribucionesSEL(Id integer, IdUsuario integer)
+returns table ("IdMapaDistribucion" integer, "Codigo" varchar, "IdSucursal" integer, "IdEmpresa" integer, "Activo" boolean, "LastUpdate" timestamp, "CreateDate" timestamp, "PCUpdate" varchar, "UserCreate" integer, "UserUpdate" integer, "ActivateDate" timestamp, "DeactivateDate" timestamp, "Nombre" varchar, "IdPolizaPerfil" integer, "Concepto" varchar, "CodeConcepto" varchar, "IdEsquema" integer)
+language sql stable as $$
+    select t."IdMapaDistribucion", t."Codigo", t."IdSucursal", t."IdEmpresa", t."Activo", t."LastUpdate", t."CreateDate", t."PCUpdate", t."UserCreate", t."UserUpdate", t."ActivateDate", t."DeactivateDate", t."Nombre", t."IdPolizaPerfil", t."Concepto", t."CodeConcepto", t."IdEsquema"
+    from Accounting.MapasDistribuciones t where t."IdMapaDistribucion" = $1
+$$;
+
+create or replace function Accounting.MapasDistribucionesDEL(Id integer) returns void language sql as $$
+    delete from Accounting.MapasDistribuciones where "IdMapaDistribucion" = $1
+$$;
+
+create or replace function Accounting.MapasDistribucionesStatus(Id integer, Activo boolean, IdUsuario integer) returns void language sql as $$
+    update Accounting.MapasDistribuciones set "Activo" = $2, "UserUpdate" = $3, "LastUpdate" = localtimestamp,
+        "ActivateDate" = case when $2 then localtimestamp else "ActivateDate" end,
+        "DeactivateDate" = case when $2 then null else localtimestamp end
+    where "IdMapaDistribucion" = $1
+$$;
+
+create or replace function Accounting.fxMapasDistribucionesExists(Id integer) returns boolean language sql stable as $$
+    select exists (select 1 from Accounting.MapasDistribuciones where "IdMapaDistribucion" = $1)
+$$;
+
+create or replace function Accounting.fxMapasDistribucionesID(Codigo varchar, IdSucursal integer) returns integer language sql stable as $$
+    select coalesce((select "IdMapaDistribucion" from Accounting.MapasDistribuciones where "Codigo" = $1 and "IdSucursal" = $2 limit 1), 0)
+$$;
+
+create or replace function Accounting.fxMapasDistribucionesLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "IdEmpresa" integer, "Activo" boolean, "Estatus" varchar) language sql stable as $$
+    select "IdMapaDistribucion", "Codigo", "Nombre", "IdEmpresa", "Activo", case when "Activo" then 'Activo' else 'Inactivo' end
+    from Accounting.MapasDistribuciones where "IdSucursal" in ($2, 0) or $2 = 0
+$$;
+
+create or replace function Accounting.fxMapasDistribucionesSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language sql stable as $$
+    select "IdMapaDistribucion", "Codigo", "Nombre" from Accounting.MapasDistribuciones
+    where ("IdSucursal" in ($1, 0) or $1 = 0) and ("Codigo" ilike '%' || $2 || '%' or "Nombre" ilike '%' || $2 || '%')
+$$;
+
+
+-- ---------------------------------------------------------------- Contabilización por perfiles de póliza
+-- Entidades (columnas de la vista que son llaves de un catálogo con cuenta contable) e importes (columnas de montos) de
+-- una vista contable o de un documento contable (IdOrigen es el id de uno u otro: comparten numeración)
+create table if not exists Accounting.Entidades (
+    "IdEntidad" integer generated by default as identity primary key,
+    "IdOrigen" integer not null,
+    "Descripcion" varchar(250) not null default '',
+    "Catalogo" varchar(100) not null default '',
+    "Llave" varchar(100) not null default '',
+    "NombreCampo" varchar(100) not null default ''
+);
+
+create or replace function Accounting.EntidadesUPD(INOUT ID integer, Descripcion varchar, Catalogo varchar, Llave varchar, NombreCampo varchar default null,
+    IdVistaContable integer default null, IdDocumentoContable integer default null) returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    update Accounting.Entidades set "Descripcion" = coalesce(Descripcion, ''), "Catalogo" = coalesce(Catalogo, ''), "Llave" = coalesce(Llave, ''),
+        "NombreCampo" = coalesce(NombreCampo, Llave, '')
+    where "IdEntidad" = ID and "IdOrigen" = coalesce(IdVistaContable, IdDocumentoContable);
+    if not found then
+        insert into Accounting.Entidades ("IdOrigen", "Descripcion", "Catalogo", "Llave", "NombreCampo")
+        values (coalesce(IdVistaContable, IdDocumentoContable), coalesce(Descripcion, ''), coalesce(Catalogo, ''), coalesce(Llave, ''),
+            coalesce(NombreCampo, Llave, ''))
+        returning "IdEntidad" into ID;
+    end if;
+end $$;
+
+create or replace function Accounting.EntidadesDEL(ID integer, IdVistaContable integer default null, IdDocumentoContable integer default null)
+returns void language sql as $$
+    delete from Accounting.Entidades where "IdEntidad" = $1 and "IdOrigen" = coalesce($2, $3)
+$$;
+
+create or replace function Accounting.fxEntidadesSEL(IdOrigen integer)
+returns table ("ID" integer, "Descripcion" varchar, "Catalogo" varchar, "Llave" varchar, "NombreCampo" varchar, "State" varchar) language sql stable as $$
+    select "IdEntidad", "Descripcion", "Catalogo", "Llave", "NombreCampo", 'UNCHANGED'::varchar from Accounting.Entidades where "IdOrigen" = $1
+    order by "IdEntidad"
+$$;
+
+create table if not exists Accounting.Importes (
+    "IdImporte" integer generated by default as identity primary key,
+    "IdOrigen" integer not null,
+    "Nombre" varchar(100) not null
+);
+
+create or replace function Accounting.ImportesUPD(INOUT ID integer, Nombre varchar, IdVistaContable integer default null,
+    IdDocumentoContable integer default null) returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    update Accounting.Importes set "Nombre" = Nombre where "IdImporte" = ID and "IdOrigen" = coalesce(IdVistaContable, IdDocumentoContable);
+    if not found then
+        insert into Accounting.Importes ("IdOrigen", "Nombre") values (coalesce(IdVistaContable, IdDocumentoContable), Nombre)
+        returning "IdImporte" into ID;
+    end if;
+end $$;
+
+create or replace function Accounting.ImportesDEL(ID integer, IdVistaContable integer default null, IdDocumentoContable integer default null)
+returns void language sql as $$
+    delete from Accounting.Importes where "IdImporte" = $1 and "IdOrigen" = coalesce($2, $3)
+$$;
+
+create or replace function Accounting.fxImportesSEL(IdOrigen integer)
+returns table ("ID" integer, "Nombre" varchar, "State" varchar) language sql stable as $$
+    select "IdImporte", "Nombre", 'UNCHANGED'::varchar from Accounting.Importes where "IdOrigen" = $1 order by "IdImporte"
+$$;
+
+-- Catálogos registrados que son entidades contables: su tabla tiene "IdCuenta"
+create or replace function Accounting.fxCatalogosList()
+returns table ("Catalogo" varchar, "Nombre" varchar) language sql stable as $$
+    select distinct c."Entidad", c."Entidad" from dbo.CatalogosCustom c
+    join information_schema.columns i on lower(i.table_schema || '.' || i.table_name) = lower(c."Entidad") and i.column_name = 'IdCuenta'
+    order by 1
+$$;
+
+create or replace function Accounting.fxVistasContableList()
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "Schema" varchar, "Objeto" varchar, "IdDocumentoTipo" integer) language sql stable as $$
+    select "IdVistaContable", "Codigo", "Nombre", "Schema", "Objeto", "IdDocumentoTipo" from Accounting.VistasContables where "Activo" order by "Nombre"
+$$;
+
+-- Cuenta contable de un elemento de un catálogo entidad contable (su columna "IdCuenta", por su llave primaria)
+create or replace function Accounting.fxCuentaEntidad(Catalogo varchar, Valor varchar) returns integer language plpgsql stable as $$
+#variable_conflict use_variable
+declare llave text; cuenta integer;
+begin
+    select a.attname into llave from pg_index x join pg_attribute a on a.attrelid = x.indrelid and a.attnum = x.indkey[0]
+    where x.indrelid = Catalogo::regclass and x.indisprimary;
+    if llave is null or Valor is null then
+        return 0;
+    end if;
+    execute format('select "IdCuenta" from %s where %I::text = $1', Catalogo, llave) into cuenta using Valor;
+    return coalesce(cuenta, 0);
+end $$;
+
+-- Movimientos de la regla de afectación: de un importe de la vista, a una cuenta fija o a la de una entidad
+create table if not exists Accounting.RacDet (
+    "IdRacDet" integer generated by default as identity primary key,
+    "IdRacTit" integer not null references Accounting.RacTit on delete cascade,
+    "IdCuenta" integer not null default 0,
+    "IdEntidad" integer not null default 0,
+    "IdImporte" integer not null default 0,
+    "Afectador" varchar(1) not null check ("Afectador" in ('C', 'A')),
+    "TipoRenglon" varchar(1) not null default 'D',
+    "Orden" integer not null default 0,
+    "Rojo" boolean not null default false
+);
+
+create or replace function Accounting.RacDetUPD(INOUT ID integer, IdRacTit integer, IdCuenta integer, IdEntidad integer, IdImporte integer,
+    Afectador varchar, TipoRenglon varchar, Orden integer, Rojo boolean) returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if coalesce(IdCuenta, 0) = 0 and coalesce(IdEntidad, 0) = 0 then
+        raise exception 'El movimiento de la regla necesita una cuenta o una entidad.';
+    end if;
+    update Accounting.RacDet set "IdCuenta" = coalesce(IdCuenta, 0), "IdEntidad" = coalesce(IdEntidad, 0), "IdImporte" = coalesce(IdImporte, 0),
+        "Afectador" = Afectador, "TipoRenglon" = coalesce(nullif(TipoRenglon, ''), 'D'), "Orden" = coalesce(Orden, 0), "Rojo" = coalesce(Rojo, false)
+    where "IdRacDet" = ID and "IdRacTit" = IdRacTit;
+    if not found then
+        insert into Accounting.RacDet ("IdRacTit", "IdCuenta", "IdEntidad", "IdImporte", "Afectador", "TipoRenglon", "Orden", "Rojo")
+        values (IdRacTit, coalesce(IdCuenta, 0), coalesce(IdEntidad, 0), coalesce(IdImporte, 0), Afectador, coalesce(nullif(TipoRenglon, ''), 'D'),
+            coalesce(Orden, 0), coalesce(Rojo, false))
+        returning "IdRacDet" into ID;
+    end if;
+end $$;
+
+create or replace function Accounting.RacDetDEL(IdRacTit integer, ID integer) returns void language sql as $$
+    delete from Accounting.RacDet where "IdRacTit" = $1 and "IdRacDet" = $2
+$$;
+
+create or replace function Accounting.fxRacTitDetail(IdRacTit integer)
+returns table ("ID" integer, "IdCuenta" integer, "IdEntidad" integer, "IdImporte" integer, "Orden" integer, "Afectador" varchar,
+    "TipoRenglon" varchar, "Rojo" boolean) language sql stable as $$
+    select "IdRacDet", "IdCuenta", "IdEntidad", "IdImporte", "Orden", "Afectador", "TipoRenglon", "Rojo" from Accounting.RacDet
+    where "IdRacTit" = $1 order by "Orden", "IdRacDet"
+$$;
+
+create or replace function Accounting.fxPolizaPerfilRacs(IdPolizaPerfil integer)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "Movimientos" bigint) language sql stable as $$
+    select r."IdRacTit", r."Codigo", r."Nombre", (select count(*) from Accounting.RacDet d where d."IdRacTit" = r."IdRacTit")
+    from Accounting.RacTit r where r."IdPolizaPerfil" = $1 and r."Activo" order by r."Nombre"
+$$;
+
+-- Usuarios que pueden contabilizar con un perfil
+create table if not exists Accounting.PolizasPerfilesUsuarios (
+    "IdPolizaPerfil" integer not null references Accounting.PolizasPerfiles on delete cascade,
+    "IdUsuario" integer not null,
+    primary key ("IdPolizaPerfil", "IdUsuario")
+);
+
+create or replace function Accounting.PolizaPerfilUsuarioINS(IdPolizaPerfil integer, IdUsuario integer) returns void language sql as $$
+    insert into Accounting.PolizasPerfilesUsuarios values ($1, $2) on conflict do nothing
+$$;
+
+create or replace function Accounting.PolizaPerfilUsuarioDEL(IdPolizaPerfil integer, IdUsuario integer) returns void language sql as $$
+    delete from Accounting.PolizasPerfilesUsuarios where "IdPolizaPerfil" = $1 and "IdUsuario" = $2
+$$;
+
+create or replace function Accounting.fxPolizasPerfilesUsuarios(IdPolizaPerfil integer)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "Correo" varchar, "Activo" boolean) language sql stable as $$
+    select u."IdUsuario", u."Codigo", coalesce(p."Nombre", u."Codigo"), coalesce(u."Correo", ''), u."Activo"
+    from Accounting.PolizasPerfilesUsuarios a join dbo.Usuarios u on u."IdUsuario" = a."IdUsuario"
+    left join dbo.Personas p on p."IdPersona" = u."IdPersona" where a."IdPolizaPerfil" = $1 order by u."Codigo"
+$$;
+
+-- Perfiles activos con los que el usuario puede contabilizar en la sucursal (los administradores, todos)
+create or replace function Accounting.fxPolizasPerfilesByUsuario(IdUsuario integer, IdSucursal integer)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "IdPolizaTipo" integer, "Modalidad" varchar, "Rango" varchar,
+    "IdVistaContable" integer, "VistaContable" varchar) language sql stable as $$
+    select p."IdPolizaPerfil", p."Codigo", p."Nombre", p."IdPolizaTipo", p."Modalidad", p."Rango", p."IdVistaContable", coalesce(v."Nombre", '')
+    from Accounting.PolizasPerfiles p left join Accounting.VistasContables v on v."IdVistaContable" = p."IdVistaContable"
+    where p."Activo" and (p."IdSucursal" in ($2, 0) or $2 = 0)
+      and (exists (select 1 from Accounting.PolizasPerfilesUsuarios a where a."IdPolizaPerfil" = p."IdPolizaPerfil" and a."IdUsuario" = $1)
+           or exists (select 1 from dbo.Usuarios u where u."IdUsuario" = $1 and u."IsAdministrator"))
+$$;
+
+create or replace function Accounting.fxPolizasPerfilesList(IdPolizaOrigen integer)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language sql stable as $$
+    select p."IdPolizaPerfil", p."Codigo", p."Nombre" from Accounting.PolizasPerfiles p
+    join Accounting.VistasContables v on v."IdVistaContable" = p."IdVistaContable"
+    where p."Activo" and v."IdPolizaOrigen" = $1 order by p."Nombre"
+$$;
+
+-- Póliza no cancelada del perfil en la sucursal y el día ('' si no hay)
+create or replace function Accounting.fxPolizasPerfilesExistsDate(IdPolizaPerfil integer, Fecha timestamptz, idSucursal integer) returns varchar
+language sql stable as $$
+    select coalesce((select t."IdPolizaTit" from Accounting.PolizasTit t where t."IdPolizaPerfil" = $1 and t."IdSucursal" = $3
+                     and t."IdStatus" <> 0 and t."FechaAfectacion"::date = $2::date order by t."IdPolizaTit" desc limit 1), '')
+$$;
+
+-- Variantes: entidades de la vista del perfil cuyo valor elige la regla (combinaciones); el pivote son sus columnas
+create table if not exists Accounting.Variantes (
+    "IdVariante" integer generated by default as identity primary key,
+    "IdPolizaPerfil" integer not null references Accounting.PolizasPerfiles on delete cascade,
+    "IdEntidad" integer not null,
+    "Alcance" varchar(20) not null default '',
+    "Seleccionado" boolean not null default false,
+    unique ("IdPolizaPerfil", "IdEntidad")
+);
+
+create or replace function Accounting.fxVariantesByIdPolizaPerfil(IdPolizaPerfil integer)
+returns table ("IdVariante" bigint, "IdEntidad" bigint, "Descripcion" varchar, "NombreCampo" varchar, "Catalogo" varchar, "Alcance" varchar,
+    "Seleccionado" boolean) language sql stable as $$
+    select coalesce(v."IdVariante", 0)::bigint, e."IdEntidad"::bigint, e."Descripcion", e."NombreCampo", e."Catalogo", coalesce(v."Alcance", ''),
+        coalesce(v."Seleccionado", false)
+    from Accounting.PolizasPerfiles p join Accounting.Entidades e on e."IdOrigen" = p."IdVistaContable"
+    left join Accounting.Variantes v on v."IdPolizaPerfil" = p."IdPolizaPerfil" and v."IdEntidad" = e."IdEntidad"
+    where p."IdPolizaPerfil" = $1 order by e."IdEntidad"
+$$;
+
+create or replace function Accounting.VariantesUPD(Seleccionado boolean, IdVariante integer, IdPolizaPerfil integer, IdEntidad integer, Alcance varchar)
+returns void language sql as $$
+    insert into Accounting.Variantes ("IdPolizaPerfil", "IdEntidad", "Alcance", "Seleccionado") values ($3, $4, coalesce($5, ''), $1)
+    on conflict ("IdPolizaPerfil", "IdEntidad") do update set "Alcance" = excluded."Alcance", "Seleccionado" = excluded."Seleccionado"
+$$;
+
+create or replace function Accounting.PolizaPerfilPivoteSET(IdPolizaPerfil integer) returns void language sql as $$
+    update Accounting.PolizasPerfiles p set "Pivote" = coalesce((
+        select string_agg(e."NombreCampo", ',' order by e."IdEntidad") from Accounting.Variantes v
+        join Accounting.Entidades e on e."IdEntidad" = v."IdEntidad" where v."IdPolizaPerfil" = $1 and v."Seleccionado"), '')
+    where p."IdPolizaPerfil" = $1
+$$;
+
+-- Combinaciones: un filtro sobre las columnas de la vista y la regla que se usa en los renglones que lo cumplen
+create table if not exists Accounting.Combinaciones (
+    "IdCombinacion" integer generated by default as identity primary key,
+    "IdPolizaPerfil" integer not null references Accounting.PolizasPerfiles on delete cascade,
+    "Filtro" text not null,
+    "IdRacTit" integer not null
+);
+
+create or replace function Accounting.CombinacionesDEL(IdPolizaPerfil integer) returns void language sql as $$
+    delete from Accounting.Combinaciones where "IdPolizaPerfil" = $1
+$$;
+
+create or replace function Accounting.CombinacionesUPD(IdPolizaPerfil integer, Filtro varchar, IdRacTit integer) returns void language sql as $$
+    insert into Accounting.Combinaciones ("IdPolizaPerfil", "Filtro", "IdRacTit") values ($1, $2, $3)
+$$;
+
+-- Las combinaciones guardadas; sin ninguna, una por cada valor distinto del pivote en la vista (con regla 0 por elegir)
+create or replace function Accounting.CombinacionesSel(IdPolizaPerfil integer)
+returns table ("Filtro" text, "IdRacTit" bigint) language plpgsql stable as $$
+#variable_conflict use_variable
+declare perfil record;
+begin
+    return query select c."Filtro", c."IdRacTit"::bigint from Accounting.Combinaciones c where c."IdPolizaPerfil" = IdPolizaPerfil order by c."IdCombinacion";
+    if found then return; end if;
+    select p."Pivote", v."Schema", v."Objeto" into perfil from Accounting.PolizasPerfiles p
+    join Accounting.VistasContables v on v."IdVistaContable" = p."IdVistaContable" where p."IdPolizaPerfil" = IdPolizaPerfil;
+    if coalesce(perfil."Pivote", '') = '' then return; end if;
+    return query execute format('select distinct %s, 0::bigint from %s.%s v',
+        (select string_agg(format('%L || %L || quote_nullable(v.%I::text)', case when n > 1 then ' and ' else '' end, quote_ident(c) || ' = ', c), ' || ')
+         from unnest(string_to_array(perfil."Pivote", ',')) with ordinality as u(c, n)),
+        perfil."Schema", perfil."Objeto");
+end $$;
+
+-- Asociaciones de la contabilización por lote, mientras se arma la póliza (PolizaService.ContabilizarByLote)
+create table if not exists Accounting.AsociacionesLote (
+    "IdGuidLote" uuid not null,
+    "idCuenta" integer not null,
+    "consecutivo" integer not null,
+    "uuid" varchar(40) not null,
+    "idCFDSerie" integer not null default 0,
+    "folio" bigint not null default 0
+);
+
+create or replace function Accounting.AsociacionesLoteSEL(IdGuidLote varchar)
+returns table ("idCuenta" integer, "consecutivo" integer, "uuid" varchar, "idCFDSerie" integer, "folio" bigint) language sql stable as $$
+    select "idCuenta", "consecutivo", "uuid", "idCFDSerie", "folio" from Accounting.AsociacionesLote where "IdGuidLote" = $1::uuid order by "consecutivo"
+$$;
+
+create or replace function Accounting.AsociacionesLoteDEL(IdGuidLote varchar) returns void language sql as $$
+    delete from Accounting.AsociacionesLote where "IdGuidLote" = $1::uuid
+$$;
+
+-- Movimientos de un perfil sobre los renglones de su vista que cumplen el filtro (texto WHERE ... con las columnas de la
+-- vista sin comillas). Cada renglón usa la regla de la primera combinación que cumple, o la regla fija, o (sin variantes)
+-- todas las del perfil. Cada movimiento de la regla toma un importe del renglón y va a su cuenta fija o a la de su
+-- entidad; en rojo o negativo cambia de lado. Modalidad R resume por cuenta y lado. Los UUID de los renglones quedan como
+-- asociaciones del lote.
+create or replace function Accounting.fxMovimientosPerfil(IdPolizaPerfil integer, Filtro text, Lote uuid)
+returns table ("ID" integer, "IdCuenta" integer, "CuentaText" varchar, "ConceptoText" varchar, "Afectador" varchar, "Importe" numeric,
+    "IdReferencia" varchar, "FechaReferencia" timestamp, "Referencia" varchar, "Orden" varchar, "Consecutivo" integer, "Notas" varchar,
+    "IdSegmentoNegocio" integer, "IdGuidLote" varchar)
+language plpgsql set datestyle = 'ISO, DMY' as $$
+#variable_conflict use_variable
+declare
+    perfil record; vista record; r record; d record; comb record;
+    filtro text := coalesce(Filtro, '');
+    col text; rac integer; valor numeric; cuenta integer; lado varchar; cumple boolean; n integer := 0;
+begin
+    select * into perfil from Accounting.PolizasPerfiles p where p."IdPolizaPerfil" = IdPolizaPerfil;
+    if not found then
+        raise exception 'El perfil de póliza % no existe.', IdPolizaPerfil;
+    end if;
+    select * into vista from Accounting.VistasContables v where v."IdVistaContable" = perfil."IdVistaContable";
+    if not found then
+        raise exception 'El perfil de póliza % no tiene vista contable.', perfil."Nombre";
+    end if;
+    for col in select a.attname from pg_attribute a where a.attrelid = format('%s.%s', vista."Schema", vista."Objeto")::regclass
+               and a.attnum > 0 and not a.attisdropped order by length(a.attname) desc loop
+        filtro := regexp_replace(filtro, '(?<![."\w])' || col || '(?![\w"])', quote_ident(col), 'gi');
+    end loop;
+    create temp table if not exists conta_movs (cuenta integer, lado varchar, importe numeric, idref varchar, fecharef timestamp, ref varchar,
+        orden varchar, resumen boolean, uuid varchar) on commit drop;
+    truncate conta_movs;
+    for r in execute format('select to_jsonb(v) as j from %s.%s v %s', vista."Schema", vista."Objeto", filtro) loop
+        rac := null;
+        if perfil."Variante" then
+            for comb in select c."Filtro", c."IdRacTit" from Accounting.Combinaciones c where c."IdPolizaPerfil" = IdPolizaPerfil
+                        and c."IdRacTit" > 0 order by c."IdCombinacion" loop
+                execute format('select exists (select 1 from %s.%s v where %I::text = $1 and (%s))', vista."Schema", vista."Objeto",
+                    vista."IdObjeto", comb."Filtro") into cumple using r.j ->> vista."IdObjeto";
+                if cumple then rac := comb."IdRacTit"; exit; end if;
+            end loop;
+        end if;
+        for d in select x.*, i."Nombre" as importe, e."Catalogo", e."NombreCampo" from Accounting.RacDet x
+                 join Accounting.RacTit t on t."IdRacTit" = x."IdRacTit"
+                 left join Accounting.Importes i on i."IdImporte" = x."IdImporte"
+                 left join Accounting.Entidades e on e."IdEntidad" = x."IdEntidad"
+                 where t."Activo" and (t."IdRacTit" = coalesce(rac, nullif(perfil."IdRacFijo", 0))
+                       or (rac is null and coalesce(perfil."IdRacFijo", 0) = 0 and not perfil."Variante" and t."IdPolizaPerfil" = IdPolizaPerfil))
+                 order by x."Orden", x."IdRacDet" loop
+            valor := coalesce((r.j ->> d.importe)::numeric, 0);
+            if d."Rojo" then valor := -valor; end if;
+            continue when valor = 0;
+            lado := d."Afectador";
+            if valor < 0 then
+                lado := case lado when 'C' then 'A' else 'C' end;
+                valor := -valor;
+            end if;
+            cuenta := case when d."IdEntidad" > 0 then Accounting.fxCuentaEntidad(d."Catalogo", r.j ->> d."NombreCampo") else d."IdCuenta" end;
+            if coalesce(cuenta, 0) = 0 then
+                raise exception 'El renglón % de la vista % no tiene cuenta para el movimiento % de la regla.', r.j ->> vista."IdObjeto",
+                    vista."Nombre", d."Orden";
+            end if;
+            insert into conta_movs values (cuenta, lado, valor, coalesce(r.j ->> vista."IdObjeto", ''),
+                coalesce((r.j ->> 'FechaAfectacion')::timestamptz, (r.j ->> 'Fecha')::timestamptz, (r.j ->> 'FechaSys')::timestamptz, '1900-01-01')::timestamp,
+                coalesce(r.j ->> nullif(vista."Referencia", ''), ''), d."Orden"::varchar, perfil."Modalidad" = 'R' or d."TipoRenglon" = 'R',
+                r.j ->> 'UUID');
+        end loop;
+    end loop;
+    for r in select m.cuenta, m.lado, sum(m.importe) as importe, case when m.resumen then '' else m.idref end as idref,
+                    max(m.fecharef) as fecharef, case when m.resumen then '' else max(m.ref) end as ref, min(m.orden) as orden,
+                    case when m.resumen then null else max(m.uuid) end as uuid
+             from conta_movs m group by m.cuenta, m.lado, m.resumen, case when m.resumen then '' else m.idref end
+             order by 4, 7, 2 loop
+        n := n + 1;
+        if r.uuid is not null and Lote is not null then
+            insert into Accounting.AsociacionesLote ("IdGuidLote", "idCuenta", "consecutivo", "uuid") values (Lote, r.cuenta, n, upper(r.uuid));
+        end if;
+        return query select 0, r.cuenta, c."Codigo", c."Nombre", r.lado, r.importe, r.idref, r.fecharef, r.ref, r.orden, n, ''::varchar,
+            c."IdSegmentoNegocio", Lote::varchar
+        from Accounting.Cuentas c where c."IdCuenta" = r.cuenta;
+    end loop;
+end $$;
+
+-- Contabilización por lote (PolizaService.ContabilizarByLote): los movimientos del perfil en el rango; la póliza la arma
+-- y la guarda el código. IdPolizaTit y MessageResult no se leen de vuelta.
+create or replace function Accounting.Contabilizar(IdPolizaPerfil integer, IdSucursal integer, WhereBussiness varchar, UserUpdate integer,
+    PCUpdate varchar, IdPolizaTit varchar default '', MessageResult varchar default '')
+returns table ("ID" integer, "IdCuenta" integer, "CuentaText" varchar, "ConceptoText" varchar, "Afectador" varchar, "Importe" numeric,
+    "IdReferencia" varchar, "FechaReferencia" timestamp, "Referencia" varchar, "Orden" varchar, "Consecutivo" integer, "Notas" varchar,
+    "IdSegmentoNegocio" integer, "IdGuidLote" varchar) language sql as $$
+    select * from Accounting.fxMovimientosPerfil($1, $3, gen_random_uuid())
+$$;
+
+-- Pólizas generadas por documento (ContabilizarByDocumento) y su cancelación (PolizasTitLogCNL)
+create table if not exists Accounting.PolizasTitLog (
+    "IdLog" integer generated by default as identity primary key,
+    "IdPolizaTit" varchar(18) not null references Accounting.PolizasTit on delete cascade,
+    "IdDocumento" varchar(50) not null,
+    "IdWorkflowStep" integer not null,
+    "Fecha" timestamp not null default localtimestamp,
+    "UserCreate" integer not null default 0,
+    "Activo" boolean not null default true,
+    "UserDeactivate" integer null,
+    "FechaDeactivate" timestamp null
+);
+
+-- Genera y afecta una póliza por cada perfil del tipo de documento y el paso de flujo, con los renglones de la vista que
+-- son el documento. Sin perfil no hace nada; si un perfil falla, deja su mensaje y ninguna póliza de él.
+create or replace function Accounting.ContabilizarByDocumento(IdDocumento varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar,
+    INOUT IdPolizaTit varchar default '', INOUT MessageResult varchar default '') returns record language plpgsql as $$
+#variable_conflict use_variable
+declare
+    perfil record; m record; poliza varchar; sucursal integer; fecha timestamptz; divisa integer; paso integer;
+begin
+    IdPolizaTit := ''; MessageResult := '';
+    sucursal := coalesce(nullif(substr(IdDocumento, 4, 3), '')::int, 0);
+    for perfil in select p.*, v."IdObjeto", v."Schema", v."Objeto" from Accounting.PolizasPerfiles p
+                  join Accounting.VistasContables v on v."IdVistaContable" = p."IdVistaContable"
+                  where p."Activo" and p."IdDocumentoTipo" = left(IdDocumento, 3)::int and p."IdWorkflowStep" = IdWorkflowStep
+                  order by p."IdPolizaPerfil" loop
+        begin
+            create temp table if not exists conta_doc ("IdPolizaTit" varchar, "FechaSys" date, "IdCuenta" integer, "Afectador" varchar,
+                "Importe" numeric, "IdReferencia" varchar, "FechaReferencia" timestamp, "Referencia" varchar, "Orden" varchar, "Consecutivo" integer,
+                "IdSegmentoNegocio" integer) on commit drop;
+            truncate conta_doc;
+            insert into conta_doc ("IdPolizaTit", "FechaSys", "IdCuenta", "Afectador", "Importe", "IdReferencia", "FechaReferencia", "Referencia",
+                "Orden", "Consecutivo", "IdSegmentoNegocio")
+            select '', current_date, x."IdCuenta", x."Afectador", x."Importe", x."IdReferencia", x."FechaReferencia", x."Referencia", x."Orden",
+                x."Consecutivo", x."IdSegmentoNegocio"
+            from Accounting.fxMovimientosPerfil(perfil."IdPolizaPerfil", format('WHERE %s = %L', perfil."IdObjeto", IdDocumento), null) x;
+            continue when not found;
+            select coalesce(max(d."FechaReferencia"), localtimestamp) into fecha from conta_doc d where d."FechaReferencia" > '1900-01-01';
+            select coalesce(nullif(e."IdDivisa", 0), 0) into divisa from Accounting.Empresas e
+            where e."IdEmpresa" = (select s."IdEmpresa" from dbo.Sucursales s where s."IdSucursal" = sucursal);
+            poliza := Accounting.PolizasTitUPD('', current_date::timestamp, now(), sucursal, UserUpdate, PCUpdate, coalesce(fecha, now()), 0,
+                perfil."IdPolizaTipo", 2, perfil."IdPolizaPerfil", coalesce(divisa, 0), 1,
+                (select sum("Importe") from conta_doc where "Afectador" = 'C'), (select sum("Importe") from conta_doc where "Afectador" = 'A'),
+                perfil."Nombre" || ' [' || IdDocumento || ']');
+            for m in select * from conta_doc order by "Consecutivo" loop
+                perform Accounting.PolizasDetUPD(0, poliza, current_date::timestamp, m."IdCuenta", m."Afectador", m."Importe", 0, 0, 0,
+                    m."IdSegmentoNegocio", m."IdReferencia", m."FechaReferencia", m."Referencia", m."Orden", '', m."Consecutivo");
+            end loop;
+            paso := (select w."IdWorkflowStep" from Documents.Workflow w join Documents.Tipos t on t."IdTipo" = w."IdTipoDocumento"
+                     where t."Codigo" = 'ACCOUNTING_POLIZA' and w."Tag" = 'AFECTAR');
+            perform Accounting.PolizaAfectar(poliza, 1);
+            update Accounting.PolizasTit t set "IdStatus" = 2, "IdWorkflowStep" = coalesce(paso, 0), "StartStep" = now() where t."IdPolizaTit" = poliza;
+            insert into Accounting.PolizasTitLog ("IdPolizaTit", "IdDocumento", "IdWorkflowStep", "UserCreate")
+            values (poliza, IdDocumento, IdWorkflowStep, UserUpdate);
+            IdPolizaTit := poliza;
+        exception when others then
+            MessageResult := trim(MessageResult || ' ' || perfil."Nombre" || ': ' || SQLERRM);
+        end;
+    end loop;
+end $$;
+
+-- Da de baja la póliza que generó el documento en el paso y la devuelve (para su póliza de cancelación)
+create or replace function Accounting.PolizasTitLogCNL(IdDocumento varchar, IdWorkflowStep integer, UserDeactivate integer)
+returns table ("IdPolizaTit" varchar) language sql as $$
+    update Accounting.PolizasTitLog l set "Activo" = false, "UserDeactivate" = $3, "FechaDeactivate" = localtimestamp
+    where l."IdDocumento" = $1 and l."IdWorkflowStep" = $2 and l."Activo"
+    returning l."IdPolizaTit"
+$$;
+
+-- Renglones de los mapas de distribución (la contabilización por mapa del código los lee)
+create table if not exists Accounting.MapasDistribucionesDet (
+    "IdMapaDistribucionDet" integer generated by default as identity primary key,
+    "IdMapaDistribucion" integer not null references Accounting.MapasDistribuciones on delete cascade,
+    "Origen" varchar(250) not null default '',
+    "Afectador" varchar(1) not null default 'C',
+    "Concepto" varchar(250) not null default '',
+    "Orden" integer not null default 0,
+    "Negativo" boolean not null default false,
+    "IdCuenta" integer not null default 0,
+    "IdSegmentoNegocio" integer not null default 0,
+    "Referencia" varchar(250) not null default '',
+    "IdReferencia" varchar(250) not null default '',
+    "EntidadContable" varchar(250) not null default '',
+    "CodeConcepto" text not null default '',
+    "CodeCuenta" text not null default '',
+    "CodeSegmento" text not null default '',
+    "CodeReferencia" text not null default '',
+    "CodeIdReferencia" text not null default '',
+    "CodeImporte" text not null default '',
+    "CodeFiltro" text not null default '',
+    "IdEsquema" integer not null default 0
+);
+
+create or replace function Accounting.fxMapasDistribucionesDetLST(IdMapaDistribucion integer)
+returns setof Accounting.MapasDistribucionesDet language sql stable as $$
+    select * from Accounting.MapasDistribucionesDet where "IdMapaDistribucion" = $1 order by "Orden", "IdMapaDistribucionDet"
+$$;
+
+create or replace function Accounting.fxMapasDistribucionesByPerfil(IdPolizaPerfil integer)
+returns table ("IdMapaDistribucion" integer, "Codigo" varchar, "Nombre" varchar) language sql stable as $$
+    select "IdMapaDistribucion", "Codigo", "Nombre" from Accounting.MapasDistribuciones where "IdPolizaPerfil" = $1 and "Activo"
+    order by "IdMapaDistribucion"
+$$;
+
+-- ---------------------------------------------------------------- Fichas y notas
+create table if not exists Accounting.Fichas (
+    "IdFicha" varchar(18) primary key,
+    "FechaSys" date not null,
+    "FechaCreacion" timestamptz not null default now(),
+    "FechaAfectacion" timestamptz not null default now(),
+    "IdSucursal" integer not null default 0,
+    "IdStatus" integer not null default 1,
+    "IdWorkflowStep" integer not null default 0,
+    "StartStep" timestamptz null,
+    "EndStep" timestamptz null,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserUpdate" integer not null default 0,
+    "IdTipoFicha" integer not null default 0,
+    "TipoAfectacion" varchar(1) not null default '',
+    "IdCuentaAfectacion" integer not null default 0,
+    "Importe" numeric(18,4) not null default 0,
+    "Observaciones" varchar(1000) not null default ''
+);
+
+create or replace function Accounting.FichasUPD(INOUT ID varchar, FechaSys timestamp, FechaCreacion timestamptz, IdSucursal integer,
+    UserUpdate integer, PCUpdate varchar, IdTipoFicha integer default 0, TipoAfectacion varchar default '', FechaAfectacion timestamptz default null,
+    IdCuentaAfectacion integer default 0, Importe numeric default 0, Observaciones varchar default '') returns varchar language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if coalesce(ID, '') = '' then
+        ID := Documents.FolioNuevo('ACCOUNTING_FICHA', IdSucursal, FechaSys::date);
+        insert into Accounting.Fichas ("IdFicha", "FechaSys", "FechaCreacion", "FechaAfectacion", "IdSucursal", "UserUpdate", "PCUpdate",
+            "IdTipoFicha", "TipoAfectacion", "IdCuentaAfectacion", "Importe", "Observaciones")
+        values (ID, FechaSys::date, FechaCreacion, coalesce(FechaAfectacion, FechaCreacion), IdSucursal, UserUpdate, coalesce(PCUpdate, ''),
+            coalesce(IdTipoFicha, 0), coalesce(TipoAfectacion, ''), coalesce(IdCuentaAfectacion, 0), coalesce(Importe, 0), coalesce(Observaciones, ''));
+    else
+        update Accounting.Fichas set "IdSucursal" = IdSucursal, "UserUpdate" = UserUpdate, "PCUpdate" = coalesce(PCUpdate, ''),
+            "LastUpdate" = localtimestamp, "FechaAfectacion" = coalesce(FechaAfectacion, "FechaAfectacion"), "IdTipoFicha" = coalesce(IdTipoFicha, 0),
+            "TipoAfectacion" = coalesce(TipoAfectacion, ''), "IdCuentaAfectacion" = coalesce(IdCuentaAfectacion, 0), "Importe" = coalesce(Importe, 0),
+            "Observaciones" = coalesce(Observaciones, '')
+        where "IdFicha" = ID and "IdStatus" = 1;
+        if not found then
+            raise exception 'La ficha % no existe o ya no es un borrador.', ID;
+        end if;
+    end if;
+end $$;
+
+create or replace function Accounting.fxFichasSEL(ID varchar, IdUsuario integer)
+returns table ("IdFicha" varchar, "FechaSys" date, "FechaCreacion" timestamptz, "FechaAfectacion" timestamptz, "IdSucursal" integer,
+    "LastUpdate" timestamp, "PCUpdate" varchar, "UserUpdate" integer, "IdStatus" integer, "IdWorkflowStep" integer, "StartStep" timestamptz,
+    "EndStep" timestamptz, "IdTipoFicha" integer, "TipoAfectacion" varchar, "IdCuentaAfectacion" integer, "Importe" numeric,
+    "Observaciones" varchar) language sql stable as $$
+    select "IdFicha", "FechaSys", "FechaCreacion", "FechaAfectacion", "IdSucursal", "LastUpdate", "PCUpdate", "UserUpdate", "IdStatus",
+        "IdWorkflowStep", "StartStep", "EndStep", "IdTipoFicha", "TipoAfectacion", "IdCuentaAfectacion", "Importe", "Observaciones"
+    from Accounting.Fichas where "IdFicha" = $1
+$$;
+
+create or replace function Accounting.FichasDEL(ID varchar) returns void language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if exists (select 1 from Accounting.Fichas where "IdFicha" = ID and "IdStatus" <> 1) then
+        raise exception 'Sólo se puede eliminar una ficha en borrador.';
+    end if;
+    delete from Accounting.Fichas where "IdFicha" = ID;
+end $$;
+
+create or replace function Accounting.Fichas(ID varchar) returns boolean language sql stable as $$
+    select exists (select 1 from Accounting.Fichas where "IdFicha" = $1)
+$$;
+
+create or replace function Accounting.fxFichasLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" varchar, "FechaSys" date, "FechaAfectacion" timestamptz, "TipoAfectacion" varchar, "Cuenta" varchar, "Importe" numeric,
+    "Observaciones" varchar, "IdStatus" integer, "Status" varchar, "IdWorkflowStep" integer, "WorkflowStep" varchar) language sql stable as $$
+    select f."IdFicha", f."FechaSys", f."FechaAfectacion", f."TipoAfectacion", coalesce(c."Codigo", ''), f."Importe", f."Observaciones", f."IdStatus",
+        (array['Cancelado', 'Borrador', 'Activo', 'Procesando'])[f."IdStatus" + 1]::varchar, f."IdWorkflowStep",
+        Documents.fxWorkflowStepTexto(left(f."IdFicha", 3)::int, f."IdWorkflowStep")
+    from Accounting.Fichas f left join Accounting.Cuentas c on c."IdCuenta" = f."IdCuentaAfectacion"
+    where f."IdSucursal" = $2 or $2 = 0
+$$;
+
+create or replace function Accounting.fxFichasSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" varchar, "FechaAfectacion" timestamptz, "Importe" numeric, "Observaciones" varchar) language sql stable as $$
+    select "IdFicha", "FechaAfectacion", "Importe", "Observaciones" from Accounting.Fichas
+    where ("IdSucursal" = $1 or $1 = 0) and ("IdFicha" ilike '%' || $2 || '%' or "Observaciones" ilike '%' || $2 || '%')
+$$;
+
+-- Al avanzar, la ficha se contabiliza con los perfiles de póliza de su tipo y paso (si los hay)
+create or replace function Accounting.FichasWorkflowNext(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language plpgsql as $$
+#variable_conflict use_variable
+declare mensaje varchar;
+begin
+    select c.MessageResult into mensaje from Accounting.ContabilizarByDocumento(ID, IdWorkflowStep, UserUpdate, PCUpdate) c;
+    if mensaje <> '' then
+        raise exception 'La póliza de la ficha no se pudo generar: %', mensaje;
+    end if;
+    update Accounting.Fichas set "IdStatus" = 2, "IdWorkflowStep" = IdWorkflowStep, "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left(ID, 3)::int, IdWorkflowStep, now()), "UserUpdate" = UserUpdate, "PCUpdate" = PCUpdate,
+        "LastUpdate" = localtimestamp
+    where "IdFicha" = ID;
+end $$;
+
+create or replace function Accounting.FichasWorkflowPrev(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update Accounting.Fichas set "IdWorkflowStep" = Documents.fxCallStackTop($1), "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, Documents.fxCallStackTop($1), now()), "UserUpdate" = $3, "PCUpdate" = $4,
+        "LastUpdate" = localtimestamp
+    where "IdFicha" = $1
+$$;
+
+-- Notas de crédito: su comprobante de egreso lo genera y timbra NotaService en el paso con la actividad TIMBRAR
+create table if not exists Accounting.Notas (
+    "IdNota" varchar(18) primary key,
+    "FechaSys" date not null,
+    "FechaCreacion" timestamptz not null default now(),
+    "FechaAfectacion" timestamptz not null default now(),
+    "IdSucursal" integer not null default 0,
+    "IdStatus" integer not null default 1,
+    "IdWorkflowStep" integer not null default 0,
+    "StartStep" timestamptz null,
+    "EndStep" timestamptz null,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserUpdate" integer not null default 0,
+    "Tipo" varchar(1) not null default '',
+    "IdContribuyente" integer not null default 0,
+    "IdUsoCFDI" integer not null default 0,
+    "IdDivisa" integer not null default 0,
+    "TipoCambio" numeric(18,6) not null default 1,
+    "SubTotal" numeric(18,4) not null default 0,
+    "ImpuestosTrasladados" numeric(18,4) not null default 0,
+    "ImpuestosRetenidos" numeric(18,4) not null default 0,
+    "Total" numeric(18,4) not null default 0,
+    "Observaciones" varchar(1000) not null default '',
+    "IdComprobante" varchar(18) not null default '',
+    "FechaComprobante" date not null default '1900-01-01',
+    "Origen" varchar(1) not null default '',
+    "IdFormaPago" integer not null default 0
+);
+
+create table if not exists Accounting.NotasDet (
+    "IdNotaDet" integer generated by default as identity primary key,
+    "IdNota" varchar(18) not null references Accounting.Notas on delete cascade,
+    "FechaSys" date not null,
+    "IdNotaConcepto" integer not null,
+    "Concepto" varchar(1000) not null default '',
+    "Importe" numeric(18,4) not null default 0
+);
+
+create table if not exists Accounting.NotasImpuestosDet (
+    "IdNota" varchar(18) not null references Accounting.Notas on delete cascade,
+    "IdNotaDet" integer not null references Accounting.NotasDet on delete cascade,
+    "IdImpuesto" integer not null,
+    "Base" numeric(18,4) not null default 0,
+    "TipoFactor" varchar(1) not null default '',
+    "TasaOCuota" numeric(18,6) not null default 0,
+    "Importe" numeric(18,4) not null default 0,
+    "TipoAplicacion" varchar(1) not null default '',
+    primary key ("IdNotaDet", "IdImpuesto")
+);
+
+create table if not exists Accounting.NotasImpuestos (
+    "IdNotaImpuesto" integer generated by default as identity primary key,
+    "IdNota" varchar(18) not null references Accounting.Notas on delete cascade,
+    "IdImpuesto" integer not null,
+    "TipoAplicacion" varchar(1) not null default '',
+    "Importe" numeric(18,4) not null default 0,
+    unique ("IdNota", "IdImpuesto", "TipoAplicacion")
+);
+
+create table if not exists Accounting.NotasRelaciones (
+    "IdNotaRelacion" integer generated by default as identity primary key,
+    "IdNota" varchar(18) not null references Accounting.Notas on delete cascade,
+    "IdComprobanteFiscal" varchar(18) not null default '',
+    "UUID" varchar(40) not null,
+    "Total" numeric(18,4) not null default 0,
+    "Serie" varchar(25) not null default '',
+    "Folio" bigint not null default 0,
+    unique ("IdNota", "UUID")
+);
+
+create or replace function Accounting.NotasUPD(INOUT ID varchar, FechaSys timestamp, FechaCreacion timestamptz, IdSucursal integer, UserUpdate integer,
+    PCUpdate varchar, Tipo varchar default '', IdContribuyente integer default 0, IdUsoCFDI integer default 0, IdDivisa integer default 0,
+    TipoCambio numeric default 1, SubTotal numeric default 0, ImpuestosTrasladados numeric default 0, ImpuestosRetenidos numeric default 0,
+    Total numeric default 0, Observaciones varchar default '', Origen varchar default '', IdFormaPago integer default 0)
+returns varchar language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if coalesce(ID, '') = '' then
+        ID := Documents.FolioNuevo('ACCOUNTING_NOTA', IdSucursal, FechaSys::date);
+        insert into Accounting.Notas ("IdNota", "FechaSys", "FechaCreacion", "FechaAfectacion", "IdSucursal", "UserUpdate", "PCUpdate", "Tipo",
+            "IdContribuyente", "IdUsoCFDI", "IdDivisa", "TipoCambio", "SubTotal", "ImpuestosTrasladados", "ImpuestosRetenidos", "Total",
+            "Observaciones", "Origen", "IdFormaPago")
+        values (ID, FechaSys::date, FechaCreacion, FechaCreacion, IdSucursal, UserUpdate, coalesce(PCUpdate, ''), coalesce(Tipo, ''),
+            coalesce(IdContribuyente, 0), coalesce(IdUsoCFDI, 0), coalesce(IdDivisa, 0), coalesce(nullif(TipoCambio, 0), 1), coalesce(SubTotal, 0),
+            coalesce(ImpuestosTrasladados, 0), coalesce(ImpuestosRetenidos, 0), coalesce(Total, 0), coalesce(Observaciones, ''), coalesce(Origen, ''),
+            coalesce(IdFormaPago, 0));
+    else
+        update Accounting.Notas set "IdSucursal" = IdSucursal, "UserUpdate" = UserUpdate, "PCUpdate" = coalesce(PCUpdate, ''),
+            "LastUpdate" = localtimestamp, "Tipo" = coalesce(Tipo, ''), "IdContribuyente" = coalesce(IdContribuyente, 0),
+            "IdUsoCFDI" = coalesce(IdUsoCFDI, 0), "IdDivisa" = coalesce(IdDivisa, 0), "TipoCambio" = coalesce(nullif(TipoCambio, 0), 1),
+            "SubTotal" = coalesce(SubTotal, 0), "ImpuestosTrasladados" = coalesce(ImpuestosTrasladados, 0),
+            "ImpuestosRetenidos" = coalesce(ImpuestosRetenidos, 0), "Total" = coalesce(Total, 0), "Observaciones" = coalesce(Observaciones, ''),
+            "Origen" = coalesce(Origen, ''), "IdFormaPago" = coalesce(IdFormaPago, 0)
+        where "IdNota" = ID and "IdStatus" = 1;
+        if not found then
+            raise exception 'La nota % no existe o ya no es un borrador.', ID;
+        end if;
+    end if;
+end $$;
+
+create or replace function Accounting.fxNotasSEL(ID varchar, IdUsuario integer)
+returns table ("IdNota" varchar, "FechaSys" date, "FechaCreacion" timestamptz, "FechaAfectacion" timestamptz, "IdSucursal" integer,
+    "LastUpdate" timestamp, "PCUpdate" varchar, "UserUpdate" integer, "IdStatus" integer, "IdWorkflowStep" integer, "StartStep" timestamptz,
+    "EndStep" timestamptz, "Tipo" varchar, "IdContribuyente" integer, "IdUsoCFDI" integer, "ClaveUsoCFDI" varchar, "IdDivisa" integer,
+    "TipoCambio" numeric, "SubTotal" numeric, "ImpuestosTrasladados" numeric, "ImpuestosRetenidos" numeric, "Total" numeric,
+    "Observaciones" varchar, "IdComprobante" varchar, "FechaComprobante" timestamp, "Origen" varchar, "IdFormaPago" integer) language sql stable as $$
+    select n."IdNota", n."FechaSys", n."FechaCreacion", n."FechaAfectacion", n."IdSucursal", n."LastUpdate", n."PCUpdate", n."UserUpdate",
+        n."IdStatus", n."IdWorkflowStep", n."StartStep", n."EndStep", n."Tipo", n."IdContribuyente", n."IdUsoCFDI", coalesce(u."Clave", '')::varchar,
+        n."IdDivisa", n."TipoCambio", n."SubTotal", n."ImpuestosTrasladados", n."ImpuestosRetenidos", n."Total", n."Observaciones",
+        n."IdComprobante", n."FechaComprobante"::timestamp, n."Origen", n."IdFormaPago"
+    from Accounting.Notas n left join Accounting.UsosCFDI u on u."IdUsoCFDI" = n."IdUsoCFDI"
+    where n."IdNota" = $1
+$$;
+
+create or replace function Accounting.fxNotasDetail(IdDocumento varchar, IdUsuario integer)
+returns table ("ID" integer, "IdNotaConcepto" integer, "Concepto" varchar, "Importe" numeric) language sql stable as $$
+    select "IdNotaDet", "IdNotaConcepto", "Concepto", "Importe" from Accounting.NotasDet where "IdNota" = $1 order by "IdNotaDet"
+$$;
+
+create or replace function Accounting.NotasDetUPD(INOUT ID integer, IdNota varchar, FechaSys timestamp, IdNotaConcepto integer, Concepto varchar,
+    Importe numeric) returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    update Accounting.NotasDet set "IdNotaConcepto" = IdNotaConcepto, "Concepto" = coalesce(Concepto, ''), "Importe" = coalesce(Importe, 0)
+    where "IdNotaDet" = ID and "IdNota" = IdNota;
+    if not found then
+        insert into Accounting.NotasDet ("IdNota", "FechaSys", "IdNotaConcepto", "Concepto", "Importe")
+        values (IdNota, FechaSys::date, IdNotaConcepto, coalesce(Concepto, ''), coalesce(Importe, 0))
+        returning "IdNotaDet" into ID;
+    end if;
+end $$;
+
+create or replace function Accounting.NotasDetDEL(ID integer, IdDocumento varchar) returns void language sql as $$
+    delete from Accounting.NotasDet where "IdNotaDet" = $1 and "IdNota" = $2
+$$;
+
+create or replace function Accounting.NotasImpuestosDetUPD(IdNota varchar, FechaSys timestamp, IdComprobanteDet integer, IdImpuesto integer,
+    Base numeric, TipoFactor varchar, TasaOCuota numeric, Importe numeric, TipoAplicacion varchar) returns void language sql as $$
+    insert into Accounting.NotasImpuestosDet values ($1, $3, $4, coalesce($5, 0), coalesce($6, ''), coalesce($7, 0), coalesce($8, 0), coalesce($9, ''))
+    on conflict ("IdNotaDet", "IdImpuesto") do update set "Base" = excluded."Base", "TipoFactor" = excluded."TipoFactor",
+        "TasaOCuota" = excluded."TasaOCuota", "Importe" = excluded."Importe", "TipoAplicacion" = excluded."TipoAplicacion"
+$$;
+
+create or replace function Accounting.fxNotaImpuestosDetail(IdNota varchar, FechaSys timestamp)
+returns table ("IdDetail" integer, "IdImpuesto" integer, "Base" numeric, "TipoFactor" varchar, "TasaOCuota" numeric, "TipoAplicacion" varchar,
+    "Clasificacion" varchar) language sql stable as $$
+    select i."IdNotaDet", i."IdImpuesto", i."Base", i."TipoFactor", i."TasaOCuota", i."TipoAplicacion", coalesce(t."Codigo", '')
+    from Accounting.NotasImpuestosDet i left join Accounting.Impuestos m on m."IdImpuesto" = i."IdImpuesto"
+    left join Accounting.TiposImpuestos t on t."IdTipoImpuesto" = m."IdTipoImpuesto"
+    where i."IdNota" = $1 order by i."IdNotaDet", i."IdImpuesto"
+$$;
+
+create or replace function Accounting.NotasImpuestosUPD(INOUT ID integer, IdNota varchar, FechaSys timestamp, IdImpuesto integer,
+    TipoAplicacion varchar, Importe numeric) returns integer language sql as $$
+    insert into Accounting.NotasImpuestos as n ("IdNota", "IdImpuesto", "TipoAplicacion", "Importe") values ($2, $4, coalesce($5, ''), coalesce($6, 0))
+    on conflict ("IdNota", "IdImpuesto", "TipoAplicacion") do update set "Importe" = excluded."Importe"
+    returning n."IdNotaImpuesto"
+$$;
+
+create or replace function Accounting.fxNotasImpuestosSel(IdNota varchar)
+returns table ("IdImpuesto" integer, "Importe" numeric, "TipoAplicacion" varchar) language sql stable as $$
+    select "IdImpuesto", "Importe", "TipoAplicacion" from Accounting.NotasImpuestos where "IdNota" = $1 order by "IdNotaImpuesto"
+$$;
+
+create or replace function Accounting.NotasRelacionesINS(IdNota varchar, IdComprobanteFiscal varchar, UUID varchar, Total numeric, Serie varchar,
+    Folio bigint) returns void language sql as $$
+    insert into Accounting.NotasRelaciones ("IdNota", "IdComprobanteFiscal", "UUID", "Total", "Serie", "Folio")
+    values ($1, coalesce($2, ''), upper($3), coalesce($4, 0), coalesce($5, ''), coalesce($6, 0))
+    on conflict ("IdNota", "UUID") do update set "IdComprobanteFiscal" = excluded."IdComprobanteFiscal", "Total" = excluded."Total",
+        "Serie" = excluded."Serie", "Folio" = excluded."Folio"
+$$;
+
+create or replace function Accounting.NotasRelacionesDEL(IdNotaRelacion integer) returns void language sql as $$
+    delete from Accounting.NotasRelaciones where "IdNotaRelacion" = $1
+$$;
+
+create or replace function Accounting.NotasRelacionesDelAll(IdNota varchar) returns void language sql as $$
+    delete from Accounting.NotasRelaciones where "IdNota" = $1
+$$;
+
+create or replace function Accounting.fxNotasRelacionesLST(IdNota varchar)
+returns table ("IdNotaRelacion" integer, "IdComprobanteFiscal" varchar, "Serie" varchar, "Folio" bigint, "UUID" varchar, "Total" numeric)
+language sql stable as $$
+    select "IdNotaRelacion", "IdComprobanteFiscal", "Serie", "Folio", "UUID", "Total" from Accounting.NotasRelaciones where "IdNota" = $1
+    order by "IdNotaRelacion"
+$$;
+
+create or replace function Accounting.NotasSetComprobante(IdNota varchar, IdComprobante varchar, FechaComprobante timestamp) returns void language sql as $$
+    update Accounting.Notas set "IdComprobante" = coalesce($2, ''), "FechaComprobante" = coalesce($3::date, '1900-01-01'), "LastUpdate" = localtimestamp
+    where "IdNota" = $1
+$$;
+
+create or replace function Accounting.NotasDEL(ID varchar) returns void language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if exists (select 1 from Accounting.Notas where "IdNota" = ID and ("IdStatus" <> 1 or "IdComprobante" <> '')) then
+        raise exception 'Sólo se puede eliminar una nota en borrador y sin comprobante.';
+    end if;
+    delete from Accounting.Notas where "IdNota" = ID;
+end $$;
+
+create or replace function Accounting.Notas(ID varchar) returns boolean language sql stable as $$
+    select exists (select 1 from Accounting.Notas where "IdNota" = $1)
+$$;
+
+create or replace function Accounting.fxNotasLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" varchar, "FechaSys" date, "Tipo" varchar, "IdContribuyente" integer, "Total" numeric, "IdComprobante" varchar,
+    "Observaciones" varchar, "IdStatus" integer, "Status" varchar, "IdWorkflowStep" integer, "WorkflowStep" varchar) language sql stable as $$
+    select n."IdNota", n."FechaSys", n."Tipo", n."IdContribuyente", n."Total", n."IdComprobante", n."Observaciones", n."IdStatus",
+        (array['Cancelado', 'Borrador', 'Activo', 'Procesando'])[n."IdStatus" + 1]::varchar, n."IdWorkflowStep",
+        Documents.fxWorkflowStepTexto(left(n."IdNota", 3)::int, n."IdWorkflowStep")
+    from Accounting.Notas n where n."IdSucursal" = $2 or $2 = 0
+$$;
+
+create or replace function Accounting.fxNotasSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" varchar, "FechaSys" date, "Total" numeric, "Observaciones" varchar) language sql stable as $$
+    select "IdNota", "FechaSys", "Total", "Observaciones" from Accounting.Notas
+    where ("IdSucursal" = $1 or $1 = 0) and ("IdNota" ilike '%' || $2 || '%' or "Observaciones" ilike '%' || $2 || '%')
+$$;
+
+create or replace function Accounting.NotasWorkflowNext(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update Accounting.Notas set "IdStatus" = 2, "IdWorkflowStep" = $2, "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, $2, now()), "UserUpdate" = $3, "PCUpdate" = $4, "LastUpdate" = localtimestamp
+    where "IdNota" = $1
+$$;
+
+create or replace function Accounting.NotasWorkflowPrev(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update Accounting.Notas set "IdWorkflowStep" = Documents.fxCallStackTop($1), "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, Documents.fxCallStackTop($1), now()), "UserUpdate" = $3, "PCUpdate" = $4,
+        "LastUpdate" = localtimestamp
+    where "IdNota" = $1
+$$;
+
 -- Catálogos fijos que la aplicación sólo lee (no tienen captura): naturaleza de las cuentas y catálogos del SAT
 insert into Accounting.CuentasTipos ("IdEmpresa", "Codigo", "Nombre", "Naturaleza") values
     (0, 'ACTIVO', 'Activo', 'D'), (0, 'PASIVO', 'Pasivo', 'A'), (0, 'CAPITAL', 'Capital', 'A'),
@@ -4704,6 +6010,8 @@ insert into dbo.CatalogosCustom ("Entidad", "IdEmpresa") values
     ('Accounting.MetodosPago', 1), ('Accounting.PeriodosPagos', 1), ('Accounting.RiesgosPuestos', 1), ('Accounting.TiposContratos', 1),
     ('Accounting.TiposRegimenes', 1), ('Accounting.SegmentosNegocio', 1), ('Accounting.Retenciones', 1), ('Accounting.Impuestos', 1),
     ('Accounting.NotasConceptos', 1), ('Accounting.Empresas', 1), ('Accounting.Sucursales', 1), ('Accounting.Cuentas', 1),
-    ('Accounting.Conceptos', 1), ('Accounting.Flujo', 1), ('Accounting.Indicadores', 1)
+    ('Accounting.Conceptos', 1), ('Accounting.Flujo', 1), ('Accounting.Indicadores', 1),
+    ('Accounting.VistasContables', 1), ('Accounting.DocumentosContables', 1), ('Accounting.PolizasPerfiles', 1), ('Accounting.RacTit', 1),
+    ('Accounting.MapasDistribuciones', 1)
 on conflict do nothing;
 

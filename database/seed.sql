@@ -92,3 +92,10 @@ where t."Codigo" = 'ACCOUNTING_EXERCISE';
 insert into Documents.WorkflowActividades ("IdTipoDocumento", "IdWorkflowStep", "IdActividad")
 select a."IdTipoDocumento", case a."Tag" when 'OPEN' then 1 else 2 end, a."IdActividad"
 from Documents.Actividades a join Documents.Tipos t on t."IdTipo" = a."IdTipoDocumento" where t."Codigo" = 'ACCOUNTING_EXERCISE';
+select Documents.TipoSemilla('ACCOUNTING_FICHA', 'Ficha contable', array['CAPTURA:Capturar:Capturada', 'APLICAR:Aplicar:Aplicada']);
+select Documents.TipoSemilla('ACCOUNTING_NOTA', 'Nota de crédito', array['CAPTURA:Capturar:Capturada', 'TIMBRAR:Timbrar:Timbrada']);
+insert into Documents.Actividades ("IdTipoDocumento", "Tag", "Descripcion", "Orden")
+select t."IdTipo", 'TIMBRAR', 'Generar y timbrar el comprobante de egreso', 1 from Documents.Tipos t where t."Codigo" = 'ACCOUNTING_NOTA';
+insert into Documents.WorkflowActividades ("IdTipoDocumento", "IdWorkflowStep", "IdActividad")
+select a."IdTipoDocumento", 2, a."IdActividad" from Documents.Actividades a join Documents.Tipos t on t."IdTipo" = a."IdTipoDocumento"
+where t."Codigo" = 'ACCOUNTING_NOTA';

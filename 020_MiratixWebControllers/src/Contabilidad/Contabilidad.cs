@@ -502,7 +502,7 @@ namespace Miratix.Web.Controllers.Contabilidad
     [Route("api/accounting/poliza-perfil")]
     public class PolizasPerfilesController: CatalogController<PolizaPerfilFacade, PolizaPerfilService, PolizaPerfilInfo>
     {
-   
+        public PolizasPerfilesController() : base(new PolizaPerfilFacade()) { }
         [HttpPost]
         [Route("search-perfil-by-usuario")]
         public SearchResult SearchPerfiByUsuario(int idBranch, [FromBody] SearchRequest request)
