@@ -7053,6 +7053,11 @@ returns void language sql as $$
     where "IdNota" = $1
 $$;
 
+-- XML de un CFDI importado por su UUID ('' si no está); PolizaService.FindUUID lo busca primero entre los recibidos
+create or replace function Accounting.fxCFDLoad(UUID varchar) returns text language sql stable as $$
+    select coalesce((select c."Comprobante" from Accounting.ComprobantesFiscales c where c."UUID" = upper($1)), '')
+$$;
+
 -- Catálogos fijos que la aplicación sólo lee (no tienen captura): naturaleza de las cuentas y catálogos del SAT
 insert into Accounting.CuentasTipos ("IdEmpresa", "Codigo", "Nombre", "Naturaleza") values
     (0, 'ACTIVO', 'Activo', 'D'), (0, 'PASIVO', 'Pasivo', 'A'), (0, 'CAPITAL', 'Capital', 'A'),
@@ -7093,4 +7098,3 @@ insert into dbo.CatalogosCustom ("Entidad", "IdEmpresa") values
     ('Accounting.VistasContables', 1), ('Accounting.DocumentosContables', 1), ('Accounting.PolizasPerfiles', 1), ('Accounting.RacTit', 1),
     ('Accounting.MapasDistribuciones', 1)
 on conflict do nothing;
-

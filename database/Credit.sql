@@ -232,3 +232,64 @@ returns table ("IdComprobante" varchar, "Serie" varchar, "Folio" bigint, "FechaC
     where c."IdEmpresa" = $1 and c."UUID" <> '' and not c."Cancelado" and c."FechaSys" between $2::date and $3::date
     order by c."FechaSys", c."Serie", c."Folio"
 $$;
+
+-- ==== Contabilidad: contabilidad general (004) ====
+-- Vista previa del IEPS (ImpuestoService.getIepsPreview/getIEPS): por RFC receptor, lo facturado y timbrado de la empresa en
+-- el rango (sin cancelados), con su IVA, su IEPS y los litros (cantidad de los conceptos con IEPS). MultiIEPS_List_Preview
+-- deja el resultado de la empresa y la fecha en Credit.MultiIEPSPreview para que lo lea fxMultiIEPS_List_Preview_TMP.
+create or replace function Credit.fxMultiIEPS_List_Preview(IdEmpresa integer, FechaIni timestamp, FechaFin timestamp)
+returns table ("CondicionesPago" varchar, "RFC" varchar, "RazonSocial" varchar, "Estado" varchar, "CodigoEstado" varchar, "SubTotal" numeric,
+    "IVA" numeric, "IEPS" numeric, "IVA_IEPS" numeric, "Litros" numeric) language sql stable as $$
+    with c as (
+        select c.* from Accounting.Comprobantes c
+        where c."IdEmpresa" = $1 and c."UUID" <> '' and not c."Cancelado" and c."IdStatus" <> 0
+          and c."FechaSys" between $2::date and $3::date
+    ), imp as (
+        select i."IdComprobante", sum(i."Importe") filter (where i."Impuesto" = '002' and i."TipoAplicacion" = 'T') as iva,
+               sum(i."Importe") filter (where i."Impuesto" = '003' and i."TipoAplicacion" = 'T') as ieps
+        from Accounting.ComprobantesImpuestos i where i."IdComprobante" in (select "IdComprobante" from c) group by i."IdComprobante"
+    ), lt as (
+        select d."IdComprobante", sum(d."Cantidad") as litros from Accounting.ComprobantesDet d
+        where d."IdComprobante" in (select "IdComprobante" from c)
+          and exists (select 1 from Accounting.ComprobantesImpuestosDet x where x."IdComprobanteDet" = d."IdComprobanteDet" and x."Impuesto" = '003')
+        group by d."IdComprobante"
+    )
+    select case when bool_or(c."Credito") then 'Crédito' else 'Contado' end::varchar, c."RFCReceptor", max(c."NombreReceptor"),
+        coalesce(max(e."Nombre"), '')::varchar, coalesce(max(e."Codigo"), '')::varchar, sum(c."SubTotal"), coalesce(sum(imp.iva), 0),
+        coalesce(sum(imp.ieps), 0), coalesce(sum(imp.iva), 0) + coalesce(sum(imp.ieps), 0), coalesce(sum(lt.litros), 0)
+    from c left join imp on imp."IdComprobante" = c."IdComprobante" left join lt on lt."IdComprobante" = c."IdComprobante"
+    left join dbo.Poblaciones p on p."IdPoblacion" = c."IdPoblacionReceptor"
+    left join dbo.Municipios m on m."IdMunicipio" = p."IdMunicipio"
+    left join dbo.Estados e on e."IdEstado" = m."IdEstado"
+    group by c."RFCReceptor"
+    having coalesce(sum(imp.ieps), 0) <> 0
+    order by c."RFCReceptor"
+$$;
+
+create table if not exists Credit.MultiIEPSPreview (
+    "IdEmpresa" integer not null,
+    "Fecha" date not null,
+    "CondicionesPago" varchar(20) not null,
+    "RFC" varchar(13) not null,
+    "RazonSocial" varchar(250) not null,
+    "Estado" varchar(150) not null,
+    "CodigoEstado" varchar(20) not null,
+    "SubTotal" numeric(18,6) not null,
+    "IVA" numeric(18,6) not null,
+    "IEPS" numeric(18,6) not null,
+    "IVA_IEPS" numeric(18,6) not null,
+    "Litros" numeric(18,6) not null
+);
+
+create or replace function Credit.MultiIEPS_List_Preview(IdEmpresa integer, Fecha timestamp, FechaIni timestamp, FechaFin timestamp,
+    TimeZone integer default 0) returns void language sql as $$
+    delete from Credit.MultiIEPSPreview where "IdEmpresa" = $1 and "Fecha" = $2::date;
+    insert into Credit.MultiIEPSPreview select $1, $2::date, p.* from Credit.fxMultiIEPS_List_Preview($1, $3, $4) p;
+$$;
+
+create or replace function Credit.fxMultiIEPS_List_Preview_TMP(IdEmpresa integer, Fecha timestamp)
+returns table ("CondicionesPago" varchar, "RFC" varchar, "RazonSocial" varchar, "Estado" varchar, "CodigoEstado" varchar, "SubTotal" numeric,
+    "IVA" numeric, "IEPS" numeric, "IVA_IEPS" numeric, "Litros" numeric) language sql stable as $$
+    select "CondicionesPago", "RFC", "RazonSocial", "Estado", "CodigoEstado", "SubTotal", "IVA", "IEPS", "IVA_IEPS", "Litros"
+    from Credit.MultiIEPSPreview where "IdEmpresa" = $1 and "Fecha" = $2::date order by "RFC"
+$$;

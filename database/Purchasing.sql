@@ -120,3 +120,11 @@ select j.codigo, 1, 1, j.nombre, e."IdEnsamblado", j.clase, 0
 from (values ('PURCHASING_PORTAL_CONFIRM', 'Confirmación de registro al portal de proveedores', 'Miratix.Business.Compras.JobEnviarRegistroPortal')) as j(codigo, nombre, clase)
 cross join (select "IdEnsamblado" from dbo.Ensamblados where "Ensamblado" = 'Miratix.Business.Compras' order by "IdEnsamblado" limit 1) e
 on conflict do nothing;
+
+-- ==== Contabilidad: contabilidad general (004) ====
+-- XML de un CFDI recibido (el receptor es una de las empresas) por su UUID, '' si no está (PolizaService.FindUUID)
+create or replace function Purchasing.fxCFDLoad(UUID varchar) returns text language sql stable as $$
+    select coalesce((select c."Comprobante" from Accounting.ComprobantesFiscales c
+                     where c."UUID" = upper($1) and c."RFCReceptor" in (select x."RFC" from Accounting.Empresas e
+                                                                         join Accounting.Contribuyentes x on x."IdContribuyente" = e."IdContribuyente")), '')
+$$;
