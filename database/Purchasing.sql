@@ -5219,3 +5219,10 @@ nuevas as (
 insert into Documents.WorkflowActividades ("IdTipoDocumento", "IdWorkflowStep", "IdActividad")
 select n."IdTipoDocumento", a.paso, n."IdActividad"
 from nuevas n join Documents.Tipos t on t."IdTipo" = n."IdTipoDocumento" join a on a.codigo = t."Codigo" and a.tag = n."Tag";
+-- ==== Contabilidad: contabilidad general (004) ====
+-- XML de un CFDI recibido (el receptor es una de las empresas) por su UUID, '' si no está (PolizaService.FindUUID)
+create or replace function Purchasing.fxCFDLoad(UUID varchar) returns text language sql stable as $$
+    select coalesce((select c."Comprobante" from Accounting.ComprobantesFiscales c
+                     where c."UUID" = upper($1) and c."RFCReceptor" in (select x."RFC" from Accounting.Empresas e
+                                                                         join Accounting.Contribuyentes x on x."IdContribuyente" = e."IdContribuyente")), '')
+$$;
