@@ -5219,6 +5219,7 @@ nuevas as (
 insert into Documents.WorkflowActividades ("IdTipoDocumento", "IdWorkflowStep", "IdActividad")
 select n."IdTipoDocumento", a.paso, n."IdActividad"
 from nuevas n join Documents.Tipos t on t."IdTipo" = n."IdTipoDocumento" join a on a.codigo = t."Codigo" and a.tag = n."Tag";
+
 -- ==== Contabilidad: contabilidad general (004) ====
 -- XML de un CFDI recibido (el receptor es una de las empresas) por su UUID, '' si no está (PolizaService.FindUUID)
 create or replace function Purchasing.fxCFDLoad(UUID varchar) returns text language sql stable as $$
