@@ -95,8 +95,7 @@ namespace Miratix.Business.Compras
         }
 
         /// <summary>
-        /// Only the requisition id and date are sent for each line. The group's own identity is not
-        /// passed here.
+        /// Cada renglón manda la requisición, su fecha y el grupo al que pertenece.
         /// </summary>
         protected override void UpdateDetail(GrupoRequisicionesInfo document, GrupoRequisicionesDetail docDetail)
         {
