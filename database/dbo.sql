@@ -4452,6 +4452,15 @@ create or replace function dbo.BroadcastsEventsINS(Ensamblado varchar, Class var
     where e."Ensamblado" = $1 and b."Class" = $2 and a."Tag" = $3 and b."Activo"
 $$;
 
+-- Lo que JobBroadcast lee: los eventos de difusión aún no completados
+create or replace function dbo.fxWaitingEvents()
+returns table ("IdBroadcastEvent" integer, "IdBroadcastAction" integer, "Reference" varchar, "CreateDate" timestamptz)
+language sql stable as $$
+    select e."IdBroadcastEvent", e."IdBroadcastAction", e."Reference", e."CreateDate"
+    from dbo.BroadcastsEvents e where not e."Completed"
+    order by e."CreateDate", e."IdBroadcastEvent"
+$$;
+
 create or replace function dbo.fxBroadcastsEventsSEL(IdBroadcastEvent integer)
 returns table ("IdBroadcastEvent" integer, "IdBroadcastAction" integer, "Reference" varchar, "CreateDate" timestamptz, "StartDate" timestamptz,
                "EndDate" timestamptz, "Error" boolean, "ErrorText" text, "Completed" boolean) language sql stable as $$
