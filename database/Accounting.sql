@@ -6589,7 +6589,8 @@ begin
         if r.uuid is not null and Lote is not null then
             insert into Accounting.AsociacionesLote ("IdGuidLote", "idCuenta", "consecutivo", "uuid") values (Lote, r.cuenta, n, upper(r.uuid));
         end if;
-        return query select 0, r.cuenta, c."Codigo", c."Nombre", r.lado, r.importe, r.idref, r.fecharef, r.ref, r.orden, n, ''::varchar,
+        return query select 0, r.cuenta, c."Codigo"::varchar, c."Nombre"::varchar, r.lado::varchar, r.importe, r.idref::varchar, r.fecharef,
+            r.ref::varchar, r.orden::varchar, n, ''::varchar,
             c."IdSegmentoNegocio", Lote::varchar
         from Accounting.Cuentas c where c."IdCuenta" = r.cuenta;
     end loop;
