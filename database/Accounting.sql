@@ -3986,7 +3986,7 @@ create or replace function Accounting.fxEmpresasExists(Id integer) returns boole
 $$;
 
 create or replace function Accounting.fxEmpresasID(Codigo varchar, IdSucursal integer) returns integer language sql stable as $$
-    select coalesce((select "IdEmpresa" from Accounting.Empresas where "Codigo" = $1 and true limit 1), 0)
+    select coalesce((select "IdEmpresa" from Accounting.Empresas where "Codigo" = $1 limit 1), 0)
 $$;
 
 -- Accounting.Sucursales: datos contables de la sucursal del kernel (SucursalService; api/contabilidad/sucursales). La llave es el IdSucursal de dbo.Sucursales

@@ -226,7 +226,7 @@ namespace Miratix.Web.Controllers.Contabilidad
         [Route("get-element-childrens")]
         public List<MapElementInfo> GetElementChidlrens([FromBody] MapElementInfo element)
         {
-            Type type = System.Type.GetType(element.TypeElement);
+            Type type = System.Type.GetType(element.TypeElement) ?? CreateInstance(element.BaseAssembly, element.BaseTypeName).GetType().GetProperty(element.Name).PropertyType;
             List<MapElementInfo> lst = LoadElements(type, element.Path);
             if (lst.Count == 0)
             {
