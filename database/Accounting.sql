@@ -151,9 +151,11 @@ $$;
 create table if not exists Accounting.UsosCFDI (
     "IdUsoCFDI" integer primary key,
     "Clave" varchar(3) not null unique,
-    "Descripcion" varchar(150) not null
+    "Descripcion" varchar(150) not null,
+    "Fisica" boolean not null default true,
+    "Moral" boolean not null default true
 );
-insert into Accounting.UsosCFDI values
+insert into Accounting.UsosCFDI ("IdUsoCFDI", "Clave", "Descripcion") values
     (1, 'G01', 'Adquisición de mercancias'), (2, 'G02', 'Devoluciones, descuentos o bonificaciones'),
     (3, 'G03', 'Gastos en general'), (4, 'I01', 'Construcciones'),
     (5, 'I02', 'Mobilario y equipo de oficina por inversiones'), (6, 'I03', 'Equipo de transporte'),
@@ -167,11 +169,14 @@ insert into Accounting.UsosCFDI values
     (20, 'D09', 'Depósitos en cuentas para el ahorro, primas que tengan como base planes de pensiones.'),
     (21, 'D10', 'Pagos por servicios educativos (colegiaturas)'), (22, 'P01', 'Por definir')
 on conflict do nothing;
+-- Las deducciones personales (D01 a D10) sólo las usan las personas físicas.
+update Accounting.UsosCFDI set "Moral" = false where "Clave" like 'D%';
 
--- ContribuyenteService.LoadUsosCFDI y EmpresaService: lista para elegir (el catálogo del SAT es el mismo para toda empresa).
+-- ContribuyenteService.LoadUsosCFDI y EmpresaService.GetUsosCFDI (columnas de UsoCFDI): el catálogo del SAT es el mismo
+-- para toda empresa.
 create or replace function Accounting.fxUsosCFDI_CBO(IdEmpresa integer)
-returns table ("ID" integer, "Clave" varchar, "Descripcion" varchar, "Nombre" varchar) language sql stable as $$
-    select "IdUsoCFDI", "Clave", "Descripcion", "Clave" || ' - ' || "Descripcion" from Accounting.UsosCFDI order by "Clave"
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "Fisica" boolean, "Moral" boolean) language sql stable as $$
+    select "IdUsoCFDI", "Clave", "Descripcion", "Fisica", "Moral" from Accounting.UsosCFDI order by "Clave"
 $$;
 
 -- Accounting.Addendas: catálogo de addendas de clientes (AddendaService; api/contabilidad/addendas). El código
