@@ -40,7 +40,8 @@ namespace Miratix.Web
             ServerConfiguration serverConfig = config.GetSection("Server").Get<ServerConfiguration>() ?? new ServerConfiguration();
             serverConfig.ApplicationDataFolder = Path.GetFullPath(serverConfig.ApplicationDataFolder, app.Environment.ContentRootPath);
             serverConfig.FileServerPath = Path.GetFullPath(serverConfig.FileServerPath, app.Environment.ContentRootPath);
-            Directory.CreateDirectory(serverConfig.FileServerPath);
+            // El servidor de archivos con su carpeta de temporales, que algunas partes escriben sin crearla.
+            Directory.CreateDirectory(Path.Combine(serverConfig.FileServerPath, "_temp_"));
             Server.Initialize(serverConfig);
 
             // 4. Lo que el kernel deja a su anfitrión: el ejecutor de la cola (IQueueable, schedules), que se
