@@ -849,24 +849,33 @@ create or replace function Credit.NotasTiposConceptosINS(IdNotaTipo integer, IdN
     insert into Credit.NotasTiposConceptos ("IdNotaTipo", "IdNotaConcepto") values ($1, $2) on conflict do nothing
 $$;
 
+-- Los nombres de los conceptos se leen de Contabilidad sólo si el tipo tiene conceptos
 create or replace function Credit.fxNotasTiposConceptosSEL(IdNotaTipo integer)
 returns table ("IdNotaTipoConcepto" integer, "IdNotaTipo" integer, "IdNotaConcepto" integer, "CodigoTipo" varchar, "NombreTipo" varchar,
     "CodigoConcepto" varchar, "NombreConcepto" varchar)
-language sql as $$
-    select r."IdNotaTipoConcepto", r."IdNotaTipo", r."IdNotaConcepto", t."Codigo", t."Nombre",
-           coalesce(c."Codigo", '')::varchar, coalesce(c."Nombre", '')::varchar
-    from Credit.NotasTiposConceptos r join Credit.NotasTipos t on t."IdNotaTipo" = r."IdNotaTipo"
-    left join Accounting.NotasConceptos c on c."IdNotaConcepto" = r."IdNotaConcepto"
-    where r."IdNotaTipo" = $1 order by r."IdNotaTipoConcepto"
-$$;
+language plpgsql stable as $$
+begin
+    if exists (select 1 from Credit.NotasTiposConceptos r where r."IdNotaTipo" = $1) then
+        return query
+        select r."IdNotaTipoConcepto", r."IdNotaTipo", r."IdNotaConcepto", t."Codigo", t."Nombre",
+               coalesce(c."Codigo", '')::varchar, coalesce(c."Nombre", '')::varchar
+        from Credit.NotasTiposConceptos r join Credit.NotasTipos t on t."IdNotaTipo" = r."IdNotaTipo"
+        left join Accounting.NotasConceptos c on c."IdNotaConcepto" = r."IdNotaConcepto"
+        where r."IdNotaTipo" = $1 order by r."IdNotaTipoConcepto";
+    end if;
+end $$;
 
 -- Conceptos de nota que admite el tipo de nota (NotaTipoService.LoadConceptosList)
 create or replace function Credit.fxNotasConceptosCBO(IdUsuario integer, IdSucursal integer, IdNotaTipo integer)
-returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language sql as $$
-    select r."IdNotaConcepto", coalesce(c."Codigo", '')::varchar, coalesce(c."Nombre", '')::varchar
-    from Credit.NotasTiposConceptos r left join Accounting.NotasConceptos c on c."IdNotaConcepto" = r."IdNotaConcepto"
-    where r."IdNotaTipo" = $3 order by 3
-$$;
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language plpgsql stable as $$
+begin
+    if exists (select 1 from Credit.NotasTiposConceptos r where r."IdNotaTipo" = $3) then
+        return query
+        select r."IdNotaConcepto", coalesce(c."Codigo", '')::varchar, coalesce(c."Nombre", '')::varchar
+        from Credit.NotasTiposConceptos r left join Accounting.NotasConceptos c on c."IdNotaConcepto" = r."IdNotaConcepto"
+        where r."IdNotaTipo" = $3 order by 3;
+    end if;
+end $$;
 
 -- Credit.GruposDeudores: catálogo (GrupoDeudorService): grupo con su contribuyente (Contabilidad), límite y préstamo
 create table if not exists Credit.GruposDeudores (
@@ -1212,11 +1221,15 @@ $$;
 
 create or replace function Credit.fxDeudoresCorreos(IdDeudor integer)
 returns table ("ID" integer, "IdComprobanteTipo" integer, "ComprobanteTipo" varchar, "ComprobanteTipoID" varchar, "Correo" varchar)
-language sql as $$
-    select c."ID", c."IdComprobanteTipo", coalesce(t."Nombre", '')::varchar, coalesce(t."Clave", '')::varchar, c."Correo"
-    from Credit.DeudoresCorreos c left join Accounting.fxComprobantesTipos() t on t."ID" = c."IdComprobanteTipo"
-    where c."IdDeudor" = $1 order by c."ID"
-$$;
+language plpgsql stable as $$
+begin
+    if exists (select 1 from Credit.DeudoresCorreos c where c."IdDeudor" = $1) then
+        return query
+        select c."ID", c."IdComprobanteTipo", coalesce(t."Nombre", '')::varchar, coalesce(t."Clave", '')::varchar, c."Correo"
+        from Credit.DeudoresCorreos c left join Accounting.fxComprobantesTipos() t on t."ID" = c."IdComprobanteTipo"
+        where c."IdDeudor" = $1 order by c."ID";
+    end if;
+end $$;
 
 -- Perfiles de cobro automático del deudor (DeudorService.UpdateAutoCobrosTipos/LoadAutoCobrosTipos)
 create table if not exists Credit.DeudoresAutoCobrosTipos (

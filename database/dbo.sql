@@ -2784,3 +2784,7 @@ create or replace function dbo.fxAsyncTasksEjecutando(IdAsyncTask integer) retur
 $$;
 
 -- == Fin de cola ==
+
+-- ==== Crédito (005) ====
+-- Tablas temporales globales de T-SQL (##nombre): el sustituto las pone en este esquema (CobranzaFacade.PorRedondeo lee ##AAA)
+create schema if not exists tds_global;

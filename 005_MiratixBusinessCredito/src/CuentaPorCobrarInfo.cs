@@ -9,10 +9,10 @@ using Newtonsoft.Json;
 namespace Miratix.Business.Credito
 {
     /// <summary>
-    /// With OptIn, Json.NET reads and writes only members marked JsonProperty; unmarked ones here,
-    /// such as IdDeudor and Vencimiento, stay out of the JSON.
+    /// OptOut: la API lee y escribe todos los miembros públicos (con OptIn, IdDeudor, Vencimiento o
+    /// FechaDocumentoRef no llegaban del cliente y el documento no se podía guardar).
     /// </summary>
-    [JsonObject(MemberSerialization.OptIn)]
+    [JsonObject(MemberSerialization.OptOut)]
     public class CuentaPorCobrarInfo: DocumentInfo<CuentaPorCobrarDetail>
     {
         [Entity("Deudor", typeof(DeudorService), typeof(DeudorInfo))]

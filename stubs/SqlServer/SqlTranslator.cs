@@ -1,5 +1,5 @@
 // Sustituye a SQL Server: traduce el texto T-SQL que manda el código (lotes y sp_executesql) al
-// dialecto de PostgreSQL: corchetes, TOP, ISNULL, GETDATE, COUNT, LIKE, SET de sesión, variables @x y
+// dialecto de PostgreSQL: corchetes, TOP, ISNULL, GETDATE, COUNT, LIKE, SET de sesión, variables @x, tablas ##globales y
 // la grafía de las columnas (ver README.md, "La base de datos: sustituto de SQL Server sobre PostgreSQL").
 using System;
 using System.Collections.Generic;
@@ -367,6 +367,15 @@ namespace SqlServer
                 string upper = tok.Kind == K.Ident ? tok.Text.ToUpperInvariant() : null;
                 bool isKeyword = tok.Kind == K.Ident && Keywords.Contains(tok.Text);
                 bool callFollows = next != null && next.IsSym("(");
+
+                if (tok.Kind == K.Ident && tok.Text.StartsWith("##"))
+                {
+                    // Tabla temporal global (##nombre): tabla común del esquema tds_global, visible para todas las sesiones.
+                    put("tds_global." + LowerAscii(tok.Text.Substring(2)), tok.Space);
+                    objectPos = false;
+                    aliasPos = true;
+                    continue;
+                }
 
                 if (upper == "TOP" && prev != null && (prev.Is("SELECT") || prev.Is("DISTINCT") || prev.Is("ALL")))
                 {
