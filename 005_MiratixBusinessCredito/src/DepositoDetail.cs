@@ -17,10 +17,10 @@ namespace Miratix.Business.Credito
         }
     }
     /// <summary>
-    /// OptIn, and none of the members declared below carry JsonProperty, so Json.NET neither writes
-    /// nor reads them.
+    /// OptOut: la API lee y escribe todos los miembros públicos (con OptIn, la sucursal, el deudor y el
+    /// monto enviados se perdían al guardar).
     /// </summary>
-    [JsonObject(MemberSerialization.OptIn)]
+    [JsonObject(MemberSerialization.OptOut)]
     public class DepositoInfo : DocumentInfo<DepositoDetail>
     {
         public int IdDepositoTipo { get; set; }

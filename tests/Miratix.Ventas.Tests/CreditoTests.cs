@@ -1,0 +1,393 @@
+using System;
+using System.Data.SqlClient;
+using System.Diagnostics;
+using System.Linq;
+using System.Net.Http;
+using System.Runtime.CompilerServices;
+using System.Text;
+using System.Threading;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using Miratix.Web.Tests;
+
+namespace Miratix.Ventas.Tests
+{
+    /// <summary>
+    /// Crédito (005) por la API de Miratix.Web: catálogos y documentos de api/credito, la cuenta por cobrar que se
+    /// aplica y se cobra hasta quedar en cero, y los trabajos de la cola de la parte.
+    /// </summary>
+    [Collection("Host")]
+    public class CreditoTests : IDisposable
+    {
+        private const string Credito = "api/credito/";
+        private readonly HttpClient client;
+
+        /// <summary>La cola se revisa cada 2 s en las pruebas (Program.cs lee "Cola:IntervaloSegundos" al arrancar).</summary>
+        [ModuleInitializer]
+        internal static void IntervaloDeLaCola()
+        {
+            if (Environment.GetEnvironmentVariable("Cola__IntervaloSegundos") == null)
+                Environment.SetEnvironmentVariable("Cola__IntervaloSegundos", "2");
+        }
+
+        public CreditoTests(MiratixHost host)
+        {
+            client = host.Entrar();
+        }
+
+        public void Dispose()
+        {
+            client.Dispose();
+        }
+
+        private static string Codigo(string prefijo)
+        {
+            return prefijo + Guid.NewGuid().ToString("N").Substring(0, 8);
+        }
+
+        private JToken Leer(string ruta)
+        {
+            HttpResponseMessage r = client.GetAsync(ruta).Result;
+            string cuerpo = r.Content.ReadAsStringAsync().Result;
+            Assert.True(r.IsSuccessStatusCode, ruta + ": " + cuerpo);
+            return cuerpo == string.Empty ? null : JToken.Parse(cuerpo);
+        }
+
+        private HttpResponseMessage Post(string ruta, JToken cuerpo)
+        {
+            return client.PostAsync(ruta, new StringContent(cuerpo == null ? "{}" : cuerpo.ToString(), Encoding.UTF8, "application/json")).Result;
+        }
+
+        private JToken Enviar(string ruta, JToken cuerpo)
+        {
+            HttpResponseMessage r = Post(ruta, cuerpo);
+            string respuesta = r.Content.ReadAsStringAsync().Result;
+            Assert.True(r.IsSuccessStatusCode, ruta + ": " + respuesta);
+            return respuesta == string.Empty ? null : JToken.Parse(respuesta);
+        }
+
+        private static void Sql(string sentencia, params (string, object)[] parametros)
+        {
+            using (var cn = new SqlConnection(Environment.GetEnvironmentVariable("DataSources__0__ConnectionString")))
+            using (var cmd = new SqlCommand(sentencia, cn))
+            {
+                foreach (var (nombre, valor) in parametros)
+                    cmd.Parameters.AddWithValue(nombre, valor);
+                cn.Open();
+                cmd.ExecuteNonQuery();
+            }
+        }
+
+        private static object Escalar(string sentencia, params (string, object)[] parametros)
+        {
+            using (var cn = new SqlConnection(Environment.GetEnvironmentVariable("DataSources__0__ConnectionString")))
+            using (var cmd = new SqlCommand(sentencia, cn))
+            {
+                foreach (var (nombre, valor) in parametros)
+                    cmd.Parameters.AddWithValue(nombre, valor);
+                cn.Open();
+                return cmd.ExecuteScalar();
+            }
+        }
+
+        /// <summary>Un elemento nuevo del catálogo de la ruta, con los campos del JSON de "create" más los dados.</summary>
+        private JObject Alta(string ruta, JObject campos)
+        {
+            var info = (JObject)Leer(ruta + "create");
+            info.Merge(new JObject { ["code"] = Codigo("C"), ["idCompany"] = 1, ["idBranch"] = 1 });
+            info.Merge(campos);
+            return (JObject)Enviar(ruta + "update", info);
+        }
+
+        private JObject Catalogo(string catalogo, JObject campos)
+        {
+            return Alta(Credito + catalogo + "/", campos);
+        }
+
+        private JObject Documento(string documento, JObject campos)
+        {
+            var doc = (JObject)Leer(Credito + documento + "/create");
+            doc.Merge(campos, new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace });
+            return (JObject)Enviar(Credito + documento + "/update", doc);
+        }
+
+        private int Paso(string documento, string tag)
+        {
+            return (int)((JArray)Leer(Credito + documento + "/document-type")["workflowSteps"]).Single(s => (string)s["tag"] == tag)["idWorkflowStep"];
+        }
+
+        private void Avanzar(string documento, string id, string tag, JObject argumentos)
+        {
+            Enviar(Credito + documento + "/next-step?documentID=" + id + "&idWorkflowStep=" + Paso(documento, tag), argumentos);
+        }
+
+        /// <summary>Deudor, tipo de cobro con su concepto de abono y caja con corte abierto; la sucursal 1 con sus datos de crédito.</summary>
+        private (int deudor, int cobroTipo, int caja) Cartera(int diasCredito)
+        {
+            Catalogo("sucursales", new JObject { ["code"] = "SUC01" });
+            int abono = (int)Catalogo("conceptos", new JObject { ["nombre"] = "Abono", ["afectador"] = "R" })["identity"];
+            int cobroTipo = (int)Catalogo("cobros-tipos", new JObject { ["nombre"] = "Cobro", ["idConcepto"] = abono })["identity"];
+            int deudor = (int)Catalogo("deudores", new JObject { ["nombre"] = "Deudor", ["diasCredito"] = diasCredito })["identity"];
+            int caja = (int)Catalogo("cajas", new JObject { ["nombre"] = "Caja" })["identity"];
+            Leer(Credito + "cajas/abrir?idCaja=" + caja + "&idCajero=2&idTurno=1");
+            return (deudor, cobroTipo, caja);
+        }
+
+        /// <summary>Cuenta por cobrar de 2 × 50 al deudor; aplicada (cargo al estado de cuenta) si se pide.</summary>
+        private JObject CuentaPorCobrar(int deudor, string vencimiento, bool aplicar)
+        {
+            JObject cxc = Documento("cuentas-por-cobrar-tit", new JObject
+            {
+                ["idSucursal"] = 1, ["idDeudor"] = deudor, ["condicionesPago"] = "C", ["vencimiento"] = vencimiento,
+                ["fechaDocumentoRef"] = "2026-01-01T00:00:00",
+                ["details"] = new JArray(new JObject { ["id"] = 0, ["state"] = "ADDED", ["idConcepto"] = 1, ["descripcionConcepto"] = "Venta", ["cantidad"] = 2, ["precioUnitario"] = 50 })
+            });
+            string id = (string)cxc["identity"];
+            if (aplicar)
+                Avanzar("cuentas-por-cobrar-tit", id, "APPLY", new JObject { ["FechaMovimiento"] = DateTime.Today });
+            return (JObject)Leer(Credito + "cuentas-por-cobrar-tit/get-detail?documentID=" + id);
+        }
+
+        private JObject Cobranza(int cobroTipo, int caja, JObject cxc, decimal importe)
+        {
+            return Documento("cobranzas-tit", new JObject
+            {
+                ["idSucursal"] = 1, ["idCaja"] = caja, ["idCobroTipo"] = cobroTipo, ["condicionesPago"] = "C", ["fechaAfectacion"] = DateTime.Today,
+                ["details"] = new JArray(new JObject { ["id"] = 0, ["state"] = "ADDED", ["idCuentaPorCobrarTit"] = cxc["identity"], ["fechaCuentaPorCobrar"] = cxc["fechaSys"], ["importe"] = importe })
+            });
+        }
+
+        /// <summary>Los campos que cada catálogo exige además de los que llena "create" (reglas de sus servicios).</summary>
+        private JObject Requeridos(string catalogo)
+        {
+            switch (catalogo)
+            {
+                case "empresas":
+                    return new JObject { ["identity"] = 0, ["empresaBase"] = Leer("api/kernel/security/empresas/get-detail-id?itemID=1"), ["tipoBloqueoDeudores"] = "N" };
+                case "formaspago":
+                    var base_ = (JObject)Leer("api/contabilidad/formas-pago/create");
+                    base_.Merge(new JObject { ["code"] = Codigo("F"), ["nombre"] = "Efectivo", ["idCompany"] = 1, ["idBranch"] = 1 });
+                    return new JObject { ["idFormaPagoBase"] = Enviar("api/contabilidad/formas-pago/update", base_)["identity"] };
+                case "grupos-deudores":
+                    return new JObject { ["contribuyente"] = new JObject { ["rfc"] = "XAXX010101000", ["razonSocial"] = "Público en general" } };
+                case "notas-tipos":
+                    return new JObject { ["idCobroTipo"] = Catalogo("cobros-tipos", new JObject { ["nombre"] = "Nota" })["identity"], ["notaTipoConceptos"] = new JArray() };
+                default:
+                    return new JObject();
+            }
+        }
+
+        [Theory]
+        [InlineData("cajas")]
+        [InlineData("cajeros")]
+        [InlineData("cobros-tipos")]
+        [InlineData("conceptos")]
+        [InlineData("depositos-tipos")]
+        [InlineData("deudores")]
+        [InlineData("empresas")]
+        [InlineData("formaspago")]
+        [InlineData("grupos-deudores")]
+        [InlineData("notas-tipos")]
+        [InlineData("perfiles-auto-cobros-tipos")]
+        [InlineData("sucursales")]
+        public void Credito_CatalogoSeGuardaBuscaDesactivaYElimina(string catalogo)
+        {
+            string ruta = Credito + catalogo + "/";
+            var campos = Requeridos(catalogo);
+            campos["nombre"] = "Nombre de prueba";
+            JObject guardado = Catalogo(catalogo, campos);
+            int id = (int)guardado["identity"];
+
+            Assert.Equal((string)guardado["code"], (string)Leer(ruta + "get-detail-id?itemID=" + id)["code"]);
+            Assert.Contains(((JArray)Enviar(ruta + "search?idBranch=1", new JObject { ["conditions"] = new JArray() })["rows"]), f => (int)f["id"] == id);
+            Enviar(ruta + "change-status?itemID=" + id + "&active=false", null);
+            Assert.False((bool)Leer(ruta + "get-detail-id?itemID=" + id)["active"]);
+            Assert.True(client.DeleteAsync(ruta + "delete?itemID=" + id).Result.IsSuccessStatusCode);
+        }
+
+        [Theory]
+        [InlineData("anticipos")]
+        [InlineData("depositos")]
+        [InlineData("cuentas-por-cobrar-tit")]
+        [InlineData("cobranzas-tit")]
+        public void Credito_DocumentoSeGuardaLeeBuscaYElimina(string documento)
+        {
+            string ruta = Credito + documento + "/";
+            JObject doc;
+            if (documento == "cuentas-por-cobrar-tit" || documento == "cobranzas-tit")
+            {
+                var (deudor, cobroTipo, caja) = Cartera(0);
+                doc = CuentaPorCobrar(deudor, "1900-01-01T00:00:00", false);
+                if (documento == "cobranzas-tit")
+                    doc = Cobranza(cobroTipo, caja, doc, 100);
+            }
+            else
+                doc = Documento(documento, new JObject { ["idSucursal"] = 1, ["observaciones"] = "Prueba", ["referencia"] = "Prueba" });
+            string id = (string)doc["identity"];
+            Assert.Equal(18, id.Length);
+
+            Assert.Equal(1, (int)Leer(ruta + "get-detail?documentID=" + id)["status"]);
+            JArray filas = (JArray)Enviar(ruta + "search?idSucursal=1", new JObject { ["conditions"] = new JArray() })["rows"];
+            Assert.Equal("Borrador", (string)filas.Single(f => (string)f["id"] == id)["estatus"]);
+            Assert.True(client.DeleteAsync(ruta + "delete?documentID=" + id).Result.IsSuccessStatusCode);
+        }
+
+        /// <summary>
+        /// El deudor tiene 15 días de crédito: la cuenta por cobrar vence a los 15 días. Aplicada, su saldo es el total;
+        /// una cobranza parcial y otra por el resto la dejan en cero con dos pagos, y sale de las pendientes del deudor.
+        /// </summary>
+        [Fact]
+        public void Credito_CuentaPorCobrarSeAplicaYSeCobraHastaQuedarEnCero()
+        {
+            var (deudor, cobroTipo, caja) = Cartera(15);
+            JObject cxc = CuentaPorCobrar(deudor, "1900-01-01T00:00:00", true);
+            string id = (string)cxc["identity"];
+            Assert.Equal(DateTime.Today.AddDays(15), (DateTime)cxc["vencimiento"]);
+            Assert.Equal(100m, (decimal)cxc["total"]);
+            Assert.Equal(100m, (decimal)cxc["saldo"]);
+
+            string pendientes = Credito + "cobranzas-tit/load-cxc-by-deudor?FechaIni=2000-01-01&FechaFin=2100-01-01&IdDeudor=" + deudor + "&FechaFiltro=F";
+            Assert.Equal(100m, (decimal)((JArray)Leer(pendientes)).Single()["saldo"]);
+
+            var formas = new JObject { ["formasPago"] = new JObject { ["IdCaja"] = caja, ["FormaPagoDetail"] = new JArray() }.ToString() };
+            foreach (decimal importe in new[] { 60m, 40m })
+                Avanzar("cobranzas-tit", (string)Cobranza(cobroTipo, caja, cxc, importe)["identity"], "APPLY", formas);
+
+            cxc = (JObject)Leer(Credito + "cuentas-por-cobrar-tit/get-detail?documentID=" + id);
+            Assert.Equal(0m, (decimal)cxc["saldo"]);
+            Assert.Equal(2, (int)cxc["numPagos"]);
+            Assert.Empty((JArray)Leer(pendientes));
+        }
+
+        [Fact]
+        public void Credito_CobranzaSinCorteAbiertoYCodigoRepetidoSeRechazan()
+        {
+            var (deudor, cobroTipo, caja) = Cartera(0);
+            JObject cxc = CuentaPorCobrar(deudor, "1900-01-01T00:00:00", true);
+            Leer(Credito + "cajas/cerrar?idCorte=" + Leer(Credito + "cajas/get-detail-id?itemID=" + caja)["idCorteActual"]);
+            var cobranza = (JObject)Leer(Credito + "cobranzas-tit/create");
+            cobranza.Merge(new JObject { ["idSucursal"] = 1, ["idCaja"] = caja, ["idCobroTipo"] = cobroTipo,
+                ["details"] = new JArray(new JObject { ["id"] = 0, ["state"] = "ADDED", ["idCuentaPorCobrarTit"] = cxc["identity"], ["importe"] = 1 }) });
+            HttpResponseMessage r = Post(Credito + "cobranzas-tit/update", cobranza);
+            Assert.False(r.IsSuccessStatusCode);
+            Assert.Contains("la caja a la que pertenece no está abierta", r.Content.ReadAsStringAsync().Result);
+
+            var repetido = (JObject)Leer(Credito + "deudores/get-detail-id?itemID=" + deudor);
+            repetido["identity"] = 0;
+            r = Post(Credito + "deudores/update", repetido);
+            Assert.Contains("Ya existe un elemento con el mismo código.", r.Content.ReadAsStringAsync().Result);
+        }
+
+        /// <summary>
+        /// La cobranza por redondeo lee la tabla temporal global ##AAA (CobranzaFacade.PorRedondeo): sin ella falla; con
+        /// ella, creada por otra conexión, la lee.
+        /// </summary>
+        [Fact]
+        public void Credito_CobranzaPorRedondeoLeeLaTablaTemporalGlobal()
+        {
+            Assert.False(Post(Credito + "cobranzas-tit/cobranza-por-redondeo", null).IsSuccessStatusCode);
+            Sql("CREATE TABLE ##AAA (CXC varchar(18))");
+            try
+            {
+                Sql("INSERT INTO ##AAA (CXC) VALUES (@CXC)", ("@CXC", "000000000000000000"));
+                Enviar(Credito + "cobranzas-tit/cobranza-por-redondeo", null);
+            }
+            finally
+            {
+                Sql("DROP TABLE ##AAA");
+            }
+        }
+
+        private static T Esperar<T>(Func<T> leer, Func<T, bool> listo, TimeSpan limite, string que)
+        {
+            Stopwatch reloj = Stopwatch.StartNew();
+            T valor = leer();
+            while (!listo(valor))
+            {
+                Assert.True(reloj.Elapsed < limite, "No pasó en " + limite.TotalSeconds + " s: " + que + ". Último: " + valor);
+                Thread.Sleep(500);
+                valor = leer();
+            }
+            return valor;
+        }
+
+        private JToken TrabajoCompleto(string ruta, string que)
+        {
+            JToken trabajo = Esperar(() => ((JArray)Leer(ruta)).FirstOrDefault(),
+                t => t != null && ((bool)t["completado"] || (int)t["cantidadErrores"] > 0), TimeSpan.FromSeconds(120), que);
+            Assert.True((bool)trabajo["completado"], que + ": " + trabajo);
+            return trabajo;
+        }
+
+        private static string Periodo(DateTimeOffset desde)
+        {
+            return "&fechaInicial=" + Uri.EscapeDataString(desde.AddMinutes(-1).ToString("o")) + "&fechaFinal=" + Uri.EscapeDataString(desde.AddMinutes(10).ToString("o"));
+        }
+
+        /// <summary>
+        /// Una programación a la hora siguiente ligada a CREDIT_DEUDORES_BLOCK y CREDIT_EDO_CTA_FOTO encola los dos trabajos
+        /// (el de bloqueo, uno por empresa con bloqueo): el deudor con una cuenta vencida queda bloqueado y la fotografía
+        /// del día guarda su saldo; desbloquearlo lo quita de la lista.
+        /// </summary>
+        [Fact]
+        public void Credito_BloqueoYFotografiaSeEncolanPorProgramacionYSeCompletan()
+        {
+            var (deudor, _, _) = Cartera(0);
+            string cxc = (string)CuentaPorCobrar(deudor, DateTime.Today.AddDays(-5).ToString("s"), true)["identity"];
+            Catalogo("empresas", new JObject { ["identity"] = 0, ["empresaBase"] = Leer("api/kernel/security/empresas/get-detail-id?itemID=1"), ["tipoBloqueoDeudores"] = "P" });
+
+            DateTimeOffset ahora = DateTimeOffset.Now;
+            DateTimeOffset hora = new DateTimeOffset(ahora.Year, ahora.Month, ahora.Day, ahora.Hour, ahora.Minute, 0, ahora.Offset).AddMinutes(1);
+            string codigo = Codigo("S");
+            int idSchedule = (int)Enviar("api/kernel/queue/schedules/update", new JObject
+            {
+                ["code"] = codigo, ["idCompany"] = 1, ["idBranch"] = 1, ["nombre"] = "Crédito " + codigo, ["frecuencia"] = "D", ["intervaloFrecuencia"] = 1,
+                ["fechaIni"] = ahora.Date, ["evaluarHoraEjecucion"] = true, ["horaEjecucion"] = hora
+            })["identity"];
+            try
+            {
+                foreach (string tag in new[] { "CREDIT_DEUDORES_BLOCK", "CREDIT_EDO_CTA_FOTO" })
+                    Sql("INSERT INTO dbo.JobSchedules (IdSchedule, IdJobOrigen) VALUES (@IdSchedule, @IdJobOrigen)", ("@IdSchedule", idSchedule),
+                        ("@IdJobOrigen", (int)Leer("api/kernel/queue/job-sources/get-detail-code?idBranch=0&code=" + tag)["identity"]));
+                foreach (string tag in new[] { "CREDIT_DEUDORES_BLOCK", "CREDIT_EDO_CTA_FOTO" })
+                    TrabajoCompleto("api/kernel/queue/job-sources/job-list-tag?sourceTag=" + tag + Periodo(hora), tag);
+            }
+            finally
+            {
+                client.DeleteAsync("api/kernel/queue/schedules/delete?itemID=" + idSchedule).Wait();
+                client.DeleteAsync(Credito + "empresas/delete?itemID=1").Wait();
+            }
+
+            string bloqueados = Credito + "deudores/load-bloqueados?idEmpresa=1&fecha=" + DateTime.Today.ToString("yyyy-MM-dd");
+            Assert.Contains((JArray)Leer(bloqueados), d => (int)d["id"] == deudor);
+            Assert.Equal(100m, Convert.ToDecimal(Escalar("SELECT Saldo FROM Credit.EstadosCuentaFotografia WHERE IdCuentaPorCobrarTit = @Id AND Fecha = @Fecha",
+                ("@Id", cxc), ("@Fecha", DateTime.Today))));
+
+            Enviar(Credito + "deudores/desbloquear?IdDeudor=" + deudor + "&Fecha=" + DateTime.Today.ToString("yyyy-MM-dd"), null);
+            Assert.DoesNotContain((JArray)Leer(bloqueados), d => (int)d["id"] == deudor);
+        }
+
+        /// <summary>
+        /// Los trabajos internos (JobCierreCredito, JobPrestamosAfectaciones; su Enqueue no se programa) se ejecutan desde
+        /// la cola con un origen dado de alta por la API: el cierre de la sucursal guarda el saldo del deudor; sin
+        /// afectaciones pendientes, el de préstamos termina sin notas.
+        /// </summary>
+        [Fact]
+        public void Credito_CierreYPrestamosSeEjecutanDesdeLaCola()
+        {
+            var (deudor, _, _) = Cartera(0);
+            CuentaPorCobrar(deudor, "1900-01-01T00:00:00", true);
+            int ensamblado = (int)Leer("api/kernel/queue/job-sources/get-detail-code?idBranch=0&code=CREDIT_EDO_CTA_FOTO")["idEnsamblado"];
+            foreach (var (clase, parametros) in new[] { ("Miratix.Business.Credito.Jobs.JobCierreCredito", "1"), ("Miratix.Business.Credito.JobPrestamosAfectaciones", "") })
+            {
+                JObject origen = Alta("api/kernel/queue/job-sources/", new JObject { ["nombre"] = clase, ["idEnsamblado"] = ensamblado, ["clase"] = clase });
+                DateTimeOffset ahora = DateTimeOffset.Now;
+                Sql("INSERT INTO dbo.JobQueue (IdJobOrigen, Referencia, Parametros) VALUES (@IdJobOrigen, @Referencia, @Parametros)",
+                    ("@IdJobOrigen", (int)origen["identity"]), ("@Referencia", clase), ("@Parametros", parametros));
+                TrabajoCompleto("api/kernel/queue/job-sources/job-list-id?idJobOrigen=" + origen["identity"] + Periodo(ahora), clase);
+            }
+            Assert.Equal(100m, Convert.ToDecimal(Escalar("SELECT Saldo FROM Credit.CierresCreditos WHERE IdSucursal = 1 AND IdDeudor = @IdDeudor AND Fecha = @Fecha",
+                ("@IdDeudor", deudor), ("@Fecha", DateTime.Today))));
+        }
+    }
+}
