@@ -1790,13 +1790,14 @@ create table if not exists Credit.CuentasPorCobrarComprobantesRel (
     primary key ("IdCuentaPorCobrarTit", "IdComprobante")
 );
 
--- Datos del comprobante fiscal de Contabilidad (Accounting.Comprobantes), leídos por nombre de columna
-create or replace function Credit.fxComprobanteDatos(IdComprobante varchar, out Serie varchar, out Folio bigint, out UUID uuid)
+-- Datos del comprobante fiscal de Contabilidad (Accounting.Comprobantes, leídos por nombre de columna) y si tiene una
+-- solicitud de cancelación en proceso; sin comprobante no consulta Contabilidad
+create or replace function Credit.fxComprobanteDatos(IdComprobante varchar, out Serie varchar, out Folio bigint, out UUID uuid, out Cancelando boolean)
 language plpgsql stable as $$
 #variable_conflict use_variable
 declare j jsonb;
 begin
-    Serie := ''; Folio := 0; UUID := '00000000-0000-0000-0000-000000000000';
+    Serie := ''; Folio := 0; UUID := '00000000-0000-0000-0000-000000000000'; Cancelando := false;
     if coalesce(IdComprobante, '') = '' then
         return;
     end if;
@@ -1804,6 +1805,7 @@ begin
     Serie := coalesce(j ->> 'Serie', '');
     Folio := coalesce(nullif(regexp_replace(coalesce(j ->> 'Folio', ''), '[^0-9]', '', 'g'), '')::bigint, 0);
     UUID := coalesce(nullif(j ->> 'UUID', '')::uuid, UUID);
+    Cancelando := Accounting.fxCancelacionPendiente(IdComprobante) > 0;
 end $$;
 
 create or replace function Credit.CuentasPorCobrarComprobantesRelUPD(IdCuentaPorCobrarTit varchar, IdComprobante varchar, FechaComprobante timestamp,
@@ -2204,7 +2206,7 @@ returns setof Credit.CobranzaRenglon language sql stable as $$
            d."IdContribuyente", t."IdDeudor", d."Nombre", t."ReferenciaAlf", t."ReferenciaNum", t."Vencimiento", t."IdDocumentoRef",
            coalesce(nullif(c.UUID, '00000000-0000-0000-0000-000000000000')::varchar, ''), c.Serie, c.Folio, t."Total", t."Saldo",
            case when coalesce(k."IdStatus", 1) = 1 then t."Saldo" - coalesce(r."Importe", t."Saldo") else t."Saldo" end,
-           Credit.fxClaveMoneda(t."IdDivisa"), false, coalesce(r."Subtotal", t."SubTotal"), coalesce(r."Descuentos", t."Descuentos"),
+           Credit.fxClaveMoneda(t."IdDivisa"), c.Cancelando, coalesce(r."Subtotal", t."SubTotal"), coalesce(r."Descuentos", t."Descuentos"),
            coalesce(r."Proporcion", 1)
     from Credit.CuentasPorCobrarTit t join Credit.Deudores d on d."IdDeudor" = t."IdDeudor"
     cross join Credit.fxComprobanteDatos(t."IdComprobanteTit") c
