@@ -210,16 +210,19 @@ namespace Miratix.Ventas.Tests
         [InlineData("depositos")]
         [InlineData("cuentas-por-cobrar-tit")]
         [InlineData("cobranzas-tit")]
+        [InlineData("notas")]
         public void Credito_DocumentoSeGuardaLeeBuscaYElimina(string documento)
         {
             string ruta = Credito + documento + "/";
             JObject doc;
-            if (documento == "cuentas-por-cobrar-tit" || documento == "cobranzas-tit")
+            if (documento != "anticipos" && documento != "depositos")
             {
                 var (deudor, cobroTipo, caja) = Cartera(0);
                 doc = CuentaPorCobrar(deudor, "1900-01-01T00:00:00", false);
                 if (documento == "cobranzas-tit")
                     doc = Cobranza(cobroTipo, caja, doc, 100);
+                if (documento == "notas")
+                    doc = Documento("notas", new JObject { ["idSucursal"] = 1, ["idDeudor"] = deudor });
             }
             else
                 doc = Documento(documento, new JObject { ["idSucursal"] = 1, ["observaciones"] = "Prueba", ["referencia"] = "Prueba" });
@@ -249,9 +252,21 @@ namespace Miratix.Ventas.Tests
             string pendientes = Credito + "cobranzas-tit/load-cxc-by-deudor?FechaIni=2000-01-01&FechaFin=2100-01-01&IdDeudor=" + deudor + "&FechaFiltro=F";
             Assert.Equal(100m, (decimal)((JArray)Leer(pendientes)).Single()["saldo"]);
 
-            var formas = new JObject { ["formasPago"] = new JObject { ["IdCaja"] = caja, ["FormaPagoDetail"] = new JArray() }.ToString() };
+            JObject requeridos = Requeridos("formaspago");
+            requeridos["nombre"] = "Efectivo";
+            JToken formaPago = Catalogo("formaspago", requeridos)["identity"];
+            string ultima = null;
             foreach (decimal importe in new[] { 60m, 40m })
-                Avanzar("cobranzas-tit", (string)Cobranza(cobroTipo, caja, cxc, importe)["identity"], "APPLY", formas);
+            {
+                var pago = new JObject { ["IdFormaPago"] = formaPago, ["Monto"] = importe,
+                    ["cuentasPorCobrar"] = new JArray(new JObject { ["IdCuentaPorCobrarTit"] = id, ["Importe"] = importe }) };
+                var formas = new JObject { ["formasPago"] = new JObject { ["IdCaja"] = caja, ["FormaPagoDetail"] = new JArray(pago) }.ToString() };
+                ultima = (string)Cobranza(cobroTipo, caja, cxc, importe)["identity"];
+                Avanzar("cobranzas-tit", ultima, "APPLY", formas);
+            }
+            JToken cobrado = Leer(Credito + "cobranzas-tit/get-detail?documentID=" + ultima)["formasPagosDetails"].Single();
+            Assert.Equal(40m, (decimal)cobrado["monto"]);
+            Assert.Equal(id, (string)((JObject)cobrado["cuentasPorCobrar"].Single()).GetValue("IdCuentaPorCobrarTit", StringComparison.OrdinalIgnoreCase));
 
             cxc = (JObject)Leer(Credito + "cuentas-por-cobrar-tit/get-detail?documentID=" + id);
             Assert.Equal(0m, (decimal)cxc["saldo"]);
