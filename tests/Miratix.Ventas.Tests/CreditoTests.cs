@@ -4,6 +4,8 @@ using System.Diagnostics;
 using System.Linq;
 using System.Net.Http;
 using System.Runtime.CompilerServices;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using Newtonsoft.Json.Linq;
@@ -233,6 +235,88 @@ namespace Miratix.Ventas.Tests
             JArray filas = (JArray)Enviar(ruta + "search?idSucursal=1", new JObject { ["conditions"] = new JArray() })["rows"];
             Assert.Equal("Borrador", (string)filas.Single(f => (string)f["id"] == id)["estatus"]);
             Assert.True(client.DeleteAsync(ruta + "delete?documentID=" + id).Result.IsSuccessStatusCode);
+        }
+
+        private JToken Obtener(string ruta, string codigo, int sucursal, JObject alta)
+        {
+            HttpResponseMessage r = client.GetAsync(ruta + "get-detail-code?idBranch=" + sucursal + "&code=" + codigo).Result;
+            if (r.IsSuccessStatusCode)
+                return JToken.Parse(r.Content.ReadAsStringAsync().Result)["identity"];
+            alta.Merge(new JObject { ["code"] = codigo, ["idCompany"] = 1, ["idBranch"] = sucursal });
+            return Enviar(ruta + "update", alta)["identity"];
+        }
+
+        private static JObject Archivo(byte[] contenido, string extension)
+        {
+            return new JObject { ["_id"] = "", ["owner"] = "accounting-certificados", ["contentType"] = "binary", ["extension"] = extension,
+                ["content"] = Convert.ToBase64String(contenido) };
+        }
+
+        /// <summary>
+        /// Lo que pide facturar una cuenta por cobrar, dado de alta por la API: CSD de prueba y su serie, régimen y RFC de la
+        /// empresa 1, código postal de la sucursal 1 (lugar de expedición), divisa MXN y unidad de medida con clave del SAT.
+        /// Devuelve la serie, la divisa y la unidad.
+        /// </summary>
+        private (int serie, int divisa, int unidad) Facturacion()
+        {
+            string numero = "3000100000040000" + RandomNumberGenerator.GetInt32(1000, 9999);
+            using RSA llave = RSA.Create(2048);
+            var solicitud = new CertificateRequest("CN=EMPRESA DE PRUEBA", llave, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            using X509Certificate2 cer = solicitud.Create(solicitud.SubjectName, X509SignatureGenerator.CreateForRSA(llave, RSASignaturePadding.Pkcs1),
+                DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(1), Encoding.ASCII.GetBytes(numero));
+            byte[] key = llave.ExportEncryptedPkcs8PrivateKey("12345678a", new PbeParameters(PbeEncryptionAlgorithm.Aes256Cbc, HashAlgorithmName.SHA256, 1000));
+            JToken certificado = Enviar("api/contabilidad/cfd-certificados/update", new JObject { ["code"] = Codigo("CSD"), ["nombre"] = "CSD",
+                ["passwordPK"] = "12345678a", ["idCompany"] = 1, ["idBranch"] = 1, ["certificado"] = Archivo(cer.RawData, "cer"), ["llavePrivada"] = Archivo(key, "key") })["identity"];
+            int serie = (int)Enviar("api/contabilidad/cfdseries/update", new JObject { ["code"] = Codigo("S"), ["idCFDCertificado"] = certificado, ["idCompany"] = 1, ["idBranch"] = 1 })["identity"];
+
+            var empresa = (JObject)Leer("api/contabilidad/empresas/get-detail-id?itemID=1");
+            empresa["idRegimenFiscal"] = 601;
+            empresa["contribuyente"]["rfc"] = "EPR010101AB1";
+            empresa["contribuyente"]["razonSocial"] = "Empresa de Prueba SA de CV";
+            empresa["contribuyente"]["idCompany"] = 1;
+            if ((string)empresa["contribuyente"]["code"] == string.Empty)
+                empresa["contribuyente"]["code"] = "EMP-EPR010101AB1";
+            Enviar("api/contabilidad/empresas/update", empresa);
+            var sucursal = (JObject)Leer("api/kernel/security/sucursales/get-detail-id?itemID=1");
+            sucursal["domicilio"]["codigoPostal"] = "06000";
+            Enviar("api/kernel/security/sucursales/update", sucursal);
+
+            int divisa = (int)Obtener("api/contabilidad/divisas/", "MXN", 0, new JObject { ["nombre"] = "Peso mexicano", ["decimales"] = 2 });
+            JToken clave = Obtener("api/contabilidad/categorias-unidades-medida/", "H87", 0, new JObject { ["nombre"] = "Pieza" });
+            JToken tipo = Alta("api/inventario/unidades-medida-tipo/", new JObject { ["nombre"] = "Unidad" })["identity"];
+            int unidad = (int)Alta("api/inventario/unidades-medida/", new JObject { ["nombre"] = "Pieza", ["abreviatura"] = "PZA",
+                ["idUnidadMedidaTipo"] = tipo, ["idCategoriaFiscal"] = clave, ["base"] = true, ["factor"] = 1 })["identity"];
+            return (serie, divisa, unidad);
+        }
+
+        /// <summary>
+        /// La cuenta por cobrar de una serie se factura (genera-factura): queda con su comprobante, su factura, la serie y
+        /// el folio; la factura se lee, se busca por texto y por la búsqueda del documento.
+        /// </summary>
+        [Fact]
+        public void Credito_CuentaPorCobrarSeFactura()
+        {
+            var (deudor, _, _) = Cartera(0);
+            var (serie, divisa, unidad) = Facturacion();
+            string id = (string)Documento("cuentas-por-cobrar-tit", new JObject
+            {
+                ["idSucursal"] = 1, ["idDeudor"] = deudor, ["condicionesPago"] = "C", ["idCFDSerie"] = serie, ["idDivisa"] = divisa, ["tipoCambio"] = 1,
+                ["fechaDocumentoRef"] = "2026-01-01T00:00:00",
+                ["details"] = new JArray(new JObject { ["id"] = 0, ["state"] = "ADDED", ["idConcepto"] = 1, ["descripcionConcepto"] = "Venta",
+                    ["claveProductoServicio"] = "01010101", ["idUnidadMedida"] = unidad, ["cantidad"] = 1, ["precioUnitario"] = 80 })
+            })["identity"];
+            Enviar(Credito + "cuentas-por-cobrar-tit/genera-factura?IdCfdSerie=" + serie + "&CodigoMetodoPago=PUE&CuentaBanco=&IdSucursal=1&IdContribuyente=0",
+                new JArray(new JObject { ["id"] = id }));
+
+            JToken cxc = Leer(Credito + "cuentas-por-cobrar-tit/get-detail?documentID=" + id);
+            string factura = (string)cxc["idFactura"];
+            Assert.Equal(18, ((string)cxc["idComprobanteTit"]).Length);
+            Assert.StartsWith("S", (string)cxc["serie"]);
+            Assert.True((long)cxc["folioFactura"] > 0);
+            Assert.Equal((string)cxc["idComprobanteTit"], (string)Leer(Credito + "facturas/get-detail?documentID=" + factura)["comprobanteFiscal"]["identity"]);
+            Assert.Contains((JArray)Leer(Credito + "facturas/search-facturas?idBranch=1&keyword=" + factura + "&idDeudor=" + deudor + "&idGrupoDeudor=0"),
+                f => (string)f["idFactura"] == factura && (string)f["folio"] == cxc["folioFactura"].ToString());
+            Assert.Contains((JArray)Enviar(Credito + "facturas/search?idSucursal=1", new JObject { ["conditions"] = new JArray() })["rows"], f => (string)f["id"] == factura);
         }
 
         /// <summary>
