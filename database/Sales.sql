@@ -113,3 +113,24 @@ returns table ("IdComprobante" varchar, "FechaComprobante" timestamptz, "Serie" 
     where s."IdCliente" = $1 and c."UUID" <> '' and c."FechaComprobante" between $2 and $3
     order by c."FechaComprobante" desc
 $$;
+
+-- ==== Crédito (005) ====
+-- Pedidos de Dorrivan y la cuenta por cobrar que generaron: CuentaPorCobrarService.ModificarAddenda (005) lee IdPedidoTit,
+-- FechaPedido y Origen por IdCuentaPorCobrar; las columnas son las que escribe Sales.PedidosDorrivanUPD (018, FensaLin).
+create table if not exists Sales.PedidosDorrivan (
+    "IdPedidoTit" varchar(18) not null,
+    "FechaPedido" date not null,
+    "IdCuentaPorCobrar" varchar(18) null,
+    "FechaCuentaPorCobrar" date null,
+    "Timbrado" boolean not null default false,
+    "Error" text not null default '',
+    "Origen" varchar(20) not null default '',
+    "Preventa" varchar(50) not null default '',
+    "Reparto" varchar(50) not null default '',
+    "CreateDate" timestamp null,
+    "HoraTimbrado" timestamp null,
+    "IdComprobante" varchar(18) null,
+    "FechaComprobante" date null,
+    primary key ("IdPedidoTit", "FechaPedido", "Origen")
+);
+create index if not exists pedidosdorrivan_cxc on Sales.PedidosDorrivan ("IdCuentaPorCobrar");
