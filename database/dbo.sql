@@ -2785,6 +2785,9 @@ $$;
 
 -- == Fin de cola ==
 
+-- ==== Crédito (005) ====
+-- Tablas temporales globales de T-SQL (##nombre): el sustituto las pone en este esquema (CobranzaFacade.PorRedondeo lee ##AAA)
+create schema if not exists tds_global;
 -- ==== Kernel (009) ====
 -- Seguridad (módulos, procesos, políticas, roles), general (códigos postales, asentamientos, calendarios, formatos,
 -- impresión), notificación (mensajes, orígenes, difusiones), archivos y lotes de impresión. Catálogos según CatalogService.
