@@ -41,6 +41,8 @@ namespace Miratix.Web
             serverConfig.ApplicationDataFolder = Path.GetFullPath(serverConfig.ApplicationDataFolder, app.Environment.ContentRootPath);
             serverConfig.FileServerPath = Path.GetFullPath(serverConfig.FileServerPath, app.Environment.ContentRootPath);
             Directory.CreateDirectory(serverConfig.FileServerPath);
+            // Temporales del servidor de archivos (JobImprimirCheques escribe ahí sin crearla).
+            Directory.CreateDirectory(Path.Combine(serverConfig.FileServerPath, "_temp_"));
             Server.Initialize(serverConfig);
 
             // 4. Lo que el kernel deja a su anfitrión: el ejecutor de la cola (IQueueable, schedules), que se

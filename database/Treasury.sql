@@ -1343,8 +1343,12 @@ $$;
 
 create or replace function Treasury.fxCuentasPorPagarDetail(IdDocumento varchar, IdUsuario integer)
 returns table ("ID" integer, "IdConcepto" integer, "CodigoConcepto" varchar, "DescripcionConcepto" varchar, "IdCuenta" integer,
-    "Cantidad" numeric, "CostoUnitario" numeric, "IdFlujo" integer) language sql stable as $$
-    select "IdCuentaPorPagarDet", "IdConcepto", "CodigoConcepto", "DescripcionConcepto", "IdCuenta", "Cantidad", "CostoUnitario", "IdFlujo"
+    "Cantidad" numeric, "CostoUnitario" numeric, "IdFlujo" integer, "PorcDescuento1" numeric, "PorcDescuento2" numeric, "PorcDescuento3" numeric,
+    "PorcDescuento4" numeric, "PorcDescuento5" numeric, "MontoDesc1" numeric, "MontoDesc2" numeric, "MontoDesc3" numeric, "MontoDesc4" numeric,
+    "MontoDesc5" numeric) language sql stable as $$
+    select "IdCuentaPorPagarDet", "IdConcepto", "CodigoConcepto", "DescripcionConcepto", "IdCuenta", "Cantidad", "CostoUnitario", "IdFlujo",
+           "PorcDescuento1", "PorcDescuento2", "PorcDescuento3", "PorcDescuento4", "PorcDescuento5", "MontoDesc1", "MontoDesc2", "MontoDesc3",
+           "MontoDesc4", "MontoDesc5"
     from Treasury.CuentasPorPagarDet where "IdCuentaPorPagar" = $1 order by "IdCuentaPorPagarDet"
 $$;
 

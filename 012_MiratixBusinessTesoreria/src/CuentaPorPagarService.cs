@@ -235,6 +235,20 @@ namespace Miratix.Business.Tesoreria
             return documentInfo;
         }
 
+        // Los descuentos de cada renglón llegan en columnas planas; sin ellos el total releído no los restaba.
+        protected override void MapDetails(CuentaPorPagarInfo document, DataTable details)
+        {
+            foreach (DataRow row in details.Rows)
+            {
+                DescuentosInfo d = document.Details.Find(x => x.ID == (int)row["ID"]).Descuentos;
+                d.PorcentajeDescuento1 = (decimal)row["PorcDescuento1"]; d.Descuento1 = (decimal)row["MontoDesc1"];
+                d.PorcentajeDescuento2 = (decimal)row["PorcDescuento2"]; d.Descuento2 = (decimal)row["MontoDesc2"];
+                d.PorcentajeDescuento3 = (decimal)row["PorcDescuento3"]; d.Descuento3 = (decimal)row["MontoDesc3"];
+                d.PorcentajeDescuento4 = (decimal)row["PorcDescuento4"]; d.Descuento4 = (decimal)row["MontoDesc4"];
+                d.PorcentajeDescuento5 = (decimal)row["PorcDescuento5"]; d.Descuento5 = (decimal)row["MontoDesc5"];
+            }
+        }
+
         public override CuentaPorPagarInfo Update(CuentaPorPagarInfo cuentaPorPagar)
         {
             // These parameters must be added before base.Update, which runs SPUpdate with them.
