@@ -25,11 +25,13 @@ namespace Miratix.Compras.Tests
     public class TesoreriaTests : IDisposable
     {
         private const string Api = "api/tesoreria/";
+        private readonly MiratixHost host;
         private readonly HttpClient client;
         private readonly Guid sessionID;
 
         public TesoreriaTests(MiratixHost host)
         {
+            this.host = host;
             client = host.Entrar();
             sessionID = Guid.Parse(client.DefaultRequestHeaders.GetValues("Miratix-sessionID").First());
         }
@@ -226,6 +228,64 @@ namespace Miratix.Compras.Tests
             Assert.Equal(501, (int)estado["details"][0]["conciliadoReferencia"]);
             Assert.Equal(600m, (decimal)estado["importeConciliadosRetiros"]);
             Assert.Equal(DateTime.Today.AddDays(2), ((DateTimeOffset)Detalle("pagos", (string)pago["identity"])["fechaCobro"]).Date);
+        }
+
+        /// <summary>
+        /// La cadena completa: requisición → orden → recepción con el comprobante del proveedor → su paso CXP (Compras
+        /// genera la cuenta por pagar con el beneficiario del proveedor) → contrarecibo → pago → conciliación bancaria.
+        /// </summary>
+        [Fact]
+        public void Cadena_DesdeLaRequisicionDeComprasHastaLaConciliacion()
+        {
+            ComprasBase b = ComprasBase.De(host);
+            var c = Catalogos();
+            int operacion = ComprasBase.Id(b.Guardar("api/compras/operaciones-tipos/", new JObject { ["nombre"] = "Compra a crédito" }));
+            string presupuesto = b.Presupuesto(1000);
+            string req = (string)b.Documento("api/compras/requisiciones/", new JObject
+            {
+                ["idArticulo"] = b.Articulo, ["idUnidadMedida"] = b.Pieza, ["cantidad"] = 5, ["idCentral"] = b.Central, ["idDepartamento"] = b.Departamento,
+                ["idCentroRecepcion"] = b.CentroRecepcion, ["idCentroCosto"] = b.CentroCosto, ["idPresupuesto"] = presupuesto, ["idCategoriaPresupuestal"] = b.Categoria
+            })["identity"];
+            b.Avanzar("api/compras/requisiciones/", req, 1);
+            JArray pendientes = (JArray)b.Enviar(HttpMethod.Get, "api/compras/ordenes/requisiciones-pendientes?IdCentral=" + b.Central + "&FechaIni=" +
+                DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd") + "&FechaFin=" + DateTime.Today.AddDays(1).ToString("yyyy-MM-dd"), null);
+            b.Enviar(HttpMethod.Post, "api/compras/ordenes/generar-desde-requisiciones?IdCentral=" + b.Central + "&IdDepartamento=" + b.Departamento +
+                "&IdSucursal=1&IdEmpresa=1", new JArray(pendientes.Where(p => (string)p["idRequisicion"] == req)));
+            JObject orden = (JObject)b.Enviar(HttpMethod.Get, "api/compras/ordenes/get-detail?documentID=" +
+                (string)b.Enviar(HttpMethod.Get, "api/compras/requisiciones/get-detail?documentID=" + req, null)["idOrden"], null);
+            JObject comprobante = b.Comprobante(b.Rfc, 50);
+            var recepcion = (JObject)b.Enviar(HttpMethod.Get, "api/compras/recepciones/create", null);
+            recepcion.Merge(new JObject
+            {
+                ["idSucursal"] = 1, ["idCentralCompras"] = b.Central, ["idCentroRecepcion"] = b.CentroRecepcion, ["idProveedor"] = b.Proveedor,
+                ["idOrdenTit"] = orden["identity"], ["fechaOrden"] = orden["fechaSys"], ["idDivisa"] = b.Divisa, ["tipoCambio"] = 1,
+                ["idComprobante"] = comprobante["identity"], ["idOperacionTipo"] = operacion,
+                ["details"] = new JArray(orden["details"].Select(d => new JObject
+                {
+                    ["ID"] = 0, ["idOrdenDetRef"] = d["id"], ["idArticulo"] = d["idArticulo"], ["cantidad"] = 5, ["idUnidadMedida"] = d["idUnidadMedida"],
+                    ["costoUnitario"] = d["costoUnitario"], ["idDepartamento"] = d["idDepartamento"], ["State"] = "ADDED"
+                }))
+            });
+            string idRecepcion = (string)b.Enviar(HttpMethod.Post, "api/compras/recepciones/save", recepcion)["identity"];
+            b.Avanzar("api/compras/recepciones/", idRecepcion, 2);
+
+            string cxp = (string)b.Enviar(HttpMethod.Get, "api/compras/recepciones/get-detail?documentID=" + idRecepcion, null)["idCuentaPorPagarTit"];
+            JObject cuenta = Detalle("cuentas-por-pagar", cxp);
+            Assert.Equal(50m, (decimal)cuenta["saldo"]);
+            Assert.Equal(idRecepcion, (string)cuenta["idDocumentoRef"]);
+            int beneficiario = (int)cuenta["idBeneficiario"];
+
+            string cr = (string)Documento("contrarecibos-tit", new JObject { ["idBeneficiario"] = beneficiario, ["vencimiento"] = DateTime.Today.AddDays(30) },
+                new JObject { ["idCuentaPorPagarTit"] = cxp, ["fechaCuentaPorPagar"] = cuenta["fechaSys"], ["subTotal"] = 50, ["total"] = 50 })["identity"];
+            Aplicar("contrarecibos-tit", cr);
+            JObject pago = Pago(beneficiario, c.pagoTipo, c.chequera, cxp, cr, 50);
+            Assert.Equal(0m, (decimal)Detalle("cuentas-por-pagar", cxp)["saldo"]);
+            string ec = (string)Documento("estados-cuenta-bancarios", new JObject
+            {
+                ["idCuentaBancaria"] = c.cuentaBancaria, ["fechaPrimerMovimiento"] = DateTime.Today, ["fechaUltimoMovimiento"] = DateTime.Today
+            }, new JObject { ["fechaMovimiento"] = DateTime.Today, ["referencia"] = "CHEQUE " + (int)pago["folio"], ["concepto"] = "CHEQUE", ["importeRetiros"] = 50 })["identity"];
+            Aplicar("estados-cuenta-bancarios", ec);
+            Assert.True((bool)Detalle("estados-cuenta-bancarios", ec)["details"][0]["conciliado"]);
         }
 
         private JObject Trabajo(Func<JObject> leer)
