@@ -896,8 +896,8 @@ namespace Miratix.Business.Credito
             CobranzaInfo result = base.GetDetail(documentId);
             result.IdCobroTipo = (int)DocInfo["IdCobroTipo"];
             result.IdCaja = (int)DocInfo["IdCaja"];
-            result._IdCorte = new Guid(DocInfo["IdCorte"].ToString());
-            result._FolioCorte = (int)DocInfo["FolioCorte"];
+            result.IdCorte = new Guid(DocInfo["IdCorte"].ToString());
+            result.FolioCorte = (int)DocInfo["FolioCorte"];
             result.CondicionesPago = (string)DocInfo["CondicionesPago"];
             result.Observaciones = (string)DocInfo["Observaciones"];
             result.ReferenciaNum = (long)DocInfo["ReferenciaNum"];

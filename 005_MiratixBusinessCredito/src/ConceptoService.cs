@@ -90,7 +90,7 @@ namespace Miratix.Business.Credito
                 // This reads the table directly, inside the service's transaction when one was
                 // given.
                 SentenceSQL qryList = new SentenceSQL(
-                    "SELECT IdConcepto AS Id, Codigo, Nombre, Activo Afectador FROM Credit.Conceptos"
+                    "SELECT IdConcepto AS Id, Codigo, Nombre, Activo, Afectador FROM Credit.Conceptos"
                     , Connection, Transaction);
                 dt = qryList.GetTable();
             }

@@ -327,6 +327,7 @@ namespace Miratix.Ventas.Tests
         public void Credito_CuentaPorCobrarSeAplicaYSeCobraHastaQuedarEnCero()
         {
             var (deudor, cobroTipo, caja) = Cartera(15);
+            Assert.Contains((JArray)Leer(Credito + "conceptos/get-conceptos"), c => (string)c["afectador"] == "R" && (bool)c["activo"]);
             JObject cxc = CuentaPorCobrar(deudor, "1900-01-01T00:00:00", true);
             string id = (string)cxc["identity"];
             Assert.Equal(DateTime.Today.AddDays(15), (DateTime)cxc["vencimiento"]);
@@ -348,7 +349,9 @@ namespace Miratix.Ventas.Tests
                 ultima = (string)Cobranza(cobroTipo, caja, cxc, importe)["identity"];
                 Avanzar("cobranzas-tit", ultima, "APPLY", formas);
             }
-            JToken cobrado = Leer(Credito + "cobranzas-tit/get-detail?documentID=" + ultima)["formasPagosDetails"].Single();
+            JToken cobranza = Leer(Credito + "cobranzas-tit/get-detail?documentID=" + ultima);
+            Assert.NotEqual(Guid.Empty, (Guid)cobranza["idCorte"]);
+            JToken cobrado = cobranza["formasPagosDetails"].Single();
             Assert.Equal(40m, (decimal)cobrado["monto"]);
             Assert.Equal(id, (string)((JObject)cobrado["cuentasPorCobrar"].Single()).GetValue("IdCuentaPorCobrarTit", StringComparison.OrdinalIgnoreCase));
 
