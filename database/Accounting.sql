@@ -758,15 +758,13 @@ create table if not exists Accounting.EFOPermitidos (
     "IdEmpresa" integer not null,
     "Permitido" boolean not null,
     "IdUsuario" integer not null,
-    "LastUpdate" timestamp not null default localtimestamp,
     primary key ("IdListaNegra", "IdEmpresa")
 );
 
 create or replace function Accounting.EFOPermitidoUPD(IdListaNegra integer, IdUsuario integer, IdEmpresa integer, Status boolean)
 returns void language sql as $$
     insert into Accounting.EFOPermitidos ("IdListaNegra", "IdEmpresa", "Permitido", "IdUsuario") values ($1, $3, $4, $2)
-    on conflict ("IdListaNegra", "IdEmpresa") do update set "Permitido" = excluded."Permitido", "IdUsuario" = excluded."IdUsuario",
-        "LastUpdate" = localtimestamp
+    on conflict ("IdListaNegra", "IdEmpresa") do update set "Permitido" = excluded."Permitido", "IdUsuario" = excluded."IdUsuario"
 $$;
 
 create or replace function Accounting.fxListaNegraLST(IdUsuario integer, IdSucursal integer)
@@ -1593,15 +1591,14 @@ create table if not exists Accounting.ComprobantesDestinos (
     "Address" varchar(500) not null,
     "Folder" varchar(250) not null default '',
     "UserName" varchar(100) not null default '',
-    "Password" varchar(100) not null default '',
-    "Activo" boolean not null default true
+    "Password" varchar(100) not null default ''
 );
 
 create or replace function Accounting.ComprobantesDestinosList(IdEmpresa integer)
 returns table ("IdComprobanteDestino" integer, "Nombre" varchar, "MetodoEnvio" varchar, "Address" varchar, "Folder" varchar,
     "UserName" varchar, "Password" varchar) language sql stable as $$
     select "IdComprobanteDestino", "Nombre", "MetodoEnvio"::varchar, "Address", "Folder", "UserName", "Password"
-    from Accounting.ComprobantesDestinos where "Activo" and ($1 = 0 or "IdEmpresa" in (0, $1)) order by 1
+    from Accounting.ComprobantesDestinos where $1 = 0 or "IdEmpresa" in (0, $1) order by 1
 $$;
 
 -- Accounting.ComprobantesCancelaciones: solicitudes de cancelación de un comprobante (ComprobanteCancelacionService,
@@ -1808,8 +1805,7 @@ create table if not exists Accounting.Acuses (
     "IdComprobante" varchar(18) not null default '',
     "FechaSys" timestamp not null,
     "Acuse" text not null,
-    "IdAcuseTipo" integer not null default 0,
-    "CreateDate" timestamptz not null default now()
+    "IdAcuseTipo" integer not null default 0
 );
 
 create table if not exists Accounting.AcusesFolios (
@@ -1926,8 +1922,7 @@ create table if not exists Accounting.ComprobantesFiscales (
     "Total" numeric(18, 6) not null default 0,
     "Version" numeric(4, 1) not null,
     "Comprobante" text not null,
-    "Cancelado" boolean not null default false,
-    "LastUpdate" timestamp not null default localtimestamp
+    "Cancelado" boolean not null default false
 );
 
 create or replace function Accounting.ComprobantesFiscalesUPD(FechaFactura timestamp, Serie varchar, Folio integer, HoraFactura timestamp,
@@ -1936,7 +1931,7 @@ create or replace function Accounting.ComprobantesFiscalesUPD(FechaFactura times
     insert into Accounting.ComprobantesFiscales ("UUID", "FechaFactura", "HoraFactura", "Serie", "Folio", "RFCEmisor", "RFCReceptor",
         "SubTotal", "Descuento", "Total", "Version", "Comprobante", "Cancelado")
     values (upper($5), $1, $4, coalesce($2, ''), $3, upper($6), upper($7), $8, $9, $10, $11, $12, $13)
-    on conflict ("UUID") do update set "Cancelado" = excluded."Cancelado", "Comprobante" = excluded."Comprobante", "LastUpdate" = localtimestamp
+    on conflict ("UUID") do update set "Cancelado" = excluded."Cancelado", "Comprobante" = excluded."Comprobante"
 $$;
 
 -- Renglones del comparativo: por UUID, lo que hay en el SAT y en el sistema. Compania es el RFC de la empresa (emisor si

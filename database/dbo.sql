@@ -4559,7 +4559,6 @@ create table if not exists dbo.ArchivosTemp (
     "IdArchivo" uuid not null,
     "FileName" varchar(250) not null,
     "Uri" varchar(500) not null,
-    "LastUpdate" timestamp not null default localtimestamp,
     primary key ("Referencia", "FechaReferencia")
 );
 
@@ -4572,7 +4571,7 @@ create or replace function dbo.ArchivosTempUPD(Referencia varchar, FechaReferenc
     Refresh boolean) returns void language sql as $$
     insert into dbo.ArchivosTemp ("Referencia", "FechaReferencia", "IdArchivo", "FileName", "Uri") values ($1, $2::date, $3, $4, $5)
     on conflict ("Referencia", "FechaReferencia") do update set "IdArchivo" = excluded."IdArchivo", "FileName" = excluded."FileName",
-        "Uri" = excluded."Uri", "LastUpdate" = localtimestamp
+        "Uri" = excluded."Uri"
 $$;
 
 -- Tareas para el servicio cliente de un dispositivo (JobEnviarComprobante y FensaLin.Custom ClientService): la clase a
@@ -4588,8 +4587,7 @@ create table if not exists dbo.JobClientsService (
     "Error" boolean not null default false,
     "ErrorText" text not null default '',
     "TimeStart" timestamptz null,
-    "TimeEnd" timestamptz null,
-    "CreateDate" timestamptz not null default now()
+    "TimeEnd" timestamptz null
 );
 
 create or replace function dbo.JobClientsServiceINS(Reference varchar, Assembly varchar, ClassName varchar, Parameters text)
