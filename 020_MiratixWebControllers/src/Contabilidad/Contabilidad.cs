@@ -226,7 +226,7 @@ namespace Miratix.Web.Controllers.Contabilidad
         [Route("get-element-childrens")]
         public List<MapElementInfo> GetElementChidlrens([FromBody] MapElementInfo element)
         {
-            Type type = System.Type.GetType(element.TypeElement);
+            Type type = System.Type.GetType(element.TypeElement) ?? CreateInstance(element.BaseAssembly, element.BaseTypeName).GetType().GetProperty(element.Name).PropertyType;
             List<MapElementInfo> lst = LoadElements(type, element.Path);
             if (lst.Count == 0)
             {
@@ -502,7 +502,7 @@ namespace Miratix.Web.Controllers.Contabilidad
     [Route("api/accounting/poliza-perfil")]
     public class PolizasPerfilesController: CatalogController<PolizaPerfilFacade, PolizaPerfilService, PolizaPerfilInfo>
     {
-   
+        public PolizasPerfilesController() : base(new PolizaPerfilFacade()) { }
         [HttpPost]
         [Route("search-perfil-by-usuario")]
         public SearchResult SearchPerfiByUsuario(int idBranch, [FromBody] SearchRequest request)
