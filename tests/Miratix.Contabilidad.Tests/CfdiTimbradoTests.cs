@@ -84,12 +84,15 @@ namespace Miratix.Contabilidad.Tests
 
             Assert.Contains("requiere", Validar("cancelar", id));
 
+            // El emisor pide la cancelación al PAC de la empresa (el del catálogo) con su CSD.
+            int idPac = (int)((JArray)CfdiEntorno.Leer(client, "api/contabilidad/pacs/search-keyword?idBranch=1&keyword=DIGIBOX")).First()["id"];
+            JObject digibox = (JObject)CfdiEntorno.Leer(client, "api/contabilidad/pacs/get-detail-id?itemID=" + idPac);
             var pac = new PAC_Digibox();
-            pac.IniciarSesion(CfdiEntorno.RfcEmisor, "miratix", "miratix", "http://127.0.0.1:44301/digibox/wsAutenticacion.asmx");
+            pac.IniciarSesion(CfdiEntorno.RfcEmisor, (string)digibox["usuario"], (string)digibox["password"], (string)digibox["urlLogin"]);
             var csd = new CFDCertificadoInfo { PasswordPK = CfdiEntorno.Password };
             csd.Certificado.Content = entorno.CertificadoDer;
             csd.LlavePrivada.Content = entorno.LlaveCifrada();
-            Assert.Contains("<EstatusUUID>201</EstatusUUID>", pac.Cancelar(new[] { uuid }, CfdiEntorno.RfcEmisor, csd, "http://127.0.0.1:44301/digibox/wsCancelacion.asmx"));
+            Assert.Contains("<EstatusUUID>201</EstatusUUID>", pac.Cancelar(new[] { uuid }, CfdiEntorno.RfcEmisor, csd, (string)digibox["urlCancelacion"]));
 
             JObject trabajo = CfdiEntorno.Trabajo(client, CfdiEntorno.Encolar(client, JobAceptacionRechazo.TAG, "Prueba " + uuid, string.Empty));
             Assert.True((bool)trabajo["completed"], (string)trabajo["errorMessage"]);
@@ -105,10 +108,13 @@ namespace Miratix.Contabilidad.Tests
         public void Destino_DalvolioRecibeElComprobanteUnaVez()
         {
             CfdiEntorno entorno = CfdiEntorno.Preparar(client);
-            // Los destinos no tienen servicio que los escriba: se dan de alta en la tabla.
+            // Los destinos no tienen servicio que los escriba: se dan de alta en la tabla. Dalvolio es el mismo sustituto
+            // que atiende al PAC (su dirección sale del catálogo de PAC).
+            int idPac = (int)((JArray)CfdiEntorno.Leer(client, "api/contabilidad/pacs/search-keyword?idBranch=1&keyword=DIGIBOX")).First()["id"];
+            var sustituto = new Uri((string)CfdiEntorno.Leer(client, "api/contabilidad/pacs/get-detail-id?itemID=" + idPac)["urlTimbrado"]);
             int destino = Convert.ToInt32(CfdiEntorno.Consultar("INSERT INTO Accounting.ComprobantesDestinos (IdEmpresa, Nombre, MetodoEnvio, Address) " +
-                "VALUES (1, 'Dalvolio', 'W', 'http://127.0.0.1:44301/dalvolio/wseDocRecibo.asmx'); " +
-                "SELECT MAX(IdComprobanteDestino) FROM Accounting.ComprobantesDestinos"));
+                "VALUES (1, 'Dalvolio', 'W', @Address); SELECT MAX(IdComprobanteDestino) FROM Accounting.ComprobantesDestinos",
+                ("@Address", new Uri(sustituto, "/dalvolio/wseDocRecibo.asmx").AbsoluteUri)));
             int receptor = CfdiEntorno.Contribuyente(client, "XEXX010101000");
             string id = entorno.Timbrado(client, receptor, "XEXX010101000", 50M, destino);
 
