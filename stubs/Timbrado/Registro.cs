@@ -89,14 +89,16 @@ namespace Timbrado
             {
                 using (RSA rsa = RSA.Create(2048))
                 {
-                    var solicitud = new CertificateRequest("CN=127.0.0.1, O=Sustituto del SAT (Miratix)", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+                    // Número de serie como los del SAT: 20 dígitos en ASCII. Va también en el nombre, para que cada instancia
+                    // tenga el suyo entre las raíces de confianza y la cadena no tome el certificado de otra.
+                    string serie = "30001000000500" + RandomNumberGenerator.GetInt32(100000, 999999);
+                    var solicitud = new CertificateRequest("CN=127.0.0.1, O=Sustituto del SAT (Miratix), SERIALNUMBER=" + serie, rsa,
+                        HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
                     var nombres = new SubjectAlternativeNameBuilder();
                     nombres.AddIpAddress(System.Net.IPAddress.Loopback);
                     nombres.AddDnsName("localhost");
                     solicitud.CertificateExtensions.Add(nombres.Build());
                     solicitud.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, false, 0, true));
-                    // Número de serie como los del SAT: 20 dígitos en ASCII.
-                    string serie = "30001000000500" + RandomNumberGenerator.GetInt32(100000, 999999);
                     using (X509Certificate2 cert = solicitud.Create(solicitud.SubjectName, X509SignatureGenerator.CreateForRSA(rsa, RSASignaturePadding.Pkcs1),
                         DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(10), Encoding.ASCII.GetBytes(serie)))
                     using (X509Certificate2 conLlave = cert.CopyWithPrivateKey(rsa))
