@@ -4206,6 +4206,1505 @@ returns table ("ID" integer, "FechaIni" timestamp, "FechaFin" timestamp, "IdEmpl
     select * from RH.fxEvaluacionesKardexFecha($2, $3) v where $1::date between v."FechaIni" and v."FechaFin"
 $$;
 
+-- ================================================================ documentos
+
+-- RH.Nominas: nómina de RH (NominaService, tipo RH_NOMINA): clase, tipo y periodo de pago; el detalle son los importes de cada concepto por empleado que calcula NominaContabilizador, y RH.NominasEmpleados los días y el recibo de cada empleado.
+create table if not exists RH.Nominas (
+    "IdNomina" varchar(18) primary key,
+    "FechaSys" date not null,
+    "FechaCreacion" timestamptz not null default now(),
+    "FechaAfectacion" timestamptz not null default now(),
+    "IdSucursal" integer not null default 0,
+    "IdStatus" integer not null default 1,
+    "IdWorkflowStep" integer not null default 0,
+    "StartStep" timestamptz null,
+    "EndStep" timestamptz null,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserUpdate" integer not null default 0,
+    "IdClaseNomina" integer not null default 0,
+    "IdTipoNomina" integer not null default 0,
+    "IdPeriodicidadPago" integer not null default 0,
+    "IdPeriodicidadPagoPeriodo" integer not null default 0
+);
+
+create or replace function RH.NominasUPD(
+    INOUT ID varchar, FechaSys timestamp, FechaCreacion timestamptz, IdSucursal integer, UserUpdate integer,
+    PCUpdate varchar, FechaAfectacion timestamptz, IdClaseNomina integer, IdTipoNomina integer,
+    IdPeriodicidadPago integer, IdPeriodicidadPagoPeriodo integer
+) returns varchar language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if coalesce(ID, '') = '' then
+        ID := Documents.FolioNuevo('RH_NOMINA', IdSucursal, FechaSys::date);
+        insert into RH.Nominas (
+            "IdNomina", "FechaSys", "FechaCreacion", "FechaAfectacion", "IdSucursal", "UserUpdate", "PCUpdate",
+            "IdClaseNomina", "IdTipoNomina", "IdPeriodicidadPago", "IdPeriodicidadPagoPeriodo")
+        values (
+            ID, FechaSys::date, FechaCreacion, coalesce(FechaAfectacion, FechaCreacion), IdSucursal, UserUpdate,
+            coalesce(PCUpdate, ''), coalesce(IdClaseNomina, 0), coalesce(IdTipoNomina, 0),
+            coalesce(IdPeriodicidadPago, 0), coalesce(IdPeriodicidadPagoPeriodo, 0));
+    else
+        update RH.Nominas set
+            "IdSucursal" = IdSucursal, "UserUpdate" = UserUpdate, "PCUpdate" = coalesce(PCUpdate, ''),
+            "LastUpdate" = localtimestamp, "FechaAfectacion" = FechaAfectacion,
+            "IdClaseNomina" = coalesce(IdClaseNomina, 0), "IdTipoNomina" = coalesce(IdTipoNomina, 0),
+            "IdPeriodicidadPago" = coalesce(IdPeriodicidadPago, 0),
+            "IdPeriodicidadPagoPeriodo" = coalesce(IdPeriodicidadPagoPeriodo, 0)
+        where "IdNomina" = ID;
+    end if;
+end $$;
+
+create or replace function RH.fxNominasSEL(ID varchar, IdUsuario integer)
+returns table (
+    "IdNomina" varchar, "FechaSys" timestamp, "FechaCreacion" timestamptz, "FechaAfectacion" timestamptz,
+    "IdSucursal" integer, "LastUpdate" timestamp, "PCUpdate" varchar, "UserUpdate" integer, "IdStatus" integer,
+    "IdWorkflowStep" integer, "StartStep" timestamptz, "EndStep" timestamptz, "IdClaseNomina" integer,
+    "IdTipoNomina" integer, "IdPeriodicidadPago" integer, "IdPeriodicidadPagoPeriodo" integer
+) language sql as $$
+    select "IdNomina", "FechaSys"::timestamp, "FechaCreacion", "FechaAfectacion", "IdSucursal", "LastUpdate",
+           "PCUpdate", "UserUpdate", "IdStatus", "IdWorkflowStep", "StartStep", "EndStep", "IdClaseNomina",
+           "IdTipoNomina", "IdPeriodicidadPago", "IdPeriodicidadPagoPeriodo"
+    from RH.Nominas where "IdNomina" = $1
+$$;
+
+create or replace function RH.NominasDEL(ID varchar) returns void language plpgsql as $$
+begin
+    if exists (select 1 from RH.Nominas where "IdNomina" = $1 and "IdStatus" <> 1) then
+        raise exception 'Sólo se puede eliminar un documento en borrador.';
+    end if;
+    delete from RH.Nominas where "IdNomina" = $1;
+end $$;
+
+create or replace function RH.Nominas(ID varchar) returns boolean language sql as $$
+    select exists (select 1 from RH.Nominas where "IdNomina" = $1)
+$$;
+
+create or replace function RH.fxNominasLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" varchar, "FechaSys" timestamp, "IdClaseNomina" integer, "IdTipoNomina" integer,
+    "IdPeriodicidadPagoPeriodo" integer, "IdStatus" integer, "Estatus" varchar, "IdWorkflowStep" integer,
+    "WorkflowStep" varchar) language sql as $$
+    select d."IdNomina", d."FechaSys"::timestamp, d."IdClaseNomina", d."IdTipoNomina", d."IdPeriodicidadPagoPeriodo",
+           d."IdStatus", (array['Cancelado', 'Borrador', 'Activo', 'Procesando'])[d."IdStatus" + 1]::varchar,
+           d."IdWorkflowStep", Documents.fxWorkflowStepTexto(left(d."IdNomina", 3)::int, d."IdWorkflowStep")
+    from RH.Nominas d where d."IdSucursal" = $2 or $2 = 0
+$$;
+
+create or replace function RH.fxNominasSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" varchar, "FechaSys" timestamp) language sql as $$
+    select "IdNomina", "FechaSys"::timestamp from RH.Nominas
+    where ("IdSucursal" = $1 or $1 = 0) and ("IdNomina" ilike '%' || $2 || '%')
+$$;
+
+create or replace function RH.NominasWorkflowNext(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update RH.Nominas set "IdStatus" = 2, "IdWorkflowStep" = $2, "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, $2, now()), "UserUpdate" = $3, "PCUpdate" = $4, "LastUpdate" = localtimestamp
+    where "IdNomina" = $1
+$$;
+
+create or replace function RH.NominasWorkflowPrev(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update RH.Nominas set "IdWorkflowStep" = Documents.fxCallStackTop($1), "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, Documents.fxCallStackTop($1), now()), "UserUpdate" = $3, "PCUpdate" = $4,
+        "LastUpdate" = localtimestamp
+    where "IdNomina" = $1
+$$;
+
+create table if not exists RH.NominasDet (
+    "IdNominaDet" integer generated by default as identity primary key,
+    "IdNomina" varchar(18) not null references RH.Nominas on delete cascade,
+    "FechaSys" date not null,
+    "IdConcepto" integer not null default 0,
+    "IdEmpleado" integer not null default 0,
+    "Importe" numeric(18,4) not null default 0,
+    "Referencia" varchar(50) not null default '',
+    "Grupo" varchar(5) not null default ''
+);
+
+create or replace function RH.NominasDetUPD(
+    INOUT ID integer, IdNomina varchar, FechaSys timestamp, IdConcepto integer, IdEmpleado integer, Importe numeric,
+    Referencia varchar, Grupo varchar
+) returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if coalesce(ID, 0) = 0 then
+        insert into RH.NominasDet (
+            "IdNomina", "FechaSys", "IdConcepto", "IdEmpleado", "Importe", "Referencia", "Grupo")
+        values (
+            IdNomina, FechaSys::date, coalesce(IdConcepto, 0), coalesce(IdEmpleado, 0), coalesce(Importe, 0),
+            coalesce(Referencia, ''), coalesce(Grupo, ''))
+        returning "IdNominaDet" into ID;
+    else
+        update RH.NominasDet set
+            "IdConcepto" = coalesce(IdConcepto, 0), "IdEmpleado" = coalesce(IdEmpleado, 0),
+            "Importe" = coalesce(Importe, 0), "Referencia" = coalesce(Referencia, ''), "Grupo" = coalesce(Grupo, '')
+        where "IdNominaDet" = ID and "IdNomina" = IdNomina;
+    end if;
+end $$;
+
+create or replace function RH.NominasDetDEL(ID integer, IdDocumento varchar) returns void language sql as $$
+    delete from RH.NominasDet where "IdNominaDet" = $1 and "IdNomina" = $2
+$$;
+
+create or replace function RH.fxNominasDetail(IdDocumento varchar, IdUsuario integer)
+returns table ("ID" integer, "IdConcepto" integer, "IdEmpleado" integer, "Importe" numeric, "Referencia" varchar, "Grupo" varchar) language sql as $$
+    select "IdNominaDet", "IdConcepto", "IdEmpleado", "Importe", "Referencia", "Grupo"
+    from RH.NominasDet where "IdNomina" = $1 order by "IdNominaDet"
+$$;
+
+-- RH.RecibosNominas: recibo de nómina (ReciboNominaService, tipo RH_RECIBOS_NOMINA): el CFDI de nómina de un empleado, con emisor, receptor, horas extra, subcontrataciones y relaciones en sus tablas; el detalle son percepciones, deducciones, otros pagos e incapacidades.
+create table if not exists RH.RecibosNominas (
+    "IdReciboNomina" varchar(18) primary key,
+    "FechaSys" date not null,
+    "FechaCreacion" timestamptz not null default now(),
+    "FechaAfectacion" timestamptz not null default now(),
+    "IdSucursal" integer not null default 0,
+    "IdStatus" integer not null default 1,
+    "IdWorkflowStep" integer not null default 0,
+    "StartStep" timestamptz null,
+    "EndStep" timestamptz null,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserUpdate" integer not null default 0,
+    "IdComprobante" varchar(18) not null default '',
+    "FechaComprobante" timestamp null,
+    "TipoNomina" varchar(5) not null default '',
+    "IdEmpleado" integer not null default 0,
+    "PercepcionGravado" numeric(18,4) not null default 0,
+    "PercepcionExento" numeric(18,4) not null default 0,
+    "Deduccion" numeric(18,4) not null default 0,
+    "OtrosPagos" numeric(18,4) not null default 0,
+    "SubTotal" numeric(18,4) not null default 0,
+    "Descuento" numeric(18,4) not null default 0,
+    "Total" numeric(18,4) not null default 0,
+    "NumDiasPago" numeric(18,4) not null default 0,
+    "FechaPago" timestamp null,
+    "FechaInicialPago" timestamp null,
+    "FechaFinalPago" timestamp null,
+    "IdBanco" integer not null default 0,
+    "LugarExpedicion" varchar(10) not null default '',
+    "IdCuentaPorPagar" varchar(18) not null default '',
+    "FechaCuentaPorPagar" timestamp null,
+    "IdDivisa" integer not null default 0,
+    "TipoCambio" numeric(18,4) not null default 1,
+    "IdDocumento" varchar(18) null,
+    "FechaDocumento" timestamp null,
+    "IdCFDSerie" integer not null default 0
+);
+
+create or replace function RH.RecibosNominasUPD(
+    INOUT ID varchar, FechaSys timestamp, FechaCreacion timestamptz, IdSucursal integer, UserUpdate integer,
+    PCUpdate varchar, FechaAfectacion timestamptz, IdComprobante varchar, FechaComprobante timestamp,
+    TipoNomina varchar, IdEmpleado integer, PercepcionGravado numeric, PercepcionExento numeric, Deduccion numeric,
+    OtrosPagos numeric, SubTotal numeric, Descuento numeric, Total numeric, NumDiasPago numeric, FechaPago timestamp,
+    FechaInicialPago timestamp, FechaFinalPago timestamp, IdBanco integer, LugarExpedicion varchar,
+    IdCuentaPorPagar varchar, FechaCuentaPorPagar timestamp, IdDivisa integer, TipoCambio numeric,
+    IdDocumento varchar, FechaDocumento timestamp, IdCFDSerie integer
+) returns varchar language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if coalesce(ID, '') = '' then
+        ID := Documents.FolioNuevo('RH_RECIBOS_NOMINA', IdSucursal, FechaSys::date);
+        insert into RH.RecibosNominas (
+            "IdReciboNomina", "FechaSys", "FechaCreacion", "FechaAfectacion", "IdSucursal", "UserUpdate", "PCUpdate",
+            "IdComprobante", "FechaComprobante", "TipoNomina", "IdEmpleado", "PercepcionGravado", "PercepcionExento",
+            "Deduccion", "OtrosPagos", "SubTotal", "Descuento", "Total", "NumDiasPago", "FechaPago",
+            "FechaInicialPago", "FechaFinalPago", "IdBanco", "LugarExpedicion", "IdCuentaPorPagar",
+            "FechaCuentaPorPagar", "IdDivisa", "TipoCambio", "IdDocumento", "FechaDocumento", "IdCFDSerie")
+        values (
+            ID, FechaSys::date, FechaCreacion, coalesce(FechaAfectacion, FechaCreacion), IdSucursal, UserUpdate,
+            coalesce(PCUpdate, ''), coalesce(IdComprobante, ''), FechaComprobante, coalesce(TipoNomina, ''),
+            coalesce(IdEmpleado, 0), coalesce(PercepcionGravado, 0), coalesce(PercepcionExento, 0),
+            coalesce(Deduccion, 0), coalesce(OtrosPagos, 0), coalesce(SubTotal, 0), coalesce(Descuento, 0),
+            coalesce(Total, 0), coalesce(NumDiasPago, 0), FechaPago, FechaInicialPago, FechaFinalPago,
+            coalesce(IdBanco, 0), coalesce(LugarExpedicion, ''), coalesce(IdCuentaPorPagar, ''), FechaCuentaPorPagar,
+            coalesce(IdDivisa, 0), coalesce(TipoCambio, 1), coalesce(IdDocumento, ''), FechaDocumento,
+            coalesce(IdCFDSerie, 0));
+    else
+        update RH.RecibosNominas set
+            "IdSucursal" = IdSucursal, "UserUpdate" = UserUpdate, "PCUpdate" = coalesce(PCUpdate, ''),
+            "LastUpdate" = localtimestamp, "FechaAfectacion" = FechaAfectacion,
+            "IdComprobante" = coalesce(IdComprobante, ''), "FechaComprobante" = FechaComprobante,
+            "TipoNomina" = coalesce(TipoNomina, ''), "IdEmpleado" = coalesce(IdEmpleado, 0),
+            "PercepcionGravado" = coalesce(PercepcionGravado, 0), "PercepcionExento" = coalesce(PercepcionExento, 0),
+            "Deduccion" = coalesce(Deduccion, 0), "OtrosPagos" = coalesce(OtrosPagos, 0),
+            "SubTotal" = coalesce(SubTotal, 0), "Descuento" = coalesce(Descuento, 0), "Total" = coalesce(Total, 0),
+            "NumDiasPago" = coalesce(NumDiasPago, 0), "FechaPago" = FechaPago, "FechaInicialPago" = FechaInicialPago,
+            "FechaFinalPago" = FechaFinalPago, "IdBanco" = coalesce(IdBanco, 0),
+            "LugarExpedicion" = coalesce(LugarExpedicion, ''), "IdCuentaPorPagar" = coalesce(IdCuentaPorPagar, ''),
+            "FechaCuentaPorPagar" = FechaCuentaPorPagar, "IdDivisa" = coalesce(IdDivisa, 0),
+            "TipoCambio" = coalesce(TipoCambio, 1), "IdDocumento" = coalesce(IdDocumento, ''),
+            "FechaDocumento" = FechaDocumento, "IdCFDSerie" = coalesce(IdCFDSerie, 0)
+        where "IdReciboNomina" = ID;
+    end if;
+end $$;
+
+create or replace function RH.fxRecibosNominasSEL(ID varchar, IdUsuario integer)
+returns table (
+    "IdReciboNomina" varchar, "FechaSys" timestamp, "FechaCreacion" timestamptz, "FechaAfectacion" timestamptz,
+    "IdSucursal" integer, "LastUpdate" timestamp, "PCUpdate" varchar, "UserUpdate" integer, "IdStatus" integer,
+    "IdWorkflowStep" integer, "StartStep" timestamptz, "EndStep" timestamptz, "IdComprobante" varchar,
+    "FechaComprobante" timestamp, "TipoNomina" varchar, "IdEmpleado" integer, "PercepcionGravado" numeric,
+    "PercepcionExento" numeric, "Deduccion" numeric, "OtrosPagos" numeric, "SubTotal" numeric, "Descuento" numeric,
+    "Total" numeric, "NumDiasPago" numeric, "FechaPago" timestamp, "FechaInicialPago" timestamp,
+    "FechaFinalPago" timestamp, "IdBanco" integer, "LugarExpedicion" varchar, "IdCuentaPorPagar" varchar,
+    "FechaCuentaPorPagar" timestamp, "IdDivisa" integer, "TipoCambio" numeric, "IdDocumento" varchar,
+    "FechaDocumento" timestamp, "IdCFDSerie" integer
+) language sql as $$
+    select "IdReciboNomina", "FechaSys"::timestamp, "FechaCreacion", "FechaAfectacion", "IdSucursal", "LastUpdate",
+           "PCUpdate", "UserUpdate", "IdStatus", "IdWorkflowStep", "StartStep", "EndStep", "IdComprobante",
+           "FechaComprobante", "TipoNomina", "IdEmpleado", "PercepcionGravado", "PercepcionExento", "Deduccion",
+           "OtrosPagos", "SubTotal", "Descuento", "Total", "NumDiasPago", "FechaPago", "FechaInicialPago",
+           "FechaFinalPago", "IdBanco", "LugarExpedicion", "IdCuentaPorPagar", "FechaCuentaPorPagar", "IdDivisa",
+           "TipoCambio", "IdDocumento", "FechaDocumento", "IdCFDSerie"
+    from RH.RecibosNominas where "IdReciboNomina" = $1
+$$;
+
+create or replace function RH.RecibosNominasDEL(ID varchar) returns void language plpgsql as $$
+begin
+    if exists (select 1 from RH.RecibosNominas where "IdReciboNomina" = $1 and "IdStatus" <> 1) then
+        raise exception 'Sólo se puede eliminar un documento en borrador.';
+    end if;
+    delete from RH.RecibosNominas where "IdReciboNomina" = $1;
+end $$;
+
+create or replace function RH.RecibosNominas(ID varchar) returns boolean language sql as $$
+    select exists (select 1 from RH.RecibosNominas where "IdReciboNomina" = $1)
+$$;
+
+create or replace function RH.fxRecibosNominasLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" varchar, "FechaSys" timestamp, "IdEmpleado" integer, "FechaPago" timestamp, "Total" numeric,
+    "IdComprobante" varchar, "IdStatus" integer, "Estatus" varchar, "IdWorkflowStep" integer, "WorkflowStep" varchar) language sql as $$
+    select d."IdReciboNomina", d."FechaSys"::timestamp, d."IdEmpleado", d."FechaPago", d."Total", d."IdComprobante",
+           d."IdStatus", (array['Cancelado', 'Borrador', 'Activo', 'Procesando'])[d."IdStatus" + 1]::varchar,
+           d."IdWorkflowStep", Documents.fxWorkflowStepTexto(left(d."IdReciboNomina", 3)::int, d."IdWorkflowStep")
+    from RH.RecibosNominas d where d."IdSucursal" = $2 or $2 = 0
+$$;
+
+create or replace function RH.fxRecibosNominasSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" varchar, "FechaSys" timestamp, "IdComprobante" varchar, "IdDocumento" varchar) language sql as $$
+    select "IdReciboNomina", "FechaSys"::timestamp, "IdComprobante"::varchar, "IdDocumento"::varchar from RH.RecibosNominas
+    where ("IdSucursal" = $1 or $1 = 0) and ("IdReciboNomina" ilike '%' || $2 || '%' or "IdComprobante"::varchar ilike '%' || $2 || '%' or "IdDocumento"::varchar ilike '%' || $2 || '%')
+$$;
+
+create or replace function RH.RecibosNominasWorkflowNext(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update RH.RecibosNominas set "IdStatus" = 2, "IdWorkflowStep" = $2, "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, $2, now()), "UserUpdate" = $3, "PCUpdate" = $4, "LastUpdate" = localtimestamp
+    where "IdReciboNomina" = $1
+$$;
+
+create or replace function RH.RecibosNominasWorkflowPrev(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update RH.RecibosNominas set "IdWorkflowStep" = Documents.fxCallStackTop($1), "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, Documents.fxCallStackTop($1), now()), "UserUpdate" = $3, "PCUpdate" = $4,
+        "LastUpdate" = localtimestamp
+    where "IdReciboNomina" = $1
+$$;
+
+create table if not exists RH.RecibosNominasDet (
+    "IdReciboNominaDet" integer generated by default as identity primary key,
+    "IdReciboNomina" varchar(18) not null references RH.RecibosNominas on delete cascade,
+    "FechaSys" date not null,
+    "IdPercepcion" integer not null default 0,
+    "IdDeducccion" integer not null default 0,
+    "IdOtroPago" integer not null default 0,
+    "IdIncapacidad" integer not null default 0,
+    "Jubilazion" boolean not null default false,
+    "Indemnizacion" boolean not null default false,
+    "Tipo" varchar(10) not null default '',
+    "Clave" varchar(30) not null default '',
+    "Concepto" varchar(250) not null default '',
+    "Gravado" numeric(18,4) not null default 0,
+    "Exento" numeric(18,4) not null default 0,
+    "Importe" numeric(18,4) not null default 0,
+    "SubsidioCausado" numeric(18,4) not null default 0,
+    "DiasIncapacidad" integer not null default 0,
+    "SaldoAFavor" numeric(18,4) not null default 0,
+    "Anio" integer not null default 0,
+    "RemanenteSalFav" numeric(18,4) not null default 0,
+    "NumAniosServicio" integer not null default 0,
+    "UltimoSueldoMensOrd" numeric(18,4) not null default 0,
+    "IngresoAcumulable" numeric(18,4) not null default 0,
+    "IngresoNoAcumulable" numeric(18,4) not null default 0,
+    "TotalUnaExhibicion" numeric(18,4) not null default 0,
+    "TotalParcialidad" numeric(18,4) not null default 0,
+    "MontoDiario" numeric(18,4) not null default 0
+);
+
+create or replace function RH.RecibosNominasDetUPD(
+    INOUT ID integer, IdReciboNomina varchar, FechaSys timestamp, IdPercepcion integer, IdDeducccion integer,
+    IdOtroPago integer, IdIncapacidad integer, Jubilazion boolean, Indemnizacion boolean, Tipo varchar,
+    Clave varchar, Concepto varchar, Gravado numeric, Exento numeric, Importe numeric, SubsidioCausado numeric,
+    DiasIncapacidad integer, SaldoAFavor numeric, Anio integer, RemanenteSalFav numeric, NumAniosServicio integer,
+    UltimoSueldoMensOrd numeric, IngresoAcumulable numeric, IngresoNoAcumulable numeric, TotalUnaExhibicion numeric,
+    TotalParcialidad numeric, MontoDiario numeric
+) returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if coalesce(ID, 0) = 0 then
+        insert into RH.RecibosNominasDet (
+            "IdReciboNomina", "FechaSys", "IdPercepcion", "IdDeducccion", "IdOtroPago", "IdIncapacidad",
+            "Jubilazion", "Indemnizacion", "Tipo", "Clave", "Concepto", "Gravado", "Exento", "Importe",
+            "SubsidioCausado", "DiasIncapacidad", "SaldoAFavor", "Anio", "RemanenteSalFav", "NumAniosServicio",
+            "UltimoSueldoMensOrd", "IngresoAcumulable", "IngresoNoAcumulable", "TotalUnaExhibicion",
+            "TotalParcialidad", "MontoDiario")
+        values (
+            IdReciboNomina, FechaSys::date, coalesce(IdPercepcion, 0), coalesce(IdDeducccion, 0),
+            coalesce(IdOtroPago, 0), coalesce(IdIncapacidad, 0), coalesce(Jubilazion, false),
+            coalesce(Indemnizacion, false), coalesce(Tipo, ''), coalesce(Clave, ''), coalesce(Concepto, ''),
+            coalesce(Gravado, 0), coalesce(Exento, 0), coalesce(Importe, 0), coalesce(SubsidioCausado, 0),
+            coalesce(DiasIncapacidad, 0), coalesce(SaldoAFavor, 0), coalesce(Anio, 0), coalesce(RemanenteSalFav, 0),
+            coalesce(NumAniosServicio, 0), coalesce(UltimoSueldoMensOrd, 0), coalesce(IngresoAcumulable, 0),
+            coalesce(IngresoNoAcumulable, 0), coalesce(TotalUnaExhibicion, 0), coalesce(TotalParcialidad, 0),
+            coalesce(MontoDiario, 0))
+        returning "IdReciboNominaDet" into ID;
+    else
+        update RH.RecibosNominasDet set
+            "IdPercepcion" = coalesce(IdPercepcion, 0), "IdDeducccion" = coalesce(IdDeducccion, 0),
+            "IdOtroPago" = coalesce(IdOtroPago, 0), "IdIncapacidad" = coalesce(IdIncapacidad, 0),
+            "Jubilazion" = coalesce(Jubilazion, false), "Indemnizacion" = coalesce(Indemnizacion, false),
+            "Tipo" = coalesce(Tipo, ''), "Clave" = coalesce(Clave, ''), "Concepto" = coalesce(Concepto, ''),
+            "Gravado" = coalesce(Gravado, 0), "Exento" = coalesce(Exento, 0), "Importe" = coalesce(Importe, 0),
+            "SubsidioCausado" = coalesce(SubsidioCausado, 0), "DiasIncapacidad" = coalesce(DiasIncapacidad, 0),
+            "SaldoAFavor" = coalesce(SaldoAFavor, 0), "Anio" = coalesce(Anio, 0),
+            "RemanenteSalFav" = coalesce(RemanenteSalFav, 0), "NumAniosServicio" = coalesce(NumAniosServicio, 0),
+            "UltimoSueldoMensOrd" = coalesce(UltimoSueldoMensOrd, 0),
+            "IngresoAcumulable" = coalesce(IngresoAcumulable, 0),
+            "IngresoNoAcumulable" = coalesce(IngresoNoAcumulable, 0),
+            "TotalUnaExhibicion" = coalesce(TotalUnaExhibicion, 0),
+            "TotalParcialidad" = coalesce(TotalParcialidad, 0), "MontoDiario" = coalesce(MontoDiario, 0)
+        where "IdReciboNominaDet" = ID and "IdReciboNomina" = IdReciboNomina;
+    end if;
+end $$;
+
+create or replace function RH.RecibosNominasDetDEL(ID integer, IdDocumento varchar) returns void language sql as $$
+    delete from RH.RecibosNominasDet where "IdReciboNominaDet" = $1 and "IdReciboNomina" = $2
+$$;
+
+create or replace function RH.fxRecibosNominasDetail(IdDocumento varchar, IdUsuario integer)
+returns table ("ID" integer, "IdPercepcion" integer, "IdDeducccion" integer, "IdOtroPago" integer, "IdIncapacidad" integer,
+    "Jubilazion" boolean, "Indemnizacion" boolean, "Tipo" varchar, "Clave" varchar, "Concepto" varchar,
+    "Gravado" numeric, "Exento" numeric, "Importe" numeric, "SubsidioCausado" numeric, "DiasIncapacidad" integer,
+    "SaldoAFavor" numeric, "Anio" integer, "RemanenteSalFav" numeric, "NumAniosServicio" integer,
+    "UltimoSueldoMensOrd" numeric, "IngresoAcumulable" numeric, "IngresoNoAcumulable" numeric,
+    "TotalUnaExhibicion" numeric, "TotalParcialidad" numeric, "MontoDiario" numeric) language sql as $$
+    select "IdReciboNominaDet", "IdPercepcion", "IdDeducccion", "IdOtroPago", "IdIncapacidad", "Jubilazion",
+           "Indemnizacion", "Tipo", "Clave", "Concepto", "Gravado", "Exento", "Importe", "SubsidioCausado",
+           "DiasIncapacidad", "SaldoAFavor", "Anio", "RemanenteSalFav", "NumAniosServicio", "UltimoSueldoMensOrd",
+           "IngresoAcumulable", "IngresoNoAcumulable", "TotalUnaExhibicion", "TotalParcialidad", "MontoDiario"
+    from RH.RecibosNominasDet where "IdReciboNomina" = $1 order by "IdReciboNominaDet"
+$$;
+
+-- RH.SolicitudesVacacionales: solicitud de vacaciones (SolicitudVacacionalService, tipo RH_VACATION_REQUEST): el rango pedido por el empleado; el detalle reparte los días entre sus periodos vacacionales, y sus actividades DISCOUNT y KARDEX los descuentan y los marcan en el kárdex.
+create table if not exists RH.SolicitudesVacacionales (
+    "IdSolicitudVacacional" varchar(18) primary key,
+    "FechaSys" date not null,
+    "FechaCreacion" timestamptz not null default now(),
+    "FechaAfectacion" timestamptz not null default now(),
+    "IdSucursal" integer not null default 0,
+    "IdStatus" integer not null default 1,
+    "IdWorkflowStep" integer not null default 0,
+    "StartStep" timestamptz null,
+    "EndStep" timestamptz null,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserUpdate" integer not null default 0,
+    "IdEmpleado" integer not null default 0,
+    "FechaIni" timestamp null,
+    "FechaFin" timestamp null,
+    "TotalDias" integer not null default 0,
+    "IdAutorizacion" integer not null default 0
+);
+
+create or replace function RH.SolicitudesVacacionalesUPD(
+    INOUT ID varchar, FechaSys timestamp, FechaCreacion timestamptz, IdSucursal integer, UserUpdate integer,
+    PCUpdate varchar, FechaAfectacion timestamptz, IdEmpleado integer, FechaIni timestamp, FechaFin timestamp,
+    TotalDias integer
+) returns varchar language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if coalesce(ID, '') = '' then
+        ID := Documents.FolioNuevo('RH_VACATION_REQUEST', IdSucursal, FechaSys::date);
+        insert into RH.SolicitudesVacacionales (
+            "IdSolicitudVacacional", "FechaSys", "FechaCreacion", "FechaAfectacion", "IdSucursal", "UserUpdate",
+            "PCUpdate", "IdEmpleado", "FechaIni", "FechaFin", "TotalDias")
+        values (
+            ID, FechaSys::date, FechaCreacion, coalesce(FechaAfectacion, FechaCreacion), IdSucursal, UserUpdate,
+            coalesce(PCUpdate, ''), coalesce(IdEmpleado, 0), FechaIni, FechaFin, coalesce(TotalDias, 0));
+    else
+        update RH.SolicitudesVacacionales set
+            "IdSucursal" = IdSucursal, "UserUpdate" = UserUpdate, "PCUpdate" = coalesce(PCUpdate, ''),
+            "LastUpdate" = localtimestamp, "FechaAfectacion" = FechaAfectacion,
+            "IdEmpleado" = coalesce(IdEmpleado, 0), "FechaIni" = FechaIni, "FechaFin" = FechaFin,
+            "TotalDias" = coalesce(TotalDias, 0)
+        where "IdSolicitudVacacional" = ID;
+    end if;
+end $$;
+
+create or replace function RH.fxSolicitudesVacacionalesSEL(ID varchar, IdUsuario integer)
+returns table (
+    "IdSolicitudVacacional" varchar, "FechaSys" timestamp, "FechaCreacion" timestamptz,
+    "FechaAfectacion" timestamptz, "IdSucursal" integer, "LastUpdate" timestamp, "PCUpdate" varchar,
+    "UserUpdate" integer, "IdStatus" integer, "IdWorkflowStep" integer, "StartStep" timestamptz,
+    "EndStep" timestamptz, "IdEmpleado" integer, "FechaIni" timestamp, "FechaFin" timestamp, "TotalDias" integer,
+    "IdAutorizacion" integer
+) language sql as $$
+    select "IdSolicitudVacacional", "FechaSys"::timestamp, "FechaCreacion", "FechaAfectacion", "IdSucursal",
+           "LastUpdate", "PCUpdate", "UserUpdate", "IdStatus", "IdWorkflowStep", "StartStep", "EndStep",
+           "IdEmpleado", "FechaIni", "FechaFin", "TotalDias", "IdAutorizacion"
+    from RH.SolicitudesVacacionales where "IdSolicitudVacacional" = $1
+$$;
+
+create or replace function RH.SolicitudesVacacionalesDEL(ID varchar) returns void language plpgsql as $$
+begin
+    if exists (select 1 from RH.SolicitudesVacacionales where "IdSolicitudVacacional" = $1 and "IdStatus" <> 1) then
+        raise exception 'Sólo se puede eliminar un documento en borrador.';
+    end if;
+    delete from RH.SolicitudesVacacionales where "IdSolicitudVacacional" = $1;
+end $$;
+
+create or replace function RH.SolicitudesVacacionales(ID varchar) returns boolean language sql as $$
+    select exists (select 1 from RH.SolicitudesVacacionales where "IdSolicitudVacacional" = $1)
+$$;
+
+create or replace function RH.fxSolicitudesVacacionalesLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" varchar, "FechaSys" timestamp, "IdEmpleado" integer, "FechaIni" timestamp, "FechaFin" timestamp,
+    "TotalDias" integer, "IdStatus" integer, "Estatus" varchar, "IdWorkflowStep" integer, "WorkflowStep" varchar) language sql as $$
+    select d."IdSolicitudVacacional", d."FechaSys"::timestamp, d."IdEmpleado", d."FechaIni", d."FechaFin",
+           d."TotalDias", d."IdStatus",
+           (array['Cancelado', 'Borrador', 'Activo', 'Procesando'])[d."IdStatus" + 1]::varchar, d."IdWorkflowStep",
+           Documents.fxWorkflowStepTexto(left(d."IdSolicitudVacacional", 3)::int, d."IdWorkflowStep")
+    from RH.SolicitudesVacacionales d where d."IdSucursal" = $2 or $2 = 0
+$$;
+
+create or replace function RH.fxSolicitudesVacacionalesSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" varchar, "FechaSys" timestamp) language sql as $$
+    select "IdSolicitudVacacional", "FechaSys"::timestamp from RH.SolicitudesVacacionales
+    where ("IdSucursal" = $1 or $1 = 0) and ("IdSolicitudVacacional" ilike '%' || $2 || '%')
+$$;
+
+create or replace function RH.SolicitudesVacacionalesWorkflowNext(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update RH.SolicitudesVacacionales set "IdStatus" = 2, "IdWorkflowStep" = $2, "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, $2, now()), "UserUpdate" = $3, "PCUpdate" = $4, "LastUpdate" = localtimestamp
+    where "IdSolicitudVacacional" = $1
+$$;
+
+create or replace function RH.SolicitudesVacacionalesWorkflowPrev(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update RH.SolicitudesVacacionales set "IdWorkflowStep" = Documents.fxCallStackTop($1), "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, Documents.fxCallStackTop($1), now()), "UserUpdate" = $3, "PCUpdate" = $4,
+        "LastUpdate" = localtimestamp
+    where "IdSolicitudVacacional" = $1
+$$;
+
+create table if not exists RH.SolicitudesVacacionalesDet (
+    "IdSolicitudVacacionalDet" integer generated by default as identity primary key,
+    "IdSolicitudVacacional" varchar(18) not null references RH.SolicitudesVacacionales on delete cascade,
+    "FechaSys" date not null,
+    "IdPeriodoVacacional" integer not null default 0,
+    "FechaIni" timestamp null,
+    "FechaFin" timestamp null,
+    "Dias" integer not null default 0
+);
+
+create or replace function RH.SolicitudesVacacionalesDetUPD(
+    INOUT ID integer, IdSolicitudVacacional varchar, FechaSys timestamp, IdPeriodoVacacional integer,
+    FechaIni timestamp, FechaFin timestamp, Dias integer
+) returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if coalesce(ID, 0) = 0 then
+        insert into RH.SolicitudesVacacionalesDet (
+            "IdSolicitudVacacional", "FechaSys", "IdPeriodoVacacional", "FechaIni", "FechaFin", "Dias")
+        values (
+            IdSolicitudVacacional, FechaSys::date, coalesce(IdPeriodoVacacional, 0), FechaIni, FechaFin,
+            coalesce(Dias, 0))
+        returning "IdSolicitudVacacionalDet" into ID;
+    else
+        update RH.SolicitudesVacacionalesDet set
+            "IdPeriodoVacacional" = coalesce(IdPeriodoVacacional, 0), "FechaIni" = FechaIni, "FechaFin" = FechaFin,
+            "Dias" = coalesce(Dias, 0)
+        where "IdSolicitudVacacionalDet" = ID and "IdSolicitudVacacional" = IdSolicitudVacacional;
+    end if;
+end $$;
+
+create or replace function RH.SolicitudesVacacionalesDetDEL(ID integer, IdDocumento varchar) returns void language sql as $$
+    delete from RH.SolicitudesVacacionalesDet where "IdSolicitudVacacionalDet" = $1 and "IdSolicitudVacacional" = $2
+$$;
+
+create or replace function RH.fxSolicitudesVacacionalesDetail(IdDocumento varchar, IdUsuario integer)
+returns table ("ID" integer, "IdPeriodoVacacional" integer, "FechaIni" timestamp, "FechaFin" timestamp, "Dias" integer) language sql as $$
+    select "IdSolicitudVacacionalDet", "IdPeriodoVacacional", "FechaIni", "FechaFin", "Dias"
+    from RH.SolicitudesVacacionalesDet where "IdSolicitudVacacional" = $1 order by "IdSolicitudVacacionalDet"
+$$;
+
+-- RH.FichasTit: ficha de cargo a un empleado (FichasTitService, tipo RH_FICHAS_CARGO): el adeudo y cómo se descuenta por nómina en ADAM; el detalle son los conceptos con su importe y la cuenta que arma ArmarCuentaFichas.
+create table if not exists RH.FichasTit (
+    "IdFichaTit" varchar(18) primary key,
+    "FechaSys" date not null,
+    "FechaCreacion" timestamptz not null default now(),
+    "FechaAfectacion" timestamptz not null default now(),
+    "IdSucursal" integer not null default 0,
+    "IdStatus" integer not null default 1,
+    "IdWorkflowStep" integer not null default 0,
+    "StartStep" timestamptz null,
+    "EndStep" timestamptz null,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserUpdate" integer not null default 0,
+    "IdEmpleado" integer not null default 0,
+    "ConceptoAdam" integer not null default 0,
+    "Compania" varchar(10) not null default '',
+    "ClaseNomina" varchar(10) not null default '',
+    "TipoNomina" varchar(10) not null default '',
+    "Ejercicio" integer not null default 0,
+    "PeriodoDescontar" integer not null default 0,
+    "TotalCargo" numeric(18,4) not null default 0,
+    "IdTipoDescuento" integer not null default 0,
+    "MontoDescontar" numeric(18,4) not null default 0,
+    "TotalFicha" numeric(18,4) not null default 0,
+    "Descripcion" varchar(500) not null default '',
+    "Tipo" varchar(5) not null default '',
+    "FechaPago" timestamp null
+);
+
+create or replace function RH.FichasTitUPD(
+    INOUT ID varchar, FechaSys timestamp, FechaCreacion timestamptz, IdSucursal integer, UserUpdate integer,
+    PCUpdate varchar, IdEmpleado integer, ConceptoAdam integer, Compania varchar, ClaseNomina varchar,
+    TipoNomina varchar, Ejercicio integer, PeriodoDescontar integer, TotalCargo numeric, IdTipoDescuento integer,
+    MontoDescontar numeric, TotalFicha numeric, Descripcion varchar, Tipo varchar, FechaPago timestamp
+) returns varchar language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if coalesce(ID, '') = '' then
+        ID := Documents.FolioNuevo('RH_FICHAS_CARGO', IdSucursal, FechaSys::date);
+        insert into RH.FichasTit (
+            "IdFichaTit", "FechaSys", "FechaCreacion", "FechaAfectacion", "IdSucursal", "UserUpdate", "PCUpdate",
+            "IdEmpleado", "ConceptoAdam", "Compania", "ClaseNomina", "TipoNomina", "Ejercicio", "PeriodoDescontar",
+            "TotalCargo", "IdTipoDescuento", "MontoDescontar", "TotalFicha", "Descripcion", "Tipo", "FechaPago")
+        values (
+            ID, FechaSys::date, FechaCreacion, FechaCreacion, IdSucursal, UserUpdate, coalesce(PCUpdate, ''),
+            coalesce(IdEmpleado, 0), coalesce(ConceptoAdam, 0), coalesce(Compania, ''), coalesce(ClaseNomina, ''),
+            coalesce(TipoNomina, ''), coalesce(Ejercicio, 0), coalesce(PeriodoDescontar, 0), coalesce(TotalCargo, 0),
+            coalesce(IdTipoDescuento, 0), coalesce(MontoDescontar, 0), coalesce(TotalFicha, 0),
+            coalesce(Descripcion, ''), coalesce(Tipo, ''), FechaPago);
+    else
+        update RH.FichasTit set
+            "IdSucursal" = IdSucursal, "UserUpdate" = UserUpdate, "PCUpdate" = coalesce(PCUpdate, ''),
+            "LastUpdate" = localtimestamp, "IdEmpleado" = coalesce(IdEmpleado, 0),
+            "ConceptoAdam" = coalesce(ConceptoAdam, 0), "Compania" = coalesce(Compania, ''),
+            "ClaseNomina" = coalesce(ClaseNomina, ''), "TipoNomina" = coalesce(TipoNomina, ''),
+            "Ejercicio" = coalesce(Ejercicio, 0), "PeriodoDescontar" = coalesce(PeriodoDescontar, 0),
+            "TotalCargo" = coalesce(TotalCargo, 0), "IdTipoDescuento" = coalesce(IdTipoDescuento, 0),
+            "MontoDescontar" = coalesce(MontoDescontar, 0), "TotalFicha" = coalesce(TotalFicha, 0),
+            "Descripcion" = coalesce(Descripcion, ''), "Tipo" = coalesce(Tipo, ''), "FechaPago" = FechaPago
+        where "IdFichaTit" = ID;
+    end if;
+end $$;
+
+create or replace function RH.fxFichasTitSEL(ID varchar, IdUsuario integer)
+returns table (
+    "IdFichaTit" varchar, "FechaSys" timestamp, "FechaCreacion" timestamptz, "FechaAfectacion" timestamptz,
+    "IdSucursal" integer, "LastUpdate" timestamp, "PCUpdate" varchar, "UserUpdate" integer, "IdStatus" integer,
+    "IdWorkflowStep" integer, "StartStep" timestamptz, "EndStep" timestamptz, "IdEmpleado" integer,
+    "ConceptoAdam" integer, "Compania" varchar, "ClaseNomina" varchar, "TipoNomina" varchar, "Ejercicio" integer,
+    "PeriodoDescontar" integer, "TotalCargo" numeric, "IdTipoDescuento" integer, "MontoDescontar" numeric,
+    "TotalFicha" numeric, "Descripcion" varchar, "Tipo" varchar, "FechaPago" timestamp
+) language sql as $$
+    select "IdFichaTit", "FechaSys"::timestamp, "FechaCreacion", "FechaAfectacion", "IdSucursal", "LastUpdate",
+           "PCUpdate", "UserUpdate", "IdStatus", "IdWorkflowStep", "StartStep", "EndStep", "IdEmpleado",
+           "ConceptoAdam", "Compania", "ClaseNomina", "TipoNomina", "Ejercicio", "PeriodoDescontar", "TotalCargo",
+           "IdTipoDescuento", "MontoDescontar", "TotalFicha", "Descripcion", "Tipo", "FechaPago"
+    from RH.FichasTit where "IdFichaTit" = $1
+$$;
+
+create or replace function RH.FichasTitDEL(ID varchar) returns void language plpgsql as $$
+begin
+    if exists (select 1 from RH.FichasTit where "IdFichaTit" = $1 and "IdStatus" <> 1) then
+        raise exception 'Sólo se puede eliminar un documento en borrador.';
+    end if;
+    delete from RH.FichasTit where "IdFichaTit" = $1;
+end $$;
+
+create or replace function RH.FichasTit(ID varchar) returns boolean language sql as $$
+    select exists (select 1 from RH.FichasTit where "IdFichaTit" = $1)
+$$;
+
+create or replace function RH.fxFichasTitLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" varchar, "FechaSys" timestamp, "IdEmpleado" integer, "TotalFicha" numeric, "Descripcion" varchar,
+    "IdStatus" integer, "Estatus" varchar, "IdWorkflowStep" integer, "WorkflowStep" varchar) language sql as $$
+    select d."IdFichaTit", d."FechaSys"::timestamp, d."IdEmpleado", d."TotalFicha", d."Descripcion", d."IdStatus",
+           (array['Cancelado', 'Borrador', 'Activo', 'Procesando'])[d."IdStatus" + 1]::varchar, d."IdWorkflowStep",
+           Documents.fxWorkflowStepTexto(left(d."IdFichaTit", 3)::int, d."IdWorkflowStep")
+    from RH.FichasTit d where d."IdSucursal" = $2 or $2 = 0
+$$;
+
+create or replace function RH.fxFichasTitSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" varchar, "FechaSys" timestamp, "Descripcion" varchar) language sql as $$
+    select "IdFichaTit", "FechaSys"::timestamp, "Descripcion"::varchar from RH.FichasTit
+    where ("IdSucursal" = $1 or $1 = 0) and ("IdFichaTit" ilike '%' || $2 || '%' or "Descripcion"::varchar ilike '%' || $2 || '%')
+$$;
+
+create or replace function RH.FichasTitWorkflowNext(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update RH.FichasTit set "IdStatus" = 2, "IdWorkflowStep" = $2, "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, $2, now()), "UserUpdate" = $3, "PCUpdate" = $4, "LastUpdate" = localtimestamp
+    where "IdFichaTit" = $1
+$$;
+
+create or replace function RH.FichasTitWorkflowPrev(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update RH.FichasTit set "IdWorkflowStep" = Documents.fxCallStackTop($1), "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, Documents.fxCallStackTop($1), now()), "UserUpdate" = $3, "PCUpdate" = $4,
+        "LastUpdate" = localtimestamp
+    where "IdFichaTit" = $1
+$$;
+
+create table if not exists RH.FichasDet (
+    "IdFichaDet" integer generated by default as identity primary key,
+    "IdFichaTit" varchar(18) not null references RH.FichasTit on delete cascade,
+    "FechaSys" date not null,
+    "IdConcepto" integer not null default 0,
+    "Importe" numeric(18,4) not null default 0,
+    "IdCuenta" integer not null default 0
+);
+
+create or replace function RH.FichasDetUPD(
+    INOUT ID integer, IdFichaTit varchar, FechaSys timestamp, IdConcepto integer, Importe numeric
+) returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if coalesce(ID, 0) = 0 then
+        insert into RH.FichasDet (
+            "IdFichaTit", "FechaSys", "IdConcepto", "Importe")
+        values (
+            IdFichaTit, FechaSys::date, coalesce(IdConcepto, 0), coalesce(Importe, 0))
+        returning "IdFichaDet" into ID;
+    else
+        update RH.FichasDet set
+            "IdConcepto" = coalesce(IdConcepto, 0), "Importe" = coalesce(Importe, 0)
+        where "IdFichaDet" = ID and "IdFichaTit" = IdFichaTit;
+    end if;
+end $$;
+
+create or replace function RH.FichasDetDEL(ID integer, IdDocumento varchar) returns void language sql as $$
+    delete from RH.FichasDet where "IdFichaDet" = $1 and "IdFichaTit" = $2
+$$;
+
+create or replace function RH.fxFichasTitDetail(IdDocumento varchar, IdUsuario integer)
+returns table ("ID" integer, "IdConcepto" integer, "Importe" numeric, "IdCuenta" integer) language sql as $$
+    select "IdFichaDet", "IdConcepto", "Importe", "IdCuenta"
+    from RH.FichasDet where "IdFichaTit" = $1 order by "IdFichaDet"
+$$;
+
+-- RH.RecibosNominasAdam: recibo de nómina tomado de ADAM (ReciboNominaAdamService, tipo RH_RECIBOS_NOMINA_ADAM): el trabajador y la nómina de ADAM de la que sale, y si ya se timbró; el detalle liga los recibos de nómina (RH.RecibosNominas) que genera.
+create table if not exists RH.RecibosNominasAdam (
+    "IdReciboNominaAdam" varchar(18) primary key,
+    "FechaSys" date not null,
+    "FechaCreacion" timestamptz not null default now(),
+    "FechaAfectacion" timestamptz not null default now(),
+    "IdSucursal" integer not null default 0,
+    "IdStatus" integer not null default 1,
+    "IdWorkflowStep" integer not null default 0,
+    "StartStep" timestamptz null,
+    "EndStep" timestamptz null,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserUpdate" integer not null default 0,
+    "NumTrabajador" varchar(20) not null default '',
+    "Trabajador" varchar(250) not null default '',
+    "ClaseNomina" varchar(10) not null default '',
+    "TipoNomina" varchar(10) not null default '',
+    "Anio" integer not null default 0,
+    "Periodo" integer not null default 0,
+    "Compania" varchar(10) not null default '',
+    "NumeroLiquidacion" integer not null default 0,
+    "FechaLiquidacion" timestamp null,
+    "TipoRecibo" varchar(5) not null default '',
+    "Timbrado" boolean not null default false,
+    "Error" boolean not null default false,
+    "ErrorTimbrado" text not null default ''
+);
+
+create or replace function RH.RecibosNominasAdamUPD(
+    INOUT ID varchar, FechaSys timestamp, FechaCreacion timestamptz, IdSucursal integer, UserUpdate integer,
+    PCUpdate varchar, FechaAfectacion timestamptz, NumTrabajador varchar, Trabajador varchar, ClaseNomina varchar,
+    TipoNomina varchar, Anio integer, Periodo integer, Compania varchar, NumeroLiquidacion integer,
+    FechaLiquidacion timestamp, TipoRecibo varchar
+) returns varchar language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if coalesce(ID, '') = '' then
+        ID := Documents.FolioNuevo('RH_RECIBOS_NOMINA_ADAM', IdSucursal, FechaSys::date);
+        insert into RH.RecibosNominasAdam (
+            "IdReciboNominaAdam", "FechaSys", "FechaCreacion", "FechaAfectacion", "IdSucursal", "UserUpdate",
+            "PCUpdate", "NumTrabajador", "Trabajador", "ClaseNomina", "TipoNomina", "Anio", "Periodo", "Compania",
+            "NumeroLiquidacion", "FechaLiquidacion", "TipoRecibo")
+        values (
+            ID, FechaSys::date, FechaCreacion, coalesce(FechaAfectacion, FechaCreacion), IdSucursal, UserUpdate,
+            coalesce(PCUpdate, ''), coalesce(NumTrabajador, ''), coalesce(Trabajador, ''), coalesce(ClaseNomina, ''),
+            coalesce(TipoNomina, ''), coalesce(Anio, 0), coalesce(Periodo, 0), coalesce(Compania, ''),
+            coalesce(NumeroLiquidacion, 0), FechaLiquidacion, coalesce(TipoRecibo, ''));
+    else
+        update RH.RecibosNominasAdam set
+            "IdSucursal" = IdSucursal, "UserUpdate" = UserUpdate, "PCUpdate" = coalesce(PCUpdate, ''),
+            "LastUpdate" = localtimestamp, "FechaAfectacion" = FechaAfectacion,
+            "NumTrabajador" = coalesce(NumTrabajador, ''), "Trabajador" = coalesce(Trabajador, ''),
+            "ClaseNomina" = coalesce(ClaseNomina, ''), "TipoNomina" = coalesce(TipoNomina, ''),
+            "Anio" = coalesce(Anio, 0), "Periodo" = coalesce(Periodo, 0), "Compania" = coalesce(Compania, ''),
+            "NumeroLiquidacion" = coalesce(NumeroLiquidacion, 0), "FechaLiquidacion" = FechaLiquidacion,
+            "TipoRecibo" = coalesce(TipoRecibo, '')
+        where "IdReciboNominaAdam" = ID;
+    end if;
+end $$;
+
+create or replace function RH.fxRecibosNominasAdamSEL(ID varchar, IdUsuario integer)
+returns table (
+    "IdReciboNominaAdam" varchar, "FechaSys" timestamp, "FechaCreacion" timestamptz, "FechaAfectacion" timestamptz,
+    "IdSucursal" integer, "LastUpdate" timestamp, "PCUpdate" varchar, "UserUpdate" integer, "IdStatus" integer,
+    "IdWorkflowStep" integer, "StartStep" timestamptz, "EndStep" timestamptz, "NumTrabajador" varchar,
+    "Trabajador" varchar, "ClaseNomina" varchar, "TipoNomina" varchar, "Anio" integer, "Periodo" integer,
+    "Compania" varchar, "NumeroLiquidacion" integer, "FechaLiquidacion" timestamp, "TipoRecibo" varchar,
+    "Timbrado" boolean, "Error" boolean, "ErrorTimbrado" text
+) language sql as $$
+    select "IdReciboNominaAdam", "FechaSys"::timestamp, "FechaCreacion", "FechaAfectacion", "IdSucursal",
+           "LastUpdate", "PCUpdate", "UserUpdate", "IdStatus", "IdWorkflowStep", "StartStep", "EndStep",
+           "NumTrabajador", "Trabajador", "ClaseNomina", "TipoNomina", "Anio", "Periodo", "Compania",
+           "NumeroLiquidacion", "FechaLiquidacion", "TipoRecibo", "Timbrado", "Error", "ErrorTimbrado"
+    from RH.RecibosNominasAdam where "IdReciboNominaAdam" = $1
+$$;
+
+create or replace function RH.RecibosNominasAdamDEL(ID varchar) returns void language plpgsql as $$
+begin
+    if exists (select 1 from RH.RecibosNominasAdam where "IdReciboNominaAdam" = $1 and "IdStatus" <> 1) then
+        raise exception 'Sólo se puede eliminar un documento en borrador.';
+    end if;
+    delete from RH.RecibosNominasAdam where "IdReciboNominaAdam" = $1;
+end $$;
+
+create or replace function RH.RecibosNominasAdam(ID varchar) returns boolean language sql as $$
+    select exists (select 1 from RH.RecibosNominasAdam where "IdReciboNominaAdam" = $1)
+$$;
+
+create or replace function RH.fxRecibosNominasAdamLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" varchar, "FechaSys" timestamp, "NumTrabajador" varchar, "Trabajador" varchar, "Compania" varchar,
+    "TipoNomina" varchar, "Anio" integer, "Periodo" integer, "Timbrado" boolean, "IdStatus" integer,
+    "Estatus" varchar, "IdWorkflowStep" integer, "WorkflowStep" varchar) language sql as $$
+    select d."IdReciboNominaAdam", d."FechaSys"::timestamp, d."NumTrabajador", d."Trabajador", d."Compania",
+           d."TipoNomina", d."Anio", d."Periodo", d."Timbrado", d."IdStatus",
+           (array['Cancelado', 'Borrador', 'Activo', 'Procesando'])[d."IdStatus" + 1]::varchar, d."IdWorkflowStep",
+           Documents.fxWorkflowStepTexto(left(d."IdReciboNominaAdam", 3)::int, d."IdWorkflowStep")
+    from RH.RecibosNominasAdam d where d."IdSucursal" = $2 or $2 = 0
+$$;
+
+create or replace function RH.fxRecibosNominasAdamSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" varchar, "FechaSys" timestamp, "NumTrabajador" varchar, "Trabajador" varchar) language sql as $$
+    select "IdReciboNominaAdam", "FechaSys"::timestamp, "NumTrabajador"::varchar, "Trabajador"::varchar from RH.RecibosNominasAdam
+    where ("IdSucursal" = $1 or $1 = 0) and ("IdReciboNominaAdam" ilike '%' || $2 || '%' or "NumTrabajador"::varchar ilike '%' || $2 || '%' or "Trabajador"::varchar ilike '%' || $2 || '%')
+$$;
+
+create or replace function RH.RecibosNominasAdamWorkflowNext(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update RH.RecibosNominasAdam set "IdStatus" = 2, "IdWorkflowStep" = $2, "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, $2, now()), "UserUpdate" = $3, "PCUpdate" = $4, "LastUpdate" = localtimestamp
+    where "IdReciboNominaAdam" = $1
+$$;
+
+create or replace function RH.RecibosNominasAdamWorkflowPrev(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update RH.RecibosNominasAdam set "IdWorkflowStep" = Documents.fxCallStackTop($1), "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, Documents.fxCallStackTop($1), now()), "UserUpdate" = $3, "PCUpdate" = $4,
+        "LastUpdate" = localtimestamp
+    where "IdReciboNominaAdam" = $1
+$$;
+
+create table if not exists RH.RecibosNominasAdamDet (
+    "IdReciboNominaAdamDet" integer generated by default as identity primary key,
+    "IdReciboNominaAdam" varchar(18) not null references RH.RecibosNominasAdam on delete cascade,
+    "FechaSys" date not null,
+    "IdReciboNomina" varchar(18) not null default '',
+    "FechaReciboNomina" timestamp null
+);
+
+create or replace function RH.RecibosNominasAdamDetUPD(
+    INOUT ID integer, IdReciboNominaAdam varchar, FechaSys timestamp, IdReciboNomina varchar,
+    FechaReciboNomina timestamp
+) returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if coalesce(ID, 0) = 0 then
+        insert into RH.RecibosNominasAdamDet (
+            "IdReciboNominaAdam", "FechaSys", "IdReciboNomina", "FechaReciboNomina")
+        values (
+            IdReciboNominaAdam, FechaSys::date, coalesce(IdReciboNomina, ''), FechaReciboNomina)
+        returning "IdReciboNominaAdamDet" into ID;
+    else
+        update RH.RecibosNominasAdamDet set
+            "IdReciboNomina" = coalesce(IdReciboNomina, ''), "FechaReciboNomina" = FechaReciboNomina
+        where "IdReciboNominaAdamDet" = ID and "IdReciboNominaAdam" = IdReciboNominaAdam;
+    end if;
+end $$;
+
+create or replace function RH.RecibosNominasAdamDetDEL(ID integer, IdDocumento varchar) returns void language sql as $$
+    delete from RH.RecibosNominasAdamDet where "IdReciboNominaAdamDet" = $1 and "IdReciboNominaAdam" = $2
+$$;
+
+create or replace function RH.fxRecibosNominasAdamDetail(IdDocumento varchar, IdUsuario integer)
+returns table ("ID" integer, "IdReciboNomina" varchar, "FechaReciboNomina" timestamp) language sql as $$
+    select "IdReciboNominaAdamDet", "IdReciboNomina", "FechaReciboNomina"
+    from RH.RecibosNominasAdamDet where "IdReciboNominaAdam" = $1 order by "IdReciboNominaAdamDet"
+$$;
+
+-- RH.ProgramacionesRecibosAdam: programación de recibos de ADAM (ProgramacionReciboAdamService, tipo PROGRAMACION_RECIBO_ADAM): qué nómina de ADAM generar, timbrar, enviar o cancelar y cuándo (lo hace JobProgramacionReciboAdam); el detalle es la bitácora de errores por empleado.
+create table if not exists RH.ProgramacionesRecibosAdam (
+    "IdProgramacion" varchar(18) primary key,
+    "FechaSys" date not null,
+    "FechaCreacion" timestamptz not null default now(),
+    "FechaAfectacion" timestamptz not null default now(),
+    "IdSucursal" integer not null default 0,
+    "IdStatus" integer not null default 1,
+    "IdWorkflowStep" integer not null default 0,
+    "StartStep" timestamptz null,
+    "EndStep" timestamptz null,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserUpdate" integer not null default 0,
+    "ClaseNomina" varchar(10) not null default '',
+    "TipoNomina" varchar(10) not null default '',
+    "Anio" integer not null default 0,
+    "Periodo" integer not null default 0,
+    "Compania" varchar(10) not null default '',
+    "FechaProgramacion" timestamp null,
+    "Cancelar" boolean not null default false,
+    "Generar" boolean not null default false,
+    "Timbrar" boolean not null default false,
+    "Enviar" boolean not null default false,
+    "IdBeneficiario" integer not null default 0,
+    "IdPresupuesto" integer not null default 0,
+    "IdCategoriaPresupuestal" integer not null default 0,
+    "IdEmpresaAdam" integer not null default 0,
+    "Recibos" integer not null default 0,
+    "Tipo" varchar(5) not null default '',
+    "Observacion" varchar(500) not null default ''
+);
+
+create or replace function RH.ProgramacionesRecibosAdamUPD(
+    INOUT ID varchar, FechaSys timestamp, FechaCreacion timestamptz, IdSucursal integer, UserUpdate integer,
+    PCUpdate varchar, FechaAfectacion timestamptz, ClaseNomina varchar, TipoNomina varchar, Anio integer,
+    Periodo integer, Compania varchar, FechaProgramacion timestamp, Cancelar boolean, Generar boolean,
+    Timbrar boolean, Enviar boolean, IdBeneficiario integer, IdPresupuesto integer, IdCategoriaPresupuestal integer,
+    IdEmpresaAdam integer, Recibos integer, Tipo varchar, Observacion varchar
+) returns varchar language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if coalesce(ID, '') = '' then
+        ID := Documents.FolioNuevo('PROGRAMACION_RECIBO_ADAM', IdSucursal, FechaSys::date);
+        insert into RH.ProgramacionesRecibosAdam (
+            "IdProgramacion", "FechaSys", "FechaCreacion", "FechaAfectacion", "IdSucursal", "UserUpdate", "PCUpdate",
+            "ClaseNomina", "TipoNomina", "Anio", "Periodo", "Compania", "FechaProgramacion", "Cancelar", "Generar",
+            "Timbrar", "Enviar", "IdBeneficiario", "IdPresupuesto", "IdCategoriaPresupuestal", "IdEmpresaAdam",
+            "Recibos", "Tipo", "Observacion")
+        values (
+            ID, FechaSys::date, FechaCreacion, coalesce(FechaAfectacion, FechaCreacion), IdSucursal, UserUpdate,
+            coalesce(PCUpdate, ''), coalesce(ClaseNomina, ''), coalesce(TipoNomina, ''), coalesce(Anio, 0),
+            coalesce(Periodo, 0), coalesce(Compania, ''), FechaProgramacion, coalesce(Cancelar, false),
+            coalesce(Generar, false), coalesce(Timbrar, false), coalesce(Enviar, false), coalesce(IdBeneficiario, 0),
+            coalesce(IdPresupuesto, 0), coalesce(IdCategoriaPresupuestal, 0), coalesce(IdEmpresaAdam, 0),
+            coalesce(Recibos, 0), coalesce(Tipo, ''), coalesce(Observacion, ''));
+    else
+        update RH.ProgramacionesRecibosAdam set
+            "IdSucursal" = IdSucursal, "UserUpdate" = UserUpdate, "PCUpdate" = coalesce(PCUpdate, ''),
+            "LastUpdate" = localtimestamp, "FechaAfectacion" = FechaAfectacion,
+            "ClaseNomina" = coalesce(ClaseNomina, ''), "TipoNomina" = coalesce(TipoNomina, ''),
+            "Anio" = coalesce(Anio, 0), "Periodo" = coalesce(Periodo, 0), "Compania" = coalesce(Compania, ''),
+            "FechaProgramacion" = FechaProgramacion, "Cancelar" = coalesce(Cancelar, false),
+            "Generar" = coalesce(Generar, false), "Timbrar" = coalesce(Timbrar, false),
+            "Enviar" = coalesce(Enviar, false), "IdBeneficiario" = coalesce(IdBeneficiario, 0),
+            "IdPresupuesto" = coalesce(IdPresupuesto, 0),
+            "IdCategoriaPresupuestal" = coalesce(IdCategoriaPresupuestal, 0),
+            "IdEmpresaAdam" = coalesce(IdEmpresaAdam, 0), "Recibos" = coalesce(Recibos, 0),
+            "Tipo" = coalesce(Tipo, ''), "Observacion" = coalesce(Observacion, '')
+        where "IdProgramacion" = ID;
+    end if;
+end $$;
+
+create or replace function RH.fxProgramacionesRecibosAdamSEL(ID varchar, IdUsuario integer)
+returns table (
+    "IdProgramacion" varchar, "FechaSys" timestamp, "FechaCreacion" timestamptz, "FechaAfectacion" timestamptz,
+    "IdSucursal" integer, "LastUpdate" timestamp, "PCUpdate" varchar, "UserUpdate" integer, "IdStatus" integer,
+    "IdWorkflowStep" integer, "StartStep" timestamptz, "EndStep" timestamptz, "ClaseNomina" varchar,
+    "TipoNomina" varchar, "Anio" integer, "Periodo" integer, "Compania" varchar, "FechaProgramacion" timestamp,
+    "Cancelar" boolean, "Generar" boolean, "Timbrar" boolean, "Enviar" boolean, "IdBeneficiario" integer,
+    "IdPresupuesto" integer, "IdCategoriaPresupuestal" integer, "IdEmpresaAdam" integer, "Recibos" integer,
+    "Tipo" varchar, "Observacion" varchar
+) language sql as $$
+    select "IdProgramacion", "FechaSys"::timestamp, "FechaCreacion", "FechaAfectacion", "IdSucursal", "LastUpdate",
+           "PCUpdate", "UserUpdate", "IdStatus", "IdWorkflowStep", "StartStep", "EndStep", "ClaseNomina",
+           "TipoNomina", "Anio", "Periodo", "Compania", "FechaProgramacion", "Cancelar", "Generar", "Timbrar",
+           "Enviar", "IdBeneficiario", "IdPresupuesto", "IdCategoriaPresupuestal", "IdEmpresaAdam", "Recibos",
+           "Tipo", "Observacion"
+    from RH.ProgramacionesRecibosAdam where "IdProgramacion" = $1
+$$;
+
+create or replace function RH.ProgramacionesRecibosAdamDEL(ID varchar) returns void language plpgsql as $$
+begin
+    if exists (select 1 from RH.ProgramacionesRecibosAdam where "IdProgramacion" = $1 and "IdStatus" <> 1) then
+        raise exception 'Sólo se puede eliminar un documento en borrador.';
+    end if;
+    delete from RH.ProgramacionesRecibosAdam where "IdProgramacion" = $1;
+end $$;
+
+create or replace function RH.ProgramacionesRecibosAdam(ID varchar) returns boolean language sql as $$
+    select exists (select 1 from RH.ProgramacionesRecibosAdam where "IdProgramacion" = $1)
+$$;
+
+create or replace function RH.fxProgramacionesRecibosAdamLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" varchar, "FechaSys" timestamp, "Compania" varchar, "TipoNomina" varchar, "Anio" integer, "Periodo" integer,
+    "FechaProgramacion" timestamp, "Recibos" integer, "IdStatus" integer, "Estatus" varchar,
+    "IdWorkflowStep" integer, "WorkflowStep" varchar) language sql as $$
+    select d."IdProgramacion", d."FechaSys"::timestamp, d."Compania", d."TipoNomina", d."Anio", d."Periodo",
+           d."FechaProgramacion", d."Recibos", d."IdStatus",
+           (array['Cancelado', 'Borrador', 'Activo', 'Procesando'])[d."IdStatus" + 1]::varchar, d."IdWorkflowStep",
+           Documents.fxWorkflowStepTexto(left(d."IdProgramacion", 3)::int, d."IdWorkflowStep")
+    from RH.ProgramacionesRecibosAdam d where d."IdSucursal" = $2 or $2 = 0
+$$;
+
+create or replace function RH.fxProgramacionesRecibosAdamSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" varchar, "FechaSys" timestamp, "Compania" varchar, "TipoNomina" varchar, "Observacion" varchar) language sql as $$
+    select "IdProgramacion", "FechaSys"::timestamp, "Compania"::varchar, "TipoNomina"::varchar, "Observacion"::varchar from RH.ProgramacionesRecibosAdam
+    where ("IdSucursal" = $1 or $1 = 0) and ("IdProgramacion" ilike '%' || $2 || '%' or "Compania"::varchar ilike '%' || $2 || '%' or "TipoNomina"::varchar ilike '%' || $2 || '%' or "Observacion"::varchar ilike '%' || $2 || '%')
+$$;
+
+create or replace function RH.ProgramacionesRecibosAdamWorkflowNext(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update RH.ProgramacionesRecibosAdam set "IdStatus" = 2, "IdWorkflowStep" = $2, "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, $2, now()), "UserUpdate" = $3, "PCUpdate" = $4, "LastUpdate" = localtimestamp
+    where "IdProgramacion" = $1
+$$;
+
+create or replace function RH.ProgramacionesRecibosAdamWorkflowPrev(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update RH.ProgramacionesRecibosAdam set "IdWorkflowStep" = Documents.fxCallStackTop($1), "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, Documents.fxCallStackTop($1), now()), "UserUpdate" = $3, "PCUpdate" = $4,
+        "LastUpdate" = localtimestamp
+    where "IdProgramacion" = $1
+$$;
+
+-- ================================================================ documentos: tablas y consultas complementarias
+
+-- Empleados de una nómina: días pagados y el recibo que se les generó (NominaEmpleadoItem).
+create table if not exists RH.NominasEmpleados (
+    "ID" integer generated by default as identity primary key,
+    "IdNomina" varchar(18) not null references RH.Nominas on delete cascade,
+    "FechaSys" date not null,
+    "IdEmpleado" integer not null,
+    "Dias" integer not null default 0,
+    "IdReciboNomina" varchar(18) null,
+    "FechaReciboNomina" timestamp null,
+    unique ("IdNomina", "IdEmpleado")
+);
+
+create or replace function RH.NominasEmpleadosUPD(INOUT ID integer, IdNomina varchar, FechaSys timestamp, IdEmpleado integer, Dias integer,
+    IdReciboNomina varchar, FechaReciboNomina timestamp) returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if coalesce(ID, 0) = 0 then
+        select e."ID" into ID from RH.NominasEmpleados e where e."IdNomina" = IdNomina and e."IdEmpleado" = IdEmpleado;
+    end if;
+    if coalesce(ID, 0) = 0 then
+        insert into RH.NominasEmpleados ("IdNomina", "FechaSys", "IdEmpleado", "Dias", "IdReciboNomina", "FechaReciboNomina")
+        values (IdNomina, FechaSys::date, IdEmpleado, Dias, nullif(IdReciboNomina, ''), FechaReciboNomina) returning "ID" into ID;
+    else
+        update RH.NominasEmpleados set "Dias" = Dias, "IdReciboNomina" = nullif(IdReciboNomina, ''), "FechaReciboNomina" = FechaReciboNomina
+        where "ID" = ID;
+    end if;
+end $$;
+
+create or replace function RH.fxNominasEmpleadosByNomina(IdNomina varchar)
+returns table ("ID" integer, "IdEmpleado" integer, "Dias" integer, "IdReciboNomina" varchar, "FechaReciboNomina" timestamp) language sql as $$
+    select "ID", "IdEmpleado", "Dias", coalesce("IdReciboNomina", ''), "FechaReciboNomina" from RH.NominasEmpleados
+    where "IdNomina" = $1 order by "ID"
+$$;
+
+-- Recibo de nómina: emisor y receptor (uno por recibo), horas extra por percepción, subcontrataciones y CFDI relacionados.
+create table if not exists RH.RecibosNominasEmisores (
+    "IdReciboNomina" varchar(18) primary key references RH.RecibosNominas on delete cascade,
+    "FechaSys" date not null,
+    "RFC" varchar(13) not null default '',
+    "Nombre" varchar(250) not null default '',
+    "RegimenFiscal" varchar(10) not null default '',
+    "Curp" varchar(18) not null default '',
+    "RegistroPatronal" varchar(30) not null default '',
+    "OrigenRecurso" varchar(5) null,
+    "MontoRecursoPropio" numeric(18,4) not null default 0,
+    "RfcPatronOrigen" varchar(13) null
+);
+
+create or replace function RH.RecibosNominasEmisoresUPD(IdReciboNomina varchar, FechaSys timestamp, RFC varchar, Nombre varchar,
+    RegimenFiscal varchar, Curp varchar, RegistroPatronal varchar, OrigenRecurso varchar, MontoRecursoPropio numeric, RfcPatronOrigen varchar)
+returns void language sql as $$
+    insert into RH.RecibosNominasEmisores values ($1, $2::date, coalesce($3, ''), coalesce($4, ''), coalesce($5, ''), coalesce($6, ''),
+        coalesce($7, ''), $8, coalesce($9, 0), $10)
+    on conflict ("IdReciboNomina") do update set "RFC" = excluded."RFC", "Nombre" = excluded."Nombre", "RegimenFiscal" = excluded."RegimenFiscal",
+        "Curp" = excluded."Curp", "RegistroPatronal" = excluded."RegistroPatronal", "OrigenRecurso" = excluded."OrigenRecurso",
+        "MontoRecursoPropio" = excluded."MontoRecursoPropio", "RfcPatronOrigen" = excluded."RfcPatronOrigen"
+$$;
+
+create or replace function RH.fxRecibosNominasEmisoresSEL(IdReciboNomina varchar)
+returns table ("RFC" varchar, "Nombre" varchar, "RegimenFiscal" varchar, "Curp" varchar, "RegistroPatronal" varchar, "OrigenRecurso" varchar,
+    "MontoRecursoPropio" numeric, "RfcPatronOrigen" varchar) language sql as $$
+    select "RFC", "Nombre", "RegimenFiscal", "Curp", "RegistroPatronal", "OrigenRecurso", "MontoRecursoPropio", "RfcPatronOrigen"
+    from RH.RecibosNominasEmisores where "IdReciboNomina" = $1
+$$;
+
+create table if not exists RH.RecibosNominasReceptores (
+    "IdReciboNomina" varchar(18) primary key references RH.RecibosNominas on delete cascade,
+    "FechaSys" date not null,
+    "FechaInicioRelLaboral" timestamp null,
+    "Antiguedad" varchar(20) not null default '',
+    "TipoContrato" varchar(5) not null default '',
+    "Sindicalizado" boolean not null default false,
+    "TipoJornada" varchar(5) not null default '',
+    "TipoRegimen" varchar(5) not null default '',
+    "NumEmpleado" varchar(20) not null default '',
+    "Departamento" varchar(100) not null default '',
+    "Puesto" varchar(100) not null default '',
+    "RiesgoPuesto" varchar(5) not null default '',
+    "PeriodicidadPago" varchar(5) not null default '',
+    "Banco" varchar(5) not null default '',
+    "CuentaBancaria" varchar(20) not null default '',
+    "SalarioBaseCotApor" numeric(18,4) not null default 0,
+    "SalarioDiarioIntegrado" numeric(18,4) not null default 0,
+    "ClaveEntFed" varchar(5) not null default ''
+);
+
+-- "Sindicalizado" llega como texto ("True"/"False").
+create or replace function RH.RecibosNominasReceptoresUPD(IdReciboNomina varchar, FechaSys timestamp, FechaInicioRelLaboral timestamp,
+    Antiguedad varchar, TipoContrato varchar, Sindicalizado varchar, TipoJornada varchar, TipoRegimen varchar, NumEmpleado varchar,
+    Departamento varchar, Puesto varchar, RiesgoPuesto varchar, PeriodicidadPago varchar, Banco varchar, CuentaBancaria varchar,
+    SalarioBaseCotApor numeric, SalarioDiarioIntegrado numeric, ClaveEntFed varchar) returns void language sql as $$
+    insert into RH.RecibosNominasReceptores values ($1, $2::date, $3, coalesce($4, ''), coalesce($5, ''), coalesce($6::boolean, false),
+        coalesce($7, ''), coalesce($8, ''), coalesce($9, ''), coalesce($10, ''), coalesce($11, ''), coalesce($12, ''), coalesce($13, ''),
+        coalesce($14, ''), coalesce($15, ''), coalesce($16, 0), coalesce($17, 0), coalesce($18, ''))
+    on conflict ("IdReciboNomina") do update set "FechaInicioRelLaboral" = excluded."FechaInicioRelLaboral", "Antiguedad" = excluded."Antiguedad",
+        "TipoContrato" = excluded."TipoContrato", "Sindicalizado" = excluded."Sindicalizado", "TipoJornada" = excluded."TipoJornada",
+        "TipoRegimen" = excluded."TipoRegimen", "NumEmpleado" = excluded."NumEmpleado", "Departamento" = excluded."Departamento",
+        "Puesto" = excluded."Puesto", "RiesgoPuesto" = excluded."RiesgoPuesto", "PeriodicidadPago" = excluded."PeriodicidadPago",
+        "Banco" = excluded."Banco", "CuentaBancaria" = excluded."CuentaBancaria", "SalarioBaseCotApor" = excluded."SalarioBaseCotApor",
+        "SalarioDiarioIntegrado" = excluded."SalarioDiarioIntegrado", "ClaveEntFed" = excluded."ClaveEntFed"
+$$;
+
+create or replace function RH.fxRecibosNominasReceptoresSEL(IdReciboNomina varchar)
+returns table ("FechaInicioRelLaboral" timestamp, "Antiguedad" varchar, "TipoContrato" varchar, "Sindicalizado" boolean, "TipoJornada" varchar,
+    "TipoRegimen" varchar, "NumEmpleado" varchar, "Departamento" varchar, "Puesto" varchar, "RiesgoPuesto" varchar, "PeriodicidadPago" varchar,
+    "Banco" varchar, "CuentaBancaria" varchar, "SalarioBaseCotApor" numeric, "SalarioDiarioIntegrado" numeric, "ClaveEntFed" varchar)
+language sql as $$
+    select "FechaInicioRelLaboral", "Antiguedad", "TipoContrato", "Sindicalizado", "TipoJornada", "TipoRegimen", "NumEmpleado", "Departamento",
+           "Puesto", "RiesgoPuesto", "PeriodicidadPago", "Banco", "CuentaBancaria", "SalarioBaseCotApor", "SalarioDiarioIntegrado", "ClaveEntFed"
+    from RH.RecibosNominasReceptores where "IdReciboNomina" = $1
+$$;
+
+create table if not exists RH.RecibosNominasHorasExtras (
+    "ID" integer generated by default as identity primary key,
+    "IdReciboNominaPercepcion" integer not null references RH.RecibosNominasDet on delete cascade,
+    "IdReciboNomina" varchar(18) not null,
+    "FechaSys" date not null,
+    "TiposHoras" varchar(5) not null default '',
+    "Dias" integer not null default 0,
+    "HorasExtra" integer not null default 0,
+    "ImportePagado" numeric(18,4) not null default 0
+);
+
+create or replace function RH.RecibosNominasHorasExtrasUPD(INOUT ID integer, IdReciboNominaPercepcion integer, IdReciboNomina varchar,
+    FechaSys timestamp, TiposHoras varchar, Dias integer, HorasExtra integer, ImportePagado numeric) returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if coalesce(ID, 0) = 0 then
+        insert into RH.RecibosNominasHorasExtras ("IdReciboNominaPercepcion", "IdReciboNomina", "FechaSys", "TiposHoras", "Dias", "HorasExtra",
+            "ImportePagado")
+        values (IdReciboNominaPercepcion, IdReciboNomina, FechaSys::date, coalesce(TiposHoras, ''), Dias, HorasExtra, ImportePagado)
+        returning "ID" into ID;
+    else
+        update RH.RecibosNominasHorasExtras set "TiposHoras" = coalesce(TiposHoras, ''), "Dias" = Dias, "HorasExtra" = HorasExtra,
+            "ImportePagado" = ImportePagado
+        where "ID" = ID;
+    end if;
+end $$;
+
+create or replace function RH.fxRecibosNominasHorasExtrasSEL(IdReciboNominaPercepcion integer, IdReciboNomina varchar)
+returns table ("ID" integer, "IdReciboNominaPercepcion" integer, "Dias" integer, "TiposHoras" varchar, "HorasExtra" integer,
+    "ImportePagado" numeric) language sql as $$
+    select "ID", "IdReciboNominaPercepcion", "Dias", "TiposHoras", "HorasExtra", "ImportePagado" from RH.RecibosNominasHorasExtras
+    where "IdReciboNominaPercepcion" = $1 and "IdReciboNomina" = $2 order by "ID"
+$$;
+
+-- El porcentaje se guarda como fracción (ReciboNominaService lo divide entre 100 al guardar y lo multiplica al leer).
+create table if not exists RH.RecibosNominasSubContrataciones (
+    "ID" integer generated by default as identity primary key,
+    "IdReciboNomina" varchar(18) not null references RH.RecibosNominas on delete cascade,
+    "FechaSys" date not null,
+    "RfcLabora" varchar(13) not null default '',
+    "PorcentajeTiempo" numeric(9,6) not null default 0
+);
+
+create or replace function RH.RecibosNominasSubContratacionesUPD(INOUT ID integer, IdReciboNomina varchar, FechaSys timestamp, RfcLabora varchar,
+    PorcentajeTiempo numeric) returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if coalesce(ID, 0) = 0 then
+        insert into RH.RecibosNominasSubContrataciones ("IdReciboNomina", "FechaSys", "RfcLabora", "PorcentajeTiempo")
+        values (IdReciboNomina, FechaSys::date, coalesce(RfcLabora, ''), PorcentajeTiempo) returning "ID" into ID;
+    else
+        update RH.RecibosNominasSubContrataciones set "RfcLabora" = coalesce(RfcLabora, ''), "PorcentajeTiempo" = PorcentajeTiempo where "ID" = ID;
+    end if;
+end $$;
+
+create or replace function RH.fxRecibosNominasSubContratacionesSEL(IdReciboNomina varchar)
+returns table ("ID" integer, "RfcLabora" varchar, "PorcentajeTiempo" numeric) language sql as $$
+    select "ID", "RfcLabora", "PorcentajeTiempo" from RH.RecibosNominasSubContrataciones where "IdReciboNomina" = $1 order by "ID"
+$$;
+
+create table if not exists RH.RecibosNominasRelaciones (
+    "ID" integer generated by default as identity primary key,
+    "IdReciboNomina" varchar(18) not null references RH.RecibosNominas on delete cascade,
+    "FechaSys" date not null,
+    "IdComprobante" varchar(18) null,
+    "FechaComprobante" timestamp null,
+    "UUID" varchar(40) null,
+    "TipoRelacion" varchar(5) not null default ''
+);
+
+create or replace function RH.RecibosNominasRelacionesUPD(INOUT ID integer, IdReciboNomina varchar, FechaSys timestamp, IdComprobante varchar,
+    FechaComprobante timestamp, UUID varchar, TipoRelacion varchar) returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if coalesce(ID, 0) = 0 then
+        insert into RH.RecibosNominasRelaciones ("IdReciboNomina", "FechaSys", "IdComprobante", "FechaComprobante", "UUID", "TipoRelacion")
+        values (IdReciboNomina, FechaSys::date, IdComprobante, FechaComprobante, UUID, coalesce(TipoRelacion, '')) returning "ID" into ID;
+    else
+        update RH.RecibosNominasRelaciones set "IdComprobante" = IdComprobante, "FechaComprobante" = FechaComprobante, "UUID" = UUID,
+            "TipoRelacion" = coalesce(TipoRelacion, '')
+        where "ID" = ID;
+    end if;
+end $$;
+
+create or replace function RH.fxRecibosNominasRelacionesSEL(IdReciboNomina varchar)
+returns table ("ID" integer, "IdComprobante" varchar, "FechaComprobante" timestamp, "UUID" varchar, "TipoRelacion" varchar) language sql as $$
+    select "ID", "IdComprobante", "FechaComprobante", "UUID", "TipoRelacion" from RH.RecibosNominasRelaciones where "IdReciboNomina" = $1 order by "ID"
+$$;
+
+-- El comprobante fiscal (timbrado) del recibo; '' lo quita.
+create or replace function RH.ReciboNominaComprobanteUPD(IdReciboNomina varchar, IdComprobante varchar) returns void language sql as $$
+    update RH.RecibosNominas set "IdComprobante" = coalesce($2, ''),
+        "FechaComprobante" = case when coalesce($2, '') = '' then null else Documents.fxDocumentDate($2)::timestamp end, "LastUpdate" = localtimestamp
+    where "IdReciboNomina" = $1
+$$;
+
+-- Último error de timbrado del comprobante del recibo ('' si no hay).
+create or replace function RH.fxRecibosNominasError(IdReciboNomina varchar) returns varchar language sql as $$
+    select coalesce((select c."ErrorTimbrado" from RH.RecibosNominas r join Accounting.Comprobantes c on c."IdComprobante" = r."IdComprobante"
+                     where r."IdReciboNomina" = $1), '')
+$$;
+
+-- Datos del CFDI de nómina para imprimir el recibo (ReciboNominaService.PrintInfo/PrintConceptoInfo/LoadHorasExtra), leídos del XML.
+create or replace function RH.fxReciboNominaRPT(Comprobante xml, IdComprobante varchar)
+returns table ("IdComprobante" varchar, "Serie" varchar, "Folio" varchar, "Fecha" varchar, "UUID" varchar, "EmisorRFC" varchar,
+    "EmisorNombre" varchar, "ReceptorRFC" varchar, "ReceptorNombre" varchar, "NumEmpleado" varchar, "CURP" varchar, "NumSeguridadSocial" varchar,
+    "FechaPago" varchar, "FechaInicialPago" varchar, "FechaFinalPago" varchar, "NumDiasPagados" varchar, "SubTotal" numeric, "Descuento" numeric,
+    "Total" numeric) language sql as $$
+    with x(d) as (select $1),
+         n(ns) as (select array[array['cfdi', 'http://www.sat.gob.mx/cfd/4'], array['c3', 'http://www.sat.gob.mx/cfd/3'],
+                                array['nomina12', 'http://www.sat.gob.mx/nomina12'], array['tfd', 'http://www.sat.gob.mx/TimbreFiscalDigital']])
+    select $2,
+           coalesce((xpath('/*/@Serie', d))[1]::text, ''), coalesce((xpath('/*/@Folio', d))[1]::text, ''), coalesce((xpath('/*/@Fecha', d))[1]::text, ''),
+           coalesce((xpath('//tfd:TimbreFiscalDigital/@UUID', d, ns))[1]::text, ''),
+           coalesce((xpath('/*/*[local-name()="Emisor"]/@Rfc', d))[1]::text, ''), coalesce((xpath('/*/*[local-name()="Emisor"]/@Nombre', d))[1]::text, ''),
+           coalesce((xpath('/*/*[local-name()="Receptor"]/@Rfc', d))[1]::text, ''), coalesce((xpath('/*/*[local-name()="Receptor"]/@Nombre', d))[1]::text, ''),
+           coalesce((xpath('//nomina12:Receptor/@NumEmpleado', d, ns))[1]::text, ''), coalesce((xpath('//nomina12:Receptor/@Curp', d, ns))[1]::text, ''),
+           coalesce((xpath('//nomina12:Receptor/@NumSeguridadSocial', d, ns))[1]::text, ''),
+           coalesce((xpath('//nomina12:Nomina/@FechaPago', d, ns))[1]::text, ''), coalesce((xpath('//nomina12:Nomina/@FechaInicialPago', d, ns))[1]::text, ''),
+           coalesce((xpath('//nomina12:Nomina/@FechaFinalPago', d, ns))[1]::text, ''), coalesce((xpath('//nomina12:Nomina/@NumDiasPagados', d, ns))[1]::text, ''),
+           coalesce((xpath('/*/@SubTotal', d))[1]::text, '0')::numeric, coalesce((xpath('/*/@Descuento', d))[1]::text, '0')::numeric,
+           coalesce((xpath('/*/@Total', d))[1]::text, '0')::numeric
+    from x, n
+$$;
+
+create or replace function RH.fxReciboNominaConceptoRPT(Comprobante xml)
+returns table ("Tipo" varchar, "TipoConcepto" varchar, "Clave" varchar, "Concepto" varchar, "Gravado" numeric, "Exento" numeric, "Importe" numeric)
+language sql as $$
+    with n(ns) as (select array[array['nomina12', 'http://www.sat.gob.mx/nomina12']])
+    select 'P'::varchar, (xpath('/*/@TipoPercepcion', e))[1]::text, (xpath('/*/@Clave', e))[1]::text, (xpath('/*/@Concepto', e))[1]::text,
+           coalesce((xpath('/*/@ImporteGravado', e))[1]::text, '0')::numeric, coalesce((xpath('/*/@ImporteExento', e))[1]::text, '0')::numeric,
+           coalesce((xpath('/*/@ImporteGravado', e))[1]::text, '0')::numeric + coalesce((xpath('/*/@ImporteExento', e))[1]::text, '0')::numeric
+    from n, unnest(xpath('//nomina12:Percepcion', $1, ns)) e
+    union all
+    select 'D', (xpath('/*/@TipoDeduccion', e))[1]::text, (xpath('/*/@Clave', e))[1]::text, (xpath('/*/@Concepto', e))[1]::text, 0, 0,
+           coalesce((xpath('/*/@Importe', e))[1]::text, '0')::numeric
+    from n, unnest(xpath('//nomina12:Deduccion', $1, ns)) e
+    union all
+    select 'O', (xpath('/*/@TipoOtroPago', e))[1]::text, (xpath('/*/@Clave', e))[1]::text, (xpath('/*/@Concepto', e))[1]::text, 0, 0,
+           coalesce((xpath('/*/@Importe', e))[1]::text, '0')::numeric
+    from n, unnest(xpath('//nomina12:OtroPago', $1, ns)) e
+$$;
+
+create or replace function RH.fxReciboNominaHorasExtrasRPT(Comprobante xml)
+returns table ("Clave" varchar, "Dias" integer, "TipoHoras" varchar, "HorasExtra" integer, "ImportePagado" numeric) language sql as $$
+    with n(ns) as (select array[array['nomina12', 'http://www.sat.gob.mx/nomina12']])
+    select (xpath('/*/@Clave', p))[1]::text, (xpath('/*/@Dias', h))[1]::text::int, (xpath('/*/@TipoHoras', h))[1]::text,
+           (xpath('/*/@HorasExtra', h))[1]::text::int, (xpath('/*/@ImportePagado', h))[1]::text::numeric
+    from n, unnest(xpath('//nomina12:Percepcion', $1, ns)) p, unnest(xpath('/*/nomina12:HorasExtra', p, ns)) h
+$$;
+
+-- Solicitudes vacacionales activas de otro folio del mismo empleado que se enciman con ésta (no se descuenta dos veces).
+create or replace function RH.SolicitudesVacacionalesValid(IdSolicitudVacacional varchar)
+returns table ("IdSolicitudVacacional" varchar, "FechaIni" timestamp, "FechaFin" timestamp) language sql as $$
+    select o."IdSolicitudVacacional", o."FechaIni", o."FechaFin"
+    from RH.SolicitudesVacacionales s join RH.SolicitudesVacacionales o
+      on o."IdEmpleado" = s."IdEmpleado" and o."IdSolicitudVacacional" <> s."IdSolicitudVacacional" and o."IdStatus" = 2
+     and o."FechaIni" <= s."FechaFin" and o."FechaFin" >= s."FechaIni"
+    where s."IdSolicitudVacacional" = $1
+$$;
+
+-- Fichas de cargo: la cuenta del empleado, la cuenta de cada renglón y su envío a la nómina de ADAM.
+create or replace function RH.fxCuentaIdByFicha(IdFichaTit varchar) returns integer language sql as $$
+    select coalesce((select e."IdCuenta" from RH.FichasTit f join RH.Empleados e on e."IdEmpleado" = f."IdEmpleado" where f."IdFichaTit" = $1), 0)
+$$;
+
+-- La cuenta del renglón es la máscara del concepto con los '#' finales sustituidos por el código del empleado
+-- (ceros a la izquierda), buscada en el catálogo de cuentas de la empresa de la sucursal.
+create or replace function RH.ArmarCuentaFichas(IdFichaDet integer, IdSucursal integer, IdEmpleado integer) returns void language plpgsql as $$
+#variable_conflict use_variable
+declare mascara varchar; codigo varchar; n integer; cuenta integer;
+begin
+    select c."MascaraCuenta" into mascara from RH.FichasDet d join RH.ConceptosFichas c on c."IdConceptoFicha" = d."IdConcepto"
+    where d."IdFichaDet" = IdFichaDet;
+    if mascara is null then
+        raise exception 'El renglón % de la ficha no existe.', IdFichaDet;
+    end if;
+    n := length(mascara) - length(rtrim(mascara, '#'));
+    select e."Codigo" into codigo from RH.Empleados e where e."IdEmpleado" = IdEmpleado;
+    codigo := rtrim(mascara, '#') || case when n > 0 then lpad(right(coalesce(codigo, ''), n), n, '0') else '' end;
+    select a."IdCuenta" into cuenta from Accounting.Cuentas a
+    where a."Codigo" = codigo and (a."IdSucursal" = IdSucursal or a."IdSucursal" = 0 or IdSucursal = 0) order by a."IdSucursal" desc limit 1;
+    if cuenta is null then
+        raise exception 'No existe la cuenta % para el renglón de la ficha.', codigo;
+    end if;
+    update RH.FichasDet set "IdCuenta" = cuenta where "IdFichaDet" = IdFichaDet;
+end $$;
+
+-- Recibos de nómina de ADAM: existencia por trabajador y nómina, el recibo de cada trabajador, timbrado, y búsquedas.
+create table if not exists RH.RecibosNominasAdamEmpleados (
+    "IdRecibosNominaAdamEmpleado" integer generated by default as identity primary key,
+    "Compania" varchar(10) not null,
+    "ClaseNomina" varchar(10) not null,
+    "TipoNomina" varchar(10) not null,
+    "Anio" integer not null,
+    "Periodo" integer not null,
+    "NumTrabajador" varchar(20) not null,
+    "NumeroLiquidacion" integer not null default 0,
+    "IdReciboNominaAdam" varchar(18) not null references RH.RecibosNominasAdam on delete cascade,
+    "FechaReciboNominaAdam" timestamp not null,
+    unique ("Compania", "ClaseNomina", "TipoNomina", "Anio", "Periodo", "NumTrabajador", "NumeroLiquidacion")
+);
+
+create or replace function RH.RecibosNominasAdamEmpleadosUPD(Compania varchar, ClaseNomina varchar, TipoNomina varchar, Anio integer, Periodo integer,
+    NumTrabajador varchar, NumeroLiquidacion integer, IdReciboNominaAdam varchar, FechaReciboNominaAdam timestamp) returns void language sql as $$
+    insert into RH.RecibosNominasAdamEmpleados ("Compania", "ClaseNomina", "TipoNomina", "Anio", "Periodo", "NumTrabajador", "NumeroLiquidacion",
+        "IdReciboNominaAdam", "FechaReciboNominaAdam")
+    values ($1, $2, $3, $4, $5, $6, $7, $8, $9)
+    on conflict ("Compania", "ClaseNomina", "TipoNomina", "Anio", "Periodo", "NumTrabajador", "NumeroLiquidacion")
+    do update set "IdReciboNominaAdam" = excluded."IdReciboNominaAdam", "FechaReciboNominaAdam" = excluded."FechaReciboNominaAdam"
+$$;
+
+create or replace function RH.fxRecibosNominasAdamEmpleadosSEL(Compania varchar, ClaseNomina varchar, TipoNomina varchar, Anio integer,
+    Periodo integer, NumTrabajador varchar, NumeroLiquidacion integer)
+returns table ("IdRecibosNominaAdamEmpleado" integer, "Compania" varchar, "ClaseNomina" varchar, "TipoNomina" varchar, "Anio" integer,
+    "Periodo" integer, "NumTrabajador" varchar, "IdReciboNominaAdam" varchar, "FechaReciboNominaAdam" timestamp) language sql as $$
+    select e."IdRecibosNominaAdamEmpleado", e."Compania", e."ClaseNomina", e."TipoNomina", e."Anio", e."Periodo", e."NumTrabajador",
+           e."IdReciboNominaAdam", e."FechaReciboNominaAdam"
+    from RH.RecibosNominasAdamEmpleados e join RH.RecibosNominasAdam r on r."IdReciboNominaAdam" = e."IdReciboNominaAdam" and r."IdStatus" <> 0
+    where e."Compania" = $1 and e."ClaseNomina" = $2 and e."TipoNomina" = $3 and e."Anio" = $4 and e."Periodo" = $5 and trim(e."NumTrabajador") = trim($6)
+      and e."NumeroLiquidacion" = $7
+$$;
+
+-- ¿Ya hay un recibo vigente (no cancelado) de ese trabajador y nómina de ADAM?
+create or replace function RH.fxRecibosNominasAdamExist(NumTrabajador varchar, Compania varchar, ClaseNomina varchar, TipoNomina varchar,
+    Anio integer, Periodo integer, NumeroLiquidacion integer) returns boolean language sql as $$
+    select exists (select 1 from RH.fxRecibosNominasAdamEmpleadosSEL($2, $3, $4, $5, $6, $1, $7))
+$$;
+
+create or replace function RH.RecibosNominasAdamTimbradoUPD(ID varchar, Timbrado boolean, Error boolean, ErrorTimbrado varchar) returns void language sql as $$
+    update RH.RecibosNominasAdam set "Timbrado" = $2, "Error" = $3, "ErrorTimbrado" = coalesce($4, ''), "LastUpdate" = localtimestamp
+    where "IdReciboNominaAdam" = $1
+$$;
+
+-- Recibos vigentes de una nómina de ADAM con su CFDI (ReciboNominaAdamService.DownloadRecibo: nombres de archivo por RFC, serie y folio).
+create or replace function RH.fxRecibosNominasAdamEmpleadosByNomina(Compania varchar, ClaseNomina varchar, TipoNomina varchar, Anio integer,
+    Periodo integer)
+returns table ("IdReciboNominaAdam" varchar, "NumTrabajador" varchar, "Trabajador" varchar, "IdReciboNomina" varchar, "RFCReceptor" varchar,
+    "Serie" varchar, "Folio" varchar, "Timbrado" boolean) language sql as $$
+    select r."IdReciboNominaAdam", r."NumTrabajador", r."Trabajador", coalesce(d."IdReciboNomina", ''), coalesce(x."RFC", ''),
+           coalesce(x."Serie", ''), coalesce(x."Folio", ''), r."Timbrado"
+    from RH.RecibosNominasAdam r
+    left join lateral (select dd."IdReciboNomina" from RH.RecibosNominasAdamDet dd where dd."IdReciboNominaAdam" = r."IdReciboNominaAdam"
+                       order by dd."IdReciboNominaAdamDet" desc limit 1) d on true
+    left join lateral (select c."IdComprobante", c."RFC", c."Serie", c."Folio" from RH.fxReciboNominaComprobante(d."IdReciboNomina") c) x on true
+    where r."Compania" = $1 and r."ClaseNomina" = $2 and r."TipoNomina" = $3 and r."Anio" = $4 and r."Periodo" = $5 and r."IdStatus" <> 0
+    order by r."NumTrabajador"
+$$;
+
+-- RFC del receptor, serie y folio del CFDI de un recibo de nómina (Accounting.Comprobantes).
+create or replace function RH.fxReciboNominaComprobante(IdReciboNomina varchar)
+returns table ("IdComprobante" varchar, "RFC" varchar, "Serie" varchar, "Folio" varchar) language sql as $$
+    select c."IdComprobante", c."RFCReceptor", c."Serie", c."Folio"::varchar
+    from RH.RecibosNominas r join Accounting.Comprobantes c on c."IdComprobante" = r."IdComprobante"
+    where r."IdReciboNomina" = $1
+$$;
+
+-- Comprobantes (recibos timbrados) de un empleado de la fecha dada en adelante.
+create or replace function RH.fxComprobantesEmpleadoLST(NumEmpleado varchar, Fecha timestamp)
+returns table ("IdReciboNominaAdam" varchar, "IdReciboNomina" varchar, "Compania" varchar, "TipoNomina" varchar, "Anio" integer, "Periodo" integer,
+    "FechaPago" timestamp, "Total" numeric, "IdComprobante" varchar) language sql as $$
+    select a."IdReciboNominaAdam", r."IdReciboNomina", a."Compania", a."TipoNomina", a."Anio", a."Periodo", r."FechaPago", r."Total", r."IdComprobante"
+    from RH.RecibosNominasAdam a
+    join RH.RecibosNominasAdamDet d on d."IdReciboNominaAdam" = a."IdReciboNominaAdam"
+    join RH.RecibosNominas r on r."IdReciboNomina" = d."IdReciboNomina"
+    where trim(a."NumTrabajador") = trim($1) and r."FechaPago" >= $2::date and a."IdStatus" <> 0
+    order by r."FechaPago" desc
+$$;
+
+-- Búsqueda de recibos de ADAM por fecha de creación (fechas opcionales) y la de un sitio de nóminas (sólo timbrados).
+create or replace function RH.fxRecibosNominasAdamByFechaLST(IdUsuario integer, IdSucursal integer, FechaIni timestamp default null,
+    FechaFin timestamp default null)
+returns table ("ID" varchar, "FechaSys" timestamp, "FechaCreacion" timestamptz, "NumTrabajador" varchar, "Trabajador" varchar, "Compania" varchar,
+    "ClaseNomina" varchar, "TipoNomina" varchar, "Anio" integer, "Periodo" integer, "NumeroLiquidacion" integer, "TipoRecibo" varchar,
+    "Timbrado" boolean, "Error" boolean, "ErrorTimbrado" text, "IdStatus" integer, "IdWorkflowStep" integer, "WorkflowStep" varchar) language sql as $$
+    select r."IdReciboNominaAdam", r."FechaSys"::timestamp, r."FechaCreacion", r."NumTrabajador", r."Trabajador", r."Compania", r."ClaseNomina",
+           r."TipoNomina", r."Anio", r."Periodo", r."NumeroLiquidacion", r."TipoRecibo", r."Timbrado", r."Error", r."ErrorTimbrado", r."IdStatus",
+           r."IdWorkflowStep", Documents.fxWorkflowStepTexto(left(r."IdReciboNominaAdam", 3)::int, r."IdWorkflowStep")
+    from RH.RecibosNominasAdam r
+    where (r."IdSucursal" = $2 or $2 = 0) and ($3 is null or r."FechaCreacion" >= $3) and ($4 is null or r."FechaCreacion" < $4::date + 1)
+$$;
+
+create or replace function RH.fxRecibosNominasAdamByFechaLstSitioNominas(IdUsuario integer, IdSucursal integer, FechaIni timestamp default null,
+    FechaFin timestamp default null)
+returns table ("ID" varchar, "FechaSys" timestamp, "FechaCreacion" timestamptz, "NumTrabajador" varchar, "Trabajador" varchar, "Compania" varchar,
+    "ClaseNomina" varchar, "TipoNomina" varchar, "Anio" integer, "Periodo" integer, "NumeroLiquidacion" integer, "TipoRecibo" varchar,
+    "Timbrado" boolean, "Error" boolean, "ErrorTimbrado" text, "IdStatus" integer, "IdWorkflowStep" integer, "WorkflowStep" varchar) language sql as $$
+    select * from RH.fxRecibosNominasAdamByFechaLST($1, $2, $3, $4) where "Timbrado" and "IdStatus" <> 0
+$$;
+
+-- Subsidio para el empleo de la tabla del periodo ('Semanal', 'Quincenal'...) para el ingreso gravado: la tabla mensual de la
+-- compañía 0 (RH.SubsidiosEmpleo) proporcional a los días del periodo.
+create or replace function RH.fxSubsidioAlEmpleo(Periodo varchar, Gravado numeric) returns numeric language sql as $$
+    with d(dias) as (select case upper(coalesce($1, '')) when 'DIARIO' then 1 when 'SEMANAL' then 7 when 'CATORCENAL' then 14
+                                 when 'QUINCENAL' then 15 when 'DECENAL' then 10 else 30.4 end::numeric)
+    select coalesce((select round(s."Subsidio" * d.dias / 30.4, 2) from RH.SubsidiosEmpleo s
+                     where s."IdCompania" = 0 and $2 * 30.4 / d.dias between s."LimiteInferior" and s."LimiteSuperior" limit 1), 0)
+    from d
+$$;
+
+-- Programaciones de recibos de ADAM: bitácora por empleado (detalle), sustituciones, el trabajo en la cola, y consultas.
+create table if not exists RH.ProgramacionesRecibosAdamDet (
+    "ID" integer generated by default as identity primary key,
+    "IdProgramacion" varchar(18) not null references RH.ProgramacionesRecibosAdam on delete cascade,
+    "FechaSys" date not null,
+    "Fecha" date not null,
+    "Hora" timestamp not null,
+    "IdEmpleado" integer not null default 0,
+    "Registro" text not null default '',
+    "Proceso" varchar(50) not null default ''
+);
+
+create or replace function RH.ProgramacionesRecibosAdamDetUPD(IdProgramacionReciboAdam varchar, FechaProgramacionReciboAdam timestamp,
+    Fecha timestamp, Hora timestamp, IdEmpleado integer, Registro varchar, Proceso varchar) returns void language sql as $$
+    insert into RH.ProgramacionesRecibosAdamDet ("IdProgramacion", "FechaSys", "Fecha", "Hora", "IdEmpleado", "Registro", "Proceso")
+    values ($1, $2::date, $3::date, $4, coalesce($5, 0), coalesce($6, ''), coalesce($7, ''))
+$$;
+
+create or replace function RH.ProgramacionesRecibosAdamDetDEL(ID integer, IdDocumento varchar) returns void language sql as $$
+    delete from RH.ProgramacionesRecibosAdamDet where "ID" = $1 and "IdProgramacion" = $2
+$$;
+
+create or replace function RH.fxProgramacionesRecibosAdamDetail(IdDocumento varchar, IdUsuario integer)
+returns table ("ID" integer, "IdProgramacionReciboAdam" varchar, "FechaProgramacionReciboAdam" timestamp, "Fecha" timestamp, "Hora" timestamp,
+    "IdEmpleado" integer, "NumTrabajador" varchar, "Empleado" varchar, "Registro" text, "Proceso" varchar) language sql as $$
+    select d."ID", d."IdProgramacion", d."FechaSys"::timestamp, d."Fecha"::timestamp, d."Hora", d."IdEmpleado", coalesce(e."Codigo", ''),
+           coalesce(RH.fxNombreEmpleado(e."IdPersona"), ''), d."Registro", d."Proceso"
+    from RH.ProgramacionesRecibosAdamDet d left join RH.Empleados e on e."IdEmpleado" = d."IdEmpleado"
+    where d."IdProgramacion" = $1 order by d."ID"
+$$;
+
+-- Búsqueda de programaciones con su bitácora (fechas de FechaSys opcionales, antes del usuario y la sucursal).
+drop type if exists RH.ProgramacionReciboAdamLST cascade;
+create type RH.ProgramacionReciboAdamLST as ("ID" varchar, "FechaSys" timestamp, "Compania" varchar, "ClaseNomina" varchar,
+    "TipoNomina" varchar, "Anio" integer, "Periodo" integer, "FechaProgramacion" timestamp, "Tipo" varchar, "Generar" boolean, "Timbrar" boolean,
+    "Enviar" boolean, "Cancelar" boolean, "Recibos" integer, "Errores" integer, "Observacion" varchar, "IdStatus" integer, "IdWorkflowStep" integer,
+    "WorkflowStep" varchar);
+
+create or replace function RH.fxProgramacionRecibosAdamDetail(FechaIni timestamp, FechaFin timestamp, IdUsuario integer, IdSucursal integer)
+returns setof RH.ProgramacionReciboAdamLST language sql as $$
+    select p."IdProgramacion", p."FechaSys"::timestamp, p."Compania", p."ClaseNomina", p."TipoNomina", p."Anio", p."Periodo", p."FechaProgramacion",
+           p."Tipo", p."Generar", p."Timbrar", p."Enviar", p."Cancelar", p."Recibos",
+           (select count(*)::int from RH.ProgramacionesRecibosAdamDet d where d."IdProgramacion" = p."IdProgramacion"), p."Observacion",
+           p."IdStatus", p."IdWorkflowStep", Documents.fxWorkflowStepTexto(left(p."IdProgramacion", 3)::int, p."IdWorkflowStep")
+    from RH.ProgramacionesRecibosAdam p
+    where (p."IdSucursal" = $4 or $4 = 0) and ($1 is null or p."FechaSys" >= $1::date) and ($2 is null or p."FechaSys" <= $2::date)
+$$;
+
+create or replace function RH.fxProgramacionRecibosAdamDetail(IdUsuario integer, IdSucursal integer)
+returns setof RH.ProgramacionReciboAdamLST language sql as $$
+    select * from RH.fxProgramacionRecibosAdamDetail(null::timestamp, null::timestamp, $1, $2)
+$$;
+
+create or replace function RH.fxProgramacionRecibosAdamDetail(FechaIni timestamp, IdUsuario integer, IdSucursal integer)
+returns setof RH.ProgramacionReciboAdamLST language sql as $$
+    select * from RH.fxProgramacionRecibosAdamDetail($1, null::timestamp, $2, $3)
+$$;
+
+-- ¿Otra programación vigente (no cancelada, distinta de la referencia) de la misma nómina de ADAM para el mismo día?
+create or replace function RH.fxProgramacionesRecibosAdamExist(IdReferencia varchar, Fecha timestamp, ClaseNomina varchar, TipoNomina varchar,
+    Anio integer, Periodo integer, Compania varchar) returns boolean language sql as $$
+    select exists (select 1 from RH.ProgramacionesRecibosAdam p
+                   where p."IdProgramacion" <> coalesce($1, '') and p."IdStatus" <> 0 and p."Tipo" = 'R' and p."FechaProgramacion"::date = $2::date
+                     and p."ClaseNomina" = $3 and p."TipoNomina" = $4 and p."Anio" = $5 and p."Periodo" = $6 and p."Compania" = $7)
+$$;
+
+-- El último trabajo de la cola de la programación (0 si no hay).
+create or replace function RH.fxProgramacionReciboAdamJob(IdProgramacion varchar) returns integer language sql as $$
+    select coalesce((select max(q."IdJobQueue") from dbo.JobQueue q join dbo.JobOrigenes o on o."IdJobOrigen" = q."IdJobOrigen"
+                     where o."Codigo" = 'RH_PROGRAMACION_ADAM' and q."Referencia" = $1), 0)
+$$;
+
+-- Archivo que dejó la programación de descarga (su observación), o nulo si aún no termina.
+create or replace function RH.fxProgramacionFileToDownload(IdProgramacion varchar) returns varchar language sql as $$
+    select nullif("Observacion", '') from RH.ProgramacionesRecibosAdam where "IdProgramacion" = $1 and "Tipo" = 'D'
+$$;
+
+create table if not exists RH.ProgramacionesRecibosAdamSustituciones (
+    "ID" integer generated by default as identity primary key,
+    "IdProgramacion" varchar(18) not null references RH.ProgramacionesRecibosAdam on delete cascade,
+    "FechaSys" date not null,
+    "IdReciboNominaAdam" varchar(18) not null,
+    "Empleado" varchar(30) not null default ''
+);
+
+create or replace function RH.ProgramacionesRecibosAdamSustitucionINS(IdProgramacionReciboAdam varchar, FechaSys timestamp, IdReciboNominaAdam varchar,
+    Empleado varchar) returns void language sql as $$
+    insert into RH.ProgramacionesRecibosAdamSustituciones ("IdProgramacion", "FechaSys", "IdReciboNominaAdam", "Empleado")
+    values ($1, $2::date, $3, coalesce($4, ''))
+$$;
+
+create or replace function RH.fxProgramacionRecibosAdamSustituciones(IdProgramacionReciboAdam varchar, FechaSys timestamp)
+returns table ("IdReciboNominaAdam" varchar, "Empleado" varchar, "NumTrabajador" varchar) language sql as $$
+    select s."IdReciboNominaAdam", s."Empleado", coalesce(r."NumTrabajador", '')
+    from RH.ProgramacionesRecibosAdamSustituciones s left join RH.RecibosNominasAdam r on r."IdReciboNominaAdam" = s."IdReciboNominaAdam"
+    where s."IdProgramacion" = $1 and s."FechaSys" = $2::date order by s."ID"
+$$;
+
 -- ================================================================ cola de trabajos de RH
 
 -- Orígenes de la cola (dbo.JobOrigenes, Codigo = etiqueta con que el código encola): la clase IQueueable que los
@@ -4228,7 +5727,6 @@ on conflict do nothing;
 insert into RH.ChecadoresEventos ("Nombre", "IdJobOrigen")
 select 'Descargar Transacciones', "IdJobOrigen" from dbo.JobOrigenes where "Codigo" = 'RH_CHECADORES'
 on conflict do nothing;
-
 
 -- Registro de los catálogos de RH (dbo.fxCatalogosCustom).
 insert into dbo.CatalogosCustom ("Entidad", "IdEmpresa")

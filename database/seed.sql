@@ -107,3 +107,31 @@ begin
         end loop;
     end loop;
 end $do$;
+-- ==== RH (011) ====
+-- Tipos de documento de RH (los servicios los buscan por su TAG): pasos en orden y, en cada paso, las actividades que
+-- ejecuta su servicio (separadas por coma; '' = ninguna)
+do $do$
+declare r record; tipo integer; act integer; i integer; t varchar;
+begin
+    for r in select * from (values
+        ('RH_NOMINA', 'Nómina', array['CAPTURA:Capturar:Capturada', 'AUTORIZA:Autorizar:Autorizada'], array['', '']),
+        ('RH_RECIBOS_NOMINA', 'Recibo de nómina', array['INVOICE:Timbrar:Timbrado'], array['INVOICE']),
+        ('RH_RECIBOS_NOMINA_ADAM', 'Recibo de nómina de ADAM', array['FACTURAR_RECIBO:Timbrar:Timbrado'], array['FACTURAR_RECIBO']),
+        ('PROGRAMACION_RECIBO_ADAM', 'Programación de recibos de ADAM', array['PROGRAMA:Programar:Programada'], array['']),
+        ('RH_VACATION_REQUEST', 'Solicitud de vacaciones', array['AUTORIZA:Autorizar:Autorizada'], array['DISCOUNT,KARDEX']),
+        ('RH_FICHAS_CARGO', 'Ficha de cargo', array['APPLY:Aplicar:Aplicada', 'AUTHORIZE:Autorizar:Autorizada'], array['APPLY', 'AUTHORIZE'])
+        ) v(codigo, nombre, pasos, actividades)
+    loop
+        if exists (select 1 from Documents.Tipos x where x."Codigo" = r.codigo) then
+            continue;
+        end if;
+        tipo := Documents.TipoSemilla(r.codigo, r.nombre, r.pasos);
+        for i in 1 .. array_length(r.actividades, 1) loop
+            foreach t in array coalesce(string_to_array(nullif(r.actividades[i], ''), ','), '{}') loop
+                insert into Documents.Actividades ("IdTipoDocumento", "Tag", "Descripcion", "Orden") values (tipo, t, t, i)
+                returning "IdActividad" into act;
+                insert into Documents.WorkflowActividades values (tipo, i, act);
+            end loop;
+        end loop;
+    end loop;
+end $do$;

@@ -216,7 +216,7 @@ namespace Miratix.Business.RH
             res.TotalCargo = (decimal)DocInfo["TotalCargo"];
             res.MontoDescontar = (decimal)DocInfo["MontoDescontar"];
             res.IdTipoDescuento = (int)DocInfo["IdTipoDescuento"];
-            res.IdWorkFlowStep = (int)DocInfo["IdWorkFlowStep"];
+            res.IdWorkFlowStep = (int)DocInfo["IdWorkflowStep"];
             res.TotalFicha = (decimal)DocInfo["TotalFicha"];
             res.Descripcion =DocInfo["Descripcion"].ToString();
             res.Tipo = DocInfo["Tipo"].ToString();

@@ -51,8 +51,10 @@ namespace SqlServer
         }
 
         private static readonly ConcurrentDictionary<string, ProcInfo[]> ProcCache = new ConcurrentDictionary<string, ProcInfo[]>();
-        private static Dictionary<string, string> _columns = new Dictionary<string, string>();
-        private static DateTime _columnsLoaded = DateTime.MinValue;
+        // Por base: el sustituto sirve también bases propias (ver TdsServer.Login).
+        private static readonly Dictionary<string, Dictionary<string, string>> ColumnsByDb = new Dictionary<string, Dictionary<string, string>>();
+        private static readonly Dictionary<string, DateTime> ColumnsLoaded = new Dictionary<string, DateTime>();
+        private Dictionary<string, string> _columns = new Dictionary<string, string>();
         private static readonly object ColumnsLock = new object();
         private static long _lastTransaction;
 
@@ -65,6 +67,23 @@ namespace SqlServer
             _conn = new NpgsqlConnection(connectionString);
             _conn.Open();
             LoadColumns(false);
+        }
+
+        private static readonly ConcurrentDictionary<string, bool> Databases = new ConcurrentDictionary<string, bool>();
+
+        /// <summary>¿Existe la base en el servidor de PostgreSQL de la cadena dada?</summary>
+        public static bool DatabaseExists(string connectionString, string database)
+        {
+            return Databases.GetOrAdd(database, name =>
+            {
+                using (var conn = new NpgsqlConnection(connectionString))
+                using (var cmd = new NpgsqlCommand("select exists (select 1 from pg_database where datname = $1)", conn))
+                {
+                    conn.Open();
+                    cmd.Parameters.Add(new NpgsqlParameter { Value = name });
+                    return (bool)cmd.ExecuteScalar();
+                }
+            });
         }
 
         public void Dispose()
@@ -80,8 +99,12 @@ namespace SqlServer
         {
             lock (ColumnsLock)
             {
-                if (!force && (DateTime.UtcNow - _columnsLoaded).TotalSeconds < 2)
+                string db = _conn.Database;
+                if (!force && ColumnsLoaded.TryGetValue(db, out DateTime loaded) && (DateTime.UtcNow - loaded).TotalSeconds < 2)
+                {
+                    _columns = ColumnsByDb[db];
                     return;
+                }
                 var map = new Dictionary<string, string>();
                 const string sql = @"
 select a.attname::text from pg_attribute a
@@ -106,8 +129,8 @@ select x.name from pg_proc p
                             map[key] = name;
                     }
                 }
-                _columns = map;
-                _columnsLoaded = DateTime.UtcNow;
+                _columns = ColumnsByDb[db] = map;
+                ColumnsLoaded[db] = DateTime.UtcNow;
             }
         }
 
@@ -292,7 +315,7 @@ select x.name from pg_proc p
 
         private ProcInfo FindProc(string schema, string name, List<TdsParam> parameters)
         {
-            string key = SqlTranslator.LowerAscii(schema) + "." + SqlTranslator.LowerAscii(name);
+            string key = _conn.Database + ":" + SqlTranslator.LowerAscii(schema) + "." + SqlTranslator.LowerAscii(name);
             ProcInfo[] found;
             if (!ProcCache.TryGetValue(key, out found))
             {

@@ -255,6 +255,7 @@ namespace SqlServer
             public bool Count;
             public bool ObjectCall; // paréntesis de una función o subconsulta en FROM: tras él puede venir un alias
             public string Limit;   // TOP n pendiente para el SELECT dentro de este paréntesis
+            public bool Apply;     // subconsulta de OUTER APPLY: tras ella y su alias va ON true
         }
 
         private static PgStatement Emit(List<Tok> t, IReadOnlyDictionary<string, string> columns)
@@ -283,6 +284,7 @@ namespace SqlServer
             bool objectPos = false;         // esperando nombre de objeto tras FROM/JOIN/...
             bool aliasPos = false;          // justo después de un nombre de objeto
             bool pendingCount = false, pendingCast = false, pendingObjectCall = false;
+            bool pendingApply = false, applyOn = false; // OUTER APPLY → LEFT JOIN LATERAL (...) alias ON true
 
             Action<string, bool> put = (text, space) =>
             {
@@ -303,8 +305,8 @@ namespace SqlServer
                     objectPos = false;
                     if (tok.Text == "(")
                     {
-                        parens.Push(new Paren { Cast = pendingCast, Count = pendingCount, ObjectCall = wasObject || pendingObjectCall });
-                        pendingCast = pendingCount = pendingObjectCall = false;
+                        parens.Push(new Paren { Cast = pendingCast, Count = pendingCount, ObjectCall = wasObject || pendingObjectCall, Apply = pendingApply });
+                        pendingCast = pendingCount = pendingObjectCall = pendingApply = false;
                         aliasPos = false;
                         put("(", tok.Space);
                         continue;
@@ -317,6 +319,11 @@ namespace SqlServer
                         if (closing.Count && !(next != null && next.Is("OVER")))
                             sb.Append("::int");
                         aliasPos = closing.ObjectCall;
+                        if (closing.Apply)
+                        {
+                            bool alias = next != null && (next.Is("AS") || ((next.Kind == K.Ident || next.Kind == K.QIdent) && !(next.Kind == K.Ident && Keywords.Contains(next.Text))));
+                            if (alias) applyOn = true; else put("ON true", true);
+                        }
                         continue;
                     }
                     if (tok.Text == "." && wasObject)
@@ -393,7 +400,23 @@ namespace SqlServer
                     continue;
                 }
 
-                if (upper == "WITH" && next != null && next.IsSym("(") && i + 3 < t.Count && t[i + 2].Is("NOLOCK") && t[i + 3].IsSym(")"))
+                if (upper == "OUTER" && next != null && next.Is("APPLY"))
+                {
+                    put("LEFT JOIN LATERAL", tok.Space);
+                    i++;
+                    objectPos = pendingApply = true;
+                    aliasPos = false;
+                    continue;
+                }
+                if (upper == "CROSS" && next != null && next.Is("APPLY"))
+                {
+                    put("CROSS JOIN LATERAL", tok.Space);
+                    i++;
+                    objectPos = true;
+                    aliasPos = false;
+                    continue;
+                }
+                if (upper == "WITH" && next != null && next.IsSym("(") && i + 3 < t.Count && (t[i + 2].Is("NOLOCK") || t[i + 2].Is("READUNCOMMITTED")) && t[i + 3].IsSym(")"))
                 {
                     i += 3;
                     continue;
@@ -457,12 +480,14 @@ namespace SqlServer
                     // Alias de tabla sin AS (FROM dbo.Sucursales S): se deja como está.
                     aliasPos = false;
                     put(tok.Kind == K.Ident ? tok.Text : Quote(tok.Text), tok.Space);
+                    if (applyOn) { put("ON true", true); applyOn = false; }
                     continue;
                 }
 
                 if (prev != null && prev.Is("AS"))
                 {
                     put(Quote(tok.Text), tok.Space);
+                    if (applyOn) { put("ON true", true); applyOn = false; }
                     continue;
                 }
 

@@ -210,7 +210,14 @@ namespace SqlServer
             string database = dbLength > 0 ? new TdsReader(payload, dbOffset).Unicode(dbLength) : "miratix";
             try
             {
-                _backend = new PgBackend(_pg);
+                // Otra base pedida por nombre (Initial Catalog=X) es la base propia "<base>_x" si existe (la de ADAM,
+                // por ejemplo); si no, la base del sustituto.
+                var pg = new Npgsql.NpgsqlConnectionStringBuilder(_pg);
+                string propia = pg.Database + "_" + SqlTranslator.LowerAscii(database);
+                if (!string.Equals(database, pg.Database, StringComparison.OrdinalIgnoreCase)
+                    && System.Text.RegularExpressions.Regex.IsMatch(propia, "^[a-z0-9_]+$") && PgBackend.DatabaseExists(_pg, propia))
+                    pg.Database = propia;
+                _backend = new PgBackend(pg.ConnectionString);
             }
             catch (Exception ex)
             {
