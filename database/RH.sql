@@ -5705,6 +5705,270 @@ returns table ("IdReciboNominaAdam" varchar, "Empleado" varchar, "NumTrabajador"
     where s."IdProgramacion" = $1 and s."FechaSys" = $2::date order by s."ID"
 $$;
 
+-- ================================================================ interfaz con ADAM: empleados, incidencias, fichas y recibos
+
+-- Catálogo del SAT de periodicidad del pago (c_PeriodicidadPago): ReciboNominaAdamService busca el código por la descripción
+-- que trae el recibo de ADAM.
+create table if not exists RH.PeriodicidadesPagoSAT (
+    "Codigo" varchar(2) primary key,
+    "Descripcion" varchar(50) not null unique
+);
+insert into RH.PeriodicidadesPagoSAT values ('01', 'Diario'), ('02', 'Semanal'), ('03', 'Catorcenal'), ('04', 'Quincenal'), ('05', 'Mensual'),
+    ('06', 'Bimestral'), ('07', 'Unidad obra'), ('08', 'Comisión'), ('09', 'Precio alzado'), ('10', 'Decenal'), ('99', 'Otra Periodicidad')
+on conflict do nothing;
+
+create or replace function RH.fxPeriodicidadPago()
+returns table ("Codigo" varchar, "Descripcion" varchar) language sql as $$
+    select "Codigo", "Descripcion" from RH.PeriodicidadesPagoSAT order by "Codigo"
+$$;
+
+-- Trabajadores de ADAM de una compañía (todos o uno), leídos de su base.
+create or replace function RH.fxTrabajadoresAdam(IdEmpresaAdam integer, Compania varchar, Trabajador varchar)
+returns table (trabajador varchar, nombre varchar, apellido_paterno varchar, apellido_materno varchar, rfc varchar, curp varchar, imss varchar,
+    clase_nomina varchar, tipo_nomina varchar, fecha_ingreso date, fecha_baja date, sueldo_diario numeric, salario_integrado numeric,
+    sindicalizado boolean, puesto varchar) language sql stable as $$
+    select * from dblink(ADAM.fxConexion($1), format(
+        'select t.trabajador, t.nombre, t.apellido_paterno, t.apellido_materno, t.rfc, t.curp, t.imss, t.clase_nomina, t.tipo_nomina,
+                t.fecha_ingreso, t.fecha_baja, t.sueldo_diario, t.salario_integrado, t.sindicalizado, coalesce(p.descripcion, %L)
+         from dbo.trabajadores_grales t left join dbo.plazas z on z.compania = t.compania and z.trabajador = t.trabajador
+         left join dbo.puestos p on p.puesto = z.puesto
+         where t.compania = %L and (%L = %L or t.trabajador = trim(%L)) order by t.trabajador', '', $2, coalesce($3, ''), '', coalesce($3, '')))
+      as t(trabajador varchar, nombre varchar, apellido_paterno varchar, apellido_materno varchar, rfc varchar, curp varchar, imss varchar,
+           clase_nomina varchar, tipo_nomina varchar, fecha_ingreso date, fecha_baja date, sueldo_diario numeric, salario_integrado numeric,
+           sindicalizado boolean, puesto varchar)
+$$;
+
+-- Importa (da de alta o actualiza) un trabajador de ADAM como empleado de la sucursal de su empresa ADAM: persona, compañía,
+-- clase de nómina (por su código en la compañía), fechas, sueldo y baja.
+create or replace function RH.EmpleadosAdamUPD(IdEmpresaAdam integer, Compania varchar, CodigoEmpleado varchar) returns void language plpgsql as $$
+#variable_conflict use_variable
+declare ea RH.EmpresasAdam; cia integer; t record; e RH.Empleados; persona integer; clase integer; id integer;
+begin
+    select * into ea from RH.EmpresasAdam x where x."IdEmpresaAdam" = IdEmpresaAdam;
+    select c."IdCompania" into cia from RH.Companias c where c."IdEmpresaAdam" = IdEmpresaAdam and c."Codigo" = Compania;
+    if cia is null then
+        raise exception 'La compañía % no está registrada para la empresa de ADAM %.', Compania, IdEmpresaAdam;
+    end if;
+    select * into t from RH.fxTrabajadoresAdam(IdEmpresaAdam, Compania, CodigoEmpleado);
+    if t.trabajador is null then
+        raise exception 'El trabajador % no existe en la compañía % de ADAM.', CodigoEmpleado, Compania;
+    end if;
+    select * into e from RH.Empleados x where x."Codigo" = t.trabajador and x."IdEmpresa" = ea."IdEmpresa" order by x."IdEmpleado" limit 1;
+    persona := dbo.PersonasUPD(coalesce(e."IdPersona", 0), 'RH' || t.trabajador, ea."IdEmpresa", ea."IdSucursal", 0, 'ADAM',
+        t.nombre, t.apellido_paterno, t.apellido_materno);
+    select c."IdClaseNomina" into clase from RH.ClasesNominas c where c."IdCompania" = cia and c."Codigo" = t.clase_nomina;
+    id := RH.EmpleadosUPD(coalesce(e."IdEmpleado", 0), t.trabajador, ea."IdEmpresa", ea."IdSucursal", 0, 'ADAM',
+        FechaIngreso => t.fecha_ingreso::timestamp, IMSS => t.imss, CURP => t.curp, RFC => t.rfc, Sueldo => t.sueldo_diario,
+        IdClaseNomina => coalesce(clase, 0), Sindicalizado => t.sindicalizado, IdPersona => persona);
+    update RH.Empleados set "IdCompania" = cia, "FechaBaja" = t.fecha_baja, "Activo" = t.fecha_baja is null,
+        "DeactivateDate" = case when t.fecha_baja is null then null else t.fecha_baja end
+    where "IdEmpleado" = id;
+end $$;
+
+-- Importa todos los trabajadores de las compañías de las empresas ADAM activas de la sucursal.
+create or replace function RH.InterfazarEmpleadosADAM(IdSucursalSelmevik integer) returns void language plpgsql as $$
+declare c record; t record;
+begin
+    for c in select c."IdEmpresaAdam", c."Codigo" from RH.Companias c join RH.EmpresasAdam e on e."IdEmpresaAdam" = c."IdEmpresaAdam"
+             where e."Activo" and c."Activo" and (e."IdSucursal" = $1 or $1 = 0) loop
+        for t in select x.trabajador from RH.fxTrabajadoresAdam(c."IdEmpresaAdam", c."Codigo", null) x loop
+            perform RH.EmpleadosAdamUPD(c."IdEmpresaAdam", c."Codigo", t.trabajador);
+        end loop;
+    end loop;
+end $$;
+
+-- Datos de ADAM del empleado de la sucursal para capturar su ficha de cargo: compañía, nómina, puesto, sueldo y el periodo en curso.
+create or replace function RH.EmpledoInfoADAM(IdSucursal integer, CodigoEmpleado varchar)
+returns table ("IdEmpleado" integer, "Codigo" varchar, "Nombre" varchar, "IdCompania" integer, "Compania" varchar, "IdEmpresaAdam" integer,
+    "ClaseNomina" varchar, "TipoNomina" varchar, "Puesto" varchar, "SueldoDiario" numeric, "FechaIngreso" timestamp, "Anio" integer,
+    "Periodo" integer) language sql as $$
+    select e."IdEmpleado", e."Codigo", RH.fxNombreEmpleado(e."IdPersona"), c."IdCompania", c."Codigo", c."IdEmpresaAdam", t.clase_nomina,
+           t.tipo_nomina, t.puesto, t.sueldo_diario, t.fecha_ingreso::timestamp, p.anio, p.periodo
+    from RH.Empleados e
+    join RH.Companias c on c."IdCompania" = e."IdCompania"
+    cross join lateral RH.fxTrabajadoresAdam(c."IdEmpresaAdam", c."Codigo", e."Codigo") t
+    left join lateral dblink(ADAM.fxConexion(c."IdEmpresaAdam"), format(
+        'select anio, periodo from dbo.periodos where compania = %L and tipo_nomina = %L and fecha_final >= current_date order by fecha_final limit 1',
+        c."Codigo", t.tipo_nomina)) as p(anio integer, periodo integer) on true
+    where e."Codigo" = $2 and (e."IdSucursal" = $1 or $1 = 0)
+$$;
+
+-- Descuentos que el empleado tiene en ADAM (los que mandaron sus fichas y los que ya traía), con la ficha de origen.
+create or replace function RH.InfoDescuentosEmpleadoADAM(IdEmpleado integer, IdSucursal integer)
+returns table ("Folio" varchar, "TipoNomina" varchar, "Anio" integer, "Periodo" integer, "Concepto" integer, "Importe" numeric,
+    "Descripcion" varchar) language sql as $$
+    select d.folio, d.tipo_nomina, d.anio, d.periodo, d.concepto, d.importe, coalesce(f."Descripcion", '')
+    from RH.Empleados e
+    join RH.Companias c on c."IdCompania" = e."IdCompania"
+    cross join lateral dblink(ADAM.fxConexion(c."IdEmpresaAdam"), format(
+        'select folio, tipo_nomina, anio, periodo, concepto, importe from dbo.descuentos where compania = %L and trabajador = %L order by anio, periodo',
+        c."Codigo", e."Codigo")) as d(folio varchar, tipo_nomina varchar, anio integer, periodo integer, concepto integer, importe numeric)
+    left join RH.FichasTit f on f."IdFichaTit" = d.folio
+    where e."IdEmpleado" = $1 and (e."IdSucursal" = $2 or $2 = 0)
+$$;
+
+-- Manda a la nómina de ADAM el descuento de la ficha de cargo: el monto a descontar (o el total) en el periodo y concepto de la ficha.
+create or replace function RH.InterfazaADAMFicha(IdSucursal integer, IdFichaTit varchar) returns void language plpgsql as $$
+#variable_conflict use_variable
+declare f RH.FichasTit; empresa integer; codigo varchar;
+begin
+    select * into f from RH.FichasTit x where x."IdFichaTit" = IdFichaTit;
+    if f."IdFichaTit" is null then
+        raise exception 'La ficha % no existe.', IdFichaTit;
+    end if;
+    select c."IdEmpresaAdam" into empresa from RH.Companias c where c."Codigo" = f."Compania" and (c."IdSucursal" = IdSucursal or c."IdSucursal" = 0
+        or IdSucursal = 0) order by c."IdSucursal" desc limit 1;
+    if empresa is null then
+        raise exception 'La compañía % de la ficha no está registrada.', f."Compania";
+    end if;
+    select e."Codigo" into codigo from RH.Empleados e where e."IdEmpleado" = f."IdEmpleado";
+    perform dblink_exec(ADAM.fxConexion(empresa), format(
+        'insert into dbo.descuentos values (%L, %L, %L, %s, %s, %s, %s, %L) on conflict (folio) do update set importe = excluded.importe,
+           anio = excluded.anio, periodo = excluded.periodo, concepto = excluded.concepto',
+        f."Compania", codigo, f."TipoNomina", f."Ejercicio", f."PeriodoDescontar", f."ConceptoAdam",
+        case when f."MontoDescontar" > 0 then f."MontoDescontar" else f."TotalFicha" end, f."IdFichaTit"));
+end $$;
+
+-- Interfaz de incidencias a ADAM: las interfaces (RH.InterfazAdam) con sus renglones, las incidencias del kárdex por mandar y el envío.
+create table if not exists RH.InterfazAdam (
+    "IdInterfazAdam" integer generated by default as identity primary key,
+    "IdDepartamento" integer not null default 0,
+    "IdEmpresaAdam" integer not null,
+    "FechaIni" date not null,
+    "FechaFin" date not null,
+    "Incidencias" integer not null default 0,
+    "IdSucursal" integer not null default 0,
+    "IdJob" integer not null default 0,
+    "UserCreate" integer not null default 0,
+    "PCUpdate" varchar(100) not null default '',
+    "CreateDate" timestamp not null default localtimestamp
+);
+
+create or replace function RH.InterfazAdamUPD(INOUT ID integer, IdDepartamento integer, IdEmpresaAdam integer, FechaIni timestamp, FechaFin timestamp,
+    Incidencias integer, UserCreate integer, IdSucursal integer, PcUpdate varchar, IdJob integer) returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if coalesce(ID, 0) = 0 then
+        insert into RH.InterfazAdam ("IdDepartamento", "IdEmpresaAdam", "FechaIni", "FechaFin", "Incidencias", "UserCreate", "IdSucursal", "PCUpdate", "IdJob")
+        values (IdDepartamento, IdEmpresaAdam, FechaIni::date, FechaFin::date, Incidencias, UserCreate, IdSucursal, coalesce(PcUpdate, ''), IdJob)
+        returning "IdInterfazAdam" into ID;
+    else
+        update RH.InterfazAdam set "IdDepartamento" = IdDepartamento, "IdEmpresaAdam" = IdEmpresaAdam, "FechaIni" = FechaIni::date,
+            "FechaFin" = FechaFin::date, "Incidencias" = Incidencias, "IdSucursal" = IdSucursal, "PCUpdate" = coalesce(PcUpdate, ''), "IdJob" = IdJob
+        where "IdInterfazAdam" = ID;
+    end if;
+end $$;
+
+create or replace function RH.fxInterfazAdamSEL(ID integer)
+returns table ("IdInterfazAdam" integer, "IdDepartamento" integer, "IdEmpresaAdam" integer, "FechaIni" timestamp, "FechaFin" timestamp,
+    "Incidencias" integer, "IdSucursal" integer, "IdJob" integer) language sql as $$
+    select "IdInterfazAdam", "IdDepartamento", "IdEmpresaAdam", "FechaIni"::timestamp, "FechaFin"::timestamp, "Incidencias", "IdSucursal", "IdJob"
+    from RH.InterfazAdam where "IdInterfazAdam" = $1
+$$;
+
+create table if not exists RH.InterfazAdamDet (
+    "ID" integer generated by default as identity primary key,
+    "IdInterfazAdam" integer not null references RH.InterfazAdam on delete cascade,
+    "Fecha" date not null,
+    "IdSucursal" integer not null default 0,
+    "IdEmpleado" integer not null,
+    "CodigoEmpleado" varchar(30) not null default '',
+    "Empleado" varchar(250) not null default '',
+    "IdIncidencia" integer not null,
+    "Folio" varchar(50) not null default '',
+    "IdTurno" integer not null default 0
+);
+
+create or replace function RH.InterfazAdamDetUPD(ID integer, IdInterfazAdam integer, Fecha timestamp, IdSucursal integer, IdEmpleado integer,
+    CodigoEmpleado varchar, Empleado varchar, IdIncidencia integer, Folio varchar, IdTurno integer) returns void language plpgsql as $$
+#variable_conflict use_variable
+begin
+    update RH.InterfazAdamDet set "Fecha" = Fecha::date, "IdSucursal" = IdSucursal, "IdEmpleado" = IdEmpleado, "CodigoEmpleado" = coalesce(CodigoEmpleado, ''),
+        "Empleado" = coalesce(Empleado, ''), "IdIncidencia" = IdIncidencia, "Folio" = coalesce(Folio, ''), "IdTurno" = IdTurno
+    where "ID" = ID and "IdInterfazAdam" = IdInterfazAdam;
+    if not found then
+        insert into RH.InterfazAdamDet ("IdInterfazAdam", "Fecha", "IdSucursal", "IdEmpleado", "CodigoEmpleado", "Empleado", "IdIncidencia", "Folio", "IdTurno")
+        values (IdInterfazAdam, Fecha::date, IdSucursal, IdEmpleado, coalesce(CodigoEmpleado, ''), coalesce(Empleado, ''), IdIncidencia,
+            coalesce(Folio, ''), IdTurno);
+    end if;
+end $$;
+
+create or replace function RH.fxInterfazAdamDetSEL(IdInterfazAdam integer)
+returns table ("ID" integer, "Fecha" timestamp, "IdSucursal" integer, "IdEmpleado" integer, "CodigoEmpleado" varchar, "Empleado" varchar,
+    "IdIncidencia" integer, "Incidencia" varchar, "Folio" varchar, "IdTurno" integer) language sql as $$
+    select d."ID", d."Fecha"::timestamp, d."IdSucursal", d."IdEmpleado", d."CodigoEmpleado", d."Empleado", d."IdIncidencia", coalesce(i."Nombre", ''),
+           d."Folio", d."IdTurno"
+    from RH.InterfazAdamDet d left join RH.Incidencias i on i."IdIncidencia" = d."IdIncidencia"
+    where d."IdInterfazAdam" = $1 order by d."Fecha", d."CodigoEmpleado"
+$$;
+
+-- Incidencias del kárdex por interfazar: días con incidencia entre las fechas de empleados de las compañías de la empresa ADAM
+-- (del departamento, con sus subdepartamentos, si se da).
+create or replace function RH.fxInterfaseADAM(FechaIni timestamp, FechaFin timestamp, IdDepartamento integer, IdSucursal integer, IdEmpresaADAM integer,
+    IdEmpresa integer)
+returns table ("ID" integer, "Fecha" timestamp, "IdSucursal" integer, "IdEmpleado" integer, "CodigoEmpleado" varchar, "Empleado" varchar,
+    "IdIncidencia" integer, "Incidencia" varchar, "Folio" varchar, "IdTurno" integer) language sql as $$
+    select 0, k."Fecha"::timestamp, e."IdSucursal", e."IdEmpleado", e."Codigo", RH.fxNombreEmpleado(e."IdPersona"), k."IdIncidencia", i."Nombre",
+           coalesce(k."Folio", ''), e."IdTurno"
+    from RH.KardexAsistencias k
+    join RH.Empleados e on e."IdEmpleado" = k."IdEmpleado"
+    join RH.Companias c on c."IdCompania" = e."IdCompania" and c."IdEmpresaAdam" = $5
+    join RH.Incidencias i on i."IdIncidencia" = k."IdIncidencia"
+    where k."Fecha" between $1::date and $2::date and (e."IdSucursal" = $4 or $4 = 0) and (e."IdEmpresa" = $6 or $6 = 0)
+      and ($3 = 0 or exists (select 1 from RH.Departamentos d where d."IdDepartamento" = RH.fxDepartamentoEmpleadoID(e."IdEmpleado")
+                             and d."Path" like '%/' || $3 || '/%'))
+    order by k."Fecha", e."Codigo"
+$$;
+
+-- Manda una incidencia del empleado a la base de ADAM de la empresa (por el código de su compañía y el código de la incidencia).
+create or replace function RH.InterfazaIncidenciasADAM(IdEmpresaADAM integer, CodigoEmpleado varchar, Fecha timestamp, IdIncidencia integer,
+    Folio varchar) returns void language plpgsql as $$
+#variable_conflict use_variable
+declare cia varchar; incidencia varchar;
+begin
+    select c."Codigo" into cia from RH.Empleados e join RH.Companias c on c."IdCompania" = e."IdCompania" and c."IdEmpresaAdam" = IdEmpresaADAM
+    where e."Codigo" = CodigoEmpleado order by e."IdEmpleado" limit 1;
+    if cia is null then
+        raise exception 'El empleado % no es de una compañía de la empresa de ADAM %.', CodigoEmpleado, IdEmpresaADAM;
+    end if;
+    select i."Codigo" into incidencia from RH.Incidencias i where i."IdIncidencia" = IdIncidencia;
+    perform dblink_exec(ADAM.fxConexion(IdEmpresaADAM), format(
+        'insert into dbo.incidencias values (%L, %L, %L, %L, %L) on conflict (compania, trabajador, fecha, incidencia) do update set folio = excluded.folio',
+        cia, CodigoEmpleado, Fecha::date, incidencia, coalesce(Folio, '')));
+end $$;
+
+-- Búsqueda de interfaces (con o sin la fecha que debe caer en su rango).
+create or replace function RH.fxInterfazAdamFecha(IdUsuario integer, IdSucursal integer)
+returns table ("ID" integer, "FechaIni" timestamp, "FechaFin" timestamp, "IdDepartamento" integer, "IdEmpresaAdam" integer, "EmpresaAdam" varchar,
+    "Incidencias" integer, "IdJob" integer, "CreateDate" timestamp) language sql as $$
+    select i."IdInterfazAdam", i."FechaIni"::timestamp, i."FechaFin"::timestamp, i."IdDepartamento", i."IdEmpresaAdam", coalesce(e."Nombre", ''),
+           i."Incidencias", i."IdJob", i."CreateDate"
+    from RH.InterfazAdam i left join RH.EmpresasAdam e on e."IdEmpresaAdam" = i."IdEmpresaAdam"
+    where i."IdSucursal" = $2 or $2 = 0
+$$;
+
+create or replace function RH.fxInterfazAdamFecha(Fecha timestamp, IdUsuario integer, IdSucursal integer)
+returns table ("ID" integer, "FechaIni" timestamp, "FechaFin" timestamp, "IdDepartamento" integer, "IdEmpresaAdam" integer, "EmpresaAdam" varchar,
+    "Incidencias" integer, "IdJob" integer, "CreateDate" timestamp) language sql as $$
+    select * from RH.fxInterfazAdamFecha($2, $3) where $1::date between "FechaIni" and "FechaFin"
+$$;
+
+-- Comparativo de una nómina de ADAM contra los recibos timbrados en Miratix: el neto de cada trabajador en ambos lados.
+create or replace function RH.ComparativoRecibosNominaAdam(Anio integer, Periodo integer, TipoNomina varchar, ClaseNomina varchar, Compania varchar,
+    IdEmpresaAdam integer)
+returns table ("NumTrabajador" varchar, "Nombre" varchar, "NetoAdam" numeric, "NetoRecibo" numeric, "Diferencia" numeric,
+    "IdReciboNominaAdam" varchar, "Timbrado" boolean) language sql as $$
+    select a.trabajador, a.nombre, a.neto, coalesce(r."Total", 0), a.neto - coalesce(r."Total", 0), coalesce(x."IdReciboNominaAdam", ''),
+           coalesce(x."Timbrado", false)
+    from dblink(ADAM.fxConexion($6), format('select "NumEmpleado", "Nombre", "Neto" from dbo.ReciboNominaTitV12_1(%L, %L, %L, %s, %s)',
+                $5, $4, $3, $1, $2)) as a(trabajador varchar, nombre varchar, neto numeric)
+    left join RH.RecibosNominasAdam x on trim(x."NumTrabajador") = trim(a.trabajador) and x."Compania" = $5 and x."ClaseNomina" = $4
+        and x."TipoNomina" = $3 and x."Anio" = $1 and x."Periodo" = $2 and x."NumeroLiquidacion" = 0 and x."IdStatus" <> 0
+    left join lateral (select n."Total" from RH.RecibosNominasAdamDet d join RH.RecibosNominas n on n."IdReciboNomina" = d."IdReciboNomina"
+                       where d."IdReciboNominaAdam" = x."IdReciboNominaAdam" order by d."IdReciboNominaAdamDet" desc limit 1) r on true
+    order by a.trabajador
+$$;
+
 -- ================================================================ cola de trabajos de RH
 
 -- Orígenes de la cola (dbo.JobOrigenes, Codigo = etiqueta con que el código encola): la clase IQueueable que los
