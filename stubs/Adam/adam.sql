@@ -62,6 +62,7 @@ create table dbo.trabajadores_grales (
     fecha_ultimo_aguinaldo date null,
     infonavit numeric(18,4) not null default 0,
     fonacot numeric(18,4) not null default 0,
+    dias_vacaciones numeric(9,2) not null default 0,
     primary key (compania, trabajador)
 );
 
@@ -127,14 +128,13 @@ create table dbo.movimientos (
     foreign key (compania, trabajador) references dbo.trabajadores_grales
 );
 
--- Variables del trabajador (días de aguinaldo, prima vacacional...).
+-- Variables del trabajador (sueldos variables de los últimos bimestres, en orden de secuencia).
 create table dbo.variables (
     compania varchar(10) not null,
     trabajador varchar(10) not null,
-    variable varchar(30) not null,
-    descripcion varchar(100) not null default '',
+    secuencia integer not null,
     valor numeric(18,4) not null,
-    primary key (compania, trabajador, variable)
+    primary key (compania, trabajador, secuencia)
 );
 
 -- Días de vacaciones que el trabajador ya gozó.
@@ -311,8 +311,8 @@ returns table ("FechaIngreso" timestamp, "FechaAntiguedad" timestamp, "Departame
 $$;
 
 create or replace function dbo.fxTrabajadorVariables(Compania varchar, Trabajador varchar)
-returns table ("Variable" varchar, "Descripcion" varchar, "Valor" numeric) language sql as $$
-    select variable, descripcion, valor from dbo.variables where compania = $1 and trabajador = trim($2) order by variable
+returns table ("Compania" varchar, "Trabajador" varchar, "Secuencia" integer, "VariableTrabajador" numeric) language sql as $$
+    select compania, trabajador, secuencia, valor from dbo.variables where compania = $1 and trabajador = trim($2) order by secuencia
 $$;
 
 -- Sueldo diario: el promedio por día de las percepciones de los últimos 12 meses hasta la fecha, y el de la última nómina.
@@ -343,9 +343,9 @@ returns table ("Infonavit" numeric, "Fonacot" numeric) language sql as $$
     select infonavit, fonacot from dbo.trabajadores_grales where compania = $1 and trabajador = trim($2)
 $$;
 
--- Días de vacaciones pendientes a la fecha: los de la variable DIAS_VACACIONES menos los gozados en el año de antigüedad.
+-- Días de vacaciones pendientes a la fecha: los del año de antigüedad en curso menos los gozados desde su aniversario.
 create or replace function dbo.fxTrabajadorVacacionesPendientes(Compania varchar, Trabajador varchar, Fecha timestamp) returns numeric language sql as $$
-    select coalesce((select valor from dbo.variables where compania = $1 and trabajador = trim($2) and variable = 'DIAS_VACACIONES'), 0)
+    select coalesce((select dias_vacaciones from dbo.trabajadores_grales where compania = $1 and trabajador = trim($2)), 0)
          - coalesce((select sum(v.dias) from dbo.vacaciones v join dbo.trabajadores_grales t on t.compania = v.compania and t.trabajador = v.trabajador
                      where v.compania = $1 and v.trabajador = trim($2) and v.fecha <= $3::date
                        and v.fecha >= (t.fecha_antiguedad + make_interval(years => extract(year from age($3::date, t.fecha_antiguedad))::int))::date), 0)
