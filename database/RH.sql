@@ -2711,15 +2711,12 @@ returns table ("ID" integer, "Ciclo" integer, "Dia" integer, "IdHorario" integer
     select "ID", "Ciclo", "Dia", "IdHorario" from RH.TurnosHorarios where "IdTurno" = $1 order by "Ciclo", "Dia"
 $$;
 
--- Días inhábiles del turno entre dos fechas: los días de la semana que el turno no trabaja y los días feriados
--- de los periodos de pago (TurnoService.GetCalendarioHorario).
+-- Días inhábiles entre dos fechas para el turno (TurnoService.GetCalendarioHorario): los feriados de los periodos de pago. Los
+-- días de descanso del turno son los que no tienen horario en sus TurnosHorarios.
 create or replace function RH.fxFechasInhabil(IdTurno integer, FechaIni timestamp, FechaFin timestamp)
 returns table ("Fecha" timestamp) language sql as $$
-    select d::timestamp from RH.Turnos t
-    cross join generate_series($2::date, $3::date, interval '1 day') d
-    where t."IdTurno" = $1
-      and (not (array[t."Dom", t."Lun", t."Mar", t."Mie", t."Jue", t."Vie", t."Sab"])[extract(dow from d)::int + 1]
-           or exists (select 1 from RH.PeriodicidadPagoPeriodosDias f where f."FechaIncidencia" = d::date and f."Feriado"))
+    select distinct f."FechaIncidencia"::timestamp from RH.PeriodicidadPagoPeriodosDias f
+    where f."Feriado" and f."FechaIncidencia" between $2::date and $3::date
     order by 1
 $$;
 
@@ -3704,10 +3701,17 @@ begin
     return coalesce(habil, true);
 end $$;
 
--- Siguiente día después de la fecha en que el turno trabaja (día de la semana del turno y no feriado), dentro de un año.
+-- Siguiente día después de la fecha en que el turno trabaja (tiene horario ese día de la semana o del mes), no feriado y
+-- permitido para acciones por el turno (Dom..Sab; sin ninguno marcado, todos), dentro de un año.
 create or replace function RH.fxFechaHabilNextAccion(IdTurno integer, Fecha timestamp) returns timestamp language sql as $$
-    select min(d)::timestamp from generate_series($2::date + 1, $2::date + 366, interval '1 day') d
-    where d::timestamp not in (select i."Fecha" from RH.fxFechasInhabil($1, $2::date + 1, $2::date + 366) i)
+    select min(d)::timestamp from RH.Turnos t
+    cross join generate_series(($2::date + 1)::timestamp, ($2::date + 366)::timestamp, interval '1 day') d
+    where t."IdTurno" = $1
+      and exists (select 1 from RH.TurnosHorarios h where h."IdTurno" = t."IdTurno" and h."IdHorario" > 0
+                  and h."Dia" = case t."Tipo" when 'S' then extract(dow from d)::int + 1 when 'M' then extract(day from d)::int else h."Dia" end)
+      and not exists (select 1 from RH.fxFechasInhabil($1, d, d))
+      and (not (t."Dom" or t."Lun" or t."Mar" or t."Mie" or t."Jue" or t."Vie" or t."Sab")
+           or (array[t."Dom", t."Lun", t."Mar", t."Mie", t."Jue", t."Vie", t."Sab"])[extract(dow from d)::int + 1])
 $$;
 
 -- Periodo de trabajo del empleado en un día: el horario que le toca por su turno, con tolerancias en minutos.
@@ -5767,12 +5771,12 @@ end $$;
 
 -- Importa todos los trabajadores de las compañías de las empresas ADAM activas de la sucursal.
 create or replace function RH.InterfazarEmpleadosADAM(IdSucursalSelmevik integer) returns void language plpgsql as $$
-declare c record; t record;
+declare cia record; t record;
 begin
-    for c in select c."IdEmpresaAdam", c."Codigo" from RH.Companias c join RH.EmpresasAdam e on e."IdEmpresaAdam" = c."IdEmpresaAdam"
-             where e."Activo" and c."Activo" and (e."IdSucursal" = $1 or $1 = 0) loop
-        for t in select x.trabajador from RH.fxTrabajadoresAdam(c."IdEmpresaAdam", c."Codigo", null) x loop
-            perform RH.EmpleadosAdamUPD(c."IdEmpresaAdam", c."Codigo", t.trabajador);
+    for cia in select c."IdEmpresaAdam", c."Codigo" from RH.Companias c join RH.EmpresasAdam e on e."IdEmpresaAdam" = c."IdEmpresaAdam"
+               where e."Activo" and c."Activo" and (e."IdSucursal" = $1 or $1 = 0) loop
+        for t in select x.trabajador from RH.fxTrabajadoresAdam(cia."IdEmpresaAdam", cia."Codigo", null) x loop
+            perform RH.EmpleadosAdamUPD(cia."IdEmpresaAdam", cia."Codigo", t.trabajador);
         end loop;
     end loop;
 end $$;
