@@ -207,6 +207,7 @@ namespace Miratix.Business.RH
                 spExpresionesParametrosUPD.Parameters.Add("@IdExpresion", DbType.Int32).Value = idConceptoExpresion;
                 spExpresionesParametrosUPD.Parameters.Add("@ParameterName", DbType.String).Value = parametro.ParameterName;
                 spExpresionesParametrosUPD.Parameters.Add("@TypeValue", DbType.Int32).Value = parametro.TypeValue;
+                spExpresionesParametrosUPD.Parameters.Add("@ParameterExpresion", DbType.String).Value = parametro.ParameterExpresion;
                 spExpresionesParametrosUPD.Execute();
                 parametro.ID = (int)spExpresionesParametrosUPD.Parameters["@ID"].Value;
             }
