@@ -202,3 +202,62 @@ from (values
 join lateral (select "IdEnsamblado" from dbo.Ensamblados where "Ensamblado" = 'Miratix.Business.Contabilidad' order by 1 limit 1) e on true
 on conflict do nothing;
 -- == Fin de Contabilidad: comprobantes fiscales ==
+-- ==== Contabilidad: contabilidad general (004) ====
+-- Tipos de documento de contabilidad y sus flujos (ver database/Documents.sql). El ejercicio corre las actividades
+-- OPEN y CLOSE de EjercicioService; el periodo se abre y cierra en sus pasos; la póliza se afecta en AFECTAR.
+select Documents.TipoSemilla('ACCOUNTING_EXERCISE', 'Ejercicio contable', array['ABRIR:Abrir:Abierto', 'CERRAR:Cerrar:Cerrado']);
+select Documents.TipoSemilla('ACCOUNTING_PERIODO', 'Periodo contable', array['ABRIR:Abrir:Abierto', 'CERRAR:Cerrar:Cerrado']);
+select Documents.TipoSemilla('ACCOUNTING_POLIZA', 'Póliza contable', array['CAPTURA:Capturar:Capturada', 'AFECTAR:Afectar:Afectada']);
+insert into Documents.Actividades ("IdTipoDocumento", "Tag", "Descripcion", "Orden")
+select t."IdTipo", a.tag, a.descripcion, a.orden from Documents.Tipos t
+cross join (values ('OPEN', 'Abrir el ejercicio y generar sus periodos', 1), ('CLOSE', 'Cerrar el ejercicio', 2)) a(tag, descripcion, orden)
+where t."Codigo" = 'ACCOUNTING_EXERCISE';
+insert into Documents.WorkflowActividades ("IdTipoDocumento", "IdWorkflowStep", "IdActividad")
+select a."IdTipoDocumento", case a."Tag" when 'OPEN' then 1 else 2 end, a."IdActividad"
+from Documents.Actividades a join Documents.Tipos t on t."IdTipo" = a."IdTipoDocumento" where t."Codigo" = 'ACCOUNTING_EXERCISE';
+-- ==== Inventario (008) ====
+-- Tipos de documento que buscan por etiqueta EntradaService, SalidaService, TraspasoService y TransferenciaService, con su
+-- flujo; cada paso lleva la actividad del mismo Tag, que el servicio ejecuta al avanzar (APPLY aplica al inventario;
+-- la transferencia se aparta, se envía y al recibirse (ACEPTAR, con idAlmacenDestino) se aplica).
+select Documents.TipoSemilla('INVENTORY_ENTRADA', 'Entrada de almacén', array['APPLY:Aplicar:Aplicada']);
+select Documents.TipoSemilla('INVENTORY_SALIDA', 'Salida de almacén', array['APPLY:Aplicar:Aplicada']);
+select Documents.TipoSemilla('INVENTORY_TRASPASO', 'Traspaso entre almacenes', array['APPLY:Aplicar:Aplicado']);
+select Documents.TipoSemilla('INVENTORY_TRANSFERENCIA', 'Transferencia entre sucursales',
+    array['APARTAR:Apartar:Apartada', 'TRANSITAR:Enviar:En tránsito', 'ACEPTAR:Recibir:Recibida']);
+insert into Documents.Actividades ("IdTipoDocumento", "Tag", "Descripcion", "Orden")
+select w."IdTipoDocumento", w."Tag", w."ActionText", w."IdWorkflowStep"
+from Documents.Workflow w join Documents.Tipos t on t."IdTipo" = w."IdTipoDocumento"
+where t."Codigo" in ('INVENTORY_ENTRADA', 'INVENTORY_SALIDA', 'INVENTORY_TRASPASO', 'INVENTORY_TRANSFERENCIA');
+insert into Documents.WorkflowActividades ("IdTipoDocumento", "IdWorkflowStep", "IdActividad")
+select w."IdTipoDocumento", w."IdWorkflowStep", a."IdActividad"
+from Documents.Workflow w join Documents.Actividades a on a."IdTipoDocumento" = w."IdTipoDocumento" and a."Tag" = w."Tag"
+join Documents.Tipos t on t."IdTipo" = w."IdTipoDocumento"
+where t."Codigo" in ('INVENTORY_ENTRADA', 'INVENTORY_SALIDA', 'INVENTORY_TRASPASO', 'INVENTORY_TRANSFERENCIA');
+-- ==== Crédito (005) ====
+-- Tipos de documento de Crédito (los servicios los buscan por su TAG): pasos en orden y, en cada paso, la actividad del
+-- mismo nombre que ejecuta su servicio ('' = ninguna)
+do $do$
+declare r record; tipo integer; act integer; i integer;
+begin
+    for r in select * from (values
+        ('CREDIT_CUENTAPORCOBRAR', 'Cuenta por cobrar', array['APPLY:Aplicar:Aplicada', 'INVOICE:Facturar:Facturada'], array['APPLY', 'INVOICE']),
+        ('CREDIT_COBRANZA', 'Cobranza', array['APPLY:Aplicar:Aplicada'], array['APPLY']),
+        ('CREDIT_NOTA', 'Nota de crédito', array['TIMBRAR:Timbrar:Timbrada'], array['TIMBRAR']),
+        ('CREDIT_ANTICIPO', 'Anticipo', array['FACTURAR:Facturar:Facturado', 'SALDAR:Saldar:Saldado'], array['FACTURAR', 'SALDAR']),
+        ('CREDIT_DEPOSIT', 'Depósito', array['APPLY:Aplicar:Aplicado'], array['']),
+        ('CREDIT_FACTURAS', 'Factura', array['APPLY:Emitir:Emitida'], array['']),
+        ('CREDIT_COMPROBANTEPAGO', 'Comprobante de pago', array['APPLY:Aplicar:Aplicado'], array['APPLY'])) v(codigo, nombre, pasos, actividades)
+    loop
+        if exists (select 1 from Documents.Tipos t where t."Codigo" = r.codigo) then
+            continue;
+        end if;
+        tipo := Documents.TipoSemilla(r.codigo, r.nombre, r.pasos);
+        for i in 1 .. array_length(r.actividades, 1) loop
+            if r.actividades[i] <> '' then
+                insert into Documents.Actividades ("IdTipoDocumento", "Tag", "Descripcion", "Orden") values (tipo, r.actividades[i], r.actividades[i], i)
+                returning "IdActividad" into act;
+                insert into Documents.WorkflowActividades values (tipo, i, act);
+            end if;
+        end loop;
+    end loop;
+end $do$;
