@@ -4597,6 +4597,8 @@ $$;
 
 create or replace function dbo.fxAsyncTaskCompleted(ID integer) returns boolean language sql as $$
     select coalesce((select "Completo" from dbo.AsyncTask where "IdTask" = $1), false)
+$$;
+
 -- ==== Contabilidad: comprobantes fiscales (004) ====
 -- PDF temporales por referencia y día (ComprobanteFiscalService.GenerarPdfTemporal): el del día se reusa salvo refresco.
 create table if not exists dbo.ArchivosTemp (

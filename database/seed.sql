@@ -202,19 +202,6 @@ from (values
 join lateral (select "IdEnsamblado" from dbo.Ensamblados where "Ensamblado" = 'Miratix.Business.Contabilidad' order by 1 limit 1) e on true
 on conflict do nothing;
 -- == Fin de Contabilidad: comprobantes fiscales ==
--- ==== Contabilidad: contabilidad general (004) ====
--- Tipos de documento de contabilidad y sus flujos (ver database/Documents.sql). El ejercicio corre las actividades
--- OPEN y CLOSE de EjercicioService; el periodo se abre y cierra en sus pasos; la póliza se afecta en AFECTAR.
-select Documents.TipoSemilla('ACCOUNTING_EXERCISE', 'Ejercicio contable', array['ABRIR:Abrir:Abierto', 'CERRAR:Cerrar:Cerrado']);
-select Documents.TipoSemilla('ACCOUNTING_PERIODO', 'Periodo contable', array['ABRIR:Abrir:Abierto', 'CERRAR:Cerrar:Cerrado']);
-select Documents.TipoSemilla('ACCOUNTING_POLIZA', 'Póliza contable', array['CAPTURA:Capturar:Capturada', 'AFECTAR:Afectar:Afectada']);
-insert into Documents.Actividades ("IdTipoDocumento", "Tag", "Descripcion", "Orden")
-select t."IdTipo", a.tag, a.descripcion, a.orden from Documents.Tipos t
-cross join (values ('OPEN', 'Abrir el ejercicio y generar sus periodos', 1), ('CLOSE', 'Cerrar el ejercicio', 2)) a(tag, descripcion, orden)
-where t."Codigo" = 'ACCOUNTING_EXERCISE';
-insert into Documents.WorkflowActividades ("IdTipoDocumento", "IdWorkflowStep", "IdActividad")
-select a."IdTipoDocumento", case a."Tag" when 'OPEN' then 1 else 2 end, a."IdActividad"
-from Documents.Actividades a join Documents.Tipos t on t."IdTipo" = a."IdTipoDocumento" where t."Codigo" = 'ACCOUNTING_EXERCISE';
 -- ==== Inventario (008) ====
 -- Tipos de documento que buscan por etiqueta EntradaService, SalidaService, TraspasoService y TransferenciaService, con su
 -- flujo; cada paso lleva la actividad del mismo Tag, que el servicio ejecuta al avanzar (APPLY aplica al inventario;
