@@ -5102,7 +5102,7 @@ create or replace function RH.ProgramacionesRecibosAdamUPD(
     PCUpdate varchar, FechaAfectacion timestamptz, ClaseNomina varchar, TipoNomina varchar, Anio integer,
     Periodo integer, Compania varchar, FechaProgramacion timestamp, Cancelar boolean, Generar boolean,
     Timbrar boolean, Enviar boolean, IdBeneficiario integer, IdPresupuesto integer, IdCategoriaPresupuestal integer,
-    IdEmpresaAdam integer, Recibos integer, Tipo varchar, Observacion varchar
+    IdEmpresaAdam integer, Recibos integer, Tipo varchar, Observacion varchar, IdStatus integer
 ) returns varchar language plpgsql as $$
 #variable_conflict use_variable
 begin
@@ -5112,14 +5112,14 @@ begin
             "IdProgramacion", "FechaSys", "FechaCreacion", "FechaAfectacion", "IdSucursal", "UserUpdate", "PCUpdate",
             "ClaseNomina", "TipoNomina", "Anio", "Periodo", "Compania", "FechaProgramacion", "Cancelar", "Generar",
             "Timbrar", "Enviar", "IdBeneficiario", "IdPresupuesto", "IdCategoriaPresupuestal", "IdEmpresaAdam",
-            "Recibos", "Tipo", "Observacion")
+            "Recibos", "Tipo", "Observacion", "IdStatus")
         values (
             ID, FechaSys::date, FechaCreacion, coalesce(FechaAfectacion, FechaCreacion), IdSucursal, UserUpdate,
             coalesce(PCUpdate, ''), coalesce(ClaseNomina, ''), coalesce(TipoNomina, ''), coalesce(Anio, 0),
             coalesce(Periodo, 0), coalesce(Compania, ''), FechaProgramacion, coalesce(Cancelar, false),
             coalesce(Generar, false), coalesce(Timbrar, false), coalesce(Enviar, false), coalesce(IdBeneficiario, 0),
             coalesce(IdPresupuesto, 0), coalesce(IdCategoriaPresupuestal, 0), coalesce(IdEmpresaAdam, 0),
-            coalesce(Recibos, 0), coalesce(Tipo, ''), coalesce(Observacion, ''));
+            coalesce(Recibos, 0), coalesce(Tipo, ''), coalesce(Observacion, ''), coalesce(IdStatus, 1));
     else
         update RH.ProgramacionesRecibosAdam set
             "IdSucursal" = IdSucursal, "UserUpdate" = UserUpdate, "PCUpdate" = coalesce(PCUpdate, ''),
@@ -5132,7 +5132,8 @@ begin
             "IdPresupuesto" = coalesce(IdPresupuesto, 0),
             "IdCategoriaPresupuestal" = coalesce(IdCategoriaPresupuestal, 0),
             "IdEmpresaAdam" = coalesce(IdEmpresaAdam, 0), "Recibos" = coalesce(Recibos, 0),
-            "Tipo" = coalesce(Tipo, ''), "Observacion" = coalesce(Observacion, '')
+            "Tipo" = coalesce(Tipo, ''), "Observacion" = coalesce(Observacion, ''),
+            "IdStatus" = coalesce(IdStatus, "IdStatus")
         where "IdProgramacion" = ID;
     end if;
 end $$;
