@@ -6192,6 +6192,12 @@ create table if not exists RH.ConceptosFiniquitos (
     "Orden" integer not null default 0
 );
 
+-- La cédula suma los adeudos, Infonavit y Fonacot en el concepto "Importe Adeudos" de cada sección que lo lleva
+-- (CedulaFiniquitoFacade.LoadIngresoInformacion lo busca por nombre en apoyo, negociación e ISR ordinario).
+insert into RH.ConceptosFiniquitos ("Seccion", "Concepto", "Orden")
+select x.s, 'Importe Adeudos', 99 from (values ('APOYO'), ('NEGOCIACION'), ('ISR_ORDINARIO')) x(s)
+where not exists (select 1 from RH.ConceptosFiniquitos c where c."Seccion" = x.s and c."Concepto" = 'Importe Adeudos');
+
 create or replace function RH.fxConceptosFiniquitosSeccion(Seccion varchar)
 returns table ("IdCedulaConcepto" integer, "IdConcepto" integer, "Concepto" varchar, "IdClasificacionConcepto" integer) language sql as $$
     select 0, "IdConceptoFiniquito", "Concepto", "IdClasificacionConcepto" from RH.ConceptosFiniquitos where "Seccion" = $1 order by "Orden"
