@@ -1192,7 +1192,7 @@ namespace Miratix.Business.RH
                 string guid = Guid.NewGuid().ToString();
                 // Each download gets its own GUID folder, so concurrent requests do not mix files.
                 // The folder is zipped, then deleted.
-                path = FileServerPath + @"\pdf\recibo\" + guid;
+                path = Path.Combine(FileServerPath, "pdf", "recibo", guid);
                 if (!Directory.Exists(path))
                     Directory.CreateDirectory(path);
                 foreach (DataRow dataRow in dtReciboNominaAdam.Rows)
@@ -1205,19 +1205,19 @@ namespace Miratix.Business.RH
                         Byte[] bytes = reciboNominaService.GenerarPDF(item.IdReciboNomina);
                         // Files are named RFC_SerieFolio from the header row. When a document has
                         // several details, each one overwrites the same file name.
-                        using (FileStream fs = new FileStream(path + @"\" + dataRow["RFCReceptor"].ToString() + "_" + dataRow["Serie"].ToString() + dataRow["Folio"].ToString() + ".pdf", FileMode.Create, FileAccess.Write))
+                        using (FileStream fs = new FileStream(Path.Combine(path, dataRow["RFCReceptor"].ToString() + "_" + dataRow["Serie"].ToString() + dataRow["Folio"].ToString() + ".pdf"), FileMode.Create, FileAccess.Write))
                         {
                             fs.Write(bytes, 0, bytes.Length);
                         }
                         string xml = reciboNominaService.GetXmlRecibo(item.IdReciboNomina);
-                        File.WriteAllText(path + @"\" + dataRow["RFCReceptor"].ToString() + "_" + dataRow["Serie"].ToString() + dataRow["Folio"].ToString() + ".xml", xml);
+                        File.WriteAllText(Path.Combine(path, dataRow["RFCReceptor"].ToString() + "_" + dataRow["Serie"].ToString() + dataRow["Folio"].ToString() + ".xml"), xml);
                     }
                 };
                 ZipFile.CreateFromDirectory(path, path + ".zip");
                 Directory.Delete(path, true);
                 // Anything in the receipt folder created before today is deleted. Today's zips and
                 // folders still being built are kept.
-                var files = Directory.GetFiles((FileServerPath + @"\pdf\recibo"));
+                var files = Directory.GetFiles(Path.Combine(FileServerPath, "pdf", "recibo"));
                 foreach (var item in files)
                 {
                     System.IO.FileInfo fileInfo = new System.IO.FileInfo(item);
