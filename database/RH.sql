@@ -3157,13 +3157,13 @@ $$;
 create or replace function RH.fxEmpresasLST(IdUsuario integer, IdSucursal integer)
 returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "Activo" boolean, "Estatus" varchar) language sql as $$
     select r."ID", r."Codigo", k."Nombre", r."Activo", case when r."Activo" then 'Activo' else 'Inactivo' end
-    from RH.Empresas r join dbo.Empresas k on k."IdEmpresa" = r."ID" where r."IdSucursal" = $2 or $2 = 0
+    from RH.Empresas r join dbo.Empresas k on k."IdEmpresa" = r."ID"
 $$;
 
 create or replace function RH.fxEmpresasSearch(IdSucursal integer, Keyword varchar)
 returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language sql as $$
     select r."ID", r."Codigo", k."Nombre" from RH.Empresas r join dbo.Empresas k on k."IdEmpresa" = r."ID"
-    where (r."IdSucursal" = $1 or $1 = 0) and (r."Codigo" ilike '%' || $2 || '%' or k."Nombre" ilike '%' || $2 || '%')
+    where (r."Codigo" ilike '%' || $2 || '%' or k."Nombre" ilike '%' || $2 || '%')
 $$;
 
 -- RH.Sucursales: datos de RH de una sucursal del kernel (SucursalService): el renglón lleva el mismo ID que dbo.Sucursales.

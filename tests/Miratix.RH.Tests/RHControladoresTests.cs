@@ -1,0 +1,125 @@
+using System;
+using System.Linq;
+using System.Net.Http;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using Miratix.Web.Tests;
+
+namespace Miratix.RH.Tests
+{
+    /// <summary>
+    /// Ida y vuelta estándar de los catálogos, jerarquías y documentos de RH (011) con los campos que cada servicio exige
+    /// llenos: alta, lectura, búsquedas, cambio de estatus y baja. Los documentos que salen de un proceso (nóminas, sus
+    /// recibos, recibos y programaciones de ADAM) se prueban en RHProcesosTests, y consultaasistenciaempleados (que sólo
+    /// consulta el kárdex) en la evaluación del kárdex.
+    /// </summary>
+    [Collection("Host")]
+    public class RHControladoresTests
+    {
+        private readonly RHEntorno e;
+
+        public RHControladoresTests(MiratixHost host)
+        {
+            e = RHEntorno.De(host);
+        }
+
+        /// <summary>Lo que da create, con los textos llenos (como el sondeo) y lo que el servicio de cada catálogo exige.</summary>
+        private JObject Campos(string ruta, string codigo)
+        {
+            var info = (JObject)e.Enviar(HttpMethod.Get, ruta + "create", null);
+            foreach (JProperty p in info.Properties().Where(p => p.Value.Type == JTokenType.String && (string)p.Value == "" && !p.Name.StartsWith("id")).ToList())
+                p.Value = codigo.ToLowerInvariant();
+            info["code"] = codigo;
+            info["idCompany"] = 1;
+            info["idBranch"] = 1;
+            DateTime dia = new DateTime(1900, 1, 1);
+            switch (ruta)
+            {
+                case "api/rh/horarios/":
+                    info["tipoHorario"] = "F"; info["tipoEvaluacion"] = "";
+                    foreach (string h in new[] { "horaEntrada", "horaSalida", "horaComida" })
+                        info[h] = dia.AddHours(h == "horaEntrada" ? 9 : h == "horaSalida" ? 18 : 14);
+                    break;
+                case "api/rh/empleados/":
+                    info.Merge(new JObject
+                    {
+                        ["sexo"] = "F", ["rfc"] = "PERJ850505" + e.S.Substring(0, 3), ["curp"] = "PERJ850505MJCRRN03", ["imss"] = "12345678903", ["claveEntFed"] = "JAL",
+                        ["fechaNacimiento"] = new DateTime(1985, 5, 5), ["fechaIngreso"] = new DateTime(2024, 1, 8),
+                        ["persona"] = new JObject { ["nombre"] = "Juana", ["apellidoPaterno"] = "Pérez", ["apellidoMaterno"] = "Ríos" },
+                        ["contribuyente"] = new JObject { ["rfc"] = "PERJ850505" + e.S.Substring(0, 3), ["razonSocial"] = "Juana Pérez Ríos" }
+                    });
+                    foreach (JObject anidado in info.Properties().Select(p => p.Value).OfType<JObject>().Where(o => o["idCompany"] != null))
+                    {
+                        anidado["code"] = codigo;
+                        anidado["idCompany"] = 1;
+                        anidado["idBranch"] = 1;
+                    }
+                    break;
+            }
+            return info;
+        }
+
+        [Theory]
+        [InlineData("checadores"), InlineData("clases-nominas"), InlineData("companias"), InlineData("conceptos-adam")]
+        [InlineData("dispositivos-nixtla"), InlineData("documentos-tipos"), InlineData("empleados"), InlineData("empresas-adam"), InlineData("firmwares")]
+        [InlineData("horarios"), InlineData("incidencias"), InlineData("motivos"), InlineData("periodicidad-pago"), InlineData("plazas")]
+        [InlineData("tipos-descuentos"), InlineData("tipos-eventos"), InlineData("tipos-incidencias"), InlineData("tipos-nominas"), InlineData("tipos-per-ded")]
+        [InlineData("turno"), InlineData("cedulasfiniquitos"), InlineData("departamento"), InlineData("puesto"), InlineData("conceptos-fichas")]
+        public void Catalogo_IdaYVuelta(string nombre)
+        {
+            string r = (nombre == "conceptos-fichas" ? "api/miratix.business.rh/" : "api/rh/") + nombre + "/";
+            string codigo = e.Codigo();
+            int id = RHEntorno.Id(e.Enviar(HttpMethod.Post, r + "update", Campos(r, codigo)));
+            Assert.Equal(id, RHEntorno.Id(e.Enviar(HttpMethod.Get, r + "get-detail-id?itemID=" + id, null)));
+            Assert.Contains(e.Enviar(HttpMethod.Get, r + "search-keyword?idBranch=1&keyword=" + codigo, null), f => (int)f["id"] == id);
+            var porCodigo = new JObject { ["conditions"] = new JArray(new JObject { ["field"] = "Codigo", ["operator"] = "=", ["value"] = codigo, ["valueType"] = "string" }) };
+            Assert.Equal(id, (int)Assert.Single(e.Enviar(HttpMethod.Post, r + "search?idBranch=1", porCodigo)["rows"])["id"]);
+            if (nombre == "departamento" || nombre == "puesto")
+                Assert.Contains(e.Enviar(HttpMethod.Get, r + "load-hierarchy?idBranch=1", null), n => (int)n["identity"] == id);
+            e.Enviar(HttpMethod.Post, r + "change-status?itemID=" + id + "&active=false", null);
+            Assert.False((bool)e.Enviar(HttpMethod.Get, r + "get-detail-id?itemID=" + id, null)["active"]);
+            e.Enviar(HttpMethod.Delete, r + "delete?itemID=" + id, null);
+            e.Error(HttpMethod.Get, r + "get-detail-id?itemID=" + id, null);
+        }
+
+        /// <summary>Los datos de RH de la empresa y la sucursal se guardan sobre las que ya existen (la 1 de la semilla).</summary>
+        [Theory]
+        [InlineData("empresas"), InlineData("sucursales")]
+        public void EmpresaYSucursal_SeGuardanSobreLaExistente(string nombre)
+        {
+            string r = "api/rh/" + nombre + "/";
+            var info = (JObject)e.Enviar(HttpMethod.Get, r + "get-detail-id?itemID=1", null);
+            info["idBranch"] = 1;
+            int id = RHEntorno.Id(e.Enviar(HttpMethod.Post, r + "update", info));
+            Assert.Equal(1, id);
+            Assert.Contains(e.Enviar(HttpMethod.Post, r + "search?idBranch=1", new JObject { ["conditions"] = new JArray() })["rows"], f => (int)f["id"] == 1);
+        }
+
+        [Theory]
+        [InlineData("fichas-tit"), InlineData("solicitudes-vacacionales")]
+        public void Documento_IdaYVuelta(string nombre)
+        {
+            string r = "api/rh/" + nombre + "/";
+            string id = (string)(nombre == "fichas-tit" ? e.Ficha(200) : e.Solicitud(new DateTime(2024, 5, 6), new DateTime(2024, 5, 7)))["identity"];
+            Assert.Equal(18, id.Length);
+            Assert.Equal(id, (string)e.Enviar(HttpMethod.Get, r + "get-detail?documentID=" + id, null)["identity"]);
+            JToken fila = e.Enviar(HttpMethod.Post, r + "search?idSucursal=1", new JObject { ["conditions"] = new JArray() })["rows"].Single(f => (string)f["id"] == id);
+            Assert.Equal("Borrador", (string)fila["estatus"]);
+            e.Enviar(HttpMethod.Delete, r + "delete?documentID=" + id, null);
+            e.Error(HttpMethod.Get, r + "get-detail?documentID=" + id, null);
+        }
+
+        [Fact]
+        public void CodigoRepetidoYCampoRequeridoSeRechazan()
+        {
+            string codigo = e.Codigo();
+            e.Guardar("api/rh/motivos/", new JObject { ["code"] = codigo, ["nombre"] = "Olvido", ["descripcion"] = "Olvidó checar" });
+            Assert.Equal("Error al guardar la información => Ya existe un elemento con el mismo código. => ",
+                e.Error(HttpMethod.Post, "api/rh/motivos/update", new JObject { ["code"] = codigo, ["nombre"] = "Otro", ["idCompany"] = 1, ["idBranch"] = 1 }));
+            JObject empleado = Campos("api/rh/empleados/", e.Codigo());
+            empleado["rfc"] = "";
+            empleado["contribuyente"]["rfc"] = "";
+            Assert.Equal("Error al guardar la información => El RFC es un campo requerido. => ", e.Error(HttpMethod.Post, "api/rh/empleados/update", empleado));
+        }
+    }
+}
