@@ -53,6 +53,62 @@ insert into dbo.ModulosCategorias ("IdModuloCategoria", "Nombre") overriding sys
 insert into dbo.ProcesosTipos ("IdProcesoTipo", "Nombre") overriding system value values (1, 'Catálogo'), (2, 'Documento'), (3, 'Reporte'), (4, 'Proceso');
 select setval(pg_get_serial_sequence('dbo.moduloscategorias', 'IdModuloCategoria'), 1);
 select setval(pg_get_serial_sequence('dbo.procesostipos', 'IdProcesoTipo'), 4);
+-- ==== Crédito (005) ====
+-- Tipos de documento de Crédito (los servicios los buscan por su TAG): pasos en orden y, en cada paso, la actividad del
+-- mismo nombre que ejecuta su servicio ('' = ninguna)
+do $do$
+declare r record; tipo integer; act integer; i integer;
+begin
+    for r in select * from (values
+        ('CREDIT_CUENTAPORCOBRAR', 'Cuenta por cobrar', array['APPLY:Aplicar:Aplicada', 'INVOICE:Facturar:Facturada'], array['APPLY', 'INVOICE']),
+        ('CREDIT_COBRANZA', 'Cobranza', array['APPLY:Aplicar:Aplicada'], array['APPLY']),
+        ('CREDIT_NOTA', 'Nota de crédito', array['TIMBRAR:Timbrar:Timbrada'], array['TIMBRAR']),
+        ('CREDIT_ANTICIPO', 'Anticipo', array['FACTURAR:Facturar:Facturado', 'SALDAR:Saldar:Saldado'], array['FACTURAR', 'SALDAR']),
+        ('CREDIT_DEPOSIT', 'Depósito', array['APPLY:Aplicar:Aplicado'], array['']),
+        ('CREDIT_FACTURAS', 'Factura', array['APPLY:Emitir:Emitida'], array['']),
+        ('CREDIT_COMPROBANTEPAGO', 'Comprobante de pago', array['APPLY:Aplicar:Aplicado'], array['APPLY'])) v(codigo, nombre, pasos, actividades)
+    loop
+        if exists (select 1 from Documents.Tipos t where t."Codigo" = r.codigo) then
+            continue;
+        end if;
+        tipo := Documents.TipoSemilla(r.codigo, r.nombre, r.pasos);
+        for i in 1 .. array_length(r.actividades, 1) loop
+            if r.actividades[i] <> '' then
+                insert into Documents.Actividades ("IdTipoDocumento", "Tag", "Descripcion", "Orden") values (tipo, r.actividades[i], r.actividades[i], i)
+                returning "IdActividad" into act;
+                insert into Documents.WorkflowActividades values (tipo, i, act);
+            end if;
+        end loop;
+    end loop;
+end $do$;
+-- ==== RH (011) ====
+-- Tipos de documento de RH (los servicios los buscan por su TAG): pasos en orden y, en cada paso, las actividades que
+-- ejecuta su servicio (separadas por coma; '' = ninguna)
+do $do$
+declare r record; tipo integer; act integer; i integer; t varchar;
+begin
+    for r in select * from (values
+        ('RH_NOMINA', 'Nómina', array['CAPTURA:Capturar:Capturada', 'AUTORIZA:Autorizar:Autorizada'], array['', '']),
+        ('RH_RECIBOS_NOMINA', 'Recibo de nómina', array['INVOICE:Timbrar:Timbrado'], array['INVOICE']),
+        ('RH_RECIBOS_NOMINA_ADAM', 'Recibo de nómina de ADAM', array['FACTURAR_RECIBO:Timbrar:Timbrado'], array['FACTURAR_RECIBO']),
+        ('PROGRAMACION_RECIBO_ADAM', 'Programación de recibos de ADAM', array['PROGRAMA:Programar:Programada'], array['']),
+        ('RH_VACATION_REQUEST', 'Solicitud de vacaciones', array['AUTORIZA:Autorizar:Autorizada'], array['DISCOUNT,KARDEX']),
+        ('RH_FICHAS_CARGO', 'Ficha de cargo', array['APPLY:Aplicar:Aplicada', 'AUTHORIZE:Autorizar:Autorizada'], array['APPLY', 'AUTHORIZE'])
+        ) v(codigo, nombre, pasos, actividades)
+    loop
+        if exists (select 1 from Documents.Tipos x where x."Codigo" = r.codigo) then
+            continue;
+        end if;
+        tipo := Documents.TipoSemilla(r.codigo, r.nombre, r.pasos);
+        for i in 1 .. array_length(r.actividades, 1) loop
+            foreach t in array coalesce(string_to_array(nullif(r.actividades[i], ''), ','), '{}') loop
+                insert into Documents.Actividades ("IdTipoDocumento", "Tag", "Descripcion", "Orden") values (tipo, t, t, i)
+                returning "IdActividad" into act;
+                insert into Documents.WorkflowActividades values (tipo, i, act);
+            end loop;
+        end loop;
+    end loop;
+end $do$;
 -- ==== Contabilidad: contabilidad general (004) ====
 -- Tipos de documento de contabilidad y sus flujos (ver database/Documents.sql). El ejercicio corre las actividades
 -- OPEN y CLOSE de EjercicioService; el periodo se abre y cierra en sus pasos; la póliza se afecta en AFECTAR.
