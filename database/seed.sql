@@ -194,31 +194,3 @@ select w."IdTipoDocumento", w."IdWorkflowStep", a."IdActividad"
 from Documents.Workflow w join Documents.Actividades a on a."IdTipoDocumento" = w."IdTipoDocumento" and a."Tag" = w."Tag"
 join Documents.Tipos t on t."IdTipo" = w."IdTipoDocumento"
 where t."Codigo" in ('INVENTORY_ENTRADA', 'INVENTORY_SALIDA', 'INVENTORY_TRASPASO', 'INVENTORY_TRANSFERENCIA');
--- ==== Crédito (005) ====
--- Tipos de documento de Crédito (los servicios los buscan por su TAG): pasos en orden y, en cada paso, la actividad del
--- mismo nombre que ejecuta su servicio ('' = ninguna)
-do $do$
-declare r record; tipo integer; act integer; i integer;
-begin
-    for r in select * from (values
-        ('CREDIT_CUENTAPORCOBRAR', 'Cuenta por cobrar', array['APPLY:Aplicar:Aplicada', 'INVOICE:Facturar:Facturada'], array['APPLY', 'INVOICE']),
-        ('CREDIT_COBRANZA', 'Cobranza', array['APPLY:Aplicar:Aplicada'], array['APPLY']),
-        ('CREDIT_NOTA', 'Nota de crédito', array['TIMBRAR:Timbrar:Timbrada'], array['TIMBRAR']),
-        ('CREDIT_ANTICIPO', 'Anticipo', array['FACTURAR:Facturar:Facturado', 'SALDAR:Saldar:Saldado'], array['FACTURAR', 'SALDAR']),
-        ('CREDIT_DEPOSIT', 'Depósito', array['APPLY:Aplicar:Aplicado'], array['']),
-        ('CREDIT_FACTURAS', 'Factura', array['APPLY:Emitir:Emitida'], array['']),
-        ('CREDIT_COMPROBANTEPAGO', 'Comprobante de pago', array['APPLY:Aplicar:Aplicado'], array['APPLY'])) v(codigo, nombre, pasos, actividades)
-    loop
-        if exists (select 1 from Documents.Tipos t where t."Codigo" = r.codigo) then
-            continue;
-        end if;
-        tipo := Documents.TipoSemilla(r.codigo, r.nombre, r.pasos);
-        for i in 1 .. array_length(r.actividades, 1) loop
-            if r.actividades[i] <> '' then
-                insert into Documents.Actividades ("IdTipoDocumento", "Tag", "Descripcion", "Orden") values (tipo, r.actividades[i], r.actividades[i], i)
-                returning "IdActividad" into act;
-                insert into Documents.WorkflowActividades values (tipo, i, act);
-            end if;
-        end loop;
-    end loop;
-end $do$;
