@@ -73,6 +73,10 @@ namespace Miratix.RH.Tests
             {
                 ["idClaseNomina"] = IdClase, ["anios"] = a, ["dias"] = 10 + 2 * a, ["diasVacaciones"] = 10 + 2 * a, ["diasDisfrute"] = 10 + 2 * a, ["state"] = "ADDED"
             })));
+            // Sucursal contable de la 1: la nómina toma de ella la serie y la empresa emisora de los recibos.
+            var sucursal = (JObject)Enviar(HttpMethod.Get, "api/contabilidad/sucursales/get-detail-id?itemID=1", null);
+            sucursal["idCompany"] = 1; sucursal["idBranch"] = 1;
+            Enviar(HttpMethod.Post, "api/contabilidad/sucursales/update", sucursal);
             Enviar(HttpMethod.Get, "api/rh/empleados/importar-empleados-adam?idSucursal=1", null);
             IdAna = Esperar(() => Escalar("SELECT IdEmpleado FROM RH.Empleados WHERE Codigo = @p0", Ana), "importar de ADAM a " + Ana);
             IdLuis = Esperar(() => Escalar("SELECT IdEmpleado FROM RH.Empleados WHERE Codigo = @p0", Luis), "importar de ADAM a " + Luis);
