@@ -849,24 +849,33 @@ create or replace function Credit.NotasTiposConceptosINS(IdNotaTipo integer, IdN
     insert into Credit.NotasTiposConceptos ("IdNotaTipo", "IdNotaConcepto") values ($1, $2) on conflict do nothing
 $$;
 
+-- Los nombres de los conceptos se leen de Contabilidad sólo si el tipo tiene conceptos
 create or replace function Credit.fxNotasTiposConceptosSEL(IdNotaTipo integer)
 returns table ("IdNotaTipoConcepto" integer, "IdNotaTipo" integer, "IdNotaConcepto" integer, "CodigoTipo" varchar, "NombreTipo" varchar,
     "CodigoConcepto" varchar, "NombreConcepto" varchar)
-language sql as $$
-    select r."IdNotaTipoConcepto", r."IdNotaTipo", r."IdNotaConcepto", t."Codigo", t."Nombre",
-           coalesce(c."Codigo", '')::varchar, coalesce(c."Nombre", '')::varchar
-    from Credit.NotasTiposConceptos r join Credit.NotasTipos t on t."IdNotaTipo" = r."IdNotaTipo"
-    left join Accounting.NotasConceptos c on c."IdNotaConcepto" = r."IdNotaConcepto"
-    where r."IdNotaTipo" = $1 order by r."IdNotaTipoConcepto"
-$$;
+language plpgsql stable as $$
+begin
+    if exists (select 1 from Credit.NotasTiposConceptos r where r."IdNotaTipo" = $1) then
+        return query
+        select r."IdNotaTipoConcepto", r."IdNotaTipo", r."IdNotaConcepto", t."Codigo", t."Nombre",
+               coalesce(c."Codigo", '')::varchar, coalesce(c."Nombre", '')::varchar
+        from Credit.NotasTiposConceptos r join Credit.NotasTipos t on t."IdNotaTipo" = r."IdNotaTipo"
+        left join Accounting.NotasConceptos c on c."IdNotaConcepto" = r."IdNotaConcepto"
+        where r."IdNotaTipo" = $1 order by r."IdNotaTipoConcepto";
+    end if;
+end $$;
 
 -- Conceptos de nota que admite el tipo de nota (NotaTipoService.LoadConceptosList)
 create or replace function Credit.fxNotasConceptosCBO(IdUsuario integer, IdSucursal integer, IdNotaTipo integer)
-returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language sql as $$
-    select r."IdNotaConcepto", coalesce(c."Codigo", '')::varchar, coalesce(c."Nombre", '')::varchar
-    from Credit.NotasTiposConceptos r left join Accounting.NotasConceptos c on c."IdNotaConcepto" = r."IdNotaConcepto"
-    where r."IdNotaTipo" = $3 order by 3
-$$;
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language plpgsql stable as $$
+begin
+    if exists (select 1 from Credit.NotasTiposConceptos r where r."IdNotaTipo" = $3) then
+        return query
+        select r."IdNotaConcepto", coalesce(c."Codigo", '')::varchar, coalesce(c."Nombre", '')::varchar
+        from Credit.NotasTiposConceptos r left join Accounting.NotasConceptos c on c."IdNotaConcepto" = r."IdNotaConcepto"
+        where r."IdNotaTipo" = $3 order by 3;
+    end if;
+end $$;
 
 -- Credit.GruposDeudores: catálogo (GrupoDeudorService): grupo con su contribuyente (Contabilidad), límite y préstamo
 create table if not exists Credit.GruposDeudores (
@@ -1212,11 +1221,15 @@ $$;
 
 create or replace function Credit.fxDeudoresCorreos(IdDeudor integer)
 returns table ("ID" integer, "IdComprobanteTipo" integer, "ComprobanteTipo" varchar, "ComprobanteTipoID" varchar, "Correo" varchar)
-language sql as $$
-    select c."ID", c."IdComprobanteTipo", coalesce(t."Nombre", '')::varchar, coalesce(t."Clave", '')::varchar, c."Correo"
-    from Credit.DeudoresCorreos c left join Accounting.fxComprobantesTipos() t on t."ID" = c."IdComprobanteTipo"
-    where c."IdDeudor" = $1 order by c."ID"
-$$;
+language plpgsql stable as $$
+begin
+    if exists (select 1 from Credit.DeudoresCorreos c where c."IdDeudor" = $1) then
+        return query
+        select c."ID", c."IdComprobanteTipo", coalesce(t."Nombre", '')::varchar, coalesce(t."Clave", '')::varchar, c."Correo"
+        from Credit.DeudoresCorreos c left join Accounting.fxComprobantesTipos() t on t."ID" = c."IdComprobanteTipo"
+        where c."IdDeudor" = $1 order by c."ID";
+    end if;
+end $$;
 
 -- Perfiles de cobro automático del deudor (DeudorService.UpdateAutoCobrosTipos/LoadAutoCobrosTipos)
 create table if not exists Credit.DeudoresAutoCobrosTipos (
@@ -3070,3 +3083,38 @@ from (values ('CREDIT_DEUDORES_BLOCK', 'Bloqueo de deudores', 'Miratix.Business.
              ('CREDIT_EDO_CTA_FOTO', 'Fotografía del estado de cuenta', 'Miratix.Business.Credito.JobEstadosCuentaFotografia')) j(codigo, nombre, clase)
 cross join (select "IdEnsamblado" from dbo.Ensamblados where "Ensamblado" = 'Miratix.Business.Credito' order by "IdEnsamblado" limit 1) e
 on conflict do nothing;
+-- ==== Contabilidad: comprobantes fiscales (004) ====
+-- RFC por revisar con el PAC (JobValidarRFC, ContribuyenteService): los contribuyentes activos que hoy no se han
+-- consultado, por contribuyente y por RFC y empresa.
+create or replace function Credit.fxContribuyentesVerificaciones()
+returns table ("IdContribuyente" integer, "RFC" varchar, "IdEmpresa" integer) language sql stable as $$
+    select c."IdContribuyente", c."RFC", c."IdEmpresa" from Accounting.Contribuyentes c
+    where c."Activo" and not exists (select 1 from Accounting.ContribuyentesVerificaciones v
+                                     where (v."IdContribuyente" = c."IdContribuyente" or v."RFC" = c."RFC") and v."Fecha"::date = current_date)
+    order by 1
+$$;
+
+create or replace function Credit.fxContribuyentesVerificacionesRFC()
+returns table ("RFC" varchar, "IdEmpresa" integer) language sql stable as $$
+    select distinct c."RFC", c."IdEmpresa" from Accounting.Contribuyentes c
+    where c."Activo" and c."IdEmpresa" > 0
+      and not exists (select 1 from Accounting.ContribuyentesVerificaciones v where v."RFC" = c."RFC" and v."Fecha"::date = current_date)
+    order by 1, 2
+$$;
+
+-- ComprobanteFiscalService.EnvioFacturasLST: comprobantes timbrados de la empresa con destino y el último trabajo de
+-- envío a ese destino (IdJob 0 si no se ha encolado); reset-envio-facturas encola o reinicia los que se elijan.
+create or replace function Credit.fxFacturasEnvioJobLST(IdEmpresa integer, FechaIni timestamptz, FechaFin timestamptz)
+returns table ("IdComprobante" varchar, "Serie" varchar, "Folio" bigint, "FechaComprobante" timestamptz, "RFCReceptor" varchar,
+    "NombreReceptor" varchar, "IdComprobanteDestino" integer, "Destino" varchar, "IdJob" integer, "Completado" boolean,
+    "CantidadErrores" integer, "ErrorEjecucion" text) language sql stable as $$
+    select c."IdComprobante", c."Serie", c."Folio", c."FechaComprobante", c."RFCReceptor", c."NombreReceptor", c."IdComprobanteDestino",
+        d."Nombre", coalesce(j."IdJobQueue", 0), coalesce(j."Completado", false), coalesce(j."CantidadErrores", 0), j."ErrorEjecucion"
+    from Accounting.Comprobantes c
+    join Accounting.ComprobantesDestinos d on d."IdComprobanteDestino" = c."IdComprobanteDestino"
+    left join lateral (select q."IdJobQueue", q."Completado", q."CantidadErrores", q."ErrorEjecucion"::text from dbo.JobQueue q
+                       join dbo.JobOrigenes o on o."IdJobOrigen" = q."IdJobOrigen" and o."Codigo" = 'ACCOUNTING_COMPROBANTES_DESTINOS'
+                       where q."Referencia" = c."IdComprobante" order by q."IdJobQueue" desc limit 1) j on true
+    where c."IdEmpresa" = $1 and c."UUID" <> '' and not c."Cancelado" and c."FechaSys" between $2::date and $3::date
+    order by c."FechaSys", c."Serie", c."Folio"
+$$;
