@@ -126,12 +126,6 @@ begin
         end loop;
     end loop;
 end $do$;
--- Listas que ningún código escribe y que los catálogos piden: la categoría de módulos 1 (ModuloService.Create pone los
--- nodos nuevos en ella) y los tipos de proceso (ProcesoService exige uno)
-insert into dbo.ModulosCategorias ("IdModuloCategoria", "Nombre") overriding system value values (1, 'General');
-insert into dbo.ProcesosTipos ("IdProcesoTipo", "Nombre") overriding system value values (1, 'Catálogo'), (2, 'Documento'), (3, 'Reporte'), (4, 'Proceso');
-select setval(pg_get_serial_sequence('dbo.moduloscategorias', 'IdModuloCategoria'), 1);
-select setval(pg_get_serial_sequence('dbo.procesostipos', 'IdProcesoTipo'), 4);
 -- ==== Contabilidad: contabilidad general (004) ====
 -- Tipos de documento de contabilidad y sus flujos (ver database/Documents.sql). El ejercicio corre las actividades
 -- OPEN y CLOSE de EjercicioService; el periodo se abre y cierra en sus pasos; la póliza se afecta en AFECTAR.
