@@ -146,20 +146,6 @@ begin
         end loop;
     end loop;
 end $do$;
--- ==== Contabilidad: contabilidad general (004) ====
--- Tipos de documento de contabilidad y sus flujos (ver database/Documents.sql). El ejercicio corre las actividades
--- OPEN y CLOSE de EjercicioService; el periodo se abre y cierra en sus pasos; la póliza se afecta en AFECTAR.
-select Documents.TipoSemilla('ACCOUNTING_EXERCISE', 'Ejercicio contable', array['ABRIR:Abrir:Abierto', 'CERRAR:Cerrar:Cerrado']);
-select Documents.TipoSemilla('ACCOUNTING_PERIODO', 'Periodo contable', array['ABRIR:Abrir:Abierto', 'CERRAR:Cerrar:Cerrado']);
-select Documents.TipoSemilla('ACCOUNTING_POLIZA', 'Póliza contable', array['CAPTURA:Capturar:Capturada', 'AFECTAR:Afectar:Afectada']);
-insert into Documents.Actividades ("IdTipoDocumento", "Tag", "Descripcion", "Orden")
-select t."IdTipo", a.tag, a.descripcion, a.orden from Documents.Tipos t
-cross join (values ('OPEN', 'Abrir el ejercicio y generar sus periodos', 1), ('CLOSE', 'Cerrar el ejercicio', 2)) a(tag, descripcion, orden)
-where t."Codigo" = 'ACCOUNTING_EXERCISE';
-insert into Documents.WorkflowActividades ("IdTipoDocumento", "IdWorkflowStep", "IdActividad")
-select a."IdTipoDocumento", case a."Tag" when 'OPEN' then 1 else 2 end, a."IdActividad"
-from Documents.Actividades a join Documents.Tipos t on t."IdTipo" = a."IdTipoDocumento" where t."Codigo" = 'ACCOUNTING_EXERCISE';
-
 -- ==== Contabilidad: comprobantes fiscales (004) ====
 -- Tipos de documento que los servicios buscan por su etiqueta. El comprobante fiscal no avanza por pasos (se activa al
 -- guardarse); la cancelación va APLICAR (manda la cancelación al SAT) y de ahí AUTORIZAR o RECHAZAR.
@@ -206,3 +192,29 @@ from (values
 join lateral (select "IdEnsamblado" from dbo.Ensamblados where "Ensamblado" = 'Miratix.Business.Contabilidad' order by 1 limit 1) e on true
 on conflict do nothing;
 -- == Fin de Contabilidad: comprobantes fiscales ==
+-- ==== Ventas (016) ====
+-- Tipos de documento de Ventas (VentaService y DevolucionService los buscan por su TAG). La venta se aplica (INVENTORY hace
+-- la salida del almacén si la unidad de negocio afecta inventario en línea; CREDIT la cuenta por cobrar y, de contado, su
+-- cobranza con las formas de pago del paso) y se factura (INVOICE); la devolución se aplica (INVENTORY: entrada y cantidades
+-- devueltas de la venta; CFD: nota de crédito si la venta está facturada).
+do $do$
+declare r record; tipo integer; paso integer; act text; orden integer;
+begin
+    for r in select * from (values
+        ('SALES_VENTA', 'Venta', array['APPLY:Aplicar:Aplicada', 'INVOICE:Facturar:Facturada'], array['INVENTORY,CREDIT', 'INVOICE']),
+        ('SALES_DEVOLUCION', 'Devolución de venta', array['APPLY:Aplicar:Aplicada'], array['INVENTORY,CFD'])) v(codigo, nombre, pasos, actividades)
+    loop
+        if exists (select 1 from Documents.Tipos t where t."Codigo" = r.codigo) then
+            continue;
+        end if;
+        tipo := Documents.TipoSemilla(r.codigo, r.nombre, r.pasos);
+        orden := 0;
+        for paso in 1 .. array_length(r.actividades, 1) loop
+            foreach act in array string_to_array(r.actividades[paso], ',') loop
+                orden := orden + 1;
+                insert into Documents.Actividades ("IdTipoDocumento", "Tag", "Descripcion", "Orden") values (tipo, act, act, orden);
+                insert into Documents.WorkflowActividades values (tipo, paso, currval(pg_get_serial_sequence('documents.actividades', 'IdActividad')));
+            end loop;
+        end loop;
+    end loop;
+end $do$;

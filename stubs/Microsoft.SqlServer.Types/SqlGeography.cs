@@ -1,18 +1,27 @@
 // Sustituto de Microsoft.SqlServer.Types.SqlGeography: el paquete servido lanza PlatformNotSupportedException en Linux.
-// Sólo los miembros que el código llama, sobre NetTopologySuite (X = longitud, Y = latitud).
+// Sólo los miembros que el código llama, sobre NetTopologySuite (X = longitud, Y = latitud). Es un tipo de usuario (UDT)
+// como el original, para que SqlClient lo mande como parámetro (ClienteService.Update): un punto se escribe en el formato
+// binario de geography de SQL Server (SRID, versión 1, propiedades 0x0C, latitud y longitud).
 using System;
 using System.Data.SqlTypes;
+using System.IO;
+using Microsoft.SqlServer.Server;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.IO;
 
 namespace Microsoft.SqlServer.Types
 {
-    public class SqlGeography
+    [SqlUserDefinedType(Format.UserDefined, IsByteOrdered = false, MaxByteSize = -1, Name = "geography")]
+    public class SqlGeography : INullable, IBinarySerialize
     {
         // Radio medio de la Tierra (WGS84) en metros, para STDistance
         private const double EarthRadius = 6371008.8;
 
-        private readonly Geometry geometry;
+        private Geometry geometry;
+
+        public SqlGeography()
+        {
+        }
 
         private SqlGeography(Geometry geometry, int srid)
         {
@@ -68,6 +77,38 @@ namespace Microsoft.SqlServer.Types
             double dLat = lat2 - lat1, dLng = ((double)other.Long - (double)this.Long) * Math.PI / 180;
             double a = Math.Sin(dLat / 2) * Math.Sin(dLat / 2) + Math.Cos(lat1) * Math.Cos(lat2) * Math.Sin(dLng / 2) * Math.Sin(dLng / 2);
             return 2 * EarthRadius * Math.Asin(Math.Min(1, Math.Sqrt(a)));
+        }
+
+        public bool IsNull
+        {
+            get { return this.geometry == null; }
+        }
+
+        public static SqlGeography Null
+        {
+            get { return new SqlGeography(); }
+        }
+
+        public void Write(BinaryWriter w)
+        {
+            if (!(this.geometry is Point))
+                throw new NotSupportedException("El sustituto de SqlGeography sólo serializa puntos.");
+            w.Write(this.STSrid.Value);
+            w.Write((byte)1);
+            w.Write((byte)0x0C);
+            w.Write((double)this.Lat);
+            w.Write((double)this.Long);
+        }
+
+        public void Read(BinaryReader r)
+        {
+            int srid = r.ReadInt32();
+            r.ReadByte();
+            if ((r.ReadByte() & 0x08) == 0)
+                throw new NotSupportedException("El sustituto de SqlGeography sólo lee puntos.");
+            double lat = r.ReadDouble();
+            this.geometry = new GeometryFactory().CreatePoint(new Coordinate(r.ReadDouble(), lat));
+            this.STSrid = srid;
         }
     }
 }

@@ -89,6 +89,8 @@ namespace SqlServer
                 case 0xF1:                                                           // XML
                     if (r.Byte() != 0) { r.BVarChar(); r.BVarChar(); r.UsVarChar(); }
                     t.Plp = true; break;
+                case 0xF0:                                                           // UDT: base, esquema y tipo; valor binario
+                    r.BVarChar(); r.BVarChar(); r.BVarChar(); t.Plp = true; break;
                 default:
                     throw new NotSupportedException("Tipo de parámetro TDS no soportado por el sustituto: 0x" + t.Type.ToString("X2"));
             }
@@ -97,7 +99,7 @@ namespace SqlServer
 
         public bool IsAnsi { get { return Type == 0xA7 || Type == 0xAF || Type == 0x23; } }
         public bool IsUnicodeText { get { return Type == 0xE7 || Type == 0xEF || Type == 0x63 || Type == 0xF1; } }
-        public bool IsBinary { get { return Type == 0xA5 || Type == 0xAD || Type == 0x22; } }
+        public bool IsBinary { get { return Type == 0xA5 || Type == 0xAD || Type == 0x22 || Type == 0xF0; } }
 
         /// <summary>Lee el valor que sigue al TYPE_INFO; DBNull para NULL.</summary>
         public object ReadValue(TdsReader r)
@@ -265,7 +267,7 @@ namespace SqlServer
                 case 0x2A: c.Kind = TdsKind.DateTime2; c.Scale = t.Scale; break;
                 case 0x2B: c.Kind = TdsKind.DateTimeOffset; c.Scale = t.Scale; break;
                 case 0x24: c.Kind = TdsKind.Guid; break;
-                case 0xA5: case 0xAD: case 0x22: c.Kind = TdsKind.VarBinary; c.Size = -1; break;
+                case 0xA5: case 0xAD: case 0x22: case 0xF0: c.Kind = TdsKind.VarBinary; c.Size = -1; break;
                 default: c.Kind = TdsKind.NVarChar; c.Size = -1; break;
             }
             return c;
