@@ -986,8 +986,8 @@ create table if not exists Sales.Empresas (
     "CreditoSolicitarMetodoPagoFacturar" boolean not null default false,
     "EfectivoMetodoCobranza" varchar(50) not null default '',
     "ImpuestosIncluidos" boolean not null default false,
-    "TipoPrecio" varchar(1) not null default '',
-    "PoliticaDescuentos" varchar(1) not null default 'D',
+    "TipoPrecio" varchar(20) not null default '',
+    "PoliticaDescuentos" varchar(20) not null default 'D',
     "IdCuenta" integer not null default 0,
     "IdFormatoVenta" integer not null default 0
 );
