@@ -218,3 +218,12 @@ begin
         end loop;
     end loop;
 end $do$;
+-- La cobranza de contado de una venta (actividad CREDIT: CuentaPorCobrarService.GenerarAutoCobranza) es del tipo de cobro 1,
+-- "el monto se obtiene de la suma del detalle", cuyo concepto abona a la cuenta por cobrar.
+insert into Credit.Conceptos ("Codigo", "IdEmpresa", "IdSucursal", "Nombre", "Afectador")
+values ('COBRO_CONTADO', 1, 0, 'Cobro de contado', 'R')
+on conflict do nothing;
+insert into Credit.CobrosTipos ("IdCobroTipo", "Codigo", "IdEmpresa", "IdSucursal", "Nombre", "IdConcepto") overriding system value
+select 1, 'CONTADO', 1, 0, 'Cobro de contado', c."IdConcepto" from Credit.Conceptos c where c."Codigo" = 'COBRO_CONTADO' and c."IdSucursal" = 0
+on conflict do nothing;
+select setval(pg_get_serial_sequence('credit.cobrostipos', 'IdCobroTipo'), (select max("IdCobroTipo") from Credit.CobrosTipos));

@@ -337,6 +337,11 @@ namespace Miratix.Business.Ventas
 
             foreach (Newtonsoft.Json.Linq.JObject detail in ja)
             {
+                // Los descuentos se guardan en columnas de la partida (DevolucionesDetUPD): se arman como DescuentosInfo
+                detail["Descuentos"] = new Newtonsoft.Json.Linq.JObject { ["PorcentajeDescuento1"] = detail["PorcDescuento1"], ["PorcentajeDescuento2"] = detail["PorcDescuento2"],
+                    ["PorcentajeDescuento3"] = detail["PorcDescuento3"], ["PorcentajeDescuento4"] = detail["PorcDescuento4"], ["PorcentajeDescuento5"] = detail["PorcDescuento5"],
+                    ["Descuento1"] = detail["MontoDesc1"], ["Descuento2"] = detail["MontoDesc2"], ["Descuento3"] = detail["MontoDesc3"], ["Descuento4"] = detail["MontoDesc4"],
+                    ["Descuento5"] = detail["MontoDesc5"] };
                 // The database columns are capitalized here while client JSON uses camel case in
                 // Deserialize; both checks must be kept in step.
                 if ((detail["IdArticulo"] != null) && ((int)detail["IdArticulo"] > 0))

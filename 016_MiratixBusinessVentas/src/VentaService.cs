@@ -599,6 +599,11 @@ namespace Miratix.Business.Ventas
 			foreach(JObject item in jsonDetails)
 			{
 				cid++;
+				// Los descuentos se guardan en columnas de la partida (VentasDetUPD): se arman como DescuentosInfo
+				item["Descuentos"] = new JObject { ["PorcentajeDescuento1"] = item["PorcDescuento1"], ["PorcentajeDescuento2"] = item["PorcDescuento2"],
+					["PorcentajeDescuento3"] = item["PorcDescuento3"], ["PorcentajeDescuento4"] = item["PorcDescuento4"], ["PorcentajeDescuento5"] = item["PorcDescuento5"],
+					["Descuento1"] = item["MontoDesc1"], ["Descuento2"] = item["MontoDesc2"], ["Descuento3"] = item["MontoDesc3"], ["Descuento4"] = item["MontoDesc4"],
+					["Descuento5"] = item["MontoDesc5"] };
 				// A row counts as an article when its IdArticulo is positive. Otherwise it counts
 				// as a service when its IdServicio is positive. Rows with neither are dropped.
 				if((item["IdArticulo"] != null) && ((int)item["IdArticulo"] > 0))
