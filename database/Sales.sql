@@ -2301,17 +2301,29 @@ begin
     end if;
 end $$;
 
+-- Código y descripción con que se muestra una partida: los del artículo, o los del servicio si no es libre (como
+-- VentaService.MapDetails); los capturados en la partida para un servicio libre
+create or replace function Sales.fxVentaPartidaTexto(IdArticulo integer, IdServicio integer, Codigo varchar, Descripcion varchar)
+returns table ("Codigo" varchar, "Descripcion" varchar) language sql stable as $$
+    select coalesce(a."Codigo", case when s."Libre" then null else s."Codigo" end, $3)::varchar,
+           coalesce(a."Nombre", case when s."Libre" then null else s."Nombre" end, $4)::varchar
+    from (select 1) x
+    left join Sales.Articulos a on a."IdArticulo" = $1 and $1 > 0
+    left join Sales.Servicios s on s."IdServicio" = $2 and $2 > 0
+$$;
+
 -- Estadística de ventas de la sucursal en el periodo: por artículo o servicio, las ventas activas en que aparece, la cantidad
 -- vendida y devuelta, el importe (cantidad × precio con descuentos e impuestos) y el de lo devuelto
 create or replace function Sales.fxVentasPeriodo(FechaInicial timestamptz, FechaFinal timestamptz, IdSucursal integer)
 returns table ("IdArticulo" integer, "IdServicio" integer, "Codigo" varchar, "Descripcion" varchar, "Ventas" bigint, "Cantidad" numeric,
     "CantidadDevolucion" numeric, "Importe" numeric, "ImporteDevolucion" numeric) language sql stable as $$
     with partidas as (
-        select d."IdVenta", d."IdArticulo", d."IdServicio", d."Codigo", d."Descripcion", d."Cantidad", d."CantidadDevolucion",
+        select d."IdVenta", d."IdArticulo", d."IdServicio", t."Codigo", t."Descripcion", d."Cantidad", d."CantidadDevolucion",
                d."PrecioUnitario" - (d."MontoDesc1" + d."MontoDesc2" + d."MontoDesc3" + d."MontoDesc4" + d."MontoDesc5")
                + coalesce((select sum(case when i."TipoAplicacion" = 'R' then -i."Importe" else i."Importe" end) from Sales.VentasImpuestosDet i
                            where i."IdVentaDet" = d."IdVentaDet"), 0) as neto
         from Sales.VentasDet d join Sales.Ventas v on v."IdVenta" = d."IdVenta"
+        cross join lateral Sales.fxVentaPartidaTexto(d."IdArticulo", d."IdServicio", d."Codigo", d."Descripcion") t
         where v."IdStatus" = 2 and v."FechaAfectacion" between $1 and $2 and (v."IdSucursal" = $3 or $3 = 0)
     )
     select p."IdArticulo", p."IdServicio", max(p."Codigo")::varchar, max(p."Descripcion")::varchar, count(distinct p."IdVenta"), sum(p."Cantidad"),
@@ -2328,8 +2340,8 @@ returns table ("IdVenta" varchar, "FechaSys" date, "FechaAfectacion" timestamptz
     "Descuento" numeric, "Impuestos" numeric, "Importe" numeric, "SubTotal" numeric, "Descuentos" numeric, "ImpuestosTrasladados" numeric,
     "ImpuestosRetenidos" numeric, "Total" numeric) language sql stable as $$
     select v."IdVenta", v."FechaSys", v."FechaAfectacion", coalesce(s."Nombre", '')::varchar, coalesce(c."Codigo", '')::varchar,
-           coalesce(c."Nombre", '')::varchar, coalesce(RH.fxNombreEmpleado(e."IdPersona"), '')::varchar, v."CondicionesPago", d."Codigo",
-           d."Descripcion", d."Cantidad", d."PrecioUnitario", x.descuento, x.impuestos,
+           coalesce(c."Nombre", '')::varchar, coalesce(RH.fxNombreEmpleado(e."IdPersona"), '')::varchar, v."CondicionesPago", t."Codigo",
+           t."Descripcion", d."Cantidad", d."PrecioUnitario", x.descuento, x.impuestos,
            round(d."Cantidad" * (d."PrecioUnitario" - x.descuento + x.impuestos), 2), v."SubTotal", v."Descuentos", v."ImpuestosTrasladados",
            v."ImpuestosRetenidos", v."Total"
     from Sales.Ventas v
@@ -2337,6 +2349,7 @@ returns table ("IdVenta" varchar, "FechaSys" date, "FechaAfectacion" timestamptz
     cross join lateral (select d."MontoDesc1" + d."MontoDesc2" + d."MontoDesc3" + d."MontoDesc4" + d."MontoDesc5" as descuento,
                                coalesce((select sum(case when i."TipoAplicacion" = 'R' then -i."Importe" else i."Importe" end)
                                          from Sales.VentasImpuestosDet i where i."IdVentaDet" = d."IdVentaDet"), 0) as impuestos) x
+    cross join lateral Sales.fxVentaPartidaTexto(d."IdArticulo", d."IdServicio", d."Codigo", d."Descripcion") t
     left join dbo.Sucursales s on s."IdSucursal" = v."IdSucursal"
     left join Sales.Clientes c on c."IdCliente" = v."IdCliente"
     left join Sales.Vendedores n on n."IdVendedor" = v."IdVendedor"
@@ -2349,14 +2362,14 @@ $$;
 create or replace function Sales.fxVentaUbicacionRPT(IdVentaTit varchar, IdAlmacen integer)
 returns table ("IdVenta" varchar, "Codigo" varchar, "Descripcion" varchar, "Cantidad" numeric, "Unidad" varchar, "Ubicacion" varchar)
 language sql stable as $$
-    select d."IdVenta", d."Codigo", d."Descripcion", d."Cantidad", coalesce(u."Nombre", '')::varchar, coalesce(b."NamedPath", '')::varchar
+    select d."IdVenta", a."Codigo", a."Nombre", d."Cantidad", coalesce(u."Nombre", '')::varchar, coalesce(b."NamedPath", '')::varchar
     from Sales.VentasDet d
     join Sales.Articulos a on a."IdArticulo" = d."IdArticulo"
     left join Inventory.Inventario i on i."IdArticuloStock" = a."IdArticuloStock" and i."IdAlmacen" = $2
     left join Inventory.Ubicaciones b on b."IdUbicacion" = i."IdUbicacion"
     left join Inventory.UnidadesMedida u on u."IdUnidadMedida" = d."IdUnidadMedida"
     where d."IdVenta" = $1
-    order by coalesce(b."Path", ''), d."Codigo"
+    order by coalesce(b."Path", ''), a."Codigo"
 $$;
 
 -- Sales.Devoluciones: devolución de una venta (DevolucionService, tipo SALES_DEVOLUCION). Actividades: INVENTORY genera la

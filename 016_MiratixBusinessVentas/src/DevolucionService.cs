@@ -197,6 +197,7 @@ namespace Miratix.Business.Ventas
                 foreach (var group in groups)
                 {
                     EntradaDetail d = new EntradaDetail();
+                    d.SetAdded();
                     d.IdArticuloStock = group.IdArticuloStock;
                     d.Cantidad = group.Cantidad;
                     d.IdUnidadMedida = group.IdUnidadMedida;
