@@ -1316,7 +1316,7 @@ end $$;
 
 -- El cliente de la empresa registrado con el usuario del portal; 0 si no hay
 create or replace function Sales.fxClienteByUser(IdUsuario integer, IdEmpresa integer) returns integer language sql stable as $$
-    select coalesce((select c."IdCliente" from Sales.Clientes c where c."IdUsuario" = $1 and c."IdEmpresa" = $2 order by c."IdCliente" limit 1), 0)
+    select coalesce((select c."IdCliente" from Sales.Clientes c where c."IdUsuario" = $1 and $1 > 0 and c."IdEmpresa" = $2 order by c."IdCliente" limit 1), 0)
 $$;
 
 -- Empresas en que el usuario del portal es cliente
@@ -1324,7 +1324,7 @@ create or replace function Sales.fxClienteEmpresas(IdUsuario integer)
 returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "IdCliente" integer, "Cliente" varchar) language sql stable as $$
     select e."IdEmpresa", e."Codigo", e."Nombre", c."IdCliente", c."Nombre"
     from Sales.Clientes c join dbo.Empresas e on e."IdEmpresa" = c."IdEmpresa"
-    where c."IdUsuario" = $1 and c."Activo"
+    where c."IdUsuario" = $1 and $1 > 0 and c."Activo"
     order by e."Nombre"
 $$;
 

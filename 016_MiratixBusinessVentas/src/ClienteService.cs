@@ -147,6 +147,7 @@ namespace Miratix.Business.Ventas
                         usr.IdCompany = cli.IdCompany;
                         usr.Password = password;
                         usr.Persona.Nombre = cli.Nombre;
+                        usr.Persona.IdCompany = cli.IdCompany;
                         usr.Correo = cli.Correo;
 
                         var newUsr = usrSvc.Update(usr);
@@ -189,6 +190,7 @@ namespace Miratix.Business.Ventas
                     usr.IdCompany = cli.IdCompany;
                     usr.Password = password;
                     usr.Persona.Nombre = cli.Nombre;
+                    usr.Persona.IdCompany = cli.IdCompany;
                     usr.Correo = correo;
 
                     var newUsr = usrSvc.Update(usr);
