@@ -125,6 +125,12 @@ namespace Miratix.Ventas.Tests
             }
         }
 
+        /// <summary>Búsqueda paginada de los renglones cuyo campo es el valor dado (la primera página no alcanza a todos).</summary>
+        private static JObject Filtro(string campo, string valor)
+        {
+            return new JObject { ["conditions"] = new JArray(new JObject { ["field"] = campo, ["operator"] = 0, ["value"] = valor }) };
+        }
+
         [Theory]
         [InlineData("articulos")]
         [InlineData("clientes")]
@@ -152,7 +158,7 @@ namespace Miratix.Ventas.Tests
                 string id = (string)Post(ruta + "update", doc)["identity"];
                 Assert.Equal(18, id.Length);
                 Assert.Equal("Prueba", (string)Leer(ruta + "get-detail?documentID=" + id)["observaciones"]);
-                JArray filas = (JArray)Post(ruta + "search?idSucursal=1", new JObject { ["conditions"] = new JArray() })["rows"];
+                JArray filas = (JArray)Post(ruta + "search?idSucursal=1", Filtro("ID", id))["rows"];
                 Assert.Equal("Borrador", (string)filas.Single(f => (string)f["id"] == id)["estatus"]);
                 Enviar(HttpMethod.Delete, ruta + "delete?documentID=" + id);
                 return;
@@ -165,7 +171,7 @@ namespace Miratix.Ventas.Tests
 
             Assert.Equal(codigo, (string)Leer(ruta + "get-detail-id?itemID=" + ident)["code"]);
             Assert.Contains((JArray)Leer(ruta + "search-keyword?idBranch=1&keyword=" + codigo), f => (int)f["id"] == ident);
-            Assert.Contains((JArray)Post(ruta + "search?idBranch=1", new JObject { ["conditions"] = new JArray() })["rows"], f => (int)f["id"] == ident);
+            Assert.Contains((JArray)Post(ruta + "search?idBranch=1", Filtro("Codigo", codigo))["rows"], f => (int)f["id"] == ident);
             if (controlador == "est-com")
             {
                 Assert.Contains((JArray)Leer(ruta + "children?idNode=0"), n => (int)n["identity"] == ident);
