@@ -227,3 +227,11 @@ insert into Credit.CobrosTipos ("IdCobroTipo", "Codigo", "IdEmpresa", "IdSucursa
 select 1, 'CONTADO', 1, 0, 'Cobro de contado', c."IdConcepto" from Credit.Conceptos c where c."Codigo" = 'COBRO_CONTADO' and c."IdSucursal" = 0
 on conflict do nothing;
 select setval(pg_get_serial_sequence('credit.cobrostipos', 'IdCobroTipo'), (select max("IdCobroTipo") from Credit.CobrosTipos));
+-- La nota de crédito de una devolución de venta facturada (DevolucionService.GenerarComprobanteEgreso) y su cobranza usan la
+-- forma de pago 99 ("por definir") de Contabilidad y de Crédito.
+insert into Accounting.FormasPago ("IdFormaPago", "Codigo", "IdEmpresa", "IdSucursal", "Nombre") values (99, '99', 1, 0, 'Por definir')
+on conflict do nothing;
+insert into Credit.FormasPago ("IdFormaPago", "Codigo", "IdEmpresa", "IdSucursal", "Nombre", "IdFormaPagoAccounting") values (99, '99', 1, 0, 'Por definir', 99)
+on conflict do nothing;
+select setval(pg_get_serial_sequence('accounting.formaspago', 'IdFormaPago'), (select max("IdFormaPago") from Accounting.FormasPago));
+select setval(pg_get_serial_sequence('credit.formaspago', 'IdFormaPago'), (select max("IdFormaPago") from Credit.FormasPago));

@@ -82,6 +82,7 @@ namespace Miratix.Business.Ventas
                 // part of this amount.
                 cr.FechaAfectacion = devolucion.FechaAfectacion;
                 cr.IdDeudor = devolucion.Cliente.IdDeudor;
+                cr.IdNotaTipo = devolucion.Cliente.Deudor.IdNotaTipo;
                 cr.IdGrupoDeudor = 0;
                 cr.NotaBase.Origen = "D"; //Requerido
                 cr.NotaBase.IdFormaPago = 99; //Requerido
@@ -107,6 +108,7 @@ namespace Miratix.Business.Ventas
                 // the saved and activated note identity.
                 notacargo = svc.Update(cr);
                 svc.Activate(notacargo.Identity);
+                notacargo = svc.GetDetail(notacargo.Identity);
                 svc.GenerarComprobante(notacargo); // Genera egreso
 
 
