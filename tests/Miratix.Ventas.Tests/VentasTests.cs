@@ -3,6 +3,8 @@ using System.Data;
 using System.Diagnostics;
 using System.Linq;
 using System.Net.Http;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using Miratix.Business.Ventas;
@@ -98,10 +100,11 @@ namespace Miratix.Ventas.Tests
             return (int)Post(ruta + "update", alta)["identity"];
         }
 
-        private int Pieza()
+        private int Pieza(int claveFiscal = 0)
         {
             int tipo = Alta("api/inventario/unidades-medida-tipo/", new JObject { ["nombre"] = "Cuenta" });
-            return Alta("api/inventario/unidades-medida/", new JObject { ["nombre"] = "Pieza", ["idUnidadMedidaTipo"] = tipo, ["factor"] = 1, ["base"] = true });
+            return Alta("api/inventario/unidades-medida/", new JObject { ["nombre"] = "Pieza", ["abreviatura"] = "PZA", ["idUnidadMedidaTipo"] = tipo,
+                ["factor"] = 1, ["base"] = true, ["idCategoriaFiscal"] = claveFiscal });
         }
 
         /// <summary>Campos que pide cada catálogo además de los de "create" (reglas de sus servicios).</summary>
@@ -111,9 +114,10 @@ namespace Miratix.Ventas.Tests
             switch (catalogo)
             {
                 case "articulos":
-                    int pieza = Pieza();
+                    int pieza = Pieza(Obtener("api/contabilidad/categorias-unidades-medida/", "H87", new JObject { ["nombre"] = "Pieza" }));
                     return new JObject { ["idUnidadMedida"] = pieza, ["articuloStock"] = new JObject { ["code"] = codigo, ["nombre"] = "Artículo " + codigo,
-                        ["idUnidadMedida"] = pieza, ["descripcion"] = "", ["gtin"] = "", ["origen"] = "", ["idCompany"] = 1, ["idBranch"] = 1 } };
+                        ["idUnidadMedida"] = pieza, ["descripcion"] = "", ["gtin"] = "", ["origen"] = "", ["idCompany"] = 1, ["idBranch"] = 1,
+                        ["idCategoriaFiscal"] = Obtener("api/contabilidad/categorias-articulos/", "01010101", new JObject { ["nombre"] = "No existe en el catálogo" }) } };
                 case "clientes":
                     return new JObject { ["deudor"] = new JObject { ["code"] = codigo, ["nombre"] = "Cliente " + codigo, ["idCompany"] = 1, ["idBranch"] = 1 } };
                 case "empresas":
@@ -347,6 +351,70 @@ namespace Miratix.Ventas.Tests
             Assert.Equal(18, ((string)Leer(Ventas + "devoluciones/get-detail?documentID=" + id)["idEntrada"]).Length);
             Assert.Equal(8m, disponible());
             Assert.Equal(1m, (decimal)Leer(Ventas + "ventas/get-detail?documentID=" + venta)["details"].Single()["cantidadDevolucion"]);
+        }
+
+        /// <summary>
+        /// La venta de una unidad de negocio con serie de comprobantes (CSD de prueba, régimen, RFC y código postal de la
+        /// empresa y la sucursal 1) se aplica a crédito y se factura: el comprobante se timbra y su XML se entrega. La
+        /// devolución de una de las dos piezas genera la nota de crédito con su comprobante de egreso y la cobra contra la
+        /// cuenta por cobrar de la venta (caja predeterminada de la sucursal, tipo de nota del deudor): el saldo baja lo
+        /// devuelto.
+        /// </summary>
+        [Fact]
+        public void Ventas_VentaSeFacturaYSuDevolucionGeneraLaNotaDeCredito()
+        {
+            var (divisa, iva, _, pieza, articulo, _, caja) = Entorno();
+            string numero = "3000100000040000" + RandomNumberGenerator.GetInt32(1000, 9999);
+            using RSA llave = RSA.Create(2048);
+            var solicitud = new CertificateRequest("CN=EMPRESA DE PRUEBA", llave, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            using X509Certificate2 cer = solicitud.Create(solicitud.SubjectName, X509SignatureGenerator.CreateForRSA(llave, RSASignaturePadding.Pkcs1),
+                DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(1), Encoding.ASCII.GetBytes(numero));
+            byte[] key = llave.ExportEncryptedPkcs8PrivateKey("12345678a", new PbeParameters(PbeEncryptionAlgorithm.Aes256Cbc, HashAlgorithmName.SHA256, 1000));
+            Func<byte[], string, JObject> archivo = (contenido, extension) => new JObject { ["_id"] = "", ["owner"] = "accounting-certificados",
+                ["contentType"] = "binary", ["extension"] = extension, ["content"] = Convert.ToBase64String(contenido) };
+            int certificado = Alta("api/contabilidad/cfd-certificados/", new JObject { ["nombre"] = "CSD", ["passwordPK"] = "12345678a",
+                ["certificado"] = archivo(cer.RawData, "cer"), ["llavePrivada"] = archivo(key, "key") });
+            int serie = (int)Post("api/contabilidad/cfdseries/update", new JObject { ["code"] = Codigo("S"), ["idCFDCertificado"] = certificado, ["idCompany"] = 1, ["idBranch"] = 1 })["identity"];
+            var empresa = (JObject)Leer("api/contabilidad/empresas/get-detail-id?itemID=1");
+            empresa["idRegimenFiscal"] = 601;
+            empresa["contribuyente"].Replace(new JObject { ["identity"] = empresa["contribuyente"]["identity"], ["code"] = empresa["contribuyente"]["code"],
+                ["rfc"] = "EPR010101AB1", ["razonSocial"] = "Empresa de Prueba SA de CV", ["idCompany"] = 1 });
+            Post("api/contabilidad/empresas/update", empresa);
+            var sucursal = (JObject)Leer("api/kernel/security/sucursales/get-detail-id?itemID=1");
+            sucursal["domicilio"]["codigoPostal"] = "06000";
+            Post("api/kernel/security/sucursales/update", sucursal);
+            var contable = (JObject)Leer("api/contabilidad/sucursales/get-detail-id?itemID=1");
+            contable.Merge(new JObject { ["identity"] = 0, ["idCompany"] = 1, ["idBranch"] = 1, ["idSerieCredito"] = serie });
+            Post("api/contabilidad/sucursales/update", contable);
+            var credito = (JObject)Leer("api/credito/sucursales/get-detail-id?itemID=1");
+            credito["idCajaPredeterminada"] = caja;
+            Post("api/credito/sucursales/update", credito);
+
+            int cliente = Cliente(new JObject { ["idContribuyente"] = Alta("api/contabilidad/contribuyentes/", new JObject { ["rfc"] = "XAXX010101000", ["razonSocial"] = "Público en general" }) });
+            var deudor = (JObject)Leer(Ventas + "clientes/get-detail-id?itemID=" + cliente);
+            deudor["deudor"]["idNotaTipo"] = Alta("api/credito/notas-tipos/", new JObject { ["nombre"] = "Devolución", ["idCobroTipo"] = 1, ["notaTipoConceptos"] = new JArray() });
+            deudor["idContribuyente"] = deudor["deudor"]["idContribuyente"];
+            Post(Ventas + "clientes/update", deudor);
+
+            int unidad = Alta(Ventas + "unidades-negocio/", new JObject { ["nombre"] = "Facturación", ["idCFDSerie"] = serie });
+            var precio = new JObject { ["precioBase"] = 80, ["divisa"] = new JObject { ["identity"] = divisa }, ["descuentos"] = new JObject(),
+                ["impuestos"] = new JArray(new JObject { ["idImpuesto"] = iva, ["base"] = 80, ["tasaOCuota"] = 0.16m }) };
+            string venta = (string)Venta(cliente, precio, articulo, pieza, 2, new JObject { ["condicionesPago"] = "C", ["idUnidadNegocio"] = unidad })["identity"];
+            Aplicar("ventas", venta, new JObject());
+            int facturar = (int)((JArray)Leer(Ventas + "ventas/document-type")["workflowSteps"]).Single(s => (string)s["tag"] == "INVOICE")["idWorkflowStep"];
+            Post(Ventas + "ventas/next-step?documentID=" + venta + "&idWorkflowStep=" + facturar, new JObject());
+            JToken vendida = Leer(Ventas + "ventas/get-detail?documentID=" + venta);
+            Assert.Equal(18, ((string)vendida["cuentaPorCobrar"]["idFactura"]).Length);
+            Assert.EndsWith(".xml", (string)Leer(Ventas + "ventas/xml-factura?idVenta=" + venta)["fileName"]);
+
+            var dev = (JObject)Leer(Ventas + "devoluciones/create");
+            dev.Merge(new JObject { ["idSucursal"] = 1, ["idVenta"] = venta, ["fechaVenta"] = vendida["fechaSys"], ["idCliente"] = cliente, ["idDivisa"] = divisa,
+                ["tipoCambio"] = 1, ["idUnidadNegocio"] = unidad, ["details"] = new JArray(new JObject { ["id"] = 0, ["state"] = "ADDED", ["idArticulo"] = articulo,
+                    ["cantidad"] = 1, ["cantidadRef"] = 2, ["idUnidadMedida"] = pieza, ["precioUnitario"] = 80, ["impuestos"] = vendida["details"].Single()["impuestos"] }) });
+            string id = (string)Post(Ventas + "devoluciones/save", dev)["identity"];
+            Aplicar("devoluciones", id, new JObject());
+            Assert.Equal(18, ((string)Leer(Ventas + "devoluciones/get-detail?documentID=" + id)["idNotaCargo"]).Length);
+            Assert.Equal(185.6m - 80m, (decimal)Leer("api/credito/cuentas-por-cobrar-tit/get-detail?documentID=" + vendida["idCuentaPorCobrar"])["saldo"]);
         }
 
         private static T Esperar<T>(Func<T> leer, Func<T, bool> listo, string que)
