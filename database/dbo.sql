@@ -4607,3 +4607,22 @@ create or replace function dbo.JobClientsServiceINS(Reference varchar, Assembly 
 returns void language sql as $$
     insert into dbo.JobClientsService ("Reference", "Assembly", "ClassName", "Parameters") values ($1, $2, $3, coalesce($4, ''))
 $$;
+
+-- ==== Mantenimiento (010) ====
+-- Clasificaciones del grupo cuyo código o nombre es la aplicación (DispositivosConfiguracionService: la configuración que se avisa
+-- a los dispositivos de la aplicación). La cuarta columna es la referencia escrita en la clasificación y la quinta, el token de
+-- notificación que esa aplicación tiene en el dispositivo al que la clasificación apunta (IdReferencia); EnviaNotificacion toma
+-- la referencia y, si está vacía, ese token.
+create or replace function dbo.fxObtenerClasificacionesPorIdGrupoSEL(aplicacion varchar)
+returns table ("IdClasificacion" integer, "IdClasificacionGrupo" integer, "Nombre" varchar, "Referencia" varchar, "Token" varchar)
+language sql stable as $$
+    select c."IdClasificacion", c."IdClasificacionGrupo", c."Nombre", coalesce(c."Referencia", '')::varchar,
+           coalesce((select da."FirebaseToken" from Maintenance.DispositivosAplicaciones da
+                     left join Maintenance.Aplicaciones a on a."IdAplicacion" = da."IdAplicacion"
+                     where da."IdDispositivo" = c."IdReferencia" and da."Activo"
+                       and (lower(da."Nombre") = lower($1) or da."Package" = $1 or lower(a."Nombre") = lower($1) or a."Codigo" = $1)
+                     limit 1), '')::varchar
+    from dbo.Clasificaciones c join dbo.ClasificacionesGrupos g on g."IdClasificacionGrupo" = c."IdClasificacionGrupo"
+    where lower(g."Codigo") = lower($1) or lower(g."Nombre") = lower($1)
+    order by c."Nombre"
+$$;

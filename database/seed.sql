@@ -166,3 +166,27 @@ begin
         end loop;
     end loop;
 end $do$;
+-- ==== Mantenimiento (010) ====
+-- Tipos de documento que buscan por etiqueta los servicios de Mantenimiento, con sus flujos. El paso APPLY de la requisición de
+-- servicio lleva la actividad APPLY (RequisicionServicioService crea la orden); los pasos CERRAR de la orden y de la requisición de
+-- refacciones y TERMINAR del servicio los atienden sus WorkflowNext (database/Maintenance.sql).
+select Documents.TipoSemilla('MAINTENANCE_REQUISICION_SERVICIO', 'Requisición de servicio', array['APPLY:Aplicar:Aplicada']);
+select Documents.TipoSemilla('MAINTENANCE_ORDEN', 'Orden de trabajo', array['PROGRAMAR:Programar:Programada', 'INICIAR:Iniciar:En proceso', 'CERRAR:Cerrar:Cerrada']);
+select Documents.TipoSemilla('MAINTENANCE_ORDEN_SERVICIO', 'Servicio de orden de trabajo', array['INICIAR:Iniciar:En proceso', 'TERMINAR:Terminar:Terminado']);
+select Documents.TipoSemilla('MAINTENANCE_SERVICIO_REQUISICION', 'Requisición de refacciones', array['SURTIR:Surtir:Surtida', 'CERRAR:Cerrar:Cerrada']);
+insert into Documents.Actividades ("IdTipoDocumento", "Tag", "Descripcion", "Orden")
+select t."IdTipo", 'APPLY', 'Genera la orden de trabajo', 1 from Documents.Tipos t
+where t."Codigo" = 'MAINTENANCE_REQUISICION_SERVICIO'
+  and not exists (select 1 from Documents.Actividades x where x."IdTipoDocumento" = t."IdTipo" and x."Tag" = 'APPLY');
+insert into Documents.WorkflowActividades ("IdTipoDocumento", "IdWorkflowStep", "IdActividad")
+select a."IdTipoDocumento", 1, a."IdActividad" from Documents.Actividades a join Documents.Tipos t on t."IdTipo" = a."IdTipoDocumento"
+where t."Codigo" = 'MAINTENANCE_REQUISICION_SERVICIO' and a."Tag" = 'APPLY'
+on conflict do nothing;
+
+-- Liga de descarga de las versiones de las aplicaciones (AplicacionService.LoadLinkVersion: servidor de archivos del host) y
+-- dirección del servicio de notificaciones a los dispositivos (DispositivosConfiguracionService.EnviaNotificacion): el sustituto de
+-- stubs/Push (puerto MIRATIX_PUSH_PORT, 44320 por omisión); sin este parámetro el código va a la de FCM.
+insert into dbo.ParametrosConfiguracion ("Path", "Key", "Value") values
+    ('Configuracion/Matenimiento', 'HostingUrl', 'http://127.0.0.1:5080/file-server'),
+    ('Configuracion/Matenimiento', 'UrlNotificaciones', 'http://127.0.0.1:44320/fcm/send')
+on conflict do nothing;

@@ -92,6 +92,8 @@ namespace Miratix.Business.Mantenimiento
 
             StoredProcedure spSICDetUPD = new StoredProcedure("Maintenance", "ServiciosRequisicionesDetUPD", Connection, Transaction);
 
+            spSICDetUPD.Parameters.Add("@ID", DbType.Int32).Value = docDetail.ID;
+            spSICDetUPD.Parameters.Add("@IdDocumento", DbType.String).Value = document.Identity;
             spSICDetUPD.Parameters.Add("@IdRefaccion", DbType.Int32).Value = docDetail.IdRefaccion;
             spSICDetUPD.Parameters.Add("@IdArticuloStock", DbType.Int32).Value = docDetail.IdArticuloStock;
             spSICDetUPD.Parameters.Add("@CantidadSolicitada", DbType.Decimal).Value = docDetail.CantidadSolicitada;

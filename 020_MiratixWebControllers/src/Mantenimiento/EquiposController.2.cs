@@ -7,7 +7,6 @@ namespace Miratix.Web.Controllers.Mantenimiento
     /// <summary>
     /// Catalog of equipment with one extra route that refreshes lines per branch.
     /// </summary>
-    [Route("api/mantenimiento/equipos")]
     public sealed partial class EquiposController : CatalogController<EquipoFacade, EquipoService, EquipoInfo>
     {
         [HttpPost]

@@ -101,7 +101,8 @@ namespace Miratix.Business.Mantenimiento.Catalogos.Services
 
                 }
 
-                var URL = WebRequest.Create("https://fcm.googleapis.com/fcm/send");
+                string urlNotificaciones = Miratix.Kernel.Server.Configuration.GetValue("Configuracion/Matenimiento", "UrlNotificaciones");
+                var URL = WebRequest.Create(urlNotificaciones != string.Empty ? urlNotificaciones : "https://fcm.googleapis.com/fcm/send");
 
                 URL.Method = "post";
                 URL.Headers.Add(string.Format("Authorization: key={0}", serverKey));
