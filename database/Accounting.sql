@@ -7108,3 +7108,64 @@ insert into dbo.CatalogosCustom ("Entidad", "IdEmpresa") values
     ('Accounting.VistasContables', 1), ('Accounting.DocumentosContables', 1), ('Accounting.PolizasPerfiles', 1), ('Accounting.RacTit', 1),
     ('Accounting.MapasDistribuciones', 1)
 on conflict do nothing;
+
+-- ==== FensaLin (018) ====
+-- Catálogo de cuentas de Zalteza (la empresa 1, la de DorrivanZalteza) copiado a otra empresa, en su primera sucursal:
+-- sólo las cuentas cuyo código aún no está, con su padre por código (CuentaFacade.ImportarCuentas).
+create or replace function Accounting.CuentasImportarZALTEZA(IdEmpresa integer) returns void language plpgsql as $$
+#variable_conflict use_variable
+declare
+    sucursal integer;
+    c record;
+begin
+    if IdEmpresa = 1 then
+        return;
+    end if;
+    select min(s."IdSucursal") into sucursal from dbo.Sucursales s where s."IdEmpresa" = IdEmpresa;
+    if sucursal is null then
+        raise exception 'La empresa % no tiene sucursales', IdEmpresa;
+    end if;
+    for c in select o.* from Accounting.Cuentas o where o."IdEmpresa" = 1
+             and not exists (select 1 from Accounting.Cuentas x where x."IdEmpresa" = IdEmpresa and x."Codigo" = o."Codigo")
+             order by o."Nivel", o."Orden", o."IdCuenta" loop
+        insert into Accounting.Cuentas ("Codigo", "IdEmpresa", "IdSucursal", "Nombre", "IdCuentaTipo", "IdCategoriaFlujo", "IdDivisa",
+            "Afectable", "IdSegmentoNegocio", "AgrupadorSAT", "IdPadre", "Orden", "PCUpdate")
+        values (c."Codigo", IdEmpresa, sucursal, c."Nombre", c."IdCuentaTipo", c."IdCategoriaFlujo", c."IdDivisa", c."Afectable",
+            c."IdSegmentoNegocio", c."AgrupadorSAT",
+            coalesce((select x."IdCuenta" from Accounting.Cuentas x join Accounting.Cuentas p on p."Codigo" = x."Codigo"
+                      where p."IdCuenta" = c."IdPadre" and x."IdEmpresa" = IdEmpresa limit 1), 0),
+            c."Orden", 'ZALTEZA');
+    end loop;
+    perform Accounting.CuentasRefresh(x."IdCuenta") from Accounting.Cuentas x where x."IdEmpresa" = IdEmpresa and x."IdPadre" = 0;
+end $$;
+
+-- Comprobante timbrado y vigente del receptor por serie y folio juntos (p. ej. "A123") y, si viene, su fecha
+-- (Formato de cobranza: la factura que paga cada renglón del archivo del cliente)
+create or replace function Accounting.fxComprobanteSerieFolioFecha(SerieFolio varchar, FechaComprobante timestamp, RfcReceptor varchar)
+returns varchar language sql stable as $$
+    select "IdComprobante" from Accounting.Comprobantes
+    where "RFCReceptor" = upper($3) and "UUID" <> '' and not "Cancelado"
+      and upper("Serie" || "Folio"::text) = upper(replace(replace($1, '-', ''), ' ', ''))
+      and ($2 is null or "FechaComprobante"::date = $2::date)
+    order by "FechaComprobante" desc limit 1
+$$;
+
+create or replace function Accounting.fxComprobanteRfcReceptorFolio(RfcReceptor varchar, SerieFolio bigint) returns varchar language sql stable as $$
+    select "IdComprobante" from Accounting.Comprobantes
+    where "RFCReceptor" = upper($1) and "Folio" = $2 and "UUID" <> '' and not "Cancelado"
+    order by "FechaComprobante" desc limit 1
+$$;
+
+-- Por folio: el comprobante más reciente emitido hasta la fecha del pago
+create or replace function Accounting.fxComprobanteFolioFecha(Folio bigint, FechaPago timestamp, RfcReceptor varchar) returns varchar language sql stable as $$
+    select "IdComprobante" from Accounting.Comprobantes
+    where "RFCReceptor" = upper($3) and "Folio" = $1 and "UUID" <> '' and not "Cancelado" and "FechaComprobante"::date <= $2::date
+    order by "FechaComprobante" desc limit 1
+$$;
+
+-- RFC dados de alta más de una vez en la empresa (CreditoService.ListarContribuyentesRfcMultiplicado)
+create or replace function Accounting.fxContribuyentesConRFCMultiplicadoLST(IdEmpresa integer)
+returns table ("Rfc" varchar, "CantidadRepetidos" integer) language sql stable as $$
+    select "RFC", count(*)::integer from Accounting.Contribuyentes where "IdEmpresa" = $1
+    group by "RFC" having count(*) > 1 order by "RFC"
+$$;

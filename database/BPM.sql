@@ -1712,3 +1712,191 @@ insert into dbo.CatalogosCustom ("Entidad", "IdEmpresa") values
     ('BPM.TiposDato', 1), ('Bpm.Controles', 1), ('BPM.Documentos', 1), ('BPM.Datasets', 1), ('BPM.Campos', 1),
     ('BPM.Formularios', 1), ('BPM.Contenedores', 1)
 on conflict do nothing;
+
+-- ==== FensaLin (018) ====
+-- Encuesta de satisfacción del cliente capturada en la aplicación (EncuestaService): la instancia guardada en el almacén,
+-- su folio anotado como de la aplicación y las respuestas (textos, sí/no y puntos) en su propia tabla.
+create table if not exists bpm.AlmacenAppEncuesta (
+    "Folio" varchar(32) primary key,
+    "IdAlmacen" uuid not null references bpm.Almacen on delete cascade,
+    "Fecha" timestamp not null default localtimestamp
+);
+
+create or replace function Bpm.AlmacenAppEncuestaUPD(Folio varchar) returns void language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if not exists (select 1 from bpm.Almacen a where a."Folio" = Folio) then
+        raise exception 'No existe la encuesta con folio %', Folio;
+    end if;
+    insert into bpm.AlmacenAppEncuesta ("Folio", "IdAlmacen") select a."Folio", a."IdAlmacen" from bpm.Almacen a where a."Folio" = Folio
+    on conflict ("Folio") do update set "Fecha" = localtimestamp;
+end $$;
+
+create table if not exists bpm.IC_SatisfaccionCliente (
+    "IdAlmacen" uuid primary key references bpm.Almacen on delete cascade,
+    "Nombre" varchar(500) not null default '',
+    "Atiende" varchar(500) not null default '',
+    "Direccion" varchar(500) not null default '',
+    "Canal" varchar(500) not null default '',
+    "Ruta" varchar(500) not null default '',
+    "TipoRuta" varchar(500) not null default '',
+    "ComentarioCliente" varchar(500) not null default '',
+    "CodigoRefrigerador" varchar(500) not null default '',
+    "TiempoEncuesta" varchar(500) not null default '',
+    "RefZalteza" integer not null default 0,
+    "RefRespeta" integer not null default 0,
+    "RefLLeno" integer not null default 0,
+    "RefExhibicionSidral" integer not null default 0,
+    "RefExhibicionRedCola" integer not null default 0,
+    "RefExhibicionCaballito" integer not null default 0,
+    "RefExhibicionSquirt" integer not null default 0,
+    "RefExhibicionLemon" integer not null default 0,
+    "RefExhibicionZubba" integer not null default 0,
+    "RefExhibicionSkarchAgua" integer not null default 0,
+    "RefExhibicionSkarchSoda" integer not null default 0,
+    "ExhibicionSidral" integer not null default 0,
+    "ExhibicionRedCola" integer not null default 0,
+    "ExhibicionCaballito" integer not null default 0,
+    "ExhibicionSquirt" integer not null default 0,
+    "ExhibicionLemon" integer not null default 0,
+    "ExhibicionZubba" integer not null default 0,
+    "ExhibicionSkarchAgua" integer not null default 0,
+    "ExhibicionSkarchSoda" integer not null default 0,
+    "ProdCaducado" integer not null default 0,
+    "NotaVenta" integer not null default 0,
+    "PublicidadExterior" integer not null default 0,
+    "PublicidadInterior" integer not null default 0,
+    "CalificacionServicio" integer not null default 0,
+    "RefTieneCopete" integer not null default 0,
+    "ComunicacionPrecio" integer not null default 0,
+    "ConoceTelefono" integer not null default 0,
+    "ComunicanPromocion" integer not null default 0,
+    "Comentario" integer not null default 0,
+    "PunFrioSidral" integer not null default 0,
+    "PunFrioRedCola" integer not null default 0,
+    "PunFrioCaballito" integer not null default 0,
+    "PunFrioSquirt" integer not null default 0,
+    "PunFrioLemonOne" integer not null default 0,
+    "PunFrioZubba" integer not null default 0,
+    "PunFrioSkarchZoda" integer not null default 0,
+    "PunFrioSkarchNat" integer not null default 0,
+    "PunSidral" integer not null default 0,
+    "PunRedCola" integer not null default 0,
+    "PunCaballito" integer not null default 0,
+    "PunSquirt" integer not null default 0,
+    "PunLemonOne" integer not null default 0,
+    "PunZubba" integer not null default 0,
+    "PunSkarchSoda" integer not null default 0,
+    "PunSkarchNat" integer not null default 0,
+    "PunProdCaduco" integer not null default 0,
+    "PunPublicidadExterior" integer not null default 0,
+    "PunPublicidadInterior" integer not null default 0,
+    "PunCalificacionSvc" integer not null default 0,
+    "PunCopeteRefri" integer not null default 0,
+    "PunComunicacionPre" integer not null default 0,
+    "PunComunicacionNum" integer not null default 0,
+    "PunPromocion" integer not null default 0,
+    "PunTotal" integer not null default 0
+);
+
+create or replace function BPM.IC_SatisfaccionClienteUPD(
+    IdAlmacen varchar, Nombre varchar default '', Atiende varchar default '', Direccion varchar default '',
+    Canal varchar default '', Ruta varchar default '', TipoRuta varchar default '', ComentarioCliente varchar default '',
+    CodigoRefrigerador varchar default '', TiempoEncuesta varchar default '', RefZalteza integer default 0,
+    RefRespeta integer default 0, RefLLeno integer default 0, RefExhibicionSidral integer default 0,
+    RefExhibicionRedCola integer default 0, RefExhibicionCaballito integer default 0, RefExhibicionSquirt integer default 0,
+    RefExhibicionLemon integer default 0, RefExhibicionZubba integer default 0, RefExhibicionSkarchAgua integer default 0,
+    RefExhibicionSkarchSoda integer default 0, ExhibicionSidral integer default 0, ExhibicionRedCola integer default 0,
+    ExhibicionCaballito integer default 0, ExhibicionSquirt integer default 0, ExhibicionLemon integer default 0,
+    ExhibicionZubba integer default 0, ExhibicionSkarchAgua integer default 0, ExhibicionSkarchSoda integer default 0,
+    ProdCaducado integer default 0, NotaVenta integer default 0, PublicidadExterior integer default 0,
+    PublicidadInterior integer default 0, CalificacionServicio integer default 0, RefTieneCopete integer default 0,
+    ComunicacionPrecio integer default 0, ConoceTelefono integer default 0, ComunicanPromocion integer default 0,
+    Comentario integer default 0, PunFrioSidral integer default 0, PunFrioRedCola integer default 0,
+    PunFrioCaballito integer default 0, PunFrioSquirt integer default 0, PunFrioLemonOne integer default 0,
+    PunFrioZubba integer default 0, PunFrioSkarchZoda integer default 0, PunFrioSkarchNat integer default 0,
+    PunSidral integer default 0, PunRedCola integer default 0, PunCaballito integer default 0, PunSquirt integer default 0,
+    PunLemonOne integer default 0, PunZubba integer default 0, PunSkarchSoda integer default 0, PunSkarchNat integer default 0,
+    PunProdCaduco integer default 0, PunPublicidadExterior integer default 0, PunPublicidadInterior integer default 0,
+    PunCalificacionSvc integer default 0, PunCopeteRefri integer default 0, PunComunicacionPre integer default 0,
+    PunComunicacionNum integer default 0, PunPromocion integer default 0, PunTotal integer default 0
+) returns void language sql as $$
+    insert into bpm.IC_SatisfaccionCliente (
+        "IdAlmacen", "Nombre", "Atiende", "Direccion", "Canal", "Ruta", "TipoRuta", "ComentarioCliente", "CodigoRefrigerador",
+        "TiempoEncuesta", "RefZalteza", "RefRespeta", "RefLLeno", "RefExhibicionSidral", "RefExhibicionRedCola",
+        "RefExhibicionCaballito", "RefExhibicionSquirt", "RefExhibicionLemon", "RefExhibicionZubba", "RefExhibicionSkarchAgua",
+        "RefExhibicionSkarchSoda", "ExhibicionSidral", "ExhibicionRedCola", "ExhibicionCaballito", "ExhibicionSquirt",
+        "ExhibicionLemon", "ExhibicionZubba", "ExhibicionSkarchAgua", "ExhibicionSkarchSoda", "ProdCaducado", "NotaVenta",
+        "PublicidadExterior", "PublicidadInterior", "CalificacionServicio", "RefTieneCopete", "ComunicacionPrecio",
+        "ConoceTelefono", "ComunicanPromocion", "Comentario", "PunFrioSidral", "PunFrioRedCola", "PunFrioCaballito",
+        "PunFrioSquirt", "PunFrioLemonOne", "PunFrioZubba", "PunFrioSkarchZoda", "PunFrioSkarchNat", "PunSidral", "PunRedCola",
+        "PunCaballito", "PunSquirt", "PunLemonOne", "PunZubba", "PunSkarchSoda", "PunSkarchNat", "PunProdCaduco",
+        "PunPublicidadExterior", "PunPublicidadInterior", "PunCalificacionSvc", "PunCopeteRefri", "PunComunicacionPre",
+        "PunComunicacionNum", "PunPromocion", "PunTotal")
+    values (
+        $1::uuid, coalesce($2, ''), coalesce($3, ''), coalesce($4, ''), coalesce($5, ''), coalesce($6, ''), coalesce($7, ''),
+        coalesce($8, ''), coalesce($9, ''), coalesce($10, ''), coalesce($11, 0), coalesce($12, 0), coalesce($13, 0),
+        coalesce($14, 0), coalesce($15, 0), coalesce($16, 0), coalesce($17, 0), coalesce($18, 0), coalesce($19, 0),
+        coalesce($20, 0), coalesce($21, 0), coalesce($22, 0), coalesce($23, 0), coalesce($24, 0), coalesce($25, 0),
+        coalesce($26, 0), coalesce($27, 0), coalesce($28, 0), coalesce($29, 0), coalesce($30, 0), coalesce($31, 0),
+        coalesce($32, 0), coalesce($33, 0), coalesce($34, 0), coalesce($35, 0), coalesce($36, 0), coalesce($37, 0),
+        coalesce($38, 0), coalesce($39, 0), coalesce($40, 0), coalesce($41, 0), coalesce($42, 0), coalesce($43, 0),
+        coalesce($44, 0), coalesce($45, 0), coalesce($46, 0), coalesce($47, 0), coalesce($48, 0), coalesce($49, 0),
+        coalesce($50, 0), coalesce($51, 0), coalesce($52, 0), coalesce($53, 0), coalesce($54, 0), coalesce($55, 0),
+        coalesce($56, 0), coalesce($57, 0), coalesce($58, 0), coalesce($59, 0), coalesce($60, 0), coalesce($61, 0),
+        coalesce($62, 0), coalesce($63, 0), coalesce($64, 0))
+    on conflict ("IdAlmacen") do update set
+        "Nombre" = excluded."Nombre", "Atiende" = excluded."Atiende", "Direccion" = excluded."Direccion",
+        "Canal" = excluded."Canal", "Ruta" = excluded."Ruta", "TipoRuta" = excluded."TipoRuta",
+        "ComentarioCliente" = excluded."ComentarioCliente", "CodigoRefrigerador" = excluded."CodigoRefrigerador",
+        "TiempoEncuesta" = excluded."TiempoEncuesta", "RefZalteza" = excluded."RefZalteza", "RefRespeta" = excluded."RefRespeta",
+        "RefLLeno" = excluded."RefLLeno", "RefExhibicionSidral" = excluded."RefExhibicionSidral",
+        "RefExhibicionRedCola" = excluded."RefExhibicionRedCola", "RefExhibicionCaballito" = excluded."RefExhibicionCaballito",
+        "RefExhibicionSquirt" = excluded."RefExhibicionSquirt", "RefExhibicionLemon" = excluded."RefExhibicionLemon",
+        "RefExhibicionZubba" = excluded."RefExhibicionZubba", "RefExhibicionSkarchAgua" = excluded."RefExhibicionSkarchAgua",
+        "RefExhibicionSkarchSoda" = excluded."RefExhibicionSkarchSoda", "ExhibicionSidral" = excluded."ExhibicionSidral",
+        "ExhibicionRedCola" = excluded."ExhibicionRedCola", "ExhibicionCaballito" = excluded."ExhibicionCaballito",
+        "ExhibicionSquirt" = excluded."ExhibicionSquirt", "ExhibicionLemon" = excluded."ExhibicionLemon",
+        "ExhibicionZubba" = excluded."ExhibicionZubba", "ExhibicionSkarchAgua" = excluded."ExhibicionSkarchAgua",
+        "ExhibicionSkarchSoda" = excluded."ExhibicionSkarchSoda", "ProdCaducado" = excluded."ProdCaducado",
+        "NotaVenta" = excluded."NotaVenta", "PublicidadExterior" = excluded."PublicidadExterior",
+        "PublicidadInterior" = excluded."PublicidadInterior", "CalificacionServicio" = excluded."CalificacionServicio",
+        "RefTieneCopete" = excluded."RefTieneCopete", "ComunicacionPrecio" = excluded."ComunicacionPrecio",
+        "ConoceTelefono" = excluded."ConoceTelefono", "ComunicanPromocion" = excluded."ComunicanPromocion",
+        "Comentario" = excluded."Comentario", "PunFrioSidral" = excluded."PunFrioSidral",
+        "PunFrioRedCola" = excluded."PunFrioRedCola", "PunFrioCaballito" = excluded."PunFrioCaballito",
+        "PunFrioSquirt" = excluded."PunFrioSquirt", "PunFrioLemonOne" = excluded."PunFrioLemonOne",
+        "PunFrioZubba" = excluded."PunFrioZubba", "PunFrioSkarchZoda" = excluded."PunFrioSkarchZoda",
+        "PunFrioSkarchNat" = excluded."PunFrioSkarchNat", "PunSidral" = excluded."PunSidral",
+        "PunRedCola" = excluded."PunRedCola", "PunCaballito" = excluded."PunCaballito", "PunSquirt" = excluded."PunSquirt",
+        "PunLemonOne" = excluded."PunLemonOne", "PunZubba" = excluded."PunZubba", "PunSkarchSoda" = excluded."PunSkarchSoda",
+        "PunSkarchNat" = excluded."PunSkarchNat", "PunProdCaduco" = excluded."PunProdCaduco",
+        "PunPublicidadExterior" = excluded."PunPublicidadExterior", "PunPublicidadInterior" = excluded."PunPublicidadInterior",
+        "PunCalificacionSvc" = excluded."PunCalificacionSvc", "PunCopeteRefri" = excluded."PunCopeteRefri",
+        "PunComunicacionPre" = excluded."PunComunicacionPre", "PunComunicacionNum" = excluded."PunComunicacionNum",
+        "PunPromocion" = excluded."PunPromocion", "PunTotal" = excluded."PunTotal"
+$$;
+
+-- Estadística diaria de una ruta de preventa: encuestas levantadas ese día en la ruta y sus puntos
+create table if not exists bpm.ReporteEstadistica (
+    "IdRuta" integer not null,
+    "Fecha" date not null,
+    "Encuestas" integer not null default 0,
+    "PuntosTotal" integer not null default 0,
+    "PuntosPromedio" numeric(18,4) not null default 0,
+    "CalificacionServicio" integer not null default 0,
+    "FechaCalculo" timestamp not null default localtimestamp,
+    primary key ("IdRuta", "Fecha")
+);
+
+create or replace function BPM.ReporteEstadisticaUPD(IdRuta integer, Fecha timestamp) returns void language sql as $$
+    insert into bpm.ReporteEstadistica ("IdRuta", "Fecha", "Encuestas", "PuntosTotal", "PuntosPromedio", "CalificacionServicio")
+    select $1, $2::date, count(e."IdAlmacen"), coalesce(sum(e."PunTotal"), 0), coalesce(avg(e."PunTotal"), 0), coalesce(sum(e."CalificacionServicio"), 0)
+    from Distribution.RutasPreventa r
+    left join bpm.IC_SatisfaccionCliente e on e."Ruta" = r."Codigo"
+        and exists (select 1 from bpm.Almacen a where a."IdAlmacen" = e."IdAlmacen" and a."Fecha"::date = $2::date)
+    where r."IdRutaPreventa" = $1
+    group by r."IdRutaPreventa"
+    on conflict ("IdRuta", "Fecha") do update set "Encuestas" = excluded."Encuestas", "PuntosTotal" = excluded."PuntosTotal",
+        "PuntosPromedio" = excluded."PuntosPromedio", "CalificacionServicio" = excluded."CalificacionServicio", "FechaCalculo" = localtimestamp
+$$;

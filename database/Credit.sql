@@ -3166,3 +3166,127 @@ returns table ("CondicionesPago" varchar, "RFC" varchar, "RazonSocial" varchar, 
     select "CondicionesPago", "RFC", "RazonSocial", "Estado", "CodigoEstado", "SubTotal", "IVA", "IEPS", "IVA_IEPS", "Litros"
     from Credit.MultiIEPSPreview where "IdEmpresa" = $1 and "Fecha" = $2::date order by "RFC"
 $$;
+
+-- ==== FensaLin (018) ====
+-- Contribuyentes con el mismo RFC dados de alta varias veces en la empresa (CreditoService): la lista por RFC, el detalle
+-- de cada uno con sus deudores y clientes, y la unificación en uno solo.
+create or replace function Credit.fxContribuyentesConRFCMultiplicado(RFC varchar, IdEmpresa integer)
+returns table ("IdContribuyente" integer, "Rfc" varchar, "RazonSocial" varchar, "CuentaContrib" varchar, "NombreCuenta" varchar,
+    "Correo" varchar, "CalleContrib" varchar, "ColoniaContrib" varchar, "CpContrib" varchar, "PoblacionContrib" varchar, "IdDeudor" integer,
+    "Deudor" varchar, "CalleDeudor" varchar, "ColoniaDeudor" varchar, "CpDeudor" varchar, "PoblacionDeudor" varchar, "NombreCliente" varchar,
+    "CodigoCliente" varchar, "Sucursal" varchar, "IdSucursal" integer, "SubTotalCobranzas" numeric) language sql stable as $$
+    select c."IdContribuyente", c."RFC", c."RazonSocial", coalesce(k."Codigo", ''), coalesce(k."Nombre", ''), c."Correo",
+           trim(c."Calle" || ' ' || c."NumExt" || ' ' || c."NumInt")::varchar, c."Colonia", c."CP", coalesce(pc."Nombre", ''),
+           coalesce(d."IdDeudor", 0), coalesce(d."Nombre", ''), coalesce(trim(d."Calle" || ' ' || d."NumExt" || ' ' || d."NumInt"), '')::varchar,
+           coalesce(d."Colonia", ''), coalesce(d."CP", ''), coalesce(pd."Nombre", ''), coalesce(s."Nombre", ''), coalesce(s."Codigo", ''),
+           coalesce(su."Nombre", ''), coalesce(d."IdSucursal", c."IdSucursal"),
+           coalesce((select sum(b."SubTotal") from Credit.CobranzasTit b join Credit.CuentasPorCobrarTit x on x."IdCuentaPorCobrarTit" = b."IdCuentaPorCobrarTit"
+                     where x."IdDeudor" = d."IdDeudor" and b."IdStatus" = 2), 0)
+    from Accounting.Contribuyentes c
+    left join Accounting.Cuentas k on k."IdCuenta" = c."IdCuenta"
+    left join dbo.Poblaciones pc on pc."IdPoblacion" = c."IdPoblacion"
+    left join Credit.Deudores d on d."IdContribuyente" = c."IdContribuyente"
+    left join dbo.Poblaciones pd on pd."IdPoblacion" = d."IdPoblacion"
+    left join Sales.Clientes s on s."IdDeudor" = d."IdDeudor"
+    left join dbo.Sucursales su on su."IdSucursal" = coalesce(d."IdSucursal", c."IdSucursal")
+    where c."RFC" = $1 and c."IdEmpresa" = $2
+    order by c."IdContribuyente", d."IdDeudor"
+$$;
+
+-- Deja un solo contribuyente por RFC en la empresa: lo que apuntaba a los repetidos pasa al que se conserva y los
+-- repetidos se borran.
+create or replace function Credit.UnificarContribuyentePorRFC(IdContribuyente integer, IdEmpresa integer) returns void language plpgsql as $$
+#variable_conflict use_variable
+declare
+    rfc varchar;
+    repetidos integer[];
+begin
+    select c."RFC" into rfc from Accounting.Contribuyentes c where c."IdContribuyente" = IdContribuyente and c."IdEmpresa" = IdEmpresa;
+    if rfc is null then
+        raise exception 'El contribuyente % no existe en la empresa %', IdContribuyente, IdEmpresa;
+    end if;
+    select array_agg(c."IdContribuyente") into repetidos from Accounting.Contribuyentes c
+    where c."RFC" = rfc and c."IdEmpresa" = IdEmpresa and c."IdContribuyente" <> IdContribuyente;
+    if repetidos is null then
+        return;
+    end if;
+    update Credit.Deudores set "IdContribuyente" = IdContribuyente, "LastUpdate" = localtimestamp where "IdContribuyente" = any(repetidos);
+    update Credit.GruposDeudores set "IdContribuyente" = IdContribuyente, "LastUpdate" = localtimestamp where "IdContribuyente" = any(repetidos);
+    update Purchasing.Proveedores set "IdContribuyente" = IdContribuyente, "LastUpdate" = localtimestamp where "IdContribuyente" = any(repetidos);
+    update Accounting.Empresas set "IdContribuyente" = IdContribuyente where "IdContribuyente" = any(repetidos);
+    update Accounting.Comprobantes set "IdContribuyente" = IdContribuyente where "IdContribuyente" = any(repetidos);
+    update Accounting.Notas set "IdContribuyente" = IdContribuyente where "IdContribuyente" = any(repetidos);
+    insert into Accounting.ContribuyentesCorreos ("IdContribuyente", "IdComprobanteTipo", "Correo")
+    select distinct on (m."IdComprobanteTipo") IdContribuyente, m."IdComprobanteTipo", m."Correo" from Accounting.ContribuyentesCorreos m
+    where m."IdContribuyente" = any(repetidos)
+      and not exists (select 1 from Accounting.ContribuyentesCorreos k where k."IdContribuyente" = IdContribuyente
+                      and k."IdComprobanteTipo" = m."IdComprobanteTipo")
+    order by m."IdComprobanteTipo", m."IdContribuyenteCorreo";
+    delete from Accounting.ContribuyentesVerificaciones where "IdContribuyente" = any(repetidos);
+    delete from Accounting.Contribuyentes where "IdContribuyente" = any(repetidos);
+end $$;
+
+-- Notas de crédito activas cuya cobranza sobre la cuenta por cobrar aún no se genera (JobGenerarCobranzaNotas)
+create or replace function Credit.fxNotasGenerarCobranza()
+returns table ("IdNota" varchar, "IdCuentaPorCobrar" varchar, "Importe" numeric) language sql stable as $$
+    select r."IdNota", r."IdCuentaPorCobrar", r."Importe" from Credit.NotasRelaciones r
+    join Credit.Notas n on n."IdNota" = r."IdNota"
+    join Credit.CuentasPorCobrarTit c on c."IdCuentaPorCobrarTit" = r."IdCuentaPorCobrar"
+    where n."IdStatus" = 2 and r."IdCobranzaTit" = '' and r."Importe" > 0 and c."IdStatus" = 2
+    order by n."FechaSys", r."IdNota", r."IdNotaRelacion"
+$$;
+
+-- La cobranza que saldó la nota sobre la cuenta por cobrar
+create or replace function Credit.Cobranzas_Notas_ACG_UPD(IdNota varchar, IdCuentaPorCobrar varchar, IdCobranza varchar) returns void language sql as $$
+    update Credit.NotasRelaciones set "IdCobranzaTit" = $3 where "IdNota" = $1 and "IdCuentaPorCobrar" = $2
+$$;
+
+-- Cuenta por cobrar (activa) que generó el pedido de Dorrivan; vacío si no hay
+create or replace function Credit.fxCuentaPorCobrarPedido(IdPedidoTit varchar, Fecha timestamp) returns varchar language sql stable as $$
+    select coalesce((select c."IdCuentaPorCobrarTit" from Credit.CuentasPorCobrarTit c
+                     where c."IdDocumentoRef" = $1 and c."FechaDocumentoRef" = $2::date and c."IdStatus" > 0
+                     order by c."FechaCreacion" desc limit 1), '')
+$$;
+
+-- Referencia bancaria (alfabética y numérica) de la cuenta por cobrar del pedido
+create or replace function Credit.fxGetReferencia(IdPedidoTit varchar) returns varchar language sql stable as $$
+    select coalesce((select trim(c."ReferenciaAlf" || ' ' || case when c."ReferenciaNum" > 0 then c."ReferenciaNum"::text else '' end)
+                     from Credit.CuentasPorCobrarTit c where c."IdDocumentoRef" = $1 and c."IdStatus" > 0
+                     order by c."FechaCreacion" desc limit 1), '')
+$$;
+
+-- Tickets de venta que el cliente factura en el kiosko: se ligan con la cuenta por cobrar de su pedido de Dorrivan en
+-- cuanto existe (JobFacturasKiosko)
+create table if not exists Credit.TicketsKiosko (
+    "IdPedidoTit" varchar(18) not null,
+    "FechaPedido" date not null,
+    "Origen" varchar(20) not null,
+    "RFC" varchar(13) not null,
+    "Fecha" timestamp not null default localtimestamp,
+    "IdCuentaPorCobrar" varchar(18) not null default '',
+    "FechaCuentaPorCobrar" date null,
+    primary key ("IdPedidoTit", "FechaPedido", "Origen")
+);
+
+create or replace function Credit.TicketKioskoUPD() returns void language sql as $$
+    update Credit.TicketsKiosko t set "IdCuentaPorCobrar" = p."IdCuentaPorCobrar", "FechaCuentaPorCobrar" = p."FechaCuentaPorCobrar"
+    from Sales.PedidosDorrivan p
+    where t."IdCuentaPorCobrar" = '' and p."IdPedidoTit" = t."IdPedidoTit" and p."FechaPedido" = t."FechaPedido" and p."Origen" = t."Origen"
+      and coalesce(p."IdCuentaPorCobrar", '') <> ''
+$$;
+
+-- Cobranzas de enero de 2018 de los pedidos de la Refresquera, para desglosar sus abonos (PedidoFacade.DesglozarAbonos);
+-- "-" en IdComprobantePago: la cobranza no tiene comprobante de pago.
+create or replace function Credit.fxCobranzasRefresqueraEnero2018()
+returns table ("IdPedidoTit" varchar, "Fecha" timestamp, "Origen" varchar, "IdSucursal" integer, "CodigoSucursal" varchar, "IdDocumento" varchar,
+    "IdCuentaPorCobrarTit" varchar, "IdCobranzaTit" varchar, "IdComprobantePago" varchar, "Abonado" numeric, "UltimoAbono" timestamp)
+language sql stable as $$
+    select p."IdPedidoTit", p."FechaPedido"::timestamp, p."Origen", c."IdSucursal", s."Codigo", c."IdDocumentoRef", c."IdCuentaPorCobrarTit",
+           coalesce(b."IdCobranzaTit", ''), coalesce(nullif(b."IdComprobantePago", ''), '-'), coalesce(b."Total", 0),
+           coalesce(b."FechaAfectacion", c."FechaAfectacion")::timestamp
+    from Sales.PedidosDorrivan p
+    join Credit.CuentasPorCobrarTit c on c."IdCuentaPorCobrarTit" = p."IdCuentaPorCobrar"
+    join dbo.Sucursales s on s."IdSucursal" = c."IdSucursal"
+    left join Credit.CobranzasTit b on b."IdCuentaPorCobrarTit" = c."IdCuentaPorCobrarTit" and b."IdStatus" = 2
+    where p."Origen" = 'DorrivanRefresquera' and c."FechaAfectacion" >= '2017-01-01' and c."FechaAfectacion" < '2018-02-01'
+$$;

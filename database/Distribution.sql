@@ -253,3 +253,198 @@ $$;
 create or replace function Distribution.FirmasPedidosDEL(IdPedidoTit varchar, FechaPedido date) returns void language sql as $$
     delete from Distribution.FirmasPedidos where "IdPedidoTit" = $1 and "FechaPedido" = $2
 $$;
+
+-- ==== FensaLin (018) ====
+-- Pedidos de Dorrivan convertidos en pedidos de distribución (PedidoService.UpdatePedidoDorrivanDistribucion): el
+-- documento generado, su comprobante y el resultado del timbrado.
+create table if not exists Distribution.PedidosDorrivan (
+    "IdPedido" varchar(18) not null,
+    "FechaPedido" date not null,
+    "Origen" varchar(20) not null,
+    "IdDocumento" varchar(18) null,
+    "FechaDocumento" date null,
+    "Timbrado" boolean not null default false,
+    "Error" text not null default '',
+    "Preventa" varchar(50) not null default '',
+    "Reparto" varchar(50) not null default '',
+    "CreateDate" timestamp null,
+    "HoraTimbrado" timestamp null,
+    "IdComprobante" varchar(18) null,
+    "FechaComprobante" date null,
+    primary key ("IdPedido", "FechaPedido", "Origen")
+);
+
+create or replace function Distribution.fxPedidoDorrivanSEL(IdPedido varchar, FechaPedido timestamp, Origen varchar)
+returns table ("IdPedido" varchar, "FechaPedido" timestamp, "IdDocumento" varchar, "FechaDocumento" timestamp, "Origen" varchar, "Timbrado" boolean,
+    "Error" text, "Preventa" varchar, "Reparto" varchar, "CreateDate" timestamp, "HoraTimbrado" timestamp, "IdComprobante" varchar,
+    "FechaComprobante" timestamp) language sql stable as $$
+    select "IdPedido", "FechaPedido"::timestamp, "IdDocumento", "FechaDocumento"::timestamp, "Origen", "Timbrado", "Error", "Preventa", "Reparto",
+           "CreateDate", "HoraTimbrado", "IdComprobante", "FechaComprobante"::timestamp
+    from Distribution.PedidosDorrivan where "IdPedido" = $1 and "FechaPedido" = $2::date and "Origen" = $3
+$$;
+
+create or replace function Distribution.PedidosDorrivanUPD(IdPedido varchar, FechaPedido timestamp, IdDocumento varchar, FechaDocumento timestamp,
+    Timbrado boolean, Error text, Origen varchar, Preventa varchar, Reparto varchar, CreateDate timestamp, HoraTimbrado timestamp,
+    IdComprobante varchar, FechaComprobante timestamp) returns void language sql as $$
+    insert into Distribution.PedidosDorrivan ("IdPedido", "FechaPedido", "IdDocumento", "FechaDocumento", "Timbrado", "Error", "Origen", "Preventa",
+        "Reparto", "CreateDate", "HoraTimbrado", "IdComprobante", "FechaComprobante")
+    values ($1, $2::date, $3, $4::date, $5, coalesce($6, ''), $7, coalesce($8, ''), coalesce($9, ''), $10, $11, $12, $13::date)
+    on conflict ("IdPedido", "FechaPedido", "Origen") do update set "IdDocumento" = excluded."IdDocumento",
+        "FechaDocumento" = excluded."FechaDocumento", "Timbrado" = excluded."Timbrado", "Error" = excluded."Error", "Preventa" = excluded."Preventa",
+        "Reparto" = excluded."Reparto", "CreateDate" = coalesce(excluded."CreateDate", Distribution.PedidosDorrivan."CreateDate"),
+        "HoraTimbrado" = excluded."HoraTimbrado", "IdComprobante" = excluded."IdComprobante", "FechaComprobante" = excluded."FechaComprobante"
+$$;
+
+-- Búsqueda de los pedidos de clientes que llegaron de Dorrivan con su cuenta por cobrar (SearchManager, con @FechaIni y
+-- @FechaFin de las condiciones "fecha" si vienen)
+create or replace function Distribution.fxPedidosClientesLST(FechaIni timestamp default null, FechaFin timestamp default null)
+returns table ("ID" varchar, "IdPedidoTit" varchar, "FechaPedido" timestamp, "Origen" varchar, "Preventa" varchar, "Reparto" varchar,
+    "IdCuentaPorCobrar" varchar, "FechaCuentaPorCobrar" timestamp, "IdComprobante" varchar, "Timbrado" boolean, "Error" text, "Total" numeric,
+    "Saldo" numeric) language sql stable as $$
+    select p."IdPedidoTit" || '|' || p."Origen", p."IdPedidoTit", p."FechaPedido"::timestamp, p."Origen", p."Preventa", p."Reparto",
+           coalesce(p."IdCuentaPorCobrar", ''), p."FechaCuentaPorCobrar"::timestamp, coalesce(p."IdComprobante", ''), p."Timbrado", p."Error",
+           coalesce(c."Total", 0), coalesce(c."Saldo", 0)
+    from Sales.PedidosDorrivan p left join Credit.CuentasPorCobrarTit c on c."IdCuentaPorCobrarTit" = p."IdCuentaPorCobrar"
+    where (FechaIni is null or p."FechaPedido" >= FechaIni::date) and (FechaFin is null or p."FechaPedido" <= FechaFin::date)
+$$;
+
+-- Comprobantes por imprimir de los pedidos de Dorrivan cobrados en la fecha: los de Zalteza (DorrivanZalteza) y los de
+-- la prestadora (los demás orígenes) (ComprobantesToPrint)
+create or replace function Distribution.fxComprobantesDorrivanOrigen(FechaCobro timestamp, Zalteza boolean)
+returns table ("idComprobante" varchar, "sucursal" varchar, "reparto" varchar, "preventa" varchar, "uuid" varchar, "serie" varchar,
+    "folio" varchar, "codigo" varchar, "total" varchar) language sql stable as $$
+    select k."IdComprobante", s."Codigo", p."Reparto", p."Preventa", k."UUID", k."Serie", k."Folio"::varchar,
+           coalesce((select l."Codigo" from Sales.Clientes l where l."IdDeudor" = c."IdDeudor" and l."IdSucursal" = c."IdSucursal" limit 1), ''),
+           round(k."Total", 2)::varchar
+    from Sales.PedidosDorrivan p
+    join Credit.CuentasPorCobrarTit c on c."IdCuentaPorCobrarTit" = p."IdCuentaPorCobrar"
+    join Accounting.Comprobantes k on k."IdComprobante" = p."IdComprobante"
+    join dbo.Sucursales s on s."IdSucursal" = c."IdSucursal"
+    where c."FechaAfectacion"::date = $1::date and k."UUID" <> '' and not k."Cancelado" and (p."Origen" = 'DorrivanZalteza') = $2
+    order by s."Codigo", p."Reparto", k."Serie", k."Folio"
+$$;
+
+create or replace function Distribution.fxComprobantesDorrivan(FechaCobro timestamp)
+returns table ("idComprobante" varchar, "sucursal" varchar, "reparto" varchar, "preventa" varchar, "uuid" varchar, "serie" varchar,
+    "folio" varchar, "codigo" varchar, "total" varchar) language sql stable as $$
+    select * from Distribution.fxComprobantesDorrivanOrigen($1, true)
+$$;
+
+create or replace function Distribution.fxComprobantesDorrivanPrestadora(FechaCobro timestamp)
+returns table ("idComprobante" varchar, "sucursal" varchar, "reparto" varchar, "preventa" varchar, "uuid" varchar, "serie" varchar,
+    "folio" varchar, "codigo" varchar, "total" varchar) language sql stable as $$
+    select * from Distribution.fxComprobantesDorrivanOrigen($1, false)
+$$;
+
+-- Cuadro base del día que entrega ADAM (empleados de cada ruta con su puesto, asistencia e incidencia); JobTripulacionADAM
+-- arma con él las tripulaciones base.
+create table if not exists Distribution.CuadroBaseADAM (
+    "Fecha" date not null,
+    "Dato" varchar(50) not null default '',
+    "CodigoRuta" varchar(30) not null,
+    "IdEmpleado" integer not null,
+    "Puesto" varchar(10) not null default '',
+    "IdIncidencia" integer not null default 0,
+    "Asistencia" boolean not null default true,
+    "Desfalco" integer not null default 0,
+    primary key ("Fecha", "CodigoRuta", "IdEmpleado")
+);
+
+create or replace function Distribution.fxCuadroBaseADAM(Fecha timestamp)
+returns table ("Dato" varchar, "CodigoRuta" varchar, "IdEmpleado" integer, "Puesto" varchar, "IdIncidencia" integer, "Asistencia" boolean,
+    "Desfalco" integer) language sql stable as $$
+    select "Dato", "CodigoRuta", "IdEmpleado", "Puesto", "IdIncidencia", "Asistencia", "Desfalco" from Distribution.CuadroBaseADAM
+    where "Fecha" = $1::date order by "CodigoRuta", "Puesto", "IdEmpleado"
+$$;
+
+-- Reestructuras de rutas (ReestructuraDistribucionTranslator/Service): el archivo importado (encabezado con su destino,
+-- Onili o Dorrivan, y estatus B capturada, E con errores, P aplicada) y un renglón por cliente con su sucursal, zona,
+-- ruta y frecuencia nuevas; JobActualizaReestructuraSistemas aplica los renglones.
+create table if not exists Distribution.ReestructurasTit (
+    "IdReestructura" integer generated by default as identity primary key,
+    "Nombre" varchar(250) not null default '',
+    "Destino" varchar(20) not null default '',
+    "Estatus" varchar(1) not null default 'B',
+    "UserCreate" integer not null default 0,
+    "UserUpdate" integer not null default 0,
+    "CreateDate" timestamp not null default localtimestamp,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default ''
+);
+
+create table if not exists Distribution.ReestructurasDet (
+    "IdReestructuraDet" integer generated by default as identity primary key,
+    "IdReestructuraTit" integer not null references Distribution.ReestructurasTit on delete cascade,
+    "IdCliente" integer not null,
+    "Referencia" varchar(250) not null default '',
+    "CodigoSucursal" varchar(50) not null default '',
+    "CodigoZona" varchar(50) not null default '',
+    "CodigoRuta" varchar(50) not null default '',
+    "CodigoFrecuencia" varchar(50) not null default '',
+    "IdSucursalAnt" integer not null default 0,
+    "IdZonaAnt" integer not null default 0,
+    "IdRutaAnt" integer not null default 0,
+    "IdFrecuenciaAnt" integer not null default 0,
+    "IdClienteDestino" integer not null default 0,
+    "CodigoClienteDorrivan" varchar(50) not null default '',
+    "Error" boolean not null default false,
+    "ErrorText" text not null default '',
+    "Aplicado" boolean not null default false
+);
+
+create or replace function Distribution.ReestructurasTitUPD(INOUT ID integer, Nombre varchar, Destino varchar, Estatus varchar, UserCreate integer,
+    UserUpdate integer, CreateDate timestamp, LastUpdate timestamp, PCUpdate varchar) returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if ID = 0 then
+        insert into Distribution.ReestructurasTit ("Nombre", "Destino", "Estatus", "UserCreate", "UserUpdate", "CreateDate", "LastUpdate", "PCUpdate")
+        values (coalesce(Nombre, ''), coalesce(Destino, ''), coalesce(Estatus, 'B'), UserCreate, UserUpdate, CreateDate, LastUpdate, coalesce(PCUpdate, ''))
+        returning "IdReestructura" into ID;
+    else
+        update Distribution.ReestructurasTit t set "Nombre" = coalesce(Nombre, ''), "Destino" = coalesce(Destino, ''), "Estatus" = Estatus,
+            "UserUpdate" = UserUpdate, "LastUpdate" = LastUpdate, "PCUpdate" = coalesce(PCUpdate, '')
+        where t."IdReestructura" = ID;
+    end if;
+end $$;
+
+create or replace function Distribution.ReestructurasDetUPD(IdReestructura integer, IdCliente integer, CodigoSucursal varchar, CodigoZona varchar,
+    CodigoRuta varchar, CodigoFrecuencia varchar, Error boolean, ErrorText text) returns void language sql as $$
+    insert into Distribution.ReestructurasDet ("IdReestructuraTit", "IdCliente", "CodigoSucursal", "CodigoZona", "CodigoRuta", "CodigoFrecuencia",
+        "Error", "ErrorText")
+    values ($1, $2, coalesce($3, ''), coalesce($4, ''), coalesce($5, ''), coalesce($6, ''), coalesce($7, false), coalesce($8, ''))
+$$;
+
+create or replace function Distribution.ReestructurasDetUpdate(IdReestructuraDet integer, Referencia varchar, CodigoSucursal varchar, CodigoZona varchar,
+    CodigoRuta varchar, CodigoFrecuencia varchar, IdSucursalAnt integer, IdZonaAnt integer, IdFrecuenciaAnt integer, IdRutaAnt integer,
+    Error boolean, ErrorText text) returns void language sql as $$
+    update Distribution.ReestructurasDet set "Referencia" = coalesce($2, ''), "CodigoSucursal" = coalesce($3, ''), "CodigoZona" = coalesce($4, ''),
+        "CodigoRuta" = coalesce($5, ''), "CodigoFrecuencia" = coalesce($6, ''), "IdSucursalAnt" = $7, "IdZonaAnt" = $8, "IdFrecuenciaAnt" = $9,
+        "IdRutaAnt" = $10, "Error" = $11, "ErrorText" = coalesce($12, '')
+    where "IdReestructuraDet" = $1
+$$;
+
+-- Encabezados creados en el periodo (ambas fechas opcionales; también es la fuente de la búsqueda por SearchManager)
+create or replace function Distribution.fxReestructurasTitSEL(FechaIni timestamp default null, FechaFin timestamp default null)
+returns table ("ID" integer, "IdReestructura" integer, "Nombre" varchar, "Destino" varchar, "Estatus" varchar, "UserCreate" integer,
+    "UserUpdate" integer, "CreateDate" timestamp, "LastUpdate" timestamp, "PCUpdate" varchar) language sql stable as $$
+    select "IdReestructura", "IdReestructura", "Nombre", "Destino", "Estatus", "UserCreate", "UserUpdate", "CreateDate", "LastUpdate", "PCUpdate"
+    from Distribution.ReestructurasTit
+    where ($1 is null or "CreateDate" >= $1) and ($2 is null or "CreateDate" < $2::date + 1)
+$$;
+
+-- Las que el trabajo debe aplicar: capturadas o con errores, las más antiguas primero
+create or replace function Distribution.fxReestructurasTitSEL_JOB()
+returns table ("ID" integer, "IdReestructura" integer, "Nombre" varchar, "Destino" varchar, "Estatus" varchar, "UserCreate" integer,
+    "UserUpdate" integer, "CreateDate" timestamp, "LastUpdate" timestamp, "PCUpdate" varchar) language sql stable as $$
+    select * from Distribution.fxReestructurasTitSEL() where "Estatus" in ('B', 'E', 'Q') order by "IdReestructura"
+$$;
+
+create or replace function Distribution.fxReestructurasDetSEL(IdReestructuraTit integer)
+returns table ("IdReestructuraDet" integer, "IdReestructuraTit" integer, "IdCliente" integer, "Referencia" varchar, "CodigoSucursal" varchar,
+    "CodigoZona" varchar, "CodigoRuta" varchar, "CodigoFrecuencia" varchar, "IdSucursalAnt" integer, "IdZonaAnt" integer, "IdRutaAnt" integer,
+    "IdFrecuenciaAnt" integer, "Error" boolean, "ErrorText" text, "IdClienteDestino" integer, "CodigoClienteDorrivan" varchar)
+language sql stable as $$
+    select "IdReestructuraDet", "IdReestructuraTit", "IdCliente", "Referencia", "CodigoSucursal", "CodigoZona", "CodigoRuta", "CodigoFrecuencia",
+           "IdSucursalAnt", "IdZonaAnt", "IdRutaAnt", "IdFrecuenciaAnt", "Error", "ErrorText", "IdClienteDestino", "CodigoClienteDorrivan"
+    from Distribution.ReestructurasDet where "IdReestructuraTit" = $1 order by "IdReestructuraDet"
+$$;

@@ -3129,3 +3129,34 @@ returns void language sql as $$
         "LastUpdate" = localtimestamp
     where "IdMovimientoTit" = $1
 $$;
+
+-- ==== FensaLin (018) ====
+-- Lado Dorrivan (DorrivanZalteza; aquí la misma base): recepción automática de las transferencias enviadas en días
+-- anteriores que nadie ha recibido (JobRecibirTransferenciasAutomaticamente).
+create table if not exists Inventory.TransferenciasRecibidasAutomaticamente (
+    "IdTransferenciaTit" varchar(18) primary key references Inventory.TransferenciasTit on delete cascade,
+    "Fecha" timestamp not null default localtimestamp
+);
+
+create or replace function Inventory.fxTransferenciasTit_JobRecibir()
+returns table ("IdTransferenciaTit" varchar, "FechaEnvio" timestamp, "IdSucursalDestino" integer) language sql stable as $$
+    select t."IdTransferenciaTit", t."FechaEnvio", t."IdSucursalDestino" from Inventory.TransferenciasTit t
+    where t."IdStatus" = 2 and t."FechaEnvio" is not null and t."FechaRecepcion" is null and t."FechaEnvio" < current_date
+    order by t."FechaEnvio", t."IdTransferenciaTit"
+$$;
+
+-- Recibe la transferencia (lo recibido es lo enviado) y la deja en el estatus dado
+create or replace function Inventory.TransferenciasTitWorkflow(ID varchar, IdStatus integer, UserUpdate integer, PCUpdate varchar)
+returns void language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if not exists (select 1 from Inventory.TransferenciasTit t where t."IdTransferenciaTit" = ID and t."FechaRecepcion" is null) then
+        raise exception 'La transferencia % no existe o ya fue recibida', ID;
+    end if;
+    perform Inventory.TransferenciaAplicar(ID, UserUpdate, PCUpdate);
+    update Inventory.TransferenciasTit t set "IdStatus" = IdStatus where t."IdTransferenciaTit" = ID;
+end $$;
+
+create or replace function Inventory.TransferenciasRecibidasAutomaticamenteINS(IdTransferenciaTit varchar) returns void language sql as $$
+    insert into Inventory.TransferenciasRecibidasAutomaticamente ("IdTransferenciaTit") values ($1)
+$$;

@@ -204,4 +204,20 @@ begin
     end if;
 end $$;
 
+-- Comprobantes ligados a las pólizas del día (o a una sola póliza): los movimientos cuya referencia es un comprobante
+-- timbrado de Onili (Accounting.Comprobantes), con su serie, folio y tipo; el origen es la conexión de donde se leerá su
+-- XML (PolizaComprobanteFacade.ImportarComprobante).
+create or replace function Lorlerel.PolizasAsociacionesIMP(Fecha timestamp, Origen varchar, IdPolizaTit varchar default null)
+returns table ("IdPolizaTit" varchar, "Fecha" timestamp, "UUID" varchar, "Serie" varchar, "Folio" varchar, "ComprobanteOrigen" varchar,
+    "Tipo" varchar) language sql stable as $$
+    select distinct p."IdPolizaTit", p."FechaSys"::timestamp, c."UUID", c."Serie", c."Folio"::varchar, 'Onili2.Accounting.Comprobantes'::varchar,
+           (case t."Clave" when 'I' then 'Ingreso' when 'E' then 'Egreso' when 'N' then 'Nomina' when 'P' then 'Pago' else 'Traslado' end)::varchar
+    from Accounting.PolizasTit p
+    join Accounting.PolizasDet d on d."IdPolizaTit" = p."IdPolizaTit"
+    join Accounting.Comprobantes c on c."IdComprobante" = d."IdReferencia" and c."UUID" <> ''
+    join Accounting.ComprobantesTipos t on t."IdComprobanteTipo" = c."IdComprobanteTipo"
+    where p."FechaSys" = $1::date and p."IdStatus" > 0 and ($3 is null or p."IdPolizaTit" = $3)
+    order by 1, 3
+$$;
+
 insert into dbo.CatalogosCustom ("Entidad", "IdEmpresa") values ('Lorlerel.DirectorioAlmacenDigital', 1) on conflict do nothing;

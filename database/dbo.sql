@@ -4607,3 +4607,61 @@ create or replace function dbo.JobClientsServiceINS(Reference varchar, Assembly 
 returns void language sql as $$
     insert into dbo.JobClientsService ("Reference", "Assembly", "ClassName", "Parameters") values ($1, $2, $3, coalesce($4, ''))
 $$;
+
+-- ==== FensaLin (018) ====
+-- Servicio cliente de los dispositivos (ClientService): el dispositivo toma las tareas pendientes sin dueño y recibe las
+-- suyas sin terminar; al terminar cada una la guarda con su resultado (JobClientsServiceUPD).
+alter table dbo.JobClientsService add column if not exists "LastUpdate" timestamp not null default localtimestamp;
+
+create or replace function dbo.ClientsServiceDevice(DeviceName varchar)
+returns table ("IdJobClientService" integer, "DeviceName" varchar, "Reference" varchar, "Assembly" varchar, "ClassName" varchar,
+    "Parameters" text, "Completed" boolean, "Error" boolean, "ErrorText" text, "TimeStart" timestamptz, "TimeEnd" timestamptz,
+    "CreateDate" timestamp, "LastUpdate" timestamp) language plpgsql as $$
+#variable_conflict use_column
+begin
+    update dbo.JobClientsService j set "DeviceName" = ClientsServiceDevice.DeviceName, "LastUpdate" = localtimestamp
+    where j."DeviceName" = '' and not j."Completed" and not j."Error";
+    return query
+    select j."IdJobClientService", j."DeviceName", j."Reference", j."Assembly", j."ClassName", j."Parameters", j."Completed", j."Error",
+           j."ErrorText", j."TimeStart", j."TimeEnd", j."CreateDate"::timestamp, j."LastUpdate"
+    from dbo.JobClientsService j
+    where j."DeviceName" = ClientsServiceDevice.DeviceName and not j."Completed" and not j."Error"
+    order by j."IdJobClientService";
+end $$;
+
+create or replace function dbo.JobClientsServiceUPD(INOUT IdJobClientService integer, DeviceName varchar, Reference varchar, Assembly varchar,
+    ClassName varchar, Completed boolean, Parameters text, Error boolean, ErrorText text, TimeStart timestamptz, TimeEnd timestamptz)
+returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if IdJobClientService = 0 then
+        insert into dbo.JobClientsService ("DeviceName", "Reference", "Assembly", "ClassName", "Parameters", "Completed", "Error", "ErrorText",
+            "TimeStart", "TimeEnd")
+        values (coalesce(DeviceName, ''), Reference, Assembly, ClassName, coalesce(Parameters, ''), Completed, Error, coalesce(ErrorText, ''),
+            TimeStart, TimeEnd)
+        returning "IdJobClientService" into IdJobClientService;
+    else
+        update dbo.JobClientsService j set "DeviceName" = coalesce(DeviceName, ''), "Reference" = Reference, "Assembly" = Assembly,
+            "ClassName" = ClassName, "Parameters" = coalesce(Parameters, ''), "Completed" = Completed, "Error" = Error,
+            "ErrorText" = coalesce(ErrorText, ''), "TimeStart" = TimeStart, "TimeEnd" = TimeEnd, "LastUpdate" = localtimestamp
+        where j."IdJobClientService" = IdJobClientService;
+    end if;
+end $$;
+
+-- Empresa de la sucursal (PedidoService.GetIdEmpresa)
+create or replace function dbo.fxEmpresaBySucursal(IdSucursal integer) returns integer language sql stable as $$
+    select "IdEmpresa" from dbo.Sucursales where "IdSucursal" = $1
+$$;
+
+-- Equivalencia del tipo de comprobante de Onili con el tipo de comprobante y de CFD de Dorrivan
+-- (ComprobanteFiscal.Export copia a Dorrivan los comprobantes emitidos a sus empresas)
+create table if not exists dbo.ComprobantesDorrivanOnili (
+    "IdComprobanteTipoOnili" integer primary key,
+    "ComprobanteTipoDorrivan" integer not null,
+    "CFDTipoDorrivan" integer not null
+);
+
+create or replace function dbo.fxComprobantesDorrivanOnili(IdComprobanteTipoOnili integer)
+returns table ("IdComprobanteTipoOnili" integer, "ComprobanteTipoDorrivan" integer, "CFDTipoDorrivan" integer) language sql stable as $$
+    select "IdComprobanteTipoOnili", "ComprobanteTipoDorrivan", "CFDTipoDorrivan" from dbo.ComprobantesDorrivanOnili where "IdComprobanteTipoOnili" = $1
+$$;
