@@ -166,3 +166,34 @@ begin
         end loop;
     end loop;
 end $do$;
+-- ==== FensaLin y Lorlerel (018, 019) ====
+-- Orígenes de los trabajos de la cola de las partes custom (ensamblados FensaLin.Custom y Lorlerel.Custom). Sólo
+-- REESTRUCTURA_UPDATE, PURCHASING_COMPROBANTES_STATUS, CUSTOM_ELIMINA_FIRMAS y FACTURAS_KIOSKO vienen del código; los
+-- demás trabajos se encolan ya con sus parámetros y el código no les da etiqueta.
+insert into dbo.Ensamblados ("Codigo", "IdEmpresa", "IdSucursal", "Nombre", "Ensamblado")
+select v.codigo, 1, 1, v.nombre, v.ensamblado from (values ('FENSALIN_CUSTOM', 'FensaLin', 'FensaLin.Custom'),
+    ('LORLEREL_CUSTOM', 'Lorlerel', 'Lorlerel.Custom')) v(codigo, nombre, ensamblado)
+where not exists (select 1 from dbo.Ensamblados e where e."Ensamblado" = v.ensamblado);
+
+insert into dbo.JobOrigenes ("Codigo", "IdEmpresa", "IdSucursal", "Nombre", "IdEnsamblado", "Clase", "MaxReintentos")
+select j.codigo, 1, 1, j.nombre, (select e."IdEnsamblado" from dbo.Ensamblados e where e."Ensamblado" = j.ensamblado order by 1 limit 1), j.clase, 0
+from (values
+    ('REESTRUCTURA_UPDATE', 'Aplicación de reestructuras de rutas', 'FensaLin.Custom', 'FensaLin.Custom.Distribucion.JobActualizaReestructuraSistemas'),
+    ('PURCHASING_COMPROBANTES_STATUS', 'Estatus de las facturas recibidas en Dorrivan', 'FensaLin.Custom', 'FensaLin.Custom.Dorrivan.JobComprobantesComprasStatus'),
+    ('CUSTOM_ELIMINA_FIRMAS', 'Eliminación de firmas de pedidos vencidas', 'FensaLin.Custom', 'FensaLin.Custom.Dorrivan.JobEliminarFirmas'),
+    ('FACTURAS_KIOSKO', 'Tickets facturados en el kiosko', 'FensaLin.Custom', 'FensaLin.Custom.Dorrivan.Jobs.JobFacturasKiosko'),
+    ('DORRIVAN_GENERAR_EMBOTELLADORA', 'Cuentas por cobrar de los pedidos de Dorrivan (embotelladora)', 'FensaLin.Custom', 'FensaLin.Custom.Dorrivan.JobGenerarEmbotelladora'),
+    ('DORRIVAN_GENERAR_REFRESQUERA', 'Cuentas por cobrar de los pedidos de Dorrivan (refresquera)', 'FensaLin.Custom', 'FensaLin.Custom.Dorrivan.JobGenerarRefresquera'),
+    ('DORRIVAN_GENERAR_PEDIDO', 'Cuentas por cobrar de pedidos de Dorrivan dados', 'FensaLin.Custom', 'FensaLin.Custom.Dorrivan.JobGenerarPedido'),
+    ('DORRIVAN_TIMBRAR_PEDIDO', 'Timbrado de pedidos anticipados de Dorrivan', 'FensaLin.Custom', 'FensaLin.Custom.Dorrivan.JobTimbrarPedido'),
+    ('DORRIVAN_TIMBRAR_NOTA', 'Timbrado de pedidos de preventa de Dorrivan', 'FensaLin.Custom', 'FensaLin.Custom.Dorrivan.JobTimbrarNota'),
+    ('DORRIVAN_COBRANZA_NOTAS', 'Cobranza de notas de crédito', 'FensaLin.Custom', 'FensaLin.Custom.Dorrivan.JobGenerarCobranzaNotas'),
+    ('DORRIVAN_RECIBIR_TRANSFERENCIAS', 'Recepción automática de transferencias', 'FensaLin.Custom', 'FensaLin.Custom.Dorrivan.JobRecibirTransferenciasAutomaticamente'),
+    ('DISTRIBUTION_TRIPULACION_ADAM', 'Tripulaciones base desde el cuadro de ADAM', 'FensaLin.Custom', 'FensaLin.Custom.Distribucion.JobTripulacionADAM'),
+    ('LORLEREL_POLIZA_COMPROBANTE', 'Comprobantes de pólizas al almacén digital', 'Lorlerel.Custom', 'Lorlerel.Custom.JobPolizaComprobante')
+) j(codigo, nombre, ensamblado, clase)
+on conflict do nothing;
+
+-- Origen de las notificaciones de error del timbrado de pedidos de Dorrivan (JobGenerar, JobTimbar)
+insert into dbo.MensajesOrigenes ("Codigo", "IdEmpresa", "IdSucursal", "Nombre", "Categoria")
+values ('TIMB_PEDIDO_DORRIVAN', 1, 0, 'Timbrado de pedidos de Dorrivan', 'FensaLin') on conflict do nothing;
