@@ -884,24 +884,33 @@ create or replace function Credit.NotasTiposConceptosINS(IdNotaTipo integer, IdN
     insert into Credit.NotasTiposConceptos ("IdNotaTipo", "IdNotaConcepto") values ($1, $2) on conflict do nothing
 $$;
 
+-- Los nombres de los conceptos se leen de Contabilidad sólo si el tipo tiene conceptos
 create or replace function Credit.fxNotasTiposConceptosSEL(IdNotaTipo integer)
 returns table ("IdNotaTipoConcepto" integer, "IdNotaTipo" integer, "IdNotaConcepto" integer, "CodigoTipo" varchar, "NombreTipo" varchar,
     "CodigoConcepto" varchar, "NombreConcepto" varchar)
-language sql as $$
-    select r."IdNotaTipoConcepto", r."IdNotaTipo", r."IdNotaConcepto", t."Codigo", t."Nombre",
-           coalesce(c."Codigo", '')::varchar, coalesce(c."Nombre", '')::varchar
-    from Credit.NotasTiposConceptos r join Credit.NotasTipos t on t."IdNotaTipo" = r."IdNotaTipo"
-    left join Accounting.NotasConceptos c on c."IdNotaConcepto" = r."IdNotaConcepto"
-    where r."IdNotaTipo" = $1 order by r."IdNotaTipoConcepto"
-$$;
+language plpgsql stable as $$
+begin
+    if exists (select 1 from Credit.NotasTiposConceptos r where r."IdNotaTipo" = $1) then
+        return query
+        select r."IdNotaTipoConcepto", r."IdNotaTipo", r."IdNotaConcepto", t."Codigo", t."Nombre",
+               coalesce(c."Codigo", '')::varchar, coalesce(c."Nombre", '')::varchar
+        from Credit.NotasTiposConceptos r join Credit.NotasTipos t on t."IdNotaTipo" = r."IdNotaTipo"
+        left join Accounting.NotasConceptos c on c."IdNotaConcepto" = r."IdNotaConcepto"
+        where r."IdNotaTipo" = $1 order by r."IdNotaTipoConcepto";
+    end if;
+end $$;
 
 -- Conceptos de nota que admite el tipo de nota (NotaTipoService.LoadConceptosList)
 create or replace function Credit.fxNotasConceptosCBO(IdUsuario integer, IdSucursal integer, IdNotaTipo integer)
-returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language sql as $$
-    select r."IdNotaConcepto", coalesce(c."Codigo", '')::varchar, coalesce(c."Nombre", '')::varchar
-    from Credit.NotasTiposConceptos r left join Accounting.NotasConceptos c on c."IdNotaConcepto" = r."IdNotaConcepto"
-    where r."IdNotaTipo" = $3 order by 3
-$$;
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language plpgsql stable as $$
+begin
+    if exists (select 1 from Credit.NotasTiposConceptos r where r."IdNotaTipo" = $3) then
+        return query
+        select r."IdNotaConcepto", coalesce(c."Codigo", '')::varchar, coalesce(c."Nombre", '')::varchar
+        from Credit.NotasTiposConceptos r left join Accounting.NotasConceptos c on c."IdNotaConcepto" = r."IdNotaConcepto"
+        where r."IdNotaTipo" = $3 order by 3;
+    end if;
+end $$;
 
 -- Credit.GruposDeudores: catálogo (GrupoDeudorService): grupo con su contribuyente (Contabilidad), límite y préstamo
 create table if not exists Credit.GruposDeudores (
@@ -1247,11 +1256,15 @@ $$;
 
 create or replace function Credit.fxDeudoresCorreos(IdDeudor integer)
 returns table ("ID" integer, "IdComprobanteTipo" integer, "ComprobanteTipo" varchar, "ComprobanteTipoID" varchar, "Correo" varchar)
-language sql as $$
-    select c."ID", c."IdComprobanteTipo", coalesce(t."Nombre", '')::varchar, coalesce(t."Clave", '')::varchar, c."Correo"
-    from Credit.DeudoresCorreos c left join Accounting.fxComprobantesTipos() t on t."ID" = c."IdComprobanteTipo"
-    where c."IdDeudor" = $1 order by c."ID"
-$$;
+language plpgsql stable as $$
+begin
+    if exists (select 1 from Credit.DeudoresCorreos c where c."IdDeudor" = $1) then
+        return query
+        select c."ID", c."IdComprobanteTipo", coalesce(t."Nombre", '')::varchar, coalesce(t."Clave", '')::varchar, c."Correo"
+        from Credit.DeudoresCorreos c left join Accounting.fxComprobantesTipos() t on t."ID" = c."IdComprobanteTipo"
+        where c."IdDeudor" = $1 order by c."ID";
+    end if;
+end $$;
 
 -- Perfiles de cobro automático del deudor (DeudorService.UpdateAutoCobrosTipos/LoadAutoCobrosTipos)
 create table if not exists Credit.DeudoresAutoCobrosTipos (
@@ -1812,13 +1825,14 @@ create table if not exists Credit.CuentasPorCobrarComprobantesRel (
     primary key ("IdCuentaPorCobrarTit", "IdComprobante")
 );
 
--- Datos del comprobante fiscal de Contabilidad (Accounting.Comprobantes), leídos por nombre de columna
-create or replace function Credit.fxComprobanteDatos(IdComprobante varchar, out Serie varchar, out Folio bigint, out UUID uuid)
+-- Datos del comprobante fiscal de Contabilidad (Accounting.Comprobantes, leídos por nombre de columna) y si tiene una
+-- solicitud de cancelación en proceso; sin comprobante no consulta Contabilidad
+create or replace function Credit.fxComprobanteDatos(IdComprobante varchar, out Serie varchar, out Folio bigint, out UUID uuid, out Cancelando boolean)
 language plpgsql stable as $$
 #variable_conflict use_variable
 declare j jsonb;
 begin
-    Serie := ''; Folio := 0; UUID := '00000000-0000-0000-0000-000000000000';
+    Serie := ''; Folio := 0; UUID := '00000000-0000-0000-0000-000000000000'; Cancelando := false;
     if coalesce(IdComprobante, '') = '' then
         return;
     end if;
@@ -1826,6 +1840,7 @@ begin
     Serie := coalesce(j ->> 'Serie', '');
     Folio := coalesce(nullif(regexp_replace(coalesce(j ->> 'Folio', ''), '[^0-9]', '', 'g'), '')::bigint, 0);
     UUID := coalesce(nullif(j ->> 'UUID', '')::uuid, UUID);
+    Cancelando := Accounting.fxCancelacionPendiente(IdComprobante) > 0;
 end $$;
 
 create or replace function Credit.CuentasPorCobrarComprobantesRelUPD(IdCuentaPorCobrarTit varchar, IdComprobante varchar, FechaComprobante timestamp,
@@ -2226,7 +2241,7 @@ returns setof Credit.CobranzaRenglon language sql stable as $$
            d."IdContribuyente", t."IdDeudor", d."Nombre", t."ReferenciaAlf", t."ReferenciaNum", t."Vencimiento", t."IdDocumentoRef",
            coalesce(nullif(c.UUID, '00000000-0000-0000-0000-000000000000')::varchar, ''), c.Serie, c.Folio, t."Total", t."Saldo",
            case when coalesce(k."IdStatus", 1) = 1 then t."Saldo" - coalesce(r."Importe", t."Saldo") else t."Saldo" end,
-           Credit.fxClaveMoneda(t."IdDivisa"), false, coalesce(r."Subtotal", t."SubTotal"), coalesce(r."Descuentos", t."Descuentos"),
+           Credit.fxClaveMoneda(t."IdDivisa"), c.Cancelando, coalesce(r."Subtotal", t."SubTotal"), coalesce(r."Descuentos", t."Descuentos"),
            coalesce(r."Proporcion", 1)
     from Credit.CuentasPorCobrarTit t join Credit.Deudores d on d."IdDeudor" = t."IdDeudor"
     cross join Credit.fxComprobanteDatos(t."IdComprobanteTit") c

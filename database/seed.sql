@@ -152,6 +152,17 @@ begin
         ('CREDIT_DEPOSIT', 'Depósito', array['APPLY:Aplicar:Aplicado'], array['']),
         ('CREDIT_FACTURAS', 'Factura', array['APPLY:Emitir:Emitida'], array['']),
         ('CREDIT_COMPROBANTEPAGO', 'Comprobante de pago', array['APPLY:Aplicar:Aplicado'], array['APPLY'])) v(codigo, nombre, pasos, actividades)
+-- ==== Ventas (016) ====
+-- Tipos de documento de Ventas (VentaService y DevolucionService los buscan por su TAG). La venta se aplica (INVENTORY hace
+-- la salida del almacén si la unidad de negocio afecta inventario en línea; CREDIT la cuenta por cobrar y, de contado, su
+-- cobranza con las formas de pago del paso) y se factura (INVOICE); la devolución se aplica (INVENTORY: entrada y cantidades
+-- devueltas de la venta; CFD: nota de crédito si la venta está facturada).
+do $do$
+declare r record; tipo integer; paso integer; act text; orden integer;
+begin
+    for r in select * from (values
+        ('SALES_VENTA', 'Venta', array['APPLY:Aplicar:Aplicada', 'INVOICE:Facturar:Facturada'], array['INVENTORY,CREDIT', 'INVOICE']),
+        ('SALES_DEVOLUCION', 'Devolución de venta', array['APPLY:Aplicar:Aplicada'], array['INVENTORY,CFD'])) v(codigo, nombre, pasos, actividades)
     loop
         if exists (select 1 from Documents.Tipos t where t."Codigo" = r.codigo) then
             continue;
@@ -197,3 +208,22 @@ on conflict do nothing;
 -- Origen de las notificaciones de error del timbrado de pedidos de Dorrivan (JobGenerar, JobTimbar)
 insert into dbo.MensajesOrigenes ("Codigo", "IdEmpresa", "IdSucursal", "Nombre", "Categoria")
 values ('TIMB_PEDIDO_DORRIVAN', 1, 0, 'Timbrado de pedidos de Dorrivan', 'FensaLin') on conflict do nothing;
+        orden := 0;
+        for paso in 1 .. array_length(r.actividades, 1) loop
+            foreach act in array string_to_array(r.actividades[paso], ',') loop
+                orden := orden + 1;
+                insert into Documents.Actividades ("IdTipoDocumento", "Tag", "Descripcion", "Orden") values (tipo, act, act, orden);
+                insert into Documents.WorkflowActividades values (tipo, paso, currval(pg_get_serial_sequence('documents.actividades', 'IdActividad')));
+            end loop;
+        end loop;
+    end loop;
+end $do$;
+-- La cobranza de contado de una venta (actividad CREDIT: CuentaPorCobrarService.GenerarAutoCobranza) es del tipo de cobro 1,
+-- "el monto se obtiene de la suma del detalle", cuyo concepto abona a la cuenta por cobrar.
+insert into Credit.Conceptos ("Codigo", "IdEmpresa", "IdSucursal", "Nombre", "Afectador")
+values ('COBRO_CONTADO', 1, 0, 'Cobro de contado', 'R')
+on conflict do nothing;
+insert into Credit.CobrosTipos ("IdCobroTipo", "Codigo", "IdEmpresa", "IdSucursal", "Nombre", "IdConcepto") overriding system value
+select 1, 'CONTADO', 1, 0, 'Cobro de contado', c."IdConcepto" from Credit.Conceptos c where c."Codigo" = 'COBRO_CONTADO' and c."IdSucursal" = 0
+on conflict do nothing;
+select setval(pg_get_serial_sequence('credit.cobrostipos', 'IdCobroTipo'), (select max("IdCobroTipo") from Credit.CobrosTipos));
