@@ -849,24 +849,33 @@ create or replace function Credit.NotasTiposConceptosINS(IdNotaTipo integer, IdN
     insert into Credit.NotasTiposConceptos ("IdNotaTipo", "IdNotaConcepto") values ($1, $2) on conflict do nothing
 $$;
 
+-- Los nombres de los conceptos se leen de Contabilidad sólo si el tipo tiene conceptos
 create or replace function Credit.fxNotasTiposConceptosSEL(IdNotaTipo integer)
 returns table ("IdNotaTipoConcepto" integer, "IdNotaTipo" integer, "IdNotaConcepto" integer, "CodigoTipo" varchar, "NombreTipo" varchar,
     "CodigoConcepto" varchar, "NombreConcepto" varchar)
-language sql as $$
-    select r."IdNotaTipoConcepto", r."IdNotaTipo", r."IdNotaConcepto", t."Codigo", t."Nombre",
-           coalesce(c."Codigo", '')::varchar, coalesce(c."Nombre", '')::varchar
-    from Credit.NotasTiposConceptos r join Credit.NotasTipos t on t."IdNotaTipo" = r."IdNotaTipo"
-    left join Accounting.NotasConceptos c on c."IdNotaConcepto" = r."IdNotaConcepto"
-    where r."IdNotaTipo" = $1 order by r."IdNotaTipoConcepto"
-$$;
+language plpgsql stable as $$
+begin
+    if exists (select 1 from Credit.NotasTiposConceptos r where r."IdNotaTipo" = $1) then
+        return query
+        select r."IdNotaTipoConcepto", r."IdNotaTipo", r."IdNotaConcepto", t."Codigo", t."Nombre",
+               coalesce(c."Codigo", '')::varchar, coalesce(c."Nombre", '')::varchar
+        from Credit.NotasTiposConceptos r join Credit.NotasTipos t on t."IdNotaTipo" = r."IdNotaTipo"
+        left join Accounting.NotasConceptos c on c."IdNotaConcepto" = r."IdNotaConcepto"
+        where r."IdNotaTipo" = $1 order by r."IdNotaTipoConcepto";
+    end if;
+end $$;
 
 -- Conceptos de nota que admite el tipo de nota (NotaTipoService.LoadConceptosList)
 create or replace function Credit.fxNotasConceptosCBO(IdUsuario integer, IdSucursal integer, IdNotaTipo integer)
-returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language sql as $$
-    select r."IdNotaConcepto", coalesce(c."Codigo", '')::varchar, coalesce(c."Nombre", '')::varchar
-    from Credit.NotasTiposConceptos r left join Accounting.NotasConceptos c on c."IdNotaConcepto" = r."IdNotaConcepto"
-    where r."IdNotaTipo" = $3 order by 3
-$$;
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language plpgsql stable as $$
+begin
+    if exists (select 1 from Credit.NotasTiposConceptos r where r."IdNotaTipo" = $3) then
+        return query
+        select r."IdNotaConcepto", coalesce(c."Codigo", '')::varchar, coalesce(c."Nombre", '')::varchar
+        from Credit.NotasTiposConceptos r left join Accounting.NotasConceptos c on c."IdNotaConcepto" = r."IdNotaConcepto"
+        where r."IdNotaTipo" = $3 order by 3;
+    end if;
+end $$;
 
 -- Credit.GruposDeudores: catálogo (GrupoDeudorService): grupo con su contribuyente (Contabilidad), límite y préstamo
 create table if not exists Credit.GruposDeudores (
@@ -1212,11 +1221,15 @@ $$;
 
 create or replace function Credit.fxDeudoresCorreos(IdDeudor integer)
 returns table ("ID" integer, "IdComprobanteTipo" integer, "ComprobanteTipo" varchar, "ComprobanteTipoID" varchar, "Correo" varchar)
-language sql as $$
-    select c."ID", c."IdComprobanteTipo", coalesce(t."Nombre", '')::varchar, coalesce(t."Clave", '')::varchar, c."Correo"
-    from Credit.DeudoresCorreos c left join Accounting.fxComprobantesTipos() t on t."ID" = c."IdComprobanteTipo"
-    where c."IdDeudor" = $1 order by c."ID"
-$$;
+language plpgsql stable as $$
+begin
+    if exists (select 1 from Credit.DeudoresCorreos c where c."IdDeudor" = $1) then
+        return query
+        select c."ID", c."IdComprobanteTipo", coalesce(t."Nombre", '')::varchar, coalesce(t."Clave", '')::varchar, c."Correo"
+        from Credit.DeudoresCorreos c left join Accounting.fxComprobantesTipos() t on t."ID" = c."IdComprobanteTipo"
+        where c."IdDeudor" = $1 order by c."ID";
+    end if;
+end $$;
 
 -- Perfiles de cobro automático del deudor (DeudorService.UpdateAutoCobrosTipos/LoadAutoCobrosTipos)
 create table if not exists Credit.DeudoresAutoCobrosTipos (
@@ -1777,13 +1790,14 @@ create table if not exists Credit.CuentasPorCobrarComprobantesRel (
     primary key ("IdCuentaPorCobrarTit", "IdComprobante")
 );
 
--- Datos del comprobante fiscal de Contabilidad (Accounting.Comprobantes), leídos por nombre de columna
-create or replace function Credit.fxComprobanteDatos(IdComprobante varchar, out Serie varchar, out Folio bigint, out UUID uuid)
+-- Datos del comprobante fiscal de Contabilidad (Accounting.Comprobantes, leídos por nombre de columna) y si tiene una
+-- solicitud de cancelación en proceso; sin comprobante no consulta Contabilidad
+create or replace function Credit.fxComprobanteDatos(IdComprobante varchar, out Serie varchar, out Folio bigint, out UUID uuid, out Cancelando boolean)
 language plpgsql stable as $$
 #variable_conflict use_variable
 declare j jsonb;
 begin
-    Serie := ''; Folio := 0; UUID := '00000000-0000-0000-0000-000000000000';
+    Serie := ''; Folio := 0; UUID := '00000000-0000-0000-0000-000000000000'; Cancelando := false;
     if coalesce(IdComprobante, '') = '' then
         return;
     end if;
@@ -1791,6 +1805,7 @@ begin
     Serie := coalesce(j ->> 'Serie', '');
     Folio := coalesce(nullif(regexp_replace(coalesce(j ->> 'Folio', ''), '[^0-9]', '', 'g'), '')::bigint, 0);
     UUID := coalesce(nullif(j ->> 'UUID', '')::uuid, UUID);
+    Cancelando := Accounting.fxCancelacionPendiente(IdComprobante) > 0;
 end $$;
 
 create or replace function Credit.CuentasPorCobrarComprobantesRelUPD(IdCuentaPorCobrarTit varchar, IdComprobante varchar, FechaComprobante timestamp,
@@ -2191,7 +2206,7 @@ returns setof Credit.CobranzaRenglon language sql stable as $$
            d."IdContribuyente", t."IdDeudor", d."Nombre", t."ReferenciaAlf", t."ReferenciaNum", t."Vencimiento", t."IdDocumentoRef",
            coalesce(nullif(c.UUID, '00000000-0000-0000-0000-000000000000')::varchar, ''), c.Serie, c.Folio, t."Total", t."Saldo",
            case when coalesce(k."IdStatus", 1) = 1 then t."Saldo" - coalesce(r."Importe", t."Saldo") else t."Saldo" end,
-           Credit.fxClaveMoneda(t."IdDivisa"), false, coalesce(r."Subtotal", t."SubTotal"), coalesce(r."Descuentos", t."Descuentos"),
+           Credit.fxClaveMoneda(t."IdDivisa"), c.Cancelando, coalesce(r."Subtotal", t."SubTotal"), coalesce(r."Descuentos", t."Descuentos"),
            coalesce(r."Proporcion", 1)
     from Credit.CuentasPorCobrarTit t join Credit.Deudores d on d."IdDeudor" = t."IdDeudor"
     cross join Credit.fxComprobanteDatos(t."IdComprobanteTit") c
@@ -3070,3 +3085,99 @@ from (values ('CREDIT_DEUDORES_BLOCK', 'Bloqueo de deudores', 'Miratix.Business.
              ('CREDIT_EDO_CTA_FOTO', 'Fotografía del estado de cuenta', 'Miratix.Business.Credito.JobEstadosCuentaFotografia')) j(codigo, nombre, clase)
 cross join (select "IdEnsamblado" from dbo.Ensamblados where "Ensamblado" = 'Miratix.Business.Credito' order by "IdEnsamblado" limit 1) e
 on conflict do nothing;
+-- ==== Contabilidad: comprobantes fiscales (004) ====
+-- RFC por revisar con el PAC (JobValidarRFC, ContribuyenteService): los contribuyentes activos que hoy no se han
+-- consultado, por contribuyente y por RFC y empresa.
+create or replace function Credit.fxContribuyentesVerificaciones()
+returns table ("IdContribuyente" integer, "RFC" varchar, "IdEmpresa" integer) language sql stable as $$
+    select c."IdContribuyente", c."RFC", c."IdEmpresa" from Accounting.Contribuyentes c
+    where c."Activo" and not exists (select 1 from Accounting.ContribuyentesVerificaciones v
+                                     where (v."IdContribuyente" = c."IdContribuyente" or v."RFC" = c."RFC") and v."Fecha"::date = current_date)
+    order by 1
+$$;
+
+create or replace function Credit.fxContribuyentesVerificacionesRFC()
+returns table ("RFC" varchar, "IdEmpresa" integer) language sql stable as $$
+    select distinct c."RFC", c."IdEmpresa" from Accounting.Contribuyentes c
+    where c."Activo" and c."IdEmpresa" > 0
+      and not exists (select 1 from Accounting.ContribuyentesVerificaciones v where v."RFC" = c."RFC" and v."Fecha"::date = current_date)
+    order by 1, 2
+$$;
+
+-- ComprobanteFiscalService.EnvioFacturasLST: comprobantes timbrados de la empresa con destino y el último trabajo de
+-- envío a ese destino (IdJob 0 si no se ha encolado); reset-envio-facturas encola o reinicia los que se elijan.
+create or replace function Credit.fxFacturasEnvioJobLST(IdEmpresa integer, FechaIni timestamptz, FechaFin timestamptz)
+returns table ("IdComprobante" varchar, "Serie" varchar, "Folio" bigint, "FechaComprobante" timestamptz, "RFCReceptor" varchar,
+    "NombreReceptor" varchar, "IdComprobanteDestino" integer, "Destino" varchar, "IdJob" integer, "Completado" boolean,
+    "CantidadErrores" integer, "ErrorEjecucion" text) language sql stable as $$
+    select c."IdComprobante", c."Serie", c."Folio", c."FechaComprobante", c."RFCReceptor", c."NombreReceptor", c."IdComprobanteDestino",
+        d."Nombre", coalesce(j."IdJobQueue", 0), coalesce(j."Completado", false), coalesce(j."CantidadErrores", 0), j."ErrorEjecucion"
+    from Accounting.Comprobantes c
+    join Accounting.ComprobantesDestinos d on d."IdComprobanteDestino" = c."IdComprobanteDestino"
+    left join lateral (select q."IdJobQueue", q."Completado", q."CantidadErrores", q."ErrorEjecucion"::text from dbo.JobQueue q
+                       join dbo.JobOrigenes o on o."IdJobOrigen" = q."IdJobOrigen" and o."Codigo" = 'ACCOUNTING_COMPROBANTES_DESTINOS'
+                       where q."Referencia" = c."IdComprobante" order by q."IdJobQueue" desc limit 1) j on true
+    where c."IdEmpresa" = $1 and c."UUID" <> '' and not c."Cancelado" and c."FechaSys" between $2::date and $3::date
+    order by c."FechaSys", c."Serie", c."Folio"
+$$;
+
+-- ==== Contabilidad: contabilidad general (004) ====
+-- Vista previa del IEPS (ImpuestoService.getIepsPreview/getIEPS): por RFC receptor, lo facturado y timbrado de la empresa en
+-- el rango (sin cancelados), con su IVA, su IEPS y los litros (cantidad de los conceptos con IEPS). MultiIEPS_List_Preview
+-- deja el resultado de la empresa y la fecha en Credit.MultiIEPSPreview para que lo lea fxMultiIEPS_List_Preview_TMP.
+create or replace function Credit.fxMultiIEPS_List_Preview(IdEmpresa integer, FechaIni timestamp, FechaFin timestamp)
+returns table ("CondicionesPago" varchar, "RFC" varchar, "RazonSocial" varchar, "Estado" varchar, "CodigoEstado" varchar, "SubTotal" numeric,
+    "IVA" numeric, "IEPS" numeric, "IVA_IEPS" numeric, "Litros" numeric) language sql stable as $$
+    with c as (
+        select c.* from Accounting.Comprobantes c
+        where c."IdEmpresa" = $1 and c."UUID" <> '' and not c."Cancelado" and c."IdStatus" <> 0
+          and c."FechaSys" between $2::date and $3::date
+    ), imp as (
+        select i."IdComprobante", sum(i."Importe") filter (where i."Impuesto" = '002' and i."TipoAplicacion" = 'T') as iva,
+               sum(i."Importe") filter (where i."Impuesto" = '003' and i."TipoAplicacion" = 'T') as ieps
+        from Accounting.ComprobantesImpuestos i where i."IdComprobante" in (select "IdComprobante" from c) group by i."IdComprobante"
+    ), lt as (
+        select d."IdComprobante", sum(d."Cantidad") as litros from Accounting.ComprobantesDet d
+        where d."IdComprobante" in (select "IdComprobante" from c)
+          and exists (select 1 from Accounting.ComprobantesImpuestosDet x where x."IdComprobanteDet" = d."IdComprobanteDet" and x."Impuesto" = '003')
+        group by d."IdComprobante"
+    )
+    select case when bool_or(c."Credito") then 'Crédito' else 'Contado' end::varchar, c."RFCReceptor", max(c."NombreReceptor"),
+        coalesce(max(e."Nombre"), '')::varchar, coalesce(max(e."Codigo"), '')::varchar, sum(c."SubTotal"), coalesce(sum(imp.iva), 0),
+        coalesce(sum(imp.ieps), 0), coalesce(sum(imp.iva), 0) + coalesce(sum(imp.ieps), 0), coalesce(sum(lt.litros), 0)
+    from c left join imp on imp."IdComprobante" = c."IdComprobante" left join lt on lt."IdComprobante" = c."IdComprobante"
+    left join dbo.Poblaciones p on p."IdPoblacion" = c."IdPoblacionReceptor"
+    left join dbo.Municipios m on m."IdMunicipio" = p."IdMunicipio"
+    left join dbo.Estados e on e."IdEstado" = m."IdEstado"
+    group by c."RFCReceptor"
+    having coalesce(sum(imp.ieps), 0) <> 0
+    order by c."RFCReceptor"
+$$;
+
+create table if not exists Credit.MultiIEPSPreview (
+    "IdEmpresa" integer not null,
+    "Fecha" date not null,
+    "CondicionesPago" varchar(20) not null,
+    "RFC" varchar(13) not null,
+    "RazonSocial" varchar(250) not null,
+    "Estado" varchar(150) not null,
+    "CodigoEstado" varchar(20) not null,
+    "SubTotal" numeric(18,6) not null,
+    "IVA" numeric(18,6) not null,
+    "IEPS" numeric(18,6) not null,
+    "IVA_IEPS" numeric(18,6) not null,
+    "Litros" numeric(18,6) not null
+);
+
+create or replace function Credit.MultiIEPS_List_Preview(IdEmpresa integer, Fecha timestamp, FechaIni timestamp, FechaFin timestamp,
+    TimeZone integer default 0) returns void language sql as $$
+    delete from Credit.MultiIEPSPreview where "IdEmpresa" = $1 and "Fecha" = $2::date;
+    insert into Credit.MultiIEPSPreview select $1, $2::date, p.* from Credit.fxMultiIEPS_List_Preview($1, $3, $4) p;
+$$;
+
+create or replace function Credit.fxMultiIEPS_List_Preview_TMP(IdEmpresa integer, Fecha timestamp)
+returns table ("CondicionesPago" varchar, "RFC" varchar, "RazonSocial" varchar, "Estado" varchar, "CodigoEstado" varchar, "SubTotal" numeric,
+    "IVA" numeric, "IEPS" numeric, "IVA_IEPS" numeric, "Litros" numeric) language sql stable as $$
+    select "CondicionesPago", "RFC", "RazonSocial", "Estado", "CodigoEstado", "SubTotal", "IVA", "IEPS", "IVA_IEPS", "Litros"
+    from Credit.MultiIEPSPreview where "IdEmpresa" = $1 and "Fecha" = $2::date order by "RFC"
+$$;

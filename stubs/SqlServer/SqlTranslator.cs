@@ -1,5 +1,5 @@
 // Sustituye a SQL Server: traduce el texto T-SQL que manda el código (lotes y sp_executesql) al
-// dialecto de PostgreSQL: corchetes, TOP, ISNULL, GETDATE, COUNT, LIKE, SET de sesión, variables @x y
+// dialecto de PostgreSQL: corchetes, TOP, ISNULL, GETDATE, COUNT, LIKE, SET de sesión, variables @x, tablas ##globales y
 // la grafía de las columnas (ver README.md, "La base de datos: sustituto de SQL Server sobre PostgreSQL").
 using System;
 using System.Collections.Generic;
@@ -381,6 +381,15 @@ namespace SqlServer
                     put("CASE WHEN xpath_exists(" + path + ", " + col + "::xml) THEN cast((xpath('string(' || " + path + " || ')', "
                         + col + "::xml))[1]::text as " + type + ") END", tok.Space);
                     i += 7;
+                    continue;
+                }
+
+                if (tok.Kind == K.Ident && tok.Text.StartsWith("##"))
+                {
+                    // Tabla temporal global (##nombre): tabla común del esquema tds_global, visible para todas las sesiones.
+                    put("tds_global." + LowerAscii(tok.Text.Substring(2)), tok.Space);
+                    objectPos = false;
+                    aliasPos = true;
                     continue;
                 }
 
