@@ -3181,3 +3181,20 @@ returns table ("CondicionesPago" varchar, "RFC" varchar, "RazonSocial" varchar, 
     select "CondicionesPago", "RFC", "RazonSocial", "Estado", "CodigoEstado", "SubTotal", "IVA", "IEPS", "IVA_IEPS", "Litros"
     from Credit.MultiIEPSPreview where "IdEmpresa" = $1 and "Fecha" = $2::date order by "RFC"
 $$;
+
+-- ==== Distribución (007) ====
+-- Documentos de crédito del documento que originó una cuenta por cobrar cancelada (JobCancelarFacturasRechazadas y JobCancelarFacturasLote,
+-- con condiciones de pago 'C'): sus cuentas por cobrar salen de las facturas de crédito que las agrupan, y la factura que queda sin
+-- cuentas se cancela.
+create or replace function Credit.DocumnetosDorrivanCNL(IdPedidoTit varchar, Fecha timestamp, Origen varchar) returns void language plpgsql as $$
+#variable_conflict use_variable
+declare facturas varchar[];
+begin
+    with quitadas as (
+        delete from Credit.FacturasDet fd using Credit.CuentasPorCobrarTit x
+        where fd."IdCuentaPorCobrarTit" = x."IdCuentaPorCobrarTit" and x."IdDocumentoRef" = IdPedidoTit and x."FechaDocumentoRef" = Fecha::date
+        returning fd."IdFactura")
+    select array_agg(distinct q."IdFactura") into facturas from quitadas q;
+    update Credit.Facturas f set "IdStatus" = 0, "LastUpdate" = localtimestamp
+    where f."IdFactura" = any(coalesce(facturas, '{}')) and not exists (select 1 from Credit.FacturasDet d where d."IdFactura" = f."IdFactura");
+end $$;

@@ -113,3 +113,20 @@ returns table ("IdComprobante" varchar, "FechaComprobante" timestamptz, "Serie" 
     where s."IdCliente" = $1 and c."UUID" <> '' and c."FechaComprobante" between $2 and $3
     order by c."FechaComprobante" desc
 $$;
+
+-- ==== Distribución (007) ====
+-- JobCancelarFacturasRechazadas (en cada origen de datos; Origen es su nombre): la cuenta por cobrar vigente de la venta que generó el
+-- pedido de distribución ('' si aún no tiene) y si el pedido llevó descuentos.
+create or replace function Sales.fxCuentaPorCobrarIDbyIdPedidoDorrivan(IdPedidoTit varchar, Fecha timestamp, origen varchar) returns varchar
+language sql stable as $$
+    select coalesce((select x."IdCuentaPorCobrarTit" from Distribution.PedidosDet d
+                     join Credit.CuentasPorCobrarTit x on x."IdDocumentoRef" = d."IdVenta" and x."IdStatus" <> 0
+                     where d."IdPedido" = $1 and d."IdVenta" <> '' order by x."FechaCreacion" desc limit 1), '')
+$$;
+
+create or replace function Sales.fxPedidosDorrivanDescuentosExists(IdPedido varchar, FechaPedido timestamp, Origen varchar) returns boolean
+language sql stable as $$
+    select exists (select 1 from Distribution.PedidosDet d where d."IdPedido" = $1
+                   and d."MontoDesc1" + d."MontoDesc2" + d."MontoDesc3" + d."MontoDesc4" + d."MontoDesc5"
+                       + d."PorcDescuento1" + d."PorcDescuento2" + d."PorcDescuento3" + d."PorcDescuento4" + d."PorcDescuento5" > 0)
+$$;

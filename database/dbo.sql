@@ -4601,3 +4601,9 @@ create or replace function dbo.JobClientsServiceINS(Reference varchar, Assembly 
 returns void language sql as $$
     insert into dbo.JobClientsService ("Reference", "Assembly", "ClassName", "Parameters") values ($1, $2, $3, coalesce($4, ''))
 $$;
+
+-- ==== Distribución (007) ====
+-- JobCancelarFacturasRechazadas: la sucursal de un origen de datos con el código de la sucursal.
+create or replace function dbo.fxIdSucursalByCode(Codigo varchar) returns integer language sql stable as $$
+    select coalesce((select "IdSucursal" from dbo.Sucursales where "Codigo" = $1), 0)
+$$;

@@ -126,12 +126,6 @@ begin
         end loop;
     end loop;
 end $do$;
--- Listas que ningún código escribe y que los catálogos piden: la categoría de módulos 1 (ModuloService.Create pone los
--- nodos nuevos en ella) y los tipos de proceso (ProcesoService exige uno)
-insert into dbo.ModulosCategorias ("IdModuloCategoria", "Nombre") overriding system value values (1, 'General');
-insert into dbo.ProcesosTipos ("IdProcesoTipo", "Nombre") overriding system value values (1, 'Catálogo'), (2, 'Documento'), (3, 'Reporte'), (4, 'Proceso');
-select setval(pg_get_serial_sequence('dbo.moduloscategorias', 'IdModuloCategoria'), 1);
-select setval(pg_get_serial_sequence('dbo.procesostipos', 'IdProcesoTipo'), 4);
 -- ==== Contabilidad: contabilidad general (004) ====
 -- Tipos de documento de contabilidad y sus flujos (ver database/Documents.sql). El ejercicio corre las actividades
 -- OPEN y CLOSE de EjercicioService; el periodo se abre y cierra en sus pasos; la póliza se afecta en AFECTAR.
@@ -199,3 +193,39 @@ from (values
 join lateral (select "IdEnsamblado" from dbo.Ensamblados where "Ensamblado" = 'Miratix.Business.Contabilidad' order by 1 limit 1) e on true
 on conflict do nothing;
 -- == Fin de Contabilidad: comprobantes fiscales ==
+-- ==== Distribución (007) ====
+-- Tipos de documento de Distribución (los servicios los buscan por su TAG): pasos en orden y, en cada paso, la actividad del mismo nombre
+-- que ejecuta su servicio ('' = ninguna). El vale, ya cargado, se acepta o se rechaza: CARGAR tiene las dos opciones y ACEPTAR termina.
+do $do$
+declare r record; tipo integer; act integer; i integer;
+begin
+    for r in select * from (values
+        ('DISTRIBUTION_PEDIDOS', 'Pedido de preventa', array['APARTAR:Apartar:Apartado', 'APPLY:Cargar:Cargado'], array['APARTAR', 'APPLY']),
+        ('DISTRIBUTION_VALES', 'Vale', array['APARTAR:Apartar:Apartado', 'CARGAR:Cargar:Cargado', 'ACEPTAR:Aceptar:Aceptado', 'RECHAZAR:Rechazar:Rechazado'],
+            array['APARTAR', 'CARGAR', 'ACEPTAR', 'RECHAZAR']),
+        ('DISTRIBUTION_VALES_PAGOS', 'Pago de vale', array['APPLY:Aplicar:Aplicado'], array['APPLY']),
+        ('DISTRIBUTION_CONTEOS', 'Conteo de ruta', array['APPLY:Aplicar:Aplicado'], array['APPLY']),
+        ('DISTRIBUTION_COBRANZA', 'Cobranza de reparto', array['APPLY:Aplicar:Aplicada'], array['']),
+        ('CARGA_FISICA', 'Carga física', array['APPLY:Aplicar:Aplicada'], array['']),
+        ('DISTRIBUTION_TRIPULACIONES', 'Tripulación', array['APPLY:Aplicar:Aplicada'], array[''])) v(codigo, nombre, pasos, actividades)
+    loop
+        if exists (select 1 from Documents.Tipos t where t."Codigo" = r.codigo) then
+            continue;
+        end if;
+        tipo := Documents.TipoSemilla(r.codigo, r.nombre, r.pasos);
+        for i in 1 .. array_length(r.actividades, 1) loop
+            if r.actividades[i] <> '' then
+                insert into Documents.Actividades ("IdTipoDocumento", "Tag", "Descripcion", "Orden") values (tipo, r.actividades[i], r.actividades[i], i)
+                returning "IdActividad" into act;
+                insert into Documents.WorkflowActividades values (tipo, i, act);
+            end if;
+        end loop;
+        if r.codigo = 'DISTRIBUTION_VALES' then
+            update Documents.Workflow set "NextStep" = 0 where "IdTipoDocumento" = tipo and "IdWorkflowStep" = 3;
+            update Documents.Workflow set "HasOptions" = true where "IdTipoDocumento" = tipo and "IdWorkflowStep" = 2;
+            insert into Documents.WorkflowOptions ("IdTipoDocumento", "IdWorkflowStep", "Tag", "OptionText", "NextStep")
+            values (tipo, 2, 'ACEPTAR', 'Aceptar', 3), (tipo, 2, 'RECHAZAR', 'Rechazar', 4);
+        end if;
+    end loop;
+end $do$;
+-- == Fin de Distribución ==
