@@ -161,6 +161,10 @@ namespace Miratix.Business.Distribucion
             {
                 modAlm.RestriccionAccesos = false;
                 modAlm.RestriccionArticulos = false;
+                // El almacén nuevo de la ruta toma su código, empresa y sucursal
+                modAlm.Code = rutasReparto.Code;
+                modAlm.IdCompany = rutasReparto.IdCompany;
+                modAlm.IdBranch = rutasReparto.IdBranch;
             }
 
             modAlm.Nombre = rutasReparto.Nombre;
