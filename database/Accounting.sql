@@ -776,7 +776,8 @@ $$;
 create or replace function Accounting.fxListaNegraSearch(IdSucursal integer, Keyword varchar)
 returns table ("ID" integer, "Codigo" varchar, "RFC" varchar, "NombreContribuyente" varchar) language sql stable as $$
     select "IdListaNegra", "Codigo", "RFC", "NombreContribuyente" from Accounting.ListaNegra
-    where ("IdSucursal" = $1 or $1 = 0) and ("RFC" ilike '%' || $2 || '%' or "NombreContribuyente" ilike '%' || $2 || '%')
+    where ("IdSucursal" = $1 or $1 = 0)
+      and ("Codigo" ilike '%' || $2 || '%' or "RFC" ilike '%' || $2 || '%' or "NombreContribuyente" ilike '%' || $2 || '%')
 $$;
 
 -- ContribuyenteService.InListaNegraEFO: cuántas veces está el RFC en la lista de la empresa como EFO (situación presunta
@@ -6589,7 +6590,8 @@ begin
         if r.uuid is not null and Lote is not null then
             insert into Accounting.AsociacionesLote ("IdGuidLote", "idCuenta", "consecutivo", "uuid") values (Lote, r.cuenta, n, upper(r.uuid));
         end if;
-        return query select 0, r.cuenta, c."Codigo", c."Nombre", r.lado, r.importe, r.idref, r.fecharef, r.ref, r.orden, n, ''::varchar,
+        return query select 0, r.cuenta, c."Codigo"::varchar, c."Nombre"::varchar, r.lado::varchar, r.importe, r.idref::varchar, r.fecharef,
+            r.ref::varchar, r.orden::varchar, n, ''::varchar,
             c."IdSegmentoNegocio", Lote::varchar
         from Accounting.Cuentas c where c."IdCuenta" = r.cuenta;
     end loop;

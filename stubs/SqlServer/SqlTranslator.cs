@@ -368,6 +368,15 @@ namespace SqlServer
                 bool isKeyword = tok.Kind == K.Ident && Keywords.Contains(tok.Text);
                 bool callFollows = next != null && next.IsSym("(");
 
+                if (tok.Kind == K.Ident && tok.Text.StartsWith("##"))
+                {
+                    // Tabla temporal global (##nombre): tabla común del esquema tds_global, visible para todas las sesiones.
+                    put("tds_global." + LowerAscii(tok.Text.Substring(2)), tok.Space);
+                    objectPos = false;
+                    aliasPos = true;
+                    continue;
+                }
+
                 if ((tok.Kind == K.Ident || tok.Kind == K.QIdent) && !isKeyword && IsXmlValue(t, i) && !(prev != null && prev.IsSym(".")))
                 {
                     // Columna.value('xpath', 'tipo') de los tipos xml → xpath de PostgreSQL; NULL si no hay nodo.
@@ -381,15 +390,6 @@ namespace SqlServer
                     put("CASE WHEN xpath_exists(" + path + ", " + col + "::xml) THEN cast((xpath('string(' || " + path + " || ')', "
                         + col + "::xml))[1]::text as " + type + ") END", tok.Space);
                     i += 7;
-                    continue;
-                }
-
-                if (tok.Kind == K.Ident && tok.Text.StartsWith("##"))
-                {
-                    // Tabla temporal global (##nombre): tabla común del esquema tds_global, visible para todas las sesiones.
-                    put("tds_global." + LowerAscii(tok.Text.Substring(2)), tok.Space);
-                    objectPos = false;
-                    aliasPos = true;
                     continue;
                 }
 
