@@ -2771,6 +2771,24 @@ returns table ("IdPedidoTit" varchar, "FechaPedido" timestamp, "Total" numeric, 
     "Origen" varchar) language sql stable as $$
     select "IdPedidoTit", "FechaPedido"::timestamp, "Total", "ImporteDescPorc", "Cantidad", "Porcentaje", "Origen"
     from Sales.PedidosDorrivanDescuentos where "IdPedidoTit" = $1 and "FechaPedido" = $2::date and "Origen" = $3
+-- ==== Distribución (007) ====
+-- JobCancelarFacturasRechazadas (en cada origen de datos; Origen es su nombre): la cuenta por cobrar del pedido rechazado ('' si aún no
+-- tiene): la que registró el pedido de Dorrivan de ese origen (Sales.PedidosDorrivan) o, si no, la vigente de la venta que la cobranza de
+-- reparto generó del pedido de distribución. Y si el pedido llevó descuentos.
+create or replace function Sales.fxCuentaPorCobrarIDbyIdPedidoDorrivan(IdPedidoTit varchar, Fecha timestamp, origen varchar) returns varchar
+language sql stable as $$
+    select coalesce((select p."IdCuentaPorCobrar" from Sales.PedidosDorrivan p
+                     where p."IdPedidoTit" = $1 and p."FechaPedido" = $2::date and p."Origen" = $3 and coalesce(p."IdCuentaPorCobrar", '') <> ''),
+                    (select x."IdCuentaPorCobrarTit" from Distribution.PedidosDet d
+                     join Credit.CuentasPorCobrarTit x on x."IdDocumentoRef" = d."IdVenta" and x."IdStatus" <> 0
+                     where d."IdPedido" = $1 and d."IdVenta" <> '' order by x."FechaCreacion" desc limit 1), '')
+$$;
+
+create or replace function Sales.fxPedidosDorrivanDescuentosExists(IdPedido varchar, FechaPedido timestamp, Origen varchar) returns boolean
+language sql stable as $$
+    select exists (select 1 from Distribution.PedidosDet d where d."IdPedido" = $1
+                   and d."MontoDesc1" + d."MontoDesc2" + d."MontoDesc3" + d."MontoDesc4" + d."MontoDesc5"
+                       + d."PorcDescuento1" + d."PorcDescuento2" + d."PorcDescuento3" + d."PorcDescuento4" + d."PorcDescuento5" > 0)
 $$;
 -- ==== Crédito (005) ====
 -- Pedidos de Dorrivan y la cuenta por cobrar que generaron: CuentaPorCobrarService.ModificarAddenda (005) lee IdPedidoTit,
