@@ -448,6 +448,69 @@ language sql stable as $$
            "IdSucursalAnt", "IdZonaAnt", "IdRutaAnt", "IdFrecuenciaAnt", "Error", "ErrorText", "IdClienteDestino", "CodigoClienteDorrivan"
     from Distribution.ReestructurasDet where "IdReestructuraTit" = $1 order by "IdReestructuraDet"
 $$;
+
+-- Aplica un renglón de la reestructura: el cliente de distribución (y su cliente de ventas) pasa a la sucursal y a la
+-- célula (zona) de los códigos, y la célula queda en la ruta de preventa del código; se guardan los valores anteriores y
+-- el cliente en Dorrivan. Un código que no existe deja el error en el renglón. Sin renglones pendientes, el encabezado
+-- queda P (aplicada) o E (con errores).
+create or replace function Distribution.ActualizaReestructuraOniliDorrivan(IdReestructura integer, IdCliente integer, CodigoSucursal varchar,
+    CodigoZona varchar, CodigoRuta varchar, CodigoFrecuencia varchar, IdSucursalAnt integer, IdZonaAnt integer, IdFrecuenciaAnt integer,
+    IdRutaAnt integer, CodigoClienteDorrivan varchar, IdClienteDestino integer) returns void language plpgsql as $$
+#variable_conflict use_variable
+declare
+    det Distribution.ReestructurasDet;
+    cli Distribution.Clientes;
+    sucursal integer;
+    celula integer;
+    ruta integer;
+    frecuencia integer := 0;
+    errores text := '';
+begin
+    select * into det from Distribution.ReestructurasDet d where d."IdReestructuraTit" = IdReestructura and d."IdCliente" = IdCliente
+    order by d."IdReestructuraDet" limit 1;
+    if det."IdReestructuraDet" is null or det."Aplicado" then
+        return;
+    end if;
+    select * into cli from Distribution.Clientes c where c."IdCliente" = IdCliente;
+    if cli."IdCliente" is null then
+        errores := 'El cliente ' || IdCliente || ' no existe';
+    else
+        sucursal := case when coalesce(CodigoSucursal, '') = '' then cli."IdSucursal"
+                         else (select s."IdSucursal" from dbo.Sucursales s where s."Codigo" = CodigoSucursal) end;
+        celula := case when coalesce(CodigoZona, '') = '' then cli."IdCelula"
+                       else (select c."IdCelula" from Distribution.Celulas c where c."Codigo" = CodigoZona and c."IdSucursal" = sucursal) end;
+        ruta := case when coalesce(CodigoRuta, '') = '' then 0
+                     else (select r."IdRutaPreventa" from Distribution.RutasPreventa r where r."Codigo" = CodigoRuta and r."IdSucursal" = sucursal) end;
+        if coalesce(CodigoFrecuencia, '') <> '' then
+            frecuencia := (select f."IdFrecuencia" from Distribution.Frecuencias f where f."Codigo" = CodigoFrecuencia and f."IdSucursal" in (sucursal, 0)
+                           order by f."IdSucursal" desc limit 1);
+        end if;
+        errores := concat_ws('; ', case when sucursal is null then 'No existe la sucursal ' || CodigoSucursal end,
+                                 case when celula is null then 'No existe la zona ' || CodigoZona end,
+                                 case when ruta is null then 'No existe la ruta ' || CodigoRuta end,
+                                 case when frecuencia is null then 'No existe la frecuencia ' || CodigoFrecuencia end);
+    end if;
+    if errores <> '' then
+        update Distribution.ReestructurasDet set "Error" = true, "ErrorText" = errores where "IdReestructuraDet" = det."IdReestructuraDet";
+    else
+        update Distribution.ReestructurasDet d set "IdSucursalAnt" = cli."IdSucursal", "IdZonaAnt" = cli."IdCelula",
+            "IdRutaAnt" = coalesce((select r."IdRutaPreventa" from Distribution.RutasPreventaCelulas r where r."IdCelula" = cli."IdCelula"
+                                    order by 1 limit 1), 0),
+            "IdFrecuenciaAnt" = coalesce(IdFrecuenciaAnt, 0), "CodigoClienteDorrivan" = coalesce(CodigoClienteDorrivan, ''),
+            "IdClienteDestino" = coalesce(nullif(IdClienteDestino, 0), cli."IdCliente"), "Error" = false, "ErrorText" = '', "Aplicado" = true
+        where d."IdReestructuraDet" = det."IdReestructuraDet";
+        update Distribution.Clientes set "IdSucursal" = sucursal, "IdCelula" = celula, "LastUpdate" = localtimestamp where "IdCliente" = cli."IdCliente";
+        update Sales.Clientes set "IdSucursal" = sucursal, "LastUpdate" = localtimestamp where "IdCliente" = cli."IdClienteVentas";
+        if ruta > 0 and celula > 0 then
+            perform Distribution.RutasPreventaCelulasINS(ruta, celula);
+        end if;
+    end if;
+    if not exists (select 1 from Distribution.ReestructurasDet d where d."IdReestructuraTit" = IdReestructura and not d."Aplicado" and not d."Error") then
+        update Distribution.ReestructurasTit t set "Estatus" = case when exists (select 1 from Distribution.ReestructurasDet d
+            where d."IdReestructuraTit" = IdReestructura and d."Error") then 'E' else 'P' end, "LastUpdate" = localtimestamp
+        where t."IdReestructura" = IdReestructura;
+    end if;
+end $$;
 -- ==== Distribución (007) ====
 -- Catálogos, jerarquías (estructura de venta, formas de venta), documentos (pedidos, vales y sus pagos, cargas físicas, cobranzas
 -- de reparto, conteos, tripulaciones), lotes de impresión de CFDI, cancelación de facturas rechazadas y catálogos del dispositivo de

@@ -2771,6 +2771,8 @@ returns table ("IdPedidoTit" varchar, "FechaPedido" timestamp, "Total" numeric, 
     "Origen" varchar) language sql stable as $$
     select "IdPedidoTit", "FechaPedido"::timestamp, "Total", "ImporteDescPorc", "Cantidad", "Porcentaje", "Origen"
     from Sales.PedidosDorrivanDescuentos where "IdPedidoTit" = $1 and "FechaPedido" = $2::date and "Origen" = $3
+$$;
+
 -- ==== Distribución (007) ====
 -- JobCancelarFacturasRechazadas (en cada origen de datos; Origen es su nombre): la cuenta por cobrar del pedido rechazado ('' si aún no
 -- tiene): la que registró el pedido de Dorrivan de ese origen (Sales.PedidosDorrivan) o, si no, la vigente de la venta que la cobranza de

@@ -4665,6 +4665,8 @@ create table if not exists dbo.ComprobantesDorrivanOnili (
 create or replace function dbo.fxComprobantesDorrivanOnili(IdComprobanteTipoOnili integer)
 returns table ("IdComprobanteTipoOnili" integer, "ComprobanteTipoDorrivan" integer, "CFDTipoDorrivan" integer) language sql stable as $$
     select "IdComprobanteTipoOnili", "ComprobanteTipoDorrivan", "CFDTipoDorrivan" from dbo.ComprobantesDorrivanOnili where "IdComprobanteTipoOnili" = $1
+$$;
+
 -- ==== Distribución (007) ====
 -- JobCancelarFacturasRechazadas: la sucursal de un origen de datos con el código de la sucursal.
 create or replace function dbo.fxIdSucursalByCode(Codigo varchar) returns integer language sql stable as $$

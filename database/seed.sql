@@ -74,6 +74,52 @@ insert into Documents.WorkflowActividades ("IdTipoDocumento", "IdWorkflowStep", 
 select a."IdTipoDocumento", 2, a."IdActividad" from Documents.Actividades a join Documents.Tipos t on t."IdTipo" = a."IdTipoDocumento"
 where t."Codigo" = 'ACCOUNTING_NOTA';
 
+-- ==== Inventario (008) ====
+-- Tipos de documento que buscan por etiqueta EntradaService, SalidaService, TraspasoService y TransferenciaService, con su
+-- flujo; cada paso lleva la actividad del mismo Tag, que el servicio ejecuta al avanzar (APPLY aplica al inventario;
+-- la transferencia se aparta, se envía y al recibirse (ACEPTAR, con idAlmacenDestino) se aplica).
+select Documents.TipoSemilla('INVENTORY_ENTRADA', 'Entrada de almacén', array['APPLY:Aplicar:Aplicada']);
+select Documents.TipoSemilla('INVENTORY_SALIDA', 'Salida de almacén', array['APPLY:Aplicar:Aplicada']);
+select Documents.TipoSemilla('INVENTORY_TRASPASO', 'Traspaso entre almacenes', array['APPLY:Aplicar:Aplicado']);
+select Documents.TipoSemilla('INVENTORY_TRANSFERENCIA', 'Transferencia entre sucursales',
+    array['APARTAR:Apartar:Apartada', 'TRANSITAR:Enviar:En tránsito', 'ACEPTAR:Recibir:Recibida']);
+insert into Documents.Actividades ("IdTipoDocumento", "Tag", "Descripcion", "Orden")
+select w."IdTipoDocumento", w."Tag", w."ActionText", w."IdWorkflowStep"
+from Documents.Workflow w join Documents.Tipos t on t."IdTipo" = w."IdTipoDocumento"
+where t."Codigo" in ('INVENTORY_ENTRADA', 'INVENTORY_SALIDA', 'INVENTORY_TRASPASO', 'INVENTORY_TRANSFERENCIA');
+insert into Documents.WorkflowActividades ("IdTipoDocumento", "IdWorkflowStep", "IdActividad")
+select w."IdTipoDocumento", w."IdWorkflowStep", a."IdActividad"
+from Documents.Workflow w join Documents.Actividades a on a."IdTipoDocumento" = w."IdTipoDocumento" and a."Tag" = w."Tag"
+join Documents.Tipos t on t."IdTipo" = w."IdTipoDocumento"
+where t."Codigo" in ('INVENTORY_ENTRADA', 'INVENTORY_SALIDA', 'INVENTORY_TRASPASO', 'INVENTORY_TRANSFERENCIA');
+-- ==== Crédito (005) ====
+-- Tipos de documento de Crédito (los servicios los buscan por su TAG): pasos en orden y, en cada paso, la actividad del
+-- mismo nombre que ejecuta su servicio ('' = ninguna)
+do $do$
+declare r record; tipo integer; act integer; i integer;
+begin
+    for r in select * from (values
+        ('CREDIT_CUENTAPORCOBRAR', 'Cuenta por cobrar', array['APPLY:Aplicar:Aplicada', 'INVOICE:Facturar:Facturada'], array['APPLY', 'INVOICE']),
+        ('CREDIT_COBRANZA', 'Cobranza', array['APPLY:Aplicar:Aplicada'], array['APPLY']),
+        ('CREDIT_NOTA', 'Nota de crédito', array['TIMBRAR:Timbrar:Timbrada'], array['TIMBRAR']),
+        ('CREDIT_ANTICIPO', 'Anticipo', array['FACTURAR:Facturar:Facturado', 'SALDAR:Saldar:Saldado'], array['FACTURAR', 'SALDAR']),
+        ('CREDIT_DEPOSIT', 'Depósito', array['APPLY:Aplicar:Aplicado'], array['']),
+        ('CREDIT_FACTURAS', 'Factura', array['APPLY:Emitir:Emitida'], array['']),
+        ('CREDIT_COMPROBANTEPAGO', 'Comprobante de pago', array['APPLY:Aplicar:Aplicado'], array['APPLY'])) v(codigo, nombre, pasos, actividades)
+    loop
+        if exists (select 1 from Documents.Tipos t where t."Codigo" = r.codigo) then
+            continue;
+        end if;
+        tipo := Documents.TipoSemilla(r.codigo, r.nombre, r.pasos);
+        for i in 1 .. array_length(r.actividades, 1) loop
+            if r.actividades[i] <> '' then
+                insert into Documents.Actividades ("IdTipoDocumento", "Tag", "Descripcion", "Orden") values (tipo, r.actividades[i], r.actividades[i], i)
+                returning "IdActividad" into act;
+                insert into Documents.WorkflowActividades values (tipo, i, act);
+            end if;
+        end loop;
+    end loop;
+end $do$;
 -- ==== Contabilidad: comprobantes fiscales (004) ====
 -- Tipos de documento que los servicios buscan por su etiqueta. El comprobante fiscal no avanza por pasos (se activa al
 -- guardarse); la cancelación va APLICAR (manda la cancelación al SAT) y de ahí AUTORIZAR o RECHAZAR.
@@ -120,38 +166,6 @@ from (values
 join lateral (select "IdEnsamblado" from dbo.Ensamblados where "Ensamblado" = 'Miratix.Business.Contabilidad' order by 1 limit 1) e on true
 on conflict do nothing;
 -- == Fin de Contabilidad: comprobantes fiscales ==
--- ==== Inventario (008) ====
--- Tipos de documento que buscan por etiqueta EntradaService, SalidaService, TraspasoService y TransferenciaService, con su
--- flujo; cada paso lleva la actividad del mismo Tag, que el servicio ejecuta al avanzar (APPLY aplica al inventario;
--- la transferencia se aparta, se envía y al recibirse (ACEPTAR, con idAlmacenDestino) se aplica).
-select Documents.TipoSemilla('INVENTORY_ENTRADA', 'Entrada de almacén', array['APPLY:Aplicar:Aplicada']);
-select Documents.TipoSemilla('INVENTORY_SALIDA', 'Salida de almacén', array['APPLY:Aplicar:Aplicada']);
-select Documents.TipoSemilla('INVENTORY_TRASPASO', 'Traspaso entre almacenes', array['APPLY:Aplicar:Aplicado']);
-select Documents.TipoSemilla('INVENTORY_TRANSFERENCIA', 'Transferencia entre sucursales',
-    array['APARTAR:Apartar:Apartada', 'TRANSITAR:Enviar:En tránsito', 'ACEPTAR:Recibir:Recibida']);
-insert into Documents.Actividades ("IdTipoDocumento", "Tag", "Descripcion", "Orden")
-select w."IdTipoDocumento", w."Tag", w."ActionText", w."IdWorkflowStep"
-from Documents.Workflow w join Documents.Tipos t on t."IdTipo" = w."IdTipoDocumento"
-where t."Codigo" in ('INVENTORY_ENTRADA', 'INVENTORY_SALIDA', 'INVENTORY_TRASPASO', 'INVENTORY_TRANSFERENCIA');
-insert into Documents.WorkflowActividades ("IdTipoDocumento", "IdWorkflowStep", "IdActividad")
-select w."IdTipoDocumento", w."IdWorkflowStep", a."IdActividad"
-from Documents.Workflow w join Documents.Actividades a on a."IdTipoDocumento" = w."IdTipoDocumento" and a."Tag" = w."Tag"
-join Documents.Tipos t on t."IdTipo" = w."IdTipoDocumento"
-where t."Codigo" in ('INVENTORY_ENTRADA', 'INVENTORY_SALIDA', 'INVENTORY_TRASPASO', 'INVENTORY_TRANSFERENCIA');
--- ==== Crédito (005) ====
--- Tipos de documento de Crédito (los servicios los buscan por su TAG): pasos en orden y, en cada paso, la actividad del
--- mismo nombre que ejecuta su servicio ('' = ninguna)
-do $do$
-declare r record; tipo integer; act integer; i integer;
-begin
-    for r in select * from (values
-        ('CREDIT_CUENTAPORCOBRAR', 'Cuenta por cobrar', array['APPLY:Aplicar:Aplicada', 'INVOICE:Facturar:Facturada'], array['APPLY', 'INVOICE']),
-        ('CREDIT_COBRANZA', 'Cobranza', array['APPLY:Aplicar:Aplicada'], array['APPLY']),
-        ('CREDIT_NOTA', 'Nota de crédito', array['TIMBRAR:Timbrar:Timbrada'], array['TIMBRAR']),
-        ('CREDIT_ANTICIPO', 'Anticipo', array['FACTURAR:Facturar:Facturado', 'SALDAR:Saldar:Saldado'], array['FACTURAR', 'SALDAR']),
-        ('CREDIT_DEPOSIT', 'Depósito', array['APPLY:Aplicar:Aplicado'], array['']),
-        ('CREDIT_FACTURAS', 'Factura', array['APPLY:Emitir:Emitida'], array['']),
-        ('CREDIT_COMPROBANTEPAGO', 'Comprobante de pago', array['APPLY:Aplicar:Aplicado'], array['APPLY'])) v(codigo, nombre, pasos, actividades)
 -- ==== Ventas (016) ====
 -- Tipos de documento de Ventas (VentaService y DevolucionService los buscan por su TAG). La venta se aplica (INVENTORY hace
 -- la salida del almacén si la unidad de negocio afecta inventario en línea; CREDIT la cuenta por cobrar y, de contado, su
@@ -168,46 +182,6 @@ begin
             continue;
         end if;
         tipo := Documents.TipoSemilla(r.codigo, r.nombre, r.pasos);
-        for i in 1 .. array_length(r.actividades, 1) loop
-            if r.actividades[i] <> '' then
-                insert into Documents.Actividades ("IdTipoDocumento", "Tag", "Descripcion", "Orden") values (tipo, r.actividades[i], r.actividades[i], i)
-                returning "IdActividad" into act;
-                insert into Documents.WorkflowActividades values (tipo, i, act);
-            end if;
-        end loop;
-    end loop;
-end $do$;
--- ==== FensaLin y Lorlerel (018, 019) ====
--- Orígenes de los trabajos de la cola de las partes custom (ensamblados FensaLin.Custom y Lorlerel.Custom). Sólo
--- REESTRUCTURA_UPDATE, PURCHASING_COMPROBANTES_STATUS, CUSTOM_ELIMINA_FIRMAS y FACTURAS_KIOSKO vienen del código; los
--- demás trabajos se encolan ya con sus parámetros y el código no les da etiqueta.
-insert into dbo.Ensamblados ("Codigo", "IdEmpresa", "IdSucursal", "Nombre", "Ensamblado")
-select v.codigo, 1, 1, v.nombre, v.ensamblado from (values ('FENSALIN_CUSTOM', 'FensaLin', 'FensaLin.Custom'),
-    ('LORLEREL_CUSTOM', 'Lorlerel', 'Lorlerel.Custom')) v(codigo, nombre, ensamblado)
-where not exists (select 1 from dbo.Ensamblados e where e."Ensamblado" = v.ensamblado);
-
-insert into dbo.JobOrigenes ("Codigo", "IdEmpresa", "IdSucursal", "Nombre", "IdEnsamblado", "Clase", "MaxReintentos")
-select j.codigo, 1, 1, j.nombre, (select e."IdEnsamblado" from dbo.Ensamblados e where e."Ensamblado" = j.ensamblado order by 1 limit 1), j.clase, 0
-from (values
-    ('REESTRUCTURA_UPDATE', 'Aplicación de reestructuras de rutas', 'FensaLin.Custom', 'FensaLin.Custom.Distribucion.JobActualizaReestructuraSistemas'),
-    ('PURCHASING_COMPROBANTES_STATUS', 'Estatus de las facturas recibidas en Dorrivan', 'FensaLin.Custom', 'FensaLin.Custom.Dorrivan.JobComprobantesComprasStatus'),
-    ('CUSTOM_ELIMINA_FIRMAS', 'Eliminación de firmas de pedidos vencidas', 'FensaLin.Custom', 'FensaLin.Custom.Dorrivan.JobEliminarFirmas'),
-    ('FACTURAS_KIOSKO', 'Tickets facturados en el kiosko', 'FensaLin.Custom', 'FensaLin.Custom.Dorrivan.Jobs.JobFacturasKiosko'),
-    ('DORRIVAN_GENERAR_EMBOTELLADORA', 'Cuentas por cobrar de los pedidos de Dorrivan (embotelladora)', 'FensaLin.Custom', 'FensaLin.Custom.Dorrivan.JobGenerarEmbotelladora'),
-    ('DORRIVAN_GENERAR_REFRESQUERA', 'Cuentas por cobrar de los pedidos de Dorrivan (refresquera)', 'FensaLin.Custom', 'FensaLin.Custom.Dorrivan.JobGenerarRefresquera'),
-    ('DORRIVAN_GENERAR_PEDIDO', 'Cuentas por cobrar de pedidos de Dorrivan dados', 'FensaLin.Custom', 'FensaLin.Custom.Dorrivan.JobGenerarPedido'),
-    ('DORRIVAN_TIMBRAR_PEDIDO', 'Timbrado de pedidos anticipados de Dorrivan', 'FensaLin.Custom', 'FensaLin.Custom.Dorrivan.JobTimbrarPedido'),
-    ('DORRIVAN_TIMBRAR_NOTA', 'Timbrado de pedidos de preventa de Dorrivan', 'FensaLin.Custom', 'FensaLin.Custom.Dorrivan.JobTimbrarNota'),
-    ('DORRIVAN_COBRANZA_NOTAS', 'Cobranza de notas de crédito', 'FensaLin.Custom', 'FensaLin.Custom.Dorrivan.JobGenerarCobranzaNotas'),
-    ('DORRIVAN_RECIBIR_TRANSFERENCIAS', 'Recepción automática de transferencias', 'FensaLin.Custom', 'FensaLin.Custom.Dorrivan.JobRecibirTransferenciasAutomaticamente'),
-    ('DISTRIBUTION_TRIPULACION_ADAM', 'Tripulaciones base desde el cuadro de ADAM', 'FensaLin.Custom', 'FensaLin.Custom.Distribucion.JobTripulacionADAM'),
-    ('LORLEREL_POLIZA_COMPROBANTE', 'Comprobantes de pólizas al almacén digital', 'Lorlerel.Custom', 'Lorlerel.Custom.JobPolizaComprobante')
-) j(codigo, nombre, ensamblado, clase)
-on conflict do nothing;
-
--- Origen de las notificaciones de error del timbrado de pedidos de Dorrivan (JobGenerar, JobTimbar)
-insert into dbo.MensajesOrigenes ("Codigo", "IdEmpresa", "IdSucursal", "Nombre", "Categoria")
-values ('TIMB_PEDIDO_DORRIVAN', 1, 0, 'Timbrado de pedidos de Dorrivan', 'FensaLin') on conflict do nothing;
         orden := 0;
         for paso in 1 .. array_length(r.actividades, 1) loop
             foreach act in array string_to_array(r.actividades[paso], ',') loop
@@ -263,3 +237,34 @@ begin
     end loop;
 end $do$;
 -- == Fin de Distribución ==
+-- ==== FensaLin y Lorlerel (018, 019) ====
+-- Orígenes de los trabajos de la cola de las partes custom (ensamblados FensaLin.Custom y Lorlerel.Custom). Sólo
+-- REESTRUCTURA_UPDATE, PURCHASING_COMPROBANTES_STATUS, CUSTOM_ELIMINA_FIRMAS y FACTURAS_KIOSKO vienen del código; los
+-- demás trabajos se encolan ya con sus parámetros y el código no les da etiqueta.
+insert into dbo.Ensamblados ("Codigo", "IdEmpresa", "IdSucursal", "Nombre", "Ensamblado")
+select v.codigo, 1, 1, v.nombre, v.ensamblado from (values ('FENSALIN_CUSTOM', 'FensaLin', 'FensaLin.Custom'),
+    ('LORLEREL_CUSTOM', 'Lorlerel', 'Lorlerel.Custom')) v(codigo, nombre, ensamblado)
+where not exists (select 1 from dbo.Ensamblados e where e."Ensamblado" = v.ensamblado);
+
+insert into dbo.JobOrigenes ("Codigo", "IdEmpresa", "IdSucursal", "Nombre", "IdEnsamblado", "Clase", "MaxReintentos")
+select j.codigo, 1, 1, j.nombre, (select e."IdEnsamblado" from dbo.Ensamblados e where e."Ensamblado" = j.ensamblado order by 1 limit 1), j.clase, 0
+from (values
+    ('REESTRUCTURA_UPDATE', 'Aplicación de reestructuras de rutas', 'FensaLin.Custom', 'FensaLin.Custom.Distribucion.JobActualizaReestructuraSistemas'),
+    ('PURCHASING_COMPROBANTES_STATUS', 'Estatus de las facturas recibidas en Dorrivan', 'FensaLin.Custom', 'FensaLin.Custom.Dorrivan.JobComprobantesComprasStatus'),
+    ('CUSTOM_ELIMINA_FIRMAS', 'Eliminación de firmas de pedidos vencidas', 'FensaLin.Custom', 'FensaLin.Custom.Dorrivan.JobEliminarFirmas'),
+    ('FACTURAS_KIOSKO', 'Tickets facturados en el kiosko', 'FensaLin.Custom', 'FensaLin.Custom.Dorrivan.Jobs.JobFacturasKiosko'),
+    ('DORRIVAN_GENERAR_EMBOTELLADORA', 'Cuentas por cobrar de los pedidos de Dorrivan (embotelladora)', 'FensaLin.Custom', 'FensaLin.Custom.Dorrivan.JobGenerarEmbotelladora'),
+    ('DORRIVAN_GENERAR_REFRESQUERA', 'Cuentas por cobrar de los pedidos de Dorrivan (refresquera)', 'FensaLin.Custom', 'FensaLin.Custom.Dorrivan.JobGenerarRefresquera'),
+    ('DORRIVAN_GENERAR_PEDIDO', 'Cuentas por cobrar de pedidos de Dorrivan dados', 'FensaLin.Custom', 'FensaLin.Custom.Dorrivan.JobGenerarPedido'),
+    ('DORRIVAN_TIMBRAR_PEDIDO', 'Timbrado de pedidos anticipados de Dorrivan', 'FensaLin.Custom', 'FensaLin.Custom.Dorrivan.JobTimbrarPedido'),
+    ('DORRIVAN_TIMBRAR_NOTA', 'Timbrado de pedidos de preventa de Dorrivan', 'FensaLin.Custom', 'FensaLin.Custom.Dorrivan.JobTimbrarNota'),
+    ('DORRIVAN_COBRANZA_NOTAS', 'Cobranza de notas de crédito', 'FensaLin.Custom', 'FensaLin.Custom.Dorrivan.JobGenerarCobranzaNotas'),
+    ('DORRIVAN_RECIBIR_TRANSFERENCIAS', 'Recepción automática de transferencias', 'FensaLin.Custom', 'FensaLin.Custom.Dorrivan.JobRecibirTransferenciasAutomaticamente'),
+    ('DISTRIBUTION_TRIPULACION_ADAM', 'Tripulaciones base desde el cuadro de ADAM', 'FensaLin.Custom', 'FensaLin.Custom.Distribucion.JobTripulacionADAM'),
+    ('LORLEREL_POLIZA_COMPROBANTE', 'Comprobantes de pólizas al almacén digital', 'Lorlerel.Custom', 'Lorlerel.Custom.JobPolizaComprobante')
+) j(codigo, nombre, ensamblado, clase)
+on conflict do nothing;
+
+-- Origen de las notificaciones de error del timbrado de pedidos de Dorrivan (JobGenerar, JobTimbar)
+insert into dbo.MensajesOrigenes ("Codigo", "IdEmpresa", "IdSucursal", "Nombre", "Categoria")
+values ('TIMB_PEDIDO_DORRIVAN', 1, 0, 'Timbrado de pedidos de Dorrivan', 'FensaLin') on conflict do nothing;
