@@ -1902,9 +1902,9 @@ $$;
 
 create or replace function dbo.fxSucursalesEmpresa(IdEmpresa integer)
 returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "Domicilio" varchar, "Colonia" varchar, "Poblacion" varchar,
-    "IdEmpresa" integer, "Empresa" varchar, "Activo" boolean, "Estatus" varchar)
+    "IdEmpresa" integer, "Empresa" varchar, "Activo" boolean, "Estatus" varchar, "IdSucursal" integer)
 language sql stable as $$
-    select * from dbo.fxSucursalesCBO() s where s."IdEmpresa" = IdEmpresa
+    select s.*, s."ID" from dbo.fxSucursalesCBO() s where s."IdEmpresa" = IdEmpresa
 $$;
 
 create or replace function dbo.fxUsuarioSucursales(IdUsuario integer)
