@@ -4612,7 +4612,8 @@ $$;
 -- ==== FensaLin (018) ====
 -- Servicio cliente de los dispositivos (ClientService): el dispositivo toma las tareas pendientes sin dueño y recibe las
 -- suyas sin terminar; al terminar cada una la guarda con su resultado (JobClientsServiceUPD).
-alter table dbo.JobClientsService add column if not exists "LastUpdate" timestamp not null default localtimestamp;
+alter table dbo.JobClientsService add column if not exists "CreateDate" timestamp not null default localtimestamp,
+    add column if not exists "LastUpdate" timestamp not null default localtimestamp;
 
 create or replace function dbo.ClientsServiceDevice(DeviceName varchar)
 returns table ("IdJobClientService" integer, "DeviceName" varchar, "Reference" varchar, "Assembly" varchar, "ClassName" varchar,
@@ -4624,7 +4625,7 @@ begin
     where j."DeviceName" = '' and not j."Completed" and not j."Error";
     return query
     select j."IdJobClientService", j."DeviceName", j."Reference", j."Assembly", j."ClassName", j."Parameters", j."Completed", j."Error",
-           j."ErrorText", j."TimeStart", j."TimeEnd", j."CreateDate"::timestamp, j."LastUpdate"
+           j."ErrorText", j."TimeStart", j."TimeEnd", j."CreateDate", j."LastUpdate"
     from dbo.JobClientsService j
     where j."DeviceName" = ClientsServiceDevice.DeviceName and not j."Completed" and not j."Error"
     order by j."IdJobClientService";

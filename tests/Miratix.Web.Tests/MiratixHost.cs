@@ -28,7 +28,9 @@ namespace Miratix.Web.Tests
             AsegurarSustituto(int.Parse(puerto));
 
             Carpeta = Path.Combine(Path.GetTempPath(), "miratix-web-tests-" + Guid.NewGuid().ToString("N"));
-            Environment.SetEnvironmentVariable("DataSources__0__ConnectionString", ConnectionString());
+            // El origen predeterminado y los orígenes con nombre de appsettings.json (Dorrivan*, LorlerelEsp): la misma base.
+            for (int i = 0; i <= 4; i++)
+                Environment.SetEnvironmentVariable("DataSources__" + i + "__ConnectionString", ConnectionString());
             Environment.SetEnvironmentVariable("Server__ApplicationDataFolder", Path.Combine(Carpeta, "datos"));
             Environment.SetEnvironmentVariable("Server__FileServerPath", Path.Combine(Carpeta, "file-server"));
 

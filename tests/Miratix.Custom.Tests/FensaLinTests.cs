@@ -1,0 +1,216 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using Miratix.Business.Translator;
+using Miratix.Web.Tests;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using static Miratix.Custom.Tests.CustomEntorno;
+
+namespace Miratix.Custom.Tests
+{
+    /// <summary>
+    /// FensaLin (018): los trabajos de la cola sobre datos hechos aquí (los que dejan Dorrivan y los dispositivos se
+    /// escriben por SQL: ninguna ruta los escribe) y las rutas de contribuyentes repetidos y del servicio cliente.
+    /// </summary>
+    [Collection("Host")]
+    public class FensaLinTests : IDisposable
+    {
+        private readonly HttpClient client;
+        private readonly Guid sessionID;
+
+        public FensaLinTests(MiratixHost host)
+        {
+            client = host.Entrar();
+            sessionID = Guid.Parse(client.DefaultRequestHeaders.GetValues("Miratix-sessionID").First());
+        }
+
+        public void Dispose()
+        {
+            client.Dispose();
+        }
+
+        /// <summary>
+        /// Un archivo de reestructura subido como formato de cobranza se transpila en la cola con la clase de FensaLin, que
+        /// guarda la reestructura y encola REESTRUCTURA_UPDATE: el cliente pasa a la sucursal, zona y ruta del archivo; el
+        /// renglón de un cliente que no existe queda con su error y la reestructura con errores (E).
+        /// </summary>
+        [Fact]
+        public void Reestructura_SeImportaPorLaColaYMueveAlCliente()
+        {
+            string sucursal = Codigo("S"), zona = Codigo("Z"), ruta = Codigo("R"), cliente = Codigo("C");
+            int idSucursal = Convert.ToInt32(Sql("INSERT INTO dbo.Sucursales (Codigo, IdEmpresa, Nombre) VALUES (@c, 1, @c) RETURNING IdSucursal", ("@c", sucursal)));
+            int idZona = Convert.ToInt32(Sql("INSERT INTO Distribution.Celulas (Codigo, IdEmpresa, IdSucursal, Nombre) VALUES (@c, 1, @s, @c) RETURNING IdCelula", ("@c", zona), ("@s", idSucursal)));
+            int idRuta = Convert.ToInt32(Sql("INSERT INTO Distribution.RutasPreventa (Codigo, IdEmpresa, IdSucursal, Nombre) VALUES (@c, 1, @s, @c) RETURNING IdRutaPreventa", ("@c", ruta), ("@s", idSucursal)));
+            int idVentas = Convert.ToInt32(Sql("INSERT INTO Sales.Clientes (Codigo, IdEmpresa, IdSucursal, Nombre) VALUES (@c, 1, 1, @c) RETURNING IdCliente", ("@c", cliente)));
+            int idCliente = Convert.ToInt32(Sql("INSERT INTO Distribution.Clientes (Codigo, IdEmpresa, IdSucursal, IdClienteVentas) VALUES (@c, 1, 1, @v) RETURNING IdCliente", ("@c", cliente), ("@v", idVentas)));
+
+            var ensamblado = new Miratix.Kernel.Custom.EnsambladoFacade().Update(sessionID, new Miratix.Kernel.Custom.EnsambladoInfo
+            {
+                Code = Codigo("E"), Nombre = "Translator", AssemblyName = "Miratix.Business.Translator", IdCompany = 1, IdBranch = 1
+            });
+            int idDriver = new DriverFacade().Update(sessionID, new DriverInfo { Code = Codigo("D"), Nombre = "Delimitado", IdEnsamblado = ensamblado.Identity,
+                Clase = "Miratix.Business.Translator.FileSystemDriver", IdCompany = 1, IdBranch = 1 }).Identity;
+            int idFensaLin = (int)Sql("SELECT IdEnsamblado FROM dbo.Ensamblados WHERE Ensamblado = 'FensaLin.Custom'");
+            string archivo = "Cliente,Sucursal,Zona,Ruta,Frecuencia\n" + idCliente + "," + sucursal + "," + zona + "," + ruta + ",\n-1," + sucursal + ",,,\n";
+            var campos = new JArray(new[] { "Cliente", "Sucursal", "Zona", "Ruta", "Frecuencia" }.Select((c, i) => new JObject { ["name"] = c, ["field"] = c, ["orderColumn"] = i + 1, ["startRow"] = 2 }));
+            string nombre = "Reestructura Onili " + Codigo("") + ".csv";
+            Assert.True((bool)Enviar(client, "api/custom/zalteza/credito/cobranza/update-cobranza-formato", new JObject
+            {
+                ["transpiler"] = new JObject
+                {
+                    ["code"] = Codigo("T"), ["customClass"] = "FensaLin.Custom.Distribucion.ReestructuraDistribucionTranslator",
+                    ["customEnsamblado"] = new JObject { ["identity"] = idFensaLin, ["assemblyName"] = "FensaLin.Custom" },
+                    ["datasetInput"] = new JObject
+                    {
+                        ["idDriver"] = idDriver, ["fields"] = campos,
+                        ["parameters"] = new JArray(new JObject { ["field"] = "FileContent", ["value"] = "" }, new JObject { ["field"] = "Delimiter", ["value"] = "," },
+                            new JObject { ["field"] = "FileName", ["value"] = nombre })
+                    }
+                },
+                ["file"] = new JObject { ["originalFileName"] = "reestructura.csv", ["content"] = Convert.ToBase64String(Encoding.UTF8.GetBytes(archivo)) }
+            }));
+
+            object estatus = null;
+            for (int i = 0; i < 120 && !"E".Equals(estatus); i++)
+            {
+                System.Threading.Thread.Sleep(500);
+                estatus = Sql("SELECT Estatus FROM Distribution.ReestructurasTit WHERE Nombre = @n", ("@n", nombre));
+            }
+            Assert.Equal("E", estatus);
+            Assert.Equal(idSucursal, (int)Sql("SELECT IdSucursal FROM Distribution.Clientes WHERE IdCliente = @i", ("@i", idCliente)));
+            Assert.Equal(idZona, (int)Sql("SELECT IdCelula FROM Distribution.Clientes WHERE IdCliente = @i", ("@i", idCliente)));
+            Assert.Equal(idSucursal, (int)Sql("SELECT IdSucursal FROM Sales.Clientes WHERE IdCliente = @i", ("@i", idVentas)));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Distribution.RutasPreventaCelulas WHERE IdRutaPreventa = @r AND IdCelula = @z", ("@r", idRuta), ("@z", idZona))));
+            Assert.Equal("El cliente -1 no existe", Sql("SELECT d.ErrorText FROM Distribution.ReestructurasDet d JOIN Distribution.ReestructurasTit t ON t.IdReestructura = d.IdReestructuraTit WHERE t.Nombre = @n AND d.IdCliente = -1", ("@n", nombre)));
+        }
+
+        /// <summary>
+        /// Las transferencias enviadas en días anteriores se reciben solas (lo recibido es lo enviado) y quedan anotadas; la
+        /// enviada hoy sigue en tránsito.
+        /// </summary>
+        [Fact]
+        public void RecibirTransferencias_RecibeLasEnviadasDeDiasAnteriores()
+        {
+            string vieja = Codigo("T"), nueva = Codigo("T");
+            foreach (var (id, dias) in new[] { (vieja, -2), (nueva, 0) })
+            {
+                Sql("INSERT INTO Inventory.TransferenciasTit (IdTransferenciaTit, FechaSys, IdSucursal, IdStatus, FechaEnvio, IdSucursalDestino) VALUES (@i, @f, 1, 2, @e, 1)",
+                    ("@i", id), ("@f", DateTime.Today.AddDays(dias)), ("@e", DateTime.Now.AddDays(dias)));
+                Sql("INSERT INTO Inventory.TransferenciasDet (IdTransferenciaTit, FechaSys, IdArticuloStock, CantidadEnviada) VALUES (@i, @f, 1, 5)", ("@i", id), ("@f", DateTime.Today));
+            }
+
+            Completo(Ejecutar(client, "DORRIVAN_RECIBIR_TRANSFERENCIAS", ""));
+
+            Assert.Equal(5m, (decimal)Sql("SELECT CantidadRecibida FROM Inventory.TransferenciasDet WHERE IdTransferenciaTit = @i", ("@i", vieja)));
+            Assert.Equal(21, (int)Sql("SELECT IdStatus FROM Inventory.TransferenciasTit WHERE IdTransferenciaTit = @i", ("@i", vieja)));
+            Assert.NotNull(Sql("SELECT Fecha FROM Inventory.TransferenciasRecibidasAutomaticamente WHERE IdTransferenciaTit = @i", ("@i", vieja)));
+            Assert.Equal(DBNull.Value, Sql("SELECT FechaRecepcion FROM Inventory.TransferenciasTit WHERE IdTransferenciaTit = @i", ("@i", nueva)));
+        }
+
+        /// <summary>La factura recibida en Dorrivan toma el estatus de su comprobante en Onili; el cambio queda anotado.</summary>
+        [Fact]
+        public void ComprobantesComprasStatus_MarcaLasFacturasCanceladas()
+        {
+            string uuid = Guid.NewGuid().ToString().ToUpperInvariant();
+            Sql("INSERT INTO Purchasing.Facturas (IdProveedor, Serie, Folio, UUID, FechaDocumento, FechaFactura, HoraFactura) VALUES (1, 'A', 7, @u, @d, @f, @h)",
+                ("@u", uuid), ("@d", DateTime.Today), ("@f", DateTime.Today), ("@h", DateTime.Now));
+            Sql("INSERT INTO Accounting.ComprobantesFiscales (UUID, FechaFactura, HoraFactura, RFCEmisor, RFCReceptor, Version, Comprobante, Cancelado) VALUES (@u, @f, @h, 'AAA010101AAA', 'EAG811205M74', 3.3, '', @c)",
+                ("@u", uuid), ("@f", DateTime.Today), ("@h", DateTime.Now), ("@c", true));
+
+            Completo(Ejecutar(client, "PURCHASING_COMPROBANTES_STATUS", ""));
+
+            Assert.True((bool)Sql("SELECT Cancelada FROM Purchasing.Facturas WHERE UUID = @u", ("@u", uuid)));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Purchasing.FacturasEstatusLog WHERE UUID = @u AND Cancelada = @c", ("@u", uuid), ("@c", true))));
+        }
+
+        /// <summary>Las firmas de pedidos que pasan de los días que se guardan se borran con su archivo; las recientes quedan.</summary>
+        [Fact]
+        public void EliminarFirmas_BorraLasVencidasConSuArchivo()
+        {
+            string vieja = Codigo("F"), nueva = Codigo("F");
+            string archivo = Path.Combine(Path.GetTempPath(), vieja + ".png");
+            File.WriteAllText(archivo, "firma");
+            Sql("INSERT INTO Distribution.FirmasPedidos (IdPedidoTit, FechaPedido, Firma) VALUES (@p, @f, @a)", ("@p", vieja), ("@f", DateTime.Today.AddDays(-200)), ("@a", archivo));
+            Sql("INSERT INTO Distribution.FirmasPedidos (IdPedidoTit, FechaPedido, Firma) VALUES (@p, @f, '')", ("@p", nueva), ("@f", DateTime.Today));
+
+            Completo(Ejecutar(client, "CUSTOM_ELIMINA_FIRMAS", ""));
+
+            Assert.False(File.Exists(archivo));
+            Assert.Null(Sql("SELECT Firma FROM Distribution.FirmasPedidos WHERE IdPedidoTit = @p", ("@p", vieja)));
+            Assert.NotNull(Sql("SELECT Firma FROM Distribution.FirmasPedidos WHERE IdPedidoTit = @p", ("@p", nueva)));
+        }
+
+        /// <summary>El ticket facturado en el kiosko se liga con la cuenta por cobrar de su pedido en cuanto el pedido la tiene.</summary>
+        [Fact]
+        public void FacturasKiosko_LigaElTicketConLaCuentaPorCobrar()
+        {
+            string conCuenta = Codigo("K"), sinCuenta = Codigo("K"), cuenta = Codigo("X");
+            Sql("INSERT INTO Sales.PedidosDorrivan (IdPedidoTit, FechaPedido, Origen, IdCuentaPorCobrar, FechaCuentaPorCobrar) VALUES (@p, @f, 'DorrivanZalteza', @c, @f)",
+                ("@p", conCuenta), ("@f", DateTime.Today), ("@c", cuenta));
+            foreach (string pedido in new[] { conCuenta, sinCuenta })
+                Sql("INSERT INTO Credit.TicketsKiosko (IdPedidoTit, FechaPedido, Origen, RFC) VALUES (@p, @f, 'DorrivanZalteza', 'XAXX010101000')", ("@p", pedido), ("@f", DateTime.Today));
+
+            Completo(Ejecutar(client, "FACTURAS_KIOSKO", ""));
+
+            Assert.Equal(cuenta, Sql("SELECT IdCuentaPorCobrar FROM Credit.TicketsKiosko WHERE IdPedidoTit = @p", ("@p", conCuenta)));
+            Assert.Equal("", Sql("SELECT IdCuentaPorCobrar FROM Credit.TicketsKiosko WHERE IdPedidoTit = @p", ("@p", sinCuenta)));
+        }
+
+        /// <summary>
+        /// Dos contribuyentes con el mismo RFC en la empresa se listan como repetidos; al unificarlos el deudor del repetido
+        /// pasa al que se conserva y el repetido desaparece. Unificar un contribuyente que no existe da su error.
+        /// </summary>
+        [Fact]
+        public void Contribuyentes_RepetidosSeListanYSeUnifican()
+        {
+            string rfc = "XEX" + new Random().Next(100000, 999999) + "AB1";
+            int[] ids = Enumerable.Range(0, 2).Select(i => (int)Enviar(client, "api/contabilidad/contribuyentes/update", new JObject
+            {
+                ["code"] = Codigo("R"), ["rfc"] = rfc, ["razonSocial"] = "Abarrotes " + i, ["idCompany"] = 1, ["idBranch"] = 1
+            })["identity"]).ToArray();
+            int deudor = Convert.ToInt32(Sql("INSERT INTO Credit.Deudores (Codigo, IdEmpresa, IdSucursal, Nombre, IdContribuyente) VALUES (@c, 1, 1, 'Deudor', @i) RETURNING IdDeudor",
+                ("@c", Codigo("D")), ("@i", ids[1])));
+            const string Ruta = "api/custom/zalteza/credito/mantenimientoCredito/";
+
+            Assert.Equal(2, (int)((JArray)Leer(client, Ruta + "contribuyentes-repetidos-listar?idEmpresa=1")).Single(r => (string)r["rfc"] == rfc)["cantidadRepetidos"]);
+            JArray detalle = (JArray)Leer(client, Ruta + "contribuyente-repetido?rfc=" + rfc + "&idEmpresa=1");
+            Assert.Equal(deudor, (int)detalle.Single(r => (int)r["idContribuyente"] == ids[1])["idDeudor"]);
+
+            Enviar(client, Ruta + "unificar-contribuyentes?idContribuyente=" + ids[0] + "&idEmpresa=1", null);
+            Assert.Equal(ids[0], (int)Sql("SELECT IdContribuyente FROM Credit.Deudores WHERE IdDeudor = @d", ("@d", deudor)));
+            Assert.Single((JArray)Leer(client, Ruta + "contribuyente-repetido?rfc=" + rfc + "&idEmpresa=1"));
+
+            HttpResponseMessage r = client.PostAsync(Ruta + "unificar-contribuyentes?idContribuyente=" + ids[1] + "&idEmpresa=1", null).Result;
+            Assert.False(r.IsSuccessStatusCode);
+            Assert.Contains("Error al unificar contribuyentes", r.Content.ReadAsStringAsync().Result);
+        }
+
+        /// <summary>
+        /// El envío de un comprobante queda como tarea del servicio cliente; el primer dispositivo que pide sus tareas la
+        /// toma, y al guardarla completada ya no se la vuelven a dar.
+        /// </summary>
+        [Fact]
+        public void ServicioCliente_ElDispositivoTomaYTerminaSusTareas()
+        {
+            const string Ruta = "api/custom/zalteza/client-service/";
+            string dispositivo = Codigo("PC");
+            string correo = Codigo("c").ToLowerInvariant() + "@example.com";
+            Assert.True((bool)Leer(client, Ruta + "enqueue-comprobante?serie=A&folio=15&idServidorSmpt=1&correo=" + correo));
+
+            JObject tarea = (JObject)((JArray)Leer(client, Ruta + "load-tareas?deviceName=" + dispositivo + "&ipAddress=127.0.0.1"))
+                .Single(t => ((string)t["parameters"]).Contains(correo));
+            Assert.Equal(dispositivo, (string)tarea["deviceName"]);
+            Assert.Equal("FensaLin.Custom.Contabilidad.IntermediarioService", (string)tarea["className"]);
+            Assert.Equal(15, (int)JObject.Parse((string)tarea["parameters"])["Folio"]);
+
+            tarea["completed"] = true;
+            tarea["timeStart"] = DateTimeOffset.Now;
+            tarea["timeEnd"] = DateTimeOffset.Now;
+            Assert.True((bool)Enviar(client, Ruta + "update-job", tarea));
+            Assert.DoesNotContain((JArray)Leer(client, Ruta + "load-tareas?deviceName=" + dispositivo + "&ipAddress=127.0.0.1"), t => (int)t["idJobClientService"] == (int)tarea["idJobClientService"]);
+        }
+    }
+}
