@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using Miratix.Business.Translator;
 using Miratix.Web.Tests;
@@ -85,6 +87,108 @@ namespace Miratix.Custom.Tests
             Assert.Equal(idSucursal, (int)Sql("SELECT IdSucursal FROM Sales.Clientes WHERE IdCliente = @i", ("@i", idVentas)));
             Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Distribution.RutasPreventaCelulas WHERE IdRutaPreventa = @r AND IdCelula = @z", ("@r", idRuta), ("@z", idZona))));
             Assert.Equal("El cliente -1 no existe", Sql("SELECT d.ErrorText FROM Distribution.ReestructurasDet d JOIN Distribution.ReestructurasTit t ON t.IdReestructura = d.IdReestructuraTit WHERE t.Nombre = @n AND d.IdCliente = -1", ("@n", nombre)));
+        }
+
+        private JObject Alta(string ruta, JObject campos)
+        {
+            var info = (JObject)Leer(client, ruta + "create");
+            info.Merge(campos);
+            return (JObject)Enviar(client, ruta + "update", info);
+        }
+
+        private static JObject Archivo(byte[] contenido, string extension)
+        {
+            return new JObject { ["owner"] = "accounting-certificados", ["contentType"] = "binary", ["extension"] = extension, ["content"] = Convert.ToBase64String(contenido) };
+        }
+
+        /// <summary>
+        /// Sucursal nueva de la empresa 1 que factura (CSD de prueba con su serie en su unidad de negocio, régimen y RFC de la
+        /// empresa), con su sucursal de crédito, y la unidad de medida con clave del SAT. Devuelve la sucursal y la unidad.
+        /// </summary>
+        private (JObject sucursal, int unidad) SucursalQueFactura()
+        {
+            var sucursal = Alta("api/kernel/security/sucursales/", new JObject { ["code"] = Codigo("S"), ["nombre"] = "Dorrivan", ["idCompany"] = 1 });
+            sucursal["domicilio"]["codigoPostal"] = "06000";
+            Enviar(client, "api/kernel/security/sucursales/update", sucursal);
+            int idSucursal = (int)sucursal["identity"];
+            string numero = "3000100000040000" + RandomNumberGenerator.GetInt32(1000, 9999);
+            using RSA llave = RSA.Create(2048);
+            var solicitud = new CertificateRequest("CN=EMPRESA DE PRUEBA", llave, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            using X509Certificate2 cer = solicitud.Create(solicitud.SubjectName, X509SignatureGenerator.CreateForRSA(llave, RSASignaturePadding.Pkcs1),
+                DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(1), Encoding.ASCII.GetBytes(numero));
+            byte[] key = llave.ExportEncryptedPkcs8PrivateKey("12345678a", new PbeParameters(PbeEncryptionAlgorithm.Aes256Cbc, HashAlgorithmName.SHA256, 1000));
+            JToken certificado = Enviar(client, "api/contabilidad/cfd-certificados/update", new JObject { ["code"] = Codigo("CSD"), ["nombre"] = "CSD",
+                ["passwordPK"] = "12345678a", ["idCompany"] = 1, ["idBranch"] = idSucursal, ["certificado"] = Archivo(cer.RawData, "cer"), ["llavePrivada"] = Archivo(key, "key") })["identity"];
+            int serie = (int)Enviar(client, "api/contabilidad/cfdseries/update", new JObject { ["code"] = Codigo("S"), ["idCFDCertificado"] = certificado, ["idCompany"] = 1, ["idBranch"] = idSucursal })["identity"];
+            var empresa = (JObject)Leer(client, "api/contabilidad/empresas/get-detail-id?itemID=1");
+            empresa["idRegimenFiscal"] = 601;
+            empresa["contribuyente"]["rfc"] = "EPR010101AB1";
+            empresa["contribuyente"]["razonSocial"] = "Empresa de Prueba SA de CV";
+            empresa["contribuyente"]["idCompany"] = 1;
+            if ((string)empresa["contribuyente"]["code"] == string.Empty)
+                empresa["contribuyente"]["code"] = "EMP-EPR010101AB1";
+            Enviar(client, "api/contabilidad/empresas/update", empresa);
+
+            Alta("api/credito/sucursales/", new JObject { ["code"] = sucursal["code"], ["idCompany"] = 1, ["idBranch"] = idSucursal });
+            Alta("api/ventas/unidades-negocio/", new JObject { ["code"] = Codigo("U"), ["nombre"] = "Reparto", ["idCFDSerie"] = serie, ["idCompany"] = 1, ["idBranch"] = idSucursal });
+            JToken clave = Alta("api/contabilidad/categorias-unidades-medida/", new JObject { ["code"] = Codigo("H"), ["nombre"] = "Pieza", ["idCompany"] = 1 })["identity"];
+            JToken tipo = Alta("api/inventario/unidades-medida-tipo/", new JObject { ["code"] = Codigo("T"), ["nombre"] = "Unidad", ["idCompany"] = 1, ["idBranch"] = 1 })["identity"];
+            int unidad = (int)Alta("api/inventario/unidades-medida/", new JObject { ["code"] = Codigo("U"), ["nombre"] = "Pieza", ["abreviatura"] = "PZA",
+                ["idUnidadMedidaTipo"] = tipo, ["idCategoriaFiscal"] = clave, ["base"] = true, ["factor"] = 1, ["idCompany"] = 1, ["idBranch"] = 1 })["identity"];
+            return (sucursal, unidad);
+        }
+
+        /// <summary>
+        /// La transacción del día que deja Dorrivan para la sucursal genera, por la cola (embotelladora), la cuenta por cobrar
+        /// facturada del pedido: 10 piezas a 12.50 más IVA (los Id fijos del código: IVA 2 y peso 100); la transacción queda
+        /// procesada y el pedido ligado con su cuenta por cobrar y su comprobante. Un segundo pedido de un cliente que no está
+        /// en Onili queda con su error y no detiene al primero; dado de alta el cliente, JobGenerarPedido genera ese pedido, y
+        /// JobTimbrarPedido vuelve a timbrar los del día.
+        /// </summary>
+        [Fact]
+        public void Dorrivan_TransaccionDelDiaGeneraLaCuentaPorCobrarFacturada()
+        {
+            var (sucursal, unidad) = SucursalQueFactura();
+            Sql("INSERT INTO Accounting.Impuestos (IdImpuesto, Codigo, IdEmpresa, IdSucursal, Nombre, ValorFijo, Factor, Traslado) VALUES (2, 'IVA-2', 1, 2, 'IVA', 0.16, 'Tasa', @t) ON CONFLICT DO NOTHING", ("@t", true));
+            foreach (string divisa in new[] { "100, 'MXN', 1, 0", "100, 'MXN', 1, 100", "DEFAULT, 'MXN', 1, 0" })
+                Sql("INSERT INTO Accounting.Divisas (IdDivisa, Codigo, IdEmpresa, IdSucursal, Nombre, Decimales) VALUES (" + divisa + ", 'Peso mexicano', 2) ON CONFLICT DO NOTHING");
+            void Cliente(string codigo) => Alta("api/ventas/clientes/", new JObject { ["code"] = codigo, ["nombre"] = "Abarrotes", ["idCompany"] = 1,
+                ["idBranch"] = sucursal["identity"], ["deudor"] = new JObject { ["code"] = codigo, ["nombre"] = "Abarrotes", ["diasCredito"] = 7 } });
+            string cliente = Codigo("C"), nuevo = Codigo("C");
+            Cliente(cliente);
+
+            string hoy = DateTime.Today.ToString("yyyy-MM-dd"), pedido = "0001" + Codigo("").Substring(0, 8) + "01", otro = "0001" + Codigo("").Substring(0, 8) + "02";
+            string Pedido(string id, string codigoCliente) => "<PT IdDocumento='" + id + "' Fecha='" + hoy + "' CodigoCliente='" + codigoCliente +
+                "' CondicionesPago='C' OrdenCompra='OC-1' FechaOrdenCompra='" + hoy + "' FechaEntrega='" + hoy + "' FechaCobro='" + hoy + "' Preventa='P1' Reparto='R1'>" +
+                "<PD CodigoItem='REF600' DescripcionItem='Refresco 600 ml' CantidadPTA='0' CantidadCAR='0' CantidadREC='0' Cantidad='10' PrecioUnitario='12.5'" +
+                " PorcDescuento1='0' PorcDescuento2='0' PorcDescuento3='0' PorcDescuento4='0' PorcDescuento5='0' MontoDesc1='0' MontoDesc2='0' MontoDesc3='0'" +
+                " MontoDesc4='0' MontoDesc5='0' PorcImpV1='0.16' PorcImpV2='0' MontoImpV1='2' MontoImpV2='0' MontoIEPS='0' PrecioGenerico='0' Litros='6'" +
+                " CategoriaFiscal='50202301' IdUnidadMedida_Onili='" + unidad + "' EAN='7501000000001'/></PT>";
+            int transaccion = Convert.ToInt32(Sql("INSERT INTO Sales.PedidosTransacciones (Sucursal, FechaCobro, Origen, Tipo, Transaccion) VALUES (@s, @f, 'DorrivanZalteza', 'A', @x) RETURNING IdPedidoTransaccion",
+                ("@s", (string)sucursal["code"]), ("@f", DateTime.Today), ("@x", "<P>" + Pedido(pedido, cliente) + Pedido(otro, nuevo) + "</P>")));
+
+            Completo(Ejecutar(client, "DORRIVAN_GENERAR_EMBOTELLADORA", new JObject { ["idEmpresa"] = 1, ["fecha"] = hoy, ["regenerar"] = false,
+                ["origen"] = "DorrivanZalteza", ["imprimir"] = false }.ToString()));
+
+            Assert.Equal("P", Sql("SELECT Estatus FROM Sales.PedidosTransacciones WHERE IdPedidoTransaccion = @t", ("@t", transaccion)));
+            string cxc = (string)Sql("SELECT IdCuentaPorCobrar FROM Sales.PedidosDorrivan WHERE IdPedidoTit = @p", ("@p", pedido));
+            Assert.False(string.IsNullOrEmpty(cxc), (string)Sql("SELECT Error FROM Sales.PedidosDorrivan WHERE IdPedidoTit = @p", ("@p", pedido)));
+            JToken cuenta = Leer(client, "api/credito/cuentas-por-cobrar-tit/get-detail?documentID=" + cxc);
+            Assert.Equal(145m, (decimal)cuenta["total"]);
+            Assert.Equal(pedido, (string)cuenta["idDocumentoRef"]);
+            Assert.Equal((string)cuenta["idComprobanteTit"], Sql("SELECT IdComprobante FROM Sales.PedidosDorrivan WHERE IdPedidoTit = @p", ("@p", pedido)));
+            Assert.Contains("no fue encontrado en Onili", (string)Sql("SELECT Error FROM Sales.PedidosDorrivan WHERE IdPedidoTit = @p", ("@p", otro)));
+
+            // Dado de alta su cliente, el segundo pedido se genera solo (su transacción reducida a él); el timbrado de los
+            // pedidos del día deja en cada uno lo que contestó el timbrado (la empresa no tiene PAC).
+            Cliente(nuevo);
+            Completo(Ejecutar(client, "DORRIVAN_GENERAR_PEDIDO", new JObject { ["Origen"] = "DorrivanZalteza", ["Pedidos"] = new JArray(new JObject {
+                ["IdPedidoTit"] = otro, ["Fecha"] = hoy, ["codigoSucursal"] = sucursal["code"], ["idSucursal"] = sucursal["identity"], ["regenerar"] = false }) }.ToString()));
+            Assert.NotEqual(DBNull.Value, Sql("SELECT IdComprobante FROM Sales.PedidosDorrivan WHERE IdPedidoTit = @p", ("@p", otro)));
+            Sql("UPDATE Sales.PedidosDorrivan SET Error = '' WHERE IdPedidoTit = @p", ("@p", pedido));
+            Completo(Ejecutar(client, "DORRIVAN_TIMBRAR_PEDIDO", new JObject { ["idSucursal"] = sucursal["identity"], ["sucursal"] = sucursal["code"],
+                ["fecha"] = hoy, ["origen"] = "DorrivanZalteza", ["imprimir"] = false }.ToString()));
+            Assert.Contains("PACs", (string)Sql("SELECT Error FROM Sales.PedidosDorrivan WHERE IdPedidoTit = @p", ("@p", pedido)));
         }
 
         /// <summary>
