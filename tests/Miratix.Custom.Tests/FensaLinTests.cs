@@ -214,6 +214,26 @@ namespace Miratix.Custom.Tests
             Assert.Equal(DBNull.Value, Sql("SELECT FechaRecepcion FROM Inventory.TransferenciasTit WHERE IdTransferenciaTit = @i", ("@i", nueva)));
         }
 
+        /// <summary>
+        /// Con el cuadro base del día que entrega ADAM, cada ruta de preventa de la sucursal de distribución queda con su
+        /// tripulación base: los puestos de la plantilla ocupados por los empleados del cuadro.
+        /// </summary>
+        [Fact]
+        public void TripulacionADAM_ArmaLaTripulacionBaseDeLaRuta()
+        {
+            string codigo = Codigo("S"), ruta = Codigo("R");
+            int idSucursal = Convert.ToInt32(Sql("INSERT INTO dbo.Sucursales (Codigo, IdEmpresa, Nombre) VALUES (@c, 1, @c) RETURNING IdSucursal", ("@c", codigo)));
+            Sql("INSERT INTO Distribution.Sucursales (IdSucursal, Codigo, IdEmpresa) VALUES (@s, @c, 1)", ("@s", idSucursal), ("@c", codigo));
+            int idRuta = Convert.ToInt32(Sql("INSERT INTO Distribution.RutasPreventa (Codigo, IdEmpresa, IdSucursal, Nombre) VALUES (@c, 1, @s, @c) RETURNING IdRutaPreventa", ("@c", ruta), ("@s", idSucursal)));
+            Sql("INSERT INTO Distribution.TripulantesTipos (Codigo, IdEmpresa, IdSucursal, Nombre, TipoTripulacion) VALUES ('1VEN', 1, @s, 'Vendedor', 'P'), ('2AYU', 1, @s, 'Ayudante', 'P')", ("@s", idSucursal));
+            Sql("INSERT INTO Distribution.CuadroBaseADAM (Fecha, Dato, CodigoRuta, IdEmpleado, Puesto) VALUES (@f, 'PRE', @r, 101, 'V'), (@f, 'PRE', @r, 102, 'A')", ("@f", DateTime.Today), ("@r", ruta));
+
+            Completo(Ejecutar(client, "DISTRIBUTION_TRIPULACION_ADAM", new JObject { ["Fecha"] = DateTime.Today, ["IdEmpresa"] = 1 }.ToString()));
+
+            string tripulacion = (string)Sql("SELECT IdTripulacion FROM Distribution.Tripulaciones WHERE IdSucursal = @s AND IdRuta = @r AND TipoTripulacion = 'P'", ("@s", idSucursal), ("@r", idRuta));
+            Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Distribution.TripulacionesDet WHERE IdTripulacion = @t AND Base = @b AND IdEmpleado IN (101, 102)", ("@t", tripulacion), ("@b", true))));
+        }
+
         /// <summary>La factura recibida en Dorrivan toma el estatus de su comprobante en Onili; el cambio queda anotado.</summary>
         [Fact]
         public void ComprobantesComprasStatus_MarcaLasFacturasCanceladas()

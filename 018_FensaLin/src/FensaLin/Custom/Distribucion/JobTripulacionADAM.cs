@@ -66,7 +66,7 @@ namespace FensaLin.Custom.Distribucion
             //Por cada sucursal y cada ruta que exista en el archivo se genera la tripulacion
             foreach (DataRow sucursal in sucursales.Rows)
             {
-                int idSucursal = (int)sucursal["IdSucursal"];
+                int idSucursal = (int)sucursal["ID"];
                 foreach (var ruta in listaRutas)
                 {
                     var rutaReparto = new RutasRepartoService(this.Session.SessionID,this.Connection,this.Transaction);
