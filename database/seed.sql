@@ -53,45 +53,6 @@ insert into dbo.ModulosCategorias ("IdModuloCategoria", "Nombre") overriding sys
 insert into dbo.ProcesosTipos ("IdProcesoTipo", "Nombre") overriding system value values (1, 'Catálogo'), (2, 'Documento'), (3, 'Reporte'), (4, 'Proceso');
 select setval(pg_get_serial_sequence('dbo.moduloscategorias', 'IdModuloCategoria'), 1);
 select setval(pg_get_serial_sequence('dbo.procesostipos', 'IdProcesoTipo'), 4);
--- ==== Contabilidad: contabilidad general (004) ====
--- Tipos de documento de contabilidad y sus flujos (ver database/Documents.sql). El ejercicio corre las actividades
--- OPEN y CLOSE de EjercicioService; el periodo se abre y cierra en sus pasos; la póliza se afecta en AFECTAR.
-select Documents.TipoSemilla('ACCOUNTING_EXERCISE', 'Ejercicio contable', array['ABRIR:Abrir:Abierto', 'CERRAR:Cerrar:Cerrado']);
-select Documents.TipoSemilla('ACCOUNTING_PERIODO', 'Periodo contable', array['ABRIR:Abrir:Abierto', 'CERRAR:Cerrar:Cerrado']);
-select Documents.TipoSemilla('ACCOUNTING_POLIZA', 'Póliza contable', array['CAPTURA:Capturar:Capturada', 'AFECTAR:Afectar:Afectada']);
-insert into Documents.Actividades ("IdTipoDocumento", "Tag", "Descripcion", "Orden")
-select t."IdTipo", a.tag, a.descripcion, a.orden from Documents.Tipos t
-cross join (values ('OPEN', 'Abrir el ejercicio y generar sus periodos', 1), ('CLOSE', 'Cerrar el ejercicio', 2)) a(tag, descripcion, orden)
-where t."Codigo" = 'ACCOUNTING_EXERCISE';
-insert into Documents.WorkflowActividades ("IdTipoDocumento", "IdWorkflowStep", "IdActividad")
-select a."IdTipoDocumento", case a."Tag" when 'OPEN' then 1 else 2 end, a."IdActividad"
-from Documents.Actividades a join Documents.Tipos t on t."IdTipo" = a."IdTipoDocumento" where t."Codigo" = 'ACCOUNTING_EXERCISE';
-select Documents.TipoSemilla('ACCOUNTING_FICHA', 'Ficha contable', array['CAPTURA:Capturar:Capturada', 'APLICAR:Aplicar:Aplicada']);
-select Documents.TipoSemilla('ACCOUNTING_NOTA', 'Nota de crédito', array['CAPTURA:Capturar:Capturada', 'TIMBRAR:Timbrar:Timbrada']);
-insert into Documents.Actividades ("IdTipoDocumento", "Tag", "Descripcion", "Orden")
-select t."IdTipo", 'TIMBRAR', 'Generar y timbrar el comprobante de egreso', 1 from Documents.Tipos t where t."Codigo" = 'ACCOUNTING_NOTA';
-insert into Documents.WorkflowActividades ("IdTipoDocumento", "IdWorkflowStep", "IdActividad")
-select a."IdTipoDocumento", 2, a."IdActividad" from Documents.Actividades a join Documents.Tipos t on t."IdTipo" = a."IdTipoDocumento"
-where t."Codigo" = 'ACCOUNTING_NOTA';
-
--- ==== Inventario (008) ====
--- Tipos de documento que buscan por etiqueta EntradaService, SalidaService, TraspasoService y TransferenciaService, con su
--- flujo; cada paso lleva la actividad del mismo Tag, que el servicio ejecuta al avanzar (APPLY aplica al inventario;
--- la transferencia se aparta, se envía y al recibirse (ACEPTAR, con idAlmacenDestino) se aplica).
-select Documents.TipoSemilla('INVENTORY_ENTRADA', 'Entrada de almacén', array['APPLY:Aplicar:Aplicada']);
-select Documents.TipoSemilla('INVENTORY_SALIDA', 'Salida de almacén', array['APPLY:Aplicar:Aplicada']);
-select Documents.TipoSemilla('INVENTORY_TRASPASO', 'Traspaso entre almacenes', array['APPLY:Aplicar:Aplicado']);
-select Documents.TipoSemilla('INVENTORY_TRANSFERENCIA', 'Transferencia entre sucursales',
-    array['APARTAR:Apartar:Apartada', 'TRANSITAR:Enviar:En tránsito', 'ACEPTAR:Recibir:Recibida']);
-insert into Documents.Actividades ("IdTipoDocumento", "Tag", "Descripcion", "Orden")
-select w."IdTipoDocumento", w."Tag", w."ActionText", w."IdWorkflowStep"
-from Documents.Workflow w join Documents.Tipos t on t."IdTipo" = w."IdTipoDocumento"
-where t."Codigo" in ('INVENTORY_ENTRADA', 'INVENTORY_SALIDA', 'INVENTORY_TRASPASO', 'INVENTORY_TRANSFERENCIA');
-insert into Documents.WorkflowActividades ("IdTipoDocumento", "IdWorkflowStep", "IdActividad")
-select w."IdTipoDocumento", w."IdWorkflowStep", a."IdActividad"
-from Documents.Workflow w join Documents.Actividades a on a."IdTipoDocumento" = w."IdTipoDocumento" and a."Tag" = w."Tag"
-join Documents.Tipos t on t."IdTipo" = w."IdTipoDocumento"
-where t."Codigo" in ('INVENTORY_ENTRADA', 'INVENTORY_SALIDA', 'INVENTORY_TRASPASO', 'INVENTORY_TRANSFERENCIA');
 -- ==== Crédito (005) ====
 -- Tipos de documento de Crédito (los servicios los buscan por su TAG): pasos en orden y, en cada paso, la actividad del
 -- mismo nombre que ejecuta su servicio ('' = ninguna)
@@ -120,6 +81,55 @@ begin
         end loop;
     end loop;
 end $do$;
+-- ==== RH (011) ====
+-- Tipos de documento de RH (los servicios los buscan por su TAG): pasos en orden y, en cada paso, las actividades que
+-- ejecuta su servicio (separadas por coma; '' = ninguna)
+do $do$
+declare r record; tipo integer; act integer; i integer; t varchar;
+begin
+    for r in select * from (values
+        ('RH_NOMINA', 'Nómina', array['CAPTURA:Capturar:Capturada', 'AUTORIZA:Autorizar:Autorizada'], array['', '']),
+        ('RH_RECIBOS_NOMINA', 'Recibo de nómina', array['INVOICE:Timbrar:Timbrado'], array['INVOICE']),
+        ('RH_RECIBOS_NOMINA_ADAM', 'Recibo de nómina de ADAM', array['FACTURAR_RECIBO:Timbrar:Timbrado'], array['FACTURAR_RECIBO']),
+        ('PROGRAMACION_RECIBO_ADAM', 'Programación de recibos de ADAM', array['PROGRAMA:Programar:Programada'], array['']),
+        ('RH_VACATION_REQUEST', 'Solicitud de vacaciones', array['AUTORIZA:Autorizar:Autorizada'], array['DISCOUNT,KARDEX']),
+        ('RH_FICHAS_CARGO', 'Ficha de cargo', array['APPLY:Aplicar:Aplicada', 'AUTHORIZE:Autorizar:Autorizada'], array['APPLY', 'AUTHORIZE'])
+        ) v(codigo, nombre, pasos, actividades)
+    loop
+        if exists (select 1 from Documents.Tipos x where x."Codigo" = r.codigo) then
+            continue;
+        end if;
+        tipo := Documents.TipoSemilla(r.codigo, r.nombre, r.pasos);
+        for i in 1 .. array_length(r.actividades, 1) loop
+            foreach t in array coalesce(string_to_array(nullif(r.actividades[i], ''), ','), '{}') loop
+                insert into Documents.Actividades ("IdTipoDocumento", "Tag", "Descripcion", "Orden") values (tipo, t, t, i)
+                returning "IdActividad" into act;
+                insert into Documents.WorkflowActividades values (tipo, i, act);
+            end loop;
+        end loop;
+    end loop;
+end $do$;
+-- ==== Contabilidad: contabilidad general (004) ====
+-- Tipos de documento de contabilidad y sus flujos (ver database/Documents.sql). El ejercicio corre las actividades
+-- OPEN y CLOSE de EjercicioService; el periodo se abre y cierra en sus pasos; la póliza se afecta en AFECTAR.
+select Documents.TipoSemilla('ACCOUNTING_EXERCISE', 'Ejercicio contable', array['ABRIR:Abrir:Abierto', 'CERRAR:Cerrar:Cerrado']);
+select Documents.TipoSemilla('ACCOUNTING_PERIODO', 'Periodo contable', array['ABRIR:Abrir:Abierto', 'CERRAR:Cerrar:Cerrado']);
+select Documents.TipoSemilla('ACCOUNTING_POLIZA', 'Póliza contable', array['CAPTURA:Capturar:Capturada', 'AFECTAR:Afectar:Afectada']);
+insert into Documents.Actividades ("IdTipoDocumento", "Tag", "Descripcion", "Orden")
+select t."IdTipo", a.tag, a.descripcion, a.orden from Documents.Tipos t
+cross join (values ('OPEN', 'Abrir el ejercicio y generar sus periodos', 1), ('CLOSE', 'Cerrar el ejercicio', 2)) a(tag, descripcion, orden)
+where t."Codigo" = 'ACCOUNTING_EXERCISE';
+insert into Documents.WorkflowActividades ("IdTipoDocumento", "IdWorkflowStep", "IdActividad")
+select a."IdTipoDocumento", case a."Tag" when 'OPEN' then 1 else 2 end, a."IdActividad"
+from Documents.Actividades a join Documents.Tipos t on t."IdTipo" = a."IdTipoDocumento" where t."Codigo" = 'ACCOUNTING_EXERCISE';
+select Documents.TipoSemilla('ACCOUNTING_FICHA', 'Ficha contable', array['CAPTURA:Capturar:Capturada', 'APLICAR:Aplicar:Aplicada']);
+select Documents.TipoSemilla('ACCOUNTING_NOTA', 'Nota de crédito', array['CAPTURA:Capturar:Capturada', 'TIMBRAR:Timbrar:Timbrada']);
+insert into Documents.Actividades ("IdTipoDocumento", "Tag", "Descripcion", "Orden")
+select t."IdTipo", 'TIMBRAR', 'Generar y timbrar el comprobante de egreso', 1 from Documents.Tipos t where t."Codigo" = 'ACCOUNTING_NOTA';
+insert into Documents.WorkflowActividades ("IdTipoDocumento", "IdWorkflowStep", "IdActividad")
+select a."IdTipoDocumento", 2, a."IdActividad" from Documents.Actividades a join Documents.Tipos t on t."IdTipo" = a."IdTipoDocumento"
+where t."Codigo" = 'ACCOUNTING_NOTA';
+
 -- ==== Contabilidad: comprobantes fiscales (004) ====
 -- Tipos de documento que los servicios buscan por su etiqueta. El comprobante fiscal no avanza por pasos (se activa al
 -- guardarse); la cancelación va APLICAR (manda la cancelación al SAT) y de ahí AUTORIZAR o RECHAZAR.
@@ -166,6 +176,24 @@ from (values
 join lateral (select "IdEnsamblado" from dbo.Ensamblados where "Ensamblado" = 'Miratix.Business.Contabilidad' order by 1 limit 1) e on true
 on conflict do nothing;
 -- == Fin de Contabilidad: comprobantes fiscales ==
+-- ==== Inventario (008) ====
+-- Tipos de documento que buscan por etiqueta EntradaService, SalidaService, TraspasoService y TransferenciaService, con su
+-- flujo; cada paso lleva la actividad del mismo Tag, que el servicio ejecuta al avanzar (APPLY aplica al inventario;
+-- la transferencia se aparta, se envía y al recibirse (ACEPTAR, con idAlmacenDestino) se aplica).
+select Documents.TipoSemilla('INVENTORY_ENTRADA', 'Entrada de almacén', array['APPLY:Aplicar:Aplicada']);
+select Documents.TipoSemilla('INVENTORY_SALIDA', 'Salida de almacén', array['APPLY:Aplicar:Aplicada']);
+select Documents.TipoSemilla('INVENTORY_TRASPASO', 'Traspaso entre almacenes', array['APPLY:Aplicar:Aplicado']);
+select Documents.TipoSemilla('INVENTORY_TRANSFERENCIA', 'Transferencia entre sucursales',
+    array['APARTAR:Apartar:Apartada', 'TRANSITAR:Enviar:En tránsito', 'ACEPTAR:Recibir:Recibida']);
+insert into Documents.Actividades ("IdTipoDocumento", "Tag", "Descripcion", "Orden")
+select w."IdTipoDocumento", w."Tag", w."ActionText", w."IdWorkflowStep"
+from Documents.Workflow w join Documents.Tipos t on t."IdTipo" = w."IdTipoDocumento"
+where t."Codigo" in ('INVENTORY_ENTRADA', 'INVENTORY_SALIDA', 'INVENTORY_TRASPASO', 'INVENTORY_TRANSFERENCIA');
+insert into Documents.WorkflowActividades ("IdTipoDocumento", "IdWorkflowStep", "IdActividad")
+select w."IdTipoDocumento", w."IdWorkflowStep", a."IdActividad"
+from Documents.Workflow w join Documents.Actividades a on a."IdTipoDocumento" = w."IdTipoDocumento" and a."Tag" = w."Tag"
+join Documents.Tipos t on t."IdTipo" = w."IdTipoDocumento"
+where t."Codigo" in ('INVENTORY_ENTRADA', 'INVENTORY_SALIDA', 'INVENTORY_TRASPASO', 'INVENTORY_TRANSFERENCIA');
 -- ==== Ventas (016) ====
 -- Tipos de documento de Ventas (VentaService y DevolucionService los buscan por su TAG). La venta se aplica (INVENTORY hace
 -- la salida del almacén si la unidad de negocio afecta inventario en línea; CREDIT la cuenta por cobrar y, de contado, su
