@@ -253,3 +253,4991 @@ $$;
 create or replace function Distribution.FirmasPedidosDEL(IdPedidoTit varchar, FechaPedido date) returns void language sql as $$
     delete from Distribution.FirmasPedidos where "IdPedidoTit" = $1 and "FechaPedido" = $2
 $$;
+
+-- ==== FensaLin (018) ====
+-- Pedidos de Dorrivan convertidos en pedidos de distribución (PedidoService.UpdatePedidoDorrivanDistribucion): el
+-- documento generado, su comprobante y el resultado del timbrado.
+create table if not exists Distribution.PedidosDorrivan (
+    "IdPedido" varchar(18) not null,
+    "FechaPedido" date not null,
+    "Origen" varchar(20) not null,
+    "IdDocumento" varchar(18) null,
+    "FechaDocumento" date null,
+    "Timbrado" boolean not null default false,
+    "Error" text not null default '',
+    "Preventa" varchar(50) not null default '',
+    "Reparto" varchar(50) not null default '',
+    "CreateDate" timestamp null,
+    "HoraTimbrado" timestamp null,
+    "IdComprobante" varchar(18) null,
+    "FechaComprobante" date null,
+    primary key ("IdPedido", "FechaPedido", "Origen")
+);
+
+create or replace function Distribution.fxPedidoDorrivanSEL(IdPedido varchar, FechaPedido timestamp, Origen varchar)
+returns table ("IdPedido" varchar, "FechaPedido" timestamp, "IdDocumento" varchar, "FechaDocumento" timestamp, "Origen" varchar, "Timbrado" boolean,
+    "Error" text, "Preventa" varchar, "Reparto" varchar, "CreateDate" timestamp, "HoraTimbrado" timestamp, "IdComprobante" varchar,
+    "FechaComprobante" timestamp) language sql stable as $$
+    select "IdPedido", "FechaPedido"::timestamp, "IdDocumento", "FechaDocumento"::timestamp, "Origen", "Timbrado", "Error", "Preventa", "Reparto",
+           "CreateDate", "HoraTimbrado", "IdComprobante", "FechaComprobante"::timestamp
+    from Distribution.PedidosDorrivan where "IdPedido" = $1 and "FechaPedido" = $2::date and "Origen" = $3
+$$;
+
+create or replace function Distribution.PedidosDorrivanUPD(IdPedido varchar, FechaPedido timestamp, IdDocumento varchar, FechaDocumento timestamp,
+    Timbrado boolean, Error text, Origen varchar, Preventa varchar, Reparto varchar, CreateDate timestamp, HoraTimbrado timestamp,
+    IdComprobante varchar, FechaComprobante timestamp) returns void language sql as $$
+    insert into Distribution.PedidosDorrivan ("IdPedido", "FechaPedido", "IdDocumento", "FechaDocumento", "Timbrado", "Error", "Origen", "Preventa",
+        "Reparto", "CreateDate", "HoraTimbrado", "IdComprobante", "FechaComprobante")
+    values ($1, $2::date, $3, $4::date, $5, coalesce($6, ''), $7, coalesce($8, ''), coalesce($9, ''), $10, $11, $12, $13::date)
+    on conflict ("IdPedido", "FechaPedido", "Origen") do update set "IdDocumento" = excluded."IdDocumento",
+        "FechaDocumento" = excluded."FechaDocumento", "Timbrado" = excluded."Timbrado", "Error" = excluded."Error", "Preventa" = excluded."Preventa",
+        "Reparto" = excluded."Reparto", "CreateDate" = coalesce(excluded."CreateDate", Distribution.PedidosDorrivan."CreateDate"),
+        "HoraTimbrado" = excluded."HoraTimbrado", "IdComprobante" = excluded."IdComprobante", "FechaComprobante" = excluded."FechaComprobante"
+$$;
+
+-- Búsqueda de los pedidos de clientes que llegaron de Dorrivan con su cuenta por cobrar (SearchManager, con @FechaIni y
+-- @FechaFin de las condiciones "fecha" si vienen)
+create or replace function Distribution.fxPedidosClientesLST(FechaIni timestamp default null, FechaFin timestamp default null)
+returns table ("ID" varchar, "IdPedidoTit" varchar, "FechaPedido" timestamp, "Origen" varchar, "Preventa" varchar, "Reparto" varchar,
+    "IdCuentaPorCobrar" varchar, "FechaCuentaPorCobrar" timestamp, "IdComprobante" varchar, "Timbrado" boolean, "Error" text, "Total" numeric,
+    "Saldo" numeric) language sql stable as $$
+    select p."IdPedidoTit" || '|' || p."Origen", p."IdPedidoTit", p."FechaPedido"::timestamp, p."Origen", p."Preventa", p."Reparto",
+           coalesce(p."IdCuentaPorCobrar", ''), p."FechaCuentaPorCobrar"::timestamp, coalesce(p."IdComprobante", ''), p."Timbrado", p."Error",
+           coalesce(c."Total", 0), coalesce(c."Saldo", 0)
+    from Sales.PedidosDorrivan p left join Credit.CuentasPorCobrarTit c on c."IdCuentaPorCobrarTit" = p."IdCuentaPorCobrar"
+    where (FechaIni is null or p."FechaPedido" >= FechaIni::date) and (FechaFin is null or p."FechaPedido" <= FechaFin::date)
+$$;
+
+-- Comprobantes por imprimir de los pedidos de Dorrivan cobrados en la fecha: los de Zalteza (DorrivanZalteza) y los de
+-- la prestadora (los demás orígenes) (ComprobantesToPrint)
+create or replace function Distribution.fxComprobantesDorrivanOrigen(FechaCobro timestamp, Zalteza boolean)
+returns table ("idComprobante" varchar, "sucursal" varchar, "reparto" varchar, "preventa" varchar, "uuid" varchar, "serie" varchar,
+    "folio" varchar, "codigo" varchar, "total" varchar) language sql stable as $$
+    select k."IdComprobante", s."Codigo", p."Reparto", p."Preventa", k."UUID", k."Serie", k."Folio"::varchar,
+           coalesce((select l."Codigo" from Sales.Clientes l where l."IdDeudor" = c."IdDeudor" and l."IdSucursal" = c."IdSucursal" limit 1), ''),
+           round(k."Total", 2)::varchar
+    from Sales.PedidosDorrivan p
+    join Credit.CuentasPorCobrarTit c on c."IdCuentaPorCobrarTit" = p."IdCuentaPorCobrar"
+    join Accounting.Comprobantes k on k."IdComprobante" = p."IdComprobante"
+    join dbo.Sucursales s on s."IdSucursal" = c."IdSucursal"
+    where c."FechaAfectacion"::date = $1::date and k."UUID" <> '' and not k."Cancelado" and (p."Origen" = 'DorrivanZalteza') = $2
+    order by s."Codigo", p."Reparto", k."Serie", k."Folio"
+$$;
+
+create or replace function Distribution.fxComprobantesDorrivan(FechaCobro timestamp)
+returns table ("idComprobante" varchar, "sucursal" varchar, "reparto" varchar, "preventa" varchar, "uuid" varchar, "serie" varchar,
+    "folio" varchar, "codigo" varchar, "total" varchar) language sql stable as $$
+    select * from Distribution.fxComprobantesDorrivanOrigen($1, true)
+$$;
+
+create or replace function Distribution.fxComprobantesDorrivanPrestadora(FechaCobro timestamp)
+returns table ("idComprobante" varchar, "sucursal" varchar, "reparto" varchar, "preventa" varchar, "uuid" varchar, "serie" varchar,
+    "folio" varchar, "codigo" varchar, "total" varchar) language sql stable as $$
+    select * from Distribution.fxComprobantesDorrivanOrigen($1, false)
+$$;
+
+-- Cuadro base del día que entrega ADAM (empleados de cada ruta con su puesto, asistencia e incidencia); JobTripulacionADAM
+-- arma con él las tripulaciones base.
+create table if not exists Distribution.CuadroBaseADAM (
+    "Fecha" date not null,
+    "Dato" varchar(50) not null default '',
+    "CodigoRuta" varchar(30) not null,
+    "IdEmpleado" integer not null,
+    "Puesto" varchar(10) not null default '',
+    "IdIncidencia" integer not null default 0,
+    "Asistencia" boolean not null default true,
+    "Desfalco" integer not null default 0,
+    primary key ("Fecha", "CodigoRuta", "IdEmpleado")
+);
+
+create or replace function Distribution.fxCuadroBaseADAM(Fecha timestamp)
+returns table ("Dato" varchar, "CodigoRuta" varchar, "IdEmpleado" integer, "Puesto" varchar, "IdIncidencia" integer, "Asistencia" boolean,
+    "Desfalco" integer) language sql stable as $$
+    select "Dato", "CodigoRuta", "IdEmpleado", "Puesto", "IdIncidencia", "Asistencia", "Desfalco" from Distribution.CuadroBaseADAM
+    where "Fecha" = $1::date order by "CodigoRuta", "Puesto", "IdEmpleado"
+$$;
+
+-- Reestructuras de rutas (ReestructuraDistribucionTranslator/Service): el archivo importado (encabezado con su destino,
+-- Onili o Dorrivan, y estatus B capturada, E con errores, P aplicada) y un renglón por cliente con su sucursal, zona,
+-- ruta y frecuencia nuevas; JobActualizaReestructuraSistemas aplica los renglones.
+create table if not exists Distribution.ReestructurasTit (
+    "IdReestructura" integer generated by default as identity primary key,
+    "Nombre" varchar(250) not null default '',
+    "Destino" varchar(20) not null default '',
+    "Estatus" varchar(1) not null default 'B',
+    "UserCreate" integer not null default 0,
+    "UserUpdate" integer not null default 0,
+    "CreateDate" timestamp not null default localtimestamp,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default ''
+);
+
+create table if not exists Distribution.ReestructurasDet (
+    "IdReestructuraDet" integer generated by default as identity primary key,
+    "IdReestructuraTit" integer not null references Distribution.ReestructurasTit on delete cascade,
+    "IdCliente" integer not null,
+    "Referencia" varchar(250) not null default '',
+    "CodigoSucursal" varchar(50) not null default '',
+    "CodigoZona" varchar(50) not null default '',
+    "CodigoRuta" varchar(50) not null default '',
+    "CodigoFrecuencia" varchar(50) not null default '',
+    "IdSucursalAnt" integer not null default 0,
+    "IdZonaAnt" integer not null default 0,
+    "IdRutaAnt" integer not null default 0,
+    "IdFrecuenciaAnt" integer not null default 0,
+    "IdClienteDestino" integer not null default 0,
+    "CodigoClienteDorrivan" varchar(50) not null default '',
+    "Error" boolean not null default false,
+    "ErrorText" text not null default '',
+    "Aplicado" boolean not null default false
+);
+
+create or replace function Distribution.ReestructurasTitUPD(INOUT ID integer, Nombre varchar, Destino varchar, Estatus varchar, UserCreate integer,
+    UserUpdate integer, CreateDate timestamp, LastUpdate timestamp, PCUpdate varchar) returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if ID = 0 then
+        insert into Distribution.ReestructurasTit ("Nombre", "Destino", "Estatus", "UserCreate", "UserUpdate", "CreateDate", "LastUpdate", "PCUpdate")
+        values (coalesce(Nombre, ''), coalesce(Destino, ''), coalesce(Estatus, 'B'), UserCreate, UserUpdate, CreateDate, LastUpdate, coalesce(PCUpdate, ''))
+        returning "IdReestructura" into ID;
+    else
+        update Distribution.ReestructurasTit t set "Nombre" = coalesce(Nombre, ''), "Destino" = coalesce(Destino, ''), "Estatus" = Estatus,
+            "UserUpdate" = UserUpdate, "LastUpdate" = LastUpdate, "PCUpdate" = coalesce(PCUpdate, '')
+        where t."IdReestructura" = ID;
+    end if;
+end $$;
+
+create or replace function Distribution.ReestructurasDetUPD(IdReestructura integer, IdCliente integer, CodigoSucursal varchar, CodigoZona varchar,
+    CodigoRuta varchar, CodigoFrecuencia varchar, Error boolean, ErrorText text) returns void language sql as $$
+    insert into Distribution.ReestructurasDet ("IdReestructuraTit", "IdCliente", "CodigoSucursal", "CodigoZona", "CodigoRuta", "CodigoFrecuencia",
+        "Error", "ErrorText")
+    values ($1, $2, coalesce($3, ''), coalesce($4, ''), coalesce($5, ''), coalesce($6, ''), coalesce($7, false), coalesce($8, ''))
+$$;
+
+create or replace function Distribution.ReestructurasDetUpdate(IdReestructuraDet integer, Referencia varchar, CodigoSucursal varchar, CodigoZona varchar,
+    CodigoRuta varchar, CodigoFrecuencia varchar, IdSucursalAnt integer, IdZonaAnt integer, IdFrecuenciaAnt integer, IdRutaAnt integer,
+    Error boolean, ErrorText text) returns void language sql as $$
+    update Distribution.ReestructurasDet set "Referencia" = coalesce($2, ''), "CodigoSucursal" = coalesce($3, ''), "CodigoZona" = coalesce($4, ''),
+        "CodigoRuta" = coalesce($5, ''), "CodigoFrecuencia" = coalesce($6, ''), "IdSucursalAnt" = $7, "IdZonaAnt" = $8, "IdFrecuenciaAnt" = $9,
+        "IdRutaAnt" = $10, "Error" = $11, "ErrorText" = coalesce($12, '')
+    where "IdReestructuraDet" = $1
+$$;
+
+-- Encabezados creados en el periodo (ambas fechas opcionales; también es la fuente de la búsqueda por SearchManager)
+create or replace function Distribution.fxReestructurasTitSEL(FechaIni timestamp default null, FechaFin timestamp default null)
+returns table ("ID" integer, "IdReestructura" integer, "Nombre" varchar, "Destino" varchar, "Estatus" varchar, "UserCreate" integer,
+    "UserUpdate" integer, "CreateDate" timestamp, "LastUpdate" timestamp, "PCUpdate" varchar) language sql stable as $$
+    select "IdReestructura", "IdReestructura", "Nombre", "Destino", "Estatus", "UserCreate", "UserUpdate", "CreateDate", "LastUpdate", "PCUpdate"
+    from Distribution.ReestructurasTit
+    where ($1 is null or "CreateDate" >= $1) and ($2 is null or "CreateDate" < $2::date + 1)
+$$;
+
+-- Las que el trabajo debe aplicar: capturadas o con errores, las más antiguas primero
+create or replace function Distribution.fxReestructurasTitSEL_JOB()
+returns table ("ID" integer, "IdReestructura" integer, "Nombre" varchar, "Destino" varchar, "Estatus" varchar, "UserCreate" integer,
+    "UserUpdate" integer, "CreateDate" timestamp, "LastUpdate" timestamp, "PCUpdate" varchar) language sql stable as $$
+    select * from Distribution.fxReestructurasTitSEL() where "Estatus" in ('B', 'E', 'Q') order by "IdReestructura"
+$$;
+
+create or replace function Distribution.fxReestructurasDetSEL(IdReestructuraTit integer)
+returns table ("IdReestructuraDet" integer, "IdReestructuraTit" integer, "IdCliente" integer, "Referencia" varchar, "CodigoSucursal" varchar,
+    "CodigoZona" varchar, "CodigoRuta" varchar, "CodigoFrecuencia" varchar, "IdSucursalAnt" integer, "IdZonaAnt" integer, "IdRutaAnt" integer,
+    "IdFrecuenciaAnt" integer, "Error" boolean, "ErrorText" text, "IdClienteDestino" integer, "CodigoClienteDorrivan" varchar)
+language sql stable as $$
+    select "IdReestructuraDet", "IdReestructuraTit", "IdCliente", "Referencia", "CodigoSucursal", "CodigoZona", "CodigoRuta", "CodigoFrecuencia",
+           "IdSucursalAnt", "IdZonaAnt", "IdRutaAnt", "IdFrecuenciaAnt", "Error", "ErrorText", "IdClienteDestino", "CodigoClienteDorrivan"
+    from Distribution.ReestructurasDet where "IdReestructuraTit" = $1 order by "IdReestructuraDet"
+$$;
+
+-- Aplica un renglón de la reestructura: el cliente de distribución (y su cliente de ventas) pasa a la sucursal y a la
+-- célula (zona) de los códigos, y la célula queda en la ruta de preventa del código; se guardan los valores anteriores y
+-- el cliente en Dorrivan. Un código que no existe deja el error en el renglón. Sin renglones pendientes, el encabezado
+-- queda P (aplicada) o E (con errores).
+create or replace function Distribution.ActualizaReestructuraOniliDorrivan(IdReestructura integer, IdCliente integer, CodigoSucursal varchar,
+    CodigoZona varchar, CodigoRuta varchar, CodigoFrecuencia varchar, IdSucursalAnt integer, IdZonaAnt integer, IdFrecuenciaAnt integer,
+    IdRutaAnt integer, CodigoClienteDorrivan varchar, IdClienteDestino integer) returns void language plpgsql as $$
+#variable_conflict use_variable
+declare
+    det Distribution.ReestructurasDet;
+    cli Distribution.Clientes;
+    sucursal integer;
+    celula integer;
+    ruta integer;
+    frecuencia integer := 0;
+    errores text := '';
+begin
+    select * into det from Distribution.ReestructurasDet d where d."IdReestructuraTit" = IdReestructura and d."IdCliente" = IdCliente
+    order by d."IdReestructuraDet" limit 1;
+    if det."IdReestructuraDet" is null or det."Aplicado" then
+        return;
+    end if;
+    select * into cli from Distribution.Clientes c where c."IdCliente" = IdCliente;
+    if cli."IdCliente" is null then
+        errores := 'El cliente ' || IdCliente || ' no existe';
+    else
+        sucursal := case when coalesce(CodigoSucursal, '') = '' then cli."IdSucursal"
+                         else (select s."IdSucursal" from dbo.Sucursales s where s."Codigo" = CodigoSucursal) end;
+        celula := case when coalesce(CodigoZona, '') = '' then cli."IdCelula"
+                       else (select c."IdCelula" from Distribution.Celulas c where c."Codigo" = CodigoZona and c."IdSucursal" = sucursal) end;
+        ruta := case when coalesce(CodigoRuta, '') = '' then 0
+                     else (select r."IdRutaPreventa" from Distribution.RutasPreventa r where r."Codigo" = CodigoRuta and r."IdSucursal" = sucursal) end;
+        if coalesce(CodigoFrecuencia, '') <> '' then
+            frecuencia := (select f."IdFrecuencia" from Distribution.Frecuencias f where f."Codigo" = CodigoFrecuencia and f."IdSucursal" in (sucursal, 0)
+                           order by f."IdSucursal" desc limit 1);
+        end if;
+        errores := concat_ws('; ', case when sucursal is null then 'No existe la sucursal ' || CodigoSucursal end,
+                                 case when celula is null then 'No existe la zona ' || CodigoZona end,
+                                 case when ruta is null then 'No existe la ruta ' || CodigoRuta end,
+                                 case when frecuencia is null then 'No existe la frecuencia ' || CodigoFrecuencia end);
+    end if;
+    if errores <> '' then
+        update Distribution.ReestructurasDet set "Error" = true, "ErrorText" = errores where "IdReestructuraDet" = det."IdReestructuraDet";
+    else
+        update Distribution.ReestructurasDet d set "IdSucursalAnt" = cli."IdSucursal", "IdZonaAnt" = cli."IdCelula",
+            "IdRutaAnt" = coalesce((select r."IdRutaPreventa" from Distribution.RutasPreventaCelulas r where r."IdCelula" = cli."IdCelula"
+                                    order by 1 limit 1), 0),
+            "IdFrecuenciaAnt" = coalesce(IdFrecuenciaAnt, 0), "CodigoClienteDorrivan" = coalesce(CodigoClienteDorrivan, ''),
+            "IdClienteDestino" = coalesce(nullif(IdClienteDestino, 0), cli."IdCliente"), "Error" = false, "ErrorText" = '', "Aplicado" = true
+        where d."IdReestructuraDet" = det."IdReestructuraDet";
+        update Distribution.Clientes set "IdSucursal" = sucursal, "IdCelula" = celula, "LastUpdate" = localtimestamp where "IdCliente" = cli."IdCliente";
+        update Sales.Clientes set "IdSucursal" = sucursal, "LastUpdate" = localtimestamp where "IdCliente" = cli."IdClienteVentas";
+        if ruta > 0 and celula > 0 then
+            perform Distribution.RutasPreventaCelulasINS(ruta, celula);
+        end if;
+    end if;
+    if not exists (select 1 from Distribution.ReestructurasDet d where d."IdReestructuraTit" = IdReestructura and not d."Aplicado" and not d."Error") then
+        update Distribution.ReestructurasTit t set "Estatus" = case when exists (select 1 from Distribution.ReestructurasDet d
+            where d."IdReestructuraTit" = IdReestructura and d."Error") then 'E' else 'P' end, "LastUpdate" = localtimestamp
+        where t."IdReestructura" = IdReestructura;
+    end if;
+end $$;
+-- ==== Distribución (007) ====
+-- Catálogos, jerarquías (estructura de venta, formas de venta), documentos (pedidos, vales y sus pagos, cargas físicas, cobranzas
+-- de reparto, conteos, tripulaciones), lotes de impresión de CFDI, cancelación de facturas rechazadas y catálogos del dispositivo de
+-- preventa de 007_MiratixBusinessDistribucion.
+
+-- Distribution.Segmentos: segmentos de mercado (SegmentosService, api/distribucion/segmentos).
+create table if not exists Distribution.Segmentos (
+    "IdSegmento" integer generated by default as identity primary key,
+    "Codigo" varchar(30) not null,
+    "IdEmpresa" integer not null default 0,
+    "IdSucursal" integer not null default 0,
+    "Activo" boolean not null default true,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "CreateDate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserCreate" integer not null default 0,
+    "UserUpdate" integer not null default 0,
+    "ActivateDate" timestamp not null default localtimestamp,
+    "DeactivateDate" timestamp null,
+    "Nombre" varchar(100) not null default '',
+    "IdCuenta" integer not null default 0,
+    unique ("Codigo", "IdSucursal")
+);
+
+create or replace function Distribution.SegmentosUPD(INOUT Id integer, Codigo varchar, IdEmpresa integer, IdSucursal integer,
+    UserUpdate integer, PCUpdate varchar,
+    Nombre varchar, IdCuenta integer)
+returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if Id = 0 then
+        insert into Distribution.Segmentos ("Codigo", "IdEmpresa", "IdSucursal", "PCUpdate", "UserCreate", "UserUpdate", "Nombre",
+            "IdCuenta")
+        values (Codigo, IdEmpresa, IdSucursal, PCUpdate, UserUpdate, UserUpdate, coalesce(Nombre, ''), coalesce(IdCuenta, 0))
+        returning "IdSegmento" into Id;
+    else
+        update Distribution.Segmentos t set "Codigo" = Codigo, "IdEmpresa" = IdEmpresa, "IdSucursal" = IdSucursal,
+            "UserUpdate" = UserUpdate,
+            "PCUpdate" = PCUpdate, "LastUpdate" = localtimestamp,
+            "Nombre" = coalesce(Nombre, ''),
+            "IdCuenta" = coalesce(IdCuenta, 0)
+        where t."IdSegmento" = Id;
+    end if;
+end $$;
+
+create or replace function Distribution.fxSegmentosSEL(Id integer, IdUsuario integer)
+returns table ("IdSegmento" integer, "Codigo" varchar, "IdSucursal" integer, "IdEmpresa" integer, "Activo" boolean, "LastUpdate" timestamp,
+    "CreateDate" timestamp, "PCUpdate" varchar, "UserCreate" integer, "UserUpdate" integer, "ActivateDate" timestamp,
+    "DeactivateDate" timestamp, "Nombre" varchar, "IdCuenta" integer) language sql stable as $$
+    select c."IdSegmento", c."Codigo", c."IdSucursal", c."IdEmpresa", c."Activo", c."LastUpdate", c."CreateDate", c."PCUpdate",
+           c."UserCreate", c."UserUpdate", c."ActivateDate", c."DeactivateDate", c."Nombre", c."IdCuenta"
+    from Distribution.Segmentos c where c."IdSegmento" = $1
+$$;
+
+create or replace function Distribution.SegmentosDEL(Id integer) returns void language sql as $$
+    delete from Distribution.Segmentos where "IdSegmento" = $1
+$$;
+
+create or replace function Distribution.SegmentosStatus(Id integer, Activo boolean, IdUsuario integer) returns void language sql as $$
+    update Distribution.Segmentos set "Activo" = $2, "UserUpdate" = $3, "LastUpdate" = localtimestamp,
+        "ActivateDate" = case when $2 then localtimestamp else "ActivateDate" end,
+        "DeactivateDate" = case when $2 then null else localtimestamp end
+    where "IdSegmento" = $1
+$$;
+
+create or replace function Distribution.fxSegmentosExists(Id integer) returns boolean language sql stable as $$
+    select exists (select 1 from Distribution.Segmentos where "IdSegmento" = $1)
+$$;
+
+create or replace function Distribution.fxSegmentosID(Codigo varchar, IdSucursal integer) returns integer language sql stable as $$
+    select coalesce((select "IdSegmento" from Distribution.Segmentos where "Codigo" = $1 and "IdSucursal" = $2), 0)
+$$;
+
+create or replace function Distribution.fxSegmentosLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "Activo" boolean, "Estatus" varchar) language sql stable as $$
+    select c."IdSegmento", c."Codigo", c."Nombre", c."Activo", (case when c."Activo" then 'Activo' else 'Inactivo' end)::varchar
+    from Distribution.Segmentos c where c."IdSucursal" = $2 or $2 = 0
+$$;
+
+create or replace function Distribution.fxSegmentosSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language sql stable as $$
+    select c."IdSegmento", c."Codigo", c."Nombre" from Distribution.Segmentos c
+    where (c."IdSucursal" = $1 or $1 = 0) and (c."Codigo" ilike '%' || $2 || '%' or c."Nombre" ilike '%' || $2 || '%')
+$$;
+
+-- Distribution.Centros: centros de distribución con su área de inventario y sus almacenes de producto y tarimas (CentrosService).
+create table if not exists Distribution.Centros (
+    "IdCentro" integer generated by default as identity primary key,
+    "Codigo" varchar(30) not null,
+    "IdEmpresa" integer not null default 0,
+    "IdSucursal" integer not null default 0,
+    "Activo" boolean not null default true,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "CreateDate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserCreate" integer not null default 0,
+    "UserUpdate" integer not null default 0,
+    "ActivateDate" timestamp not null default localtimestamp,
+    "DeactivateDate" timestamp null,
+    "Nombre" varchar(100) not null default '',
+    "IdAreaInventario" integer not null default 0,
+    "IdAlmacenProducto" integer not null default 0,
+    "IdAlmacenTarimas" integer not null default 0,
+    "Latitud" numeric(18,6) not null default 0,
+    "Longigud" numeric(18,6) not null default 0,
+    "IdCuenta" integer not null default 0,
+    unique ("Codigo", "IdSucursal")
+);
+
+create or replace function Distribution.CentrosUPD(INOUT Id integer, Codigo varchar, IdEmpresa integer, IdSucursal integer,
+    UserUpdate integer, PCUpdate varchar,
+    Nombre varchar, IdAreaInventario integer, IdAlmacenProducto integer, IdAlmacenTarimas integer, Latitud numeric,
+    Longigud numeric, IdCuenta integer)
+returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if Id = 0 then
+        insert into Distribution.Centros ("Codigo", "IdEmpresa", "IdSucursal", "PCUpdate", "UserCreate", "UserUpdate", "Nombre",
+            "IdAreaInventario", "IdAlmacenProducto", "IdAlmacenTarimas", "Latitud", "Longigud", "IdCuenta")
+        values (Codigo, IdEmpresa, IdSucursal, PCUpdate, UserUpdate, UserUpdate, coalesce(Nombre, ''), coalesce(IdAreaInventario, 0),
+            coalesce(IdAlmacenProducto, 0), coalesce(IdAlmacenTarimas, 0), coalesce(Latitud, 0), coalesce(Longigud, 0), coalesce(IdCuenta,
+            0))
+        returning "IdCentro" into Id;
+    else
+        update Distribution.Centros t set "Codigo" = Codigo, "IdEmpresa" = IdEmpresa, "IdSucursal" = IdSucursal, "UserUpdate" = UserUpdate,
+            "PCUpdate" = PCUpdate, "LastUpdate" = localtimestamp,
+            "Nombre" = coalesce(Nombre, ''),
+            "IdAreaInventario" = coalesce(IdAreaInventario, 0),
+            "IdAlmacenProducto" = coalesce(IdAlmacenProducto, 0),
+            "IdAlmacenTarimas" = coalesce(IdAlmacenTarimas, 0),
+            "Latitud" = coalesce(Latitud, 0),
+            "Longigud" = coalesce(Longigud, 0),
+            "IdCuenta" = coalesce(IdCuenta, 0)
+        where t."IdCentro" = Id;
+    end if;
+end $$;
+
+create or replace function Distribution.fxCentrosSEL(Id integer, IdUsuario integer)
+returns table ("IdCentro" integer, "Codigo" varchar, "IdSucursal" integer, "IdEmpresa" integer, "Activo" boolean, "LastUpdate" timestamp,
+    "CreateDate" timestamp, "PCUpdate" varchar, "UserCreate" integer, "UserUpdate" integer, "ActivateDate" timestamp,
+    "DeactivateDate" timestamp, "Nombre" varchar, "IdAreaInventario" integer, "IdAlmacenProducto" integer,
+    "IdAlmacenTarimas" integer, "Latitud" numeric, "Longigud" numeric, "IdCuenta" integer) language sql stable as $$
+    select c."IdCentro", c."Codigo", c."IdSucursal", c."IdEmpresa", c."Activo", c."LastUpdate", c."CreateDate", c."PCUpdate",
+        c."UserCreate",
+           c."UserUpdate", c."ActivateDate", c."DeactivateDate", c."Nombre", c."IdAreaInventario", c."IdAlmacenProducto",
+           c."IdAlmacenTarimas", c."Latitud", c."Longigud", c."IdCuenta"
+    from Distribution.Centros c where c."IdCentro" = $1
+$$;
+
+create or replace function Distribution.CentrosDEL(Id integer) returns void language sql as $$
+    delete from Distribution.Centros where "IdCentro" = $1
+$$;
+
+create or replace function Distribution.CentrosStatus(Id integer, Activo boolean, IdUsuario integer) returns void language sql as $$
+    update Distribution.Centros set "Activo" = $2, "UserUpdate" = $3, "LastUpdate" = localtimestamp,
+        "ActivateDate" = case when $2 then localtimestamp else "ActivateDate" end,
+        "DeactivateDate" = case when $2 then null else localtimestamp end
+    where "IdCentro" = $1
+$$;
+
+create or replace function Distribution.fxCentrosExists(Id integer) returns boolean language sql stable as $$
+    select exists (select 1 from Distribution.Centros where "IdCentro" = $1)
+$$;
+
+create or replace function Distribution.fxCentrosID(Codigo varchar, IdSucursal integer) returns integer language sql stable as $$
+    select coalesce((select "IdCentro" from Distribution.Centros where "Codigo" = $1 and "IdSucursal" = $2), 0)
+$$;
+
+create or replace function Distribution.fxCentrosLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "Activo" boolean, "Estatus" varchar) language sql stable as $$
+    select c."IdCentro", c."Codigo", c."Nombre", c."Activo", (case when c."Activo" then 'Activo' else 'Inactivo' end)::varchar
+    from Distribution.Centros c where c."IdSucursal" = $2 or $2 = 0
+$$;
+
+create or replace function Distribution.fxCentrosSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language sql stable as $$
+    select c."IdCentro", c."Codigo", c."Nombre" from Distribution.Centros c
+    where (c."IdSucursal" = $1 or $1 = 0) and (c."Codigo" ilike '%' || $2 || '%' or c."Nombre" ilike '%' || $2 || '%')
+$$;
+
+-- Distribution.Contenedores: contenedores (cajas, tarimas) y el producto que llevan (ContenedorService).
+create table if not exists Distribution.Contenedores (
+    "IdContenedor" integer generated by default as identity primary key,
+    "Codigo" varchar(30) not null,
+    "IdEmpresa" integer not null default 0,
+    "IdSucursal" integer not null default 0,
+    "Activo" boolean not null default true,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "CreateDate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserCreate" integer not null default 0,
+    "UserUpdate" integer not null default 0,
+    "ActivateDate" timestamp not null default localtimestamp,
+    "DeactivateDate" timestamp null,
+    "Nombre" varchar(100) not null default '',
+    "IdProducto" integer not null default 0,
+    unique ("Codigo", "IdSucursal")
+);
+
+create or replace function Distribution.ContenedoresUPD(INOUT Id integer, Codigo varchar, IdEmpresa integer, IdSucursal integer,
+    UserUpdate integer, PCUpdate varchar,
+    Nombre varchar, IdProducto integer)
+returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if Id = 0 then
+        insert into Distribution.Contenedores ("Codigo", "IdEmpresa", "IdSucursal", "PCUpdate", "UserCreate", "UserUpdate", "Nombre",
+            "IdProducto")
+        values (Codigo, IdEmpresa, IdSucursal, PCUpdate, UserUpdate, UserUpdate, coalesce(Nombre, ''), coalesce(IdProducto, 0))
+        returning "IdContenedor" into Id;
+    else
+        update Distribution.Contenedores t set "Codigo" = Codigo, "IdEmpresa" = IdEmpresa, "IdSucursal" = IdSucursal,
+            "UserUpdate" = UserUpdate,
+            "PCUpdate" = PCUpdate, "LastUpdate" = localtimestamp,
+            "Nombre" = coalesce(Nombre, ''),
+            "IdProducto" = coalesce(IdProducto, 0)
+        where t."IdContenedor" = Id;
+    end if;
+end $$;
+
+create or replace function Distribution.fxContenedoresSEL(Id integer, IdUsuario integer)
+returns table ("IdContenedor" integer, "Codigo" varchar, "IdSucursal" integer, "IdEmpresa" integer, "Activo" boolean,
+    "LastUpdate" timestamp,
+    "CreateDate" timestamp, "PCUpdate" varchar, "UserCreate" integer, "UserUpdate" integer, "ActivateDate" timestamp,
+    "DeactivateDate" timestamp, "Nombre" varchar, "IdProducto" integer) language sql stable as $$
+    select c."IdContenedor", c."Codigo", c."IdSucursal", c."IdEmpresa", c."Activo", c."LastUpdate", c."CreateDate", c."PCUpdate",
+           c."UserCreate", c."UserUpdate", c."ActivateDate", c."DeactivateDate", c."Nombre", c."IdProducto"
+    from Distribution.Contenedores c where c."IdContenedor" = $1
+$$;
+
+create or replace function Distribution.ContenedoresDEL(Id integer) returns void language sql as $$
+    delete from Distribution.Contenedores where "IdContenedor" = $1
+$$;
+
+create or replace function Distribution.ContenedoresStatus(Id integer, Activo boolean, IdUsuario integer) returns void language sql as $$
+    update Distribution.Contenedores set "Activo" = $2, "UserUpdate" = $3, "LastUpdate" = localtimestamp,
+        "ActivateDate" = case when $2 then localtimestamp else "ActivateDate" end,
+        "DeactivateDate" = case when $2 then null else localtimestamp end
+    where "IdContenedor" = $1
+$$;
+
+create or replace function Distribution.fxContenedoresExists(Id integer) returns boolean language sql stable as $$
+    select exists (select 1 from Distribution.Contenedores where "IdContenedor" = $1)
+$$;
+
+create or replace function Distribution.fxContenedoresID(Codigo varchar, IdSucursal integer) returns integer language sql stable as $$
+    select coalesce((select "IdContenedor" from Distribution.Contenedores where "Codigo" = $1 and "IdSucursal" = $2), 0)
+$$;
+
+create or replace function Distribution.fxContenedoresLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "Activo" boolean, "Estatus" varchar) language sql stable as $$
+    select c."IdContenedor", c."Codigo", c."Nombre", c."Activo", (case when c."Activo" then 'Activo' else 'Inactivo' end)::varchar
+    from Distribution.Contenedores c where c."IdSucursal" = $2 or $2 = 0
+$$;
+
+create or replace function Distribution.fxContenedoresSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language sql stable as $$
+    select c."IdContenedor", c."Codigo", c."Nombre" from Distribution.Contenedores c
+    where (c."IdSucursal" = $1 or $1 = 0) and (c."Codigo" ilike '%' || $2 || '%' or c."Nombre" ilike '%' || $2 || '%')
+$$;
+
+-- Distribution.GruposBeneficios: grupos de beneficios de los clientes (GrupoBeneficiosService, api/distribucion/gruposbeneficios).
+create table if not exists Distribution.GruposBeneficios (
+    "IdGrupoBeneficio" integer generated by default as identity primary key,
+    "Codigo" varchar(30) not null,
+    "IdEmpresa" integer not null default 0,
+    "IdSucursal" integer not null default 0,
+    "Activo" boolean not null default true,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "CreateDate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserCreate" integer not null default 0,
+    "UserUpdate" integer not null default 0,
+    "ActivateDate" timestamp not null default localtimestamp,
+    "DeactivateDate" timestamp null,
+    "Nombre" varchar(100) not null default '',
+    "Descripcion" varchar(250) not null default '',
+    unique ("Codigo", "IdSucursal")
+);
+
+create or replace function Distribution.GruposBeneficiosUPD(INOUT Id integer, Codigo varchar, IdEmpresa integer, IdSucursal integer,
+    UserUpdate integer, PCUpdate varchar,
+    Nombre varchar, Descripcion varchar)
+returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if Id = 0 then
+        insert into Distribution.GruposBeneficios ("Codigo", "IdEmpresa", "IdSucursal", "PCUpdate", "UserCreate", "UserUpdate", "Nombre",
+            "Descripcion")
+        values (Codigo, IdEmpresa, IdSucursal, PCUpdate, UserUpdate, UserUpdate, coalesce(Nombre, ''), coalesce(Descripcion, ''))
+        returning "IdGrupoBeneficio" into Id;
+    else
+        update Distribution.GruposBeneficios t set "Codigo" = Codigo, "IdEmpresa" = IdEmpresa, "IdSucursal" = IdSucursal,
+            "UserUpdate" = UserUpdate,
+            "PCUpdate" = PCUpdate, "LastUpdate" = localtimestamp,
+            "Nombre" = coalesce(Nombre, ''),
+            "Descripcion" = coalesce(Descripcion, '')
+        where t."IdGrupoBeneficio" = Id;
+    end if;
+end $$;
+
+create or replace function Distribution.fxGruposBeneficiosSEL(Id integer, IdUsuario integer)
+returns table ("IdGrupoBeneficio" integer, "Codigo" varchar, "IdSucursal" integer, "IdEmpresa" integer, "Activo" boolean,
+    "LastUpdate" timestamp,
+    "CreateDate" timestamp, "PCUpdate" varchar, "UserCreate" integer, "UserUpdate" integer, "ActivateDate" timestamp,
+    "DeactivateDate" timestamp, "Nombre" varchar, "Descripcion" varchar) language sql stable as $$
+    select c."IdGrupoBeneficio", c."Codigo", c."IdSucursal", c."IdEmpresa", c."Activo", c."LastUpdate", c."CreateDate", c."PCUpdate",
+           c."UserCreate", c."UserUpdate", c."ActivateDate", c."DeactivateDate", c."Nombre", c."Descripcion"
+    from Distribution.GruposBeneficios c where c."IdGrupoBeneficio" = $1
+$$;
+
+create or replace function Distribution.GruposBeneficiosDEL(Id integer) returns void language sql as $$
+    delete from Distribution.GruposBeneficios where "IdGrupoBeneficio" = $1
+$$;
+
+create or replace function Distribution.GruposBeneficiosStatus(Id integer, Activo boolean,
+    IdUsuario integer) returns void language sql as $$
+    update Distribution.GruposBeneficios set "Activo" = $2, "UserUpdate" = $3, "LastUpdate" = localtimestamp,
+        "ActivateDate" = case when $2 then localtimestamp else "ActivateDate" end,
+        "DeactivateDate" = case when $2 then null else localtimestamp end
+    where "IdGrupoBeneficio" = $1
+$$;
+
+create or replace function Distribution.fxGruposBeneficiosExists(Id integer) returns boolean language sql stable as $$
+    select exists (select 1 from Distribution.GruposBeneficios where "IdGrupoBeneficio" = $1)
+$$;
+
+create or replace function Distribution.fxGruposBeneficiosID(Codigo varchar, IdSucursal integer) returns integer language sql stable as $$
+    select coalesce((select "IdGrupoBeneficio" from Distribution.GruposBeneficios where "Codigo" = $1 and "IdSucursal" = $2), 0)
+$$;
+
+create or replace function Distribution.fxGruposBeneficiosLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "Activo" boolean, "Estatus" varchar) language sql stable as $$
+    select c."IdGrupoBeneficio", c."Codigo", c."Nombre", c."Activo", (case when c."Activo" then 'Activo' else 'Inactivo' end)::varchar
+    from Distribution.GruposBeneficios c where c."IdSucursal" = $2 or $2 = 0
+$$;
+
+create or replace function Distribution.fxGruposBeneficiosSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language sql stable as $$
+    select c."IdGrupoBeneficio", c."Codigo", c."Nombre" from Distribution.GruposBeneficios c
+    where (c."IdSucursal" = $1 or $1 = 0) and (c."Codigo" ilike '%' || $2 || '%' or c."Nombre" ilike '%' || $2 || '%')
+$$;
+
+-- Distribution.TiposCapturas: cómo se capturó un pedido o un vale (TipoCapturaService).
+create table if not exists Distribution.TiposCapturas (
+    "IdTipoCaptura" integer generated by default as identity primary key,
+    "Codigo" varchar(30) not null,
+    "IdEmpresa" integer not null default 0,
+    "IdSucursal" integer not null default 0,
+    "Activo" boolean not null default true,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "CreateDate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserCreate" integer not null default 0,
+    "UserUpdate" integer not null default 0,
+    "ActivateDate" timestamp not null default localtimestamp,
+    "DeactivateDate" timestamp null,
+    "Nombre" varchar(100) not null default '',
+    "Descripcion" varchar(250) not null default '',
+    unique ("Codigo", "IdSucursal")
+);
+
+create or replace function Distribution.TiposCapturasUPD(INOUT Id integer, Codigo varchar, IdEmpresa integer, IdSucursal integer,
+    UserUpdate integer, PCUpdate varchar,
+    Nombre varchar, Descripcion varchar)
+returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if Id = 0 then
+        insert into Distribution.TiposCapturas ("Codigo", "IdEmpresa", "IdSucursal", "PCUpdate", "UserCreate", "UserUpdate", "Nombre",
+            "Descripcion")
+        values (Codigo, IdEmpresa, IdSucursal, PCUpdate, UserUpdate, UserUpdate, coalesce(Nombre, ''), coalesce(Descripcion, ''))
+        returning "IdTipoCaptura" into Id;
+    else
+        update Distribution.TiposCapturas t set "Codigo" = Codigo, "IdEmpresa" = IdEmpresa, "IdSucursal" = IdSucursal,
+            "UserUpdate" = UserUpdate,
+            "PCUpdate" = PCUpdate, "LastUpdate" = localtimestamp,
+            "Nombre" = coalesce(Nombre, ''),
+            "Descripcion" = coalesce(Descripcion, '')
+        where t."IdTipoCaptura" = Id;
+    end if;
+end $$;
+
+create or replace function Distribution.fxTiposCapturasSEL(Id integer, IdUsuario integer)
+returns table ("IdTipoCaptura" integer, "Codigo" varchar, "IdSucursal" integer, "IdEmpresa" integer, "Activo" boolean,
+    "LastUpdate" timestamp,
+    "CreateDate" timestamp, "PCUpdate" varchar, "UserCreate" integer, "UserUpdate" integer, "ActivateDate" timestamp,
+    "DeactivateDate" timestamp, "Nombre" varchar, "Descripcion" varchar) language sql stable as $$
+    select c."IdTipoCaptura", c."Codigo", c."IdSucursal", c."IdEmpresa", c."Activo", c."LastUpdate", c."CreateDate", c."PCUpdate",
+           c."UserCreate", c."UserUpdate", c."ActivateDate", c."DeactivateDate", c."Nombre", c."Descripcion"
+    from Distribution.TiposCapturas c where c."IdTipoCaptura" = $1
+$$;
+
+create or replace function Distribution.TiposCapturasDEL(Id integer) returns void language sql as $$
+    delete from Distribution.TiposCapturas where "IdTipoCaptura" = $1
+$$;
+
+create or replace function Distribution.TiposCapturasStatus(Id integer, Activo boolean, IdUsuario integer) returns void language sql as $$
+    update Distribution.TiposCapturas set "Activo" = $2, "UserUpdate" = $3, "LastUpdate" = localtimestamp,
+        "ActivateDate" = case when $2 then localtimestamp else "ActivateDate" end,
+        "DeactivateDate" = case when $2 then null else localtimestamp end
+    where "IdTipoCaptura" = $1
+$$;
+
+create or replace function Distribution.fxTiposCapturasExists(Id integer) returns boolean language sql stable as $$
+    select exists (select 1 from Distribution.TiposCapturas where "IdTipoCaptura" = $1)
+$$;
+
+create or replace function Distribution.fxTiposCapturasID(Codigo varchar, IdSucursal integer) returns integer language sql stable as $$
+    select coalesce((select "IdTipoCaptura" from Distribution.TiposCapturas where "Codigo" = $1 and "IdSucursal" = $2), 0)
+$$;
+
+create or replace function Distribution.fxTiposCapturasLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "Activo" boolean, "Estatus" varchar) language sql stable as $$
+    select c."IdTipoCaptura", c."Codigo", c."Nombre", c."Activo", (case when c."Activo" then 'Activo' else 'Inactivo' end)::varchar
+    from Distribution.TiposCapturas c where c."IdSucursal" = $2 or $2 = 0
+$$;
+
+create or replace function Distribution.fxTiposCapturasSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language sql stable as $$
+    select c."IdTipoCaptura", c."Codigo", c."Nombre" from Distribution.TiposCapturas c
+    where (c."IdSucursal" = $1 or $1 = 0) and (c."Codigo" ilike '%' || $2 || '%' or c."Nombre" ilike '%' || $2 || '%')
+$$;
+
+-- Distribution.TiposConteos: tipos de conteo de regreso de ruta; ConteoService.Procesar busca en TAG CONT_VAL_RECH (producto
+-- lleno rechazado, vuelve al almacén de llenos) y CONT_TAR (tarimas, al de vacíos).
+create table if not exists Distribution.TiposConteos (
+    "IdTipoConteo" integer generated by default as identity primary key,
+    "Codigo" varchar(30) not null,
+    "IdEmpresa" integer not null default 0,
+    "IdSucursal" integer not null default 0,
+    "Activo" boolean not null default true,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "CreateDate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserCreate" integer not null default 0,
+    "UserUpdate" integer not null default 0,
+    "ActivateDate" timestamp not null default localtimestamp,
+    "DeactivateDate" timestamp null,
+    "Nombre" varchar(100) not null default '',
+    "Descripcion" varchar(250) not null default '',
+    "TAG" varchar(50) not null default '',
+    unique ("Codigo", "IdSucursal")
+);
+
+create or replace function Distribution.TiposConteosUPD(INOUT Id integer, Codigo varchar, IdEmpresa integer, IdSucursal integer,
+    UserUpdate integer, PCUpdate varchar,
+    Nombre varchar, Descripcion varchar, TAG varchar)
+returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if Id = 0 then
+        insert into Distribution.TiposConteos ("Codigo", "IdEmpresa", "IdSucursal", "PCUpdate", "UserCreate", "UserUpdate", "Nombre",
+            "Descripcion", "TAG")
+        values (Codigo, IdEmpresa, IdSucursal, PCUpdate, UserUpdate, UserUpdate, coalesce(Nombre, ''), coalesce(Descripcion, ''),
+            coalesce(TAG, ''))
+        returning "IdTipoConteo" into Id;
+    else
+        update Distribution.TiposConteos t set "Codigo" = Codigo, "IdEmpresa" = IdEmpresa, "IdSucursal" = IdSucursal,
+            "UserUpdate" = UserUpdate,
+            "PCUpdate" = PCUpdate, "LastUpdate" = localtimestamp,
+            "Nombre" = coalesce(Nombre, ''),
+            "Descripcion" = coalesce(Descripcion, ''),
+            "TAG" = coalesce(TAG, '')
+        where t."IdTipoConteo" = Id;
+    end if;
+end $$;
+
+create or replace function Distribution.fxTiposConteosSEL(Id integer, IdUsuario integer)
+returns table ("IdTipoConteo" integer, "Codigo" varchar, "IdSucursal" integer, "IdEmpresa" integer, "Activo" boolean,
+    "LastUpdate" timestamp,
+    "CreateDate" timestamp, "PCUpdate" varchar, "UserCreate" integer, "UserUpdate" integer, "ActivateDate" timestamp,
+    "DeactivateDate" timestamp, "Nombre" varchar, "Descripcion" varchar, "TAG" varchar) language sql stable as $$
+    select c."IdTipoConteo", c."Codigo", c."IdSucursal", c."IdEmpresa", c."Activo", c."LastUpdate", c."CreateDate", c."PCUpdate",
+           c."UserCreate", c."UserUpdate", c."ActivateDate", c."DeactivateDate", c."Nombre", c."Descripcion", c."TAG"
+    from Distribution.TiposConteos c where c."IdTipoConteo" = $1
+$$;
+
+create or replace function Distribution.TiposConteosDEL(Id integer) returns void language sql as $$
+    delete from Distribution.TiposConteos where "IdTipoConteo" = $1
+$$;
+
+create or replace function Distribution.TiposConteosStatus(Id integer, Activo boolean, IdUsuario integer) returns void language sql as $$
+    update Distribution.TiposConteos set "Activo" = $2, "UserUpdate" = $3, "LastUpdate" = localtimestamp,
+        "ActivateDate" = case when $2 then localtimestamp else "ActivateDate" end,
+        "DeactivateDate" = case when $2 then null else localtimestamp end
+    where "IdTipoConteo" = $1
+$$;
+
+create or replace function Distribution.fxTiposConteosExists(Id integer) returns boolean language sql stable as $$
+    select exists (select 1 from Distribution.TiposConteos where "IdTipoConteo" = $1)
+$$;
+
+create or replace function Distribution.fxTiposConteosID(Codigo varchar, IdSucursal integer) returns integer language sql stable as $$
+    select coalesce((select "IdTipoConteo" from Distribution.TiposConteos where "Codigo" = $1 and "IdSucursal" = $2), 0)
+$$;
+
+create or replace function Distribution.fxTiposConteosLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "TAG" varchar, "Activo" boolean,
+    "Estatus" varchar) language sql stable as $$
+    select c."IdTipoConteo", c."Codigo", c."Nombre", c."TAG", c."Activo", (case when c."Activo" then 'Activo' else 'Inactivo' end)::varchar
+    from Distribution.TiposConteos c where c."IdSucursal" = $2 or $2 = 0
+$$;
+
+create or replace function Distribution.fxTiposConteosSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language sql stable as $$
+    select c."IdTipoConteo", c."Codigo", c."Nombre" from Distribution.TiposConteos c
+    where (c."IdSucursal" = $1 or $1 = 0) and (c."Codigo" ilike '%' || $2 || '%' or c."Nombre" ilike '%' || $2 || '%')
+$$;
+
+-- Distribution.TiposPagos: tipos de pago de la cobranza de reparto (TipoPagoService).
+create table if not exists Distribution.TiposPagos (
+    "IdTipoPago" integer generated by default as identity primary key,
+    "Codigo" varchar(30) not null,
+    "IdEmpresa" integer not null default 0,
+    "IdSucursal" integer not null default 0,
+    "Activo" boolean not null default true,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "CreateDate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserCreate" integer not null default 0,
+    "UserUpdate" integer not null default 0,
+    "ActivateDate" timestamp not null default localtimestamp,
+    "DeactivateDate" timestamp null,
+    "Nombre" varchar(100) not null default '',
+    "Descripcion" varchar(250) not null default '',
+    "Afectacion" varchar(10) not null default '',
+    "Valor" numeric(18,6) not null default 0,
+    "IdProducto" integer not null default 0,
+    unique ("Codigo", "IdSucursal")
+);
+
+create or replace function Distribution.TiposPagosUPD(INOUT Id integer, Codigo varchar, IdEmpresa integer, IdSucursal integer,
+    UserUpdate integer, PCUpdate varchar,
+    Nombre varchar, Descripcion varchar, Afectacion varchar, Valor numeric, IdProducto integer)
+returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if Id = 0 then
+        insert into Distribution.TiposPagos ("Codigo", "IdEmpresa", "IdSucursal", "PCUpdate", "UserCreate", "UserUpdate", "Nombre",
+            "Descripcion", "Afectacion", "Valor", "IdProducto")
+        values (Codigo, IdEmpresa, IdSucursal, PCUpdate, UserUpdate, UserUpdate, coalesce(Nombre, ''), coalesce(Descripcion, ''),
+            coalesce(Afectacion, ''), coalesce(Valor, 0), coalesce(IdProducto, 0))
+        returning "IdTipoPago" into Id;
+    else
+        update Distribution.TiposPagos t set "Codigo" = Codigo, "IdEmpresa" = IdEmpresa, "IdSucursal" = IdSucursal,
+            "UserUpdate" = UserUpdate,
+            "PCUpdate" = PCUpdate, "LastUpdate" = localtimestamp,
+            "Nombre" = coalesce(Nombre, ''),
+            "Descripcion" = coalesce(Descripcion, ''),
+            "Afectacion" = coalesce(Afectacion, ''),
+            "Valor" = coalesce(Valor, 0),
+            "IdProducto" = coalesce(IdProducto, 0)
+        where t."IdTipoPago" = Id;
+    end if;
+end $$;
+
+create or replace function Distribution.fxTiposPagosSEL(Id integer, IdUsuario integer)
+returns table ("IdTipoPago" integer, "Codigo" varchar, "IdSucursal" integer, "IdEmpresa" integer, "Activo" boolean, "LastUpdate" timestamp,
+    "CreateDate" timestamp, "PCUpdate" varchar, "UserCreate" integer, "UserUpdate" integer, "ActivateDate" timestamp,
+    "DeactivateDate" timestamp, "Nombre" varchar, "Descripcion" varchar, "Afectacion" varchar, "Valor" numeric,
+    "IdProducto" integer) language sql stable as $$
+    select c."IdTipoPago", c."Codigo", c."IdSucursal", c."IdEmpresa", c."Activo", c."LastUpdate", c."CreateDate", c."PCUpdate",
+           c."UserCreate", c."UserUpdate", c."ActivateDate", c."DeactivateDate", c."Nombre", c."Descripcion", c."Afectacion",
+           c."Valor", c."IdProducto"
+    from Distribution.TiposPagos c where c."IdTipoPago" = $1
+$$;
+
+create or replace function Distribution.TiposPagosDEL(Id integer) returns void language sql as $$
+    delete from Distribution.TiposPagos where "IdTipoPago" = $1
+$$;
+
+create or replace function Distribution.TiposPagosStatus(Id integer, Activo boolean, IdUsuario integer) returns void language sql as $$
+    update Distribution.TiposPagos set "Activo" = $2, "UserUpdate" = $3, "LastUpdate" = localtimestamp,
+        "ActivateDate" = case when $2 then localtimestamp else "ActivateDate" end,
+        "DeactivateDate" = case when $2 then null else localtimestamp end
+    where "IdTipoPago" = $1
+$$;
+
+create or replace function Distribution.fxTiposPagosExists(Id integer) returns boolean language sql stable as $$
+    select exists (select 1 from Distribution.TiposPagos where "IdTipoPago" = $1)
+$$;
+
+create or replace function Distribution.fxTiposPagosID(Codigo varchar, IdSucursal integer) returns integer language sql stable as $$
+    select coalesce((select "IdTipoPago" from Distribution.TiposPagos where "Codigo" = $1 and "IdSucursal" = $2), 0)
+$$;
+
+create or replace function Distribution.fxTiposPagosLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "Activo" boolean, "Estatus" varchar) language sql stable as $$
+    select c."IdTipoPago", c."Codigo", c."Nombre", c."Activo", (case when c."Activo" then 'Activo' else 'Inactivo' end)::varchar
+    from Distribution.TiposPagos c where c."IdSucursal" = $2 or $2 = 0
+$$;
+
+create or replace function Distribution.fxTiposPagosSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language sql stable as $$
+    select c."IdTipoPago", c."Codigo", c."Nombre" from Distribution.TiposPagos c
+    where (c."IdSucursal" = $1 or $1 = 0) and (c."Codigo" ilike '%' || $2 || '%' or c."Nombre" ilike '%' || $2 || '%')
+$$;
+
+-- Distribution.TripulantesTipos: puestos de una tripulación (chofer, ayudante...) por tipo de tripulación (TripulanteTipoService).
+create table if not exists Distribution.TripulantesTipos (
+    "IdTripulanteTipo" integer generated by default as identity primary key,
+    "Codigo" varchar(30) not null,
+    "IdEmpresa" integer not null default 0,
+    "IdSucursal" integer not null default 0,
+    "Activo" boolean not null default true,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "CreateDate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserCreate" integer not null default 0,
+    "UserUpdate" integer not null default 0,
+    "ActivateDate" timestamp not null default localtimestamp,
+    "DeactivateDate" timestamp null,
+    "Nombre" varchar(100) not null default '',
+    "TipoTripulacion" varchar(10) not null default '',
+    "IdPuesto" integer not null default 0,
+    unique ("Codigo", "IdSucursal")
+);
+
+create or replace function Distribution.TripulantesTiposUPD(INOUT Id integer, Codigo varchar, IdEmpresa integer, IdSucursal integer,
+    UserUpdate integer, PCUpdate varchar,
+    Nombre varchar, TipoTripulacion varchar, IdPuesto integer)
+returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if Id = 0 then
+        insert into Distribution.TripulantesTipos ("Codigo", "IdEmpresa", "IdSucursal", "PCUpdate", "UserCreate", "UserUpdate", "Nombre",
+            "TipoTripulacion", "IdPuesto")
+        values (Codigo, IdEmpresa, IdSucursal, PCUpdate, UserUpdate, UserUpdate, coalesce(Nombre, ''), coalesce(TipoTripulacion, ''),
+            coalesce(IdPuesto, 0))
+        returning "IdTripulanteTipo" into Id;
+    else
+        update Distribution.TripulantesTipos t set "Codigo" = Codigo, "IdEmpresa" = IdEmpresa, "IdSucursal" = IdSucursal,
+            "UserUpdate" = UserUpdate,
+            "PCUpdate" = PCUpdate, "LastUpdate" = localtimestamp,
+            "Nombre" = coalesce(Nombre, ''),
+            "TipoTripulacion" = coalesce(TipoTripulacion, ''),
+            "IdPuesto" = coalesce(IdPuesto, 0)
+        where t."IdTripulanteTipo" = Id;
+    end if;
+end $$;
+
+create or replace function Distribution.fxTripulantesTiposSEL(Id integer, IdUsuario integer)
+returns table ("IdTripulanteTipo" integer, "Codigo" varchar, "IdSucursal" integer, "IdEmpresa" integer, "Activo" boolean,
+    "LastUpdate" timestamp,
+    "CreateDate" timestamp, "PCUpdate" varchar, "UserCreate" integer, "UserUpdate" integer, "ActivateDate" timestamp,
+    "DeactivateDate" timestamp, "Nombre" varchar, "TipoTripulacion" varchar, "IdPuesto" integer) language sql stable as $$
+    select c."IdTripulanteTipo", c."Codigo", c."IdSucursal", c."IdEmpresa", c."Activo", c."LastUpdate", c."CreateDate", c."PCUpdate",
+           c."UserCreate", c."UserUpdate", c."ActivateDate", c."DeactivateDate", c."Nombre", c."TipoTripulacion", c."IdPuesto"
+    from Distribution.TripulantesTipos c where c."IdTripulanteTipo" = $1
+$$;
+
+create or replace function Distribution.TripulantesTiposDEL(Id integer) returns void language sql as $$
+    delete from Distribution.TripulantesTipos where "IdTripulanteTipo" = $1
+$$;
+
+create or replace function Distribution.TripulantesTiposStatus(Id integer, Activo boolean,
+    IdUsuario integer) returns void language sql as $$
+    update Distribution.TripulantesTipos set "Activo" = $2, "UserUpdate" = $3, "LastUpdate" = localtimestamp,
+        "ActivateDate" = case when $2 then localtimestamp else "ActivateDate" end,
+        "DeactivateDate" = case when $2 then null else localtimestamp end
+    where "IdTripulanteTipo" = $1
+$$;
+
+create or replace function Distribution.fxTripulantesTiposExists(Id integer) returns boolean language sql stable as $$
+    select exists (select 1 from Distribution.TripulantesTipos where "IdTripulanteTipo" = $1)
+$$;
+
+create or replace function Distribution.fxTripulantesTiposID(Codigo varchar, IdSucursal integer) returns integer language sql stable as $$
+    select coalesce((select "IdTripulanteTipo" from Distribution.TripulantesTipos where "Codigo" = $1 and "IdSucursal" = $2), 0)
+$$;
+
+create or replace function Distribution.fxTripulantesTiposLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "Activo" boolean, "Estatus" varchar) language sql stable as $$
+    select c."IdTripulanteTipo", c."Codigo", c."Nombre", c."Activo", (case when c."Activo" then 'Activo' else 'Inactivo' end)::varchar
+    from Distribution.TripulantesTipos c where c."IdSucursal" = $2 or $2 = 0
+$$;
+
+create or replace function Distribution.fxTripulantesTiposSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language sql stable as $$
+    select c."IdTripulanteTipo", c."Codigo", c."Nombre" from Distribution.TripulantesTipos c
+    where (c."IdSucursal" = $1 or $1 = 0) and (c."Codigo" ilike '%' || $2 || '%' or c."Nombre" ilike '%' || $2 || '%')
+$$;
+
+-- Distribution.Celulas: células de venta con su área (texto POLYGON((lng lat, ...)) de Polygon.GetGeographyString) (CelulaService).
+create table if not exists Distribution.Celulas (
+    "IdCelula" integer generated by default as identity primary key,
+    "Codigo" varchar(30) not null,
+    "IdEmpresa" integer not null default 0,
+    "IdSucursal" integer not null default 0,
+    "Activo" boolean not null default true,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "CreateDate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserCreate" integer not null default 0,
+    "UserUpdate" integer not null default 0,
+    "ActivateDate" timestamp not null default localtimestamp,
+    "DeactivateDate" timestamp null,
+    "Nombre" varchar(100) not null default '',
+    "IdCuenta" integer not null default 0,
+    "IdEstVen" integer not null default 0,
+    "Area" text null,
+    unique ("Codigo", "IdSucursal")
+);
+
+create or replace function Distribution.CelulasUPD(INOUT Id integer, Codigo varchar, IdEmpresa integer, IdSucursal integer,
+    UserUpdate integer, PCUpdate varchar,
+    Nombre varchar, IdCuenta integer, IdEstVen integer, Area text)
+returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if Id = 0 then
+        insert into Distribution.Celulas ("Codigo", "IdEmpresa", "IdSucursal", "PCUpdate", "UserCreate", "UserUpdate", "Nombre",
+            "IdCuenta", "IdEstVen", "Area")
+        values (Codigo, IdEmpresa, IdSucursal, PCUpdate, UserUpdate, UserUpdate, coalesce(Nombre, ''), coalesce(IdCuenta, 0),
+            coalesce(IdEstVen, 0), Area)
+        returning "IdCelula" into Id;
+    else
+        update Distribution.Celulas t set "Codigo" = Codigo, "IdEmpresa" = IdEmpresa, "IdSucursal" = IdSucursal, "UserUpdate" = UserUpdate,
+            "PCUpdate" = PCUpdate, "LastUpdate" = localtimestamp,
+            "Nombre" = coalesce(Nombre, ''),
+            "IdCuenta" = coalesce(IdCuenta, 0),
+            "IdEstVen" = coalesce(IdEstVen, 0),
+            "Area" = Area
+        where t."IdCelula" = Id;
+    end if;
+end $$;
+
+create or replace function Distribution.fxCelulasSEL(Id integer, IdUsuario integer)
+returns table ("IdCelula" integer, "Codigo" varchar, "IdSucursal" integer, "IdEmpresa" integer, "Activo" boolean, "LastUpdate" timestamp,
+    "CreateDate" timestamp, "PCUpdate" varchar, "UserCreate" integer, "UserUpdate" integer, "ActivateDate" timestamp,
+    "DeactivateDate" timestamp, "Nombre" varchar, "IdCuenta" integer, "IdEstVen" integer, "Area" text) language sql stable as $$
+    select c."IdCelula", c."Codigo", c."IdSucursal", c."IdEmpresa", c."Activo", c."LastUpdate", c."CreateDate", c."PCUpdate",
+        c."UserCreate",
+           c."UserUpdate", c."ActivateDate", c."DeactivateDate", c."Nombre", c."IdCuenta", c."IdEstVen", c."Area"
+    from Distribution.Celulas c where c."IdCelula" = $1
+$$;
+
+create or replace function Distribution.CelulasDEL(Id integer) returns void language sql as $$
+    delete from Distribution.Celulas where "IdCelula" = $1
+$$;
+
+create or replace function Distribution.CelulasStatus(Id integer, Activo boolean, IdUsuario integer) returns void language sql as $$
+    update Distribution.Celulas set "Activo" = $2, "UserUpdate" = $3, "LastUpdate" = localtimestamp,
+        "ActivateDate" = case when $2 then localtimestamp else "ActivateDate" end,
+        "DeactivateDate" = case when $2 then null else localtimestamp end
+    where "IdCelula" = $1
+$$;
+
+create or replace function Distribution.fxCelulasExists(Id integer) returns boolean language sql stable as $$
+    select exists (select 1 from Distribution.Celulas where "IdCelula" = $1)
+$$;
+
+create or replace function Distribution.fxCelulasID(Codigo varchar, IdSucursal integer) returns integer language sql stable as $$
+    select coalesce((select "IdCelula" from Distribution.Celulas where "Codigo" = $1 and "IdSucursal" = $2), 0)
+$$;
+
+create or replace function Distribution.fxCelulasLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "Activo" boolean, "Estatus" varchar) language sql stable as $$
+    select c."IdCelula", c."Codigo", c."Nombre", c."Activo", (case when c."Activo" then 'Activo' else 'Inactivo' end)::varchar
+    from Distribution.Celulas c where c."IdSucursal" = $2 or $2 = 0
+$$;
+
+create or replace function Distribution.fxCelulasSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language sql stable as $$
+    select c."IdCelula", c."Codigo", c."Nombre" from Distribution.Celulas c
+    where (c."IdSucursal" = $1 or $1 = 0) and (c."Codigo" ilike '%' || $2 || '%' or c."Nombre" ilike '%' || $2 || '%')
+$$;
+
+-- Distribution.FrecuenciasVisita: días de visita con su área y color (FrecuenciaVisitaService).
+create table if not exists Distribution.FrecuenciasVisita (
+    "IdFrecuenciaVisita" integer generated by default as identity primary key,
+    "Codigo" varchar(30) not null,
+    "IdEmpresa" integer not null default 0,
+    "IdSucursal" integer not null default 0,
+    "Activo" boolean not null default true,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "CreateDate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserCreate" integer not null default 0,
+    "UserUpdate" integer not null default 0,
+    "ActivateDate" timestamp not null default localtimestamp,
+    "DeactivateDate" timestamp null,
+    "Nombre" varchar(100) not null default '',
+    "Lunes" boolean not null default false,
+    "Martes" boolean not null default false,
+    "Miercoles" boolean not null default false,
+    "Jueves" boolean not null default false,
+    "Viernes" boolean not null default false,
+    "Sabado" boolean not null default false,
+    "Domingo" boolean not null default false,
+    "Area" text null,
+    "Color" varchar(30) not null default '',
+    "IdCuenta" integer not null default 0,
+    unique ("Codigo", "IdSucursal")
+);
+
+create or replace function Distribution.FrecuenciasVisitaUPD(INOUT Id integer, Codigo varchar, IdEmpresa integer, IdSucursal integer,
+    UserUpdate integer, PCUpdate varchar,
+    Nombre varchar, Lunes boolean, Martes boolean, Miercoles boolean, Jueves boolean, Viernes boolean, Sabado boolean,
+    Domingo boolean, Area text, Color varchar, IdCuenta integer)
+returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if Id = 0 then
+        insert into Distribution.FrecuenciasVisita ("Codigo", "IdEmpresa", "IdSucursal", "PCUpdate", "UserCreate", "UserUpdate", "Nombre",
+            "Lunes", "Martes", "Miercoles", "Jueves", "Viernes", "Sabado", "Domingo", "Area", "Color", "IdCuenta")
+        values (Codigo, IdEmpresa, IdSucursal, PCUpdate, UserUpdate, UserUpdate, coalesce(Nombre, ''), coalesce(Lunes, false),
+            coalesce(Martes, false), coalesce(Miercoles, false), coalesce(Jueves, false), coalesce(Viernes, false), coalesce(Sabado,
+            false), coalesce(Domingo, false), Area, coalesce(Color, ''), coalesce(IdCuenta, 0))
+        returning "IdFrecuenciaVisita" into Id;
+    else
+        update Distribution.FrecuenciasVisita t set "Codigo" = Codigo, "IdEmpresa" = IdEmpresa, "IdSucursal" = IdSucursal,
+            "UserUpdate" = UserUpdate,
+            "PCUpdate" = PCUpdate, "LastUpdate" = localtimestamp,
+            "Nombre" = coalesce(Nombre, ''),
+            "Lunes" = coalesce(Lunes, false),
+            "Martes" = coalesce(Martes, false),
+            "Miercoles" = coalesce(Miercoles, false),
+            "Jueves" = coalesce(Jueves, false),
+            "Viernes" = coalesce(Viernes, false),
+            "Sabado" = coalesce(Sabado, false),
+            "Domingo" = coalesce(Domingo, false),
+            "Area" = Area,
+            "Color" = coalesce(Color, ''),
+            "IdCuenta" = coalesce(IdCuenta, 0)
+        where t."IdFrecuenciaVisita" = Id;
+    end if;
+end $$;
+
+create or replace function Distribution.fxFrecuenciasVisitaSEL(Id integer, IdUsuario integer)
+returns table ("IdFrecuenciaVisita" integer, "Codigo" varchar, "IdSucursal" integer, "IdEmpresa" integer, "Activo" boolean,
+    "LastUpdate" timestamp, "CreateDate" timestamp, "PCUpdate" varchar, "UserCreate" integer, "UserUpdate" integer,
+    "ActivateDate" timestamp, "DeactivateDate" timestamp, "Nombre" varchar, "Lunes" boolean, "Martes" boolean, "Miercoles" boolean,
+    "Jueves" boolean, "Viernes" boolean, "Sabado" boolean, "Domingo" boolean, "Area" text, "Color" varchar,
+        "IdCuenta" integer) language sql stable as $$
+    select c."IdFrecuenciaVisita", c."Codigo", c."IdSucursal", c."IdEmpresa", c."Activo", c."LastUpdate", c."CreateDate", c."PCUpdate",
+           c."UserCreate", c."UserUpdate", c."ActivateDate", c."DeactivateDate", c."Nombre", c."Lunes", c."Martes", c."Miercoles",
+           c."Jueves", c."Viernes", c."Sabado", c."Domingo", c."Area", c."Color", c."IdCuenta"
+    from Distribution.FrecuenciasVisita c where c."IdFrecuenciaVisita" = $1
+$$;
+
+create or replace function Distribution.FrecuenciasVisitaDEL(Id integer) returns void language sql as $$
+    delete from Distribution.FrecuenciasVisita where "IdFrecuenciaVisita" = $1
+$$;
+
+create or replace function Distribution.FrecuenciasVisitaStatus(Id integer, Activo boolean,
+    IdUsuario integer) returns void language sql as $$
+    update Distribution.FrecuenciasVisita set "Activo" = $2, "UserUpdate" = $3, "LastUpdate" = localtimestamp,
+        "ActivateDate" = case when $2 then localtimestamp else "ActivateDate" end,
+        "DeactivateDate" = case when $2 then null else localtimestamp end
+    where "IdFrecuenciaVisita" = $1
+$$;
+
+create or replace function Distribution.fxFrecuenciasVisitaExists(Id integer) returns boolean language sql stable as $$
+    select exists (select 1 from Distribution.FrecuenciasVisita where "IdFrecuenciaVisita" = $1)
+$$;
+
+create or replace function Distribution.fxFrecuenciasVisitaID(Codigo varchar, IdSucursal integer) returns integer language sql stable as $$
+    select coalesce((select "IdFrecuenciaVisita" from Distribution.FrecuenciasVisita where "Codigo" = $1 and "IdSucursal" = $2), 0)
+$$;
+
+create or replace function Distribution.fxFrecuenciasVisitaLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "Activo" boolean, "Estatus" varchar) language sql stable as $$
+    select c."IdFrecuenciaVisita", c."Codigo", c."Nombre", c."Activo", (case when c."Activo" then 'Activo' else 'Inactivo' end)::varchar
+    from Distribution.FrecuenciasVisita c where c."IdSucursal" = $2 or $2 = 0
+$$;
+
+create or replace function Distribution.fxFrecuenciasVisitaSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language sql stable as $$
+    select c."IdFrecuenciaVisita", c."Codigo", c."Nombre" from Distribution.FrecuenciasVisita c
+    where (c."IdSucursal" = $1 or $1 = 0) and (c."Codigo" ilike '%' || $2 || '%' or c."Nombre" ilike '%' || $2 || '%')
+$$;
+
+-- Distribution.Frecuencias: frecuencias de visita con sus días (FrecuenciaService); el área la escribe el Translator
+-- (FrecuenciaService.AreaFromFile).
+create table if not exists Distribution.Frecuencias (
+    "IdFrecuencia" integer generated by default as identity primary key,
+    "Codigo" varchar(30) not null,
+    "IdEmpresa" integer not null default 0,
+    "IdSucursal" integer not null default 0,
+    "Activo" boolean not null default true,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "CreateDate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserCreate" integer not null default 0,
+    "UserUpdate" integer not null default 0,
+    "ActivateDate" timestamp not null default localtimestamp,
+    "DeactivateDate" timestamp null,
+    "Nombre" varchar(100) not null default '',
+    "Tipo" varchar(10) not null default '',
+    "Area" text null,
+    unique ("Codigo", "IdSucursal")
+);
+
+create or replace function Distribution.FrecuenciasUPD(INOUT Id integer, Codigo varchar, IdEmpresa integer, IdSucursal integer,
+    UserUpdate integer, PCUpdate varchar,
+    Nombre varchar, Tipo varchar)
+returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if Id = 0 then
+        insert into Distribution.Frecuencias ("Codigo", "IdEmpresa", "IdSucursal", "PCUpdate", "UserCreate", "UserUpdate", "Nombre", "Tipo")
+        values (Codigo, IdEmpresa, IdSucursal, PCUpdate, UserUpdate, UserUpdate, coalesce(Nombre, ''), coalesce(Tipo, ''))
+        returning "IdFrecuencia" into Id;
+    else
+        update Distribution.Frecuencias t set "Codigo" = Codigo, "IdEmpresa" = IdEmpresa, "IdSucursal" = IdSucursal,
+            "UserUpdate" = UserUpdate,
+            "PCUpdate" = PCUpdate, "LastUpdate" = localtimestamp,
+            "Nombre" = coalesce(Nombre, ''),
+            "Tipo" = coalesce(Tipo, '')
+        where t."IdFrecuencia" = Id;
+    end if;
+end $$;
+
+create or replace function Distribution.fxFrecuenciasSEL(Id integer, IdUsuario integer)
+returns table ("IdFrecuencia" integer, "Codigo" varchar, "IdSucursal" integer, "IdEmpresa" integer, "Activo" boolean,
+    "LastUpdate" timestamp,
+    "CreateDate" timestamp, "PCUpdate" varchar, "UserCreate" integer, "UserUpdate" integer, "ActivateDate" timestamp,
+    "DeactivateDate" timestamp, "Nombre" varchar, "Tipo" varchar, "Area" text) language sql stable as $$
+    select c."IdFrecuencia", c."Codigo", c."IdSucursal", c."IdEmpresa", c."Activo", c."LastUpdate", c."CreateDate", c."PCUpdate",
+           c."UserCreate", c."UserUpdate", c."ActivateDate", c."DeactivateDate", c."Nombre", c."Tipo", c."Area"
+    from Distribution.Frecuencias c where c."IdFrecuencia" = $1
+$$;
+
+create or replace function Distribution.FrecuenciasDEL(Id integer) returns void language sql as $$
+    delete from Distribution.Frecuencias where "IdFrecuencia" = $1
+$$;
+
+create or replace function Distribution.FrecuenciasStatus(Id integer, Activo boolean, IdUsuario integer) returns void language sql as $$
+    update Distribution.Frecuencias set "Activo" = $2, "UserUpdate" = $3, "LastUpdate" = localtimestamp,
+        "ActivateDate" = case when $2 then localtimestamp else "ActivateDate" end,
+        "DeactivateDate" = case when $2 then null else localtimestamp end
+    where "IdFrecuencia" = $1
+$$;
+
+create or replace function Distribution.fxFrecuenciasExists(Id integer) returns boolean language sql stable as $$
+    select exists (select 1 from Distribution.Frecuencias where "IdFrecuencia" = $1)
+$$;
+
+create or replace function Distribution.fxFrecuenciasID(Codigo varchar, IdSucursal integer) returns integer language sql stable as $$
+    select coalesce((select "IdFrecuencia" from Distribution.Frecuencias where "Codigo" = $1 and "IdSucursal" = $2), 0)
+$$;
+
+create or replace function Distribution.fxFrecuenciasLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "Activo" boolean, "Estatus" varchar) language sql stable as $$
+    select c."IdFrecuencia", c."Codigo", c."Nombre", c."Activo", (case when c."Activo" then 'Activo' else 'Inactivo' end)::varchar
+    from Distribution.Frecuencias c where c."IdSucursal" = $2 or $2 = 0
+$$;
+
+create or replace function Distribution.fxFrecuenciasSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language sql stable as $$
+    select c."IdFrecuencia", c."Codigo", c."Nombre" from Distribution.Frecuencias c
+    where (c."IdSucursal" = $1 or $1 = 0) and (c."Codigo" ilike '%' || $2 || '%' or c."Nombre" ilike '%' || $2 || '%')
+$$;
+
+-- Distribution.Productos: productos de distribución; cada uno es un artículo de venta (Sales.Articulos, ProductosService.Update
+-- lo guarda primero) y su código es el del artículo de inventario.
+create table if not exists Distribution.Productos (
+    "IdProducto" integer generated by default as identity primary key,
+    "Codigo" varchar(30) not null,
+    "IdEmpresa" integer not null default 0,
+    "IdSucursal" integer not null default 0,
+    "Activo" boolean not null default true,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "CreateDate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserCreate" integer not null default 0,
+    "UserUpdate" integer not null default 0,
+    "ActivateDate" timestamp not null default localtimestamp,
+    "DeactivateDate" timestamp null,
+    "IdArticulo" integer not null default 0,
+    "EspacioUtilizado" numeric(18,6) not null default 0,
+    "IdUnidadCarga" integer not null default 0,
+    "Contenido" numeric(18,6) not null default 0,
+    "IdUnidadContenido" integer not null default 0,
+    "AplicaCambios" boolean not null default false,
+    "AplicaIntroduccion" boolean not null default false,
+    "AplicaBonificacion" boolean not null default false,
+    unique ("Codigo", "IdSucursal")
+);
+
+create or replace function Distribution.ProductosUPD(INOUT Id integer, Codigo varchar, IdEmpresa integer, IdSucursal integer,
+    UserUpdate integer, PCUpdate varchar,
+    IdArticulo integer, EspacioUtilizado numeric, IdUnidadCarga integer, Contenido numeric, IdUnidadContenido integer,
+    AplicaCambios boolean, AplicaIntroduccion boolean, AplicaBonificacion boolean)
+returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if Id = 0 then
+        insert into Distribution.Productos ("Codigo", "IdEmpresa", "IdSucursal", "PCUpdate", "UserCreate", "UserUpdate", "IdArticulo",
+            "EspacioUtilizado", "IdUnidadCarga", "Contenido", "IdUnidadContenido", "AplicaCambios", "AplicaIntroduccion",
+            "AplicaBonificacion")
+        values (Codigo, IdEmpresa, IdSucursal, PCUpdate, UserUpdate, UserUpdate, coalesce(IdArticulo, 0), coalesce(EspacioUtilizado, 0),
+            coalesce(IdUnidadCarga, 0), coalesce(Contenido, 0), coalesce(IdUnidadContenido, 0), coalesce(AplicaCambios, false),
+            coalesce(AplicaIntroduccion, false), coalesce(AplicaBonificacion, false))
+        returning "IdProducto" into Id;
+    else
+        update Distribution.Productos t set "Codigo" = Codigo, "IdEmpresa" = IdEmpresa, "IdSucursal" = IdSucursal,
+            "UserUpdate" = UserUpdate,
+            "PCUpdate" = PCUpdate, "LastUpdate" = localtimestamp,
+            "IdArticulo" = coalesce(IdArticulo, 0),
+            "EspacioUtilizado" = coalesce(EspacioUtilizado, 0),
+            "IdUnidadCarga" = coalesce(IdUnidadCarga, 0),
+            "Contenido" = coalesce(Contenido, 0),
+            "IdUnidadContenido" = coalesce(IdUnidadContenido, 0),
+            "AplicaCambios" = coalesce(AplicaCambios, false),
+            "AplicaIntroduccion" = coalesce(AplicaIntroduccion, false),
+            "AplicaBonificacion" = coalesce(AplicaBonificacion, false)
+        where t."IdProducto" = Id;
+    end if;
+end $$;
+
+create or replace function Distribution.fxProductosSEL(Id integer, IdUsuario integer)
+returns table ("IdProducto" integer, "Codigo" varchar, "IdSucursal" integer, "IdEmpresa" integer, "Activo" boolean, "LastUpdate" timestamp,
+    "CreateDate" timestamp, "PCUpdate" varchar, "UserCreate" integer, "UserUpdate" integer, "ActivateDate" timestamp,
+    "DeactivateDate" timestamp, "IdArticulo" integer, "EspacioUtilizado" numeric, "IdUnidadCarga" integer, "Contenido" numeric,
+    "IdUnidadContenido" integer, "AplicaCambios" boolean, "AplicaIntroduccion" boolean,
+        "AplicaBonificacion" boolean) language sql stable as $$
+    select c."IdProducto", c."Codigo", c."IdSucursal", c."IdEmpresa", c."Activo", c."LastUpdate", c."CreateDate", c."PCUpdate",
+           c."UserCreate", c."UserUpdate", c."ActivateDate", c."DeactivateDate", c."IdArticulo", c."EspacioUtilizado",
+           c."IdUnidadCarga", c."Contenido", c."IdUnidadContenido", c."AplicaCambios", c."AplicaIntroduccion",
+           c."AplicaBonificacion"
+    from Distribution.Productos c where c."IdProducto" = $1
+$$;
+
+create or replace function Distribution.ProductosDEL(Id integer) returns void language sql as $$
+    delete from Distribution.Productos where "IdProducto" = $1
+$$;
+
+create or replace function Distribution.ProductosStatus(Id integer, Activo boolean, IdUsuario integer) returns void language sql as $$
+    update Distribution.Productos set "Activo" = $2, "UserUpdate" = $3, "LastUpdate" = localtimestamp,
+        "ActivateDate" = case when $2 then localtimestamp else "ActivateDate" end,
+        "DeactivateDate" = case when $2 then null else localtimestamp end
+    where "IdProducto" = $1
+$$;
+
+create or replace function Distribution.fxProductosExists(Id integer) returns boolean language sql stable as $$
+    select exists (select 1 from Distribution.Productos where "IdProducto" = $1)
+$$;
+
+create or replace function Distribution.fxProductosID(Codigo varchar, IdSucursal integer) returns integer language sql stable as $$
+    select coalesce((select "IdProducto" from Distribution.Productos where "Codigo" = $1 and "IdSucursal" = $2), 0)
+$$;
+
+create or replace function Distribution.fxProductosLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "Activo" boolean, "Estatus" varchar) language sql stable as $$
+    select c."IdProducto", c."Codigo", c."Codigo", c."Activo", (case when c."Activo" then 'Activo' else 'Inactivo' end)::varchar
+    from Distribution.Productos c where c."IdSucursal" = $2 or $2 = 0
+$$;
+
+create or replace function Distribution.fxProductosSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language sql stable as $$
+    select c."IdProducto", c."Codigo", c."Codigo" from Distribution.Productos c
+    where (c."IdSucursal" = $1 or $1 = 0) and (c."Codigo" ilike '%' || $2 || '%' or c."Codigo" ilike '%' || $2 || '%')
+$$;
+
+-- Distribution.Clientes: clientes de distribución; cada uno es un cliente de venta (Sales.Clientes, ClienteService.Update lo guarda
+-- primero en IdClienteVentas) con su célula, gama, grupo de beneficios y autorizaciones (vales, descuento en vales, documentos).
+create table if not exists Distribution.Clientes (
+    "IdCliente" integer generated by default as identity primary key,
+    "Codigo" varchar(30) not null,
+    "IdEmpresa" integer not null default 0,
+    "IdSucursal" integer not null default 0,
+    "Activo" boolean not null default true,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "CreateDate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserCreate" integer not null default 0,
+    "UserUpdate" integer not null default 0,
+    "ActivateDate" timestamp not null default localtimestamp,
+    "DeactivateDate" timestamp null,
+    "IdClienteVentas" integer not null default 0,
+    "CodigoBarras" varchar(50) not null default '',
+    "Atiende" varchar(100) not null default '',
+    "ManejaPaquetes" boolean not null default false,
+    "IdClienteCategoria" integer not null default 0,
+    "IdGrupoBeneficio" integer not null default 0,
+    "IdGama" integer not null default 0,
+    "IdCelula" integer not null default 0,
+    "PorcBonificacion" numeric(18,6) not null default 0,
+    "SaldoBonificacion" numeric(18,6) not null default 0,
+    "TipoBonificacion" varchar(10) not null default '',
+    "AutVale" boolean not null default false,
+    "AutDescVale" boolean not null default false,
+    "AutDoctos" boolean not null default false,
+    "IdReferencia" integer not null default 0,
+    "Referencia" varchar(100) not null default '',
+    "AltaOrigen" varchar(30) not null default '',
+    "IdCuentaContable" integer not null default 0,
+    unique ("Codigo", "IdSucursal")
+);
+
+create or replace function Distribution.ClientesUPD(INOUT Id integer, Codigo varchar, IdEmpresa integer, IdSucursal integer,
+    UserUpdate integer, PCUpdate varchar,
+    IdClienteVentas integer, CodigoBarras varchar, Atiende varchar, ManejaPaquetes boolean, IdClienteCategoria integer,
+    IdGrupoBeneficio integer, IdGama integer, IdCelula integer, PorcBonificacion numeric, TipoBonificacion varchar,
+    AutVale boolean, AutDescVale boolean, AutDoctos boolean, IdReferencia integer, Referencia varchar,
+    AltaOrigen varchar, IdCuentaContable integer)
+returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if Id = 0 then
+        insert into Distribution.Clientes ("Codigo", "IdEmpresa", "IdSucursal", "PCUpdate", "UserCreate", "UserUpdate", "IdClienteVentas",
+            "CodigoBarras", "Atiende", "ManejaPaquetes", "IdClienteCategoria", "IdGrupoBeneficio", "IdGama", "IdCelula",
+            "PorcBonificacion", "TipoBonificacion", "AutVale", "AutDescVale", "AutDoctos", "IdReferencia", "Referencia", "AltaOrigen",
+            "IdCuentaContable")
+        values (Codigo, IdEmpresa, IdSucursal, PCUpdate, UserUpdate, UserUpdate, coalesce(IdClienteVentas, 0), coalesce(CodigoBarras, ''),
+            coalesce(Atiende, ''), coalesce(ManejaPaquetes, false), coalesce(IdClienteCategoria, 0), coalesce(IdGrupoBeneficio, 0),
+            coalesce(IdGama, 0), coalesce(IdCelula, 0), coalesce(PorcBonificacion, 0), coalesce(TipoBonificacion, ''), coalesce(AutVale,
+            false), coalesce(AutDescVale, false), coalesce(AutDoctos, false), coalesce(IdReferencia, 0), coalesce(Referencia, ''),
+            coalesce(AltaOrigen, ''), coalesce(IdCuentaContable, 0))
+        returning "IdCliente" into Id;
+    else
+        update Distribution.Clientes t set "Codigo" = Codigo, "IdEmpresa" = IdEmpresa, "IdSucursal" = IdSucursal, "UserUpdate" = UserUpdate,
+            "PCUpdate" = PCUpdate, "LastUpdate" = localtimestamp,
+            "IdClienteVentas" = coalesce(IdClienteVentas, 0),
+            "CodigoBarras" = coalesce(CodigoBarras, ''),
+            "Atiende" = coalesce(Atiende, ''),
+            "ManejaPaquetes" = coalesce(ManejaPaquetes, false),
+            "IdClienteCategoria" = coalesce(IdClienteCategoria, 0),
+            "IdGrupoBeneficio" = coalesce(IdGrupoBeneficio, 0),
+            "IdGama" = coalesce(IdGama, 0),
+            "IdCelula" = coalesce(IdCelula, 0),
+            "PorcBonificacion" = coalesce(PorcBonificacion, 0),
+            "TipoBonificacion" = coalesce(TipoBonificacion, ''),
+            "AutVale" = coalesce(AutVale, false),
+            "AutDescVale" = coalesce(AutDescVale, false),
+            "AutDoctos" = coalesce(AutDoctos, false),
+            "IdReferencia" = coalesce(IdReferencia, 0),
+            "Referencia" = coalesce(Referencia, ''),
+            "AltaOrigen" = coalesce(AltaOrigen, ''),
+            "IdCuentaContable" = coalesce(IdCuentaContable, 0)
+        where t."IdCliente" = Id;
+    end if;
+end $$;
+
+create or replace function Distribution.fxClientesSEL(Id integer, IdUsuario integer)
+returns table ("IdCliente" integer, "Codigo" varchar, "IdSucursal" integer, "IdEmpresa" integer, "Activo" boolean, "LastUpdate" timestamp,
+    "CreateDate" timestamp, "PCUpdate" varchar, "UserCreate" integer, "UserUpdate" integer, "ActivateDate" timestamp,
+    "DeactivateDate" timestamp, "IdClienteVentas" integer, "CodigoBarras" varchar, "Atiende" varchar, "ManejaPaquetes" boolean,
+    "IdClienteCategoria" integer, "IdGrupoBeneficio" integer, "IdGama" integer, "IdCelula" integer, "PorcBonificacion" numeric,
+    "SaldoBonificacion" numeric, "TipoBonificacion" varchar, "AutVale" boolean, "AutDescVale" boolean, "AutDoctos" boolean,
+    "IdReferencia" integer, "Referencia" varchar, "AltaOrigen" varchar, "IdCuentaContable" integer) language sql stable as $$
+    select c."IdCliente", c."Codigo", c."IdSucursal", c."IdEmpresa", c."Activo", c."LastUpdate", c."CreateDate", c."PCUpdate",
+        c."UserCreate",
+           c."UserUpdate", c."ActivateDate", c."DeactivateDate", c."IdClienteVentas", c."CodigoBarras", c."Atiende",
+           c."ManejaPaquetes", c."IdClienteCategoria", c."IdGrupoBeneficio", c."IdGama", c."IdCelula", c."PorcBonificacion",
+           c."SaldoBonificacion", c."TipoBonificacion", c."AutVale", c."AutDescVale", c."AutDoctos", c."IdReferencia",
+           c."Referencia", c."AltaOrigen", c."IdCuentaContable"
+    from Distribution.Clientes c where c."IdCliente" = $1
+$$;
+
+create or replace function Distribution.ClientesDEL(Id integer) returns void language sql as $$
+    delete from Distribution.Clientes where "IdCliente" = $1
+$$;
+
+create or replace function Distribution.ClientesStatus(Id integer, Activo boolean, IdUsuario integer) returns void language sql as $$
+    update Distribution.Clientes set "Activo" = $2, "UserUpdate" = $3, "LastUpdate" = localtimestamp,
+        "ActivateDate" = case when $2 then localtimestamp else "ActivateDate" end,
+        "DeactivateDate" = case when $2 then null else localtimestamp end
+    where "IdCliente" = $1
+$$;
+
+create or replace function Distribution.fxClientesExists(Id integer) returns boolean language sql stable as $$
+    select exists (select 1 from Distribution.Clientes where "IdCliente" = $1)
+$$;
+
+create or replace function Distribution.fxClientesID(Codigo varchar, IdSucursal integer) returns integer language sql stable as $$
+    select coalesce((select "IdCliente" from Distribution.Clientes where "Codigo" = $1 and "IdSucursal" = $2), 0)
+$$;
+
+create or replace function Distribution.fxClientesLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "Activo" boolean, "Estatus" varchar) language sql stable as $$
+    select c."IdCliente", c."Codigo", c."Codigo", c."Activo", (case when c."Activo" then 'Activo' else 'Inactivo' end)::varchar
+    from Distribution.Clientes c where c."IdSucursal" = $2 or $2 = 0
+$$;
+
+create or replace function Distribution.fxClientesSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language sql stable as $$
+    select c."IdCliente", c."Codigo", c."Codigo" from Distribution.Clientes c
+    where (c."IdSucursal" = $1 or $1 = 0) and (c."Codigo" ilike '%' || $2 || '%' or c."Codigo" ilike '%' || $2 || '%')
+$$;
+
+-- Distribution.RutasReparto: rutas de reparto (RutasRepartoService): IdAlmacen es el almacén de la ruta (el servicio lo crea en el área
+-- de inventario de la sucursal), IdAlmacenCarga el almacén de donde se carga; IdClienteGenerico recibe las ventas sin tipo de pago.
+create table if not exists Distribution.RutasReparto (
+    "IdRutaReparto" integer generated by default as identity primary key,
+    "Codigo" varchar(30) not null,
+    "IdEmpresa" integer not null default 0,
+    "IdSucursal" integer not null default 0,
+    "Activo" boolean not null default true,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "CreateDate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserCreate" integer not null default 0,
+    "UserUpdate" integer not null default 0,
+    "ActivateDate" timestamp not null default localtimestamp,
+    "DeactivateDate" timestamp null,
+    "Nombre" varchar(100) not null default '',
+    "IdEstVen" integer not null default 0,
+    "IdClienteGenerico" integer not null default 0,
+    "IdDispositivoCaptura" integer not null default 0,
+    "IdAlmacen" integer not null default 0,
+    "IdAlmacenCarga" integer not null default 0,
+    "TipoRuta" varchar(10) not null default '',
+    "Dotacion" boolean not null default false,
+    "IdVehiculo" integer not null default 0,
+    "Capacidad" numeric(18,6) not null default 0,
+    "IdCuenta" integer not null default 0,
+    unique ("Codigo", "IdSucursal")
+);
+
+create or replace function Distribution.RutasRepartoUPD(INOUT Id integer, Codigo varchar, IdEmpresa integer, IdSucursal integer,
+    UserUpdate integer, PCUpdate varchar,
+    Nombre varchar, IdEstVen integer, IdClienteGenerico integer, IdDispositivoCaptura integer, IdAlmacen integer,
+    IdAlmacenCarga integer, TipoRuta varchar, Dotacion boolean, IdVehiculo integer, Capacidad numeric, IdCuenta integer)
+returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if Id = 0 then
+        insert into Distribution.RutasReparto ("Codigo", "IdEmpresa", "IdSucursal", "PCUpdate", "UserCreate", "UserUpdate", "Nombre",
+            "IdEstVen", "IdClienteGenerico", "IdDispositivoCaptura", "IdAlmacen", "IdAlmacenCarga", "TipoRuta", "Dotacion", "IdVehiculo",
+            "Capacidad", "IdCuenta")
+        values (Codigo, IdEmpresa, IdSucursal, PCUpdate, UserUpdate, UserUpdate, coalesce(Nombre, ''), coalesce(IdEstVen, 0),
+            coalesce(IdClienteGenerico, 0), coalesce(IdDispositivoCaptura, 0), coalesce(IdAlmacen, 0), coalesce(IdAlmacenCarga, 0),
+            coalesce(TipoRuta, ''), coalesce(Dotacion, false), coalesce(IdVehiculo, 0), coalesce(Capacidad, 0), coalesce(IdCuenta, 0))
+        returning "IdRutaReparto" into Id;
+    else
+        update Distribution.RutasReparto t set "Codigo" = Codigo, "IdEmpresa" = IdEmpresa, "IdSucursal" = IdSucursal,
+            "UserUpdate" = UserUpdate,
+            "PCUpdate" = PCUpdate, "LastUpdate" = localtimestamp,
+            "Nombre" = coalesce(Nombre, ''),
+            "IdEstVen" = coalesce(IdEstVen, 0),
+            "IdClienteGenerico" = coalesce(IdClienteGenerico, 0),
+            "IdDispositivoCaptura" = coalesce(IdDispositivoCaptura, 0),
+            "IdAlmacen" = coalesce(IdAlmacen, 0),
+            "IdAlmacenCarga" = coalesce(IdAlmacenCarga, 0),
+            "TipoRuta" = coalesce(TipoRuta, ''),
+            "Dotacion" = coalesce(Dotacion, false),
+            "IdVehiculo" = coalesce(IdVehiculo, 0),
+            "Capacidad" = coalesce(Capacidad, 0),
+            "IdCuenta" = coalesce(IdCuenta, 0)
+        where t."IdRutaReparto" = Id;
+    end if;
+end $$;
+
+create or replace function Distribution.fxRutasRepartoSEL(Id integer, IdUsuario integer)
+returns table ("IdRutaReparto" integer, "Codigo" varchar, "IdSucursal" integer, "IdEmpresa" integer, "Activo" boolean,
+    "LastUpdate" timestamp,
+    "CreateDate" timestamp, "PCUpdate" varchar, "UserCreate" integer, "UserUpdate" integer, "ActivateDate" timestamp,
+    "DeactivateDate" timestamp, "Nombre" varchar, "IdEstVen" integer, "IdClienteGenerico" integer, "IdDispositivoCaptura" integer,
+    "IdAlmacen" integer, "IdAlmacenCarga" integer, "TipoRuta" varchar, "Dotacion" boolean, "IdVehiculo" integer,
+    "Capacidad" numeric, "IdCuenta" integer) language sql stable as $$
+    select c."IdRutaReparto", c."Codigo", c."IdSucursal", c."IdEmpresa", c."Activo", c."LastUpdate", c."CreateDate", c."PCUpdate",
+           c."UserCreate", c."UserUpdate", c."ActivateDate", c."DeactivateDate", c."Nombre", c."IdEstVen", c."IdClienteGenerico",
+           c."IdDispositivoCaptura", c."IdAlmacen", c."IdAlmacenCarga", c."TipoRuta", c."Dotacion", c."IdVehiculo", c."Capacidad",
+           c."IdCuenta"
+    from Distribution.RutasReparto c where c."IdRutaReparto" = $1
+$$;
+
+create or replace function Distribution.RutasRepartoDEL(Id integer) returns void language sql as $$
+    delete from Distribution.RutasReparto where "IdRutaReparto" = $1
+$$;
+
+create or replace function Distribution.RutasRepartoStatus(Id integer, Activo boolean, IdUsuario integer) returns void language sql as $$
+    update Distribution.RutasReparto set "Activo" = $2, "UserUpdate" = $3, "LastUpdate" = localtimestamp,
+        "ActivateDate" = case when $2 then localtimestamp else "ActivateDate" end,
+        "DeactivateDate" = case when $2 then null else localtimestamp end
+    where "IdRutaReparto" = $1
+$$;
+
+create or replace function Distribution.fxRutasRepartoExists(Id integer) returns boolean language sql stable as $$
+    select exists (select 1 from Distribution.RutasReparto where "IdRutaReparto" = $1)
+$$;
+
+create or replace function Distribution.fxRutasRepartoID(Codigo varchar, IdSucursal integer) returns integer language sql stable as $$
+    select coalesce((select "IdRutaReparto" from Distribution.RutasReparto where "Codigo" = $1 and "IdSucursal" = $2), 0)
+$$;
+
+create or replace function Distribution.fxRutasRepartoLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "Activo" boolean, "Estatus" varchar) language sql stable as $$
+    select c."IdRutaReparto", c."Codigo", c."Nombre", c."Activo", (case when c."Activo" then 'Activo' else 'Inactivo' end)::varchar
+    from Distribution.RutasReparto c where c."IdSucursal" = $2 or $2 = 0
+$$;
+
+create or replace function Distribution.fxRutasRepartoSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language sql stable as $$
+    select c."IdRutaReparto", c."Codigo", c."Nombre" from Distribution.RutasReparto c
+    where (c."IdSucursal" = $1 or $1 = 0) and (c."Codigo" ilike '%' || $2 || '%' or c."Nombre" ilike '%' || $2 || '%')
+$$;
+
+-- Distribution.ValesTipos: tipos de vale (ValeTipoService) con su vigencia (del FechaInicio al FechaFin y los días marcados) y sus
+-- restricciones por célula, cliente, producto, estructura de venta y ruta (tablas ValesTipos*), y las prórrogas del vale.
+create table if not exists Distribution.ValesTipos (
+    "IdValeTipo" integer generated by default as identity primary key,
+    "Codigo" varchar(30) not null,
+    "IdEmpresa" integer not null default 0,
+    "IdSucursal" integer not null default 0,
+    "Activo" boolean not null default true,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "CreateDate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserCreate" integer not null default 0,
+    "UserUpdate" integer not null default 0,
+    "ActivateDate" timestamp not null default localtimestamp,
+    "DeactivateDate" timestamp null,
+    "Nombre" varchar(100) not null default '',
+    "TipoVigencia" varchar(10) not null default '',
+    "ProrrogasPermitidas" integer not null default 0,
+    "DiasVigencia" integer not null default 0,
+    "RespetarCredito" boolean not null default false,
+    "RespetarDescuento" boolean not null default false,
+    "CapturaRuta" boolean not null default false,
+    "PagosParcial" boolean not null default false,
+    "CajasMinimo" numeric(18,6) not null default 0,
+    "CajasMaximo" numeric(18,6) not null default 0,
+    "FechaInicio" timestamp not null default '1900-01-01',
+    "FechaFin" timestamp not null default '1900-01-01',
+    "FechaVigencia" timestamp not null default '1900-01-01',
+    "RestriccionDia" boolean not null default false,
+    "Lunes" boolean not null default false,
+    "Martes" boolean not null default false,
+    "Miercoles" boolean not null default false,
+    "Jueves" boolean not null default false,
+    "Viernes" boolean not null default false,
+    "Sabado" boolean not null default false,
+    "Domingo" boolean not null default false,
+    "RestriccionRuta" boolean not null default false,
+    "RestriccionCliente" boolean not null default false,
+    "RestriccionProducto" boolean not null default false,
+    "RestriccionEstVen" boolean not null default false,
+    "IdTipoConteo" integer not null default 0,
+    unique ("Codigo", "IdSucursal")
+);
+
+create or replace function Distribution.ValesTiposUPD(INOUT Id integer, Codigo varchar, IdEmpresa integer, IdSucursal integer,
+    UserUpdate integer, PCUpdate varchar,
+    Nombre varchar, TipoVigencia varchar, ProrrogasPermitidas integer, DiasVigencia integer, RespetarCredito boolean,
+    RespetarDescuento boolean, CapturaRuta boolean, PagosParcial boolean, CajasMinimo numeric, CajasMaximo numeric,
+    FechaInicio timestamp, FechaFin timestamp, FechaVigencia timestamp, RestriccionDia boolean, Lunes boolean,
+    Martes boolean, Miercoles boolean, Jueves boolean, Viernes boolean, Sabado boolean, Domingo boolean,
+    RestriccionRuta boolean, RestriccionCliente boolean, RestriccionProducto boolean, RestriccionEstVen boolean,
+    IdTipoConteo integer)
+returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if Id = 0 then
+        insert into Distribution.ValesTipos ("Codigo", "IdEmpresa", "IdSucursal", "PCUpdate", "UserCreate", "UserUpdate", "Nombre",
+            "TipoVigencia", "ProrrogasPermitidas", "DiasVigencia", "RespetarCredito", "RespetarDescuento", "CapturaRuta", "PagosParcial",
+            "CajasMinimo", "CajasMaximo", "FechaInicio", "FechaFin", "FechaVigencia", "RestriccionDia", "Lunes", "Martes", "Miercoles",
+            "Jueves", "Viernes", "Sabado", "Domingo", "RestriccionRuta", "RestriccionCliente", "RestriccionProducto", "RestriccionEstVen",
+            "IdTipoConteo")
+        values (Codigo, IdEmpresa, IdSucursal, PCUpdate, UserUpdate, UserUpdate, coalesce(Nombre, ''), coalesce(TipoVigencia, ''),
+            coalesce(ProrrogasPermitidas, 0), coalesce(DiasVigencia, 0), coalesce(RespetarCredito, false), coalesce(RespetarDescuento,
+            false), coalesce(CapturaRuta, false), coalesce(PagosParcial, false), coalesce(CajasMinimo, 0), coalesce(CajasMaximo, 0),
+            coalesce(FechaInicio, '1900-01-01'), coalesce(FechaFin, '1900-01-01'), coalesce(FechaVigencia, '1900-01-01'),
+            coalesce(RestriccionDia, false), coalesce(Lunes, false), coalesce(Martes, false), coalesce(Miercoles, false), coalesce(Jueves,
+            false), coalesce(Viernes, false), coalesce(Sabado, false), coalesce(Domingo, false), coalesce(RestriccionRuta, false),
+            coalesce(RestriccionCliente, false), coalesce(RestriccionProducto, false), coalesce(RestriccionEstVen, false),
+            coalesce(IdTipoConteo, 0))
+        returning "IdValeTipo" into Id;
+    else
+        update Distribution.ValesTipos t set "Codigo" = Codigo, "IdEmpresa" = IdEmpresa, "IdSucursal" = IdSucursal,
+            "UserUpdate" = UserUpdate,
+            "PCUpdate" = PCUpdate, "LastUpdate" = localtimestamp,
+            "Nombre" = coalesce(Nombre, ''),
+            "TipoVigencia" = coalesce(TipoVigencia, ''),
+            "ProrrogasPermitidas" = coalesce(ProrrogasPermitidas, 0),
+            "DiasVigencia" = coalesce(DiasVigencia, 0),
+            "RespetarCredito" = coalesce(RespetarCredito, false),
+            "RespetarDescuento" = coalesce(RespetarDescuento, false),
+            "CapturaRuta" = coalesce(CapturaRuta, false),
+            "PagosParcial" = coalesce(PagosParcial, false),
+            "CajasMinimo" = coalesce(CajasMinimo, 0),
+            "CajasMaximo" = coalesce(CajasMaximo, 0),
+            "FechaInicio" = coalesce(FechaInicio, '1900-01-01'),
+            "FechaFin" = coalesce(FechaFin, '1900-01-01'),
+            "FechaVigencia" = coalesce(FechaVigencia, '1900-01-01'),
+            "RestriccionDia" = coalesce(RestriccionDia, false),
+            "Lunes" = coalesce(Lunes, false),
+            "Martes" = coalesce(Martes, false),
+            "Miercoles" = coalesce(Miercoles, false),
+            "Jueves" = coalesce(Jueves, false),
+            "Viernes" = coalesce(Viernes, false),
+            "Sabado" = coalesce(Sabado, false),
+            "Domingo" = coalesce(Domingo, false),
+            "RestriccionRuta" = coalesce(RestriccionRuta, false),
+            "RestriccionCliente" = coalesce(RestriccionCliente, false),
+            "RestriccionProducto" = coalesce(RestriccionProducto, false),
+            "RestriccionEstVen" = coalesce(RestriccionEstVen, false),
+            "IdTipoConteo" = coalesce(IdTipoConteo, 0)
+        where t."IdValeTipo" = Id;
+    end if;
+end $$;
+
+create or replace function Distribution.fxValesTiposSEL(Id integer, IdUsuario integer)
+returns table ("IdValeTipo" integer, "Codigo" varchar, "IdSucursal" integer, "IdEmpresa" integer, "Activo" boolean, "LastUpdate" timestamp,
+    "CreateDate" timestamp, "PCUpdate" varchar, "UserCreate" integer, "UserUpdate" integer, "ActivateDate" timestamp,
+    "DeactivateDate" timestamp, "Nombre" varchar, "TipoVigencia" varchar, "ProrrogasPermitidas" integer, "DiasVigencia" integer,
+    "RespetarCredito" boolean, "RespetarDescuento" boolean, "CapturaRuta" boolean, "PagosParcial" boolean, "CajasMinimo" numeric,
+    "CajasMaximo" numeric, "FechaInicio" timestamp, "FechaFin" timestamp, "FechaVigencia" timestamp, "RestriccionDia" boolean,
+    "Lunes" boolean, "Martes" boolean, "Miercoles" boolean, "Jueves" boolean, "Viernes" boolean, "Sabado" boolean,
+    "Domingo" boolean, "RestriccionRuta" boolean, "RestriccionCliente" boolean, "RestriccionProducto" boolean,
+    "RestriccionEstVen" boolean, "IdTipoConteo" integer) language sql stable as $$
+    select c."IdValeTipo", c."Codigo", c."IdSucursal", c."IdEmpresa", c."Activo", c."LastUpdate", c."CreateDate", c."PCUpdate",
+           c."UserCreate", c."UserUpdate", c."ActivateDate", c."DeactivateDate", c."Nombre", c."TipoVigencia",
+           c."ProrrogasPermitidas", c."DiasVigencia", c."RespetarCredito", c."RespetarDescuento", c."CapturaRuta",
+           c."PagosParcial", c."CajasMinimo", c."CajasMaximo", c."FechaInicio", c."FechaFin", c."FechaVigencia",
+           c."RestriccionDia", c."Lunes", c."Martes", c."Miercoles", c."Jueves", c."Viernes", c."Sabado", c."Domingo",
+           c."RestriccionRuta", c."RestriccionCliente", c."RestriccionProducto", c."RestriccionEstVen", c."IdTipoConteo"
+    from Distribution.ValesTipos c where c."IdValeTipo" = $1
+$$;
+
+create or replace function Distribution.ValesTiposDEL(Id integer) returns void language sql as $$
+    delete from Distribution.ValesTipos where "IdValeTipo" = $1
+$$;
+
+create or replace function Distribution.ValesTiposStatus(Id integer, Activo boolean, IdUsuario integer) returns void language sql as $$
+    update Distribution.ValesTipos set "Activo" = $2, "UserUpdate" = $3, "LastUpdate" = localtimestamp,
+        "ActivateDate" = case when $2 then localtimestamp else "ActivateDate" end,
+        "DeactivateDate" = case when $2 then null else localtimestamp end
+    where "IdValeTipo" = $1
+$$;
+
+create or replace function Distribution.fxValesTiposExists(Id integer) returns boolean language sql stable as $$
+    select exists (select 1 from Distribution.ValesTipos where "IdValeTipo" = $1)
+$$;
+
+create or replace function Distribution.fxValesTiposID(Codigo varchar, IdSucursal integer) returns integer language sql stable as $$
+    select coalesce((select "IdValeTipo" from Distribution.ValesTipos where "Codigo" = $1 and "IdSucursal" = $2), 0)
+$$;
+
+create or replace function Distribution.fxValesTiposLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "Activo" boolean, "Estatus" varchar) language sql stable as $$
+    select c."IdValeTipo", c."Codigo", c."Nombre", c."Activo", (case when c."Activo" then 'Activo' else 'Inactivo' end)::varchar
+    from Distribution.ValesTipos c where c."IdSucursal" = $2 or $2 = 0
+$$;
+
+create or replace function Distribution.fxValesTiposSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language sql stable as $$
+    select c."IdValeTipo", c."Codigo", c."Nombre" from Distribution.ValesTipos c
+    where (c."IdSucursal" = $1 or $1 = 0) and (c."Codigo" ilike '%' || $2 || '%' or c."Nombre" ilike '%' || $2 || '%')
+$$;
+
+-- Distribution.Empresas: datos de distribución de la empresa, con la llave de dbo.Empresas (EmpresaService: sin fila, GetDetail lee
+-- la empresa base). Id 0: la fila nueva toma la llave de la empresa base.
+create table if not exists Distribution.Empresas (
+    "IdEmpresa" integer primary key,
+    "Codigo" varchar(50) not null,
+    "IdSucursal" integer not null default 0,
+    "Activo" boolean not null default true,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "CreateDate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserCreate" integer not null default 0,
+    "UserUpdate" integer not null default 0,
+    "ActivateDate" timestamp not null default localtimestamp,
+    "DeactivateDate" timestamp null,
+    "IdCuenta" integer not null default 0
+);
+
+create or replace function Distribution.EmpresasUPD(INOUT Id integer, Codigo varchar, IdEmpresa integer, IdSucursal integer,
+    UserUpdate integer,
+    PCUpdate varchar, IdCuenta integer)
+returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if Id = 0 then
+        Id := IdEmpresa;
+    end if;
+    insert into Distribution.Empresas ("IdEmpresa", "Codigo", "IdSucursal", "PCUpdate", "UserCreate", "UserUpdate", "IdCuenta")
+    values (Id, Codigo, IdSucursal, PCUpdate, UserUpdate, UserUpdate, coalesce(IdCuenta, 0))
+    on conflict ("IdEmpresa") do update set "Codigo" = excluded."Codigo", "IdSucursal" = excluded."IdSucursal",
+        "PCUpdate" = excluded."PCUpdate",
+        "UserUpdate" = excluded."UserUpdate", "LastUpdate" = localtimestamp, "IdCuenta" = excluded."IdCuenta";
+end $$;
+
+create or replace function Distribution.fxEmpresasSEL(Id integer, IdUsuario integer)
+returns table ("IdEmpresa" integer, "Codigo" varchar, "IdSucursal" integer, "Activo" boolean, "LastUpdate" timestamp,
+    "CreateDate" timestamp,
+    "PCUpdate" varchar, "UserCreate" integer, "UserUpdate" integer, "ActivateDate" timestamp, "DeactivateDate" timestamp,
+        "IdCuenta" integer)
+language sql stable as $$
+    select c."IdEmpresa", c."Codigo", c."IdSucursal", c."Activo", c."LastUpdate", c."CreateDate", c."PCUpdate", c."UserCreate",
+        c."UserUpdate",
+           c."ActivateDate", c."DeactivateDate", c."IdCuenta"
+    from Distribution.Empresas c where c."IdEmpresa" = $1
+$$;
+
+create or replace function Distribution.EmpresasDEL(Id integer) returns void language sql as $$
+    delete from Distribution.Empresas where "IdEmpresa" = $1
+$$;
+
+create or replace function Distribution.EmpresasStatus(Id integer, Activo boolean, IdUsuario integer) returns void language sql as $$
+    update Distribution.Empresas set "Activo" = $2, "UserUpdate" = $3, "LastUpdate" = localtimestamp,
+        "ActivateDate" = case when $2 then localtimestamp else "ActivateDate" end,
+        "DeactivateDate" = case when $2 then null else localtimestamp end
+    where "IdEmpresa" = $1
+$$;
+
+create or replace function Distribution.fxEmpresasExists(Id integer) returns boolean language sql stable as $$
+    select exists (select 1 from Distribution.Empresas where "IdEmpresa" = $1)
+$$;
+
+create or replace function Distribution.fxEmpresasID(Codigo varchar, IdSucursal integer) returns integer language sql stable as $$
+    select coalesce((select "IdEmpresa" from Distribution.Empresas where "Codigo" = $1), 0)
+$$;
+
+create or replace function Distribution.fxEmpresasLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "Activo" boolean, "Estatus" varchar) language sql stable as $$
+    select c."IdEmpresa", c."Codigo", coalesce(e."Nombre", '')::varchar, c."Activo",
+        (case when c."Activo" then 'Activo' else 'Inactivo' end)::varchar
+    from Distribution.Empresas c left join dbo.Empresas e on e."IdEmpresa" = c."IdEmpresa"
+$$;
+
+create or replace function Distribution.fxEmpresasSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language sql stable as $$
+    select c."IdEmpresa", c."Codigo", coalesce(e."Nombre", '')::varchar
+    from Distribution.Empresas c left join dbo.Empresas e on e."IdEmpresa" = c."IdEmpresa"
+    where c."Codigo" ilike '%' || $2 || '%' or e."Nombre" ilike '%' || $2 || '%'
+$$;
+
+-- Distribution.Sucursales: datos de distribución de la sucursal, con la llave de dbo.Sucursales (SucursalService: sin fila, GetDetail
+-- lee la sucursal base). IdAreaInventario es el área de Inventory.Areas donde RutasRepartoService crea el almacén de cada ruta.
+create table if not exists Distribution.Sucursales (
+    "IdSucursal" integer primary key,
+    "Codigo" varchar(50) not null,
+    "IdEmpresa" integer not null default 0,
+    "Activo" boolean not null default true,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "CreateDate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserCreate" integer not null default 0,
+    "UserUpdate" integer not null default 0,
+    "ActivateDate" timestamp not null default localtimestamp,
+    "DeactivateDate" timestamp null,
+    "IdUnidadNegocio" integer not null default 0,
+    "IdEstVen" integer not null default 0,
+    "IdAreaInventario" integer not null default 0,
+    "Latitud" numeric(18,8) not null default 0,
+    "Longitud" numeric(18,8) not null default 0,
+    "AreaDistribucion" text not null default '',
+    "IdCuenta" integer not null default 0
+);
+
+create or replace function Distribution.SucursalesUPD(INOUT Id integer, Codigo varchar, IdEmpresa integer, IdSucursal integer,
+    UserUpdate integer,
+    PCUpdate varchar, IdUnidadNegocio integer, IdEstVen integer, IdAreaInventario integer, Latitud numeric, Longitud numeric,
+    AreaDistribucion text, IdCuenta integer)
+returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if Id = 0 then
+        Id := IdSucursal;
+    end if;
+    insert into Distribution.Sucursales ("IdSucursal", "Codigo", "IdEmpresa", "PCUpdate", "UserCreate", "UserUpdate", "IdUnidadNegocio",
+        "IdEstVen",
+        "IdAreaInventario", "Latitud", "Longitud", "AreaDistribucion", "IdCuenta")
+    values (Id, Codigo, IdEmpresa, PCUpdate, UserUpdate, UserUpdate, coalesce(IdUnidadNegocio, 0), coalesce(IdEstVen, 0),
+        coalesce(IdAreaInventario, 0), coalesce(Latitud, 0), coalesce(Longitud, 0), coalesce(AreaDistribucion, ''), coalesce(IdCuenta, 0))
+    on conflict ("IdSucursal") do update set "Codigo" = excluded."Codigo", "IdEmpresa" = excluded."IdEmpresa",
+        "PCUpdate" = excluded."PCUpdate",
+        "UserUpdate" = excluded."UserUpdate", "LastUpdate" = localtimestamp, "IdUnidadNegocio" = excluded."IdUnidadNegocio",
+        "IdEstVen" = excluded."IdEstVen", "IdAreaInventario" = excluded."IdAreaInventario", "Latitud" = excluded."Latitud",
+        "Longitud" = excluded."Longitud", "AreaDistribucion" = excluded."AreaDistribucion", "IdCuenta" = excluded."IdCuenta";
+end $$;
+
+create or replace function Distribution.fxSucursalesSEL(Id integer, IdUsuario integer)
+returns table ("IdSucursal" integer, "Codigo" varchar, "IdEmpresa" integer, "Activo" boolean, "LastUpdate" timestamp,
+    "CreateDate" timestamp,
+    "PCUpdate" varchar, "UserCreate" integer, "UserUpdate" integer, "ActivateDate" timestamp, "DeactivateDate" timestamp,
+    "IdUnidadNegocio" integer, "IdEstVen" integer, "IdAreaInventario" integer, "Latitud" numeric, "Longitud" numeric,
+        "AreaDistribucion" text,
+    "IdCuenta" integer) language sql stable as $$
+    select c."IdSucursal", c."Codigo", c."IdEmpresa", c."Activo", c."LastUpdate", c."CreateDate", c."PCUpdate", c."UserCreate",
+        c."UserUpdate",
+           c."ActivateDate", c."DeactivateDate", c."IdUnidadNegocio", c."IdEstVen", c."IdAreaInventario", c."Latitud", c."Longitud",
+           c."AreaDistribucion", c."IdCuenta"
+    from Distribution.Sucursales c where c."IdSucursal" = $1
+$$;
+
+create or replace function Distribution.SucursalesDEL(Id integer) returns void language sql as $$
+    delete from Distribution.Sucursales where "IdSucursal" = $1
+$$;
+
+create or replace function Distribution.SucursalesStatus(Id integer, Activo boolean, IdUsuario integer) returns void language sql as $$
+    update Distribution.Sucursales set "Activo" = $2, "UserUpdate" = $3, "LastUpdate" = localtimestamp,
+        "ActivateDate" = case when $2 then localtimestamp else "ActivateDate" end,
+        "DeactivateDate" = case when $2 then null else localtimestamp end
+    where "IdSucursal" = $1
+$$;
+
+create or replace function Distribution.fxSucursalesExists(Id integer) returns boolean language sql stable as $$
+    select exists (select 1 from Distribution.Sucursales where "IdSucursal" = $1)
+$$;
+
+create or replace function Distribution.fxSucursalesID(Codigo varchar, IdSucursal integer) returns integer language sql stable as $$
+    select coalesce((select "IdSucursal" from Distribution.Sucursales where "Codigo" = $1), 0)
+$$;
+
+create or replace function Distribution.fxSucursalesLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "Activo" boolean, "Estatus" varchar) language sql stable as $$
+    select c."IdSucursal", c."Codigo", coalesce(s."Nombre", '')::varchar, c."Activo",
+        (case when c."Activo" then 'Activo' else 'Inactivo' end)::varchar
+    from Distribution.Sucursales c left join dbo.Sucursales s on s."IdSucursal" = c."IdSucursal"
+$$;
+
+create or replace function Distribution.fxSucursalesSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language sql stable as $$
+    select c."IdSucursal", c."Codigo", coalesce(s."Nombre", '')::varchar
+    from Distribution.Sucursales c left join dbo.Sucursales s on s."IdSucursal" = c."IdSucursal"
+    where c."Codigo" ilike '%' || $2 || '%' or s."Nombre" ilike '%' || $2 || '%'
+$$;
+
+-- Sucursales de distribución activas de la empresa (SucursalService.LoadList)
+create or replace function Distribution.fxSucursalesCBO(IdEmpresa integer)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language sql stable as $$
+    select c."IdSucursal", c."Codigo", coalesce(s."Nombre", '')::varchar
+    from Distribution.Sucursales c left join dbo.Sucursales s on s."IdSucursal" = c."IdSucursal"
+    where c."IdEmpresa" = $1 and c."Activo" order by c."Codigo"
+$$;
+
+-- Tipos de nodo de la estructura de venta (EstVenInfo.IdTipoEstVen, lista de EstVenService.LoadListTipos). Ningún código los escribe:
+-- van en la semilla.
+create table if not exists Distribution.EstVenTipos (
+    "IdTipoEstVen" integer generated by default as identity primary key,
+    "Nombre" varchar(100) not null
+);
+
+create or replace function Distribution.fxEstVenTiposCBO(IdSucursal integer)
+returns table ("ID" integer, "Nombre" varchar) language sql stable as $$
+    select "IdTipoEstVen", "Nombre" from Distribution.EstVenTipos order by "IdTipoEstVen"
+$$;
+
+-- Distribution.EstVen: jerarquía de la estructura de venta (EstVenService: HierarchyService, api/distribucion/est-ven). Nivel, Path
+-- ('/1/4/') y NamedPath se recalculan con EstVenRefresh; IsLeaf se calcula. Los nodos nuevos llegan sin código ("Nuevo nodo").
+create table if not exists Distribution.EstVen (
+    "IdEstVen" integer generated by default as identity primary key,
+    "Codigo" varchar(30) not null,
+    "IdEmpresa" integer not null default 0,
+    "IdSucursal" integer not null default 0,
+    "Activo" boolean not null default true,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "CreateDate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserCreate" integer not null default 0,
+    "UserUpdate" integer not null default 0,
+    "ActivateDate" timestamp not null default localtimestamp,
+    "DeactivateDate" timestamp null,
+    "Nombre" varchar(100) not null default '',
+    "IdPadre" integer not null default 0,
+    "Orden" integer not null default 0,
+    "Nivel" integer not null default 1,
+    "Path" varchar(500) not null default '',
+    "NamedPath" varchar(1000) not null default '',
+    "IdCuenta" integer not null default 0,
+    "IdTipoEstVen" integer not null default 0,
+    "IdEmpleado" integer not null default 0,
+    "IdEmpleadoAux" integer not null default 0,
+    "CantRutasPrev" integer not null default 0,
+    "CantRutasRep" integer not null default 0
+);
+create unique index if not exists EstVenCodigo on Distribution.EstVen ("Codigo", "IdSucursal") where "Codigo" <> '';
+
+-- Recalcula Nivel, Path y NamedPath del nodo y de todos sus descendientes.
+create or replace function Distribution.EstVenRefresh(Id integer) returns void language sql as $$
+    with recursive arbol as (
+        select n."IdEstVen", coalesce(p."Nivel", 0) + 1 as nivel, coalesce(p."Path", '/') || n."IdEstVen" || '/' as path,
+               coalesce(p."NamedPath" || '/', '') || n."Nombre" as namedpath
+        from Distribution.EstVen n left join Distribution.EstVen p on p."IdEstVen" = n."IdPadre"
+        where n."IdEstVen" = $1
+        union all
+        select h."IdEstVen", a.nivel + 1, a.path || h."IdEstVen" || '/', a.namedpath || '/' || h."Nombre"
+        from Distribution.EstVen h join arbol a on h."IdPadre" = a."IdEstVen"
+    )
+    update Distribution.EstVen n set "Nivel" = a.nivel, "Path" = a.path, "NamedPath" = a.namedpath
+    from arbol a where a."IdEstVen" = n."IdEstVen"
+$$;
+
+create or replace function Distribution.EstVenUPD(INOUT Id integer, Codigo varchar, IdEmpresa integer, IdSucursal integer,
+    UserUpdate integer,
+    PCUpdate varchar, Nombre varchar, IdPadre integer, IdCuenta integer, IdTipoEstVen integer, IdEmpleado integer, IdEmpleadoAux integer,
+    CantRutasPrev integer, CantRutasRep integer)
+returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if Id = 0 then
+        insert into Distribution.EstVen ("Codigo", "IdEmpresa", "IdSucursal", "PCUpdate", "UserCreate", "UserUpdate", "Nombre", "IdPadre",
+            "Orden",
+            "IdCuenta", "IdTipoEstVen", "IdEmpleado", "IdEmpleadoAux", "CantRutasPrev", "CantRutasRep")
+        values (coalesce(Codigo, ''), IdEmpresa, IdSucursal, PCUpdate, UserUpdate, UserUpdate, coalesce(Nombre, ''), IdPadre,
+            (select count(*) + 1 from Distribution.EstVen h where h."IdPadre" = IdPadre), IdCuenta, IdTipoEstVen, IdEmpleado, IdEmpleadoAux,
+            CantRutasPrev, CantRutasRep)
+        returning "IdEstVen" into Id;
+    else
+        update Distribution.EstVen n set "Codigo" = coalesce(Codigo, ''), "IdEmpresa" = IdEmpresa, "IdSucursal" = IdSucursal,
+            "UserUpdate" = UserUpdate, "PCUpdate" = PCUpdate, "LastUpdate" = localtimestamp, "Nombre" = coalesce(Nombre, ''),
+            "Orden" = case when n."IdPadre" = IdPadre then n."Orden"
+                           else (select count(*) + 1 from Distribution.EstVen h where h."IdPadre" = IdPadre) end,
+            "IdPadre" = IdPadre, "IdCuenta" = IdCuenta, "IdTipoEstVen" = IdTipoEstVen, "IdEmpleado" = IdEmpleado,
+                "IdEmpleadoAux" = IdEmpleadoAux,
+            "CantRutasPrev" = CantRutasPrev, "CantRutasRep" = CantRutasRep
+        where n."IdEstVen" = Id;
+    end if;
+    perform Distribution.EstVenRefresh(Id);
+end $$;
+
+create type Distribution.EstVenNodo as (
+    "IdEstVen" integer, "Codigo" varchar, "IdSucursal" integer, "IdEmpresa" integer, "Activo" boolean,
+    "LastUpdate" timestamp, "CreateDate" timestamp, "PCUpdate" varchar, "UserCreate" integer, "UserUpdate" integer,
+    "ActivateDate" timestamp, "DeactivateDate" timestamp,
+    "Nombre" varchar, "IdPadre" integer, "Orden" integer, "Nivel" integer, "Path" varchar, "IsLeaf" boolean, "NamedPath" varchar,
+    "IdCuenta" integer, "IdTipoEstVen" integer, "IdEmpleado" integer, "IdEmpleadoAux" integer, "CantRutasPrev" integer,
+        "CantRutasRep" integer
+);
+
+-- Nodos con las columnas de HierarchyService (GetDetail y GetDetailFromRow).
+create or replace function Distribution.fxEstVenNodos() returns setof Distribution.EstVenNodo language sql stable as $$
+    select c."IdEstVen", c."Codigo", c."IdSucursal", c."IdEmpresa", c."Activo", c."LastUpdate", c."CreateDate", c."PCUpdate",
+        c."UserCreate",
+           c."UserUpdate", c."ActivateDate", c."DeactivateDate", c."Nombre", c."IdPadre", c."Orden", c."Nivel", c."Path",
+           not exists (select 1 from Distribution.EstVen h where h."IdPadre" = c."IdEstVen"), c."NamedPath",
+           c."IdCuenta", c."IdTipoEstVen", c."IdEmpleado", c."IdEmpleadoAux", c."CantRutasPrev", c."CantRutasRep"
+    from Distribution.EstVen c
+$$;
+
+create or replace function Distribution.fxEstVenSEL(Id integer,
+    IdUsuario integer) returns setof Distribution.EstVenNodo language sql stable as $$
+    select * from Distribution.fxEstVenNodos() n where n."IdEstVen" = $1
+$$;
+
+create or replace function Distribution.EstVenDEL(Id integer) returns void language sql as $$
+    delete from Distribution.EstVen where "IdEstVen" = $1
+$$;
+
+create or replace function Distribution.EstVenStatus(Id integer, Activo boolean, IdUsuario integer) returns void language sql as $$
+    update Distribution.EstVen set "Activo" = $2, "UserUpdate" = $3, "LastUpdate" = localtimestamp,
+        "ActivateDate" = case when $2 then localtimestamp else "ActivateDate" end,
+        "DeactivateDate" = case when $2 then null else localtimestamp end
+    where "IdEstVen" = $1
+$$;
+
+create or replace function Distribution.fxEstVenExists(Id integer) returns boolean language sql stable as $$
+    select exists (select 1 from Distribution.EstVen where "IdEstVen" = $1)
+$$;
+
+create or replace function Distribution.fxEstVenID(Codigo varchar, IdSucursal integer) returns integer language sql stable as $$
+    select coalesce((select "IdEstVen" from Distribution.EstVen where "Codigo" = $1 and "IdSucursal" = $2 and "Codigo" <> ''), 0)
+$$;
+
+create or replace function Distribution.fxEstVenLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "NamedPath" varchar, "Activo" boolean,
+    "Estatus" varchar) language sql stable as $$
+    select c."IdEstVen", c."Codigo", c."Nombre", c."NamedPath", c."Activo",
+        (case when c."Activo" then 'Activo' else 'Inactivo' end)::varchar
+    from Distribution.EstVen c where c."IdSucursal" = $2 or $2 = 0
+$$;
+
+create or replace function Distribution.fxEstVenSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "NamedPath" varchar) language sql stable as $$
+    select c."IdEstVen", c."Codigo", c."Nombre", c."NamedPath" from Distribution.EstVen c
+    where (c."IdSucursal" = $1 or $1 = 0) and (c."Codigo" ilike '%' || $2 || '%' or c."Nombre" ilike '%' || $2 || '%')
+$$;
+
+-- Hijos directos de un nodo (HierarchyService.LoadChildren; "Identity" es el ID).
+create or replace function Distribution.fxEstVenchildren(IdEmpresa integer, IdPadre integer)
+returns table ("Identity" integer, "Nombre" varchar, "Orden" integer) language sql stable as $$
+    select c."IdEstVen", c."Nombre", c."Orden" from Distribution.EstVen c where c."IdPadre" = $2 and (c."IdEmpresa" = $1 or $1 = 0)
+$$;
+
+-- Descendientes de un nodo (HierarchyService.LoadHierarchy).
+create or replace function Distribution.fxEstVenHierarchy(IdEmpresa integer, IdPadre integer) returns setof Distribution.EstVenNodo
+language sql stable as $$
+    select n.* from Distribution.fxEstVenNodos() n
+    join Distribution.EstVen p on p."IdEstVen" = $2 and n."Path" like p."Path" || '_%'
+$$;
+
+-- HierarchyService.MoveNode: lleva el nodo bajo otro padre en la posición Orden y recorre a sus hermanos.
+create or replace function Distribution.EstVenMoveNode(Id integer, IdPadre integer, Orden integer) returns void language plpgsql as $$
+#variable_conflict use_variable
+begin
+    update Distribution.EstVen h set "Orden" = h."Orden" + 1 where h."IdPadre" = IdPadre and h."Orden" >= Orden and h."IdEstVen" <> Id;
+    update Distribution.EstVen n set "IdPadre" = IdPadre, "Orden" = Orden, "LastUpdate" = localtimestamp where n."IdEstVen" = Id;
+    perform Distribution.EstVenRefresh(Id);
+end $$;
+
+-- Distribution.FormasVentas: jerarquía de formas de venta (FormaVentaService: HierarchyService, api/distribucion/formas-ventas); cada
+-- nodo dice con qué tipo de conteo regresa lo que no se vendió (IdTipoConteo) y con qué tipos de pago se cobra (FormasVentasTiposPagos).
+create table if not exists Distribution.FormasVentas (
+    "IdFormaVenta" integer generated by default as identity primary key,
+    "Codigo" varchar(30) not null,
+    "IdEmpresa" integer not null default 0,
+    "IdSucursal" integer not null default 0,
+    "Activo" boolean not null default true,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "CreateDate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserCreate" integer not null default 0,
+    "UserUpdate" integer not null default 0,
+    "ActivateDate" timestamp not null default localtimestamp,
+    "DeactivateDate" timestamp null,
+    "Nombre" varchar(100) not null default '',
+    "IdPadre" integer not null default 0,
+    "Orden" integer not null default 0,
+    "Nivel" integer not null default 1,
+    "Path" varchar(500) not null default '',
+    "NamedPath" varchar(1000) not null default '',
+    "IdTipoConteo" integer not null default 0
+);
+create unique index if not exists FormasVentasCodigo on Distribution.FormasVentas ("Codigo", "IdSucursal") where "Codigo" <> '';
+
+create or replace function Distribution.FormasVentasRefresh(Id integer) returns void language sql as $$
+    with recursive arbol as (
+        select n."IdFormaVenta", coalesce(p."Nivel", 0) + 1 as nivel, coalesce(p."Path", '/') || n."IdFormaVenta" || '/' as path,
+               coalesce(p."NamedPath" || '/', '') || n."Nombre" as namedpath
+        from Distribution.FormasVentas n left join Distribution.FormasVentas p on p."IdFormaVenta" = n."IdPadre"
+        where n."IdFormaVenta" = $1
+        union all
+        select h."IdFormaVenta", a.nivel + 1, a.path || h."IdFormaVenta" || '/', a.namedpath || '/' || h."Nombre"
+        from Distribution.FormasVentas h join arbol a on h."IdPadre" = a."IdFormaVenta"
+    )
+    update Distribution.FormasVentas n set "Nivel" = a.nivel, "Path" = a.path, "NamedPath" = a.namedpath
+    from arbol a where a."IdFormaVenta" = n."IdFormaVenta"
+$$;
+
+create or replace function Distribution.FormasVentasUPD(INOUT Id integer, Codigo varchar, IdEmpresa integer, IdSucursal integer,
+    UserUpdate integer,
+    PCUpdate varchar, Nombre varchar, IdPadre integer, IdTipoConteo integer)
+returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if Id = 0 then
+        insert into Distribution.FormasVentas ("Codigo", "IdEmpresa", "IdSucursal", "PCUpdate", "UserCreate", "UserUpdate", "Nombre",
+            "IdPadre",
+            "Orden", "IdTipoConteo")
+        values (coalesce(Codigo, ''), IdEmpresa, IdSucursal, PCUpdate, UserUpdate, UserUpdate, coalesce(Nombre, ''), IdPadre,
+            (select count(*) + 1 from Distribution.FormasVentas h where h."IdPadre" = IdPadre), IdTipoConteo)
+        returning "IdFormaVenta" into Id;
+    else
+        update Distribution.FormasVentas n set "Codigo" = coalesce(Codigo, ''), "IdEmpresa" = IdEmpresa, "IdSucursal" = IdSucursal,
+            "UserUpdate" = UserUpdate, "PCUpdate" = PCUpdate, "LastUpdate" = localtimestamp, "Nombre" = coalesce(Nombre, ''),
+            "Orden" = case when n."IdPadre" = IdPadre then n."Orden"
+                           else (select count(*) + 1 from Distribution.FormasVentas h where h."IdPadre" = IdPadre) end,
+            "IdPadre" = IdPadre, "IdTipoConteo" = IdTipoConteo
+        where n."IdFormaVenta" = Id;
+    end if;
+    perform Distribution.FormasVentasRefresh(Id);
+end $$;
+
+create type Distribution.FormaVentaNodo as (
+    "IdFormaVenta" integer, "Codigo" varchar, "IdSucursal" integer, "IdEmpresa" integer, "Activo" boolean,
+    "LastUpdate" timestamp, "CreateDate" timestamp, "PCUpdate" varchar, "UserCreate" integer, "UserUpdate" integer,
+    "ActivateDate" timestamp, "DeactivateDate" timestamp,
+    "Nombre" varchar, "IdPadre" integer, "Orden" integer, "Nivel" integer, "Path" varchar, "IsLeaf" boolean, "NamedPath" varchar,
+    "IdTipoConteo" integer
+);
+
+create or replace function Distribution.fxFormasVentasNodos() returns setof Distribution.FormaVentaNodo language sql stable as $$
+    select c."IdFormaVenta", c."Codigo", c."IdSucursal", c."IdEmpresa", c."Activo", c."LastUpdate", c."CreateDate", c."PCUpdate",
+        c."UserCreate",
+           c."UserUpdate", c."ActivateDate", c."DeactivateDate", c."Nombre", c."IdPadre", c."Orden", c."Nivel", c."Path",
+           not exists (select 1 from Distribution.FormasVentas h where h."IdPadre" = c."IdFormaVenta"), c."NamedPath", c."IdTipoConteo"
+    from Distribution.FormasVentas c
+$$;
+
+create or replace function Distribution.fxFormasVentasSEL(Id integer, IdUsuario integer) returns setof Distribution.FormaVentaNodo
+language sql stable as $$
+    select * from Distribution.fxFormasVentasNodos() n where n."IdFormaVenta" = $1
+$$;
+
+create or replace function Distribution.FormasVentasDEL(Id integer) returns void language sql as $$
+    delete from Distribution.FormasVentas where "IdFormaVenta" = $1
+$$;
+
+create or replace function Distribution.FormasVentasStatus(Id integer, Activo boolean, IdUsuario integer) returns void language sql as $$
+    update Distribution.FormasVentas set "Activo" = $2, "UserUpdate" = $3, "LastUpdate" = localtimestamp,
+        "ActivateDate" = case when $2 then localtimestamp else "ActivateDate" end,
+        "DeactivateDate" = case when $2 then null else localtimestamp end
+    where "IdFormaVenta" = $1
+$$;
+
+create or replace function Distribution.fxFormasVentasExists(Id integer) returns boolean language sql stable as $$
+    select exists (select 1 from Distribution.FormasVentas where "IdFormaVenta" = $1)
+$$;
+
+create or replace function Distribution.fxFormasVentasID(Codigo varchar, IdSucursal integer) returns integer language sql stable as $$
+    select coalesce((select "IdFormaVenta" from Distribution.FormasVentas where "Codigo" = $1 and "IdSucursal" = $2 and "Codigo" <> ''), 0)
+$$;
+
+create or replace function Distribution.fxFormasVentasLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "NamedPath" varchar, "Activo" boolean,
+    "Estatus" varchar) language sql stable as $$
+    select c."IdFormaVenta", c."Codigo", c."Nombre", c."NamedPath", c."Activo",
+        (case when c."Activo" then 'Activo' else 'Inactivo' end)::varchar
+    from Distribution.FormasVentas c where c."IdSucursal" = $2 or $2 = 0
+$$;
+
+create or replace function Distribution.fxFormasVentasSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "NamedPath" varchar) language sql stable as $$
+    select c."IdFormaVenta", c."Codigo", c."Nombre", c."NamedPath" from Distribution.FormasVentas c
+    where (c."IdSucursal" = $1 or $1 = 0) and (c."Codigo" ilike '%' || $2 || '%' or c."Nombre" ilike '%' || $2 || '%')
+$$;
+
+create or replace function Distribution.fxFormasVentaschildren(IdEmpresa integer, IdPadre integer)
+returns table ("Identity" integer, "Nombre" varchar, "Orden" integer) language sql stable as $$
+    select c."IdFormaVenta", c."Nombre",
+        c."Orden" from Distribution.FormasVentas c where c."IdPadre" = $2 and (c."IdEmpresa" = $1 or $1 = 0)
+$$;
+
+create or replace function Distribution.fxFormasVentasHierarchy(IdEmpresa integer,
+    IdPadre integer) returns setof Distribution.FormaVentaNodo
+language sql stable as $$
+    select n.* from Distribution.fxFormasVentasNodos() n
+    join Distribution.FormasVentas p on p."IdFormaVenta" = $2 and n."Path" like p."Path" || '_%'
+$$;
+
+create or replace function Distribution.FormasVentasMoveNode(Id integer, IdPadre integer, Orden integer) returns void language plpgsql as $$
+#variable_conflict use_variable
+begin
+    update Distribution.FormasVentas h set "Orden" = h."Orden" + 1 where h."IdPadre" = IdPadre and h."Orden" >= Orden and h."IdFormaVenta" <> Id;
+    update Distribution.FormasVentas n set "IdPadre" = IdPadre, "Orden" = Orden, "LastUpdate" = localtimestamp where n."IdFormaVenta" = Id;
+    perform Distribution.FormasVentasRefresh(Id);
+end $$;
+
+-- Tipos de pago con que se cobra una forma de venta (FormaVentaService.GetTiposPagos; la cobranza de reparto reparte el importe de
+-- cada pedido entre ellos). FormaVentaService.Update no los guarda: ningún código de la parte escribe esta tabla.
+create table if not exists Distribution.FormasVentasTiposPagos (
+    "IdFormaVentaTipoPago" integer generated by default as identity primary key,
+    "IdFormaVenta" integer not null references Distribution.FormasVentas on delete cascade,
+    "IdTipoPago" integer not null,
+    unique ("IdFormaVenta", "IdTipoPago")
+);
+
+create or replace function Distribution.fxFormasVentasTiposPagosByFormaVenta(IdFormaVenta integer)
+returns table ("ID" integer, "IdTipoPago" integer) language sql stable as $$
+    select "IdFormaVentaTipoPago", "IdTipoPago" from Distribution.FormasVentasTiposPagos where "IdFormaVenta" = $1 order by 1
+$$;
+
+-- Días de una frecuencia (FrecuenciaService.FrecuenciaDiaSEL/UPD/DEL/Exists): Dia 1 a 7 y si ese día se visita.
+create table if not exists Distribution.FrecuenciasDias (
+    "IdFrecuenciaDia" integer generated by default as identity primary key,
+    "IdFrecuencia" integer not null references Distribution.Frecuencias on delete cascade,
+    "Dia" integer not null,
+    "Visita" boolean not null default false
+);
+
+create or replace function Distribution.fxFrecuenciaDiaSEL(IdFrecuencia integer)
+returns table ("identity" integer, "IdFrecuencia" integer, "Dia" integer, "Visita" boolean) language sql stable as $$
+    select "IdFrecuenciaDia", "IdFrecuencia", "Dia", "Visita" from Distribution.FrecuenciasDias where "IdFrecuencia" = $1 order by "Dia"
+$$;
+
+create or replace function Distribution.fxFrecuenciaDiaExist(IdFrecuencia integer) returns integer language sql stable as $$
+    select count(*)::integer from Distribution.FrecuenciasDias where "IdFrecuencia" = $1
+$$;
+
+create or replace function Distribution.FrecuenciaDiaDEL(IdFrecuencia integer) returns void language sql as $$
+    delete from Distribution.FrecuenciasDias where "IdFrecuencia" = $1
+$$;
+
+-- IdFrecuenciaDia 0 agrega el día; otro lo actualiza.
+create or replace function Distribution.FrecuenciaDiaUPD(IdFrecuenciaDia integer, IdFrecuencia integer, Dia integer, Visita boolean)
+returns void language plpgsql as $$
+#variable_conflict use_variable
+begin
+    update Distribution.FrecuenciasDias d set "Dia" = Dia,
+        "Visita" = Visita where d."IdFrecuenciaDia" = IdFrecuenciaDia and IdFrecuenciaDia > 0;
+    if not found then
+        insert into Distribution.FrecuenciasDias ("IdFrecuencia", "Dia", "Visita") values (IdFrecuencia, Dia, Visita);
+    end if;
+end $$;
+
+-- Células activas de la sucursal (CelulaService.LoadList)
+create or replace function Distribution.fxCelulasCBO(IdSucursal integer)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language sql stable as $$
+    select "IdCelula", "Codigo", "Nombre" from Distribution.Celulas where "IdSucursal" = $1 and "Activo" order by "Nombre"
+$$;
+
+-- Clientes con su posición (la del cliente de venta) para la planeación de territorios (TerritoryService.GetClientes).
+create or replace function Distribution.fxClientesPosicionesLST()
+returns table ("IdCliente" integer, "Codigo" varchar, "CodigoBarras" varchar, "Nombre" varchar, "Latitud" double precision,
+    "Longitud" double precision) language sql stable as $$
+    select c."IdCliente", c."Codigo", c."CodigoBarras", v."Nombre", v."Latitud", v."Longitud"
+    from Distribution.Clientes c join Sales.Clientes v on v."IdCliente" = c."IdClienteVentas"
+    where c."Activo" and (v."Latitud" <> 0 or v."Longitud" <> 0)
+$$;
+
+-- Rutas que atienden a un cliente: las de preventa y de reparto que tienen su célula (ClienteService.GetClientesRutas).
+create or replace function Distribution.fxClienteRutasList(IdCliente integer)
+returns table ("TipoRuta" varchar, "IdRuta" integer, "Codigo" varchar, "Nombre" varchar) language sql stable as $$
+    select 'P'::varchar, r."IdRutaPreventa", r."Codigo", r."Nombre"
+    from Distribution.Clientes c
+    join Distribution.RutasPreventaCelulas rc on rc."IdCelula" = c."IdCelula"
+    join Distribution.RutasPreventa r on r."IdRutaPreventa" = rc."IdRutaPreventa"
+    where c."IdCliente" = $1
+    union all
+    select 'R'::varchar, r."IdRutaReparto", r."Codigo", r."Nombre"
+    from Distribution.Clientes c
+    join Distribution.RutasRepartoCelulas rc on rc."IdCelula" = c."IdCelula"
+    join Distribution.RutasReparto r on r."IdRutaReparto" = rc."IdRutaReparto"
+    where c."IdCliente" = $1
+    order by 1, 3
+$$;
+
+-- ProductosService.ArticuloAsignadoCheck: si el artículo de inventario ya es un producto de distribución.
+create or replace function Distribution.fxProductoAsignadoCheck(IdArticuloStock integer) returns boolean language sql stable as $$
+    select exists (select 1 from Distribution.Productos p join Sales.Articulos a on a."IdArticulo" = p."IdArticulo"
+                   where a."IdArticuloStock" = $1)
+$$;
+
+-- Contenedores de un producto (ProductosService.GetContenedores): los del catálogo de contenedores que llevan el producto; cada
+-- contenedor lleva el contenido del producto.
+create or replace function Distribution.fxProductosContenedoresByProducto(IdProducto integer)
+returns table ("ID" integer, "IdContenedor" integer, "Piezas" numeric) language sql stable as $$
+    select c."IdContenedor", c."IdContenedor", p."Contenido"
+    from Distribution.Contenedores c join Distribution.Productos p on p."IdProducto" = c."IdProducto"
+    where c."IdProducto" = $1 and c."Activo" order by c."IdContenedor"
+$$;
+
+-- Productos de una gama (GamaService.AddMembers/RemoveMember/LoadProductosList)
+create table if not exists Distribution.GamasProductos (
+    "IdGama" integer not null references Distribution.Gamas on delete cascade,
+    "IdProducto" integer not null references Distribution.Productos on delete cascade,
+    primary key ("IdGama", "IdProducto")
+);
+
+create or replace function Distribution.GamaProductosINS(IdGama integer, IdProducto integer) returns void language sql as $$
+    insert into Distribution.GamasProductos values ($1, $2) on conflict do nothing
+$$;
+
+create or replace function Distribution.GamaProductosDEL(IdGama integer, IdProducto integer) returns void language sql as $$
+    delete from Distribution.GamasProductos where "IdGama" = $1 and "IdProducto" = $2
+$$;
+
+create or replace function Distribution.fxGamaProductos(IdGama integer)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "Activo" boolean) language sql stable as $$
+    select p."IdProducto", p."Codigo", coalesce(a."Nombre", '')::varchar, p."Activo"
+    from Distribution.GamasProductos g join Distribution.Productos p on p."IdProducto" = g."IdProducto"
+    left join Sales.Articulos a on a."IdArticulo" = p."IdArticulo"
+    where g."IdGama" = $1 order by p."Codigo"
+$$;
+
+-- Grupos de beneficios activos (GrupoBeneficiosService.LoadList)
+create or replace function Distribution.fxBeneficiosCBO()
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language sql stable as $$
+    select "IdGrupoBeneficio", "Codigo", "Nombre" from Distribution.GruposBeneficios where "Activo" order by "Nombre"
+$$;
+
+-- Tipos de conteo activos de la sucursal (TipoConteoService.LoadTipoConteoCBO)
+create or replace function Distribution.fxTiposConteosCBO(IdUsuario integer, IdSucursal integer)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "TAG" varchar) language sql stable as $$
+    select "IdTipoConteo", "Codigo", "Nombre",
+        "TAG" from Distribution.TiposConteos where ("IdSucursal" = $2 or $2 = 0) and "Activo" order by "Nombre"
+$$;
+
+-- Células de una ruta de preventa (RutasPreventaService.AddMembers/RemoveMember/LoadCelulasList)
+create table if not exists Distribution.RutasPreventaCelulas (
+    "IdRutaPreventa" integer not null references Distribution.RutasPreventa on delete cascade,
+    "IdCelula" integer not null references Distribution.Celulas on delete cascade,
+    primary key ("IdRutaPreventa", "IdCelula")
+);
+
+create or replace function Distribution.RutasPreventaCelulasINS(IdRutaPreventa integer, IdCelula integer) returns void language sql as $$
+    insert into Distribution.RutasPreventaCelulas values ($1, $2) on conflict do nothing
+$$;
+
+create or replace function Distribution.RutasPreventaCelulasDEL(IdRutaPreventa integer, IdCelula integer) returns void language sql as $$
+    delete from Distribution.RutasPreventaCelulas where "IdRutaPreventa" = $1 and "IdCelula" = $2
+$$;
+
+create or replace function Distribution.fxRutasPreventaCelulas(IdRutaPreventa integer)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "Activo" boolean, "Estatus" varchar) language sql stable as $$
+    select c."IdCelula", c."Codigo", c."Nombre", c."Activo", (case when c."Activo" then 'Activo' else 'Inactivo' end)::varchar
+    from Distribution.RutasPreventaCelulas r join Distribution.Celulas c on c."IdCelula" = r."IdCelula"
+    where r."IdRutaPreventa" = $1 order by c."Codigo"
+$$;
+
+-- Reparto diario de una ruta de preventa con TipoReparto 'D': qué ruta de reparto entrega lo que se vende cada día (1 lunes .. 7 domingo).
+create table if not exists Distribution.RutasRepartosDiario (
+    "IdRutaPreventa" integer not null references Distribution.RutasPreventa on delete cascade,
+    "Dia" integer not null,
+    "IdRutaReparto" integer not null,
+    primary key ("IdRutaPreventa", "Dia")
+);
+
+create or replace function Distribution.RutasRepartosDiarioUPD(IdRutaPreventa integer, Dia integer,
+    IdRutaReparto integer) returns void language sql as $$
+    insert into Distribution.RutasRepartosDiario values ($1, $2, $3) on conflict ("IdRutaPreventa",
+        "Dia") do update set "IdRutaReparto" = excluded."IdRutaReparto"
+$$;
+
+-- RutasPreventaService.getRepartoDiario (el parámetro se llama IdSucursal pero lleva la ruta de preventa): los siete días.
+create or replace function Distribution.fxRutasRepartosDiarioList(IdSucursal integer)
+returns table ("Dia" integer, "DiaText" varchar, "IdRutaReparto" integer, "RutaReparto" varchar) language sql stable as $$
+    select d.dia, (array['Lunes', 'Martes', 'Miércoles', 'Jueves', 'Viernes', 'Sábado', 'Domingo'])[d.dia]::varchar,
+           coalesce(rd."IdRutaReparto", 0), coalesce(r."Codigo" || ' ' || r."Nombre", '')::varchar
+    from generate_series(1, 7) d(dia)
+    left join Distribution.RutasRepartosDiario rd on rd."IdRutaPreventa" = $1 and rd."Dia" = d.dia
+    left join Distribution.RutasReparto r on r."IdRutaReparto" = rd."IdRutaReparto"
+    order by d.dia
+$$;
+
+-- Células de una ruta de reparto (RutasRepartoService.AddMembers/RemoveMember/LoadCelulasList)
+create table if not exists Distribution.RutasRepartoCelulas (
+    "IdRutaReparto" integer not null references Distribution.RutasReparto on delete cascade,
+    "IdCelula" integer not null references Distribution.Celulas on delete cascade,
+    primary key ("IdRutaReparto", "IdCelula")
+);
+
+create or replace function Distribution.RutasRepartoCelulasINS(IdRutaReparto integer, IdCelula integer) returns void language sql as $$
+    insert into Distribution.RutasRepartoCelulas values ($1, $2) on conflict do nothing
+$$;
+
+create or replace function Distribution.RutasRepartoCelulasDEL(IdRutaReparto integer, IdCelula integer) returns void language sql as $$
+    delete from Distribution.RutasRepartoCelulas where "IdRutaReparto" = $1 and "IdCelula" = $2
+$$;
+
+create or replace function Distribution.fxRutasRepartoCelulas(IdRutaReparto integer)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "Activo" boolean, "Estatus" varchar) language sql stable as $$
+    select c."IdCelula", c."Codigo", c."Nombre", c."Activo", (case when c."Activo" then 'Activo' else 'Inactivo' end)::varchar
+    from Distribution.RutasRepartoCelulas r join Distribution.Celulas c on c."IdCelula" = r."IdCelula"
+    where r."IdRutaReparto" = $1 order by c."Codigo"
+$$;
+
+-- Dotaciones de una ruta de reparto: cantidad fija de un artículo que la ruta lleva siempre (RutasRepartoService.UpdateDotaciones).
+create table if not exists Distribution.RutasDotaciones (
+    "IdRutaDotacion" integer generated by default as identity primary key,
+    "IdRuta" integer not null references Distribution.RutasReparto on delete cascade,
+    "IdArticuloStock" integer not null,
+    "Cantidad" numeric(18,6) not null default 0,
+    unique ("IdRuta", "IdArticuloStock")
+);
+
+create or replace function Distribution.RutasDotacionesUPD(IdRuta integer, IdArticuloStock integer,
+    Cantidad numeric) returns void language sql as $$
+    insert into Distribution.RutasDotaciones ("IdRuta", "IdArticuloStock", "Cantidad") values ($1, $2, $3)
+    on conflict ("IdRuta", "IdArticuloStock") do update set "Cantidad" = excluded."Cantidad"
+$$;
+
+create or replace function Distribution.RutasDotacionesDEL(IdRuta integer, IdArticuloStock integer) returns void language sql as $$
+    delete from Distribution.RutasDotaciones where "IdRuta" = $1 and "IdArticuloStock" = $2
+$$;
+
+create or replace function Distribution.fxRutasDotaciones(IdRuta integer)
+returns table ("IdRutaDotacion" integer, "IdArticuloStock" integer, "Cantidad" numeric) language sql stable as $$
+    select "IdRutaDotacion", "IdArticuloStock", "Cantidad" from Distribution.RutasDotaciones where "IdRuta" = $1 order by "IdRutaDotacion"
+$$;
+
+-- Restricciones de los tipos de vale (ValeTipoService.*Update / get*): células, clientes, productos (con su mínimo y máximo),
+-- estructuras de venta, rutas (de preventa 'P' o de reparto 'R') y prórrogas.
+create table if not exists Distribution.ValesTiposCelulas (
+    "IdValeTipo" integer not null references Distribution.ValesTipos on delete cascade,
+    "IdCelula" integer not null,
+    primary key ("IdValeTipo", "IdCelula")
+);
+
+create table if not exists Distribution.ValesTiposClientes (
+    "IdValeTipo" integer not null references Distribution.ValesTipos on delete cascade,
+    "IdCliente" integer not null,
+    primary key ("IdValeTipo", "IdCliente")
+);
+
+create table if not exists Distribution.ValesTiposProductos (
+    "IdValeTipo" integer not null references Distribution.ValesTipos on delete cascade,
+    "IdProducto" integer not null,
+    "CantMinima" numeric(18,6) not null default 0,
+    "CantMaxima" numeric(18,6) not null default 0,
+    primary key ("IdValeTipo", "IdProducto")
+);
+
+create table if not exists Distribution.ValesTiposEstVen (
+    "IdValeTipo" integer not null references Distribution.ValesTipos on delete cascade,
+    "IdEstVen" integer not null,
+    primary key ("IdValeTipo", "IdEstVen")
+);
+
+create table if not exists Distribution.ValesTiposRutas (
+    "IdValeTipo" integer not null references Distribution.ValesTipos on delete cascade,
+    "IdRuta" integer not null,
+    "TipoRuta" varchar(1) not null,
+    primary key ("IdValeTipo", "IdRuta", "TipoRuta")
+);
+
+create table if not exists Distribution.ValesTiposProrrogas (
+    "IdValeProrroga" integer generated by default as identity primary key,
+    "IdValeTipo" integer not null references Distribution.ValesTipos on delete cascade,
+    "DiasProrroga" integer not null default 0,
+    "Autorizacion" boolean not null default false,
+    "Orden" integer not null default 0
+);
+
+create or replace function Distribution.ValesTiposCelulasUPD(IdValeTipo integer, IdCelula integer) returns void language sql as $$
+    insert into Distribution.ValesTiposCelulas values ($1, $2) on conflict do nothing
+$$;
+
+create or replace function Distribution.ValesTiposCelulasDEL(IdValeTipo integer, IdCelula integer) returns void language sql as $$
+    delete from Distribution.ValesTiposCelulas where "IdValeTipo" = $1 and "IdCelula" = $2
+$$;
+
+create or replace function Distribution.fxValesTiposCelulas(IdValeTipo integer)
+returns table ("IdCelula" integer, "Nombre" varchar, "Codigo" varchar) language sql stable as $$
+    select c."IdCelula", c."Nombre",
+        c."Codigo" from Distribution.ValesTiposCelulas v join Distribution.Celulas c on c."IdCelula" = v."IdCelula"
+    where v."IdValeTipo" = $1 order by c."Codigo"
+$$;
+
+create or replace function Distribution.ValesTiposClientesUPD(IdValeTipo integer, IdCliente integer) returns void language sql as $$
+    insert into Distribution.ValesTiposClientes values ($1, $2) on conflict do nothing
+$$;
+
+create or replace function Distribution.ValesTiposClientesDEL(IdValeTipo integer, IdCliente integer) returns void language sql as $$
+    delete from Distribution.ValesTiposClientes where "IdValeTipo" = $1 and "IdCliente" = $2
+$$;
+
+create or replace function Distribution.fxValesTiposClientes(IdValeTipo integer)
+returns table ("IdCliente" integer, "Nombre" varchar, "Codigo" varchar) language sql stable as $$
+    select c."IdCliente", coalesce(s."Nombre", '')::varchar, c."Codigo"
+    from Distribution.ValesTiposClientes v join Distribution.Clientes c on c."IdCliente" = v."IdCliente"
+    left join Sales.Clientes s on s."IdCliente" = c."IdClienteVentas"
+    where v."IdValeTipo" = $1 order by c."Codigo"
+$$;
+
+create or replace function Distribution.ValesTiposProductosUPD(IdValeTipo integer, IdProducto integer, CantMinima numeric,
+    CantMaxima numeric)
+returns void language sql as $$
+    insert into Distribution.ValesTiposProductos values ($1, $2, $3, $4)
+    on conflict ("IdValeTipo", "IdProducto") do update set "CantMinima" = excluded."CantMinima", "CantMaxima" = excluded."CantMaxima"
+$$;
+
+create or replace function Distribution.ValesTiposProductosDEL(IdValeTipo integer, IdProducto integer) returns void language sql as $$
+    delete from Distribution.ValesTiposProductos where "IdValeTipo" = $1 and "IdProducto" = $2
+$$;
+
+create or replace function Distribution.fxValesTiposProductos(IdValeTipo integer)
+returns table ("IdProducto" integer, "Nombre" varchar, "Codigo" varchar, "CantMinima" numeric,
+    "CantMaxima" numeric) language sql stable as $$
+    select p."IdProducto", coalesce(a."Nombre", '')::varchar, p."Codigo", v."CantMinima", v."CantMaxima"
+    from Distribution.ValesTiposProductos v join Distribution.Productos p on p."IdProducto" = v."IdProducto"
+    left join Sales.Articulos a on a."IdArticulo" = p."IdArticulo"
+    where v."IdValeTipo" = $1 order by p."Codigo"
+$$;
+
+create or replace function Distribution.ValesTiposEstVenUPD(IdValeTipo integer, IdEstVen integer) returns void language sql as $$
+    insert into Distribution.ValesTiposEstVen values ($1, $2) on conflict do nothing
+$$;
+
+create or replace function Distribution.ValesTiposEstVenDEL(IdValeTipo integer, IdEstVen integer) returns void language sql as $$
+    delete from Distribution.ValesTiposEstVen where "IdValeTipo" = $1 and "IdEstVen" = $2
+$$;
+
+create or replace function Distribution.fxValesTiposEstVen(IdValeTipo integer)
+returns table ("IdEstVen" integer, "Nombre" varchar, "Codigo" varchar) language sql stable as $$
+    select e."IdEstVen", e."Nombre",
+        e."Codigo" from Distribution.ValesTiposEstVen v join Distribution.EstVen e on e."IdEstVen" = v."IdEstVen"
+    where v."IdValeTipo" = $1 order by e."NamedPath"
+$$;
+
+create or replace function Distribution.ValesTiposRutasUPD(IdValeTipo integer, IdRuta integer,
+    TipoRuta varchar) returns void language sql as $$
+    insert into Distribution.ValesTiposRutas values ($1, $2, $3) on conflict do nothing
+$$;
+
+create or replace function Distribution.ValesTiposRutasDEL(IdValeTipo integer, IdRuta integer,
+    TipoRuta varchar) returns void language sql as $$
+    delete from Distribution.ValesTiposRutas where "IdValeTipo" = $1 and "IdRuta" = $2 and "TipoRuta" = $3
+$$;
+
+create or replace function Distribution.fxValesTiposRutas(IdValeTipo integer)
+returns table ("IdRuta" integer, "Codigo" varchar, "TipoRuta" varchar, "TipoRutaDesc" varchar) language sql stable as $$
+    select v."IdRuta", coalesce(p."Codigo", r."Codigo", '')::varchar, v."TipoRuta",
+           (case v."TipoRuta" when 'P' then 'Preventa' when 'R' then 'Reparto' else '' end)::varchar
+    from Distribution.ValesTiposRutas v
+    left join Distribution.RutasPreventa p on v."TipoRuta" = 'P' and p."IdRutaPreventa" = v."IdRuta"
+    left join Distribution.RutasReparto r on v."TipoRuta" = 'R' and r."IdRutaReparto" = v."IdRuta"
+    where v."IdValeTipo" = $1 order by v."TipoRuta", 2
+$$;
+
+-- IdValeProrroga 0 agrega la prórroga al tipo de vale; otro la actualiza.
+create or replace function Distribution.ValesTiposProrrogasUPD(IdValeProrroga integer, IdValeTipo integer, DiasProrroga numeric,
+    Autorizacion boolean, Orden numeric) returns void language plpgsql as $$
+#variable_conflict use_variable
+begin
+    update Distribution.ValesTiposProrrogas p set "DiasProrroga" = DiasProrroga, "Autorizacion" = Autorizacion, "Orden" = Orden
+    where p."IdValeProrroga" = IdValeProrroga and IdValeProrroga > 0;
+    if not found then
+        insert into Distribution.ValesTiposProrrogas ("IdValeTipo", "DiasProrroga", "Autorizacion", "Orden")
+        values (IdValeTipo, DiasProrroga, Autorizacion, Orden);
+    end if;
+end $$;
+
+create or replace function Distribution.ValesProrrogasDEL(IdValeProrroga integer) returns void language sql as $$
+    delete from Distribution.ValesTiposProrrogas where "IdValeProrroga" = $1
+$$;
+
+create or replace function Distribution.fxValesTiposProrrogas(IdValeTipo integer)
+returns table ("IdValeProrroga" integer, "DiasProrroga" integer, "Autorizacion" boolean, "Orden" integer) language sql stable as $$
+    select "IdValeProrroga", "DiasProrroga", "Autorizacion",
+        "Orden" from Distribution.ValesTiposProrrogas where "IdValeTipo" = $1 order by "Orden"
+$$;
+
+-- Tipos de vale activos de la sucursal (ValeTipoService.LoadValeTipoCBO)
+create or replace function Distribution.fxValesTiposCBO(IdUsuario integer, IdSucursal integer)
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language sql stable as $$
+    select "IdValeTipo", "Codigo", "Nombre" from Distribution.ValesTipos where ("IdSucursal" = $2 or $2 = 0) and "Activo" order by "Nombre"
+$$;
+
+-- Distribution.Pedidos: pedidos de preventa (PedidoService, DISTRIBUTION_PEDIDOS). Al apartarse (APARTAR) y aplicarse (APPLY) su carga
+-- física aparta y aplica el traspaso del almacén de carga al de la ruta; la cobranza de reparto los vuelve ventas (PedidosVentaUPD).
+-- FechaEntrega/FechaCobro de 1900 son "sin fecha".
+create table if not exists Distribution.Pedidos (
+    "IdPedido" varchar(18) primary key,
+    "FechaSys" date not null,
+    "FechaCreacion" timestamptz not null default now(),
+    "FechaAfectacion" timestamptz not null default now(),
+    "IdSucursal" integer not null default 0,
+    "IdStatus" integer not null default 1,
+    "IdWorkflowStep" integer not null default 0,
+    "StartStep" timestamptz null,
+    "EndStep" timestamptz null,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserUpdate" integer not null default 0,
+    "IdFormaVenta" integer not null default 0,
+    "IdTipoPago" integer not null default 0,
+    "IdCliente" integer not null default 0,
+    "IdRutaPreventa" integer not null default 0,
+    "IdRutaReparto" integer not null default 0,
+    "IdEstVen" integer not null default 0,
+    "FechaCarga" timestamptz null,
+    "FechaEntrega" timestamptz not null default '1900-01-01',
+    "FechaCobro" timestamptz not null default '1900-01-01',
+    "IdTipoCaptura" integer not null default 0,
+    "Observaciones" varchar(500) not null default '',
+    "IdListaPrecios" integer not null default 0,
+    "TotalDescuento" numeric(18,6) not null default 0,
+    "TotalCosto" numeric(18,6) not null default 0,
+    "TotalCantidad" numeric(18,6) not null default 0,
+    "Subtotal" numeric(18,6) not null default 0,
+    "ImpuestosTrasladados" numeric(18,6) not null default 0,
+    "ImpuestosRetenidos" numeric(18,6) not null default 0,
+    "Total" numeric(18,6) not null default 0,
+    "Flete" numeric(18,6) not null default 0,
+    "Comision" numeric(18,6) not null default 0,
+    "IdOrigen" integer not null default 0,
+    "IdEmpleadoPreventa" integer not null default 0,
+    "IdEmpleadoReparto" integer not null default 0,
+    "Referencia" varchar(100) not null default '',
+    "FechaReferencia" timestamp not null default '1900-01-01',
+    "IdFactura" varchar(18) not null default '',
+    "FechaFactura" timestamp not null default '1900-01-01'
+);
+
+create or replace function Distribution.PedidosUPD(INOUT ID varchar, FechaSys timestamp, FechaCreacion timestamptz, IdSucursal integer,
+    UserUpdate integer,
+    PCUpdate varchar, FechaAfectacion timestamptz, IdFormaVenta integer, IdTipoPago integer, IdCliente integer,
+    IdRutaPreventa integer, IdRutaReparto integer, IdEstVen integer, FechaEntrega timestamptz, FechaCobro timestamptz,
+    IdTipoCaptura integer, Observaciones varchar, IdListaPrecios integer, TotalDescuento numeric, TotalCosto numeric,
+    TotalCantidad numeric, Subtotal numeric, ImpuestosTrasladados numeric, ImpuestosRetenidos numeric, Total numeric,
+    Flete numeric, Comision numeric, IdOrigen integer, IdEmpleadoPreventa integer, IdEmpleadoReparto integer,
+    Referencia varchar, FechaReferencia timestamp)
+returns varchar language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if coalesce(ID, '') = '' then
+        ID := Documents.FolioNuevo('DISTRIBUTION_PEDIDOS', IdSucursal, FechaSys::date);
+        insert into Distribution.Pedidos ("IdPedido", "FechaSys", "FechaCreacion", "FechaAfectacion", "IdSucursal", "UserUpdate",
+            "PCUpdate", "IdFormaVenta", "IdTipoPago",
+            "IdCliente", "IdRutaPreventa", "IdRutaReparto", "IdEstVen", "FechaEntrega", "FechaCobro", "IdTipoCaptura",
+            "Observaciones", "IdListaPrecios", "TotalDescuento", "TotalCosto", "TotalCantidad", "Subtotal",
+            "ImpuestosTrasladados", "ImpuestosRetenidos", "Total", "Flete", "Comision", "IdOrigen", "IdEmpleadoPreventa",
+            "IdEmpleadoReparto", "Referencia", "FechaReferencia")
+        values (ID, FechaSys::date, FechaCreacion, coalesce(FechaAfectacion, FechaCreacion), IdSucursal, UserUpdate, coalesce(PCUpdate, ''),
+            coalesce(IdFormaVenta, 0), coalesce(IdTipoPago, 0), coalesce(IdCliente, 0), coalesce(IdRutaPreventa, 0),
+            coalesce(IdRutaReparto, 0), coalesce(IdEstVen, 0), coalesce(FechaEntrega, '1900-01-01'),
+            coalesce(FechaCobro, '1900-01-01'), coalesce(IdTipoCaptura, 0), coalesce(Observaciones, ''),
+            coalesce(IdListaPrecios, 0), coalesce(TotalDescuento, 0), coalesce(TotalCosto, 0), coalesce(TotalCantidad, 0),
+            coalesce(Subtotal, 0), coalesce(ImpuestosTrasladados, 0), coalesce(ImpuestosRetenidos, 0), coalesce(Total, 0),
+            coalesce(Flete, 0), coalesce(Comision, 0), coalesce(IdOrigen, 0), coalesce(IdEmpleadoPreventa, 0),
+            coalesce(IdEmpleadoReparto, 0), coalesce(Referencia, ''), coalesce(FechaReferencia, '1900-01-01'));
+    else
+        update Distribution.Pedidos t set "IdSucursal" = IdSucursal, "UserUpdate" = UserUpdate, "PCUpdate" = coalesce(PCUpdate, ''),
+            "LastUpdate" = localtimestamp,
+            "FechaAfectacion" = coalesce(FechaAfectacion, t."FechaAfectacion"), "IdFormaVenta" = coalesce(IdFormaVenta, 0),
+            "IdTipoPago" = coalesce(IdTipoPago, 0), "IdCliente" = coalesce(IdCliente, 0),
+            "IdRutaPreventa" = coalesce(IdRutaPreventa, 0), "IdRutaReparto" = coalesce(IdRutaReparto, 0),
+            "IdEstVen" = coalesce(IdEstVen, 0), "FechaEntrega" = coalesce(FechaEntrega, '1900-01-01'),
+            "FechaCobro" = coalesce(FechaCobro, '1900-01-01'), "IdTipoCaptura" = coalesce(IdTipoCaptura, 0),
+            "Observaciones" = coalesce(Observaciones, ''), "IdListaPrecios" = coalesce(IdListaPrecios, 0),
+            "TotalDescuento" = coalesce(TotalDescuento, 0), "TotalCosto" = coalesce(TotalCosto, 0),
+            "TotalCantidad" = coalesce(TotalCantidad, 0), "Subtotal" = coalesce(Subtotal, 0),
+            "ImpuestosTrasladados" = coalesce(ImpuestosTrasladados, 0), "ImpuestosRetenidos" = coalesce(ImpuestosRetenidos, 0),
+            "Total" = coalesce(Total, 0), "Flete" = coalesce(Flete, 0), "Comision" = coalesce(Comision, 0),
+            "IdOrigen" = coalesce(IdOrigen, 0), "IdEmpleadoPreventa" = coalesce(IdEmpleadoPreventa, 0),
+            "IdEmpleadoReparto" = coalesce(IdEmpleadoReparto, 0), "Referencia" = coalesce(Referencia, ''),
+            "FechaReferencia" = coalesce(FechaReferencia, '1900-01-01')
+        where t."IdPedido" = ID and t."IdStatus" = 1;
+        if not found then
+            raise exception 'El documento % no existe o ya no es un borrador.', ID;
+        end if;
+    end if;
+end $$;
+
+create or replace function Distribution.fxPedidosSEL(ID varchar, IdUsuario integer)
+returns table ("IdPedido" varchar, "FechaSys" date, "FechaCreacion" timestamptz, "FechaAfectacion" timestamptz, "IdSucursal" integer,
+    "LastUpdate" timestamp, "PCUpdate" varchar, "UserUpdate" integer, "IdStatus" integer, "IdWorkflowStep" integer,
+    "IdFormaVenta" integer, "IdTipoPago" integer, "IdCliente" integer, "IdRutaPreventa" integer, "IdRutaReparto" integer,
+    "IdEstVen" integer, "FechaCarga" timestamptz, "FechaEntrega" timestamptz, "FechaCobro" timestamptz, "IdTipoCaptura" integer,
+    "Observaciones" varchar, "IdListaPrecios" integer, "TotalDescuento" numeric, "TotalCosto" numeric, "TotalCantidad" numeric,
+    "Subtotal" numeric, "ImpuestosTrasladados" numeric, "ImpuestosRetenidos" numeric, "Total" numeric, "Flete" numeric,
+    "Comision" numeric, "IdOrigen" integer, "IdEmpleadoPreventa" integer, "IdEmpleadoReparto" integer, "Referencia" varchar,
+    "FechaReferencia" timestamp, "IdFactura" varchar, "FechaFactura" timestamp) language sql stable as $$
+    select t."IdPedido", t."FechaSys", t."FechaCreacion", t."FechaAfectacion", t."IdSucursal", t."LastUpdate", t."PCUpdate", t."UserUpdate",
+           t."IdStatus", t."IdWorkflowStep", t."IdFormaVenta", t."IdTipoPago", t."IdCliente", t."IdRutaPreventa",
+           t."IdRutaReparto", t."IdEstVen", t."FechaCarga", t."FechaEntrega", t."FechaCobro", t."IdTipoCaptura",
+           t."Observaciones", t."IdListaPrecios", t."TotalDescuento", t."TotalCosto", t."TotalCantidad", t."Subtotal",
+           t."ImpuestosTrasladados", t."ImpuestosRetenidos", t."Total", t."Flete", t."Comision", t."IdOrigen",
+           t."IdEmpleadoPreventa", t."IdEmpleadoReparto", t."Referencia", t."FechaReferencia", t."IdFactura", t."FechaFactura"
+    from Distribution.Pedidos t where t."IdPedido" = $1
+$$;
+
+create or replace function Distribution.PedidosDEL(ID varchar) returns void language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if exists (select 1 from Distribution.Pedidos t where t."IdPedido" = ID and t."IdStatus" <> 1) then
+        raise exception 'Sólo se puede eliminar un documento en borrador.';
+    end if;
+    delete from Distribution.Pedidos t where t."IdPedido" = ID;
+end $$;
+
+create or replace function Distribution.Pedidos(ID varchar) returns boolean language sql stable as $$
+    select exists (select 1 from Distribution.Pedidos where "IdPedido" = $1)
+$$;
+
+create or replace function Distribution.PedidosWorkflowNext(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update Distribution.Pedidos set "IdStatus" = 2, "IdWorkflowStep" = $2, "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, $2, now()), "UserUpdate" = $3, "PCUpdate" = $4,
+            "LastUpdate" = localtimestamp
+    where "IdPedido" = $1
+$$;
+
+create or replace function Distribution.PedidosWorkflowPrev(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update Distribution.Pedidos set "IdWorkflowStep" = Documents.fxCallStackTop($1), "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, Documents.fxCallStackTop($1), now()), "UserUpdate" = $3, "PCUpdate" = $4,
+        "LastUpdate" = localtimestamp
+    where "IdPedido" = $1
+$$;
+
+-- Partidas del pedido: cantidades de preventa (PTA), cargada (CAR), rechazada (REC) y vendida (VTA).
+create table if not exists Distribution.PedidosDet (
+    "IdPedidoDet" integer generated by default as identity primary key,
+    "IdPedido" varchar(18) not null references Distribution.Pedidos on delete cascade,
+    "FechaSys" date not null,
+    "Hora" timestamptz not null default '1900-01-01',
+    "FechaCaptura" timestamptz not null default '1900-01-01',
+    "HoraInicio" timestamptz not null default '1900-01-01',
+    "HoraFin" timestamptz not null default '1900-01-01',
+    "IdVenta" varchar(18) not null default '',
+    "FechaVenta" timestamp not null default '1900-01-01',
+    "IdProducto" integer not null default 0,
+    "IdUnidadMedida" integer not null default 0,
+    "CantidadPTA" numeric(18,6) not null default 0,
+    "CantidadCAR" numeric(18,6) not null default 0,
+    "CantidadREC" numeric(18,6) not null default 0,
+    "CantidadVTA" numeric(18,6) not null default 0,
+    "PrecioUnitario" numeric(18,6) not null default 0,
+    "PorcDescuento1" numeric(18,6) not null default 0,
+    "PorcDescuento2" numeric(18,6) not null default 0,
+    "PorcDescuento3" numeric(18,6) not null default 0,
+    "PorcDescuento4" numeric(18,6) not null default 0,
+    "PorcDescuento5" numeric(18,6) not null default 0,
+    "MontoDesc1" numeric(18,6) not null default 0,
+    "MontoDesc2" numeric(18,6) not null default 0,
+    "MontoDesc3" numeric(18,6) not null default 0,
+    "MontoDesc4" numeric(18,6) not null default 0,
+    "MontoDesc5" numeric(18,6) not null default 0,
+    "Referencia" varchar(100) not null default '',
+    "FechaReferencia" timestamp not null default '1900-01-01',
+    "IdLote" integer not null default 0,
+    "NumSerie" varchar(50) not null default '',
+    "FechaCaducidad" timestamp not null default '1900-01-01'
+);
+
+create or replace function Distribution.PedidosDetUPD(INOUT ID integer, IdPedido varchar, FechaSys timestamp, Hora timestamptz,
+    FechaCaptura timestamptz,
+    HoraInicio timestamptz, HoraFin timestamptz, IdVenta varchar, FechaVenta timestamp, IdProducto integer,
+    IdUnidadMedida integer, CantidadPTA numeric, CantidadCAR numeric, CantidadREC numeric, CantidadVTA numeric,
+    PrecioUnitario numeric, PorcDescuento1 numeric, PorcDescuento2 numeric, PorcDescuento3 numeric,
+    PorcDescuento4 numeric, PorcDescuento5 numeric, MontoDesc1 numeric, MontoDesc2 numeric, MontoDesc3 numeric,
+    MontoDesc4 numeric, MontoDesc5 numeric, Referencia varchar, FechaReferencia timestamp, IdLote integer,
+    NumSerie varchar, FechaCaducidad timestamp)
+returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if coalesce(ID, 0) > 0 then
+        update Distribution.PedidosDet d set "Hora" = coalesce(Hora, '1900-01-01'), "FechaCaptura" = coalesce(FechaCaptura, '1900-01-01'),
+            "HoraInicio" = coalesce(HoraInicio, '1900-01-01'), "HoraFin" = coalesce(HoraFin, '1900-01-01'),
+            "IdVenta" = coalesce(IdVenta, ''), "FechaVenta" = coalesce(FechaVenta, '1900-01-01'),
+            "IdProducto" = coalesce(IdProducto, 0), "IdUnidadMedida" = coalesce(IdUnidadMedida, 0),
+            "CantidadPTA" = coalesce(CantidadPTA, 0), "CantidadCAR" = coalesce(CantidadCAR, 0),
+            "CantidadREC" = coalesce(CantidadREC, 0), "CantidadVTA" = coalesce(CantidadVTA, 0),
+            "PrecioUnitario" = coalesce(PrecioUnitario, 0), "PorcDescuento1" = coalesce(PorcDescuento1, 0),
+            "PorcDescuento2" = coalesce(PorcDescuento2, 0), "PorcDescuento3" = coalesce(PorcDescuento3, 0),
+            "PorcDescuento4" = coalesce(PorcDescuento4, 0), "PorcDescuento5" = coalesce(PorcDescuento5, 0),
+            "MontoDesc1" = coalesce(MontoDesc1, 0), "MontoDesc2" = coalesce(MontoDesc2, 0),
+            "MontoDesc3" = coalesce(MontoDesc3, 0), "MontoDesc4" = coalesce(MontoDesc4, 0),
+            "MontoDesc5" = coalesce(MontoDesc5, 0), "Referencia" = coalesce(Referencia, ''),
+            "FechaReferencia" = coalesce(FechaReferencia, '1900-01-01'), "IdLote" = coalesce(IdLote, 0),
+            "NumSerie" = coalesce(NumSerie, ''), "FechaCaducidad" = coalesce(FechaCaducidad, '1900-01-01')
+        where d."IdPedidoDet" = ID and d."IdPedido" = IdPedido;
+        if found then
+            return;
+        end if;
+    end if;
+    insert into Distribution.PedidosDet ("IdPedido", "FechaSys", "Hora", "FechaCaptura", "HoraInicio", "HoraFin", "IdVenta", "FechaVenta",
+        "IdProducto", "IdUnidadMedida",
+        "CantidadPTA", "CantidadCAR", "CantidadREC", "CantidadVTA", "PrecioUnitario", "PorcDescuento1", "PorcDescuento2",
+        "PorcDescuento3", "PorcDescuento4", "PorcDescuento5", "MontoDesc1", "MontoDesc2", "MontoDesc3", "MontoDesc4",
+        "MontoDesc5", "Referencia", "FechaReferencia", "IdLote", "NumSerie", "FechaCaducidad")
+    values (IdPedido, FechaSys::date, coalesce(Hora, '1900-01-01'), coalesce(FechaCaptura, '1900-01-01'),
+        coalesce(HoraInicio, '1900-01-01'),
+        coalesce(HoraFin, '1900-01-01'), coalesce(IdVenta, ''), coalesce(FechaVenta, '1900-01-01'), coalesce(IdProducto, 0),
+        coalesce(IdUnidadMedida, 0), coalesce(CantidadPTA, 0), coalesce(CantidadCAR, 0), coalesce(CantidadREC, 0),
+        coalesce(CantidadVTA, 0), coalesce(PrecioUnitario, 0), coalesce(PorcDescuento1, 0), coalesce(PorcDescuento2, 0),
+        coalesce(PorcDescuento3, 0), coalesce(PorcDescuento4, 0), coalesce(PorcDescuento5, 0), coalesce(MontoDesc1, 0),
+        coalesce(MontoDesc2, 0), coalesce(MontoDesc3, 0), coalesce(MontoDesc4, 0), coalesce(MontoDesc5, 0),
+        coalesce(Referencia, ''), coalesce(FechaReferencia, '1900-01-01'), coalesce(IdLote, 0), coalesce(NumSerie, ''),
+        coalesce(FechaCaducidad, '1900-01-01'))
+    returning "IdPedidoDet" into ID;
+end $$;
+
+create or replace function Distribution.PedidosDetDEL(ID integer, IdDocumento varchar) returns void language sql as $$
+    delete from Distribution.PedidosDet where "IdPedidoDet" = $1 and "IdPedido" = $2
+$$;
+
+-- Distribution.Vales: vales de producto (ValeService, DISTRIBUTION_VALES): se apartan y cargan como los pedidos (APARTAR, CARGAR) y al
+-- aceptarse (ACEPTAR) su producto pasa del almacén de la ruta al de vales; los pagos del vale (ValesPagos) bajan el saldo de cada partida.
+-- fxValesSEL y fxValesPagosSEL dan el paso como "IdWorkFlowStep": sus servicios lo leen con esa grafía de DocInfo (que distingue
+-- mayúsculas) y DocumentService lo halla igual en el renglón (que no las distingue).
+create table if not exists Distribution.Vales (
+    "IdVale" varchar(18) primary key,
+    "FechaSys" date not null,
+    "FechaCreacion" timestamptz not null default now(),
+    "FechaAfectacion" timestamptz not null default now(),
+    "IdSucursal" integer not null default 0,
+    "IdStatus" integer not null default 1,
+    "IdWorkflowStep" integer not null default 0,
+    "StartStep" timestamptz null,
+    "EndStep" timestamptz null,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserUpdate" integer not null default 0,
+    "IdValeTipo" integer not null default 0,
+    "IdDocumentoRef" varchar(18) not null default '',
+    "FechaDocumentoRef" timestamp not null default '1900-01-01',
+    "IdCliente" integer not null default 0,
+    "IdEmpleadoPreventa" integer not null default 0,
+    "IdEmpleadoReparto" integer not null default 0,
+    "IdRutaPreventa" integer not null default 0,
+    "IdRutaReparto" integer not null default 0,
+    "FechaCarga" timestamp not null default '1900-01-01',
+    "FechaEntrega" timestamp not null default '1900-01-01',
+    "FechaVencimiento" timestamp not null default '1900-01-01',
+    "FechaLiquidacion" timestamp not null default '1900-01-01',
+    "HoraInicio" timestamptz not null default '1900-01-01',
+    "HoraFin" timestamptz not null default '1900-01-01',
+    "IdListaPrecio" integer not null default 0,
+    "IdTipoCaptura" integer not null default 0,
+    "Prorrogas" integer not null default 0,
+    "Pagos" integer not null default 0,
+    "IdOrigen" integer not null default 0,
+    "IdFactura" varchar(18) not null default '',
+    "FechaFactura" timestamp not null default '1900-01-01',
+    "IdVenta" varchar(18) not null default '',
+    "FechaVenta" timestamp not null default '1900-01-01',
+    "TotalCantidad" numeric(18,6) not null default 0,
+    "IdDivisa" integer not null default 0,
+    "TipoCambio" numeric(18,6) not null default 0,
+    "SubTotal" numeric(18,6) not null default 0,
+    "ImpuestosTrasladados" numeric(18,6) not null default 0,
+    "ImpuestosRetenidos" numeric(18,6) not null default 0,
+    "Descuentos" numeric(18,6) not null default 0,
+    "Flete" numeric(18,6) not null default 0,
+    "Comision" numeric(18,6) not null default 0,
+    "Total" numeric(18,6) not null default 0
+);
+
+create or replace function Distribution.ValesUPD(INOUT ID varchar, FechaSys timestamp, FechaCreacion timestamptz, IdSucursal integer,
+    UserUpdate integer,
+    PCUpdate varchar, FechaAfectacion timestamptz, IdValeTipo integer, IdDocumentoRef varchar,
+    FechaDocumentoRef timestamp, IdCliente integer, IdEmpleadoPreventa integer, IdEmpleadoReparto integer,
+    IdRutaPreventa integer, IdRutaReparto integer, FechaCarga timestamp, FechaEntrega timestamp,
+    FechaVencimiento timestamp, FechaLiquidacion timestamp, HoraInicio timestamptz, HoraFin timestamptz,
+    IdListaPrecio integer, IdTipoCaptura integer, Prorrogas integer, Pagos integer, IdOrigen integer, IdFactura varchar,
+    FechaFactura timestamp, IdVenta varchar, FechaVenta timestamp, TotalCantidad numeric, IdDivisa integer,
+    TipoCambio numeric, SubTotal numeric, ImpuestosTrasladados numeric, ImpuestosRetenidos numeric, Descuentos numeric,
+    Flete numeric, Comision numeric, Total numeric)
+returns varchar language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if coalesce(ID, '') = '' then
+        ID := Documents.FolioNuevo('DISTRIBUTION_VALES', IdSucursal, FechaSys::date);
+        insert into Distribution.Vales ("IdVale", "FechaSys", "FechaCreacion", "FechaAfectacion", "IdSucursal", "UserUpdate", "PCUpdate",
+            "IdValeTipo", "IdDocumentoRef",
+            "FechaDocumentoRef", "IdCliente", "IdEmpleadoPreventa", "IdEmpleadoReparto", "IdRutaPreventa", "IdRutaReparto",
+            "FechaCarga", "FechaEntrega", "FechaVencimiento", "FechaLiquidacion", "HoraInicio", "HoraFin", "IdListaPrecio",
+            "IdTipoCaptura", "Prorrogas", "Pagos", "IdOrigen", "IdFactura", "FechaFactura", "IdVenta", "FechaVenta",
+            "TotalCantidad", "IdDivisa", "TipoCambio", "SubTotal", "ImpuestosTrasladados", "ImpuestosRetenidos", "Descuentos",
+            "Flete", "Comision", "Total")
+        values (ID, FechaSys::date, FechaCreacion, coalesce(FechaAfectacion, FechaCreacion), IdSucursal, UserUpdate, coalesce(PCUpdate, ''),
+            coalesce(IdValeTipo, 0), coalesce(IdDocumentoRef, ''), coalesce(FechaDocumentoRef, '1900-01-01'),
+            coalesce(IdCliente, 0), coalesce(IdEmpleadoPreventa, 0), coalesce(IdEmpleadoReparto, 0), coalesce(IdRutaPreventa, 0),
+            coalesce(IdRutaReparto, 0), coalesce(FechaCarga, '1900-01-01'), coalesce(FechaEntrega, '1900-01-01'),
+            coalesce(FechaVencimiento, '1900-01-01'), coalesce(FechaLiquidacion, '1900-01-01'),
+            coalesce(HoraInicio, '1900-01-01'), coalesce(HoraFin, '1900-01-01'), coalesce(IdListaPrecio, 0),
+            coalesce(IdTipoCaptura, 0), coalesce(Prorrogas, 0), coalesce(Pagos, 0), coalesce(IdOrigen, 0),
+            coalesce(IdFactura, ''), coalesce(FechaFactura, '1900-01-01'), coalesce(IdVenta, ''),
+            coalesce(FechaVenta, '1900-01-01'), coalesce(TotalCantidad, 0), coalesce(IdDivisa, 0), coalesce(TipoCambio, 0),
+            coalesce(SubTotal, 0), coalesce(ImpuestosTrasladados, 0), coalesce(ImpuestosRetenidos, 0), coalesce(Descuentos, 0),
+            coalesce(Flete, 0), coalesce(Comision, 0), coalesce(Total, 0));
+    else
+        update Distribution.Vales t set "IdSucursal" = IdSucursal, "UserUpdate" = UserUpdate, "PCUpdate" = coalesce(PCUpdate, ''),
+            "LastUpdate" = localtimestamp,
+            "FechaAfectacion" = coalesce(FechaAfectacion, t."FechaAfectacion"), "IdValeTipo" = coalesce(IdValeTipo, 0),
+            "IdDocumentoRef" = coalesce(IdDocumentoRef, ''), "FechaDocumentoRef" = coalesce(FechaDocumentoRef, '1900-01-01'),
+            "IdCliente" = coalesce(IdCliente, 0), "IdEmpleadoPreventa" = coalesce(IdEmpleadoPreventa, 0),
+            "IdEmpleadoReparto" = coalesce(IdEmpleadoReparto, 0), "IdRutaPreventa" = coalesce(IdRutaPreventa, 0),
+            "IdRutaReparto" = coalesce(IdRutaReparto, 0), "FechaCarga" = coalesce(FechaCarga, '1900-01-01'),
+            "FechaEntrega" = coalesce(FechaEntrega, '1900-01-01'), "FechaVencimiento" = coalesce(FechaVencimiento, '1900-01-01'),
+            "FechaLiquidacion" = coalesce(FechaLiquidacion, '1900-01-01'), "HoraInicio" = coalesce(HoraInicio, '1900-01-01'),
+            "HoraFin" = coalesce(HoraFin, '1900-01-01'), "IdListaPrecio" = coalesce(IdListaPrecio, 0),
+            "IdTipoCaptura" = coalesce(IdTipoCaptura, 0), "Prorrogas" = coalesce(Prorrogas, 0), "Pagos" = coalesce(Pagos, 0),
+            "IdOrigen" = coalesce(IdOrigen, 0), "IdFactura" = coalesce(IdFactura, ''),
+            "FechaFactura" = coalesce(FechaFactura, '1900-01-01'), "IdVenta" = coalesce(IdVenta, ''),
+            "FechaVenta" = coalesce(FechaVenta, '1900-01-01'), "TotalCantidad" = coalesce(TotalCantidad, 0),
+            "IdDivisa" = coalesce(IdDivisa, 0), "TipoCambio" = coalesce(TipoCambio, 0), "SubTotal" = coalesce(SubTotal, 0),
+            "ImpuestosTrasladados" = coalesce(ImpuestosTrasladados, 0), "ImpuestosRetenidos" = coalesce(ImpuestosRetenidos, 0),
+            "Descuentos" = coalesce(Descuentos, 0), "Flete" = coalesce(Flete, 0), "Comision" = coalesce(Comision, 0),
+            "Total" = coalesce(Total, 0)
+        where t."IdVale" = ID and t."IdStatus" = 1;
+        if not found then
+            raise exception 'El documento % no existe o ya no es un borrador.', ID;
+        end if;
+    end if;
+end $$;
+
+create or replace function Distribution.fxValesSEL(ID varchar, IdUsuario integer)
+returns table ("IdVale" varchar, "FechaSys" date, "FechaCreacion" timestamptz, "FechaAfectacion" timestamptz, "IdSucursal" integer,
+    "LastUpdate" timestamp, "PCUpdate" varchar, "UserUpdate" integer, "IdStatus" integer, "IdWorkFlowStep" integer,
+    "IdValeTipo" integer, "IdDocumentoRef" varchar, "FechaDocumentoRef" timestamp, "IdCliente" integer,
+    "IdEmpleadoPreventa" integer, "IdEmpleadoReparto" integer, "IdRutaPreventa" integer, "IdRutaReparto" integer,
+    "FechaCarga" timestamp, "FechaEntrega" timestamp, "FechaVencimiento" timestamp, "FechaLiquidacion" timestamp,
+    "HoraInicio" timestamptz, "HoraFin" timestamptz, "IdListaPrecio" integer, "IdTipoCaptura" integer, "Prorrogas" integer,
+    "Pagos" integer, "IdOrigen" integer, "IdFactura" varchar, "FechaFactura" timestamp, "IdVenta" varchar,
+    "FechaVenta" timestamp, "TotalCantidad" numeric, "IdDivisa" integer, "TipoCambio" numeric, "SubTotal" numeric,
+    "ImpuestosTrasladados" numeric, "ImpuestosRetenidos" numeric, "Descuentos" numeric, "Flete" numeric, "Comision" numeric,
+    "Total" numeric) language sql stable as $$
+    select t."IdVale", t."FechaSys", t."FechaCreacion", t."FechaAfectacion", t."IdSucursal", t."LastUpdate", t."PCUpdate", t."UserUpdate",
+           t."IdStatus", t."IdWorkflowStep", t."IdValeTipo", t."IdDocumentoRef", t."FechaDocumentoRef", t."IdCliente",
+           t."IdEmpleadoPreventa", t."IdEmpleadoReparto", t."IdRutaPreventa", t."IdRutaReparto", t."FechaCarga",
+           t."FechaEntrega", t."FechaVencimiento", t."FechaLiquidacion", t."HoraInicio", t."HoraFin", t."IdListaPrecio",
+           t."IdTipoCaptura", t."Prorrogas", t."Pagos", t."IdOrigen", t."IdFactura", t."FechaFactura", t."IdVenta",
+           t."FechaVenta", t."TotalCantidad", t."IdDivisa", t."TipoCambio", t."SubTotal", t."ImpuestosTrasladados",
+           t."ImpuestosRetenidos", t."Descuentos", t."Flete", t."Comision", t."Total"
+    from Distribution.Vales t where t."IdVale" = $1
+$$;
+
+create or replace function Distribution.ValesDEL(ID varchar) returns void language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if exists (select 1 from Distribution.Vales t where t."IdVale" = ID and t."IdStatus" <> 1) then
+        raise exception 'Sólo se puede eliminar un documento en borrador.';
+    end if;
+    delete from Distribution.Vales t where t."IdVale" = ID;
+end $$;
+
+create or replace function Distribution.Vales(ID varchar) returns boolean language sql stable as $$
+    select exists (select 1 from Distribution.Vales where "IdVale" = $1)
+$$;
+
+create or replace function Distribution.ValesWorkflowNext(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update Distribution.Vales set "IdStatus" = 2, "IdWorkflowStep" = $2, "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, $2, now()), "UserUpdate" = $3, "PCUpdate" = $4,
+            "LastUpdate" = localtimestamp
+    where "IdVale" = $1
+$$;
+
+create or replace function Distribution.ValesWorkflowPrev(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update Distribution.Vales set "IdWorkflowStep" = Documents.fxCallStackTop($1), "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, Documents.fxCallStackTop($1), now()), "UserUpdate" = $3, "PCUpdate" = $4,
+        "LastUpdate" = localtimestamp
+    where "IdVale" = $1
+$$;
+
+-- Partidas del vale; Saldo es lo que falta pagar de la partida (al darla de alta sin saldo, toda su cantidad).
+create table if not exists Distribution.ValesDet (
+    "IdValeDet" integer generated by default as identity primary key,
+    "IdVale" varchar(18) not null references Distribution.Vales on delete cascade,
+    "FechaSys" date not null,
+    "IdProducto" integer not null default 0,
+    "IdUnidadMedida" integer not null default 0,
+    "Cantidad" numeric(18,6) not null default 0,
+    "Saldo" numeric(18,6) not null default 0,
+    "PrecioUnitario" numeric(18,6) not null default 0,
+    "PorcDescuento1" numeric(18,6) not null default 0,
+    "PorcDescuento2" numeric(18,6) not null default 0,
+    "PorcDescuento3" numeric(18,6) not null default 0,
+    "PorcDescuento4" numeric(18,6) not null default 0,
+    "PorcDescuento5" numeric(18,6) not null default 0,
+    "MontoDesc1" numeric(18,6) not null default 0,
+    "MontoDesc2" numeric(18,6) not null default 0,
+    "MontoDesc3" numeric(18,6) not null default 0,
+    "MontoDesc4" numeric(18,6) not null default 0,
+    "MontoDesc5" numeric(18,6) not null default 0,
+    "IdLote" integer not null default 0,
+    "NumSerie" varchar(50) not null default '',
+    "FechaCaducidad" timestamp not null default '1900-01-01'
+);
+
+create or replace function Distribution.ValesDetUPD(INOUT ID integer, IdVale varchar, FechaSys timestamp, IdProducto integer,
+    IdUnidadMedida integer, Cantidad numeric,
+    Saldo numeric, PrecioUnitario numeric, PorcDescuento1 numeric, PorcDescuento2 numeric, PorcDescuento3 numeric,
+    PorcDescuento4 numeric, PorcDescuento5 numeric, MontoDesc1 numeric, MontoDesc2 numeric, MontoDesc3 numeric,
+    MontoDesc4 numeric, MontoDesc5 numeric, IdLote integer, NumSerie varchar, FechaCaducidad timestamp)
+returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if coalesce(ID, 0) > 0 then
+        update Distribution.ValesDet d set "IdProducto" = coalesce(IdProducto, 0), "IdUnidadMedida" = coalesce(IdUnidadMedida, 0),
+            "Cantidad" = coalesce(Cantidad, 0),
+            "Saldo" = coalesce(Saldo, 0), "PrecioUnitario" = coalesce(PrecioUnitario, 0),
+            "PorcDescuento1" = coalesce(PorcDescuento1, 0), "PorcDescuento2" = coalesce(PorcDescuento2, 0),
+            "PorcDescuento3" = coalesce(PorcDescuento3, 0), "PorcDescuento4" = coalesce(PorcDescuento4, 0),
+            "PorcDescuento5" = coalesce(PorcDescuento5, 0), "MontoDesc1" = coalesce(MontoDesc1, 0),
+            "MontoDesc2" = coalesce(MontoDesc2, 0), "MontoDesc3" = coalesce(MontoDesc3, 0),
+            "MontoDesc4" = coalesce(MontoDesc4, 0), "MontoDesc5" = coalesce(MontoDesc5, 0), "IdLote" = coalesce(IdLote, 0),
+            "NumSerie" = coalesce(NumSerie, ''), "FechaCaducidad" = coalesce(FechaCaducidad, '1900-01-01')
+        where d."IdValeDet" = ID and d."IdVale" = IdVale;
+        if found then
+            return;
+        end if;
+    end if;
+    insert into Distribution.ValesDet ("IdVale", "FechaSys", "IdProducto", "IdUnidadMedida", "Cantidad", "Saldo", "PrecioUnitario",
+        "PorcDescuento1", "PorcDescuento2",
+        "PorcDescuento3", "PorcDescuento4", "PorcDescuento5", "MontoDesc1", "MontoDesc2", "MontoDesc3", "MontoDesc4",
+        "MontoDesc5", "IdLote", "NumSerie", "FechaCaducidad")
+    values (IdVale, FechaSys::date, coalesce(IdProducto, 0), coalesce(IdUnidadMedida, 0), coalesce(Cantidad, 0), coalesce(Saldo, 0),
+        coalesce(PrecioUnitario, 0), coalesce(PorcDescuento1, 0), coalesce(PorcDescuento2, 0), coalesce(PorcDescuento3, 0),
+        coalesce(PorcDescuento4, 0), coalesce(PorcDescuento5, 0), coalesce(MontoDesc1, 0), coalesce(MontoDesc2, 0),
+        coalesce(MontoDesc3, 0), coalesce(MontoDesc4, 0), coalesce(MontoDesc5, 0), coalesce(IdLote, 0), coalesce(NumSerie, ''),
+        coalesce(FechaCaducidad, '1900-01-01'))
+    returning "IdValeDet" into ID;
+end $$;
+
+create or replace function Distribution.ValesDetDEL(ID integer, IdDocumento varchar) returns void language sql as $$
+    delete from Distribution.ValesDet where "IdValeDet" = $1 and "IdVale" = $2
+$$;
+
+-- Distribution.ValesPagos: pagos de vale (ValePagoService, DISTRIBUTION_VALES_PAGOS): al aplicarse (APPLY) lo pagado se vende
+-- (ValesPagosSetVenta) y lo pagado y rechazado baja el saldo de las partidas del vale (ValesPagosAfectaSaldo).
+create table if not exists Distribution.ValesPagos (
+    "IdValePago" varchar(18) primary key,
+    "FechaSys" date not null,
+    "FechaCreacion" timestamptz not null default now(),
+    "FechaAfectacion" timestamptz not null default now(),
+    "IdSucursal" integer not null default 0,
+    "IdStatus" integer not null default 1,
+    "IdWorkflowStep" integer not null default 0,
+    "StartStep" timestamptz null,
+    "EndStep" timestamptz null,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserUpdate" integer not null default 0,
+    "IdVale" varchar(18) not null default '',
+    "FechaVale" timestamp not null default '1900-01-01',
+    "IdVenta" varchar(18) not null default '',
+    "FechaVenta" timestamp not null default '1900-01-01',
+    "IdDocumentoRef" varchar(18) not null default '',
+    "FechaDocumentoRef" timestamp not null default '1900-01-01',
+    "TotalCantidadREC" numeric(18,6) not null default 0,
+    "TotalCantidadVTA" numeric(18,6) not null default 0,
+    "IdDivisa" integer not null default 0,
+    "TipoCambio" numeric(18,6) not null default 0,
+    "SubTotal" numeric(18,6) not null default 0,
+    "ImpuestosTrasladados" numeric(18,6) not null default 0,
+    "ImpuestosRetenidos" numeric(18,6) not null default 0,
+    "Descuentos" numeric(18,6) not null default 0,
+    "Comision" numeric(18,6) not null default 0,
+    "Total" numeric(18,6) not null default 0
+);
+
+create or replace function Distribution.ValesPagosUPD(INOUT ID varchar, FechaSys timestamp, FechaCreacion timestamptz, IdSucursal integer,
+    UserUpdate integer,
+    PCUpdate varchar, FechaAfectacion timestamptz, IdVale varchar, FechaVale timestamp, IdVenta varchar,
+    FechaVenta timestamp, IdDocumentoRef varchar, FechaDocumentoRef timestamp, TotalCantidadREC numeric,
+    TotalCantidadVTA numeric, IdDivisa integer, TipoCambio numeric, SubTotal numeric, ImpuestosTrasladados numeric,
+    ImpuestosRetenidos numeric, Descuentos numeric, Comision numeric, Total numeric)
+returns varchar language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if coalesce(ID, '') = '' then
+        ID := Documents.FolioNuevo('DISTRIBUTION_VALES_PAGOS', IdSucursal, FechaSys::date);
+        insert into Distribution.ValesPagos ("IdValePago", "FechaSys", "FechaCreacion", "FechaAfectacion", "IdSucursal", "UserUpdate",
+            "PCUpdate", "IdVale", "FechaVale",
+            "IdVenta", "FechaVenta", "IdDocumentoRef", "FechaDocumentoRef", "TotalCantidadREC", "TotalCantidadVTA", "IdDivisa",
+            "TipoCambio", "SubTotal", "ImpuestosTrasladados", "ImpuestosRetenidos", "Descuentos", "Comision", "Total")
+        values (ID, FechaSys::date, FechaCreacion, coalesce(FechaAfectacion, FechaCreacion), IdSucursal, UserUpdate, coalesce(PCUpdate, ''),
+            coalesce(IdVale, ''), coalesce(FechaVale, '1900-01-01'), coalesce(IdVenta, ''), coalesce(FechaVenta, '1900-01-01'),
+            coalesce(IdDocumentoRef, ''), coalesce(FechaDocumentoRef, '1900-01-01'), coalesce(TotalCantidadREC, 0),
+            coalesce(TotalCantidadVTA, 0), coalesce(IdDivisa, 0), coalesce(TipoCambio, 0), coalesce(SubTotal, 0),
+            coalesce(ImpuestosTrasladados, 0), coalesce(ImpuestosRetenidos, 0), coalesce(Descuentos, 0), coalesce(Comision, 0),
+            coalesce(Total, 0));
+    else
+        update Distribution.ValesPagos t set "IdSucursal" = IdSucursal, "UserUpdate" = UserUpdate, "PCUpdate" = coalesce(PCUpdate, ''),
+            "LastUpdate" = localtimestamp,
+            "FechaAfectacion" = coalesce(FechaAfectacion, t."FechaAfectacion"), "IdVale" = coalesce(IdVale, ''),
+            "FechaVale" = coalesce(FechaVale, '1900-01-01'), "IdVenta" = coalesce(IdVenta, ''),
+            "FechaVenta" = coalesce(FechaVenta, '1900-01-01'), "IdDocumentoRef" = coalesce(IdDocumentoRef, ''),
+            "FechaDocumentoRef" = coalesce(FechaDocumentoRef, '1900-01-01'), "TotalCantidadREC" = coalesce(TotalCantidadREC, 0),
+            "TotalCantidadVTA" = coalesce(TotalCantidadVTA, 0), "IdDivisa" = coalesce(IdDivisa, 0),
+            "TipoCambio" = coalesce(TipoCambio, 0), "SubTotal" = coalesce(SubTotal, 0),
+            "ImpuestosTrasladados" = coalesce(ImpuestosTrasladados, 0), "ImpuestosRetenidos" = coalesce(ImpuestosRetenidos, 0),
+            "Descuentos" = coalesce(Descuentos, 0), "Comision" = coalesce(Comision, 0), "Total" = coalesce(Total, 0)
+        where t."IdValePago" = ID and t."IdStatus" = 1;
+        if not found then
+            raise exception 'El documento % no existe o ya no es un borrador.', ID;
+        end if;
+    end if;
+end $$;
+
+create or replace function Distribution.fxValesPagosSEL(ID varchar, IdUsuario integer)
+returns table ("IdValePago" varchar, "FechaSys" date, "FechaCreacion" timestamptz, "FechaAfectacion" timestamptz, "IdSucursal" integer,
+    "LastUpdate" timestamp, "PCUpdate" varchar, "UserUpdate" integer, "IdStatus" integer, "IdWorkFlowStep" integer,
+    "IdVale" varchar, "FechaVale" timestamp, "IdVenta" varchar, "FechaVenta" timestamp, "IdDocumentoRef" varchar,
+    "FechaDocumentoRef" timestamp, "TotalCantidadREC" numeric, "TotalCantidadVTA" numeric, "IdDivisa" integer,
+    "TipoCambio" numeric, "SubTotal" numeric, "ImpuestosTrasladados" numeric, "ImpuestosRetenidos" numeric, "Descuentos" numeric,
+    "Comision" numeric, "Total" numeric) language sql stable as $$
+    select t."IdValePago", t."FechaSys", t."FechaCreacion", t."FechaAfectacion", t."IdSucursal", t."LastUpdate", t."PCUpdate",
+           t."UserUpdate", t."IdStatus", t."IdWorkflowStep", t."IdVale", t."FechaVale", t."IdVenta", t."FechaVenta",
+           t."IdDocumentoRef", t."FechaDocumentoRef", t."TotalCantidadREC", t."TotalCantidadVTA", t."IdDivisa", t."TipoCambio",
+           t."SubTotal", t."ImpuestosTrasladados", t."ImpuestosRetenidos", t."Descuentos", t."Comision", t."Total"
+    from Distribution.ValesPagos t where t."IdValePago" = $1
+$$;
+
+create or replace function Distribution.ValesPagosDEL(ID varchar) returns void language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if exists (select 1 from Distribution.ValesPagos t where t."IdValePago" = ID and t."IdStatus" <> 1) then
+        raise exception 'Sólo se puede eliminar un documento en borrador.';
+    end if;
+    delete from Distribution.ValesPagos t where t."IdValePago" = ID;
+end $$;
+
+create or replace function Distribution.ValesPagos(ID varchar) returns boolean language sql stable as $$
+    select exists (select 1 from Distribution.ValesPagos where "IdValePago" = $1)
+$$;
+
+create or replace function Distribution.ValesPagosWorkflowNext(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update Distribution.ValesPagos set "IdStatus" = 2, "IdWorkflowStep" = $2, "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, $2, now()), "UserUpdate" = $3, "PCUpdate" = $4,
+            "LastUpdate" = localtimestamp
+    where "IdValePago" = $1
+$$;
+
+create or replace function Distribution.ValesPagosWorkflowPrev(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update Distribution.ValesPagos set "IdWorkflowStep" = Documents.fxCallStackTop($1), "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, Documents.fxCallStackTop($1), now()), "UserUpdate" = $3, "PCUpdate" = $4,
+        "LastUpdate" = localtimestamp
+    where "IdValePago" = $1
+$$;
+
+-- Partidas del pago de vale: cantidad rechazada (REC) y pagada (VTA) de cada producto del vale.
+create table if not exists Distribution.ValesPagosDet (
+    "IdValePagoDet" integer generated by default as identity primary key,
+    "IdValePago" varchar(18) not null references Distribution.ValesPagos on delete cascade,
+    "FechaSys" date not null,
+    "IdProducto" integer not null default 0,
+    "CantidadREC" numeric(18,6) not null default 0,
+    "CantidadVTA" numeric(18,6) not null default 0,
+    "PrecioUnitario" numeric(18,6) not null default 0,
+    "PorcDescuento1" numeric(18,6) not null default 0,
+    "PorcDescuento2" numeric(18,6) not null default 0,
+    "PorcDescuento3" numeric(18,6) not null default 0,
+    "PorcDescuento4" numeric(18,6) not null default 0,
+    "PorcDescuento5" numeric(18,6) not null default 0,
+    "MontoDesc1" numeric(18,6) not null default 0,
+    "MontoDesc2" numeric(18,6) not null default 0,
+    "MontoDesc3" numeric(18,6) not null default 0,
+    "MontoDesc4" numeric(18,6) not null default 0,
+    "MontoDesc5" numeric(18,6) not null default 0,
+    "IdLote" integer not null default 0,
+    "NumSerie" varchar(50) not null default '',
+    "FechaCaducidad" timestamp not null default '1900-01-01'
+);
+
+create or replace function Distribution.ValesPagosDetUPD(INOUT ID integer, IdValePago varchar, FechaSys timestamp, IdProducto integer,
+    CantidadREC numeric, CantidadVTA numeric,
+    PrecioUnitario numeric, PorcDescuento1 numeric, PorcDescuento2 numeric, PorcDescuento3 numeric,
+    PorcDescuento4 numeric, PorcDescuento5 numeric, MontoDesc1 numeric, MontoDesc2 numeric, MontoDesc3 numeric,
+    MontoDesc4 numeric, MontoDesc5 numeric, IdLote integer, NumSerie varchar, FechaCaducidad timestamp)
+returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if coalesce(ID, 0) > 0 then
+        update Distribution.ValesPagosDet d set "IdProducto" = coalesce(IdProducto, 0), "CantidadREC" = coalesce(CantidadREC, 0),
+            "CantidadVTA" = coalesce(CantidadVTA, 0),
+            "PrecioUnitario" = coalesce(PrecioUnitario, 0), "PorcDescuento1" = coalesce(PorcDescuento1, 0),
+            "PorcDescuento2" = coalesce(PorcDescuento2, 0), "PorcDescuento3" = coalesce(PorcDescuento3, 0),
+            "PorcDescuento4" = coalesce(PorcDescuento4, 0), "PorcDescuento5" = coalesce(PorcDescuento5, 0),
+            "MontoDesc1" = coalesce(MontoDesc1, 0), "MontoDesc2" = coalesce(MontoDesc2, 0),
+            "MontoDesc3" = coalesce(MontoDesc3, 0), "MontoDesc4" = coalesce(MontoDesc4, 0),
+            "MontoDesc5" = coalesce(MontoDesc5, 0), "IdLote" = coalesce(IdLote, 0), "NumSerie" = coalesce(NumSerie, ''),
+            "FechaCaducidad" = coalesce(FechaCaducidad, '1900-01-01')
+        where d."IdValePagoDet" = ID and d."IdValePago" = IdValePago;
+        if found then
+            return;
+        end if;
+    end if;
+    insert into Distribution.ValesPagosDet ("IdValePago", "FechaSys", "IdProducto", "CantidadREC", "CantidadVTA", "PrecioUnitario",
+        "PorcDescuento1", "PorcDescuento2",
+        "PorcDescuento3", "PorcDescuento4", "PorcDescuento5", "MontoDesc1", "MontoDesc2", "MontoDesc3", "MontoDesc4",
+        "MontoDesc5", "IdLote", "NumSerie", "FechaCaducidad")
+    values (IdValePago, FechaSys::date, coalesce(IdProducto, 0), coalesce(CantidadREC, 0), coalesce(CantidadVTA, 0),
+        coalesce(PrecioUnitario, 0), coalesce(PorcDescuento1, 0), coalesce(PorcDescuento2, 0), coalesce(PorcDescuento3, 0),
+        coalesce(PorcDescuento4, 0), coalesce(PorcDescuento5, 0), coalesce(MontoDesc1, 0), coalesce(MontoDesc2, 0),
+        coalesce(MontoDesc3, 0), coalesce(MontoDesc4, 0), coalesce(MontoDesc5, 0), coalesce(IdLote, 0), coalesce(NumSerie, ''),
+        coalesce(FechaCaducidad, '1900-01-01'))
+    returning "IdValePagoDet" into ID;
+end $$;
+
+create or replace function Distribution.ValesPagosDetDEL(ID integer, IdDocumento varchar) returns void language sql as $$
+    delete from Distribution.ValesPagosDet where "IdValePagoDet" = $1 and "IdValePago" = $2
+$$;
+
+-- Distribution.CargasFisicas: carga física de una ruta de reparto (CargaFisicaService, CARGA_FISICA): cada documento cargado (pedido o
+-- vale, CargasFisicasDet) lleva su traspaso del almacén de carga (IdAlmacenCarga) al de la ruta (IdAlmacen); el complemento de carga
+-- (CargasFisicasProductos) va en el traspaso del encabezado.
+create table if not exists Distribution.CargasFisicas (
+    "IdCargaFisica" varchar(18) primary key,
+    "FechaSys" date not null,
+    "FechaCreacion" timestamptz not null default now(),
+    "FechaAfectacion" timestamptz not null default now(),
+    "IdSucursal" integer not null default 0,
+    "IdStatus" integer not null default 1,
+    "IdWorkflowStep" integer not null default 0,
+    "StartStep" timestamptz null,
+    "EndStep" timestamptz null,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserUpdate" integer not null default 0,
+    "IdRutaReparto" integer not null default 0,
+    "IdAlmacen" integer not null default 0,
+    "IdAlmacenCarga" integer not null default 0,
+    "IdTraspaso" varchar(18) not null default '',
+    "FechaTraspaso" timestamp null
+);
+
+create or replace function Distribution.CargasFisicasUPD(INOUT ID varchar, FechaSys timestamp, FechaCreacion timestamptz,
+    IdSucursal integer, UserUpdate integer,
+    PCUpdate varchar, FechaAfectacion timestamptz, IdRutaReparto integer, IdAlmacen integer, IdAlmacenCarga integer,
+    IdTraspaso varchar, FechaTraspaso timestamp)
+returns varchar language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if coalesce(ID, '') = '' then
+        ID := Documents.FolioNuevo('CARGA_FISICA', IdSucursal, FechaSys::date);
+        insert into Distribution.CargasFisicas ("IdCargaFisica", "FechaSys", "FechaCreacion", "FechaAfectacion", "IdSucursal",
+            "UserUpdate", "PCUpdate", "IdRutaReparto",
+            "IdAlmacen", "IdAlmacenCarga", "IdTraspaso", "FechaTraspaso")
+        values (ID, FechaSys::date, FechaCreacion, coalesce(FechaAfectacion, FechaCreacion), IdSucursal, UserUpdate, coalesce(PCUpdate, ''),
+            coalesce(IdRutaReparto, 0), coalesce(IdAlmacen, 0), coalesce(IdAlmacenCarga, 0), coalesce(IdTraspaso, ''),
+            FechaTraspaso);
+    else
+        update Distribution.CargasFisicas t set "IdSucursal" = IdSucursal, "UserUpdate" = UserUpdate, "PCUpdate" = coalesce(PCUpdate, ''),
+            "LastUpdate" = localtimestamp,
+            "FechaAfectacion" = coalesce(FechaAfectacion, t."FechaAfectacion"), "IdRutaReparto" = coalesce(IdRutaReparto, 0),
+            "IdAlmacen" = coalesce(IdAlmacen, 0), "IdAlmacenCarga" = coalesce(IdAlmacenCarga, 0),
+            "IdTraspaso" = coalesce(IdTraspaso, ''), "FechaTraspaso" = FechaTraspaso
+        where t."IdCargaFisica" = ID and t."IdStatus" = 1;
+        if not found then
+            raise exception 'El documento % no existe o ya no es un borrador.', ID;
+        end if;
+    end if;
+end $$;
+
+create or replace function Distribution.fxCargasFisicasSEL(ID varchar, IdUsuario integer)
+returns table ("IdCargaFisica" varchar, "FechaSys" date, "FechaCreacion" timestamptz, "FechaAfectacion" timestamptz, "IdSucursal" integer,
+    "LastUpdate" timestamp, "PCUpdate" varchar, "UserUpdate" integer, "IdStatus" integer, "IdWorkflowStep" integer,
+    "IdRutaReparto" integer, "IdAlmacen" integer, "IdAlmacenCarga" integer, "IdTraspaso" varchar,
+        "FechaTraspaso" timestamp) language sql stable as $$
+    select t."IdCargaFisica", t."FechaSys", t."FechaCreacion", t."FechaAfectacion", t."IdSucursal", t."LastUpdate", t."PCUpdate",
+           t."UserUpdate", t."IdStatus", t."IdWorkflowStep", t."IdRutaReparto", t."IdAlmacen", t."IdAlmacenCarga",
+           t."IdTraspaso", t."FechaTraspaso"
+    from Distribution.CargasFisicas t where t."IdCargaFisica" = $1
+$$;
+
+create or replace function Distribution.CargasFisicasDEL(ID varchar) returns void language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if exists (select 1 from Distribution.CargasFisicas t where t."IdCargaFisica" = ID and t."IdStatus" <> 1) then
+        raise exception 'Sólo se puede eliminar un documento en borrador.';
+    end if;
+    delete from Distribution.CargasFisicas t where t."IdCargaFisica" = ID;
+end $$;
+
+create or replace function Distribution.CargasFisicas(ID varchar) returns boolean language sql stable as $$
+    select exists (select 1 from Distribution.CargasFisicas where "IdCargaFisica" = $1)
+$$;
+
+create or replace function Distribution.CargasFisicasWorkflowNext(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update Distribution.CargasFisicas set "IdStatus" = 2, "IdWorkflowStep" = $2, "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, $2, now()), "UserUpdate" = $3, "PCUpdate" = $4,
+            "LastUpdate" = localtimestamp
+    where "IdCargaFisica" = $1
+$$;
+
+create or replace function Distribution.CargasFisicasWorkflowPrev(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update Distribution.CargasFisicas set "IdWorkflowStep" = Documents.fxCallStackTop($1), "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, Documents.fxCallStackTop($1), now()), "UserUpdate" = $3, "PCUpdate" = $4,
+        "LastUpdate" = localtimestamp
+    where "IdCargaFisica" = $1
+$$;
+
+-- Documentos de la carga física (Origen P pedido, V vale) y el traspaso de cada uno.
+create table if not exists Distribution.CargasFisicasDet (
+    "IdCargaFisicaDet" integer generated by default as identity primary key,
+    "IdCargaFisica" varchar(18) not null references Distribution.CargasFisicas on delete cascade,
+    "FechaSys" date not null,
+    "IdDocumento" varchar(18) not null default '',
+    "FechaDocumento" timestamp not null default '1900-01-01',
+    "IdTraspaso" varchar(18) not null default '',
+    "FechaTraspaso" timestamp not null default '1900-01-01',
+    "Origen" varchar(1) not null default ''
+);
+
+create or replace function Distribution.CargasFisicasDetUPD(INOUT ID integer, IdCargaFisica varchar, FechaSys timestamp,
+    IdDocumento varchar, FechaDocumento timestamp,
+    IdTraspaso varchar, FechaTraspaso timestamp, Origen varchar)
+returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if coalesce(ID, 0) > 0 then
+        update Distribution.CargasFisicasDet d set "IdDocumento" = coalesce(IdDocumento, ''), "FechaDocumento" = coalesce(FechaDocumento,
+            '1900-01-01'),
+            "IdTraspaso" = coalesce(IdTraspaso, ''), "FechaTraspaso" = coalesce(FechaTraspaso, '1900-01-01'),
+            "Origen" = coalesce(Origen, '')
+        where d."IdCargaFisicaDet" = ID and d."IdCargaFisica" = IdCargaFisica;
+        if found then
+            return;
+        end if;
+    end if;
+    insert into Distribution.CargasFisicasDet ("IdCargaFisica", "FechaSys", "IdDocumento", "FechaDocumento", "IdTraspaso", "FechaTraspaso",
+        "Origen")
+    values (IdCargaFisica, FechaSys::date, coalesce(IdDocumento, ''), coalesce(FechaDocumento, '1900-01-01'), coalesce(IdTraspaso, ''),
+        coalesce(FechaTraspaso, '1900-01-01'), coalesce(Origen, ''))
+    returning "IdCargaFisicaDet" into ID;
+end $$;
+
+create or replace function Distribution.CargasFisicasDetDEL(ID integer, IdDocumento varchar) returns void language sql as $$
+    delete from Distribution.CargasFisicasDet where "IdCargaFisicaDet" = $1 and "IdCargaFisica" = $2
+$$;
+
+-- Distribution.Cobranzas: cobranza de una ruta de reparto en un día (CobranzaService, DISTRIBUTION_COBRANZA; FechaAfectacion es el
+-- día cobrado): sus partidas son los tipos de pago con lo que se esperaba (Importe, la suma de sus documentos) y lo entregado (Monto).
+create table if not exists Distribution.Cobranzas (
+    "IdCobranza" varchar(18) primary key,
+    "FechaSys" date not null,
+    "FechaCreacion" timestamptz not null default now(),
+    "FechaAfectacion" timestamptz not null default now(),
+    "IdSucursal" integer not null default 0,
+    "IdStatus" integer not null default 1,
+    "IdWorkflowStep" integer not null default 0,
+    "StartStep" timestamptz null,
+    "EndStep" timestamptz null,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserUpdate" integer not null default 0,
+    "IdCaja" integer not null default 0,
+    "IdCorte" varchar(36) not null default '',
+    "FolioCorte" integer not null default 0,
+    "IdRutaReparto" integer not null default 0,
+    "IdEmpleado" integer not null default 0,
+    "Observaciones" varchar(500) not null default '',
+    "Importe" numeric(18,6) not null default 0,
+    "Monto" numeric(18,6) not null default 0,
+    "Total" numeric(18,6) not null default 0
+);
+
+create or replace function Distribution.CobranzasUPD(INOUT ID varchar, FechaSys timestamp, FechaCreacion timestamptz, IdSucursal integer,
+    UserUpdate integer,
+    PCUpdate varchar, FechaAfectacion timestamptz, IdCaja integer, IdCorte varchar, FolioCorte integer,
+    IdRutaReparto integer, IdEmpleado integer, Observaciones varchar, Importe numeric, Monto numeric, Total numeric)
+returns varchar language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if coalesce(ID, '') = '' then
+        ID := Documents.FolioNuevo('DISTRIBUTION_COBRANZA', IdSucursal, FechaSys::date);
+        insert into Distribution.Cobranzas ("IdCobranza", "FechaSys", "FechaCreacion", "FechaAfectacion", "IdSucursal", "UserUpdate",
+            "PCUpdate", "IdCaja", "IdCorte",
+            "FolioCorte", "IdRutaReparto", "IdEmpleado", "Observaciones", "Importe", "Monto", "Total")
+        values (ID, FechaSys::date, FechaCreacion, coalesce(FechaAfectacion, FechaCreacion), IdSucursal, UserUpdate, coalesce(PCUpdate, ''),
+            coalesce(IdCaja, 0), coalesce(IdCorte, ''), coalesce(FolioCorte, 0), coalesce(IdRutaReparto, 0),
+            coalesce(IdEmpleado, 0), coalesce(Observaciones, ''), coalesce(Importe, 0), coalesce(Monto, 0), coalesce(Total, 0));
+    else
+        update Distribution.Cobranzas t set "IdSucursal" = IdSucursal, "UserUpdate" = UserUpdate, "PCUpdate" = coalesce(PCUpdate, ''),
+            "LastUpdate" = localtimestamp,
+            "FechaAfectacion" = coalesce(FechaAfectacion, t."FechaAfectacion"), "IdCaja" = coalesce(IdCaja, 0),
+            "IdCorte" = coalesce(IdCorte, ''), "FolioCorte" = coalesce(FolioCorte, 0),
+            "IdRutaReparto" = coalesce(IdRutaReparto, 0), "IdEmpleado" = coalesce(IdEmpleado, 0),
+            "Observaciones" = coalesce(Observaciones, ''), "Importe" = coalesce(Importe, 0), "Monto" = coalesce(Monto, 0),
+            "Total" = coalesce(Total, 0)
+        where t."IdCobranza" = ID and t."IdStatus" = 1;
+        if not found then
+            raise exception 'El documento % no existe o ya no es un borrador.', ID;
+        end if;
+    end if;
+end $$;
+
+create or replace function Distribution.fxCobranzasSEL(ID varchar, IdUsuario integer)
+returns table ("IdCobranza" varchar, "FechaSys" date, "FechaCreacion" timestamptz, "FechaAfectacion" timestamptz, "IdSucursal" integer,
+    "LastUpdate" timestamp, "PCUpdate" varchar, "UserUpdate" integer, "IdStatus" integer, "IdWorkflowStep" integer,
+    "IdCaja" integer, "IdCorte" varchar, "FolioCorte" integer, "IdRutaReparto" integer, "IdEmpleado" integer,
+    "Observaciones" varchar, "Importe" numeric, "Monto" numeric, "Total" numeric) language sql stable as $$
+    select t."IdCobranza", t."FechaSys", t."FechaCreacion", t."FechaAfectacion", t."IdSucursal", t."LastUpdate", t."PCUpdate",
+           t."UserUpdate", t."IdStatus", t."IdWorkflowStep", t."IdCaja", t."IdCorte", t."FolioCorte", t."IdRutaReparto",
+           t."IdEmpleado", t."Observaciones", t."Importe", t."Monto", t."Total"
+    from Distribution.Cobranzas t where t."IdCobranza" = $1
+$$;
+
+create or replace function Distribution.CobranzasDEL(ID varchar) returns void language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if exists (select 1 from Distribution.Cobranzas t where t."IdCobranza" = ID and t."IdStatus" <> 1) then
+        raise exception 'Sólo se puede eliminar un documento en borrador.';
+    end if;
+    delete from Distribution.Cobranzas t where t."IdCobranza" = ID;
+end $$;
+
+create or replace function Distribution.Cobranzas(ID varchar) returns boolean language sql stable as $$
+    select exists (select 1 from Distribution.Cobranzas where "IdCobranza" = $1)
+$$;
+
+create or replace function Distribution.CobranzasWorkflowNext(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update Distribution.Cobranzas set "IdStatus" = 2, "IdWorkflowStep" = $2, "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, $2, now()), "UserUpdate" = $3, "PCUpdate" = $4,
+            "LastUpdate" = localtimestamp
+    where "IdCobranza" = $1
+$$;
+
+create or replace function Distribution.CobranzasWorkflowPrev(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update Distribution.Cobranzas set "IdWorkflowStep" = Documents.fxCallStackTop($1), "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, Documents.fxCallStackTop($1), now()), "UserUpdate" = $3, "PCUpdate" = $4,
+        "LastUpdate" = localtimestamp
+    where "IdCobranza" = $1
+$$;
+
+-- Tipos de pago de la cobranza.
+create table if not exists Distribution.CobranzasDet (
+    "IdCobranzaDet" integer generated by default as identity primary key,
+    "IdCobranza" varchar(18) not null references Distribution.Cobranzas on delete cascade,
+    "FechaSys" date not null,
+    "IdTipoPago" integer not null default 0,
+    "Importe" numeric(18,6) not null default 0,
+    "Monto" numeric(18,6) not null default 0,
+    "Origen" varchar(1) not null default ''
+);
+
+create or replace function Distribution.CobranzasDetUPD(INOUT ID integer, IdCobranza varchar, FechaSys timestamp, IdTipoPago integer,
+    Importe numeric, Monto numeric,
+    Origen varchar)
+returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if coalesce(ID, 0) > 0 then
+        update Distribution.CobranzasDet d set "IdTipoPago" = coalesce(IdTipoPago, 0), "Importe" = coalesce(Importe, 0),
+            "Monto" = coalesce(Monto, 0),
+            "Origen" = coalesce(Origen, '')
+        where d."IdCobranzaDet" = ID and d."IdCobranza" = IdCobranza;
+        if found then
+            return;
+        end if;
+    end if;
+    insert into Distribution.CobranzasDet ("IdCobranza", "FechaSys", "IdTipoPago", "Importe", "Monto", "Origen")
+    values (IdCobranza, FechaSys::date, coalesce(IdTipoPago, 0), coalesce(Importe, 0), coalesce(Monto, 0), coalesce(Origen, ''))
+    returning "IdCobranzaDet" into ID;
+end $$;
+
+create or replace function Distribution.CobranzasDetDEL(ID integer, IdDocumento varchar) returns void language sql as $$
+    delete from Distribution.CobranzasDet where "IdCobranzaDet" = $1 and "IdCobranza" = $2
+$$;
+
+-- Distribution.Conteos: conteo del regreso de una ruta de reparto en un día (ConteoService, DISTRIBUTION_CONTEOS): por tipo de conteo y
+-- producto, lo que debía regresar (Cantidad), lo contado (Conteo) y lo que falta (Faltante, que se vende a la ruta al aplicarse).
+create table if not exists Distribution.Conteos (
+    "IdConteo" varchar(18) primary key,
+    "FechaSys" date not null,
+    "FechaCreacion" timestamptz not null default now(),
+    "FechaAfectacion" timestamptz not null default now(),
+    "IdSucursal" integer not null default 0,
+    "IdStatus" integer not null default 1,
+    "IdWorkflowStep" integer not null default 0,
+    "StartStep" timestamptz null,
+    "EndStep" timestamptz null,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserUpdate" integer not null default 0,
+    "IdRutaReparto" integer not null default 0,
+    "Cantidad" numeric(18,6) not null default 0,
+    "Conteo" numeric(18,6) not null default 0,
+    "Faltante" numeric(18,6) not null default 0,
+    "Contenedor" numeric(18,6) not null default 0,
+    "ContenedorConteo" varchar(100) not null default '',
+    "ContenedorFaltante" numeric(18,6) not null default 0,
+    "IdVenta" varchar(18) not null default '',
+    "FechaVenta" timestamp not null default '1900-01-01'
+);
+
+create or replace function Distribution.ConteosUPD(INOUT ID varchar, FechaSys timestamp, FechaCreacion timestamptz, IdSucursal integer,
+    UserUpdate integer,
+    PCUpdate varchar, FechaAfectacion timestamptz, IdRutaReparto integer, Cantidad numeric, Conteo numeric,
+    Faltante numeric, Contenedor numeric, ContenedorConteo varchar, ContenedorFaltante numeric, IdVenta varchar,
+    FechaVenta timestamp)
+returns varchar language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if coalesce(ID, '') = '' then
+        ID := Documents.FolioNuevo('DISTRIBUTION_CONTEOS', IdSucursal, FechaSys::date);
+        insert into Distribution.Conteos ("IdConteo", "FechaSys", "FechaCreacion", "FechaAfectacion", "IdSucursal", "UserUpdate",
+            "PCUpdate", "IdRutaReparto", "Cantidad",
+            "Conteo", "Faltante", "Contenedor", "ContenedorConteo", "ContenedorFaltante", "IdVenta", "FechaVenta")
+        values (ID, FechaSys::date, FechaCreacion, coalesce(FechaAfectacion, FechaCreacion), IdSucursal, UserUpdate, coalesce(PCUpdate, ''),
+            coalesce(IdRutaReparto, 0), coalesce(Cantidad, 0), coalesce(Conteo, 0), coalesce(Faltante, 0),
+            coalesce(Contenedor, 0), coalesce(ContenedorConteo, ''), coalesce(ContenedorFaltante, 0), coalesce(IdVenta, ''),
+            coalesce(FechaVenta, '1900-01-01'));
+    else
+        update Distribution.Conteos t set "IdSucursal" = IdSucursal, "UserUpdate" = UserUpdate, "PCUpdate" = coalesce(PCUpdate, ''),
+            "LastUpdate" = localtimestamp,
+            "FechaAfectacion" = coalesce(FechaAfectacion, t."FechaAfectacion"), "IdRutaReparto" = coalesce(IdRutaReparto, 0),
+            "Cantidad" = coalesce(Cantidad, 0), "Conteo" = coalesce(Conteo, 0), "Faltante" = coalesce(Faltante, 0),
+            "Contenedor" = coalesce(Contenedor, 0), "ContenedorConteo" = coalesce(ContenedorConteo, ''),
+            "ContenedorFaltante" = coalesce(ContenedorFaltante, 0), "IdVenta" = coalesce(IdVenta, ''),
+            "FechaVenta" = coalesce(FechaVenta, '1900-01-01')
+        where t."IdConteo" = ID and t."IdStatus" = 1;
+        if not found then
+            raise exception 'El documento % no existe o ya no es un borrador.', ID;
+        end if;
+    end if;
+end $$;
+
+create or replace function Distribution.fxConteosSEL(ID varchar, IdUsuario integer)
+returns table ("IdConteo" varchar, "FechaSys" date, "FechaCreacion" timestamptz, "FechaAfectacion" timestamptz, "IdSucursal" integer,
+    "LastUpdate" timestamp, "PCUpdate" varchar, "UserUpdate" integer, "IdStatus" integer, "IdWorkflowStep" integer,
+    "IdRutaReparto" integer, "Cantidad" numeric, "Conteo" numeric, "Faltante" numeric, "Contenedor" numeric,
+    "ContenedorConteo" varchar, "ContenedorFaltante" numeric, "IdVenta" varchar, "FechaVenta" timestamp) language sql stable as $$
+    select t."IdConteo", t."FechaSys", t."FechaCreacion", t."FechaAfectacion", t."IdSucursal", t."LastUpdate", t."PCUpdate", t."UserUpdate",
+           t."IdStatus", t."IdWorkflowStep", t."IdRutaReparto", t."Cantidad", t."Conteo", t."Faltante", t."Contenedor",
+           t."ContenedorConteo", t."ContenedorFaltante", t."IdVenta", t."FechaVenta"
+    from Distribution.Conteos t where t."IdConteo" = $1
+$$;
+
+create or replace function Distribution.ConteosDEL(ID varchar) returns void language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if exists (select 1 from Distribution.Conteos t where t."IdConteo" = ID and t."IdStatus" <> 1) then
+        raise exception 'Sólo se puede eliminar un documento en borrador.';
+    end if;
+    delete from Distribution.Conteos t where t."IdConteo" = ID;
+end $$;
+
+create or replace function Distribution.Conteos(ID varchar) returns boolean language sql stable as $$
+    select exists (select 1 from Distribution.Conteos where "IdConteo" = $1)
+$$;
+
+create or replace function Distribution.ConteosWorkflowNext(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update Distribution.Conteos set "IdStatus" = 2, "IdWorkflowStep" = $2, "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, $2, now()), "UserUpdate" = $3, "PCUpdate" = $4,
+            "LastUpdate" = localtimestamp
+    where "IdConteo" = $1
+$$;
+
+create or replace function Distribution.ConteosWorkflowPrev(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update Distribution.Conteos set "IdWorkflowStep" = Documents.fxCallStackTop($1), "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, Documents.fxCallStackTop($1), now()), "UserUpdate" = $3, "PCUpdate" = $4,
+        "LastUpdate" = localtimestamp
+    where "IdConteo" = $1
+$$;
+
+-- Partidas del conteo.
+create table if not exists Distribution.ConteosDet (
+    "IdConteoDet" integer generated by default as identity primary key,
+    "IdConteo" varchar(18) not null references Distribution.Conteos on delete cascade,
+    "FechaSys" date not null,
+    "IdTipoConteo" integer not null default 0,
+    "IdProducto" integer not null default 0,
+    "Cantidad" numeric(18,6) not null default 0,
+    "Conteo" numeric(18,6) not null default 0,
+    "Faltante" numeric(18,6) not null default 0
+);
+
+create or replace function Distribution.ConteosDetUPD(INOUT ID integer, IdConteo varchar, FechaSys timestamp, IdTipoConteo integer,
+    IdProducto integer, Cantidad numeric,
+    Conteo numeric, Faltante numeric)
+returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if coalesce(ID, 0) > 0 then
+        update Distribution.ConteosDet d set "IdTipoConteo" = coalesce(IdTipoConteo, 0), "IdProducto" = coalesce(IdProducto, 0),
+            "Cantidad" = coalesce(Cantidad, 0),
+            "Conteo" = coalesce(Conteo, 0), "Faltante" = coalesce(Faltante, 0)
+        where d."IdConteoDet" = ID and d."IdConteo" = IdConteo;
+        if found then
+            return;
+        end if;
+    end if;
+    insert into Distribution.ConteosDet ("IdConteo", "FechaSys", "IdTipoConteo", "IdProducto", "Cantidad", "Conteo", "Faltante")
+    values (IdConteo, FechaSys::date, coalesce(IdTipoConteo, 0), coalesce(IdProducto, 0), coalesce(Cantidad, 0), coalesce(Conteo, 0),
+        coalesce(Faltante, 0))
+    returning "IdConteoDet" into ID;
+end $$;
+
+create or replace function Distribution.ConteosDetDEL(ID integer, IdDocumento varchar) returns void language sql as $$
+    delete from Distribution.ConteosDet where "IdConteoDet" = $1 and "IdConteo" = $2
+$$;
+
+-- Distribution.Tripulaciones: tripulación de una ruta en un día (TripulacionService, DISTRIBUTION_TRIPULACIONES).
+create table if not exists Distribution.Tripulaciones (
+    "IdTripulacion" varchar(18) primary key,
+    "FechaSys" date not null,
+    "FechaCreacion" timestamptz not null default now(),
+    "FechaAfectacion" timestamptz not null default now(),
+    "IdSucursal" integer not null default 0,
+    "IdStatus" integer not null default 1,
+    "IdWorkflowStep" integer not null default 0,
+    "StartStep" timestamptz null,
+    "EndStep" timestamptz null,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "PCUpdate" varchar(100) not null default '',
+    "UserUpdate" integer not null default 0,
+    "IdRuta" integer not null default 0,
+    "TipoTripulacion" varchar(10) not null default '',
+    "IdDispositivoCaptura" integer not null default 0,
+    "IdVehiculo" integer not null default 0,
+    "HoraSalida" timestamptz not null default '1900-01-01',
+    "HoraLlegada" timestamptz not null default '1900-01-01'
+);
+
+create or replace function Distribution.TripulacionesUPD(INOUT ID varchar, FechaSys timestamp, FechaCreacion timestamptz,
+    IdSucursal integer, UserUpdate integer,
+    PCUpdate varchar, FechaAfectacion timestamptz, IdRuta integer, TipoTripulacion varchar, IdDispositivoCaptura integer,
+    IdVehiculo integer, HoraSalida timestamptz, HoraLlegada timestamptz)
+returns varchar language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if coalesce(ID, '') = '' then
+        ID := Documents.FolioNuevo('DISTRIBUTION_TRIPULACIONES', IdSucursal, FechaSys::date);
+        insert into Distribution.Tripulaciones ("IdTripulacion", "FechaSys", "FechaCreacion", "FechaAfectacion", "IdSucursal",
+            "UserUpdate", "PCUpdate", "IdRuta",
+            "TipoTripulacion", "IdDispositivoCaptura", "IdVehiculo", "HoraSalida", "HoraLlegada")
+        values (ID, FechaSys::date, FechaCreacion, coalesce(FechaAfectacion, FechaCreacion), IdSucursal, UserUpdate, coalesce(PCUpdate, ''),
+            coalesce(IdRuta, 0), coalesce(TipoTripulacion, ''), coalesce(IdDispositivoCaptura, 0), coalesce(IdVehiculo, 0),
+            coalesce(HoraSalida, '1900-01-01'), coalesce(HoraLlegada, '1900-01-01'));
+    else
+        update Distribution.Tripulaciones t set "IdSucursal" = IdSucursal, "UserUpdate" = UserUpdate, "PCUpdate" = coalesce(PCUpdate, ''),
+            "LastUpdate" = localtimestamp,
+            "FechaAfectacion" = coalesce(FechaAfectacion, t."FechaAfectacion"), "IdRuta" = coalesce(IdRuta, 0),
+            "TipoTripulacion" = coalesce(TipoTripulacion, ''), "IdDispositivoCaptura" = coalesce(IdDispositivoCaptura, 0),
+            "IdVehiculo" = coalesce(IdVehiculo, 0), "HoraSalida" = coalesce(HoraSalida, '1900-01-01'),
+            "HoraLlegada" = coalesce(HoraLlegada, '1900-01-01')
+        where t."IdTripulacion" = ID and t."IdStatus" = 1;
+        if not found then
+            raise exception 'El documento % no existe o ya no es un borrador.', ID;
+        end if;
+    end if;
+end $$;
+
+create or replace function Distribution.fxTripulacionesSEL(ID varchar, IdUsuario integer)
+returns table ("IdTripulacion" varchar, "FechaSys" date, "FechaCreacion" timestamptz, "FechaAfectacion" timestamptz, "IdSucursal" integer,
+    "LastUpdate" timestamp, "PCUpdate" varchar, "UserUpdate" integer, "IdStatus" integer, "IdWorkflowStep" integer,
+    "IdRuta" integer, "TipoTripulacion" varchar, "IdDispositivoCaptura" integer, "IdVehiculo" integer, "HoraSalida" timestamptz,
+    "HoraLlegada" timestamptz) language sql stable as $$
+    select t."IdTripulacion", t."FechaSys", t."FechaCreacion", t."FechaAfectacion", t."IdSucursal", t."LastUpdate", t."PCUpdate",
+           t."UserUpdate", t."IdStatus", t."IdWorkflowStep", t."IdRuta", t."TipoTripulacion", t."IdDispositivoCaptura",
+           t."IdVehiculo", t."HoraSalida", t."HoraLlegada"
+    from Distribution.Tripulaciones t where t."IdTripulacion" = $1
+$$;
+
+create or replace function Distribution.TripulacionesDEL(ID varchar) returns void language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if exists (select 1 from Distribution.Tripulaciones t where t."IdTripulacion" = ID and t."IdStatus" <> 1) then
+        raise exception 'Sólo se puede eliminar un documento en borrador.';
+    end if;
+    delete from Distribution.Tripulaciones t where t."IdTripulacion" = ID;
+end $$;
+
+create or replace function Distribution.Tripulaciones(ID varchar) returns boolean language sql stable as $$
+    select exists (select 1 from Distribution.Tripulaciones where "IdTripulacion" = $1)
+$$;
+
+create or replace function Distribution.TripulacionesWorkflowNext(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update Distribution.Tripulaciones set "IdStatus" = 2, "IdWorkflowStep" = $2, "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, $2, now()), "UserUpdate" = $3, "PCUpdate" = $4,
+            "LastUpdate" = localtimestamp
+    where "IdTripulacion" = $1
+$$;
+
+create or replace function Distribution.TripulacionesWorkflowPrev(ID varchar, IdWorkflowStep integer, UserUpdate integer, PCUpdate varchar)
+returns void language sql as $$
+    update Distribution.Tripulaciones set "IdWorkflowStep" = Documents.fxCallStackTop($1), "StartStep" = now(),
+        "EndStep" = Documents.fxWorkflowStepFin(left($1, 3)::int, Documents.fxCallStackTop($1), now()), "UserUpdate" = $3, "PCUpdate" = $4,
+        "LastUpdate" = localtimestamp
+    where "IdTripulacion" = $1
+$$;
+
+-- Tripulantes: el empleado que ocupa cada puesto (TripulantesTipos) y si es el de base.
+create table if not exists Distribution.TripulacionesDet (
+    "IdTripulacionDet" integer generated by default as identity primary key,
+    "IdTripulacion" varchar(18) not null references Distribution.Tripulaciones on delete cascade,
+    "FechaSys" date not null,
+    "IdEmpleado" integer not null default 0,
+    "IdTripulanteTipo" integer not null default 0,
+    "Base" boolean not null default false
+);
+
+create or replace function Distribution.TripulacionesDetUPD(INOUT ID integer, IdTripulacion varchar, FechaSys timestamp,
+    IdEmpleado integer, IdTripulanteTipo integer, Base boolean)
+returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if coalesce(ID, 0) > 0 then
+        update Distribution.TripulacionesDet d set "IdEmpleado" = coalesce(IdEmpleado, 0), "IdTripulanteTipo" = coalesce(IdTripulanteTipo,
+            0), "Base" = coalesce(Base, false)
+        where d."IdTripulacionDet" = ID and d."IdTripulacion" = IdTripulacion;
+        if found then
+            return;
+        end if;
+    end if;
+    insert into Distribution.TripulacionesDet ("IdTripulacion", "FechaSys", "IdEmpleado", "IdTripulanteTipo", "Base")
+    values (IdTripulacion, FechaSys::date, coalesce(IdEmpleado, 0), coalesce(IdTripulanteTipo, 0), coalesce(Base, false))
+    returning "IdTripulacionDet" into ID;
+end $$;
+
+create or replace function Distribution.TripulacionesDetDEL(ID integer, IdDocumento varchar) returns void language sql as $$
+    delete from Distribution.TripulacionesDet where "IdTripulacionDet" = $1 and "IdTripulacion" = $2
+$$;
+
+-- Nombre del cliente de distribución (el de su cliente de venta) y texto del estatus de un documento, para listas y búsquedas.
+create or replace function Distribution.fxNombreCliente(IdCliente integer) returns varchar language sql stable as $$
+    select coalesce((select v."Nombre" from Distribution.Clientes c join Sales.Clientes v on v."IdCliente" = c."IdClienteVentas"
+                     where c."IdCliente" = $1), '')::varchar
+$$;
+
+create or replace function Distribution.fxEstatusTexto(IdStatus integer) returns varchar language sql immutable as $$
+    select coalesce((array['Cancelado', 'Borrador', 'Activo', 'Procesando'])[$1 + 1], '')::varchar
+$$;
+
+-- Fecha de un día sin hora ('1900-01-01' y anteriores son "sin fecha"): la de entrega del pedido o, si no tiene, la de captura.
+create or replace function Distribution.fxFechaPedido(FechaEntrega timestamptz, FechaSys date) returns date language sql immutable as $$
+    select case when $1 > '1901-01-01' then $1::date else $2 end
+$$;
+
+-- Partidas del pedido (PedidoService; las propiedades de PedidoDetail por nombre)
+create or replace function Distribution.fxPedidosDetail(IdDocumento varchar, IdUsuario integer)
+returns table ("ID" integer, "Hora" timestamptz, "FechaCaptura" timestamptz, "HoraInicio" timestamptz, "HoraFin" timestamptz,
+    "IdVenta" varchar,
+    "FechaVenta" timestamp, "IdProducto" integer, "IdUnidadMedida" integer, "CantidadPTA" numeric, "CantidadCAR" numeric,
+        "CantidadREC" numeric,
+    "CantidadVTA" numeric, "PrecioUnitario" numeric, "Referencia" varchar, "FechaReferencia" timestamp, "IdLote" integer,
+        "NumSerie" varchar,
+    "FechaCaducidad" timestamp) language sql stable as $$
+    select d."IdPedidoDet", d."Hora", d."FechaCaptura", d."HoraInicio", d."HoraFin", d."IdVenta", d."FechaVenta", d."IdProducto",
+        d."IdUnidadMedida",
+           d."CantidadPTA", d."CantidadCAR", d."CantidadREC", d."CantidadVTA", d."PrecioUnitario", d."Referencia", d."FechaReferencia",
+               d."IdLote",
+           d."NumSerie", d."FechaCaducidad"
+    from Distribution.PedidosDet d where d."IdPedido" = $1 order by d."IdPedidoDet"
+$$;
+
+create or replace function Distribution.fxPedidosLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" varchar, "FechaSys" date, "Cliente" varchar, "RutaReparto" varchar, "FechaEntrega" date, "Total" numeric,
+    "IdStatus" integer,
+    "Estatus" varchar, "IdWorkflowStep" integer, "WorkflowStep" varchar) language sql stable as $$
+    select p."IdPedido", p."FechaSys", Distribution.fxNombreCliente(p."IdCliente"), coalesce(r."Codigo", '')::varchar,
+           Distribution.fxFechaPedido(p."FechaEntrega", p."FechaSys"), p."Total", p."IdStatus", Distribution.fxEstatusTexto(p."IdStatus"),
+           p."IdWorkflowStep", Documents.fxWorkflowStepTexto(left(p."IdPedido", 3)::int, p."IdWorkflowStep")
+    from Distribution.Pedidos p left join Distribution.RutasReparto r on r."IdRutaReparto" = p."IdRutaReparto"
+    where p."IdSucursal" = $2 or $2 = 0
+$$;
+
+create or replace function Distribution.fxPedidosSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" varchar, "FechaSys" date, "Cliente" varchar, "Referencia" varchar) language sql stable as $$
+    select p."IdPedido", p."FechaSys", Distribution.fxNombreCliente(p."IdCliente"), p."Referencia" from Distribution.Pedidos p
+    where (p."IdSucursal" = $1 or $1 = 0)
+      and (p."IdPedido" ilike '%' || $2 || '%' or p."Referencia" ilike '%' || $2 || '%' or Distribution.fxNombreCliente(p."IdCliente") ilike '%' || $2 || '%')
+$$;
+
+-- Impuestos de las partidas y resumen del pedido. PedidoService los manda con ID 0 en cada guardado: la partida (o el pedido), el
+-- impuesto y su aplicación son la llave.
+create table if not exists Distribution.PedidosImpuestosDet (
+    "IdPedidoImpuestoDet" integer generated by default as identity primary key,
+    "IdPedidoDet" integer not null references Distribution.PedidosDet on delete cascade,
+    "IdPedido" varchar(18) not null,
+    "FechaSys" date not null,
+    "IdImpuesto" integer not null,
+    "Base" numeric(18,6) not null default 0,
+    "TipoFactor" varchar(10) not null default '',
+    "TasaOCuota" numeric(18,6) not null default 0,
+    "Importe" numeric(18,6) not null default 0,
+    "TipoAplicacion" varchar(1) not null default 'T',
+    unique ("IdPedidoDet", "IdImpuesto", "TipoAplicacion")
+);
+
+create or replace function Distribution.PedidosImpuestosDetUPD(INOUT ID integer, IdPedidoDet integer, IdPedido varchar, FechaSys timestamp,
+    IdImpuesto integer,
+    Base numeric, TipoFactor varchar, TasaOCuota numeric, Importe numeric, TipoAplicacion varchar)
+returns integer language sql as $$
+    insert into Distribution.PedidosImpuestosDet ("IdPedidoDet", "IdPedido", "FechaSys", "IdImpuesto", "Base", "TipoFactor", "TasaOCuota",
+        "Importe", "TipoAplicacion")
+    values ($2, $3, $4::date, $5, $6, coalesce($7, ''), $8, $9, coalesce($10, 'T'))
+    on conflict ("IdPedidoDet", "IdImpuesto", "TipoAplicacion") do update set "Base" = excluded."Base",
+        "TipoFactor" = excluded."TipoFactor",
+        "TasaOCuota" = excluded."TasaOCuota", "Importe" = excluded."Importe"
+    returning "IdPedidoImpuestoDet"
+$$;
+
+create table if not exists Distribution.PedidosImpuestos (
+    "IdPedidoImpuesto" integer generated by default as identity primary key,
+    "IdPedido" varchar(18) not null references Distribution.Pedidos on delete cascade,
+    "FechaSys" date not null,
+    "IdImpuesto" integer not null,
+    "Importe" numeric(18,6) not null default 0,
+    "TipoAplicacion" varchar(1) not null default 'T',
+    unique ("IdPedido", "IdImpuesto", "TipoAplicacion")
+);
+
+create or replace function Distribution.PedidosImpuestosUPD(INOUT ID integer, IdPedido varchar, FechaSys timestamp, IdImpuesto integer,
+    Importe numeric,
+    TipoAplicacion varchar) returns integer language sql as $$
+    insert into Distribution.PedidosImpuestos ("IdPedido", "FechaSys", "IdImpuesto", "Importe", "TipoAplicacion")
+    values ($2, $3::date, $4, $5, coalesce($6, 'T'))
+    on conflict ("IdPedido", "IdImpuesto", "TipoAplicacion") do update set "Importe" = excluded."Importe"
+    returning "IdPedidoImpuesto"
+$$;
+
+create or replace function Distribution.fxPedidoImpuestosDetail(IdPedido varchar, FechaSys timestamp)
+returns table ("IdDetail" integer, "IdImpuesto" integer, "Base" numeric, "TipoFactor" varchar, "TasaOCuota" numeric,
+    "TipoAplicacion" varchar)
+language sql stable as $$
+    select "IdPedidoDet", "IdImpuesto", "Base", "TipoFactor", "TasaOCuota", "TipoAplicacion" from Distribution.PedidosImpuestosDet
+    where "IdPedido" = $1 order by "IdPedidoImpuestoDet"
+$$;
+
+-- PedidoService.ActualizarTotales: los totales del pedido (las partidas e impuestos los vuelve a guardar el servicio).
+create or replace function Distribution.PedidosTotalesUPD(ID varchar, FechaSys timestamp, TotalDescuento numeric, TotalCosto numeric,
+    TotalCantidad numeric,
+    Subtotal numeric, ImpuestosTrasladados numeric, ImpuestosRetenidos numeric, Total numeric, Flete numeric, Comision numeric)
+returns void language sql as $$
+    update Distribution.Pedidos set "TotalDescuento" = $3, "TotalCosto" = $4, "TotalCantidad" = $5, "Subtotal" = $6,
+        "ImpuestosTrasladados" = $7,
+        "ImpuestosRetenidos" = $8, "Total" = $9, "Flete" = $10, "Comision" = $11, "LastUpdate" = localtimestamp
+    where "IdPedido" = $1
+$$;
+
+-- PedidoService.ActualizarVenta: la venta que generó la cobranza queda en las partidas del pedido.
+create or replace function Distribution.PedidosVentaUPD(IdPedido varchar, IdVenta varchar) returns void language sql as $$
+    update Distribution.PedidosDet set "IdVenta" = $2, "FechaVenta" = coalesce(Documents.fxDocumentDate($2),
+        current_date) where "IdPedido" = $1
+$$;
+
+create or replace function Distribution.PedidosFechaEntregaUPD(ID varchar, FechaSys timestamp, FechaEntrega timestamptz, UserUpdate integer,
+    LastUpdate timestamp, PCUpdate varchar) returns void language sql as $$
+    update Distribution.Pedidos set "FechaEntrega" = $3,
+        "FechaCobro" = case when "FechaCobro" <= '1901-01-01' then $3 else "FechaCobro" end,
+        "UserUpdate" = $4, "LastUpdate" = $5, "PCUpdate" = $6
+    where "IdPedido" = $1
+$$;
+
+create or replace function Distribution.PedidosAplicarFechaCarga(ID varchar, FechaCarga timestamptz) returns void language sql as $$
+    update Distribution.Pedidos set "FechaCarga" = $2, "LastUpdate" = localtimestamp where "IdPedido" = $1
+$$;
+
+create or replace function Distribution.PedidosAplicarCantidadCarga(ID integer, IdPedido varchar,
+    CantidadCAR numeric) returns void language sql as $$
+    update Distribution.PedidosDet set "CantidadCAR" = $3 where "IdPedidoDet" = $1 and "IdPedido" = $2
+$$;
+
+-- Partidas del vale y sus impuestos (ValeService)
+create or replace function Distribution.fxValesDetail(IdDocumento varchar, IdUsuario integer)
+returns table ("ID" integer, "IdProducto" integer, "IdUnidadMedida" integer, "Cantidad" numeric, "Saldo" numeric, "PrecioUnitario" numeric,
+    "IdLote" integer, "NumSerie" varchar, "FechaCaducidad" timestamp) language sql stable as $$
+    select d."IdValeDet", d."IdProducto", d."IdUnidadMedida", d."Cantidad", d."Saldo", d."PrecioUnitario", d."IdLote", d."NumSerie",
+        d."FechaCaducidad"
+    from Distribution.ValesDet d where d."IdVale" = $1 order by d."IdValeDet"
+$$;
+
+create or replace function Distribution.fxValesLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" varchar, "FechaSys" date, "Cliente" varchar, "RutaReparto" varchar, "FechaVencimiento" timestamp, "Total" numeric,
+    "IdStatus" integer, "Estatus" varchar, "IdWorkflowStep" integer, "WorkflowStep" varchar) language sql stable as $$
+    select v."IdVale", v."FechaSys", Distribution.fxNombreCliente(v."IdCliente"), coalesce(r."Codigo", '')::varchar, v."FechaVencimiento",
+        v."Total",
+           v."IdStatus", Distribution.fxEstatusTexto(v."IdStatus"), v."IdWorkflowStep",
+               Documents.fxWorkflowStepTexto(left(v."IdVale", 3)::int, v."IdWorkflowStep")
+    from Distribution.Vales v left join Distribution.RutasReparto r on r."IdRutaReparto" = v."IdRutaReparto"
+    where v."IdSucursal" = $2 or $2 = 0
+$$;
+
+create or replace function Distribution.fxValesSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" varchar, "FechaSys" date, "Cliente" varchar, "IdDocumentoRef" varchar) language sql stable as $$
+    select v."IdVale", v."FechaSys", Distribution.fxNombreCliente(v."IdCliente"), v."IdDocumentoRef" from Distribution.Vales v
+    where (v."IdSucursal" = $1 or $1 = 0)
+      and (v."IdVale" ilike '%' || $2 || '%' or v."IdDocumentoRef" ilike '%' || $2 || '%' or Distribution.fxNombreCliente(v."IdCliente") ilike '%' || $2 || '%')
+$$;
+
+create table if not exists Distribution.ValesImpuestosDet (
+    "IdValeImpuestoDet" integer generated by default as identity primary key,
+    "IdValeDet" integer not null references Distribution.ValesDet on delete cascade,
+    "IdVale" varchar(18) not null,
+    "FechaSys" date not null,
+    "IdImpuesto" integer not null,
+    "Base" numeric(18,6) not null default 0,
+    "TipoFactor" varchar(10) not null default '',
+    "TasaOCuota" numeric(18,6) not null default 0,
+    "Importe" numeric(18,6) not null default 0,
+    "TipoAplicacion" varchar(1) not null default 'T',
+    unique ("IdValeDet", "IdImpuesto", "TipoAplicacion")
+);
+
+create or replace function Distribution.ValesImpuestosDetUPD(INOUT ID integer, IdValeDet integer, IdVale varchar, FechaSys timestamp,
+    IdImpuesto integer,
+    Base numeric, TipoFactor varchar, TasaOCuota numeric, Importe numeric, TipoAplicacion varchar)
+returns integer language sql as $$
+    insert into Distribution.ValesImpuestosDet ("IdValeDet", "IdVale", "FechaSys", "IdImpuesto", "Base", "TipoFactor", "TasaOCuota",
+        "Importe", "TipoAplicacion")
+    values ($2, $3, $4::date, $5, $6, coalesce($7, ''), $8, $9, coalesce($10, 'T'))
+    on conflict ("IdValeDet", "IdImpuesto", "TipoAplicacion") do update set "Base" = excluded."Base", "TipoFactor" = excluded."TipoFactor",
+        "TasaOCuota" = excluded."TasaOCuota", "Importe" = excluded."Importe"
+    returning "IdValeImpuestoDet"
+$$;
+
+create table if not exists Distribution.ValesImpuestos (
+    "IdValeImpuesto" integer generated by default as identity primary key,
+    "IdVale" varchar(18) not null references Distribution.Vales on delete cascade,
+    "FechaSys" date not null,
+    "IdImpuesto" integer not null,
+    "Importe" numeric(18,6) not null default 0,
+    "TipoAplicacion" varchar(1) not null default 'T',
+    unique ("IdVale", "IdImpuesto", "TipoAplicacion")
+);
+
+create or replace function Distribution.ValesImpuestosUPD(INOUT ID integer, IdVale varchar, FechaSys timestamp, IdImpuesto integer,
+    Importe numeric,
+    TipoAplicacion varchar) returns integer language sql as $$
+    insert into Distribution.ValesImpuestos ("IdVale", "FechaSys", "IdImpuesto", "Importe", "TipoAplicacion") values ($2, $3::date, $4, $5,
+        coalesce($6, 'T'))
+    on conflict ("IdVale", "IdImpuesto", "TipoAplicacion") do update set "Importe" = excluded."Importe"
+    returning "IdValeImpuesto"
+$$;
+
+create or replace function Distribution.fxValeImpuestosDetail(IdVale varchar, FechaSys timestamp)
+returns table ("IdDetail" integer, "IdImpuesto" integer, "Base" numeric, "TipoFactor" varchar, "TasaOCuota" numeric,
+    "TipoAplicacion" varchar)
+language sql stable as $$
+    select "IdValeDet", "IdImpuesto", "Base", "TipoFactor", "TasaOCuota", "TipoAplicacion" from Distribution.ValesImpuestosDet
+    where "IdVale" = $1 order by "IdValeImpuestoDet"
+$$;
+
+-- ValeService (CancelActivity de ACEPTAR): el traspaso al almacén de vales que generó el vale al aceptarse (su referencia es el vale).
+create or replace function Distribution.fxTraspasoValeId(IdVale varchar) returns varchar language sql stable as $$
+    select coalesce((select t."IdTraspasoTit" from Inventory.TraspasosTit t where t."Referencia" = $1 and t."IdStatus" <> 0
+                     order by t."FechaCreacion" desc limit 1), '')
+$$;
+
+-- Partidas del pago de vale con lo que el vale llevaba de ese producto (CantidadVale) y lo que aún debe (CantidadSaldo).
+create or replace function Distribution.fxValesPagosDetail(IdDocumento varchar, IdUsuario integer)
+returns table ("ID" integer, "IdProducto" integer, "CantidadREC" numeric, "CantidadVTA" numeric, "CantidadVale" numeric,
+    "CantidadSaldo" numeric,
+    "PrecioUnitario" numeric, "IdLote" integer, "NumSerie" varchar, "FechaCaducidad" timestamp) language sql stable as $$
+    select d."IdValePagoDet", d."IdProducto", d."CantidadREC", d."CantidadVTA",
+           coalesce((select sum(vd."Cantidad") from Distribution.ValesDet vd where vd."IdVale" = p."IdVale" and vd."IdProducto" = d."IdProducto"), 0),
+           coalesce((select sum(vd."Saldo") from Distribution.ValesDet vd where vd."IdVale" = p."IdVale" and vd."IdProducto" = d."IdProducto"), 0),
+           d."PrecioUnitario", d."IdLote", d."NumSerie", d."FechaCaducidad"
+    from Distribution.ValesPagosDet d join Distribution.ValesPagos p on p."IdValePago" = d."IdValePago"
+    where d."IdValePago" = $1 order by d."IdValePagoDet"
+$$;
+
+create or replace function Distribution.fxValesPagosLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" varchar, "FechaSys" date, "IdVale" varchar, "Cliente" varchar, "Total" numeric, "IdStatus" integer, "Estatus" varchar,
+    "IdWorkflowStep" integer, "WorkflowStep" varchar) language sql stable as $$
+    select p."IdValePago", p."FechaSys", p."IdVale", Distribution.fxNombreCliente(v."IdCliente"), p."Total", p."IdStatus",
+           Distribution.fxEstatusTexto(p."IdStatus"), p."IdWorkflowStep", Documents.fxWorkflowStepTexto(left(p."IdValePago", 3)::int,
+               p."IdWorkflowStep")
+    from Distribution.ValesPagos p left join Distribution.Vales v on v."IdVale" = p."IdVale"
+    where p."IdSucursal" = $2 or $2 = 0
+$$;
+
+create or replace function Distribution.fxValesPagosSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" varchar, "FechaSys" date, "IdVale" varchar, "IdDocumentoRef" varchar) language sql stable as $$
+    select p."IdValePago", p."FechaSys", p."IdVale", p."IdDocumentoRef" from Distribution.ValesPagos p
+    where (p."IdSucursal" = $1 or $1 = 0)
+      and (p."IdValePago" ilike '%' || $2 || '%' or p."IdVale" ilike '%' || $2 || '%' or p."IdDocumentoRef" ilike '%' || $2 || '%')
+$$;
+
+create table if not exists Distribution.ValesPagosImpuestosDet (
+    "IdValePagoImpuestoDet" integer generated by default as identity primary key,
+    "IdValePagoDet" integer not null references Distribution.ValesPagosDet on delete cascade,
+    "IdValePago" varchar(18) not null,
+    "FechaSys" date not null,
+    "IdImpuesto" integer not null,
+    "Base" numeric(18,6) not null default 0,
+    "TipoFactor" varchar(10) not null default '',
+    "TasaOCuota" numeric(18,6) not null default 0,
+    "Importe" numeric(18,6) not null default 0,
+    "TipoAplicacion" varchar(1) not null default 'T',
+    unique ("IdValePagoDet", "IdImpuesto", "TipoAplicacion")
+);
+
+create or replace function Distribution.ValesPagosImpuestosDetUPD(INOUT ID integer, IdValePagoDet integer, IdValePago varchar,
+    FechaSys timestamp,
+    IdImpuesto integer, Base numeric, TipoFactor varchar, TasaOCuota numeric, Importe numeric, TipoAplicacion varchar)
+returns integer language sql as $$
+    insert into Distribution.ValesPagosImpuestosDet ("IdValePagoDet", "IdValePago", "FechaSys", "IdImpuesto", "Base", "TipoFactor",
+        "TasaOCuota", "Importe",
+        "TipoAplicacion")
+    values ($2, $3, $4::date, $5, $6, coalesce($7, ''), $8, $9, coalesce($10, 'T'))
+    on conflict ("IdValePagoDet", "IdImpuesto", "TipoAplicacion") do update set "Base" = excluded."Base",
+        "TipoFactor" = excluded."TipoFactor",
+        "TasaOCuota" = excluded."TasaOCuota", "Importe" = excluded."Importe"
+    returning "IdValePagoImpuestoDet"
+$$;
+
+create table if not exists Distribution.ValesPagosImpuestos (
+    "IdValePagoImpuesto" integer generated by default as identity primary key,
+    "IdValePago" varchar(18) not null references Distribution.ValesPagos on delete cascade,
+    "FechaSys" date not null,
+    "IdImpuesto" integer not null,
+    "Importe" numeric(18,6) not null default 0,
+    "TipoAplicacion" varchar(1) not null default 'T',
+    unique ("IdValePago", "IdImpuesto", "TipoAplicacion")
+);
+
+create or replace function Distribution.ValesPagosImpuestosUPD(INOUT ID integer, IdValePago varchar, FechaSys timestamp, IdImpuesto integer,
+    Importe numeric, TipoAplicacion varchar) returns integer language sql as $$
+    insert into Distribution.ValesPagosImpuestos ("IdValePago", "FechaSys", "IdImpuesto", "Importe", "TipoAplicacion")
+    values ($2, $3::date, $4, $5, coalesce($6, 'T'))
+    on conflict ("IdValePago", "IdImpuesto", "TipoAplicacion") do update set "Importe" = excluded."Importe"
+    returning "IdValePagoImpuesto"
+$$;
+
+create or replace function Distribution.fxValePagoImpuestosDetail(IdValePago varchar, FechaSys timestamp)
+returns table ("IdDetail" integer, "IdImpuesto" integer, "Base" numeric, "TipoFactor" varchar, "TasaOCuota" numeric,
+    "TipoAplicacion" varchar)
+language sql stable as $$
+    select "IdValePagoDet", "IdImpuesto", "Base", "TipoFactor", "TasaOCuota", "TipoAplicacion" from Distribution.ValesPagosImpuestosDet
+    where "IdValePago" = $1 order by "IdValePagoImpuestoDet"
+$$;
+
+create or replace function Distribution.ValesPagosSetVenta(IdValePago varchar, IdVenta varchar) returns void language sql as $$
+    update Distribution.ValesPagos set "IdVenta" = $2, "FechaVenta" = coalesce(Documents.fxDocumentDate($2), current_date),
+        "LastUpdate" = localtimestamp
+    where "IdValePago" = $1
+$$;
+
+-- ValePagoService.AfectaSaldosVale (al aplicar el pago): lo rechazado y lo pagado de cada producto baja el saldo de las partidas del
+-- vale con ese producto, en su orden; el vale cuenta un pago más y, sin saldo, queda liquidado en la fecha del pago.
+-- Con Signo -1 (AfectaSaldosValeCancelar) lo devuelve: el saldo sube hasta la cantidad de cada partida y se quita la liquidación.
+create or replace function Distribution.ValesPagosAfectar(IdValePago varchar, Signo integer) returns void language plpgsql as $$
+#variable_conflict use_variable
+declare pago Distribution.ValesPagos; d record; vd record; resto numeric; mov numeric;
+begin
+    select * into pago from Distribution.ValesPagos p where p."IdValePago" = IdValePago for update;
+    if not found then
+        raise exception 'El pago de vale % no existe.', IdValePago;
+    end if;
+    for d in select pd."IdProducto", sum(pd."CantidadREC" + pd."CantidadVTA") as cantidad from Distribution.ValesPagosDet pd
+             where pd."IdValePago" = IdValePago group by pd."IdProducto" loop
+        resto := d.cantidad;
+        for vd in select v."IdValeDet", v."Cantidad", v."Saldo" from Distribution.ValesDet v
+                  where v."IdVale" = pago."IdVale" and v."IdProducto" = d."IdProducto" order by v."IdValeDet" for update loop
+            exit when resto <= 0;
+            mov := least(resto, case when Signo > 0 then vd."Saldo" else vd."Cantidad" - vd."Saldo" end);
+            update Distribution.ValesDet set "Saldo" = "Saldo" - Signo * mov where "IdValeDet" = vd."IdValeDet";
+            resto := resto - mov;
+        end loop;
+        if resto > 0 and Signo > 0 then
+            raise exception 'El pago % excede el saldo del producto % en el vale %.', IdValePago, d."IdProducto", pago."IdVale";
+        end if;
+    end loop;
+    update Distribution.Vales v set "Pagos" = greatest(v."Pagos" + Signo, 0),
+        "FechaLiquidacion" = case when not exists (select 1 from Distribution.ValesDet x where x."IdVale" = v."IdVale" and x."Saldo" > 0)
+                                  then pago."FechaAfectacion"::date else '1900-01-01' end,
+        "LastUpdate" = localtimestamp
+    where v."IdVale" = pago."IdVale";
+end $$;
+
+create or replace function Distribution.ValesPagosAfectaSaldo(IdValePago varchar) returns void language sql as $$
+    select Distribution.ValesPagosAfectar($1, 1)
+$$;
+
+create or replace function Distribution.ValesPagosAfectaSaldoCNL(IdValePago varchar) returns void language sql as $$
+    select Distribution.ValesPagosAfectar($1, -1)
+$$;
+
+-- Vales con saldo por pagar (ValePagoService.Pendientes): activos, de la sucursal y con la fecha elegida (FechaTipo 'CARGA', 'VENCIMIENTO'
+-- o, con otro valor, la de captura) en el periodo. TotalCantidad y Total son lo que falta pagar.
+create or replace function Distribution.fxValesPagoPendienteLST(FechaIni timestamp, FechaFin timestamp, FechaTipo varchar,
+    idSucursal integer)
+returns table ("IdVale" varchar, "FechaCaptura" timestamp, "FechaCarga" timestamp, "FechaVencimiento" timestamp, "RutaReparto" varchar,
+    "Cliente" varchar, "Estatus" varchar, "TotalCantidad" numeric, "Total" numeric) language sql stable as $$
+    select v."IdVale", v."FechaSys"::timestamp, v."FechaCarga", v."FechaVencimiento", coalesce(r."Codigo" || ' ' || r."Nombre",
+        '')::varchar,
+           Distribution.fxNombreCliente(v."IdCliente"), Documents.fxWorkflowStepTexto(left(v."IdVale", 3)::int, v."IdWorkflowStep"),
+           sum(d."Saldo"),
+               round(sum(d."Saldo" * (d."PrecioUnitario" - (d."MontoDesc1" + d."MontoDesc2" + d."MontoDesc3" + d."MontoDesc4" + d."MontoDesc5"))
+               + d."Saldo" * coalesce((select sum(case i."TipoAplicacion" when 'R' then -i."Importe" else i."Importe" end)
+                                       from Distribution.ValesImpuestosDet i where i."IdValeDet" = d."IdValeDet"), 0)), 4)
+    from Distribution.Vales v
+    join Distribution.ValesDet d on d."IdVale" = v."IdVale"
+    left join Distribution.RutasReparto r on r."IdRutaReparto" = v."IdRutaReparto"
+    where v."IdStatus" = 2 and (v."IdSucursal" = $4 or $4 = 0)
+      and (case upper(left(coalesce($3, ''), 3)) when 'CAR' then v."FechaCarga"::date when 'VEN' then v."FechaVencimiento"::date
+           else v."FechaSys" end) between $1::date and $2::date
+    group by v."IdVale", r."Codigo", r."Nombre"
+    having sum(d."Saldo") > 0
+    order by v."IdVale"
+$$;
+
+-- Carga física: documentos, productos de los documentos y complemento de carga (CargaFisicaService)
+create or replace function Distribution.fxCargasFisicasDetail(IdDocumento varchar, IdUsuario integer)
+returns table ("ID" integer, "IdDocumento" varchar, "FechaDocumento" timestamp, "IdTraspaso" varchar, "FechaTraspaso" timestamp,
+    "Origen" varchar,
+    "FechaApartado" timestamp, "FechaCarga" timestamp) language sql stable as $$
+    select d."IdCargaFisicaDet", d."IdDocumento", d."FechaDocumento", d."IdTraspaso", d."FechaTraspaso", d."Origen", t."HoraApartado",
+        t."HoraCarga"
+    from Distribution.CargasFisicasDet d left join Inventory.TraspasosTit t on t."IdTraspasoTit" = d."IdTraspaso"
+    where d."IdCargaFisica" = $1 order by d."IdCargaFisicaDet"
+$$;
+
+create table if not exists Distribution.CargasFisicasDocumentosDet (
+    "IdCargaFisicaDocumentoDet" integer generated by default as identity primary key,
+    "IdCargaFisicaDet" integer not null references Distribution.CargasFisicasDet on delete cascade,
+    "IdCargaFisica" varchar(18) not null,
+    "FechaSys" date not null,
+    "NumeroRef" integer not null default 0,
+    "IdProducto" integer not null,
+    "Cantidad" numeric(18,6) not null default 0
+);
+
+create or replace function Distribution.CargasFisicasDocumentosDetUPD(INOUT ID integer, IdCargaFisicaDet integer, IdCargaFisica varchar,
+    FechaSys timestamp,
+    NumeroRef integer, IdProducto integer, Cantidad numeric) returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    update Distribution.CargasFisicasDocumentosDet d set "NumeroRef" = NumeroRef, "IdProducto" = IdProducto, "Cantidad" = Cantidad
+    where d."IdCargaFisicaDocumentoDet" = ID and d."IdCargaFisicaDet" = IdCargaFisicaDet and ID > 0;
+    if not found then
+        insert into Distribution.CargasFisicasDocumentosDet ("IdCargaFisicaDet", "IdCargaFisica", "FechaSys", "NumeroRef", "IdProducto",
+            "Cantidad")
+        values (IdCargaFisicaDet, IdCargaFisica, FechaSys::date, NumeroRef, IdProducto, Cantidad)
+        returning "IdCargaFisicaDocumentoDet" into ID;
+    end if;
+end $$;
+
+create or replace function Distribution.fxCargasFisicasDocumentosDet(IdCargaFisicaDet integer, IdCargaFisica varchar, FechaSys timestamp)
+returns table ("ID" integer, "IdProducto" integer, "Cantidad" numeric, "NumeroRef" integer) language sql stable as $$
+    select "IdCargaFisicaDocumentoDet", "IdProducto", "Cantidad", "NumeroRef" from Distribution.CargasFisicasDocumentosDet
+    where "IdCargaFisicaDet" = $1 and "IdCargaFisica" = $2 order by 1
+$$;
+
+create table if not exists Distribution.CargasFisicasProductos (
+    "IdCargaFisicaProducto" integer generated by default as identity primary key,
+    "IdCargaFisica" varchar(18) not null references Distribution.CargasFisicas on delete cascade,
+    "FechaSys" date not null,
+    "IdTipoConteo" integer not null default 0,
+    "IdProducto" integer not null default 0,
+    "IdArticulo" integer not null default 0,
+    "Cantidad" numeric(18,6) not null default 0
+);
+
+create or replace function Distribution.CargasFisicasProductosUPD(INOUT ID integer, IdCargaFisica varchar, FechaSys timestamp,
+    IdTipoConteo integer,
+    IdProducto integer, IdArticulo integer, Cantidad numeric) returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    update Distribution.CargasFisicasProductos p set "IdTipoConteo" = IdTipoConteo, "IdProducto" = IdProducto, "IdArticulo" = IdArticulo,
+        "Cantidad" = Cantidad
+    where p."IdCargaFisicaProducto" = ID and p."IdCargaFisica" = IdCargaFisica and ID > 0;
+    if not found then
+        insert into Distribution.CargasFisicasProductos ("IdCargaFisica", "FechaSys", "IdTipoConteo", "IdProducto", "IdArticulo",
+            "Cantidad")
+        values (IdCargaFisica, FechaSys::date, IdTipoConteo, IdProducto, IdArticulo, Cantidad)
+        returning "IdCargaFisicaProducto" into ID;
+    end if;
+end $$;
+
+create or replace function Distribution.CargasFisicasProductosDEL(ID integer, IdDocumento varchar) returns void language sql as $$
+    delete from Distribution.CargasFisicasProductos where "IdCargaFisicaProducto" = $1 and "IdCargaFisica" = $2
+$$;
+
+create or replace function Distribution.fxCargasFisicasProductos(IdCargaFisica varchar)
+returns table ("ID" integer, "IdProducto" integer, "IdArticulo" integer, "Cantidad" numeric,
+    "IdTipoConteo" integer) language sql stable as $$
+    select "IdCargaFisicaProducto", "IdProducto", "IdArticulo", "Cantidad", "IdTipoConteo" from Distribution.CargasFisicasProductos
+    where "IdCargaFisica" = $1 order by 1
+$$;
+
+create or replace function Distribution.fxCargasFisicasLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" varchar, "FechaSys" date, "RutaReparto" varchar, "Documentos" integer, "IdTraspaso" varchar, "IdStatus" integer,
+    "Estatus" varchar,
+    "IdWorkflowStep" integer, "WorkflowStep" varchar) language sql stable as $$
+    select c."IdCargaFisica", c."FechaSys", coalesce(r."Codigo", '')::varchar,
+           (select count(*)::integer from Distribution.CargasFisicasDet d where d."IdCargaFisica" = c."IdCargaFisica"), c."IdTraspaso",
+               c."IdStatus",
+           Distribution.fxEstatusTexto(c."IdStatus"), c."IdWorkflowStep", Documents.fxWorkflowStepTexto(left(c."IdCargaFisica", 3)::int,
+               c."IdWorkflowStep")
+    from Distribution.CargasFisicas c left join Distribution.RutasReparto r on r."IdRutaReparto" = c."IdRutaReparto"
+    where c."IdSucursal" = $2 or $2 = 0
+$$;
+
+create or replace function Distribution.fxCargasFisicasSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" varchar, "FechaSys" date, "RutaReparto" varchar) language sql stable as $$
+    select c."IdCargaFisica", c."FechaSys", coalesce(r."Codigo", '')::varchar
+    from Distribution.CargasFisicas c left join Distribution.RutasReparto r on r."IdRutaReparto" = c."IdRutaReparto"
+    where (c."IdSucursal" = $1 or $1 = 0)
+      and (c."IdCargaFisica" ilike '%' || $2 || '%' or r."Codigo" ilike '%' || $2 || '%'
+           or exists (select 1 from Distribution.CargasFisicasDet d where d."IdCargaFisica" = c."IdCargaFisica" and d."IdDocumento" ilike '%' || $2 || '%'))
+$$;
+
+-- CargaFisicaService.GetCargaFisicaDocumento: la carga física más reciente que lleva el documento (la vigente antes que una cancelada).
+create or replace function Distribution.fxCargasFisicasDocumentos(IdDocumento varchar) returns varchar language sql stable as $$
+    select c."IdCargaFisica" from Distribution.CargasFisicasDet d join Distribution.CargasFisicas c on c."IdCargaFisica" = d."IdCargaFisica"
+    where d."IdDocumento" = $1 order by (c."IdStatus" = 0), c."FechaCreacion" desc limit 1
+$$;
+
+-- Documentos que carga una ruta de reparto (activos) para entregar entre dos días: pedidos (P, el día de entrega o el de captura) y vales
+-- (V, su día de entrega), un renglón por partida. FechaApartado/FechaCarga son las del traspaso de la carga física vigente del documento;
+-- PorCargar deja sólo los que aún no se cargan.
+create or replace function Distribution.fxCargasFisicasDocumentosPendientes(IdRutaReparto integer, FechaIni date, FechaFin date,
+    PorCargar boolean)
+returns table ("IdRutaReparto" integer, "IdSucursal" integer, "IdDocumento" varchar, "FechaDocumento" timestamp, "Origen" varchar,
+    "FechaApartado" timestamp, "FechaCarga" timestamp, "IdProducto" integer, "CantidadPTA" numeric,
+        "NumeroRef" integer) language sql stable as $$
+    with docs as (
+        select p."IdRutaReparto", p."IdSucursal", p."IdPedido" as id, p."FechaSys"::timestamp as fecha, 'P'::varchar as origen,
+               d."IdProducto", d."CantidadPTA", d."IdPedidoDet" as ref
+        from Distribution.Pedidos p join Distribution.PedidosDet d on d."IdPedido" = p."IdPedido"
+        where p."IdStatus" = 2 and (p."IdRutaReparto" = $1 or $1 = 0)
+          and Distribution.fxFechaPedido(p."FechaEntrega", p."FechaSys") between $2 and $3
+        union all
+        select v."IdRutaReparto", v."IdSucursal", v."IdVale", v."FechaSys"::timestamp, 'V', d."IdProducto", d."Cantidad", d."IdValeDet"
+        from Distribution.Vales v join Distribution.ValesDet d on d."IdVale" = v."IdVale"
+        where v."IdStatus" = 2 and (v."IdRutaReparto" = $1 or $1 = 0)
+          and (case when v."FechaEntrega" > '1901-01-01' then v."FechaEntrega"::date else v."FechaSys" end) between $2 and $3
+    )
+    select x."IdRutaReparto", x."IdSucursal", x.id, x.fecha, x.origen, t."HoraApartado", t."HoraCarga", x."IdProducto", x."CantidadPTA",
+        x.ref
+    from docs x
+    left join Inventory.TraspasosTit t on t."IdTraspasoTit" = (
+        select d."IdTraspaso" from Distribution.CargasFisicasDet d join Distribution.CargasFisicas c on c."IdCargaFisica" = d."IdCargaFisica"
+        where d."IdDocumento" = x.id and c."IdStatus" <> 0 order by c."FechaCreacion" desc limit 1)
+    where not $4 or t."HoraCarga" is null
+$$;
+
+create or replace function Distribution.fxCargasFisicasDocumentosLST(IdRutaReparto integer, FechaIni timestamptz, FechaFin timestamptz,
+    PorCargar boolean)
+returns table ("IdDocumento" varchar, "FechaDocumento" timestamp, "Origen" varchar, "FechaApartado" timestamp, "FechaCarga" timestamp,
+    "IdProducto" integer, "Codigo" varchar, "Nombre" varchar, "CantidadPTA" numeric, "NumeroRef" integer) language sql stable as $$
+    select x."IdDocumento", x."FechaDocumento", x."Origen", x."FechaApartado", x."FechaCarga", x."IdProducto", coalesce(p."Codigo",
+        '')::varchar,
+           coalesce(a."Nombre", '')::varchar, x."CantidadPTA", x."NumeroRef"
+    from Distribution.fxCargasFisicasDocumentosPendientes($1, $2::date, $3::date, $4) x
+    left join Distribution.Productos p on p."IdProducto" = x."IdProducto"
+    left join Sales.Articulos a on a."IdArticulo" = p."IdArticulo"
+    where $1 > 0
+    order by x."IdDocumento", x."NumeroRef"
+$$;
+
+-- Rutas de reparto de la sucursal con documentos que cargar entre dos días (CargaFisicaService.GetRutasReparto).
+create or replace function Distribution.fxRutasRepartoCargasFisicas(IdSucursal integer, FechaIni timestamptz, FechaFin timestamptz,
+    PorCargar boolean)
+returns table ("IdRutaReparto" integer, "Codigo" varchar, "Nombre" varchar, "Documentos" integer, "PorCargar" integer, "Cantidad" numeric)
+language sql stable as $$
+    select r."IdRutaReparto", r."Codigo", r."Nombre", count(distinct x."IdDocumento")::integer,
+           count(distinct x."IdDocumento") filter (where x."FechaCarga" is null)::integer, sum(x."CantidadPTA")
+    from Distribution.fxCargasFisicasDocumentosPendientes(0, $2::date, $3::date, $4) x
+    join Distribution.RutasReparto r on r."IdRutaReparto" = x."IdRutaReparto"
+    where r."IdSucursal" = $1 or $1 = 0
+    group by r."IdRutaReparto", r."Codigo", r."Nombre"
+    order by r."Codigo"
+$$;
+
+-- Cobranza de reparto: tipos de pago, documentos cobrados y documentos de cada tipo de pago (CobranzaService)
+create or replace function Distribution.fxCobranzasDetail(IdDocumento varchar, IdUsuario integer)
+returns table ("ID" integer, "IdTipoPago" integer, "Monto" numeric, "Origen" varchar) language sql stable as $$
+    select "IdCobranzaDet", "IdTipoPago", "Monto", "Origen" from Distribution.CobranzasDet where "IdCobranza" = $1 order by "IdCobranzaDet"
+$$;
+
+create table if not exists Distribution.CobranzasDocumentos (
+    "IdCobranzaDocumento" integer generated by default as identity primary key,
+    "IdCobranza" varchar(18) not null references Distribution.Cobranzas on delete cascade,
+    "FechaSys" date not null,
+    "IdDocumento" varchar(18) not null,
+    "FechaDocumento" timestamp not null,
+    "IdFormaVenta" integer not null default 0,
+    "IdTipoPago" integer not null default 0,
+    "Importe" numeric(18,6) not null default 0,
+    "Origen" varchar(1) not null default ''
+);
+
+create or replace function Distribution.CobranzasDocumentosUPD(INOUT ID integer, IdCobranza varchar, FechaSys timestamp,
+    IdDocumento varchar,
+    FechaDocumento timestamp, IdFormaVenta integer, IdTipoPago integer, Importe numeric,
+        Origen varchar) returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    update Distribution.CobranzasDocumentos d set "IdDocumento" = IdDocumento, "FechaDocumento" = FechaDocumento,
+        "IdFormaVenta" = IdFormaVenta,
+        "IdTipoPago" = IdTipoPago, "Importe" = Importe, "Origen" = coalesce(Origen, '')
+    where d."IdCobranzaDocumento" = ID and d."IdCobranza" = IdCobranza and ID > 0;
+    if not found then
+        insert into Distribution.CobranzasDocumentos ("IdCobranza", "FechaSys", "IdDocumento", "FechaDocumento", "IdFormaVenta",
+            "IdTipoPago", "Importe", "Origen")
+        values (IdCobranza, FechaSys::date, IdDocumento, FechaDocumento, IdFormaVenta, IdTipoPago, Importe, coalesce(Origen, ''))
+        returning "IdCobranzaDocumento" into ID;
+    end if;
+end $$;
+
+-- CobranzaService.DeleteDocumento manda también el ID como IdDocumento.
+create or replace function Distribution.CobranzasDocumentosDEL(ID integer, IdDocumento varchar) returns void language sql as $$
+    delete from Distribution.CobranzasDocumentos where "IdCobranzaDocumento" = $1
+$$;
+
+create or replace function Distribution.fxCobranzasDocumentosByCobranza(IdCobranza varchar)
+returns table ("ID" integer, "IdDocumento" varchar, "FechaDocumento" timestamp, "IdFormaVenta" integer, "IdTipoPago" integer,
+    "Importe" numeric,
+    "Origen" varchar) language sql stable as $$
+    select "IdCobranzaDocumento", "IdDocumento", "FechaDocumento", "IdFormaVenta", "IdTipoPago", "Importe", "Origen"
+    from Distribution.CobranzasDocumentos where "IdCobranza" = $1 order by 1
+$$;
+
+create table if not exists Distribution.CobranzasDocumentosDet (
+    "IdCobranzaDocumentoDet" integer generated by default as identity primary key,
+    "IdCobranzaDet" integer not null references Distribution.CobranzasDet on delete cascade,
+    "IdCobranza" varchar(18) not null,
+    "FechaSys" date not null,
+    "IdDocumento" varchar(18) not null,
+    "FechaDocumento" timestamp not null,
+    "Importe" numeric(18,6) not null default 0
+);
+
+create or replace function Distribution.CobranzasDocumentosDetUPD(INOUT ID integer, IdCobranzaDet integer, IdCobranza varchar,
+    FechaSys timestamp,
+    IdDocumento varchar, FechaDocumento timestamp, Importe numeric) returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    update Distribution.CobranzasDocumentosDet d set "IdDocumento" = IdDocumento, "FechaDocumento" = FechaDocumento, "Importe" = Importe
+    where d."IdCobranzaDocumentoDet" = ID and d."IdCobranzaDet" = IdCobranzaDet and ID > 0;
+    if not found then
+        insert into Distribution.CobranzasDocumentosDet ("IdCobranzaDet", "IdCobranza", "FechaSys", "IdDocumento", "FechaDocumento",
+            "Importe")
+        values (IdCobranzaDet, IdCobranza, FechaSys::date, IdDocumento, FechaDocumento, Importe)
+        returning "IdCobranzaDocumentoDet" into ID;
+    end if;
+end $$;
+
+create or replace function Distribution.CobranzasDocumentosDetDEL(ID integer, IdDocumentoDet integer,
+    IdDocumento varchar) returns void language sql as $$
+    delete from Distribution.CobranzasDocumentosDet where "IdCobranzaDocumentoDet" = $1 and "IdCobranzaDet" = $2 and "IdCobranza" = $3
+$$;
+
+create or replace function Distribution.fxCobranzasDocumentosDetLST(IdCobranzaDet integer, IdCobranza varchar)
+returns table ("ID" integer, "IdDocumento" varchar, "FechaDocumento" timestamp, "Importe" numeric) language sql stable as $$
+    select "IdCobranzaDocumentoDet", "IdDocumento", "FechaDocumento", "Importe" from Distribution.CobranzasDocumentosDet
+    where "IdCobranzaDet" = $1 and "IdCobranza" = $2 order by 1
+$$;
+
+create or replace function Distribution.fxCobranzasLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" varchar, "FechaSys" date, "Fecha" date, "RutaReparto" varchar, "Importe" numeric, "Monto" numeric, "IdStatus" integer,
+    "Estatus" varchar, "IdWorkflowStep" integer, "WorkflowStep" varchar) language sql stable as $$
+    select c."IdCobranza", c."FechaSys", c."FechaAfectacion"::date, coalesce(r."Codigo", '')::varchar, c."Importe", c."Monto", c."IdStatus",
+           Distribution.fxEstatusTexto(c."IdStatus"), c."IdWorkflowStep", Documents.fxWorkflowStepTexto(left(c."IdCobranza", 3)::int,
+               c."IdWorkflowStep")
+    from Distribution.Cobranzas c left join Distribution.RutasReparto r on r."IdRutaReparto" = c."IdRutaReparto"
+    where c."IdSucursal" = $2 or $2 = 0
+$$;
+
+create or replace function Distribution.fxCobranzasSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" varchar, "FechaSys" date, "RutaReparto" varchar, "Observaciones" varchar) language sql stable as $$
+    select c."IdCobranza", c."FechaSys", coalesce(r."Codigo", '')::varchar, c."Observaciones"
+    from Distribution.Cobranzas c left join Distribution.RutasReparto r on r."IdRutaReparto" = c."IdRutaReparto"
+    where (c."IdSucursal" = $1 or $1 = 0)
+      and (c."IdCobranza" ilike '%' || $2 || '%' or r."Codigo" ilike '%' || $2 || '%' or c."Observaciones" ilike '%' || $2 || '%')
+$$;
+
+-- CobranzaService.GetCobranzaRuta: la cobranza vigente de la ruta en el día.
+create or replace function Distribution.fxCobranzasRutaReparto(IdRutaReparto integer,
+    Fecha timestamp) returns varchar language sql stable as $$
+    select c."IdCobranza" from Distribution.Cobranzas c
+    where c."IdRutaReparto" = $1 and c."FechaAfectacion"::date = $2::date and c."IdStatus" <> 0
+    order by c."FechaCreacion" desc limit 1
+$$;
+
+-- Pedidos que cobra la ruta en el día (CobranzaService.GetCobranzaDocumento): activos, aplicados (cargados), con ese día de cobro y sin
+-- venta todavía; Importe es el total del pedido.
+create or replace function Distribution.fxCobranzasDocumentosLST(IdRutaReparto integer, Fecha timestamp)
+returns table ("IdDocumento" varchar, "FechaDocumento" timestamp, "IdFormaVenta" integer, "IdTipoPago" integer, "Origen" varchar,
+    "Importe" numeric)
+language sql stable as $$
+    select p."IdPedido", p."FechaSys"::timestamp, p."IdFormaVenta", p."IdTipoPago", 'P'::varchar, p."Total"
+    from Distribution.Pedidos p join Documents.Workflow w on w."IdTipoDocumento" = left(p."IdPedido",
+        3)::int and w."IdWorkflowStep" = p."IdWorkflowStep"
+    where p."IdRutaReparto" = $1 and p."IdStatus" = 2 and w."Tag" = 'APPLY'
+      and Distribution.fxFechaPedido(p."FechaCobro", p."FechaSys") = $2::date
+      and not exists (select 1 from Distribution.PedidosDet d where d."IdPedido" = p."IdPedido" and d."IdVenta" <> '')
+    order by p."IdPedido"
+$$;
+
+-- Rutas de reparto de la sucursal con lo que cobran en el día y su cobranza (CobranzaService.GetRutasReparto).
+create or replace function Distribution.fxRutasRepartoCobranzas(IdSucursal integer, Fecha timestamp)
+returns table ("IdRutaReparto" integer, "Codigo" varchar, "Nombre" varchar, "Documentos" integer, "Importe" numeric, "IdCobranza" varchar,
+    "IdStatus" integer, "Estatus" varchar) language sql stable as $$
+    select r."IdRutaReparto", r."Codigo", r."Nombre", count(x."IdDocumento")::integer, coalesce(sum(x."Importe"), 0),
+           coalesce(c."IdCobranza", '')::varchar, coalesce(c."IdStatus", -1), coalesce(Distribution.fxEstatusTexto(c."IdStatus"),
+               'Sin cobranza')::varchar
+    from Distribution.RutasReparto r
+    left join lateral Distribution.fxCobranzasDocumentosLST(r."IdRutaReparto", $2) x on true
+    left join Distribution.Cobranzas c on c."IdCobranza" = Distribution.fxCobranzasRutaReparto(r."IdRutaReparto", $2)
+    where (r."IdSucursal" = $1 or $1 = 0) and r."Activo"
+    group by r."IdRutaReparto", r."Codigo", r."Nombre", c."IdCobranza", c."IdStatus"
+    having count(x."IdDocumento") > 0 or c."IdCobranza" is not null
+    order by r."Codigo"
+$$;
+
+-- Conteo del regreso de ruta (ConteoService)
+create or replace function Distribution.fxConteosDetail(IdDocumento varchar, IdUsuario integer)
+returns table ("ID" integer, "IdTipoConteo" integer, "IdProducto" integer, "Cantidad" numeric, "Conteo" numeric, "Faltante" numeric)
+language sql stable as $$
+    select "IdConteoDet", "IdTipoConteo", "IdProducto", "Cantidad", "Conteo",
+        "Faltante" from Distribution.ConteosDet where "IdConteo" = $1 order by 1
+$$;
+
+create or replace function Distribution.fxConteosLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" varchar, "FechaSys" date, "Fecha" date, "RutaReparto" varchar, "Cantidad" numeric, "Conteo" numeric, "Faltante" numeric,
+    "IdVenta" varchar, "IdStatus" integer, "Estatus" varchar, "IdWorkflowStep" integer, "WorkflowStep" varchar) language sql stable as $$
+    select c."IdConteo", c."FechaSys", c."FechaAfectacion"::date, coalesce(r."Codigo", '')::varchar, c."Cantidad", c."Conteo",
+        c."Faltante", c."IdVenta",
+           c."IdStatus", Distribution.fxEstatusTexto(c."IdStatus"), c."IdWorkflowStep",
+               Documents.fxWorkflowStepTexto(left(c."IdConteo", 3)::int, c."IdWorkflowStep")
+    from Distribution.Conteos c left join Distribution.RutasReparto r on r."IdRutaReparto" = c."IdRutaReparto"
+    where c."IdSucursal" = $2 or $2 = 0
+$$;
+
+create or replace function Distribution.fxConteosSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" varchar, "FechaSys" date, "RutaReparto" varchar) language sql stable as $$
+    select c."IdConteo", c."FechaSys", coalesce(r."Codigo", '')::varchar
+    from Distribution.Conteos c left join Distribution.RutasReparto r on r."IdRutaReparto" = c."IdRutaReparto"
+    where (c."IdSucursal" = $1 or $1 = 0) and (c."IdConteo" ilike '%' || $2 || '%' or r."Codigo" ilike '%' || $2 || '%')
+$$;
+
+-- Documentos de origen del conteo (ConteoService.DocumentosConteoINS / LoadDocumentosConteo(idConteo)).
+create table if not exists Distribution.ConteosDocumentos (
+    "IdConteoDocumento" integer generated by default as identity primary key,
+    "IdConteo" varchar(18) not null references Distribution.Conteos on delete cascade,
+    "IdDocumentoRef" varchar(18) not null,
+    "FechaDocumentoRef" timestamp not null,
+    "IdTipoConteo" integer not null default 0,
+    "ReferenciaNum" integer not null default 0,
+    "IdProducto" integer not null default 0,
+    "Cantidad" numeric(18,6) not null default 0
+);
+
+-- Un documento de origen por partida: volver a guardar el conteo no lo duplica.
+create or replace function Distribution.ConteosDocumentosINS(IdConteo varchar, IdDocumentoRef varchar, FechaDocumentoRef timestamp,
+    IdTipoConteo integer,
+    ReferenciaNum integer, IdProducto integer, Cantidad numeric) returns void language plpgsql as $$
+#variable_conflict use_variable
+begin
+    update Distribution.ConteosDocumentos d set "FechaDocumentoRef" = FechaDocumentoRef, "IdTipoConteo" = IdTipoConteo,
+        "Cantidad" = Cantidad
+    where d."IdConteo" = IdConteo and d."IdDocumentoRef" = IdDocumentoRef and d."ReferenciaNum" = ReferenciaNum and d."IdProducto" = IdProducto;
+    if not found then
+        insert into Distribution.ConteosDocumentos ("IdConteo", "IdDocumentoRef", "FechaDocumentoRef", "IdTipoConteo", "ReferenciaNum",
+            "IdProducto", "Cantidad")
+        values (IdConteo, IdDocumentoRef, FechaDocumentoRef, IdTipoConteo, ReferenciaNum, IdProducto, Cantidad);
+    end if;
+end $$;
+
+-- Renglón de ConteoDocumento con los datos del tipo de conteo y del producto.
+create type Distribution.ConteoDocumento as (
+    "IdDocumentoRef" varchar, "FechaDocumentoRef" timestamp, "IdTipoConteo" integer, "ReferenciaNum" integer, "IdProducto" integer,
+    "Cantidad" numeric, "CantidadVta" numeric, "CodigoTipoConteo" varchar, "TAG" varchar, "NombreConteo" varchar, "CodigoProducto" varchar,
+    "DescripcionProducto" varchar
+);
+
+-- Lo que regresa una ruta de reparto el día de cobro (ConteoService.LoadDocumentosConteo): de cada partida de sus pedidos aplicados lo
+-- cargado (o lo de preventa) menos lo vendido, con el tipo de conteo de la forma de venta del pedido; de sus vales entregados ese día,
+-- lo del vale con el tipo de conteo del tipo de vale; y el complemento de las cargas físicas del día con su tipo de conteo.
+create or replace function Distribution.fxConteosDocumentos(IdRutaReparto integer, Fecha timestamp, IdEmpresa integer)
+returns setof Distribution.ConteoDocumento language sql stable as $$
+    with docs as (
+        select p."IdPedido" as id, p."FechaSys"::timestamp as fecha, fv."IdTipoConteo" as tipo, d."IdPedidoDet" as ref, d."IdProducto",
+               greatest(case when d."CantidadCAR" > 0 then d."CantidadCAR" else d."CantidadPTA" end - d."CantidadVTA", 0) as cantidad,
+               d."CantidadVTA" as vta
+        from Distribution.Pedidos p
+        join Distribution.PedidosDet d on d."IdPedido" = p."IdPedido"
+        join Distribution.FormasVentas fv on fv."IdFormaVenta" = p."IdFormaVenta"
+        join dbo.Sucursales s on s."IdSucursal" = p."IdSucursal"
+        where p."IdRutaReparto" = $1 and p."IdStatus" = 2 and s."IdEmpresa" = $3
+          and Distribution.fxFechaPedido(p."FechaCobro", p."FechaSys") = $2::date
+        union all
+        select v."IdVale", v."FechaSys"::timestamp, vt."IdTipoConteo", d."IdValeDet", d."IdProducto", d."Cantidad", 0
+        from Distribution.Vales v
+        join Distribution.ValesDet d on d."IdVale" = v."IdVale"
+        join Distribution.ValesTipos vt on vt."IdValeTipo" = v."IdValeTipo"
+        join dbo.Sucursales s on s."IdSucursal" = v."IdSucursal"
+        where v."IdRutaReparto" = $1 and v."IdStatus" = 2 and s."IdEmpresa" = $3 and v."FechaEntrega"::date = $2::date
+        union all
+        select c."IdCargaFisica", c."FechaSys"::timestamp, cp."IdTipoConteo", cp."IdCargaFisicaProducto", cp."IdProducto", cp."Cantidad", 0
+        from Distribution.CargasFisicas c
+        join Distribution.CargasFisicasProductos cp on cp."IdCargaFisica" = c."IdCargaFisica"
+        join dbo.Sucursales s on s."IdSucursal" = c."IdSucursal"
+        where c."IdRutaReparto" = $1 and c."IdStatus" = 2 and s."IdEmpresa" = $3 and c."FechaAfectacion"::date = $2::date and cp."IdProducto" > 0
+    )
+    select x.id, x.fecha, x.tipo, x.ref, x."IdProducto", x.cantidad, x.vta, tc."Codigo", tc."TAG", tc."Nombre", pr."Codigo",
+        coalesce(a."Nombre", '')::varchar
+    from docs x
+    join Distribution.TiposConteos tc on tc."IdTipoConteo" = x.tipo
+    join Distribution.Productos pr on pr."IdProducto" = x."IdProducto"
+    left join Sales.Articulos a on a."IdArticulo" = pr."IdArticulo"
+    order by x.id, x.ref
+$$;
+
+create or replace function Distribution.fxConteosDocumentosById(IdConteo varchar) returns setof Distribution.ConteoDocumento language sql stable as $$
+    select d."IdDocumentoRef", d."FechaDocumentoRef", d."IdTipoConteo", d."ReferenciaNum", d."IdProducto", d."Cantidad",
+           coalesce((select pd."CantidadVTA" from Distribution.PedidosDet pd where pd."IdPedido" = d."IdDocumentoRef" and pd."IdPedidoDet" = d."ReferenciaNum"), 0),
+           tc."Codigo", tc."TAG", tc."Nombre", pr."Codigo", coalesce(a."Nombre", '')::varchar
+    from Distribution.ConteosDocumentos d
+    left join Distribution.TiposConteos tc on tc."IdTipoConteo" = d."IdTipoConteo"
+    left join Distribution.Productos pr on pr."IdProducto" = d."IdProducto"
+    left join Sales.Articulos a on a."IdArticulo" = pr."IdArticulo"
+    where d."IdConteo" = $1 order by d."IdConteoDocumento"
+$$;
+
+-- ConteoService.IsRutaProcesada: la ruta ya tiene un conteo aplicado (o en proceso) de ese día de cobro.
+create or replace function Distribution.fxRutaProcesada(IdRutaReparto integer,
+    FechaCobro timestamptz) returns boolean language sql stable as $$
+    select exists (select 1 from Distribution.Conteos c where c."IdRutaReparto" = $1 and c."IdStatus" in (2, 3)
+                   and c."FechaAfectacion"::date = $2::date)
+$$;
+
+create or replace function Distribution.ConteosSetVenta(IdConteo varchar, IdVenta varchar) returns void language sql as $$
+    update Distribution.Conteos set "IdVenta" = $2, "FechaVenta" = coalesce(Documents.fxDocumentDate($2), current_date),
+        "LastUpdate" = localtimestamp
+    where "IdConteo" = $1
+$$;
+
+-- Cierre del conteo de un día en una sucursal (ConteoService.CerrarConteo/CancelarCierre); IdStatus 1 cerrado, 0 cierre cancelado.
+create table if not exists Distribution.ConteosCierres (
+    "IdConteoCierre" integer generated by default as identity primary key,
+    "Fecha" date not null,
+    "IdSucursal" integer not null,
+    "IdStatus" integer not null default 1,
+    "LastUpdate" timestamp not null default localtimestamp,
+    "UserUpdate" integer not null default 0,
+    "PCUpdate" varchar(100) not null default ''
+);
+create unique index if not exists ConteosCierresDia on Distribution.ConteosCierres ("Fecha", "IdSucursal") where "IdStatus" = 1;
+
+create or replace function Distribution.ConteosCierresINS(Fecha timestamp, IdSucursal integer, UserUpdate integer, PCUpdate varchar)
+returns void language plpgsql as $$
+#variable_conflict use_variable
+begin
+    if exists (select 1 from Distribution.ConteosCierres c where c."Fecha" = Fecha::date and c."IdSucursal" = IdSucursal and c."IdStatus" = 1) then
+        raise exception 'El conteo del día % ya está cerrado.', to_char(Fecha, 'DD/MM/YYYY');
+    end if;
+    insert into Distribution.ConteosCierres ("Fecha", "IdSucursal", "UserUpdate", "PCUpdate") values (Fecha::date, IdSucursal, UserUpdate,
+        coalesce(PCUpdate, ''));
+end $$;
+
+create or replace function Distribution.ConteosCierresCNL(Fecha timestamp, IdSucursal integer, UserUpdate integer, PCUpdate varchar)
+returns void language plpgsql as $$
+#variable_conflict use_variable
+begin
+    update Distribution.ConteosCierres c set "IdStatus" = 0, "LastUpdate" = localtimestamp, "UserUpdate" = UserUpdate,
+        "PCUpdate" = coalesce(PCUpdate, '')
+    where c."Fecha" = Fecha::date and c."IdSucursal" = IdSucursal and c."IdStatus" = 1;
+    if not found then
+        raise exception 'El conteo del día % no está cerrado.', to_char(Fecha, 'DD/MM/YYYY');
+    end if;
+end $$;
+
+-- Rutas de reparto de la sucursal que regresan ese día (tienen pedidos que cobrar o ya un conteo) y si ya se contaron (IdStatus 1) y si
+-- el día está cerrado (IdStatusCierre 1) (RutasRepartoService.RutasPendientesConteo, ConteoService.ValidarCierreConteo).
+create or replace function Distribution.fxRutasConteo(IdSucursal integer, Fecha timestamp)
+returns table ("IdRutaReparto" integer, "Codigo" varchar, "Nombre" varchar, "IdStatus" integer, "Status" varchar, "IdConteo" varchar,
+    "IdStatusCierre" integer) language sql stable as $$
+    select r."IdRutaReparto", r."Codigo", r."Nombre", (c."IdConteo" is not null)::integer,
+           (case when c."IdConteo" is null then 'Pendiente' else 'Procesada' end)::varchar, coalesce(c."IdConteo", '')::varchar,
+           exists (select 1 from Distribution.ConteosCierres k where k."Fecha" = $2::date and k."IdSucursal" = r."IdSucursal" and k."IdStatus" = 1)::integer
+    from Distribution.RutasReparto r
+    left join lateral (select k."IdConteo" from Distribution.Conteos k where k."IdRutaReparto" = r."IdRutaReparto" and k."IdStatus" in (2, 3)
+                       and k."FechaAfectacion"::date = $2::date order by k."FechaCreacion" desc limit 1) c on true
+    where r."IdSucursal" = $1
+      and (c."IdConteo" is not null
+           or exists (select 1 from Distribution.Pedidos p where p."IdRutaReparto" = r."IdRutaReparto" and p."IdStatus" = 2
+                      and Distribution.fxFechaPedido(p."FechaCobro", p."FechaSys") = $2::date))
+    order by r."Codigo"
+$$;
+
+-- Tripulaciones (TripulacionService)
+create or replace function Distribution.fxTripulacionesDetail(IdDocumento varchar, IdUsuario integer)
+returns table ("ID" integer, "IdEmpleado" integer, "IdTripulanteTipo" integer, "Base" boolean, "NombreTripulanteTipo" varchar,
+    "CodigoEmpleado" varchar,
+    "NombreEmpleado" varchar, "CodigoPuesto" varchar) language sql stable as $$
+    select d."IdTripulacionDet", d."IdEmpleado", d."IdTripulanteTipo", d."Base", coalesce(t."Nombre", '')::varchar, coalesce(e."Codigo",
+        '')::varchar,
+           coalesce(trim(p."Nombre" || ' ' || coalesce(p."ApellidoPat", '') || ' ' || coalesce(p."ApellidoMat", '')), '')::varchar,
+           coalesce(pu."Codigo", '')::varchar
+    from Distribution.TripulacionesDet d
+    left join Distribution.TripulantesTipos t on t."IdTripulanteTipo" = d."IdTripulanteTipo"
+    left join RH.Empleados e on e."IdEmpleado" = d."IdEmpleado"
+    left join dbo.Personas p on p."IdPersona" = e."IdPersona"
+    left join RH.Puestos pu on pu."IdPuesto" = t."IdPuesto"
+    where d."IdTripulacion" = $1 order by d."IdTripulacionDet"
+$$;
+
+-- Renglones de una tripulación nueva (TripulacionService.DetailNewDocument): un puesto por tipo de tripulante activo del tipo de
+-- tripulación en la sucursal, sin empleado.
+create or replace function Distribution.fxTripulacionesDet_New(TipoTripulacion varchar, IdSucursal integer)
+returns table ("ID" integer, "IdEmpleado" integer, "IdTripulanteTipo" integer, "Base" boolean, "NombreTripulanteTipo" varchar,
+    "CodigoEmpleado" varchar,
+    "NombreEmpleado" varchar, "CodigoPuesto" varchar) language sql stable as $$
+    select 0, 0, t."IdTripulanteTipo", false, t."Nombre", ''::varchar, ''::varchar, coalesce(pu."Codigo", '')::varchar
+    from Distribution.TripulantesTipos t left join RH.Puestos pu on pu."IdPuesto" = t."IdPuesto"
+    where t."TipoTripulacion" = $1 and (t."IdSucursal" = $2 or $2 = 0) and t."Activo"
+    order by t."Codigo"
+$$;
+
+create or replace function Distribution.fxTripulacionesLST(IdUsuario integer, IdSucursal integer)
+returns table ("ID" varchar, "FechaSys" date, "TipoTripulacion" varchar, "IdRuta" integer, "HoraSalida" timestamptz,
+    "HoraLlegada" timestamptz,
+    "IdStatus" integer, "Estatus" varchar, "IdWorkflowStep" integer, "WorkflowStep" varchar) language sql stable as $$
+    select t."IdTripulacion", t."FechaSys", t."TipoTripulacion", t."IdRuta", t."HoraSalida", t."HoraLlegada", t."IdStatus",
+           Distribution.fxEstatusTexto(t."IdStatus"), t."IdWorkflowStep", Documents.fxWorkflowStepTexto(left(t."IdTripulacion", 3)::int,
+               t."IdWorkflowStep")
+    from Distribution.Tripulaciones t where t."IdSucursal" = $2 or $2 = 0
+$$;
+
+create or replace function Distribution.fxTripulacionesSearch(IdSucursal integer, Keyword varchar)
+returns table ("ID" varchar, "FechaSys" date, "TipoTripulacion" varchar) language sql stable as $$
+    select t."IdTripulacion", t."FechaSys", t."TipoTripulacion" from Distribution.Tripulaciones t
+    where (t."IdSucursal" = $1 or $1 = 0) and (t."IdTripulacion" ilike '%' || $2 || '%' or t."TipoTripulacion" ilike '%' || $2 || '%')
+$$;
+
+-- Lotes de impresión de CFDI (ClienteService.GenerarImpresionLoteCFDI, JobLoteImpresionCFDI): el lote se registra, se encola el trabajo
+-- que genera el PDF de cada comprobante y guarda sus ligas separadas por '|' (LoteImpresionCfdiArchivos).
+create table if not exists Distribution.LotesImpresionCfdi (
+    "IdLoteImpresion" integer generated by default as identity primary key,
+    "FechaLote" timestamptz not null default now(),
+    "IdSucursal" integer not null default 0,
+    "FechaComprobantes" timestamptz not null,
+    "IdJobQueue" integer not null default 0,
+    "IdUsuario" integer not null default 0,
+    "Cantidad" integer not null default 0,
+    "Archivos" text not null default ''
+);
+
+create or replace function Distribution.LoteImpresionCfdiUPD(INOUT ID integer, FechaLote timestamptz, IdSucursal integer,
+    FechaComprobantes timestamptz,
+    IdJobQueue integer, IdUsuario integer) returns integer language plpgsql as $$
+#variable_conflict use_variable
+begin
+    update Distribution.LotesImpresionCfdi l set "IdSucursal" = IdSucursal, "FechaComprobantes" = FechaComprobantes,
+        "IdJobQueue" = IdJobQueue,
+        "IdUsuario" = IdUsuario
+    where l."IdLoteImpresion" = ID and ID > 0;
+    if not found then
+        insert into Distribution.LotesImpresionCfdi ("FechaLote", "IdSucursal", "FechaComprobantes", "IdJobQueue", "IdUsuario")
+        values (FechaLote, IdSucursal, FechaComprobantes, IdJobQueue, IdUsuario)
+        returning "IdLoteImpresion" into ID;
+    end if;
+end $$;
+
+create or replace function Distribution.LoteImpresionCfdiArchivos(ID integer, Archivos text,
+    Cantidad integer) returns void language sql as $$
+    update Distribution.LotesImpresionCfdi set "Archivos" = coalesce($2, ''), "Cantidad" = $3 where "IdLoteImpresion" = $1
+$$;
+
+-- Lotes de la sucursal generados el día (ClienteService.LoadLotesImpresionCFDI) con el estado de su trabajo en la cola.
+create or replace function Distribution.fxLotesImpresionCFDI(IdSucursal integer, fechaLotes timestamptz)
+returns table ("ID" integer, "FechaLote" timestamptz, "FechaComprobantes" timestamptz, "Cantidad" integer, "Completado" boolean,
+    "Estatus" varchar)
+language sql stable as $$
+    select l."IdLoteImpresion", l."FechaLote", l."FechaComprobantes", l."Cantidad", coalesce(q."Completado", false),
+           (case when q."Completado" then 'Generado' when q."CantidadErrores" > 0 then 'Con errores' else 'En proceso' end)::varchar
+    from Distribution.LotesImpresionCfdi l left join dbo.JobQueue q on q."IdJobQueue" = l."IdJobQueue"
+    where (l."IdSucursal" = $1 or $1 = 0) and l."FechaLote"::date = $2::date
+    order by l."IdLoteImpresion"
+$$;
+
+create or replace function Distribution.fxLoteImpresionArchivos(IdLote integer)
+returns table ("ID" integer, "Cantidad" integer, "Archivos" text) language sql stable as $$
+    select "IdLoteImpresion", "Cantidad", "Archivos" from Distribution.LotesImpresionCfdi where "IdLoteImpresion" = $1
+$$;
+
+-- Comprobantes del lote (JobLoteImpresionCFDI): los timbrados y vigentes de la sucursal creados el día, del RFC receptor (todos con '')
+-- y de crédito o de contado.
+create or replace function Distribution.fxComprobantesLote(FechaCreacion timestamptz, RFC varchar, Credito boolean, IdSucursal integer)
+returns table ("IdComprobante" varchar, "FechaSys" date, "Referencia" varchar, "Serie" varchar, "Folio" bigint, "RFCReceptor" varchar)
+language sql stable as $$
+    select c."IdComprobante", c."FechaSys", c."Referencia", c."Serie", c."Folio", c."RFCReceptor"
+    from Accounting.Comprobantes c
+    where c."FechaCreacion"::date = $1::date and (c."RFCReceptor" = $2 or coalesce($2, '') = '') and c."Credito" = $3
+      and (c."IdSucursal" = $4 or $4 = 0) and c."UUID" <> '' and not c."Cancelado" and c."IdStatus" <> 0
+$$;
+
+-- Facturas (comprobantes timbrados) de la sucursal en el periodo para imprimir (ClienteService.GetFacturasPeriodo).
+create or replace function Distribution.fxFacturasPeriodo(IdSucursal integer, FechaIni timestamp, FechaFin timestamp)
+returns table ("IdComprobante" varchar, "FechaComprobante" timestamptz, "Serie" varchar, "Folio" bigint, "UUID" varchar,
+    "RFCReceptor" varchar,
+    "NombreReceptor" varchar, "Total" numeric, "Credito" boolean, "Referencia" varchar, "Cancelado" boolean) language sql stable as $$
+    select c."IdComprobante", c."FechaComprobante", c."Serie", c."Folio", c."UUID", c."RFCReceptor", c."NombreReceptor", c."Total",
+        c."Credito",
+           c."Referencia", c."Cancelado"
+    from Accounting.Comprobantes c
+    where (c."IdSucursal" = $1 or $1 = 0) and c."UUID" <> '' and coalesce(c."FechaComprobante",
+        c."FechaCreacion")::date between $2::date and $3::date
+    order by c."Serie", c."Folio"
+$$;
+
+-- Pedidos rechazados (JobCancelarFacturasRechazadas, en cada origen de datos): los activos ya vendidos de la sucursal (todas con 0) cobrados
+-- el día con producto rechazado (Rechazo, cantidad rechazada). Fecha es la del pedido.
+create or replace function Distribution.fxPedidosRechazados(IdSucursal integer, Fecha timestamp)
+returns table ("IdPedidoTit" varchar, "Fecha" timestamp, "FechaCobro" timestamp, "Total" numeric, "TotalCantidad" numeric,
+    "Rechazo" numeric)
+language sql stable as $$
+    select p."IdPedido", p."FechaSys"::timestamp, Distribution.fxFechaPedido(p."FechaCobro", p."FechaSys")::timestamp, p."Total",
+           sum(d."CantidadVTA"), sum(d."CantidadREC")
+    from Distribution.Pedidos p join Distribution.PedidosDet d on d."IdPedido" = p."IdPedido"
+    where (p."IdSucursal" = $1 or $1 = 0) and p."IdStatus" = 2 and Distribution.fxFechaPedido(p."FechaCobro", p."FechaSys") = $2::date
+    group by p."IdPedido"
+    having sum(d."CantidadREC") > 0 and bool_or(d."IdVenta" <> '')
+    order by p."IdPedido"
+$$;
+
+-- Facturas por cancelar en lote (JobCancelarFacturasLote): las cuentas por cobrar vigentes de las ventas de pedidos activos rechazados por
+-- completo (lo rechazado cubre lo de preventa).
+create or replace function Distribution.fxFacturasCancelarLoteLST()
+returns table ("IdPedidoTit" varchar, "Fecha" timestamp, "IdCuentaPorCobrar" varchar) language sql stable as $$
+    select p."IdPedido", p."FechaSys"::timestamp, x."IdCuentaPorCobrarTit"
+    from Distribution.Pedidos p
+    join lateral (select d."IdVenta", sum(d."CantidadPTA") as pta, sum(d."CantidadREC") as rec from Distribution.PedidosDet d
+                  where d."IdPedido" = p."IdPedido" and d."IdVenta" <> '' group by d."IdVenta") v on v.rec > 0 and v.rec >= v.pta
+    join Credit.CuentasPorCobrarTit x on x."IdDocumentoRef" = v."IdVenta" and x."IdStatus" = 2
+    where p."IdStatus" = 2
+    order by p."IdPedido"
+$$;
+
+-- Bitácora de la cancelación de facturas rechazadas (JobCancelarFacturasRechazadas): pedidos cancelados y los que no se pudieron.
+create table if not exists Distribution.CancelacionesLog (
+    "IdCancelacionLog" integer generated by default as identity primary key,
+    "Fecha" timestamptz not null default now(),
+    "IdPedidoDorrivan" varchar(18) not null,
+    "Origen" varchar(50) not null default '',
+    "MsgError" varchar(500) null
+);
+
+create or replace function Distribution.CancelacionesLogINS(IdPedidoDorrivan varchar, Origen varchar) returns void language sql as $$
+    insert into Distribution.CancelacionesLog ("IdPedidoDorrivan", "Origen") values ($1, coalesce($2, ''))
+$$;
+
+create or replace function Distribution.CancelacionesLogErrorINS(IdPedidoDorrivan varchar, MsgError varchar,
+    Origen varchar) returns void language sql as $$
+    insert into Distribution.CancelacionesLog ("IdPedidoDorrivan", "Origen", "MsgError") values ($1, coalesce($3, ''), coalesce($2, ''))
+$$;
+
+-- Catálogos del dispositivo de preventa (DeviceTraslator: AndroidTraslator, WorkaboutProTraslator), uno por tabla del DataSet que se
+-- escribe en XML. Ruta de reparto que entrega lo que vende una ruta de preventa un día: la del reparto diario de ese día de la semana
+-- (TipoReparto 'D') o la de la ruta.
+create or replace function Distribution.fxRutaRepartoDelDia(IdRutaPreventa integer,
+    Fecha timestamp) returns integer language sql stable as $$
+    select coalesce(case when r."TipoReparto" = 'D' then (select d."IdRutaReparto" from Distribution.RutasRepartosDiario d
+                                                          where d."IdRutaPreventa" = r."IdRutaPreventa" and d."Dia" = extract(isodow from $2)::int)
+                         else r."IdRutaReparto" end, 0)
+    from Distribution.RutasPreventa r where r."IdRutaPreventa" = $1
+$$;
+
+-- Clientes activos de las células de la ruta de preventa, con su cliente de venta y la ruta que les entrega ese día.
+create or replace function Distribution.fxDeviceClientesPreventaSEL(IdRutaPreventa integer, Fecha timestamp)
+returns table ("IdCliente" integer, "Codigo" varchar, "CodigoBarras" varchar, "Nombre" varchar, "Atiende" varchar,
+    "IdClienteVentas" integer,
+    "Latitud" double precision, "Longitud" double precision, "IdCelula" integer, "IdGama" integer, "IdGrupoBeneficio" integer,
+    "ManejaPaquetes" boolean, "AutVale" boolean, "AutDescVale" boolean, "AutDoctos" boolean,
+        "IdRutaReparto" integer) language sql stable as $$
+    select c."IdCliente", c."Codigo", c."CodigoBarras", coalesce(v."Nombre", '')::varchar, c."Atiende", c."IdClienteVentas",
+           coalesce(v."Latitud", 0), coalesce(v."Longitud", 0), c."IdCelula", c."IdGama", c."IdGrupoBeneficio", c."ManejaPaquetes",
+               c."AutVale",
+           c."AutDescVale", c."AutDoctos", Distribution.fxRutaRepartoDelDia($1, $2)
+    from Distribution.RutasPreventaCelulas rc
+    join Distribution.Clientes c on c."IdCelula" = rc."IdCelula" and c."Activo"
+    left join Sales.Clientes v on v."IdCliente" = c."IdClienteVentas"
+    where rc."IdRutaPreventa" = $1
+    order by c."Codigo"
+$$;
+
+-- Clientes de la ruta con alguna autorización (vales, descuento en vales, documentos).
+create or replace function Distribution.fxDeviceClientesAutorizadosSEL(IdRutaPreventa integer, Fecha timestamp)
+returns table ("IdCliente" integer, "Codigo" varchar, "AutVale" boolean, "AutDescVale" boolean,
+    "AutDoctos" boolean) language sql stable as $$
+    select c."IdCliente", c."Codigo", c."AutVale", c."AutDescVale", c."AutDoctos" from Distribution.fxDeviceClientesPreventaSEL($1, $2) c
+    where c."AutVale" or c."AutDescVale" or c."AutDoctos"
+$$;
+
+-- Empleados autorizados a operar la ruta ese día: la tripulación vigente de la ruta de preventa en esa fecha.
+create or replace function Distribution.fxDeviceAutorizadosSEL(IdRutaPreventa integer, Fecha timestamp)
+returns table ("IdEmpleado" integer, "Codigo" varchar, "Nombre" varchar, "IdTripulanteTipo" integer,
+    "Base" boolean) language sql stable as $$
+    select d."IdEmpleado", d."CodigoEmpleado", d."NombreEmpleado", d."IdTripulanteTipo", d."Base"
+    from Distribution.Tripulaciones t, Distribution.fxTripulacionesDetail(t."IdTripulacion", 0) d
+    where t."IdRuta" = $1 and t."IdStatus" <> 0 and t."FechaAfectacion"::date = $2::date and d."IdEmpleado" > 0
+$$;
+
+-- Productos activos de la gama de la ruta de preventa.
+create or replace function Distribution.fxDeviceProductosSEL(IdRutaPreventa integer, IdSucursal integer)
+returns table ("IdProducto" integer, "Codigo" varchar, "Nombre" varchar, "IdArticulo" integer, "IdUnidadMedida" integer,
+    "Contenido" numeric,
+    "EspacioUtilizado" numeric, "AplicaCambios" boolean, "AplicaIntroduccion" boolean,
+        "AplicaBonificacion" boolean) language sql stable as $$
+    select p."IdProducto", p."Codigo", coalesce(a."Nombre", '')::varchar, p."IdArticulo", coalesce(a."IdUnidadMedida", 0), p."Contenido",
+           p."EspacioUtilizado", p."AplicaCambios", p."AplicaIntroduccion", p."AplicaBonificacion"
+    from Distribution.RutasPreventa r
+    join Distribution.GamasProductos g on g."IdGama" = r."IdGama"
+    join Distribution.Productos p on p."IdProducto" = g."IdProducto" and p."Activo"
+    left join Sales.Articulos a on a."IdArticulo" = p."IdArticulo"
+    where r."IdRutaPreventa" = $1 and (p."IdSucursal" = $2 or $2 = 0)
+    order by p."Codigo"
+$$;
+
+-- Existencia libre de esos productos en el almacén de carga de la ruta de reparto de la ruta de preventa (Disponible - Apartado - Transito).
+create or replace function Distribution.fxDeviceProductosExistenciaSEL(IdRutaPreventa integer, IdSucursal integer)
+returns table ("IdProducto" integer, "Codigo" varchar, "Existencia" numeric) language sql stable as $$
+    select p."IdProducto", p."Codigo", coalesce(i."Disponible" - i."Apartado" - i."Transito", 0)
+    from Distribution.fxDeviceProductosSEL($1, $2) p
+    join Sales.Articulos a on a."IdArticulo" = p."IdArticulo"
+    join Distribution.RutasPreventa rp on rp."IdRutaPreventa" = $1
+    left join Distribution.RutasReparto rr on rr."IdRutaReparto" = rp."IdRutaReparto"
+    left join Inventory.Inventario i on i."IdAlmacen" = rr."IdAlmacenCarga" and i."IdArticuloStock" = a."IdArticuloStock"
+$$;
+
+-- Eventos que el dispositivo registra de pedidos y vales: los pasos de sus flujos.
+create or replace function Distribution.fxDeviceEventosSEL()
+returns table ("IdEvento" integer, "Documento" varchar, "Tag" varchar, "Evento" varchar) language sql stable as $$
+    select w."IdDocumentWorkflow", t."Codigo", w."Tag", w."StatusText"
+    from Documents.Workflow w join Documents.Tipos t on t."IdTipo" = w."IdTipoDocumento"
+    where t."Codigo" in ('DISTRIBUTION_PEDIDOS', 'DISTRIBUTION_VALES')
+    order by t."Codigo", w."IdWorkflowStep"
+$$;
+
+-- Firmas de recibido de los pedidos de la sucursal (Distribution.FirmasPedidos).
+create or replace function Distribution.fxDeviceFirmasSEL(IdSucursal integer)
+returns table ("IdPedido" varchar, "FechaPedido" date, "Firma" varchar) language sql stable as $$
+    select f."IdPedidoTit", f."FechaPedido", f."Firma"
+    from Distribution.FirmasPedidos f join Distribution.Pedidos p on p."IdPedido" = f."IdPedidoTit"
+    where p."IdSucursal" = $1 or $1 = 0
+    order by f."FechaPedido", f."IdPedidoTit"
+$$;
+
+-- Tipos de pedido: las formas de venta activas que no tienen hijos, con su tipo de conteo.
+create or replace function Distribution.fxDevicePedidosTiposSEL()
+returns table ("IdFormaVenta" integer, "Codigo" varchar, "Nombre" varchar, "NamedPath" varchar,
+    "IdTipoConteo" integer) language sql stable as $$
+    select f."IdFormaVenta", f."Codigo", f."Nombre", f."NamedPath", f."IdTipoConteo"
+    from Distribution.FormasVentas f
+    where f."Activo" and not exists (select 1 from Distribution.FormasVentas h where h."IdPadre" = f."IdFormaVenta")
+    order by f."NamedPath"
+$$;
+
+-- Tipos de vale de la sucursal vigentes la fecha (entre FechaInicio y FechaFin si las tienen, y en un día permitido si restringen días).
+create or replace function Distribution.fxDeviceValesTiposSEL(IdSucursal integer, Fecha timestamp)
+returns table ("IdValeTipo" integer, "Codigo" varchar, "Nombre" varchar, "DiasVigencia" integer, "ProrrogasPermitidas" integer,
+    "CajasMinimo" numeric,
+    "CajasMaximo" numeric, "RespetarCredito" boolean, "RespetarDescuento" boolean, "PagosParcial" boolean, "CapturaRuta" boolean,
+        "IdTipoConteo" integer)
+language sql stable as $$
+    select v."IdValeTipo", v."Codigo", v."Nombre", v."DiasVigencia", v."ProrrogasPermitidas", v."CajasMinimo", v."CajasMaximo",
+        v."RespetarCredito",
+           v."RespetarDescuento", v."PagosParcial", v."CapturaRuta", v."IdTipoConteo"
+    from Distribution.ValesTipos v
+    where v."Activo" and (v."IdSucursal" = $1 or $1 = 0)
+      and (v."FechaInicio" <= '1901-01-01' or v."FechaInicio"::date <= $2::date)
+      and (v."FechaFin" <= '1901-01-01' or v."FechaFin"::date >= $2::date)
+      and (not v."RestriccionDia" or (array[v."Lunes", v."Martes", v."Miercoles", v."Jueves", v."Viernes", v."Sabado", v."Domingo"])[extract(isodow from $2)::int])
+    order by v."Codigo"
+$$;
+
+-- Precio de cada producto de la ruta para cada cliente de la ruta (la lista de precios del cliente de venta, Sales.fxListaPreciosArticulo)
+-- con los descuentos de su grupo (Sales.fxGrupoDescuentosArticulo).
+create or replace function Distribution.fxDevicePreciosClientesSEL(IdRuta integer, Fecha timestamp)
+returns table ("IdCliente" integer, "IdProducto" integer, "Precio" numeric, "PorcDescuento1" numeric, "PorcDescuento2" numeric,
+    "PorcDescuento3" numeric, "PorcDescuento4" numeric, "PorcDescuento5" numeric) language sql stable as $$
+    select c."IdCliente", p."IdProducto", lp."Precio", coalesce(gd."PorcDescuento1", 0), coalesce(gd."PorcDescuento2", 0),
+           coalesce(gd."PorcDescuento3", 0), coalesce(gd."PorcDescuento4", 0), coalesce(gd."PorcDescuento5", 0)
+    from Distribution.fxDeviceClientesPreventaSEL($1, $2) c
+    cross join Distribution.fxDeviceProductosSEL($1, 0) p
+    join lateral (select x."Precio" from Sales.fxListaPreciosArticulo(p."IdArticulo", c."IdClienteVentas") x limit 1) lp on true
+    left join lateral (select * from Sales.fxGrupoDescuentosArticulo(p."IdArticulo", c."IdClienteVentas") limit 1) gd on true
+    order by c."IdCliente", p."IdProducto"
+$$;
+
+-- Comodatos: producto que los clientes de la ruta tienen prestado en vales aún no pagados (saldo de las partidas) a la fecha.
+create or replace function Distribution.fxDeviceComodatosPreventaSEL(IdRutaPreventa integer, Fecha timestamp)
+returns table ("IdCliente" integer, "IdVale" varchar, "IdProducto" integer, "Saldo" numeric,
+    "FechaVencimiento" timestamp) language sql stable as $$
+    select c."IdCliente", v."IdVale", d."IdProducto", d."Saldo", v."FechaVencimiento"
+    from Distribution.fxDeviceClientesPreventaSEL($1, $2) c
+    join Distribution.Vales v on v."IdCliente" = c."IdCliente" and v."IdStatus" = 2 and v."FechaSys" <= $2::date
+    join Distribution.ValesDet d on d."IdVale" = v."IdVale" and d."Saldo" > 0
+    order by c."IdCliente", v."IdVale", d."IdProducto"
+$$;
+
+-- Cuotas de preventa: lo que la ruta lleva vendido en preventa de cada producto de su gama en el mes de la fecha (hasta la fecha).
+create or replace function Distribution.fxDeviceCuotasPreventaSEL(IdRutaPreventa integer, Fecha timestamp)
+returns table ("IdProducto" integer, "Codigo" varchar, "Vendido" numeric) language sql stable as $$
+    select p."IdProducto", p."Codigo", coalesce(sum(d."CantidadPTA"), 0)
+    from Distribution.fxDeviceProductosSEL($1, 0) p
+    left join Distribution.PedidosDet d on d."IdProducto" = p."IdProducto"
+        and exists (select 1 from Distribution.Pedidos x where x."IdPedido" = d."IdPedido" and x."IdRutaPreventa" = $1 and x."IdStatus" <> 0
+                    and x."FechaSys" between date_trunc('month', $2)::date and $2::date)
+    group by p."IdProducto", p."Codigo"
+    order by p."Codigo"
+$$;
+
+-- Promociones: los grupos de descuento de venta de la sucursal (Sales.fxGruposDescuentosLST) y, por artículo de cada producto, sus
+-- descuentos (Sales.fxArticuloDescuentos). Las controladas son las de los clientes de la ruta (su grupo de descuentos).
+create or replace function Distribution.fxPromocionesVigentesCBO(IdSucursal integer, Fecha timestamp, Periodo varchar)
+returns table ("IdPromocion" integer, "Codigo" varchar, "Nombre" varchar) language sql stable as $$
+    select g."ID", g."Codigo", g."Nombre" from Sales.fxGruposDescuentosLST(0, $1) g
+$$;
+
+create or replace function Distribution.fxPromocionesVigentesArtCBO(IdSucursal integer, Fecha timestamp, Periodo varchar)
+returns table ("IdPromocion" integer, "IdProducto" integer, "PorcDescuento1" numeric, "PorcDescuento2" numeric, "PorcDescuento3" numeric,
+    "PorcDescuento4" numeric, "PorcDescuento5" numeric) language sql stable as $$
+    select g."IdPromocion", p."IdProducto", d."PorcDescuento1", d."PorcDescuento2", d."PorcDescuento3", d."PorcDescuento4",
+        d."PorcDescuento5"
+    from Distribution.fxPromocionesVigentesCBO($1, $2, $3) g
+    cross join Distribution.Productos p
+    join lateral (select * from Sales.fxArticuloDescuentos(p."IdArticulo", g."IdPromocion") limit 1) d on true
+    where p."Activo" and (p."IdSucursal" = $1 or $1 = 0)
+    order by 1, 2
+$$;
+
+create or replace function Distribution.fxPromocionesControladasVigentesCBO(IdSucursal integer, IdRutaPreventa integer, Fecha timestamp,
+    Periodo varchar)
+returns table ("IdCliente" integer, "IdPromocion" integer) language sql stable as $$
+    select c."IdCliente", v."IdGrupoDescuentos"
+    from Distribution.fxDeviceClientesPreventaSEL($2, $3) c join Sales.Clientes v on v."IdCliente" = c."IdClienteVentas"
+    where v."IdGrupoDescuentos" > 0
+$$;
+
+create or replace function Distribution.fxPromocionesControladasVigentesArtCBO(IdSucursal integer, IdRutaPreventa integer, Fecha timestamp,
+    Periodo varchar)
+returns table ("IdPromocion" integer, "IdProducto" integer, "PorcDescuento1" numeric, "PorcDescuento2" numeric, "PorcDescuento3" numeric,
+    "PorcDescuento4" numeric, "PorcDescuento5" numeric) language sql stable as $$
+    select distinct g."IdPromocion", p."IdProducto", d."PorcDescuento1", d."PorcDescuento2", d."PorcDescuento3", d."PorcDescuento4",
+        d."PorcDescuento5"
+    from Distribution.fxPromocionesControladasVigentesCBO($1, $2, $3, $4) g
+    cross join Distribution.fxDeviceProductosSEL($2, 0) p
+    join lateral (select * from Sales.fxArticuloDescuentos(p."IdArticulo", g."IdPromocion") limit 1) d on true
+    order by 1, 2
+$$;
+
+-- Préstamos vigentes: los clientes de la sucursal cuyo deudor tiene adeudo de préstamo.
+create or replace function Distribution.fxPrestamosVigentesCBO(IdSucursal integer)
+returns table ("IdCliente" integer, "Codigo" varchar, "IdDeudor" integer, "AdeudoPrestamo" numeric) language sql stable as $$
+    select c."IdCliente", c."Codigo", d."IdDeudor", d."AdeudoPrestamo"
+    from Distribution.Clientes c join Sales.Clientes v on v."IdCliente" = c."IdClienteVentas"
+    join Credit.Deudores d on d."IdDeudor" = v."IdDeudor"
+    where (c."IdSucursal" = $1 or $1 = 0) and c."Activo" and d."AdeudoPrestamo" > 0
+    order by c."Codigo"
+$$;
+
+-- Tipos de nodo de la estructura de venta: lista que ningún código escribe y que EstVen pide (IdTipoEstVen).
+insert into Distribution.EstVenTipos ("IdTipoEstVen", "Nombre") overriding system value values (1, 'Gerencia'), (2, 'Jefatura'), (3,
+    'Supervisión')
+on conflict do nothing;
+select setval(pg_get_serial_sequence('distribution.estventipos', 'IdTipoEstVen'), 3);
+
+-- Orígenes de notificaciones que los trabajos de la parte buscan por etiqueta (MessageService.Send).
+insert into dbo.MensajesOrigenes ("Codigo", "IdEmpresa", "IdSucursal", "Nombre", "Categoria") values
+    ('DIST_LOTE_CFDI_GEN', 1, 0, 'Lote de impresión de CFDI generado', 'Distribución'),
+    ('DIST_CANCEL_FAC_RECH', 1, 0, 'Errores al cancelar facturas rechazadas', 'Distribución'),
+    ('DIST_CANCEL_FAC_LOTE', 1, 0, 'Errores al cancelar facturas en lote', 'Distribución')
+on conflict do nothing;
+
+-- Orígenes de la cola (dbo.JobOrigenes, Codigo = etiqueta con que el código encola) de esta parte, en el ensamblado
+-- Miratix.Business.Distribucion. JobCancelarFacturasLote no se encola desde el código (su Enqueue no hace nada): queda con la
+-- etiqueta de su notificación.
+insert into dbo.Ensamblados ("Codigo", "IdEmpresa", "IdSucursal", "Nombre", "Ensamblado")
+select 'MIRATIX_DISTRIBUCION', 1, 1, 'Miratix Distribución', 'Miratix.Business.Distribucion'
+where not exists (select 1 from dbo.Ensamblados where "Ensamblado" = 'Miratix.Business.Distribucion');
+
+insert into dbo.JobOrigenes ("Codigo", "IdEmpresa", "IdSucursal", "Nombre", "IdEnsamblado", "Clase", "MaxReintentos")
+select j.codigo, 1, 1, j.nombre, e."IdEnsamblado", j.clase, 0
+from (values ('DIST_CANCEL_FAC_RECH', 'Cancelación de facturas rechazadas', 'Miratix.Business.Distribucion.JobCancelarFacturasRechazadas'),
+             ('DIST_LOTE_PRINT_CFDI', 'Lote de impresión de CFDI', 'Miratix.Business.Distribucion.JobLoteImpresionCFDI'),
+             ('DIST_CANCEL_FAC_LOTE', 'Cancelación de facturas en lote',
+                 'Miratix.Business.Distribucion.JobCancelarFacturasLote')) as j(codigo, nombre, clase)
+cross join (select "IdEnsamblado" from dbo.Ensamblados where "Ensamblado" = 'Miratix.Business.Distribucion' order by "IdEnsamblado" limit 1) e
+on conflict do nothing;
+
+-- Catálogos de Distribución registrados para la empresa semilla (dbo.fxCatalogosCustom)
+insert into dbo.CatalogosCustom ("Entidad", "IdEmpresa") values
+    ('Distribution.Celulas', 1), ('Distribution.Centros', 1), ('Distribution.Clientes', 1), ('Distribution.Contenedores', 1),
+    ('Distribution.Empresas', 1), ('Distribution.EstVen', 1), ('Distribution.FormasVentas', 1), ('Distribution.Frecuencias', 1),
+    ('Distribution.FrecuenciasVisita', 1), ('Distribution.GruposBeneficios', 1), ('Distribution.Productos', 1),
+        ('Distribution.RutasReparto', 1),
+    ('Distribution.Segmentos', 1), ('Distribution.Sucursales', 1), ('Distribution.TiposCapturas', 1), ('Distribution.TiposConteos', 1),
+    ('Distribution.TiposPagos', 1), ('Distribution.TripulantesTipos', 1), ('Distribution.ValesTipos', 1)
+on conflict do nothing;

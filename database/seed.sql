@@ -53,45 +53,6 @@ insert into dbo.ModulosCategorias ("IdModuloCategoria", "Nombre") overriding sys
 insert into dbo.ProcesosTipos ("IdProcesoTipo", "Nombre") overriding system value values (1, 'Catálogo'), (2, 'Documento'), (3, 'Reporte'), (4, 'Proceso');
 select setval(pg_get_serial_sequence('dbo.moduloscategorias', 'IdModuloCategoria'), 1);
 select setval(pg_get_serial_sequence('dbo.procesostipos', 'IdProcesoTipo'), 4);
--- ==== Contabilidad: contabilidad general (004) ====
--- Tipos de documento de contabilidad y sus flujos (ver database/Documents.sql). El ejercicio corre las actividades
--- OPEN y CLOSE de EjercicioService; el periodo se abre y cierra en sus pasos; la póliza se afecta en AFECTAR.
-select Documents.TipoSemilla('ACCOUNTING_EXERCISE', 'Ejercicio contable', array['ABRIR:Abrir:Abierto', 'CERRAR:Cerrar:Cerrado']);
-select Documents.TipoSemilla('ACCOUNTING_PERIODO', 'Periodo contable', array['ABRIR:Abrir:Abierto', 'CERRAR:Cerrar:Cerrado']);
-select Documents.TipoSemilla('ACCOUNTING_POLIZA', 'Póliza contable', array['CAPTURA:Capturar:Capturada', 'AFECTAR:Afectar:Afectada']);
-insert into Documents.Actividades ("IdTipoDocumento", "Tag", "Descripcion", "Orden")
-select t."IdTipo", a.tag, a.descripcion, a.orden from Documents.Tipos t
-cross join (values ('OPEN', 'Abrir el ejercicio y generar sus periodos', 1), ('CLOSE', 'Cerrar el ejercicio', 2)) a(tag, descripcion, orden)
-where t."Codigo" = 'ACCOUNTING_EXERCISE';
-insert into Documents.WorkflowActividades ("IdTipoDocumento", "IdWorkflowStep", "IdActividad")
-select a."IdTipoDocumento", case a."Tag" when 'OPEN' then 1 else 2 end, a."IdActividad"
-from Documents.Actividades a join Documents.Tipos t on t."IdTipo" = a."IdTipoDocumento" where t."Codigo" = 'ACCOUNTING_EXERCISE';
-select Documents.TipoSemilla('ACCOUNTING_FICHA', 'Ficha contable', array['CAPTURA:Capturar:Capturada', 'APLICAR:Aplicar:Aplicada']);
-select Documents.TipoSemilla('ACCOUNTING_NOTA', 'Nota de crédito', array['CAPTURA:Capturar:Capturada', 'TIMBRAR:Timbrar:Timbrada']);
-insert into Documents.Actividades ("IdTipoDocumento", "Tag", "Descripcion", "Orden")
-select t."IdTipo", 'TIMBRAR', 'Generar y timbrar el comprobante de egreso', 1 from Documents.Tipos t where t."Codigo" = 'ACCOUNTING_NOTA';
-insert into Documents.WorkflowActividades ("IdTipoDocumento", "IdWorkflowStep", "IdActividad")
-select a."IdTipoDocumento", 2, a."IdActividad" from Documents.Actividades a join Documents.Tipos t on t."IdTipo" = a."IdTipoDocumento"
-where t."Codigo" = 'ACCOUNTING_NOTA';
-
--- ==== Inventario (008) ====
--- Tipos de documento que buscan por etiqueta EntradaService, SalidaService, TraspasoService y TransferenciaService, con su
--- flujo; cada paso lleva la actividad del mismo Tag, que el servicio ejecuta al avanzar (APPLY aplica al inventario;
--- la transferencia se aparta, se envía y al recibirse (ACEPTAR, con idAlmacenDestino) se aplica).
-select Documents.TipoSemilla('INVENTORY_ENTRADA', 'Entrada de almacén', array['APPLY:Aplicar:Aplicada']);
-select Documents.TipoSemilla('INVENTORY_SALIDA', 'Salida de almacén', array['APPLY:Aplicar:Aplicada']);
-select Documents.TipoSemilla('INVENTORY_TRASPASO', 'Traspaso entre almacenes', array['APPLY:Aplicar:Aplicado']);
-select Documents.TipoSemilla('INVENTORY_TRANSFERENCIA', 'Transferencia entre sucursales',
-    array['APARTAR:Apartar:Apartada', 'TRANSITAR:Enviar:En tránsito', 'ACEPTAR:Recibir:Recibida']);
-insert into Documents.Actividades ("IdTipoDocumento", "Tag", "Descripcion", "Orden")
-select w."IdTipoDocumento", w."Tag", w."ActionText", w."IdWorkflowStep"
-from Documents.Workflow w join Documents.Tipos t on t."IdTipo" = w."IdTipoDocumento"
-where t."Codigo" in ('INVENTORY_ENTRADA', 'INVENTORY_SALIDA', 'INVENTORY_TRASPASO', 'INVENTORY_TRANSFERENCIA');
-insert into Documents.WorkflowActividades ("IdTipoDocumento", "IdWorkflowStep", "IdActividad")
-select w."IdTipoDocumento", w."IdWorkflowStep", a."IdActividad"
-from Documents.Workflow w join Documents.Actividades a on a."IdTipoDocumento" = w."IdTipoDocumento" and a."Tag" = w."Tag"
-join Documents.Tipos t on t."IdTipo" = w."IdTipoDocumento"
-where t."Codigo" in ('INVENTORY_ENTRADA', 'INVENTORY_SALIDA', 'INVENTORY_TRASPASO', 'INVENTORY_TRANSFERENCIA');
 -- ==== Crédito (005) ====
 -- Tipos de documento de Crédito (los servicios los buscan por su TAG): pasos en orden y, en cada paso, la actividad del
 -- mismo nombre que ejecuta su servicio ('' = ninguna)
@@ -194,6 +155,24 @@ from (values
 join lateral (select "IdEnsamblado" from dbo.Ensamblados where "Ensamblado" = 'Miratix.Business.Contabilidad' order by 1 limit 1) e on true
 on conflict do nothing;
 -- == Fin de Contabilidad: comprobantes fiscales ==
+-- ==== Inventario (008) ====
+-- Tipos de documento que buscan por etiqueta EntradaService, SalidaService, TraspasoService y TransferenciaService, con su
+-- flujo; cada paso lleva la actividad del mismo Tag, que el servicio ejecuta al avanzar (APPLY aplica al inventario;
+-- la transferencia se aparta, se envía y al recibirse (ACEPTAR, con idAlmacenDestino) se aplica).
+select Documents.TipoSemilla('INVENTORY_ENTRADA', 'Entrada de almacén', array['APPLY:Aplicar:Aplicada']);
+select Documents.TipoSemilla('INVENTORY_SALIDA', 'Salida de almacén', array['APPLY:Aplicar:Aplicada']);
+select Documents.TipoSemilla('INVENTORY_TRASPASO', 'Traspaso entre almacenes', array['APPLY:Aplicar:Aplicado']);
+select Documents.TipoSemilla('INVENTORY_TRANSFERENCIA', 'Transferencia entre sucursales',
+    array['APARTAR:Apartar:Apartada', 'TRANSITAR:Enviar:En tránsito', 'ACEPTAR:Recibir:Recibida']);
+insert into Documents.Actividades ("IdTipoDocumento", "Tag", "Descripcion", "Orden")
+select w."IdTipoDocumento", w."Tag", w."ActionText", w."IdWorkflowStep"
+from Documents.Workflow w join Documents.Tipos t on t."IdTipo" = w."IdTipoDocumento"
+where t."Codigo" in ('INVENTORY_ENTRADA', 'INVENTORY_SALIDA', 'INVENTORY_TRASPASO', 'INVENTORY_TRANSFERENCIA');
+insert into Documents.WorkflowActividades ("IdTipoDocumento", "IdWorkflowStep", "IdActividad")
+select w."IdTipoDocumento", w."IdWorkflowStep", a."IdActividad"
+from Documents.Workflow w join Documents.Actividades a on a."IdTipoDocumento" = w."IdTipoDocumento" and a."Tag" = w."Tag"
+join Documents.Tipos t on t."IdTipo" = w."IdTipoDocumento"
+where t."Codigo" in ('INVENTORY_ENTRADA', 'INVENTORY_SALIDA', 'INVENTORY_TRASPASO', 'INVENTORY_TRANSFERENCIA');
 -- ==== Ventas (016) ====
 -- Tipos de documento de Ventas (VentaService y DevolucionService los buscan por su TAG). La venta se aplica (INVENTORY hace
 -- la salida del almacén si la unidad de negocio afecta inventario en línea; CREDIT la cuenta por cobrar y, de contado, su
@@ -261,3 +240,70 @@ insert into dbo.ParametrosConfiguracion ("Path", "Key", "Value") values
     ('Configuracion/Matenimiento', 'HostingUrl', 'http://127.0.0.1:5080/file-server'),
     ('Configuracion/Matenimiento', 'UrlNotificaciones', 'http://127.0.0.1:44320/fcm/send')
 on conflict do nothing;
+-- ==== Distribución (007) ====
+-- Tipos de documento de Distribución (los servicios los buscan por su TAG): pasos en orden y, en cada paso, la actividad del mismo nombre
+-- que ejecuta su servicio ('' = ninguna). El vale, ya cargado, se acepta o se rechaza: CARGAR tiene las dos opciones y ACEPTAR termina.
+do $do$
+declare r record; tipo integer; act integer; i integer;
+begin
+    for r in select * from (values
+        ('DISTRIBUTION_PEDIDOS', 'Pedido de preventa', array['APARTAR:Apartar:Apartado', 'APPLY:Cargar:Cargado'], array['APARTAR', 'APPLY']),
+        ('DISTRIBUTION_VALES', 'Vale', array['APARTAR:Apartar:Apartado', 'CARGAR:Cargar:Cargado', 'ACEPTAR:Aceptar:Aceptado', 'RECHAZAR:Rechazar:Rechazado'],
+            array['APARTAR', 'CARGAR', 'ACEPTAR', 'RECHAZAR']),
+        ('DISTRIBUTION_VALES_PAGOS', 'Pago de vale', array['APPLY:Aplicar:Aplicado'], array['APPLY']),
+        ('DISTRIBUTION_CONTEOS', 'Conteo de ruta', array['APPLY:Aplicar:Aplicado'], array['APPLY']),
+        ('DISTRIBUTION_COBRANZA', 'Cobranza de reparto', array['APPLY:Aplicar:Aplicada'], array['']),
+        ('CARGA_FISICA', 'Carga física', array['APPLY:Aplicar:Aplicada'], array['']),
+        ('DISTRIBUTION_TRIPULACIONES', 'Tripulación', array['APPLY:Aplicar:Aplicada'], array[''])) v(codigo, nombre, pasos, actividades)
+    loop
+        if exists (select 1 from Documents.Tipos t where t."Codigo" = r.codigo) then
+            continue;
+        end if;
+        tipo := Documents.TipoSemilla(r.codigo, r.nombre, r.pasos);
+        for i in 1 .. array_length(r.actividades, 1) loop
+            if r.actividades[i] <> '' then
+                insert into Documents.Actividades ("IdTipoDocumento", "Tag", "Descripcion", "Orden") values (tipo, r.actividades[i], r.actividades[i], i)
+                returning "IdActividad" into act;
+                insert into Documents.WorkflowActividades values (tipo, i, act);
+            end if;
+        end loop;
+        if r.codigo = 'DISTRIBUTION_VALES' then
+            update Documents.Workflow set "NextStep" = 0 where "IdTipoDocumento" = tipo and "IdWorkflowStep" = 3;
+            update Documents.Workflow set "HasOptions" = true where "IdTipoDocumento" = tipo and "IdWorkflowStep" = 2;
+            insert into Documents.WorkflowOptions ("IdTipoDocumento", "IdWorkflowStep", "Tag", "OptionText", "NextStep")
+            values (tipo, 2, 'ACEPTAR', 'Aceptar', 3), (tipo, 2, 'RECHAZAR', 'Rechazar', 4);
+        end if;
+    end loop;
+end $do$;
+-- == Fin de Distribución ==
+-- ==== FensaLin y Lorlerel (018, 019) ====
+-- Orígenes de los trabajos de la cola de las partes custom (ensamblados FensaLin.Custom y Lorlerel.Custom). Sólo
+-- REESTRUCTURA_UPDATE, PURCHASING_COMPROBANTES_STATUS, CUSTOM_ELIMINA_FIRMAS y FACTURAS_KIOSKO vienen del código; los
+-- demás trabajos se encolan ya con sus parámetros y el código no les da etiqueta.
+insert into dbo.Ensamblados ("Codigo", "IdEmpresa", "IdSucursal", "Nombre", "Ensamblado")
+select v.codigo, 1, 1, v.nombre, v.ensamblado from (values ('FENSALIN_CUSTOM', 'FensaLin', 'FensaLin.Custom'),
+    ('LORLEREL_CUSTOM', 'Lorlerel', 'Lorlerel.Custom')) v(codigo, nombre, ensamblado)
+where not exists (select 1 from dbo.Ensamblados e where e."Ensamblado" = v.ensamblado);
+
+insert into dbo.JobOrigenes ("Codigo", "IdEmpresa", "IdSucursal", "Nombre", "IdEnsamblado", "Clase", "MaxReintentos")
+select j.codigo, 1, 1, j.nombre, (select e."IdEnsamblado" from dbo.Ensamblados e where e."Ensamblado" = j.ensamblado order by 1 limit 1), j.clase, 0
+from (values
+    ('REESTRUCTURA_UPDATE', 'Aplicación de reestructuras de rutas', 'FensaLin.Custom', 'FensaLin.Custom.Distribucion.JobActualizaReestructuraSistemas'),
+    ('PURCHASING_COMPROBANTES_STATUS', 'Estatus de las facturas recibidas en Dorrivan', 'FensaLin.Custom', 'FensaLin.Custom.Dorrivan.JobComprobantesComprasStatus'),
+    ('CUSTOM_ELIMINA_FIRMAS', 'Eliminación de firmas de pedidos vencidas', 'FensaLin.Custom', 'FensaLin.Custom.Dorrivan.JobEliminarFirmas'),
+    ('FACTURAS_KIOSKO', 'Tickets facturados en el kiosko', 'FensaLin.Custom', 'FensaLin.Custom.Dorrivan.Jobs.JobFacturasKiosko'),
+    ('DORRIVAN_GENERAR_EMBOTELLADORA', 'Cuentas por cobrar de los pedidos de Dorrivan (embotelladora)', 'FensaLin.Custom', 'FensaLin.Custom.Dorrivan.JobGenerarEmbotelladora'),
+    ('DORRIVAN_GENERAR_REFRESQUERA', 'Cuentas por cobrar de los pedidos de Dorrivan (refresquera)', 'FensaLin.Custom', 'FensaLin.Custom.Dorrivan.JobGenerarRefresquera'),
+    ('DORRIVAN_GENERAR_PEDIDO', 'Cuentas por cobrar de pedidos de Dorrivan dados', 'FensaLin.Custom', 'FensaLin.Custom.Dorrivan.JobGenerarPedido'),
+    ('DORRIVAN_TIMBRAR_PEDIDO', 'Timbrado de pedidos anticipados de Dorrivan', 'FensaLin.Custom', 'FensaLin.Custom.Dorrivan.JobTimbrarPedido'),
+    ('DORRIVAN_TIMBRAR_NOTA', 'Timbrado de pedidos de preventa de Dorrivan', 'FensaLin.Custom', 'FensaLin.Custom.Dorrivan.JobTimbrarNota'),
+    ('DORRIVAN_COBRANZA_NOTAS', 'Cobranza de notas de crédito', 'FensaLin.Custom', 'FensaLin.Custom.Dorrivan.JobGenerarCobranzaNotas'),
+    ('DORRIVAN_RECIBIR_TRANSFERENCIAS', 'Recepción automática de transferencias', 'FensaLin.Custom', 'FensaLin.Custom.Dorrivan.JobRecibirTransferenciasAutomaticamente'),
+    ('DISTRIBUTION_TRIPULACION_ADAM', 'Tripulaciones base desde el cuadro de ADAM', 'FensaLin.Custom', 'FensaLin.Custom.Distribucion.JobTripulacionADAM'),
+    ('LORLEREL_POLIZA_COMPROBANTE', 'Comprobantes de pólizas al almacén digital', 'Lorlerel.Custom', 'Lorlerel.Custom.JobPolizaComprobante')
+) j(codigo, nombre, ensamblado, clase)
+on conflict do nothing;
+
+-- Origen de las notificaciones de error del timbrado de pedidos de Dorrivan (JobGenerar, JobTimbar)
+insert into dbo.MensajesOrigenes ("Codigo", "IdEmpresa", "IdSucursal", "Nombre", "Categoria")
+values ('TIMB_PEDIDO_DORRIVAN', 1, 0, 'Timbrado de pedidos de Dorrivan', 'FensaLin') on conflict do nothing;
