@@ -4669,6 +4669,8 @@ language sql stable as $$
     from dbo.Clasificaciones c join dbo.ClasificacionesGrupos g on g."IdClasificacionGrupo" = c."IdClasificacionGrupo"
     where lower(g."Codigo") = lower($1) or lower(g."Nombre") = lower($1)
     order by c."Nombre"
+$$;
+
 -- ==== FensaLin (018) ====
 -- Servicio cliente de los dispositivos (ClientService): el dispositivo toma las tareas pendientes sin dueño y recibe las
 -- suyas sin terminar; al terminar cada una la guarda con su resultado (JobClientsServiceUPD).
