@@ -127,6 +127,8 @@ select x.name from pg_proc p
                         string key = SqlTranslator.LowerAscii(name);
                         if (!map.ContainsKey(key))
                             map[key] = name;
+                        // También por su grafía exacta ("=Tag"): otra tabla puede escribir la misma columna con otras mayúsculas (TAG).
+                        map["=" + name] = name;
                     }
                 }
                 _columns = ColumnsByDb[db] = map;

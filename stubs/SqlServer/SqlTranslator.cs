@@ -79,7 +79,7 @@ namespace SqlServer
         };
 
         /// <summary>
-        /// Traduce un lote. columns: grafía de las columnas de la base con mayúsculas, por nombre en minúsculas.
+        /// Traduce un lote. columns: grafía de las columnas de la base con mayúsculas, por nombre en minúsculas y por su grafía exacta ("=" + nombre).
         /// </summary>
         public static List<PgStatement> Translate(string sql, IReadOnlyDictionary<string, string> columns)
         {
@@ -385,7 +385,7 @@ namespace SqlServer
                 if ((tok.Kind == K.Ident || tok.Kind == K.QIdent) && !isKeyword && IsXmlValue(t, i) && !(prev != null && prev.IsSym(".")))
                 {
                     // Columna.value('xpath', 'tipo') de los tipos xml → xpath de PostgreSQL; NULL si no hay nodo.
-                    string col = columns.TryGetValue(LowerAscii(tok.Text), out string colName) ? Quote(colName) : tok.Text;
+                    string col = columns.TryGetValue("=" + tok.Text, out string colName) || columns.TryGetValue(LowerAscii(tok.Text), out colName) ? Quote(colName) : tok.Text;
                     string path = t[i + 4].Text, type = t[i + 6].Text.Trim('\'').Trim();
                     int paren = type.IndexOf('(');
                     string baseType = paren < 0 ? type : type.Substring(0, paren), mapped;
@@ -537,7 +537,7 @@ namespace SqlServer
                     continue;
                 }
 
-                if (aliases.TryGetValue(tok.Text, out spelled) || columns.TryGetValue(LowerAscii(tok.Text), out spelled))
+                if (aliases.TryGetValue(tok.Text, out spelled) || columns.TryGetValue("=" + tok.Text, out spelled) || columns.TryGetValue(LowerAscii(tok.Text), out spelled))
                     put(Quote(spelled), tok.Space);
                 else if (tok.Kind == K.Ident)
                     put(tok.Text, tok.Space);

@@ -180,7 +180,7 @@ namespace Miratix.Custom.Tests
             Assert.Contains("no fue encontrado en Onili", (string)Sql("SELECT Error FROM Sales.PedidosDorrivan WHERE IdPedidoTit = @p", ("@p", otro)));
 
             // Dado de alta su cliente, el segundo pedido se genera solo (su transacción reducida a él); el timbrado de los
-            // pedidos del día deja en cada uno lo que contestó el timbrado (la empresa no tiene PAC).
+            // pedidos del día deja en cada uno lo que contestó el timbrado (timbrado, o el error si la empresa no tiene PAC).
             Cliente(nuevo);
             Completo(Ejecutar(client, "DORRIVAN_GENERAR_PEDIDO", new JObject { ["Origen"] = "DorrivanZalteza", ["Pedidos"] = new JArray(new JObject {
                 ["IdPedidoTit"] = otro, ["Fecha"] = hoy, ["codigoSucursal"] = sucursal["code"], ["idSucursal"] = sucursal["identity"], ["regenerar"] = false }) }.ToString()));
@@ -188,7 +188,8 @@ namespace Miratix.Custom.Tests
             Sql("UPDATE Sales.PedidosDorrivan SET Error = '' WHERE IdPedidoTit = @p", ("@p", pedido));
             Completo(Ejecutar(client, "DORRIVAN_TIMBRAR_PEDIDO", new JObject { ["idSucursal"] = sucursal["identity"], ["sucursal"] = sucursal["code"],
                 ["fecha"] = hoy, ["origen"] = "DorrivanZalteza", ["imprimir"] = false }.ToString()));
-            Assert.Contains("PACs", (string)Sql("SELECT Error FROM Sales.PedidosDorrivan WHERE IdPedidoTit = @p", ("@p", pedido)));
+            string error = (string)Sql("SELECT Error FROM Sales.PedidosDorrivan WHERE IdPedidoTit = @p", ("@p", pedido));
+            Assert.True((bool)Sql("SELECT Timbrado FROM Sales.PedidosDorrivan WHERE IdPedidoTit = @p", ("@p", pedido)) || error.Contains("PACs"), error);
         }
 
         /// <summary>
