@@ -53,6 +53,11 @@ insert into dbo.ModulosCategorias ("IdModuloCategoria", "Nombre") overriding sys
 insert into dbo.ProcesosTipos ("IdProcesoTipo", "Nombre") overriding system value values (1, 'Catálogo'), (2, 'Documento'), (3, 'Reporte'), (4, 'Proceso');
 select setval(pg_get_serial_sequence('dbo.moduloscategorias', 'IdModuloCategoria'), 1);
 select setval(pg_get_serial_sequence('dbo.procesostipos', 'IdProcesoTipo'), 4);
+
+-- Servidor de Reporting Services de ReportService (informes del kernel, RH y Crédito): el sustituto de stubs/ReportServer.
+insert into dbo.ParametrosConfiguracion ("Path", "Key", "Value") values
+    ('System/Reports', 'ReportServerUrl', 'http://127.0.0.1:44350/ReportServer')
+on conflict do nothing;
 -- ==== Contabilidad: contabilidad general (004) ====
 -- Tipos de documento de contabilidad y sus flujos (ver database/Documents.sql). El ejercicio corre las actividades
 -- OPEN y CLOSE de EjercicioService; el periodo se abre y cierra en sus pasos; la póliza se afecta en AFECTAR.

@@ -194,6 +194,24 @@ namespace Miratix.Web.Tests
         }
 
         /// <summary>
+        /// Un informe se pide al servidor de Reporting Services de la configuración (System/Reports:ReportServerUrl) con sus
+        /// parámetros, cada uno con todos sus valores, y vuelve en base64 con la extensión de su formato.
+        /// </summary>
+        [Fact]
+        public void Informe_SePideAlServidorDeReportesConSusParametros()
+        {
+            JToken informe = Pedir(HttpMethod.Post, "api/kernel/reports/load-reporte", new JObject
+            {
+                ["path"] = "/RH/CedulaFiniquito", ["format"] = "CSV",
+                ["parametros"] = new JArray(new JObject { ["name"] = "IdEmpleado", ["values"] = new JArray("4", "5") })
+            });
+            Assert.Equal("csv", (string)informe["fileExtension"]);
+            string contenido = Encoding.UTF8.GetString(Convert.FromBase64String((string)informe["content"]));
+            Assert.Contains("/RH/CedulaFiniquito", contenido);
+            Assert.Contains("IdEmpleado\t4, 5", contenido);
+        }
+
+        /// <summary>
         /// Una clase emite una acción (Broadcast.HandleAction): queda un evento en espera para la acción registrada, y
         /// al propagarlo llega a sus receptores y queda completado.
         /// </summary>
