@@ -121,7 +121,7 @@ create table if not exists Distribution.RutasPreventa (
     "IdGama" integer not null default 0,
     "IdSegmento" integer not null default 0,
     "IdClienteGenerico" integer not null default 0,
-    "TipoReparto" varchar(1) not null default '',
+    "TipoReparto" varchar(10) not null default '',
     "IdRutaReparto" integer not null default 0,
     "IdVehiculo" integer not null default 0,
     "IdDispositivoCaptura" integer not null default 0,
@@ -4387,8 +4387,8 @@ create or replace function Distribution.fxRutasRepartoCobranzas(IdSucursal integ
 returns table ("IdRutaReparto" integer, "Codigo" varchar, "Nombre" varchar, "Documentos" integer, "Importe" numeric, "IdCobranza" varchar,
     "IdStatus" integer, "Estatus" varchar) language sql stable as $$
     select r."IdRutaReparto", r."Codigo", r."Nombre", count(x."IdDocumento")::integer, coalesce(sum(x."Importe"), 0),
-           coalesce(c."IdCobranza", '')::varchar, coalesce(c."IdStatus", -1), coalesce(Distribution.fxEstatusTexto(c."IdStatus"),
-               'Sin cobranza')::varchar
+           coalesce(c."IdCobranza", '')::varchar, coalesce(c."IdStatus", -1),
+           (case when c."IdCobranza" is null then 'Sin cobranza' else Distribution.fxEstatusTexto(c."IdStatus") end)::varchar
     from Distribution.RutasReparto r
     left join lateral Distribution.fxCobranzasDocumentosLST(r."IdRutaReparto", $2) x on true
     left join Distribution.Cobranzas c on c."IdCobranza" = Distribution.fxCobranzasRutaReparto(r."IdRutaReparto", $2)
@@ -4508,10 +4508,10 @@ create or replace function Distribution.fxConteosDocumentosById(IdConteo varchar
     where d."IdConteo" = $1 order by d."IdConteoDocumento"
 $$;
 
--- ConteoService.IsRutaProcesada: la ruta ya tiene un conteo aplicado (o en proceso) de ese día de cobro.
-create or replace function Distribution.fxRutaProcesada(IdRutaReparto integer,
-    FechaCobro timestamptz) returns boolean language sql stable as $$
-    select exists (select 1 from Distribution.Conteos c where c."IdRutaReparto" = $1 and c."IdStatus" in (2, 3)
+-- ConteoService.IsRutaProcesada: la ruta ya tiene un conteo aplicado de ese día de cobro (el que se encola queda en proceso, estatus 3,
+-- mientras su paso APPLY lo procesa).
+create or replace function Distribution.fxRutaProcesada(IdRutaReparto integer, FechaCobro timestamptz) returns boolean language sql stable as $$
+    select exists (select 1 from Distribution.Conteos c where c."IdRutaReparto" = $1 and c."IdStatus" = 2
                    and c."FechaAfectacion"::date = $2::date)
 $$;
 
@@ -4556,7 +4556,7 @@ begin
     end if;
 end $$;
 
--- Rutas de reparto de la sucursal que regresan ese día (tienen pedidos que cobrar o ya un conteo) y si ya se contaron (IdStatus 1) y si
+-- Rutas de reparto de la sucursal que regresan ese día (tienen pedidos que cobrar o ya un conteo aplicado) y si ya se contaron (IdStatus 1) y si
 -- el día está cerrado (IdStatusCierre 1) (RutasRepartoService.RutasPendientesConteo, ConteoService.ValidarCierreConteo).
 create or replace function Distribution.fxRutasConteo(IdSucursal integer, Fecha timestamp)
 returns table ("IdRutaReparto" integer, "Codigo" varchar, "Nombre" varchar, "IdStatus" integer, "Status" varchar, "IdConteo" varchar,
@@ -4565,7 +4565,7 @@ returns table ("IdRutaReparto" integer, "Codigo" varchar, "Nombre" varchar, "IdS
            (case when c."IdConteo" is null then 'Pendiente' else 'Procesada' end)::varchar, coalesce(c."IdConteo", '')::varchar,
            exists (select 1 from Distribution.ConteosCierres k where k."Fecha" = $2::date and k."IdSucursal" = r."IdSucursal" and k."IdStatus" = 1)::integer
     from Distribution.RutasReparto r
-    left join lateral (select k."IdConteo" from Distribution.Conteos k where k."IdRutaReparto" = r."IdRutaReparto" and k."IdStatus" in (2, 3)
+    left join lateral (select k."IdConteo" from Distribution.Conteos k where k."IdRutaReparto" = r."IdRutaReparto" and k."IdStatus" = 2
                        and k."FechaAfectacion"::date = $2::date order by k."FechaCreacion" desc limit 1) c on true
     where r."IdSucursal" = $1
       and (c."IdConteo" is not null

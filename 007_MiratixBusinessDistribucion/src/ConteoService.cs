@@ -387,6 +387,8 @@ namespace Miratix.Business.Distribucion
                     td.IdUbicacion = 0;
                     td.IdUnidadMedida = cd.Producto.Articulo.IdUnidadMedida;
                     td.NumSerie = "";
+                    // Partida nueva: sin el estado el traspaso se guarda sin ella
+                    td.SetAdded();
 
                     traspaso.Details.Add(td);
                 }
