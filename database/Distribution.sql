@@ -2591,7 +2591,7 @@ create table if not exists Distribution.Pedidos (
     "TotalDescuento" numeric(18,6) not null default 0,
     "TotalCosto" numeric(18,6) not null default 0,
     "TotalCantidad" numeric(18,6) not null default 0,
-    "Subtotal" numeric(18,6) not null default 0,
+    "SubTotal" numeric(18,6) not null default 0,
     "ImpuestosTrasladados" numeric(18,6) not null default 0,
     "ImpuestosRetenidos" numeric(18,6) not null default 0,
     "Total" numeric(18,6) not null default 0,
@@ -2622,7 +2622,7 @@ begin
         insert into Distribution.Pedidos ("IdPedido", "FechaSys", "FechaCreacion", "FechaAfectacion", "IdSucursal", "UserUpdate",
             "PCUpdate", "IdFormaVenta", "IdTipoPago",
             "IdCliente", "IdRutaPreventa", "IdRutaReparto", "IdEstVen", "FechaEntrega", "FechaCobro", "IdTipoCaptura",
-            "Observaciones", "IdListaPrecios", "TotalDescuento", "TotalCosto", "TotalCantidad", "Subtotal",
+            "Observaciones", "IdListaPrecios", "TotalDescuento", "TotalCosto", "TotalCantidad", "SubTotal",
             "ImpuestosTrasladados", "ImpuestosRetenidos", "Total", "Flete", "Comision", "IdOrigen", "IdEmpleadoPreventa",
             "IdEmpleadoReparto", "Referencia", "FechaReferencia")
         values (ID, FechaSys::date, FechaCreacion, coalesce(FechaAfectacion, FechaCreacion), IdSucursal, UserUpdate, coalesce(PCUpdate, ''),
@@ -2643,7 +2643,7 @@ begin
             "FechaCobro" = coalesce(FechaCobro, '1900-01-01'), "IdTipoCaptura" = coalesce(IdTipoCaptura, 0),
             "Observaciones" = coalesce(Observaciones, ''), "IdListaPrecios" = coalesce(IdListaPrecios, 0),
             "TotalDescuento" = coalesce(TotalDescuento, 0), "TotalCosto" = coalesce(TotalCosto, 0),
-            "TotalCantidad" = coalesce(TotalCantidad, 0), "Subtotal" = coalesce(Subtotal, 0),
+            "TotalCantidad" = coalesce(TotalCantidad, 0), "SubTotal" = coalesce(Subtotal, 0),
             "ImpuestosTrasladados" = coalesce(ImpuestosTrasladados, 0), "ImpuestosRetenidos" = coalesce(ImpuestosRetenidos, 0),
             "Total" = coalesce(Total, 0), "Flete" = coalesce(Flete, 0), "Comision" = coalesce(Comision, 0),
             "IdOrigen" = coalesce(IdOrigen, 0), "IdEmpleadoPreventa" = coalesce(IdEmpleadoPreventa, 0),
@@ -2662,13 +2662,13 @@ returns table ("IdPedido" varchar, "FechaSys" date, "FechaCreacion" timestamptz,
     "IdFormaVenta" integer, "IdTipoPago" integer, "IdCliente" integer, "IdRutaPreventa" integer, "IdRutaReparto" integer,
     "IdEstVen" integer, "FechaCarga" timestamptz, "FechaEntrega" timestamptz, "FechaCobro" timestamptz, "IdTipoCaptura" integer,
     "Observaciones" varchar, "IdListaPrecios" integer, "TotalDescuento" numeric, "TotalCosto" numeric, "TotalCantidad" numeric,
-    "Subtotal" numeric, "ImpuestosTrasladados" numeric, "ImpuestosRetenidos" numeric, "Total" numeric, "Flete" numeric,
+    "SubTotal" numeric, "ImpuestosTrasladados" numeric, "ImpuestosRetenidos" numeric, "Total" numeric, "Flete" numeric,
     "Comision" numeric, "IdOrigen" integer, "IdEmpleadoPreventa" integer, "IdEmpleadoReparto" integer, "Referencia" varchar,
     "FechaReferencia" timestamp, "IdFactura" varchar, "FechaFactura" timestamp) language sql stable as $$
     select t."IdPedido", t."FechaSys", t."FechaCreacion", t."FechaAfectacion", t."IdSucursal", t."LastUpdate", t."PCUpdate", t."UserUpdate",
            t."IdStatus", t."IdWorkflowStep", t."IdFormaVenta", t."IdTipoPago", t."IdCliente", t."IdRutaPreventa",
            t."IdRutaReparto", t."IdEstVen", t."FechaCarga", t."FechaEntrega", t."FechaCobro", t."IdTipoCaptura",
-           t."Observaciones", t."IdListaPrecios", t."TotalDescuento", t."TotalCosto", t."TotalCantidad", t."Subtotal",
+           t."Observaciones", t."IdListaPrecios", t."TotalDescuento", t."TotalCosto", t."TotalCantidad", t."SubTotal",
            t."ImpuestosTrasladados", t."ImpuestosRetenidos", t."Total", t."Flete", t."Comision", t."IdOrigen",
            t."IdEmpleadoPreventa", t."IdEmpleadoReparto", t."Referencia", t."FechaReferencia", t."IdFactura", t."FechaFactura"
     from Distribution.Pedidos t where t."IdPedido" = $1
@@ -2792,8 +2792,6 @@ $$;
 
 -- Distribution.Vales: vales de producto (ValeService, DISTRIBUTION_VALES): se apartan y cargan como los pedidos (APARTAR, CARGAR) y al
 -- aceptarse (ACEPTAR) su producto pasa del almacén de la ruta al de vales; los pagos del vale (ValesPagos) bajan el saldo de cada partida.
--- fxValesSEL y fxValesPagosSEL dan el paso como "IdWorkFlowStep": sus servicios lo leen con esa grafía de DocInfo (que distingue
--- mayúsculas) y DocumentService lo halla igual en el renglón (que no las distingue).
 create table if not exists Distribution.Vales (
     "IdVale" varchar(18) primary key,
     "FechaSys" date not null,
@@ -2903,7 +2901,7 @@ end $$;
 
 create or replace function Distribution.fxValesSEL(ID varchar, IdUsuario integer)
 returns table ("IdVale" varchar, "FechaSys" date, "FechaCreacion" timestamptz, "FechaAfectacion" timestamptz, "IdSucursal" integer,
-    "LastUpdate" timestamp, "PCUpdate" varchar, "UserUpdate" integer, "IdStatus" integer, "IdWorkFlowStep" integer,
+    "LastUpdate" timestamp, "PCUpdate" varchar, "UserUpdate" integer, "IdStatus" integer, "IdWorkflowStep" integer,
     "IdValeTipo" integer, "IdDocumentoRef" varchar, "FechaDocumentoRef" timestamp, "IdCliente" integer,
     "IdEmpleadoPreventa" integer, "IdEmpleadoReparto" integer, "IdRutaPreventa" integer, "IdRutaReparto" integer,
     "FechaCarga" timestamp, "FechaEntrega" timestamp, "FechaVencimiento" timestamp, "FechaLiquidacion" timestamp,
@@ -2977,37 +2975,32 @@ create table if not exists Distribution.ValesDet (
 );
 
 create or replace function Distribution.ValesDetUPD(INOUT ID integer, IdVale varchar, FechaSys timestamp, IdProducto integer,
-    IdUnidadMedida integer, Cantidad numeric,
-    Saldo numeric, PrecioUnitario numeric, PorcDescuento1 numeric, PorcDescuento2 numeric, PorcDescuento3 numeric,
-    PorcDescuento4 numeric, PorcDescuento5 numeric, MontoDesc1 numeric, MontoDesc2 numeric, MontoDesc3 numeric,
+    IdUnidadMedida integer, Cantidad numeric, Saldo numeric, PrecioUnitario numeric, PorcDescuento1 numeric, PorcDescuento2 numeric,
+    PorcDescuento3 numeric, PorcDescuento4 numeric, PorcDescuento5 numeric, MontoDesc1 numeric, MontoDesc2 numeric, MontoDesc3 numeric,
     MontoDesc4 numeric, MontoDesc5 numeric, IdLote integer, NumSerie varchar, FechaCaducidad timestamp)
 returns integer language plpgsql as $$
 #variable_conflict use_variable
 begin
     if coalesce(ID, 0) > 0 then
         update Distribution.ValesDet d set "IdProducto" = coalesce(IdProducto, 0), "IdUnidadMedida" = coalesce(IdUnidadMedida, 0),
-            "Cantidad" = coalesce(Cantidad, 0),
-            "Saldo" = coalesce(Saldo, 0), "PrecioUnitario" = coalesce(PrecioUnitario, 0),
+            "Cantidad" = coalesce(Cantidad, 0), "Saldo" = coalesce(nullif(Saldo, 0), Cantidad, 0), "PrecioUnitario" = coalesce(PrecioUnitario, 0),
             "PorcDescuento1" = coalesce(PorcDescuento1, 0), "PorcDescuento2" = coalesce(PorcDescuento2, 0),
             "PorcDescuento3" = coalesce(PorcDescuento3, 0), "PorcDescuento4" = coalesce(PorcDescuento4, 0),
-            "PorcDescuento5" = coalesce(PorcDescuento5, 0), "MontoDesc1" = coalesce(MontoDesc1, 0),
-            "MontoDesc2" = coalesce(MontoDesc2, 0), "MontoDesc3" = coalesce(MontoDesc3, 0),
-            "MontoDesc4" = coalesce(MontoDesc4, 0), "MontoDesc5" = coalesce(MontoDesc5, 0), "IdLote" = coalesce(IdLote, 0),
-            "NumSerie" = coalesce(NumSerie, ''), "FechaCaducidad" = coalesce(FechaCaducidad, '1900-01-01')
+            "PorcDescuento5" = coalesce(PorcDescuento5, 0), "MontoDesc1" = coalesce(MontoDesc1, 0), "MontoDesc2" = coalesce(MontoDesc2, 0),
+            "MontoDesc3" = coalesce(MontoDesc3, 0), "MontoDesc4" = coalesce(MontoDesc4, 0), "MontoDesc5" = coalesce(MontoDesc5, 0),
+            "IdLote" = coalesce(IdLote, 0), "NumSerie" = coalesce(NumSerie, ''), "FechaCaducidad" = coalesce(FechaCaducidad, '1900-01-01')
         where d."IdValeDet" = ID and d."IdVale" = IdVale;
         if found then
             return;
         end if;
     end if;
     insert into Distribution.ValesDet ("IdVale", "FechaSys", "IdProducto", "IdUnidadMedida", "Cantidad", "Saldo", "PrecioUnitario",
-        "PorcDescuento1", "PorcDescuento2",
-        "PorcDescuento3", "PorcDescuento4", "PorcDescuento5", "MontoDesc1", "MontoDesc2", "MontoDesc3", "MontoDesc4",
-        "MontoDesc5", "IdLote", "NumSerie", "FechaCaducidad")
-    values (IdVale, FechaSys::date, coalesce(IdProducto, 0), coalesce(IdUnidadMedida, 0), coalesce(Cantidad, 0), coalesce(Saldo, 0),
+        "PorcDescuento1", "PorcDescuento2", "PorcDescuento3", "PorcDescuento4", "PorcDescuento5", "MontoDesc1", "MontoDesc2", "MontoDesc3",
+        "MontoDesc4", "MontoDesc5", "IdLote", "NumSerie", "FechaCaducidad")
+    values (IdVale, FechaSys::date, coalesce(IdProducto, 0), coalesce(IdUnidadMedida, 0), coalesce(Cantidad, 0), coalesce(nullif(Saldo, 0), Cantidad, 0),
         coalesce(PrecioUnitario, 0), coalesce(PorcDescuento1, 0), coalesce(PorcDescuento2, 0), coalesce(PorcDescuento3, 0),
-        coalesce(PorcDescuento4, 0), coalesce(PorcDescuento5, 0), coalesce(MontoDesc1, 0), coalesce(MontoDesc2, 0),
-        coalesce(MontoDesc3, 0), coalesce(MontoDesc4, 0), coalesce(MontoDesc5, 0), coalesce(IdLote, 0), coalesce(NumSerie, ''),
-        coalesce(FechaCaducidad, '1900-01-01'))
+        coalesce(PorcDescuento4, 0), coalesce(PorcDescuento5, 0), coalesce(MontoDesc1, 0), coalesce(MontoDesc2, 0), coalesce(MontoDesc3, 0),
+        coalesce(MontoDesc4, 0), coalesce(MontoDesc5, 0), coalesce(IdLote, 0), coalesce(NumSerie, ''), coalesce(FechaCaducidad, '1900-01-01'))
     returning "IdValeDet" into ID;
 end $$;
 
@@ -3089,7 +3082,7 @@ end $$;
 
 create or replace function Distribution.fxValesPagosSEL(ID varchar, IdUsuario integer)
 returns table ("IdValePago" varchar, "FechaSys" date, "FechaCreacion" timestamptz, "FechaAfectacion" timestamptz, "IdSucursal" integer,
-    "LastUpdate" timestamp, "PCUpdate" varchar, "UserUpdate" integer, "IdStatus" integer, "IdWorkFlowStep" integer,
+    "LastUpdate" timestamp, "PCUpdate" varchar, "UserUpdate" integer, "IdStatus" integer, "IdWorkflowStep" integer,
     "IdVale" varchar, "FechaVale" timestamp, "IdVenta" varchar, "FechaVenta" timestamp, "IdDocumentoRef" varchar,
     "FechaDocumentoRef" timestamp, "TotalCantidadREC" numeric, "TotalCantidadVTA" numeric, "IdDivisa" integer,
     "TipoCambio" numeric, "SubTotal" numeric, "ImpuestosTrasladados" numeric, "ImpuestosRetenidos" numeric, "Descuentos" numeric,
@@ -3823,7 +3816,7 @@ create or replace function Distribution.PedidosTotalesUPD(ID varchar, FechaSys t
     TotalCantidad numeric,
     Subtotal numeric, ImpuestosTrasladados numeric, ImpuestosRetenidos numeric, Total numeric, Flete numeric, Comision numeric)
 returns void language sql as $$
-    update Distribution.Pedidos set "TotalDescuento" = $3, "TotalCosto" = $4, "TotalCantidad" = $5, "Subtotal" = $6,
+    update Distribution.Pedidos set "TotalDescuento" = $3, "TotalCosto" = $4, "TotalCantidad" = $5, "SubTotal" = $6,
         "ImpuestosTrasladados" = $7,
         "ImpuestosRetenidos" = $8, "Total" = $9, "Flete" = $10, "Comision" = $11, "LastUpdate" = localtimestamp
     where "IdPedido" = $1
@@ -4455,7 +4448,7 @@ end $$;
 -- Renglón de ConteoDocumento con los datos del tipo de conteo y del producto.
 create type Distribution.ConteoDocumento as (
     "IdDocumentoRef" varchar, "FechaDocumentoRef" timestamp, "IdTipoConteo" integer, "ReferenciaNum" integer, "IdProducto" integer,
-    "Cantidad" numeric, "CantidadVta" numeric, "CodigoTipoConteo" varchar, "TAG" varchar, "NombreConteo" varchar, "CodigoProducto" varchar,
+    "Cantidad" numeric, "CantidadVTA" numeric, "CodigoTipoConteo" varchar, "TAG" varchar, "NombreConteo" varchar, "CodigoProducto" varchar,
     "DescripcionProducto" varchar
 );
 

@@ -362,7 +362,7 @@ namespace Miratix.Business.Distribucion
             doc.IdDivisa = (int)this.DocInfo["IdDivisa"];
             doc.TipoCambio = (decimal)this.DocInfo["TipoCambio"];
             doc.Comision = (decimal)this.DocInfo["Comision"];
-            doc.IdWorkFlowStep = (int)this.DocInfo["IdWorkFlowStep"];
+            doc.IdWorkFlowStep = (int)this.DocInfo["IdWorkflowStep"];
             
             ValeService serv = new ValeService(SessionID, Connection, Transaction);
             doc.Vale = serv.GetDetail(doc.IdVale);

@@ -166,7 +166,7 @@ namespace Miratix.Business.Distribucion
             document.TipoCambio = (decimal)DocInfo["TipoCambio"];
             document.Flete = (decimal)DocInfo["Flete"];
             document.Comision = (decimal)DocInfo["Comision"];
-            document.IdWorkFlowStep = (int)DocInfo["IdWorkFlowStep"];
+            document.IdWorkFlowStep = (int)DocInfo["IdWorkflowStep"];
 
             // Customer and route are loaded only for ids above zero, so zero means the value is
             // not set.
