@@ -220,10 +220,13 @@ returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language sql as
     where ("IdSucursal" = $1 or $1 = 0) and ("Codigo" ilike '%' || $2 || '%' or "Nombre" ilike '%' || $2 || '%')
 $$;
 
--- Rutas de preventa activas de la sucursal para listas (RutasPreventaService.LoadList)
+-- Rutas de preventa activas de la sucursal para listas (RutasPreventaService.LoadList; el controlador las lee como RutasPreventaItem:
+-- IdRutaAux y CodigoReparto son su ruta de reparto)
 create or replace function Distribution.fxRutasPreventaCBO(IdSucursal integer)
-returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar) language sql as $$
-    select "IdRutaPreventa", "Codigo", "Nombre" from Distribution.RutasPreventa where "IdSucursal" = $1 and "Activo" order by "Codigo"
+returns table ("IdRuta" integer, "Codigo" varchar, "Nombre" varchar, "IdRutaAux" integer, "CodigoReparto" varchar) language sql as $$
+    select p."IdRutaPreventa", p."Codigo", p."Nombre", p."IdRutaReparto", coalesce(r."Codigo", '')::varchar
+    from Distribution.RutasPreventa p left join Distribution.RutasReparto r on r."IdRutaReparto" = p."IdRutaReparto"
+    where p."IdSucursal" = $1 and p."Activo" order by p."Codigo"
 $$;
 
 -- Catálogos de Distribución registrados para la empresa semilla (dbo.fxCatalogosCustom)

@@ -1,0 +1,231 @@
+using System;
+using System.Data;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Threading;
+using Miratix.Business.Distribucion;
+using Miratix.Data;
+using Miratix.Kernel.Geolocation;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using Miratix.Web.Tests;
+
+namespace Miratix.Ventas.Tests
+{
+    /// <summary>
+    /// Una ruta de Distribución de punta a punta por las rutas del programa: pedidos apartados y cargados (traspaso del almacén de
+    /// carga al de la ruta), cobranza de reparto que los vuelve ventas, conteo del regreso con su cierre del día y cancelación de
+    /// facturas rechazadas; vales y sus pagos; lotes de impresión de CFDI; y los catálogos del dispositivo de preventa.
+    /// </summary>
+    [Collection("Host")]
+    public class DistribucionRutaTests
+    {
+        private const string Pedidos = "api/distribucion/pedidos/", Vales = "api/distribucion/vales/", Pagos = "api/distribucion/vales-pagos/";
+        private readonly DistribucionBase d;
+        private readonly string hoy = DateTime.Today.ToString("yyyy-MM-dd");
+
+        public DistribucionRutaTests(MiratixHost host)
+        {
+            d = DistribucionBase.De(host);
+        }
+
+        private JObject Pedido(int rutaReparto, decimal preventa, decimal vendido)
+        {
+            return d.Documento(Pedidos, new JObject
+            {
+                ["idCliente"] = d.Cliente, ["idRutaPreventa"] = d.RutaPreventa, ["idRutaReparto"] = rutaReparto, ["idFormaVenta"] = d.FormaVenta,
+                ["idTipoPago"] = d.TipoPago, ["fechaEntrega"] = DateTimeOffset.Now
+            }, new JObject
+            {
+                ["IdProducto"] = d.Producto, ["IdUnidadMedida"] = d.Pieza, ["CantidadPTA"] = preventa, ["CantidadVTA"] = vendido,
+                ["CantidadREC"] = preventa - vendido, ["PrecioUnitario"] = 15
+            });
+        }
+
+        private static T Esperar<T>(Func<T> leer, Func<T, bool> listo, string que)
+        {
+            Stopwatch reloj = Stopwatch.StartNew();
+            T valor = leer();
+            while (!listo(valor))
+            {
+                Assert.True(reloj.Elapsed < TimeSpan.FromSeconds(60), "No pasó: " + que);
+                Thread.Sleep(500);
+                valor = leer();
+            }
+            return valor;
+        }
+
+        private JToken Trabajo(string etiqueta, string referencia)
+        {
+            return ((JArray)d.Enviar(HttpMethod.Get, "api/kernel/queue/job-sources/job-list-tag?sourceTag=" + etiqueta + "&fechaInicial=" + hoy +
+                "T00:00:00&fechaFinal=" + hoy + "T23:59:59", null)).LastOrDefault(j => (string)j["referencia"] == referencia);
+        }
+
+        [Fact]
+        public void Ruta_CargaCobranzaConteoYCancelacionDeRechazados()
+        {
+            JObject ruta = d.RutaReparto();
+            int idRuta = DistribucionBase.Id(ruta), almacenRuta = (int)ruta["idAlmacen"];
+            decimal carga = d.Stock(d.Carga)[0], llenos = d.Stock(d.Llenos)[0];
+            string vendido = (string)Pedido(idRuta, 10, 8)["identity"], rechazado = (string)Pedido(idRuta, 3, 0)["identity"];
+
+            // Apartar reserva la carga; aplicar la carga la traspasa al almacén de la ruta
+            d.Avanzar(Pedidos, vendido, 1);
+            d.Avanzar(Pedidos, rechazado, 1);
+            Assert.Equal(new[] { carga, 13m }, d.Stock(d.Carga));
+            JArray documentos = (JArray)d.Enviar(HttpMethod.Get, "api/distribution/cargas-fisicas/get-carga-fisica-doctos?idRutaReparto=" + idRuta +
+                "&fechaIni=" + hoy + "&fechaFin=" + hoy + "&porCargar=true", null);
+            Assert.Equal(new[] { 10m, 3m }, documentos.OrderBy(x => (string)x["idDocumento"]).Select(x => (decimal)x["documentsDet"][0]["cantidad"]));
+            foreach (string pedido in new[] { vendido, rechazado })
+                d.Enviar(HttpMethod.Post, "api/distribution/cargas-fisicas/aplicar-carga-documento?idDocumento=" + pedido + "&origen=P", null);
+            Assert.Equal(new[] { carga - 13, 0m }, d.Stock(d.Carga));
+            Assert.Equal(new[] { 13m, 0m }, d.Stock(almacenRuta));
+            Assert.Contains("Sólo se puede eliminar un documento en borrador.", d.Error(HttpMethod.Delete, Pedidos + "delete?documentID=" + vendido, null));
+
+            // La cobranza de la ruta vuelve venta cada pedido cobrado: lo vendido sale del almacén de la ruta
+            var cobranza = (JObject)d.Enviar(HttpMethod.Get, "api/distribucion/cobranzas/get-cobranza-docto?idRutaReparto=" + idRuta + "&fecha=" + hoy, null);
+            Assert.Equal(120m, (decimal)cobranza["Importe"]);
+            cobranza["idSucursal"] = 1;
+            d.Enviar(HttpMethod.Post, "api/distribucion/cobranzas/enqueue-cobranza", cobranza);
+            string venta = (string)d.Leer(Pedidos, vendido)["details"][0]["idVenta"];
+            Assert.Equal(120m, (decimal)d.Leer("api/ventas/ventas/", venta)["total"]);
+            Assert.Equal(new[] { 5m, 0m }, d.Stock(almacenRuta));
+
+            // El conteo del regreso: de lo que volvió (2 + 3) se cuentan 4, que pasan al almacén de llenos; el faltante se vende
+            JArray conteoDocs = (JArray)d.Enviar(HttpMethod.Get, "api/distribucion/conteos/load-documentos-conteo?idRutaReparto=" + idRuta + "&fecha=" + hoy + "&idEmpresa=1", null);
+            JArray partidas = (JArray)d.Enviar(HttpMethod.Post, "api/distribucion/conteos/to-conteo-detail", conteoDocs);
+            JObject partida = (JObject)partidas.Single();
+            Assert.Equal(5m, (decimal)partida["cantidad"]);
+            Assert.Equal(8m, (decimal)partida["cantidadVta"]);
+            partida.Merge(new JObject { ["conteo"] = 4, ["faltante"] = 1, ["ID"] = 0, ["State"] = "ADDED" });
+            var conteo = (JObject)d.Enviar(HttpMethod.Get, "api/distribucion/conteos/create", null);
+            conteo.Merge(new JObject
+            {
+                ["IdRutaReparto"] = idRuta, ["idSucursal"] = 1, ["fechaAfectacion"] = new DateTimeOffset(DateTime.Today), ["DocumentosConteo"] = conteoDocs,
+                ["details"] = partidas
+            });
+            string idConteo = (string)d.Enviar(HttpMethod.Post, "api/distribucion/conteos/enqueue-conteo", conteo)["identity"];
+            JObject contado = d.Leer("api/distribucion/conteos/", idConteo);
+            Assert.Equal(2, (int)contado["status"]);
+            Assert.NotEqual(string.Empty, (string)contado["IdVenta"]);
+            Assert.Equal(new[] { 1m, 0m }, d.Stock(almacenRuta));
+            Assert.Equal(llenos + 4, d.Stock(d.Llenos)[0]);
+            Assert.True((bool)d.Enviar(HttpMethod.Get, "api/distribucion/conteos/ruta-procesada?idRutaReparto=" + idRuta + "&fechaCobro=" + hoy, null));
+            Assert.Contains(d.Enviar(HttpMethod.Get, "api/distribucion/rutas-reparto/rutas-conteo-pendientes?idSucursal=1&fecha=" + hoy, null),
+                r => (int)r["idRutaReparto"] == idRuta && (string)r["idConteo"] == idConteo);
+
+            // Cancelación de facturas rechazadas en los dos orígenes: la venta con rechazo parcial conserva su cuenta por cobrar (el
+            // total no cambió); el pedido rechazado completo no generó cuenta por cobrar y queda en la bitácora de errores
+            d.Enviar(HttpMethod.Get, "api/distribucion/clientes/cancelar-facturas?fecha=" + hoy + "&idSucursal=1", null);
+            string referencia = "1-" + DateTime.Parse(hoy).ToString();
+            Esperar(() => Trabajo("DIST_CANCEL_FAC_RECH", referencia), j => j != null && (bool)j["completado"], "se cancelan las facturas rechazadas");
+            Assert.Equal(2L, Convert.ToInt64(DistribucionBase.Escalar("SELECT COUNT(*) FROM Distribution.CancelacionesLog WHERE IdPedidoDorrivan = @p AND MsgError = @m",
+                ("@p", rechazado), ("@m", "El pedido aún no tiene CxC generada"))));
+            Assert.Equal(2, (int)DistribucionBase.Escalar("SELECT x.IdStatus FROM Credit.CuentasPorCobrarTit x WHERE x.IdDocumentoRef = @v", ("@v", venta)));
+        }
+
+        [Fact]
+        public void CierreDeConteo_UnaVezPorDia()
+        {
+            string fecha = DateTime.Today.AddDays(-400).ToString("yyyy-MM-dd");
+            d.Enviar(HttpMethod.Post, "api/distribucion/conteos/cerrar?fecha=" + fecha + "&idSucursal=1", null);
+            d.Error(HttpMethod.Post, "api/distribucion/conteos/cerrar?fecha=" + fecha + "&idSucursal=1", null);
+            d.Enviar(HttpMethod.Post, "api/distribucion/conteos/cancelar-cierre?fecha=" + fecha + "&idSucursal=1", null);
+            d.Error(HttpMethod.Post, "api/distribucion/conteos/cancelar-cierre?fecha=" + fecha + "&idSucursal=1", null);
+        }
+
+        [Fact]
+        public void Vale_SuPagoBajaElSaldoYAlCancelarseLoDevuelve()
+        {
+            JObject ruta = d.RutaReparto();
+            decimal vales = d.Stock(d.Vales)[0];
+            int tipo = DistribucionBase.Id(d.Guardar("api/distribucion/vales-tipos/", new JObject { ["nombre"] = "Cortesía", ["idTipoConteo"] = d.TipoConteo }));
+            JObject vale = d.Documento(Vales, new JObject
+            {
+                ["idValeTipo"] = tipo, ["idCliente"] = d.Cliente, ["idRutaReparto"] = DistribucionBase.Id(ruta), ["fechaEntrega"] = hoy, ["fechaVencimiento"] = hoy
+            }, new JObject { ["IdProducto"] = d.Producto, ["IdUnidadMedida"] = d.Pieza, ["Cantidad"] = 5, ["PrecioUnitario"] = 15 });
+            string id = (string)vale["identity"];
+            Assert.Equal(5m, (decimal)vale["details"][0]["saldo"]);
+            for (int paso = 1; paso <= 3; paso++)
+                d.Avanzar(Vales, id, paso);
+            Assert.Equal(vales + 5, d.Stock(d.Vales)[0]);
+
+            JObject pago = d.Documento(Pagos, new JObject { ["idVale"] = id, ["idDivisa"] = d.Divisa, ["tipoCambio"] = 1 },
+                new JObject { ["IdProducto"] = d.Producto, ["CantidadREC"] = 1, ["CantidadVTA"] = 3, ["CantidadSaldo"] = 5, ["PrecioUnitario"] = 15 });
+            d.Avanzar(Pagos, (string)pago["identity"], 1);
+            JObject pagado = d.Leer(Vales, id);
+            Assert.Equal(1m, (decimal)pagado["details"][0]["saldo"]);
+            Assert.Equal(1, (int)pagado["pagos"]);
+            Assert.NotEqual(string.Empty, (string)d.Leer(Pagos, (string)pago["identity"])["idVenta"]);
+            JToken pendiente = ((JArray)d.Enviar(HttpMethod.Get, Pagos + "get-pendientes?fechaIni=" + hoy + "&fechaFin=" + hoy + "&filtro=CAPTURA&idSucursal=1", null))
+                .Single(v => (string)v["idVale"] == id);
+            Assert.Equal(new[] { 1m, 15m }, new[] { (decimal)pendiente["totalCantidad"], (decimal)pendiente["total"] });
+
+            var excede = (JObject)d.Enviar(HttpMethod.Get, Pagos + "create", null);
+            excede.Merge(new JObject
+            {
+                ["idSucursal"] = 1, ["idVale"] = id,
+                ["details"] = new JArray(new JObject { ["ID"] = 0, ["State"] = "ADDED", ["IdProducto"] = d.Producto, ["CantidadVTA"] = 2, ["CantidadSaldo"] = 1 })
+            });
+            Assert.Contains("no puede ser superior al saldo", d.Error(HttpMethod.Post, Pagos + "update", excede));
+
+            d.Enviar(HttpMethod.Post, Pagos + "previous-step?documentID=" + (string)pago["identity"], new JObject());
+            Assert.Equal(5m, (decimal)d.Leer(Vales, id)["details"][0]["saldo"]);
+        }
+
+        [Fact]
+        public void LoteImpresionCFDI_TomaLosComprobantesTimbradosDelDiaDelReceptor()
+        {
+            string rfc = "R" + DistribucionBase.Codigo().Substring(1, 9).ToUpper() + "AB";
+            string Insertar(string receptor, bool credito, bool cancelado)
+            {
+                string id = "999" + Guid.NewGuid().ToString("N").Substring(0, 15);
+                DistribucionBase.Sql("INSERT INTO Accounting.Comprobantes (IdComprobante, FechaSys, IdSucursal, IdStatus, UUID, RFCReceptor, Credito, Cancelado, Referencia) " +
+                    "VALUES (@id, CURRENT_DATE, 1, 2, @uuid, @rfc, @credito, @cancelado, @id)", ("@id", id), ("@uuid", Guid.NewGuid().ToString()), ("@rfc", receptor),
+                    ("@credito", credito), ("@cancelado", cancelado));
+                return id;
+            }
+            Insertar(rfc, false, false);
+            Insertar(rfc, true, false);
+            Insertar(rfc, false, true);
+            Insertar("XAXX010101000", false, false);
+
+            d.Enviar(HttpMethod.Get, "api/distribucion/clientes/impresion-lote-cfdi?fechaComprobantes=" + hoy + "&idSucursal=1&rfc=" + rfc + "&condicionesPago=E", null);
+            JToken lote = ((JArray)d.Enviar(HttpMethod.Get, "api/distribucion/clientes/lotes-cfdi?idSucursal=1&fechaLotes=" + hoy, null)).Last();
+            lote = Esperar(() => ((JArray)d.Enviar(HttpMethod.Get, "api/distribucion/clientes/lotes-cfdi?idSucursal=1&fechaLotes=" + hoy, null))
+                .Single(l => (int)l["id"] == (int)lote["id"]), l => (bool)l["completado"], "se genera el lote");
+            Assert.Equal(1, (int)lote["cantidad"]);
+            // El comprobante sin XML no da PDF: el lote queda sin archivos
+            Assert.Empty(d.Enviar(HttpMethod.Get, "api/distribucion/clientes/archivos-lote-impresion?idLote=" + (int)lote["id"], null));
+        }
+
+        [Fact]
+        public void Dispositivo_CatalogosDeLaRutaDePreventaYClientesDeLaZona()
+        {
+            string[] catalogos = d.Enviar(HttpMethod.Get, "api/distribucion/rutas-preventa/load-catalogs?idRutaPreventa=" + d.RutaPreventa + "&fecha=" + hoy, null)
+                .ToObject<string[]>();
+            DataTable Tabla(int i, string nombre)
+            {
+                var ds = new DataSet();
+                ds.ReadXml(new StringReader(catalogos[i]));
+                return ds.Tables[nombre];
+            }
+            Assert.Contains(Tabla(0, "Clientes").Rows.Cast<DataRow>(), r => (string)r["IdCliente"] == d.Cliente.ToString());
+            Assert.Contains(Tabla(1, "Productos").Rows.Cast<DataRow>(), r => (string)r["IdProducto"] == d.Producto.ToString());
+            Assert.Contains(Tabla(5, "TiposPedido").Rows.Cast<DataRow>(), r => (string)r["IdFormaVenta"] == d.FormaVenta.ToString());
+
+            IDbConnection cn = DataServices.OpenConnection();
+            try
+            {
+                var zona = DistribucionBase.Poligono(20.67, -103.35).Select(p => new Position((double)p["lat"], (double)p["lng"])).ToList();
+                Assert.Contains(new TerritoryService(d.Sesion, cn).GetClientes(zona), c => c.IdCliente == d.Cliente);
+            }
+            finally
+            {
+                DataServices.CloseConnection(cn);
+            }
+        }
+    }
+}
