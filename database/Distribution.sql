@@ -572,8 +572,7 @@ create or replace function Distribution.GruposBeneficiosDEL(Id integer) returns 
     delete from Distribution.GruposBeneficios where "IdGrupoBeneficio" = $1
 $$;
 
-create or replace function Distribution.GruposBeneficiosStatus(Id integer, Activo boolean,
-    IdUsuario integer) returns void language sql as $$
+create or replace function Distribution.GruposBeneficiosStatus(Id integer, Activo boolean, IdUsuario integer) returns void language sql as $$
     update Distribution.GruposBeneficios set "Activo" = $2, "UserUpdate" = $3, "LastUpdate" = localtimestamp,
         "ActivateDate" = case when $2 then localtimestamp else "ActivateDate" end,
         "DeactivateDate" = case when $2 then null else localtimestamp end
@@ -913,8 +912,7 @@ create or replace function Distribution.TripulantesTiposDEL(Id integer) returns 
     delete from Distribution.TripulantesTipos where "IdTripulanteTipo" = $1
 $$;
 
-create or replace function Distribution.TripulantesTiposStatus(Id integer, Activo boolean,
-    IdUsuario integer) returns void language sql as $$
+create or replace function Distribution.TripulantesTiposStatus(Id integer, Activo boolean, IdUsuario integer) returns void language sql as $$
     update Distribution.TripulantesTipos set "Activo" = $2, "UserUpdate" = $3, "LastUpdate" = localtimestamp,
         "ActivateDate" = case when $2 then localtimestamp else "ActivateDate" end,
         "DeactivateDate" = case when $2 then null else localtimestamp end
@@ -1103,8 +1101,7 @@ create or replace function Distribution.FrecuenciasVisitaDEL(Id integer) returns
     delete from Distribution.FrecuenciasVisita where "IdFrecuenciaVisita" = $1
 $$;
 
-create or replace function Distribution.FrecuenciasVisitaStatus(Id integer, Activo boolean,
-    IdUsuario integer) returns void language sql as $$
+create or replace function Distribution.FrecuenciasVisitaStatus(Id integer, Activo boolean, IdUsuario integer) returns void language sql as $$
     update Distribution.FrecuenciasVisita set "Activo" = $2, "UserUpdate" = $3, "LastUpdate" = localtimestamp,
         "ActivateDate" = case when $2 then localtimestamp else "ActivateDate" end,
         "DeactivateDate" = case when $2 then null else localtimestamp end
@@ -1984,8 +1981,7 @@ create or replace function Distribution.fxEstVenNodos() returns setof Distributi
     from Distribution.EstVen c
 $$;
 
-create or replace function Distribution.fxEstVenSEL(Id integer,
-    IdUsuario integer) returns setof Distribution.EstVenNodo language sql stable as $$
+create or replace function Distribution.fxEstVenSEL(Id integer, IdUsuario integer) returns setof Distribution.EstVenNodo language sql stable as $$
     select * from Distribution.fxEstVenNodos() n where n."IdEstVen" = $1
 $$;
 
@@ -2167,8 +2163,7 @@ returns table ("Identity" integer, "Nombre" varchar, "Orden" integer) language s
         c."Orden" from Distribution.FormasVentas c where c."IdPadre" = $2 and (c."IdEmpresa" = $1 or $1 = 0)
 $$;
 
-create or replace function Distribution.fxFormasVentasHierarchy(IdEmpresa integer,
-    IdPadre integer) returns setof Distribution.FormaVentaNodo
+create or replace function Distribution.fxFormasVentasHierarchy(IdEmpresa integer, IdPadre integer) returns setof Distribution.FormaVentaNodo
 language sql stable as $$
     select n.* from Distribution.fxFormasVentasNodos() n
     join Distribution.FormasVentas p on p."IdFormaVenta" = $2 and n."Path" like p."Path" || '_%'
@@ -2390,8 +2385,7 @@ create table if not exists Distribution.RutasDotaciones (
     unique ("IdRuta", "IdArticuloStock")
 );
 
-create or replace function Distribution.RutasDotacionesUPD(IdRuta integer, IdArticuloStock integer,
-    Cantidad numeric) returns void language sql as $$
+create or replace function Distribution.RutasDotacionesUPD(IdRuta integer, IdArticuloStock integer, Cantidad numeric) returns void language sql as $$
     insert into Distribution.RutasDotaciones ("IdRuta", "IdArticuloStock", "Cantidad") values ($1, $2, $3)
     on conflict ("IdRuta", "IdArticuloStock") do update set "Cantidad" = excluded."Cantidad"
 $$;
@@ -2514,13 +2508,11 @@ returns table ("IdEstVen" integer, "Nombre" varchar, "Codigo" varchar) language 
     where v."IdValeTipo" = $1 order by e."NamedPath"
 $$;
 
-create or replace function Distribution.ValesTiposRutasUPD(IdValeTipo integer, IdRuta integer,
-    TipoRuta varchar) returns void language sql as $$
+create or replace function Distribution.ValesTiposRutasUPD(IdValeTipo integer, IdRuta integer, TipoRuta varchar) returns void language sql as $$
     insert into Distribution.ValesTiposRutas values ($1, $2, $3) on conflict do nothing
 $$;
 
-create or replace function Distribution.ValesTiposRutasDEL(IdValeTipo integer, IdRuta integer,
-    TipoRuta varchar) returns void language sql as $$
+create or replace function Distribution.ValesTiposRutasDEL(IdValeTipo integer, IdRuta integer, TipoRuta varchar) returns void language sql as $$
     delete from Distribution.ValesTiposRutas where "IdValeTipo" = $1 and "IdRuta" = $2 and "TipoRuta" = $3
 $$;
 
@@ -3843,8 +3835,7 @@ create or replace function Distribution.PedidosAplicarFechaCarga(ID varchar, Fec
     update Distribution.Pedidos set "FechaCarga" = $2, "LastUpdate" = localtimestamp where "IdPedido" = $1
 $$;
 
-create or replace function Distribution.PedidosAplicarCantidadCarga(ID integer, IdPedido varchar,
-    CantidadCAR numeric) returns void language sql as $$
+create or replace function Distribution.PedidosAplicarCantidadCarga(ID integer, IdPedido varchar, CantidadCAR numeric) returns void language sql as $$
     update Distribution.PedidosDet set "CantidadCAR" = $3 where "IdPedidoDet" = $1 and "IdPedido" = $2
 $$;
 
@@ -4356,8 +4347,7 @@ returns table ("ID" varchar, "FechaSys" date, "RutaReparto" varchar, "Observacio
 $$;
 
 -- CobranzaService.GetCobranzaRuta: la cobranza vigente de la ruta en el día.
-create or replace function Distribution.fxCobranzasRutaReparto(IdRutaReparto integer,
-    Fecha timestamp) returns varchar language sql stable as $$
+create or replace function Distribution.fxCobranzasRutaReparto(IdRutaReparto integer, Fecha timestamp) returns varchar language sql stable as $$
     select c."IdCobranza" from Distribution.Cobranzas c
     where c."IdRutaReparto" = $1 and c."FechaAfectacion"::date = $2::date and c."IdStatus" <> 0
     order by c."FechaCreacion" desc limit 1
@@ -4644,8 +4634,7 @@ begin
     end if;
 end $$;
 
-create or replace function Distribution.LoteImpresionCfdiArchivos(ID integer, Archivos text,
-    Cantidad integer) returns void language sql as $$
+create or replace function Distribution.LoteImpresionCfdiArchivos(ID integer, Archivos text, Cantidad integer) returns void language sql as $$
     update Distribution.LotesImpresionCfdi set "Archivos" = coalesce($2, ''), "Cantidad" = $3 where "IdLoteImpresion" = $1
 $$;
 
@@ -4740,8 +4729,7 @@ $$;
 -- Catálogos del dispositivo de preventa (DeviceTraslator: AndroidTraslator, WorkaboutProTraslator), uno por tabla del DataSet que se
 -- escribe en XML. Ruta de reparto que entrega lo que vende una ruta de preventa un día: la del reparto diario de ese día de la semana
 -- (TipoReparto 'D') o la de la ruta.
-create or replace function Distribution.fxRutaRepartoDelDia(IdRutaPreventa integer,
-    Fecha timestamp) returns integer language sql stable as $$
+create or replace function Distribution.fxRutaRepartoDelDia(IdRutaPreventa integer, Fecha timestamp) returns integer language sql stable as $$
     select coalesce(case when r."TipoReparto" = 'D' then (select d."IdRutaReparto" from Distribution.RutasRepartosDiario d
                                                           where d."IdRutaPreventa" = r."IdRutaPreventa" and d."Dia" = extract(isodow from $2)::int)
                          else r."IdRutaReparto" end, 0)
