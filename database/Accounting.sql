@@ -151,9 +151,11 @@ $$;
 create table if not exists Accounting.UsosCFDI (
     "IdUsoCFDI" integer primary key,
     "Clave" varchar(3) not null unique,
-    "Descripcion" varchar(150) not null
+    "Descripcion" varchar(150) not null,
+    "Fisica" boolean not null default true,
+    "Moral" boolean not null default true
 );
-insert into Accounting.UsosCFDI values
+insert into Accounting.UsosCFDI ("IdUsoCFDI", "Clave", "Descripcion") values
     (1, 'G01', 'Adquisición de mercancias'), (2, 'G02', 'Devoluciones, descuentos o bonificaciones'),
     (3, 'G03', 'Gastos en general'), (4, 'I01', 'Construcciones'),
     (5, 'I02', 'Mobilario y equipo de oficina por inversiones'), (6, 'I03', 'Equipo de transporte'),
@@ -167,11 +169,14 @@ insert into Accounting.UsosCFDI values
     (20, 'D09', 'Depósitos en cuentas para el ahorro, primas que tengan como base planes de pensiones.'),
     (21, 'D10', 'Pagos por servicios educativos (colegiaturas)'), (22, 'P01', 'Por definir')
 on conflict do nothing;
+-- Las deducciones personales (D01 a D10) sólo las usan las personas físicas.
+update Accounting.UsosCFDI set "Moral" = false where "Clave" like 'D%';
 
--- ContribuyenteService.LoadUsosCFDI y EmpresaService: lista para elegir (el catálogo del SAT es el mismo para toda empresa).
+-- ContribuyenteService.LoadUsosCFDI y EmpresaService.GetUsosCFDI (columnas de UsoCFDI): el catálogo del SAT es el mismo
+-- para toda empresa.
 create or replace function Accounting.fxUsosCFDI_CBO(IdEmpresa integer)
-returns table ("ID" integer, "Clave" varchar, "Descripcion" varchar, "Nombre" varchar) language sql stable as $$
-    select "IdUsoCFDI", "Clave", "Descripcion", "Clave" || ' - ' || "Descripcion" from Accounting.UsosCFDI order by "Clave"
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "Fisica" boolean, "Moral" boolean) language sql stable as $$
+    select "IdUsoCFDI", "Clave", "Descripcion", "Fisica", "Moral" from Accounting.UsosCFDI order by "Clave"
 $$;
 
 -- Accounting.Addendas: catálogo de addendas de clientes (AddendaService; api/contabilidad/addendas). El código
@@ -753,15 +758,13 @@ create table if not exists Accounting.EFOPermitidos (
     "IdEmpresa" integer not null,
     "Permitido" boolean not null,
     "IdUsuario" integer not null,
-    "LastUpdate" timestamp not null default localtimestamp,
     primary key ("IdListaNegra", "IdEmpresa")
 );
 
 create or replace function Accounting.EFOPermitidoUPD(IdListaNegra integer, IdUsuario integer, IdEmpresa integer, Status boolean)
 returns void language sql as $$
     insert into Accounting.EFOPermitidos ("IdListaNegra", "IdEmpresa", "Permitido", "IdUsuario") values ($1, $3, $4, $2)
-    on conflict ("IdListaNegra", "IdEmpresa") do update set "Permitido" = excluded."Permitido", "IdUsuario" = excluded."IdUsuario",
-        "LastUpdate" = localtimestamp
+    on conflict ("IdListaNegra", "IdEmpresa") do update set "Permitido" = excluded."Permitido", "IdUsuario" = excluded."IdUsuario"
 $$;
 
 create or replace function Accounting.fxListaNegraLST(IdUsuario integer, IdSucursal integer)
@@ -1588,15 +1591,14 @@ create table if not exists Accounting.ComprobantesDestinos (
     "Address" varchar(500) not null,
     "Folder" varchar(250) not null default '',
     "UserName" varchar(100) not null default '',
-    "Password" varchar(100) not null default '',
-    "Activo" boolean not null default true
+    "Password" varchar(100) not null default ''
 );
 
 create or replace function Accounting.ComprobantesDestinosList(IdEmpresa integer)
 returns table ("IdComprobanteDestino" integer, "Nombre" varchar, "MetodoEnvio" varchar, "Address" varchar, "Folder" varchar,
     "UserName" varchar, "Password" varchar) language sql stable as $$
     select "IdComprobanteDestino", "Nombre", "MetodoEnvio"::varchar, "Address", "Folder", "UserName", "Password"
-    from Accounting.ComprobantesDestinos where "Activo" and ($1 = 0 or "IdEmpresa" in (0, $1)) order by 1
+    from Accounting.ComprobantesDestinos where $1 = 0 or "IdEmpresa" in (0, $1) order by 1
 $$;
 
 -- Accounting.ComprobantesCancelaciones: solicitudes de cancelación de un comprobante (ComprobanteCancelacionService,
@@ -1803,8 +1805,7 @@ create table if not exists Accounting.Acuses (
     "IdComprobante" varchar(18) not null default '',
     "FechaSys" timestamp not null,
     "Acuse" text not null,
-    "IdAcuseTipo" integer not null default 0,
-    "CreateDate" timestamptz not null default now()
+    "IdAcuseTipo" integer not null default 0
 );
 
 create table if not exists Accounting.AcusesFolios (
@@ -1921,8 +1922,7 @@ create table if not exists Accounting.ComprobantesFiscales (
     "Total" numeric(18, 6) not null default 0,
     "Version" numeric(4, 1) not null,
     "Comprobante" text not null,
-    "Cancelado" boolean not null default false,
-    "LastUpdate" timestamp not null default localtimestamp
+    "Cancelado" boolean not null default false
 );
 
 create or replace function Accounting.ComprobantesFiscalesUPD(FechaFactura timestamp, Serie varchar, Folio integer, HoraFactura timestamp,
@@ -1931,7 +1931,7 @@ create or replace function Accounting.ComprobantesFiscalesUPD(FechaFactura times
     insert into Accounting.ComprobantesFiscales ("UUID", "FechaFactura", "HoraFactura", "Serie", "Folio", "RFCEmisor", "RFCReceptor",
         "SubTotal", "Descuento", "Total", "Version", "Comprobante", "Cancelado")
     values (upper($5), $1, $4, coalesce($2, ''), $3, upper($6), upper($7), $8, $9, $10, $11, $12, $13)
-    on conflict ("UUID") do update set "Cancelado" = excluded."Cancelado", "Comprobante" = excluded."Comprobante", "LastUpdate" = localtimestamp
+    on conflict ("UUID") do update set "Cancelado" = excluded."Cancelado", "Comprobante" = excluded."Comprobante"
 $$;
 
 -- Renglones del comparativo: por UUID, lo que hay en el SAT y en el sistema. Compania es el RFC de la empresa (emisor si
@@ -2007,6 +2007,9 @@ returns setof Accounting.ComparativoComprobantesSAT language sql stable as $$
     select * from Accounting.ComparativoComprobantesSAT where "IdProgramacion" = $1
 $$;
 -- ==== Contabilidad: contabilidad general (004) ====
+-- Catálogo de cuentas, ejercicios y periodos, pólizas y su afectación a saldos, contabilización por perfiles (vistas
+-- contables, reglas, variantes), fichas, notas de crédito y los catálogos de la contabilidad general. Ver README.md,
+-- "Reglas para escribir objetos", y database/Documents.sql para las tablas de documento.
 -- Accounting.CategoriasArticulos: categorías de artículos (CatalogService; api/contabilidad/categorias-articulos)
 create table if not exists Accounting.CategoriasArticulos (
     "IdCategoriaArticulo" integer generated by default as identity primary key,
@@ -3987,7 +3990,7 @@ create or replace function Accounting.fxEmpresasExists(Id integer) returns boole
 $$;
 
 create or replace function Accounting.fxEmpresasID(Codigo varchar, IdSucursal integer) returns integer language sql stable as $$
-    select coalesce((select "IdEmpresa" from Accounting.Empresas where "Codigo" = $1 and true limit 1), 0)
+    select coalesce((select "IdEmpresa" from Accounting.Empresas where "Codigo" = $1 limit 1), 0)
 $$;
 
 -- Accounting.Sucursales: datos contables de la sucursal del kernel (SucursalService; api/contabilidad/sucursales). La llave es el IdSucursal de dbo.Sucursales
