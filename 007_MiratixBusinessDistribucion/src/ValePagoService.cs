@@ -158,7 +158,8 @@ namespace Miratix.Business.Distribucion
             VentaService serVenta = new VentaService(SessionID, Connection, Transaction);
 
             venta.IdReferencia = valePago.Identity;
-            venta.IdCliente = valePago.Vale.IdCliente;
+            // La venta es del cliente de venta del cliente de distribución del vale
+            venta.IdCliente = valePago.Vale.Cliente.IdClienteVentas;
             venta.IdVendedor = 0;
             venta.IdTerminal = 0;
             venta.CondicionesPago = "E";
