@@ -74,7 +74,8 @@ namespace SqlServer
 
         /// <summary>
         /// Grafía de las columnas con mayúsculas de toda la base (tablas, vistas, tipos y columnas
-        /// OUT/TABLE de funciones), por nombre en minúsculas. Se recarga al abrir sesión.
+        /// OUT/TABLE de funciones), por nombre en minúsculas. Se recarga al abrir sesión. Si un nombre
+        /// tiene varias grafías, manda la de las columnas de tablas.
         /// </summary>
         private void LoadColumns(bool force)
         {
@@ -84,17 +85,17 @@ namespace SqlServer
                     return;
                 var map = new Dictionary<string, string>();
                 const string sql = @"
-select a.attname::text from pg_attribute a
+select a.attname::text, (c.relkind not in ('r', 'p'))::int from pg_attribute a
   join pg_class c on c.oid = a.attrelid
   join pg_namespace n on n.oid = c.relnamespace
  where a.attnum > 0 and not a.attisdropped and n.nspname not in ('pg_catalog','information_schema')
    and n.nspname not like 'pg_toast%' and a.attname::text <> lower(a.attname::text)
 union
-select x.name from pg_proc p
+select x.name, 1 from pg_proc p
   join pg_namespace n on n.oid = p.pronamespace
   cross join lateral unnest(p.proargnames, coalesce(p.proargmodes::text[], array_fill('i'::text, array[coalesce(cardinality(p.proargnames), 0)]))) as x(name, mode)
  where n.nspname not in ('pg_catalog','information_schema') and x.mode in ('o','b','t') and x.name <> lower(x.name)
- order by 1";
+ order by 2, 1";
                 using (var cmd = new NpgsqlCommand(sql, _conn))
                 using (var reader = cmd.ExecuteReader())
                 {
