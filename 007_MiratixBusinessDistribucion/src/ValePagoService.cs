@@ -158,7 +158,8 @@ namespace Miratix.Business.Distribucion
             VentaService serVenta = new VentaService(SessionID, Connection, Transaction);
 
             venta.IdReferencia = valePago.Identity;
-            venta.IdCliente = valePago.Vale.IdCliente;
+            // La venta es del cliente de venta del cliente de distribución del vale
+            venta.IdCliente = valePago.Vale.Cliente.IdClienteVentas;
             venta.IdVendedor = 0;
             venta.IdTerminal = 0;
             venta.CondicionesPago = "E";
@@ -362,7 +363,7 @@ namespace Miratix.Business.Distribucion
             doc.IdDivisa = (int)this.DocInfo["IdDivisa"];
             doc.TipoCambio = (decimal)this.DocInfo["TipoCambio"];
             doc.Comision = (decimal)this.DocInfo["Comision"];
-            doc.IdWorkFlowStep = (int)this.DocInfo["IdWorkFlowStep"];
+            doc.IdWorkFlowStep = (int)this.DocInfo["IdWorkflowStep"];
             
             ValeService serv = new ValeService(SessionID, Connection, Transaction);
             doc.Vale = serv.GetDetail(doc.IdVale);
