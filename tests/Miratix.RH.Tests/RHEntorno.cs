@@ -27,7 +27,7 @@ namespace Miratix.RH.Tests
         public readonly HttpClient C;
         public readonly string S = Guid.NewGuid().ToString("N").Substring(0, 6).ToUpperInvariant();
         public readonly string Compania, Clase, TipoNomina, Ip, Ana, Luis;
-        public readonly int IdEmpresaAdam, IdCompania, IdClase, IdChecador, IdTurno, IdAna, IdLuis;
+        public readonly int IdEmpresaAdam, IdCompania, IdClase, IdChecador, IdTurno, IdAna, IdLuis, IdTareaImportacion;
         private int conceptoFicha;
 
         /// <summary>La cola se revisa cada 2 s en las pruebas (Program.cs lo lee antes de construir el host).</summary>
@@ -77,7 +77,7 @@ namespace Miratix.RH.Tests
             var sucursal = (JObject)Enviar(HttpMethod.Get, "api/contabilidad/sucursales/get-detail-id?itemID=1", null);
             sucursal["idCompany"] = 1; sucursal["idBranch"] = 1;
             Enviar(HttpMethod.Post, "api/contabilidad/sucursales/update", sucursal);
-            Enviar(HttpMethod.Get, "api/rh/empleados/importar-empleados-adam?idSucursal=1", null);
+            IdTareaImportacion = (int)Enviar(HttpMethod.Get, "api/rh/empleados/importar-empleados-adam?idSucursal=1", null)["idAsyncTask"];
             IdAna = Esperar(() => Escalar("SELECT IdEmpleado FROM RH.Empleados WHERE Codigo = @p0", Ana), "importar de ADAM a " + Ana);
             IdLuis = Esperar(() => Escalar("SELECT IdEmpleado FROM RH.Empleados WHERE Codigo = @p0", Luis), "importar de ADAM a " + Luis);
             Plaza();

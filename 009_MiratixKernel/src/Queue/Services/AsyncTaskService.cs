@@ -61,11 +61,11 @@ namespace Miratix.Kernel.Queue.Services
                             {
                                 asyncTask.Result = JsonConvert.SerializeObject(result);
                             }
-                            else if ((result.GetType().IsGenericType
+                            else if (result != null && ((result.GetType().IsGenericType
                                 && result.GetType().GetGenericTypeDefinition() == typeof(DocumentInfo<>))
                                     || (result.GetType().IsGenericType && result.GetType().GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>))
                                     || (result.GetType().IsGenericType && result.GetType().GetGenericTypeDefinition() == typeof(System.Collections.Generic.Dictionary<,>))
-                                        || result is DocumentDetail)
+                                        || result is DocumentDetail))
                             {
                                 asyncTask.Result = JsonConvert.SerializeObject(result);
                             }
@@ -87,7 +87,7 @@ namespace Miratix.Kernel.Queue.Services
                             }
                             else
                             {
-                                asyncTask.Result = result.ToString();
+                                asyncTask.Result = result?.ToString();
                             }
                             // Completo is set only when the invocation and serialization succeed.
                             // Any exception is recorded in Error and ErrorEjecucion instead of
