@@ -106,8 +106,8 @@ on conflict do nothing;
 -- en producción se ponen las reales). SAT: consulta de estado del CFDI (ComprobanteFiscalService.ConsultaSAT);
 -- EFO: lista de contribuyentes del artículo 69-B (JobEFODownloader).
 insert into dbo.ParametrosConfiguracion ("Path", "Key", "Value") values
-    ('Configuracion/Contabilidad/SAT', 'UrlConsultaCFDI', 'https://127.0.0.1:44300/ConsultaCFDIService.svc'),
-    ('Configuracion/Contabilidad/EFO', 'UrlEFOS', 'http://127.0.0.1:44301/Listado_Completo_69-B.csv')
+    ('Configuracion/Contabilidad/SAT', 'UrlConsultaCFDI', 'https://127.0.0.1:14300/ConsultaCFDIService.svc'),
+    ('Configuracion/Contabilidad/EFO', 'UrlEFOS', 'http://127.0.0.1:14301/Listado_Completo_69-B.csv')
 on conflict do nothing;
 
 -- ==== Contabilidad: comprobantes fiscales (004) ====
@@ -917,17 +917,17 @@ insert into dbo.ParametrosConfiguracion ("Path", "Key", "Value") values
     ('Configuracion/Contabilidad/EFO', 'IndiceFila', '1')
 on conflict do nothing;
 
--- Los PAC de este entorno: el sustituto stubs/Timbrado (puerto 44301, su start; usuario y contraseña de su appsettings.json).
+-- Los PAC de este entorno: el sustituto stubs/Timbrado (puerto 14301, su start; usuario y contraseña de su appsettings.json).
 insert into Accounting.PACs ("Codigo", "IdEmpresa", "IdSucursal", "Nombre", "Clase", "Ensamblado", "Usuario", "Password", "UrlLogin",
     "UrlTimbrado", "UrlCancelacion", "UrlConsultaRfc", "UrlPeticionPendiente", "UrlAceptacionRechazo", "UrlConsultaRelacionado") values
     ('DIGIBOX', 1, 1, 'Digibox', 'Miratix.Business.Contabilidad.PAC_Digibox', 'Miratix.Business.Contabilidad', 'miratix', 'miratix',
-     'http://127.0.0.1:44301/digibox/wsAutenticacion.asmx', 'http://127.0.0.1:44301/digibox/wsTimbrado.asmx',
-     'http://127.0.0.1:44301/digibox/wsCancelacion.asmx', 'http://127.0.0.1:44301/digibox/rfc/{0}?token={1}',
-     'http://127.0.0.1:44301/digibox/AceptacionRechazo.asmx', 'http://127.0.0.1:44301/digibox/AceptacionRechazo.asmx',
-     'http://127.0.0.1:44301/digibox/wsCancelacion.asmx'),
+     'http://127.0.0.1:14301/digibox/wsAutenticacion.asmx', 'http://127.0.0.1:14301/digibox/wsTimbrado.asmx',
+     'http://127.0.0.1:14301/digibox/wsCancelacion.asmx', 'http://127.0.0.1:14301/digibox/rfc/{0}?token={1}',
+     'http://127.0.0.1:14301/digibox/AceptacionRechazo.asmx', 'http://127.0.0.1:14301/digibox/AceptacionRechazo.asmx',
+     'http://127.0.0.1:14301/digibox/wsCancelacion.asmx'),
     ('FORMASDIGITALES', 1, 1, 'Formas Digitales', 'Miratix.Business.Contabilidad.PAC_FormasDigitales', 'Miratix.Business.Contabilidad',
-     'miratix', 'miratix', 'http://127.0.0.1:44301/forcogsa/WSForcogsa', 'http://127.0.0.1:44301/forcogsa/WSForcogsa',
-     'http://127.0.0.1:44301/forcogsa/WSForcogsa', '', '', '', '')
+     'miratix', 'miratix', 'http://127.0.0.1:14301/forcogsa/WSForcogsa', 'http://127.0.0.1:14301/forcogsa/WSForcogsa',
+     'http://127.0.0.1:14301/forcogsa/WSForcogsa', '', '', '', '')
 on conflict do nothing;
 
 -- Accounting.Comprobantes: comprobantes fiscales (ComprobanteFiscalService, documento ACCOUNTING_COMPROBANTE;

@@ -56,7 +56,7 @@ select setval(pg_get_serial_sequence('dbo.procesostipos', 'IdProcesoTipo'), 4);
 
 -- Servidor de Reporting Services de ReportService (informes del kernel, RH y Crédito): el sustituto de stubs/ReportServer.
 insert into dbo.ParametrosConfiguracion ("Path", "Key", "Value") values
-    ('System/Reports', 'ReportServerUrl', 'http://127.0.0.1:44350/ReportServer')
+    ('System/Reports', 'ReportServerUrl', 'http://127.0.0.1:14350/ReportServer')
 on conflict do nothing;
 -- ==== Contabilidad: contabilidad general (004) ====
 -- Tipos de documento de contabilidad y sus flujos (ver database/Documents.sql). El ejercicio corre las actividades
@@ -261,10 +261,10 @@ on conflict do nothing;
 
 -- Liga de descarga de las versiones de las aplicaciones (AplicacionService.LoadLinkVersion: servidor de archivos del host) y
 -- dirección del servicio de notificaciones a los dispositivos (DispositivosConfiguracionService.EnviaNotificacion): el sustituto de
--- stubs/Push (puerto MIRATIX_PUSH_PORT, 44320 por omisión); sin este parámetro el código va a la de FCM.
+-- stubs/Push (puerto MIRATIX_PUSH_PORT, 14320 por omisión); sin este parámetro el código va a la de FCM.
 insert into dbo.ParametrosConfiguracion ("Path", "Key", "Value") values
     ('Configuracion/Matenimiento', 'HostingUrl', 'http://127.0.0.1:5080/file-server'),
-    ('Configuracion/Matenimiento', 'UrlNotificaciones', 'http://127.0.0.1:44320/fcm/send')
+    ('Configuracion/Matenimiento', 'UrlNotificaciones', 'http://127.0.0.1:14320/fcm/send')
 on conflict do nothing;
 
 -- ==== Distribución (007) ====

@@ -41,7 +41,7 @@ namespace AlmacenDigital
         {
             WebApplicationBuilder builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory });
             IConfiguration cfg = builder.Configuration;
-            int puerto = int.Parse(Environment.GetEnvironmentVariable("MIRATIX_ALMACEN_PORT") ?? cfg["Puerto"] ?? "44340");
+            int puerto = int.Parse(Environment.GetEnvironmentVariable("MIRATIX_ALMACEN_PORT") ?? cfg["Puerto"] ?? "14340");
             List<Empresa> empresas = cfg.GetSection("Empresas").Get<List<Empresa>>() ?? new List<Empresa>();
             builder.WebHost.ConfigureKestrel(k => k.Listen(IPAddress.Loopback, puerto));
             WebApplication app = builder.Build();

@@ -4,7 +4,7 @@
 // tokens de "registration_ids" (un arreglo, o un objeto con arreglos, como lo arma el código). Contesta 200 con el resultado por
 // destino (multicast_id, success, failure, results[] con message_id o el error "InvalidRegistration" para un token vacío) y 400
 // si el cuerpo no es JSON o no hay destinos. Los mensajes entregados se consultan con GET /mensajes (el más reciente al final).
-// Uso: Push [--port N]  (o MIRATIX_PUSH_PORT; 44320 por omisión). Escucha sólo en 127.0.0.1.
+// Uso: Push [--port N]  (o MIRATIX_PUSH_PORT; 14320 por omisión). Escucha sólo en 127.0.0.1.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -23,7 +23,7 @@ namespace Push
 
         private static int Main(string[] args)
         {
-            int port = int.Parse(Environment.GetEnvironmentVariable("MIRATIX_PUSH_PORT") ?? "44320");
+            int port = int.Parse(Environment.GetEnvironmentVariable("MIRATIX_PUSH_PORT") ?? "14320");
             for (int i = 0; i < args.Length - 1; i++)
                 if (args[i] == "--port") port = int.Parse(args[i + 1]);
             var listener = new HttpListener();

@@ -2,7 +2,7 @@
 // pide los informes por su acceso por URL (GET ?<ruta del informe>&rs:Command=Render&rs:Format=<formato>&<parámetro>=<valor>...,
 // ver stubs/Microsoft.Reporting.WinForms). No tiene los informes publicados ni sus consultas: contesta cada petición con la
 // representación simple del sustituto de LocalReport (la ruta del informe y los parámetros recibidos): un PDF de texto para
-// "PDF", texto separado por tabuladores para otro formato. Uso: ReportServer [--port N] (o MIRATIX_REPORTES_PORT; 44350 por
+// "PDF", texto separado por tabuladores para otro formato. Uso: ReportServer [--port N] (o MIRATIX_REPORTES_PORT; 14350 por
 // omisión). Escucha sólo en 127.0.0.1.
 using System;
 using System.Collections.Specialized;
@@ -15,7 +15,7 @@ namespace ReportServer
     {
         private static int Main(string[] args)
         {
-            int port = int.Parse(Environment.GetEnvironmentVariable("MIRATIX_REPORTES_PORT") ?? "44350");
+            int port = int.Parse(Environment.GetEnvironmentVariable("MIRATIX_REPORTES_PORT") ?? "14350");
             for (int i = 0; i < args.Length - 1; i++)
                 if (args[i] == "--port") port = int.Parse(args[i + 1]);
             var listener = new HttpListener();

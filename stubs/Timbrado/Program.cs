@@ -27,8 +27,8 @@ namespace Timbrado
                 ContentRootPath = AppContext.BaseDirectory
             });
             IConfiguration cfg = builder.Configuration;
-            int puerto = cfg.GetValue("Puerto", 44301);
-            int puertoTls = cfg.GetValue("PuertoTls", 44300);
+            int puerto = cfg.GetValue("Puerto", 14301);
+            int puertoTls = cfg.GetValue("PuertoTls", 14300);
             string datos = cfg["Datos"] ?? Path.Combine(Path.GetTempPath(), "miratix-timbrado-" + puerto);
 
             var registro = new Registro(datos, cfg["RfcProvCertif"] ?? "MTS010101AB1", cfg.GetValue("MontoConAceptacion", 5000M));

@@ -24,7 +24,7 @@ namespace Miratix.Custom.Tests
     [Collection("Host")]
     public class LorlerelTests : IDisposable
     {
-        private const int PuertoAlmacen = 44340;
+        private const int PuertoAlmacen = 14340;
         private readonly HttpClient client;
         private readonly Guid sessionID;
 
