@@ -120,9 +120,8 @@ namespace Miratix.Business.Tesoreria
             FormatoInfo formato = new FormatoInfo();
             formatoSvc.GetDetail(chequera.IdFormato, formato);
             Report report = new Report();
-            // The layout file is chosen by the format's file id under the file server's format
-            // folder.
-            report.Load(FileServerPath.ToString() + "/rdlc/general/formatos/" + formato.IdArchivo + ".xml");
+            // El diseño es el archivo del propio formato, en la ruta donde lo guardó el servidor de archivos.
+            report.Load(FileServerPath.ToString() + "/" + formato.Archivo.FilePath);
             DataTable dtCheque = new DataTable();
             // Each check row becomes one data row; the column names come from the Cheque
             // properties the print engine reads.

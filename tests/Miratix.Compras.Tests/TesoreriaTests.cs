@@ -130,8 +130,8 @@ namespace Miratix.Compras.Tests
         }
 
         /// <summary>
-        /// Formato del cheque: su archivo en dbo.Formatos y el diseño que lee PagoService.TextoCheques en
-        /// rdlc/general/formatos del servidor de archivos.
+        /// Formato del cheque subido por api/kernel/general/formatos: PagoService.TextoCheques lee el diseño del archivo
+        /// del propio formato.
         /// </summary>
         private int FormatoCheque()
         {
@@ -148,9 +148,6 @@ namespace Miratix.Compras.Tests
                     ["content"] = "data:text/xml;base64," + Convert.ToBase64String(Encoding.UTF8.GetBytes(diseno))
                 }
             });
-            string carpeta = Path.Combine(Server.FileServerPath, "rdlc", "general", "formatos");
-            Directory.CreateDirectory(carpeta);
-            File.WriteAllText(Path.Combine(carpeta, (string)formato["idArchivo"] + ".xml"), diseno);
             return (int)formato["identity"];
         }
 
