@@ -75,6 +75,20 @@ namespace Miratix.Contabilidad.Tests
             Assert.Contains("Los montos de la poliza no cuadran", api.Error(Polizas + "/update", poliza));
         }
 
+        [Fact]
+        public void MarcarExportacion_ContestaTrueYDejaSuRenglonEnElLog()
+        {
+            string poliza = PolizaDeHoy(out _);
+            Assert.True((bool)api.Post(Polizas + "/marcar-exportacion?IdPolizaTit=" + poliza + "&status=Exportado&mensaje=Exportada"));
+            Assert.Equal("Exportada", (string)((JArray)api.Get(Polizas + "/load-log?IdPolizaTit=" + poliza)).Single()["mensaje"]);
+        }
+
+        private string PolizaDeHoy(out int caja)
+        {
+            caja = api.Cuenta("Caja", 0, 1, true);
+            return GuardarPoliza(System.DateTime.Today.ToString("yyyy-MM-dd") + "T12:00:00Z", caja, api.Cuenta("Capital", 0, 3, true), 100m);
+        }
+
         private string GuardarPoliza(string fecha, int cargo, int abono, decimal importe)
         {
             var poliza = (JObject)api.Get(Polizas + "/create");

@@ -24,15 +24,13 @@ namespace Miratix.Web.Controllers.Contabilidad
         [Route("marcar-exportacion")]
         public bool MarcarExportacion(string IdPolizaTit,ExportacionStatusEnum status, string mensaje)
         {
-            // Nothing ever sets this to true, so the endpoint returns false even when the mark
-            // succeeds; callers cannot tell success from a handled failure by the result.
             bool response = false;
             try
             {
                 // A fresh facade is built per call rather than reusing the one given to the base
                 // constructor.
                 PolizaFacade facade = new PolizaFacade();
-                facade.MarcarExportacion(this.SessionID, IdPolizaTit,status,mensaje);
+                response = facade.MarcarExportacion(this.SessionID, IdPolizaTit,status,mensaje);
             }
             catch (Exception ex)
             {
