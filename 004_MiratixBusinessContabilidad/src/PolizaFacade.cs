@@ -322,7 +322,7 @@ namespace Miratix.Business.Contabilidad
         /// <summary>
         /// Agrega una asociacion a la poliza.
         /// </summary> 
-        public void AddAsociacion(Guid SessionID,
+        public bool AddAsociacion(Guid SessionID,
              string IdPoliza,
              DateTime FechaSys,
              int IdCuenta,
@@ -330,12 +330,13 @@ namespace Miratix.Business.Contabilidad
              string uuid,
              int IdCFDSerie, long Folio)
         {
+            bool success = false;
             ValidateSession(SessionID);
             try
             {
                 this.Connection = DataServices.OpenConnection();
                 Service = new PolizaService(SessionID, this.Connection);
-                Service.AddAsociacion(
+                success = Service.AddAsociacion(
                     IdPoliza,
                     FechaSys,
                     IdCuenta,
@@ -350,6 +351,7 @@ namespace Miratix.Business.Contabilidad
             {
                 DataServices.CloseConnection(this.Connection);
             }
+            return success;
         }
 
         /// <summary>

@@ -493,8 +493,8 @@ namespace Miratix.Business.Contabilidad
                 sp.Parameters.Add("@IdCuenta", DbType.Int32).Value = IdCuenta;
                 sp.Parameters.Add("@Consecutivo", DbType.Int32).Value = Consecutivo;
                 sp.Parameters.Add("@UUID", DbType.String).Value = uuid;
-                sp.Parameters.Add("@IdCFDSerie", DbType.Int32).Value = 0;
-                sp.Parameters.Add("@Folio", DbType.Int64).Value = 0;
+                sp.Parameters.Add("@IdCFDSerie", DbType.Int32).Value = IdCFDSerie;
+                sp.Parameters.Add("@Folio", DbType.Int64).Value = Folio;
 
                 sp.Execute();
 

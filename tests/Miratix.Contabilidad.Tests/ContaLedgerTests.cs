@@ -83,10 +83,25 @@ namespace Miratix.Contabilidad.Tests
             Assert.Equal("Exportada", (string)((JArray)api.Get(Polizas + "/load-log?IdPolizaTit=" + poliza)).Single()["mensaje"]);
         }
 
+        [Fact]
+        public void AddAsociacion_GuardaSuSerieYSuFolio()
+        {
+            string poliza = PolizaDeHoy(out int caja);
+            Assert.True((bool)api.Post(Polizas + "/add-asociacion?" + Asociacion(poliza, caja) + "&IdCFDSerie=1&Folio=4711"));
+            JToken asociacion = ((JArray)api.Get(Polizas + "/load-asociaciones?IdPolizaTit=" + poliza)).Single();
+            Assert.Equal(new[] { 1L, 4711L }, new[] { (long)asociacion["idCFDSerie"], (long)asociacion["folio"] });
+        }
+
         private string PolizaDeHoy(out int caja)
         {
             caja = api.Cuenta("Caja", 0, 1, true);
             return GuardarPoliza(System.DateTime.Today.ToString("yyyy-MM-dd") + "T12:00:00Z", caja, api.Cuenta("Capital", 0, 3, true), 100m);
+        }
+
+        private static string Asociacion(string poliza, int idCuenta)
+        {
+            return "IdPolizaTit=" + poliza + "&FechaSys=" + System.DateTime.Today.ToString("yyyy-MM-dd") + "&IdCuenta=" + idCuenta +
+                "&Consecutivo=1&uuid=" + System.Guid.NewGuid().ToString().ToUpper();
         }
 
         private string GuardarPoliza(string fecha, int cargo, int abono, decimal importe)

@@ -230,14 +230,13 @@ namespace Miratix.Web.Controllers.Contabilidad
         [Route("add-asociacion")]
         public bool AddAsociacion(string IdPolizaTit,DateTime FechaSys, int IdCuenta,int Consecutivo, string uuid,int IdCFDSerie,long Folio)
         {
-            // Always returns false, whether or not the facade call throws.
             bool response = false;
             try
             {
                 PolizaFacade facade = new PolizaFacade();
                 // The link is keyed by entry, system date, account and consecutive plus the
                 // invoice uuid; serie and folio are stored alongside.
-                facade.AddAsociacion(this.SessionID, IdPolizaTit, FechaSys, IdCuenta, Consecutivo, uuid,IdCFDSerie,Folio);
+                response = facade.AddAsociacion(this.SessionID, IdPolizaTit, FechaSys, IdCuenta, Consecutivo, uuid,IdCFDSerie,Folio);
             }
             catch (Exception ex)
             {
