@@ -358,19 +358,20 @@ namespace Miratix.Business.Contabilidad
         /// Elimina una asociacion de la poliza.
         /// </summary>
         /// <param name="uuid">Folio fiscal del CFDI</param> 
-        public void RemoveAsociacion(Guid SessionID,
+        public bool RemoveAsociacion(Guid SessionID,
              string IdPoliza,
              DateTime FechaSys,
              int IdCuenta,
              int Consecutivo,
              string uuid)
         {
+            bool success = false;
             ValidateSession(SessionID);
             try
             {
                 this.Connection = DataServices.OpenConnection();
                 Service = new PolizaService(SessionID, this.Connection);
-                Service.RemoveAsociacion(
+                success = Service.RemoveAsociacion(
                     IdPoliza,
                     FechaSys,
                     IdCuenta,
@@ -385,6 +386,7 @@ namespace Miratix.Business.Contabilidad
             {
                 DataServices.CloseConnection(this.Connection);
             }
+            return success;
         }
 
 		/// <summary>

@@ -92,6 +92,15 @@ namespace Miratix.Contabilidad.Tests
             Assert.Equal(new[] { 1L, 4711L }, new[] { (long)asociacion["idCFDSerie"], (long)asociacion["folio"] });
         }
 
+        [Fact]
+        public void RemoveAsociacion_ContestaTrueYLaQuita()
+        {
+            string poliza = PolizaDeHoy(out int caja), asociacion = Asociacion(poliza, caja);
+            api.Post(Polizas + "/add-asociacion?" + asociacion + "&IdCFDSerie=1&Folio=4712");
+            Assert.True((bool)api.Post(Polizas + "/remove-asociacion?" + asociacion));
+            Assert.Empty((JArray)api.Get(Polizas + "/load-asociaciones?IdPolizaTit=" + poliza));
+        }
+
         private string PolizaDeHoy(out int caja)
         {
             caja = api.Cuenta("Caja", 0, 1, true);

@@ -250,14 +250,13 @@ namespace Miratix.Web.Controllers.Contabilidad
         [Route("remove-asociacion")]
         public bool RemoveAsociacion(string IdPolizaTit, DateTime FechaSys, int IdCuenta, int Consecutivo, string uuid)
         {
-            // Always returns false, whether or not the facade call throws.
             bool response = false;
             try
             {
                 PolizaFacade facade = new PolizaFacade();
                 // Removal is keyed by the same five values that AddAsociacion takes, minus serie
                 // and folio.
-                facade.RemoveAsociacion(this.SessionID, IdPolizaTit, FechaSys, IdCuenta, Consecutivo, uuid);
+                response = facade.RemoveAsociacion(this.SessionID, IdPolizaTit, FechaSys, IdCuenta, Consecutivo, uuid);
             }
             catch (Exception ex)
             {
