@@ -23,6 +23,8 @@ namespace Miratix.Business.Compras
 				JArray detallesJson = (JArray)recepcionJson["details"];
 				foreach (JObject detalleJson in detallesJson)
 				{
+					RecepcionSinOCDetail detalle = detalleJson.ToObject<RecepcionSinOCDetail>();
+					recepcion.Details.Add(detalle);
 				}
 			}
 			catch (Exception e)

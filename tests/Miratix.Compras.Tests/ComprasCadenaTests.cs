@@ -65,6 +65,42 @@ namespace Miratix.Compras.Tests
             return (JObject)b.Enviar(HttpMethod.Post, Recepciones + "save", recepcion);
         }
 
+        /// <summary>
+        /// Recepción sin orden con dos renglones, un artículo y un servicio, cada uno con su comprobante del proveedor tal
+        /// como lo da comprobantes/list-proveedor: guarda los dos y genera la orden y la recepción de cada uno.
+        /// </summary>
+        [Fact]
+        public void RecepcionSinOrden_GuardaSusRenglonesYGeneraOrdenYRecepcion()
+        {
+            string[] ids = { (string)b.Comprobante(b.Rfc, 20)["identity"], (string)b.Comprobante(b.Rfc, 300)["identity"] };
+            JToken[] comprobantes = b.Enviar(HttpMethod.Get, "api/compras/comprobantes/list-proveedor?idEmpresa=1&idProveedor=" + b.Proveedor +
+                "&fechaInicial=" + DateTime.Today.ToString("yyyy-MM-dd") + "&fechaFinal=" + DateTime.Today.ToString("yyyy-MM-dd"), null)
+                .Where(c => ids.Contains((string)c["id"])).OrderBy(c => Array.IndexOf(ids, (string)c["id"])).ToArray();
+            var partida = new JObject
+            {
+                ["idDepartamento"] = b.Departamento, ["idCentroCosto"] = b.CentroCosto, ["idCategoriaPresupuestal"] = b.Categoria,
+                ["fechaRequisicion"] = DateTime.Today, ["State"] = "ADDED"
+            };
+            JObject articulo = (JObject)partida.DeepClone(), servicio = (JObject)partida.DeepClone();
+            articulo.Merge(new JObject { ["idArticulo"] = b.Articulo, ["idUnidadMedida"] = b.Pieza, ["cantidad"] = 2, ["costoUnitario"] = 10, ["fechaCaducidad"] = DateTime.Today });
+            servicio.Merge(new JObject { ["idServicio"] = b.Servicio, ["cantidad"] = 2, ["costoUnitario"] = 150 });
+            JObject recepcion = b.Nuevo("api/compras/recepciones-sin-o-c/", new JObject
+            {
+                ["idCentralCompras"] = b.Central, ["idCentroRecepcion"] = b.CentroRecepcion, ["idDepartamento"] = b.Departamento,
+                ["idDivisa"] = b.Divisa, ["tipoCambio"] = 1,
+                ["details"] = new JArray(
+                    new JObject { ["ID"] = 0, ["State"] = "ADDED", ["idComprobante"] = ids[0], ["comprobante"] = comprobantes[0], ["articulos"] = new JArray(articulo) },
+                    new JObject { ["ID"] = 0, ["State"] = "ADDED", ["idComprobante"] = ids[1], ["comprobante"] = comprobantes[1], ["servicios"] = new JArray(servicio) })
+            });
+            JObject guardada = (JObject)b.Enviar(HttpMethod.Post, "api/compras/recepciones-sin-o-c/save", recepcion);
+            Assert.Equal(320m, (decimal)guardada["total"]);
+
+            JObject leida = Leer("api/compras/recepciones-sin-o-c/", (string)guardada["identity"]);
+            Assert.Equal(ids, leida["details"].Select(d => (string)d["idComprobante"]));
+            Assert.Equal(new[] { 20m, 300m }, leida["details"].Select(d => (decimal)Leer(Ordenes, (string)d["idOrdenTit"])["subtotal"]));
+            Assert.Equal(new[] { 1, 1 }, leida["details"].Select(d => Leer(Recepciones, (string)d["idRecepcion"])["details"].Count()));
+        }
+
         [Fact]
         public void RequisicionOrdenRecepcionYComprobante()
         {
