@@ -1,7 +1,9 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http;
+using System.Text;
 using Miratix.Kernel.Business;
 using Miratix.Kernel.Search;
 using Miratix.Tests;
@@ -12,17 +14,30 @@ namespace Miratix.Web.Tests
 {
     /// <summary>
     /// Documentos y flujo de trabajo del kernel (esquema Documents) con el documento de ejemplo de 013:
-    /// MovimientoFacade usado como lo usaría un llamador, con la sesión de un usuario que entró por la API.
+    /// MovimientoFacade usado como lo usaría un llamador, con la sesión de un usuario que entró por la API; y lo que
+    /// DocumentService da a todo controlador de documento (clonar), por HTTP.
     /// </summary>
     [Collection("Host")]
     public class KernelDocumentosTests
     {
         private readonly Guid sesion;
+        private readonly HttpClient client;
 
         public KernelDocumentosTests(MiratixHost host)
         {
-            HttpClient client = host.Entrar();
+            client = host.Entrar();
             sesion = Guid.Parse(client.DefaultRequestHeaders.GetValues("Miratix-sessionID").First());
+        }
+
+        private JObject Pedir(HttpMethod metodo, string ruta, JToken cuerpo = null)
+        {
+            var solicitud = new HttpRequestMessage(metodo, ruta);
+            if (cuerpo != null)
+                solicitud.Content = new StringContent(cuerpo.ToString(), Encoding.UTF8, "application/json");
+            HttpResponseMessage r = client.SendAsync(solicitud).Result;
+            string texto = r.Content.ReadAsStringAsync().Result;
+            Assert.True(r.IsSuccessStatusCode && texto != string.Empty, metodo + " " + ruta + ": " + texto);
+            return JObject.Parse(texto);
         }
 
         private MovimientoInfo Nuevo(MovimientoFacade facade, string concepto)
@@ -92,6 +107,43 @@ namespace Miratix.Web.Tests
             mov = facade.GetDetail(sesion, id);
             Assert.Equal(0, mov.Status);
             Assert.Equal(0, mov.CurrentStep.IdWorkflowStep);
+        }
+
+        /// <summary>
+        /// Un documento guardado con dos renglones (costo presupuestal, con fechas en el encabezado y en los renglones) se
+        /// clona: vuelve como borrador nuevo con el encabezado y los renglones del original, y al guardarlo por update queda
+        /// otro documento con los mismos renglones.
+        /// </summary>
+        [Fact]
+        public void Clonar_DaUnBorradorNuevoQueSeGuardaConLosMismosRenglones()
+        {
+            const string Ruta = "api/compras/costos-presupuestos/";
+            JObject doc = Pedir(HttpMethod.Get, Ruta + "create");
+            string observaciones = "Original " + Guid.NewGuid().ToString("N");
+            doc["idSucursal"] = 1;
+            doc["observaciones"] = observaciones;
+            doc["fechaDocumentoRef"] = "2026-01-10T00:00:00";
+            doc["details"] = new JArray(
+                new JObject { ["State"] = "ADDED", ["idCategoriaPresupuestal"] = 1, ["importe"] = 10.5m, ["fechaCuentaPorPagar"] = "2026-01-12T00:00:00" },
+                new JObject { ["State"] = "ADDED", ["idCategoriaPresupuestal"] = 2, ["importe"] = 20m, ["fechaCuentaPorPagar"] = "2026-01-13T00:00:00" });
+            JObject original = Pedir(HttpMethod.Post, Ruta + "update", doc);
+            Func<JObject, string[]> renglones = d => d["details"].Select(r => (int)r["idCategoriaPresupuestal"] + "|" + ((decimal)r["importe"]).ToString(CultureInfo.InvariantCulture) + "|" +
+                ((DateTime)r["fechaCuentaPorPagar"]).ToString("yyyy-MM-dd")).ToArray();
+            Assert.Equal(new[] { "1|10.5|2026-01-12", "2|20|2026-01-13" }, renglones(original));
+
+            JObject clon = Pedir(HttpMethod.Get, Ruta + "clone?originalID=" + (string)original["identity"]);
+            Assert.Equal(string.Empty, (string)clon["identity"]);
+            Assert.Equal(1, (int)clon["status"]);
+            Assert.Equal(observaciones, (string)clon["observaciones"]);
+            Assert.Equal(new DateTime(2026, 1, 10), (DateTime)clon["fechaDocumentoRef"]);
+            Assert.Equal(renglones(original), renglones(clon));
+            Assert.All(clon["details"], r => Assert.Equal("ADDED", (string)r["state"]));
+
+            JObject copia = Pedir(HttpMethod.Post, Ruta + "update", clon);
+            Assert.NotEqual((string)original["identity"], (string)copia["identity"]);
+            Assert.Equal(observaciones, (string)copia["observaciones"]);
+            Assert.Equal(renglones(original), renglones(copia));
+            Assert.Equal(renglones(original), renglones(Pedir(HttpMethod.Get, Ruta + "get-detail?documentID=" + (string)original["identity"])));
         }
     }
 }

@@ -786,10 +786,20 @@ namespace Miratix.Kernel.Business
             try
             {
                 TDocument instance = GetDetail(originalID);
-                // A round trip through JSON goes through Create(string), so the clone's detail
-                // rows pass the same state-flag parsing.
-                string json = JsonConvert.SerializeObject(instance);
-                TDocument unprocessed = Create(json);
+                // La copia pasa por Create(string) con el JSON en la forma que manda el cliente web:
+                // fechas en milisegundos de JavaScript, CurrentWorkflowStep con el id del paso (0: el
+                // clon no está en ningún paso) y cada renglón con ID 0 y _added, así los renglones del
+                // clon vuelven ADDED y Update los inserta en el documento nuevo.
+                JsonSerializer serializer = JsonSerializer.CreateDefault();
+                serializer.Converters.Add(new JavascriptDateConverter(SessionID));
+                JObject json = JObject.FromObject(instance, serializer);
+                json["CurrentWorkflowStep"] = 0;
+                foreach (JToken detail in json["Details"])
+                {
+                    detail["ID"] = 0;
+                    detail["_added"] = true;
+                }
+                TDocument unprocessed = Create(json.ToString());
                 // An empty Identity makes the next Update treat the clone as a new document.
                 // Status 1 lets it pass Update's draft check.
                 unprocessed.Identity = string.Empty;
