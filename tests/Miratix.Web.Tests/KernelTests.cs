@@ -256,5 +256,26 @@ namespace Miratix.Web.Tests
             Assert.Equal(new[] { false }, completados());
             Assert.Equal(new[] { true }, completados());
         }
+
+        /// <summary>
+        /// Un mensaje enviado a un origen de notificaciones vuelve guardado, con su ID y sus datos.
+        /// </summary>
+        [Fact]
+        public void Mensaje_SeEnviaYVuelveGuardado()
+        {
+            string origen = Codigo();
+            Guardar("api/kernel/notification/mensajes-origenes", new JObject { ["code"] = origen, ["nombre"] = "Avisos", ["categoria"] = "General" });
+            JToken enviado = Pedir(HttpMethod.Post, "api/kernel/notification/messages/send?sourceTag=" + origen + "&idUsuarioDestino=2", new JObject
+            {
+                ["tipo"] = "I", ["idUsuarioRemitente"] = 2, ["remitente"] = "Pruebas", ["referenciaRemitente"] = "R-1", ["asunto"] = "Asunto " + origen,
+                ["mensaje"] = "Texto del mensaje", ["idReferencia"] = 7, ["linkReferencia"] = "Compras[ID=7]"
+            });
+            Assert.NotNull(enviado);
+            Assert.True((int)enviado["id"] > 0);
+            Assert.Equal("Asunto " + origen, (string)enviado["asunto"]);
+            Assert.Equal("Texto del mensaje", (string)enviado["mensaje"]);
+            Assert.Equal(origen, (string)enviado["origen"]["code"]);
+            Assert.Contains(Pedir(HttpMethod.Get, "api/kernel/notification/messages/new?idUsuario=2"), m => (int)m["id"] == (int)enviado["id"]);
+        }
     }
 }

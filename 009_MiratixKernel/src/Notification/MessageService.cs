@@ -200,7 +200,19 @@ namespace Miratix.Kernel.Notification
                 var t = f.GetTable();
                 if (t.Rows.Count > 0)
                 {
-
+                    DataRow r = t.Rows[0];
+                    m = new MessageInfo();
+                    m.ID = (int)r["ID"];
+                    m.Origen = new MessageSourceService(SessionID, Connection, Transaction).GetDetailFromCache((int)r["IdMensajeOrigen"]);
+                    m.Tipo = r["Tipo"].ToString();
+                    m.FechaEnvio = (DateTimeOffset)r["FechaEnvio"];
+                    m.IdUsuarioRemitente = (int)r["IdUsuarioRemitente"];
+                    m.Remitente = r["Remitente"].ToString();
+                    m.ReferenciaRemitente = r["RemitenteRef"].ToString();
+                    m.Asunto = r["Asunto"].ToString();
+                    m.Mensaje = r["Mensaje"].ToString();
+                    m.IdReferencia = (int)r["IdReferencia"];
+                    m.LinkReferencia = r["LinkRef"].ToString();
                 }
                 else
                 {
