@@ -277,5 +277,17 @@ namespace Miratix.Web.Tests
             Assert.Equal(origen, (string)enviado["origen"]["code"]);
             Assert.Contains(Pedir(HttpMethod.Get, "api/kernel/notification/messages/new?idUsuario=2"), m => (int)m["id"] == (int)enviado["id"]);
         }
+
+        /// <summary>
+        /// Los ensamblados registrados (dbo.Ensamblados) se listan con su nombre y el de su ensamblado.
+        /// </summary>
+        [Fact]
+        public void Reflexion_CargaLosEnsamblados()
+        {
+            JToken kernel = Pedir(HttpMethod.Get, "api/kernel/custom/ensamblados/get-detail-code?idBranch=0&code=MIRATIX_KERNEL");
+            JToken ensamblados = Pedir(HttpMethod.Get, "api/kernel/reflection/entidad/load-assemblies");
+            Assert.NotNull(ensamblados);
+            Assert.Contains(ensamblados, e => (string)e["name"] == (string)kernel["assemblyName"] && (string)e["userName"] == (string)kernel["nombre"]);
+        }
     }
 }

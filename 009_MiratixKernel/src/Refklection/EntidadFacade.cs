@@ -12,6 +12,7 @@ namespace Miratix.Kernel.Refklection
             var result = new List<EntidadInfo>();
             try
             {
+                Connection = DataServices.OpenConnection();
                 var service = new EntidadService(sesionID, Connection, Transaction);
                 result = service.LoadAssemblies();
             }

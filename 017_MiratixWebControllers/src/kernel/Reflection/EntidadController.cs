@@ -12,7 +12,16 @@ namespace Miratix.Web.Controllers.Kernel.Reflection
         [HttpGet("load-assemblies")]
         public List<EntidadInfo> LoadAssemblies(Guid sesionID)
         {
-            return null;
+            try
+            {
+                var facade = new EntidadFacade();
+                return facade.LoadAssemblies(SessionID);
+            }
+            catch (Exception ex)
+            {
+                HandleException(ex);
+                return null;
+            }
         }
     }
 }
