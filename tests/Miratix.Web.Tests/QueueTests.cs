@@ -184,5 +184,39 @@ namespace Miratix.Web.Tests
                 client.DeleteAsync(Cola + "schedules/delete?itemID=" + idSchedule).Wait();
             }
         }
+
+        /// <summary>
+        /// Un trabajo de KERNEL_BROADCAST encolado (dbo.JobQueueINS, como lo encola una programación) se completa, y las
+        /// listas de la cola por etiqueta y por origen lo muestran con sus horas de inicio y de término.
+        /// </summary>
+        [Fact]
+        public void TrabajoCompletado_LasListasMuestranSusHoras()
+        {
+            int idOrigen = (int)Leer(Cola + "job-sources/get-detail-code?idBranch=0&code=KERNEL_BROADCAST")["identity"];
+            int id;
+            using (var cn = new SqlConnection(Environment.GetEnvironmentVariable("DataSources__0__ConnectionString")))
+            using (var cmd = new SqlCommand("dbo.JobQueueINS", cn) { CommandType = System.Data.CommandType.StoredProcedure })
+            {
+                cmd.Parameters.Add("@IdJobQueue", System.Data.SqlDbType.Int).Direction = System.Data.ParameterDirection.InputOutput;
+                cmd.Parameters["@IdJobQueue"].Value = 0;
+                cmd.Parameters.AddWithValue("@IdJobOrigen", idOrigen);
+                cmd.Parameters.AddWithValue("@Referencia", "L" + Guid.NewGuid().ToString("N").Substring(0, 8));
+                cn.Open();
+                cmd.ExecuteNonQuery();
+                id = (int)cmd.Parameters["@IdJobQueue"].Value;
+            }
+            JObject trabajo = Esperar(() => Trabajo(id), t => (bool)t["completed"], TimeSpan.FromSeconds(60), "el trabajo " + id + " se completa");
+
+            string periodo = "&fechaInicial=" + Uri.EscapeDataString(DateTimeOffset.Now.AddHours(-1).ToString("o")) +
+                "&fechaFinal=" + Uri.EscapeDataString(DateTimeOffset.Now.AddHours(1).ToString("o"));
+            foreach (string lista in new[] { "job-list-tag?sourceTag=KERNEL_BROADCAST", "job-list-id?idJobOrigen=" + idOrigen })
+            {
+                JToken item = ((JArray)Leer(Cola + "job-sources/" + lista + periodo)).Single(j => (int)j["id"] == id);
+                Assert.True((bool)item["completado"]);
+                Assert.Equal((DateTimeOffset)trabajo["startDate"], (DateTimeOffset)item["fechaInicio"]);
+                Assert.Equal((DateTimeOffset)trabajo["completedDate"], (DateTimeOffset)item["fechaCompletado"]);
+                Assert.True((DateTimeOffset)item["fechaInicio"] > DateTimeOffset.Now.AddHours(-1));
+            }
+        }
     }
 }

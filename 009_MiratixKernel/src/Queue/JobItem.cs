@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Newtonsoft.Json;
 
 namespace Miratix.Kernel.Queue
 {
@@ -22,9 +23,12 @@ namespace Miratix.Kernel.Queue
         public DateTime FechaReferencia { get; set; }
         public DateTimeOffset FechaProgramada { get; set; }
         /// <summary>
-        /// Internal setters; the values come only from the database mapping.
+        /// Internal setters; the values come only from the database mapping, which JsonProperty
+        /// lets Json.NET assign.
         /// </summary>
+        [JsonProperty]
         public DateTimeOffset FechaInicio { get; internal set; }
+        [JsonProperty]
         public DateTimeOffset FechaCompletado { get; internal set; }
     }
 
