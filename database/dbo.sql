@@ -2085,7 +2085,7 @@ returns void language sql as $$
 $$;
 
 -- Entidades que pueden tener grupos de clasificación (GrupoClasificacionesService.LoadEntidades): las registradas
-create or replace function dbo.fxClasificacionesEntidadesCBO() returns table ("Entidad" varchar, "Nombre" varchar)
+create or replace function dbo.fxClasificacionesEntidadesCBO() returns table ("Id" varchar, "Nombre" varchar)
 language sql stable as $$
     select distinct c."Entidad", c."Entidad" from dbo.CatalogosCustom c
 $$;

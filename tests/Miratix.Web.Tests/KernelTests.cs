@@ -289,5 +289,16 @@ namespace Miratix.Web.Tests
             Assert.NotNull(ensamblados);
             Assert.Contains(ensamblados, e => (string)e["name"] == (string)kernel["assemblyName"] && (string)e["userName"] == (string)kernel["nombre"]);
         }
+
+        /// <summary>
+        /// Las entidades que pueden tener grupos de clasificación son las registradas en dbo.CatalogosCustom, cada una con su Id.
+        /// </summary>
+        [Fact]
+        public void ClasificacionesGrupos_EntidadesConSuId()
+        {
+            JToken entidades = Pedir(HttpMethod.Get, "api/kernel/general/clasificaciones-grupos/load-entidades");
+            Assert.Contains(entidades, e => (string)e["id"] == "Documents.Tipos");
+            Assert.All(entidades, e => Assert.False(string.IsNullOrEmpty((string)e["id"])));
+        }
     }
 }
