@@ -100,6 +100,7 @@ namespace Miratix.Business.Analytic
                 result.Hora = DateTimeOffset.Now;
                 result.Fecha = result.Hora.Date.Date;
                 result.IdGraph = info.Identity;
+                result.Parameters = parameters.Count > 0 ? JsonConvert.SerializeObject(parameters) : string.Empty;
                 if (table != null) result.Content = JsonConvert.SerializeObject(table);
 
                 result = service.UpdateGraphResult(result);

@@ -98,5 +98,34 @@ namespace Miratix.Custom.Tests
             Assert.Equal(DateTime.Today, ((DateTime)resultado["fecha"]).Date);
             Assert.Contains("Origen " + origen, (string)resultado["content"]);
         }
+
+        /// <summary>
+        /// El resultado de una gráfica calculado con valores para los parámetros de su consulta se guarda con esos valores y
+        /// se lee con los mismos.
+        /// </summary>
+        [Fact]
+        public void Grafica_ResultadoConValoresSeLeeConLosMismos()
+        {
+            int tipo = (int)Enviar(client, "api/analytic/datasourcestype/update", new JObject { ["code"] = "Sql", ["nombre"] = "SQL", ["idCompany"] = 1, ["idBranch"] = new Random().Next(1000, 1000000) })["identity"];
+            string origen = Codigo("DS");
+            int idOrigen = (int)Enviar(client, "api/analytic/datasources/update", new JObject { ["code"] = origen, ["nombre"] = "Origen " + origen, ["idCompany"] = 1,
+                ["idBranch"] = 1, ["cadenaConexion"] = DataServices.ConnectionString(), ["idDatasourceType"] = tipo })["identity"];
+            int idConsulta = (int)Enviar(client, "api/analytic/queries/update", new JObject { ["code"] = Codigo("Q"), ["nombre"] = "Orígenes", ["idCompany"] = 1,
+                ["idBranch"] = 1, ["timeWait"] = 30, ["idDataSource"] = idOrigen, ["sentence"] = "SELECT Codigo, Nombre FROM Analytic.Datasources WHERE Codigo LIKE @Patron" })["identity"];
+            int idGrafica = (int)Enviar(client, "api/analytic/graphs/update", new JObject { ["code"] = Codigo("G"), ["nombre"] = "Gráfica", ["idCompany"] = 1, ["idBranch"] = 1,
+                ["idQuery"] = idConsulta, ["graphType"] = "bar", ["dimension"] = "Codigo",
+                ["measures"] = new JArray(new JObject { ["state"] = "ADDED", ["measure"] = "Nombre" }) })["identity"];
+
+            string valores = Uri.EscapeDataString(new JObject { ["Patron"] = origen.Substring(0, 6) + "%" }.ToString(Newtonsoft.Json.Formatting.None));
+            Leer(client, "api/analytic/graphs/load-async-data-result?idGraph=" + idGrafica + "&values=" + valores);
+            JToken resultado = null;
+            for (int i = 0; i < 100 && resultado == null; i++)
+            {
+                Thread.Sleep(100);
+                resultado = Leer(client, "api/analytic/graphs/get-data-result?idGraph=" + idGrafica + "&values=" + valores);
+            }
+            Assert.NotNull(resultado);
+            Assert.Contains("Origen " + origen, (string)resultado["content"]);
+        }
     }
 }
