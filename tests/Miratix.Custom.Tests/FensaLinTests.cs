@@ -337,5 +337,47 @@ namespace Miratix.Custom.Tests
             Assert.True((bool)Enviar(client, Ruta + "update-job", tarea));
             Assert.DoesNotContain((JArray)Leer(client, Ruta + "load-tareas?deviceName=" + dispositivo + "&ipAddress=127.0.0.1"), t => (int)t["idJobClientService"] == (int)tarea["idJobClientService"]);
         }
+
+        /// <summary>
+        /// La encuesta de la aplicación se guarda como instancia de su documento BPM y vuelve guardada, con el folio que
+        /// queda anotado en bpm.AlmacenAppEncuesta.
+        /// </summary>
+        [Fact]
+        public void Encuesta_SeGuardaYVuelveConSuFolio()
+        {
+            const string Bpm = "api/kernel/bpm/";
+            string codigo = Codigo("ENC");
+            Func<string, JObject, JToken> guardar = (catalogo, datos) =>
+            {
+                var info = (JObject)Leer(client, Bpm + catalogo + "/create");
+                info.Merge(datos);
+                info["idCompany"] = 1;
+                info["idBranch"] = 1;
+                return Enviar(client, Bpm + catalogo + "/update", info);
+            };
+            Func<JToken> forma = () => new JObject { ["id"] = 0, ["state"] = "ADDED", ["type"] = "basic.Rect", ["position"] = new JObject { ["x"] = 0, ["y"] = 0 },
+                ["size"] = new JObject { ["width"] = 80, ["height"] = 40 } };
+            int doc = (int)guardar("documentos", new JObject { ["code"] = codigo, ["nombre"] = "Encuesta" })["identity"];
+            Enviar(client, Bpm + "documentos/save-version?idDocumento=" + doc, new JObject
+                { ["version"] = 0, ["fecha"] = "2020-01-01T00:00:00", ["claseBusiness"] = "", ["startShape"] = forma(), ["columns"] = new JArray() });
+            int texto = (int)guardar("tiposdato", new JObject { ["code"] = Codigo("TD"), ["nombre"] = "STRING", ["tag"] = "STRING" })["identity"];
+            int raiz = (int)guardar("campos", new JObject { ["code"] = "", ["nombre"] = "Encuesta", ["xmlTag"] = "Encuesta", ["idPadre"] = 0, ["idDocumento"] = doc,
+                ["version"] = 1, ["complexType"] = true, ["orden"] = 1 })["identity"];
+            guardar("campos", new JObject { ["code"] = "", ["nombre"] = "Nombre", ["xmlTag"] = "Nombre", ["idPadre"] = raiz, ["idDocumento"] = doc, ["version"] = 1,
+                ["idTipoDato"] = texto, ["orden"] = 1 });
+            Enviar(client, Bpm + "workflow/save-workflow?idDocumento=" + doc + "&version=1", new JArray(new JObject
+            {
+                ["state"] = "ADDED", ["idWorkflowStep"] = 1, ["tag"] = "CAPTURA", ["statusText"] = "CAPTURA", ["order"] = 1, ["isStart"] = true, ["isEnd"] = true,
+                ["options"] = new JArray(), ["stepShape"] = forma()
+            }));
+
+            var encuesta = (JObject)Leer(client, Bpm + "documentos/create-instance-json?idDocumento=" + doc + "&version=1");
+            encuesta["contenidoJson"] = new JObject { ["Encuesta"] = new JObject { ["Nombre"] = "Tienda" } };
+            JToken guardada = Enviar(client, "api/custom/zalteza/geomarketing/encuesta/save-instance-json-encuesta", encuesta);
+            Assert.NotNull(guardada);
+            Assert.Equal(codigo + "-000001", (string)guardada["folio"]);
+            Assert.Equal("Tienda", (string)guardada["contenidoJson"]["Encuesta"]["Nombre"]);
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM bpm.AlmacenAppEncuesta WHERE Folio = @f", ("@f", codigo + "-000001"))));
+        }
     }
 }

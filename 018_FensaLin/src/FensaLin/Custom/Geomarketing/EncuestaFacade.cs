@@ -41,7 +41,7 @@ namespace FensaLin.Custom.Geomarketing
                     EncuestaService service = new EncuestaService(sessionID, this.Connection, this.Transaction);
 
                     // Guardarmos informacion de la instancia del documento
-                    service.SaveInstanceJsonAppEncuesta(instance);
+                    inst = service.SaveInstanceJsonAppEncuesta(instance);
 
                     // Commit de datos
                     this.Transaction.Commit();
