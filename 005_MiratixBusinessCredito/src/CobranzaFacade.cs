@@ -463,7 +463,7 @@ namespace Miratix.Business.Credito
                     CajaInfo Caja = CajaService.GetDetailFromCache(Cobranza.IdCaja);
 
                     //Generar el comprobante de pago fiscal a timbrar
-                    service.GenerarComprobantePagoFiscal(Caja.IdCFDSerie, Sucursal.IdCompany, Cobranza);
+                    result = service.GenerarComprobantePagoFiscal(Caja.IdCFDSerie, Sucursal.IdCompany, Cobranza);
 
                     this.Transaction.Commit();
                 }
@@ -474,7 +474,7 @@ namespace Miratix.Business.Credito
                 }
 
                 ComprobantePagoService ComprobantePagoService = new ComprobantePagoService(sessionID, this.Connection);
-                ComprobantePagoService.Timbrar(result.ComprobanteBase.Identity);
+                ComprobantePagoService.Timbrar(result.Identity);
             }
             catch (Exception exception)
             {

@@ -246,11 +246,10 @@ namespace Miratix.Business.Credito
         /// Genera el comprobante de pago
         /// </summary>
         /// <returns></returns>
-        public Boolean GenerarComprobantePagoFiscal(int IdCFDSerie, int IdEmpresa, CobranzaInfo Cobranza)
+        public ComprobantePagoInfo GenerarComprobantePagoFiscal(int IdCFDSerie, int IdEmpresa, CobranzaInfo Cobranza)
         {
             ComprobantePagoService PagoSvc = new ComprobantePagoService(SessionID, Connection, Transaction);
-            PagoSvc.Generar(IdCFDSerie, Cobranza, false);
-            return true;
+            return PagoSvc.Generar(IdCFDSerie, Cobranza, false);
         }
         /// <summary>
         /// REGENERA EL COMPROBANTE DE PAGO

@@ -320,6 +320,72 @@ namespace Miratix.Ventas.Tests
         }
 
         /// <summary>
+        /// Cobranza aplicada de una cuenta por cobrar facturada (timbrada) de un deudor facturable, en una caja con la serie de
+        /// Facturacion(); su tipo de cobro genera (y timbra) el comprobante de pago al aplicarse si se pide. La empresa 1 timbra
+        /// con DIGIBOX e imprime los comprobantes de pago con un formato de prueba; el comprobante de pago lleva la divisa XXX.
+        /// </summary>
+        private string CobranzaFacturada(bool comprobantePago)
+        {
+            var (serie, divisa, unidad) = Facturacion();
+            Obtener("api/contabilidad/divisas/", "XXX", 0, new JObject { ["nombre"] = "Sin divisa", ["decimales"] = 2 });
+            var empresa = (JObject)Leer("api/contabilidad/empresas/get-detail-id?itemID=1");
+            empresa["idPac"] = ((JArray)Leer("api/contabilidad/pacs/search-keyword?idBranch=1&keyword=DIGIBOX")).First(p => (string)p["codigo"] == "DIGIBOX")["id"];
+            empresa["idFormatoPago"] = Enviar("api/kernel/general/formatos/update", new JObject { ["code"] = Codigo("F"), ["nombre"] = "Pago", ["idCompany"] = 1,
+                ["idBranch"] = 1, ["archivo"] = new JObject { ["_id"] = "", ["owner"] = "dbo-Formatos", ["contentType"] = "binary", ["extension"] = "rdlc",
+                    ["content"] = Convert.ToBase64String(Encoding.UTF8.GetBytes("<Report/>")) } })["identity"];
+            Enviar("api/contabilidad/empresas/update", empresa);
+
+            Catalogo("sucursales", new JObject { ["code"] = "SUC01" });
+            int abono = (int)Catalogo("conceptos", new JObject { ["nombre"] = "Abono", ["afectador"] = "R" })["identity"];
+            int cobroTipo = (int)Catalogo("cobros-tipos", new JObject { ["nombre"] = "Cobro", ["idConcepto"] = abono, ["comprobantePago"] = comprobantePago })["identity"];
+            int deudor = (int)Catalogo("deudores", new JObject { ["nombre"] = "Deudor", ["facturable"] = true, ["contribuyente"] = new JObject
+                { ["rfc"] = "XEX" + RandomNumberGenerator.GetInt32(100000, 999999) + "AB1", ["razonSocial"] = "Cliente de prueba", ["idUsoCFDI"] = 3 } })["identity"];
+            int caja = (int)Catalogo("cajas", new JObject { ["nombre"] = "Caja", ["idCFDSerie"] = serie })["identity"];
+            Leer(Credito + "cajas/abrir?idCaja=" + caja + "&idCajero=2&idTurno=1");
+
+            string id = (string)Documento("cuentas-por-cobrar-tit", new JObject
+            {
+                ["idSucursal"] = 1, ["idDeudor"] = deudor, ["condicionesPago"] = "C", ["idCFDSerie"] = serie, ["idDivisa"] = divisa, ["tipoCambio"] = 1,
+                ["fechaDocumentoRef"] = "2026-01-01T00:00:00",
+                ["details"] = new JArray(new JObject { ["id"] = 0, ["state"] = "ADDED", ["idConcepto"] = 1, ["descripcionConcepto"] = "Venta",
+                    ["claveProductoServicio"] = "01010101", ["idUnidadMedida"] = unidad, ["cantidad"] = 1, ["precioUnitario"] = 80 })
+            })["identity"];
+            Avanzar("cuentas-por-cobrar-tit", id, "APPLY", new JObject { ["FechaMovimiento"] = DateTime.Today });
+            Enviar(Credito + "cuentas-por-cobrar-tit/genera-factura?IdCfdSerie=" + serie + "&CodigoMetodoPago=PPD&CuentaBanco=&IdSucursal=1&IdContribuyente=0",
+                new JArray(new JObject { ["id"] = id }));
+            var cxc = (JObject)Leer(Credito + "cuentas-por-cobrar-tit/get-detail?documentID=" + id);
+
+            JToken efectivo = Obtener("api/contabilidad/formas-pago/", "01", 1, new JObject { ["nombre"] = "Efectivo" });
+            JToken formaPago = Catalogo("formaspago", new JObject { ["nombre"] = "Efectivo", ["idFormaPagoBase"] = efectivo })["identity"];
+            var pago = new JObject { ["IdFormaPago"] = formaPago, ["Fecha"] = DateTimeOffset.Now, ["Monto"] = 80,
+                ["cuentasPorCobrar"] = new JArray(new JObject { ["IdCuentaPorCobrarTit"] = id, ["Importe"] = 80 }) };
+            string cobranza = (string)Cobranza(cobroTipo, caja, cxc, 80)["identity"];
+            Avanzar("cobranzas-tit", cobranza, "APPLY", new JObject { ["formasPago"] = new JObject { ["IdCaja"] = caja, ["FormaPagoDetail"] = new JArray(pago) }.ToString() });
+            return cobranza;
+        }
+
+        /// <summary>El XML del comprobante fiscal del comprobante de pago de la cobranza, leído del servidor de archivos.</summary>
+        private string XmlComprobantePago(string cobranza)
+        {
+            JToken xml = Leer(Credito + "cobranzas-tit/xml-comprobante?idCobranza=" + cobranza);
+            return client.GetStringAsync("file-server/" + ((string)xml["uri"]).Replace('\\', '/')).Result;
+        }
+
+        /// <summary>
+        /// El comprobante de pago de una cobranza aplicada cuyo tipo de cobro no lo genera se genera sin condiciones: queda
+        /// timbrado (su XML lleva el timbre fiscal) y la acción contesta true.
+        /// </summary>
+        [Fact]
+        public void Credito_ComprobantePagoSinCondicionesSeGeneraYSeTimbra()
+        {
+            string cobranza = CobranzaFacturada(false);
+            Assert.Equal(string.Empty, (string)Leer(Credito + "cobranzas-tit/get-detail?documentID=" + cobranza)["idComprobantePago"]);
+
+            Assert.True((bool)Enviar(Credito + "cobranzas-tit/generar-comprobante-pago-sin-condiciones?IdCobranza=" + cobranza, null));
+            Assert.Contains("tfd:TimbreFiscalDigital", XmlComprobantePago(cobranza));
+        }
+
+        /// <summary>
         /// El deudor tiene 15 días de crédito: la cuenta por cobrar vence a los 15 días. Aplicada, su saldo es el total;
         /// una cobranza parcial y otra por el resto la dejan en cero con dos pagos, y sale de las pendientes del deudor.
         /// </summary>

@@ -175,15 +175,16 @@ namespace Miratix.Web.Controllers.Credito
         /// </summary>
         [HttpPost]
         [Route("generar-comprobante-pago-sin-condiciones")]
-        public void GenerarComprobantePagoFiscalSinCondiciones(string IdCobranza)
+        public bool GenerarComprobantePagoFiscalSinCondiciones(string IdCobranza)
         {
             try
             {
-                Facade.GenerarComprobantePagoFiscalSinCondiciones(SessionID, IdCobranza);
+                return Facade.GenerarComprobantePagoFiscalSinCondiciones(SessionID, IdCobranza);
             }
             catch (Exception exception)
             {
                 HandleException(exception);
+                return false;
             }
         }
 
