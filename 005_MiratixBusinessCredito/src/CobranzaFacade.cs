@@ -425,7 +425,7 @@ namespace Miratix.Business.Credito
                 }
 
                 ComprobantePagoService ComprobantePagoService = new ComprobantePagoService(sessionID, this.Connection);
-                ComprobantePagoService.Timbrar(result.ComprobanteBase.Identity);
+                ComprobantePagoService.Timbrar(result.Identity);
             }
             catch (Exception exception)
             {

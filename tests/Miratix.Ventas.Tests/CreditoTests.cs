@@ -7,6 +7,7 @@ using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -383,6 +384,26 @@ namespace Miratix.Ventas.Tests
 
             Assert.True((bool)Enviar(Credito + "cobranzas-tit/generar-comprobante-pago-sin-condiciones?IdCobranza=" + cobranza, null));
             Assert.Contains("tfd:TimbreFiscalDigital", XmlComprobantePago(cobranza));
+        }
+
+        /// <summary>
+        /// Sustituir el comprobante de pago timbrado de una cobranza cancela el original y deja uno nuevo, relacionado con él
+        /// (04) y timbrado con otro UUID.
+        /// </summary>
+        [Fact]
+        public void Credito_ComprobantePagoSustitutoQuedaTimbrado()
+        {
+            string cobranza = CobranzaFacturada(true);
+            string original = Regex.Match(XmlComprobantePago(cobranza), "TimbreFiscalDigital[^>]* UUID=\"([^\"]+)\"").Groups[1].Value;
+            Assert.NotEqual(string.Empty, original);
+
+            Enviar(Credito + "cobranzas-tit/sustituir-comprobante-pago?IdCobranza=" + cobranza, null);
+            string sustituto = XmlComprobantePago(cobranza);
+            Assert.Contains("TipoRelacion=\"04\"", sustituto);
+            Assert.Contains("UUID=\"" + original + "\"", sustituto);
+            string nuevo = Regex.Match(sustituto, "TimbreFiscalDigital[^>]* UUID=\"([^\"]+)\"").Groups[1].Value;
+            Assert.NotEqual(string.Empty, nuevo);
+            Assert.NotEqual(original, nuevo);
         }
 
         /// <summary>
