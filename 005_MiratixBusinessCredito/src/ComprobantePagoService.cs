@@ -117,6 +117,7 @@ namespace Miratix.Business.Credito
 
             //sustituir RFC del Emisor
             empresaInfo = empresaService.GetDetailFromCache(SucursalInfo.IdCompany);
+            comprobanteInfo.ComprobanteBase.IdEmpresa = SucursalInfo.IdCompany;
             contribuyenteInfo = contribuyenteService.GetDetailFromCache(empresaInfo.IdContribuyente);
             comprobanteInfo.ComprobanteBase.Emisor.RFC = contribuyenteInfo.RFC;
             comprobanteInfo.ComprobanteBase.Emisor.Nombre = contribuyenteInfo.RazonSocial;

@@ -407,6 +407,23 @@ namespace Miratix.Ventas.Tests
         }
 
         /// <summary>
+        /// El PDF del comprobante de pago timbrado al aplicar la cobranza sale con el formato de pagos de la empresa de la
+        /// sucursal (la 1), con su UUID; su concepto es la clave del SAT 84111506.
+        /// </summary>
+        [Fact]
+        public void Credito_PdfDelComprobantePagoSaleConElFormatoDeLaEmpresa()
+        {
+            Obtener("api/contabilidad/categorias-articulos/", "84111506", 0, new JObject { ["nombre"] = "Servicios de facturación" });
+            string cobranza = CobranzaFacturada(true);
+            string uuid = Regex.Match(XmlComprobantePago(cobranza), "TimbreFiscalDigital[^>]* UUID=\"([^\"]+)\"").Groups[1].Value;
+
+            JToken pdf = Leer(Credito + "cobranzas-tit/pdf-comprobante?idCobranza=" + cobranza);
+            string texto = client.GetStringAsync("file-server/" + ((string)pdf["uri"]).Replace('\\', '/')).Result;
+            Assert.StartsWith("%PDF", texto);
+            Assert.Contains(uuid, texto, StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
         /// El deudor tiene 15 días de crédito: la cuenta por cobrar vence a los 15 días. Aplicada, su saldo es el total;
         /// una cobranza parcial y otra por el resto la dejan en cero con dos pagos, y sale de las pendientes del deudor.
         /// </summary>
