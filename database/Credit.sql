@@ -3108,6 +3108,10 @@ insert into dbo.ParametrosConfiguracion ("Path", "Key", "Value")
 select 'Configuracion/Credito/Conceptos', 'VentaCredito', c."IdConcepto"::text from Credit.Conceptos c where c."Codigo" = 'VENTA_CREDITO' and c."IdSucursal" = 0
 on conflict do nothing;
 
+-- Informe del corte de caja (CajaFacade.GenerarPdfCorte): su ruta en el servidor de Reporting Services (System/Reports:ReportServerUrl)
+insert into dbo.ParametrosConfiguracion ("Path", "Key", "Value") values ('Configuracion/Credito/Cortes', 'Reporte', '/Credito/Corte')
+on conflict do nothing;
+
 -- Orígenes de la cola que el código encola por su TAG (JobBloqueoDeudores, JobEstadosCuentaFotografia), en el ensamblado
 -- Miratix.Business.Credito
 insert into dbo.Ensamblados ("Codigo", "IdEmpresa", "IdSucursal", "Nombre", "Ensamblado")

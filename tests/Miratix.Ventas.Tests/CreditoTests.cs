@@ -423,6 +423,19 @@ namespace Miratix.Ventas.Tests
             Assert.Contains(uuid, texto, StringComparison.OrdinalIgnoreCase);
         }
 
+        /// <summary>El PDF del corte abierto de una caja es el informe de cortes de Crédito del servidor de informes, con el corte.</summary>
+        [Fact]
+        public void Credito_PdfDelCorteSePideAlServidorDeInformes()
+        {
+            var (_, _, caja) = Cartera(0);
+            string corte = (string)Leer(Credito + "cajas/get-detail-id?itemID=" + caja)["idCorteActual"];
+
+            JToken pdf = Leer(Credito + "cajas/pdf-corte?idCorte=" + corte);
+            string texto = client.GetStringAsync("file-server/" + ((string)pdf["uri"]).Replace('\\', '/')).Result;
+            Assert.StartsWith("%PDF", texto);
+            Assert.Contains(corte, texto);
+        }
+
         /// <summary>
         /// El deudor tiene 15 días de crédito: la cuenta por cobrar vence a los 15 días. Aplicada, su saldo es el total;
         /// una cobranza parcial y otra por el resto la dejan en cero con dos pagos, y sale de las pendientes del deudor.
