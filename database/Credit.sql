@@ -3309,6 +3309,55 @@ language sql stable as $$
     left join Credit.CobranzasTit b on b."IdCuentaPorCobrarTit" = c."IdCuentaPorCobrarTit" and b."IdStatus" = 2
     where p."Origen" = 'DorrivanRefresquera' and c."FechaAfectacion" >= '2017-01-01' and c."FechaAfectacion" < '2018-02-01'
 $$;
+
+-- Saldos de los clientes de Dorrivan por importar a Onili (PedidoFacade.ImportarSaldos, por el origen de Dorrivan de la empresa; aquí la
+-- misma base): los pedidos a crédito (CondicionesPago C) de las transacciones que deja Dorrivan (Sales.PedidosTransacciones), la última
+-- vez que llegó cada uno, con la sucursal de su transacción y su vencimiento en la fecha de cobro. Importes del pedido: SubTotal (cantidad
+-- por precio), Descuento (cantidad por los cinco descuentos) e Impuestos (cantidad por el IVA, MontoImpV1); UUID, serie y folio del
+-- comprobante de Onili de su relación, si lo tiene. Dorrivan no deja aquí sus abonos: Abono 0 y UltimoAbono la fecha del pedido. La vista
+-- lee la función porque Sales se carga después de este archivo.
+create or replace function Credit.fxClientesSaldosImportarOnili()
+returns table ("IdDocumento" varchar, "Fecha" timestamp, "CodigoSucursal" varchar, "CodigoCliente" varchar, "Vencimiento" timestamp,
+    "UUID" varchar, "ReferenciaAlf" varchar, "ReferenciaNum" bigint, "SubTotal" numeric, "Descuento" numeric, "Impuestos" numeric,
+    "Abono" numeric, "UltimoAbono" timestamp) language sql stable as $$
+    select distinct on (p.id, p.fecha) p.id, p.fecha, t."Sucursal", p.cliente, coalesce(p.cobro, t."FechaCobro"::timestamp),
+           coalesce(k."UUID", ''), coalesce(k."Serie", ''), coalesce(k."Folio", 0), d.subtotal, d.descuento, d.impuestos, 0::numeric, p.fecha
+    from Sales.PedidosTransacciones t
+    cross join unnest(xpath('/P/PT', nullif(t."Transaccion", '')::xml)) x(pt)
+    cross join lateral (select (xpath('/PT/@IdDocumento', x.pt))[1]::text::varchar as id, (xpath('/PT/@Fecha', x.pt))[1]::text::timestamp as fecha,
+                               (xpath('/PT/@CodigoCliente', x.pt))[1]::text::varchar as cliente, (xpath('/PT/@FechaCobro', x.pt))[1]::text::timestamp as cobro,
+                               (xpath('/PT/@CondicionesPago', x.pt))[1]::text as condiciones) p
+    cross join lateral (select coalesce(sum(r.cantidad * r.precio), 0) as subtotal, coalesce(sum(r.cantidad * r.descuento), 0) as descuento,
+                               coalesce(sum(r.cantidad * r.iva), 0) as impuestos
+                        from (select (xpath('/PD/@Cantidad', pd))[1]::text::numeric as cantidad, (xpath('/PD/@PrecioUnitario', pd))[1]::text::numeric as precio,
+                                     (select sum((xpath('/PD/@MontoDesc' || n, pd))[1]::text::numeric) from generate_series(1, 5) n) as descuento,
+                                     (xpath('/PD/@MontoImpV1', pd))[1]::text::numeric as iva
+                              from unnest(xpath('/PT/PD', x.pt)) pd) r) d
+    left join lateral (select c."UUID", c."Serie", c."Folio"
+                       from unnest(xpath('/P/PT', nullif(t."Relacion", '')::xml)) rel(pt)
+                       cross join unnest(xpath('/PT/DP/@IdComprobanteOnili', rel.pt)) dp(id)
+                       join Accounting.Comprobantes c on c."IdComprobante" = dp.id::text
+                       where (xpath('/PT/@IdPedidoTit', rel.pt))[1]::text = p.id
+                       limit 1) k on true
+    where p.condiciones = 'C'
+    order by p.id, p.fecha, t."IdPedidoTransaccion" desc
+$$;
+
+create or replace view Credit.vwClientesSaldosImportarOnili as select * from Credit.fxClientesSaldosImportarOnili();
+
+-- Cuentas por cobrar de pedidos de Dorrivan por recalcular (PedidoFacade.ImportarSaldosRecalcular lee las de Reprocesado = 0, rehace su
+-- detalle desde el pedido y las marca Reprocesado): su pedido, su total y saldo, y su estatus y paso, que vuelven al terminar. La lista
+-- la arma quien pide el recálculo: ningún trabajo la escribe.
+create table if not exists Credit.CuentasPorCobrarTitRecalculos (
+    "IdCuentaPorCobrarTit" varchar(18) primary key references Credit.CuentasPorCobrarTit on delete cascade,
+    "IdDocumentoRef" varchar(50) not null default '',
+    "FechaDocumentoRef" date not null,
+    "Total" numeric(18,4) not null default 0,
+    "Saldo" numeric(18,4) not null default 0,
+    "IdStatus" integer not null,
+    "IdWorkflowStep" integer not null,
+    "Reprocesado" boolean not null default false
+);
 -- ==== Distribución (007) ====
 -- Documentos de crédito del documento que originó una cuenta por cobrar cancelada (JobCancelarFacturasRechazadas y JobCancelarFacturasLote,
 -- con condiciones de pago 'C'): sus cuentas por cobrar salen de las facturas de crédito que las agrupan, y la factura que queda sin

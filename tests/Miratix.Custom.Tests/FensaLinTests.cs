@@ -193,6 +193,63 @@ namespace Miratix.Custom.Tests
         }
 
         /// <summary>
+        /// Importar los saldos de Dorrivan (empresa 1, DorrivanZalteza): el pedido a crédito que Dorrivan dejó para un cliente de
+        /// la sucursal 1, sin abonos, queda como cuenta por cobrar aplicada de su deudor por su total (10 piezas a 12.50 más IVA),
+        /// en un renglón con el pedido como documento de referencia; importar otra vez no la repite. Puesta en la lista de
+        /// recálculo, el recálculo rehace su detalle con el renglón del pedido, conserva el total y el estatus y la marca.
+        /// </summary>
+        [Fact]
+        public void Dorrivan_ImportarSaldosDejaLaCuentaPorCobrarDelPedidoACredito()
+        {
+            Sql("INSERT INTO Accounting.Impuestos (IdImpuesto, Codigo, IdEmpresa, IdSucursal, Nombre, ValorFijo, Factor, Traslado) VALUES (2, 'IVA-2', 1, 2, 'IVA', 0.16, 'Tasa', @t) ON CONFLICT DO NOTHING", ("@t", true));
+            foreach (string divisa in new[] { "100, 'MXN', 1, 0", "100, 'MXN', 1, 100" })
+                Sql("INSERT INTO Accounting.Divisas (IdDivisa, Codigo, IdEmpresa, IdSucursal, Nombre, Decimales) VALUES (" + divisa + ", 'Peso mexicano', 2) ON CONFLICT DO NOTHING");
+            var contable = (JObject)Leer(client, "api/contabilidad/sucursales/get-detail-id?itemID=1");
+            contable.Merge(new JObject { ["idCompany"] = 1, ["idBranch"] = 1 });
+            string sucursal = (string)Enviar(client, "api/contabilidad/sucursales/update", contable)["code"];
+            Alta("api/credito/sucursales/", new JObject { ["code"] = sucursal, ["idCompany"] = 1, ["idBranch"] = 1 });
+            string cliente = Codigo("C");
+            int idVentas = (int)Alta("api/ventas/clientes/", new JObject { ["code"] = cliente, ["nombre"] = "Abarrotes", ["idCompany"] = 1, ["idBranch"] = 1,
+                ["deudor"] = new JObject { ["code"] = cliente, ["nombre"] = "Abarrotes" } })["identity"];
+            Sql("INSERT INTO Distribution.Clientes (Codigo, IdEmpresa, IdSucursal, IdClienteVentas) VALUES (@c, 1, 1, @v)", ("@c", cliente), ("@v", idVentas));
+            JToken tipo = Alta("api/inventario/unidades-medida-tipo/", new JObject { ["code"] = Codigo("T"), ["nombre"] = "Unidad", ["idCompany"] = 1, ["idBranch"] = 1 })["identity"];
+            int unidad = (int)Alta("api/inventario/unidades-medida/", new JObject { ["code"] = Codigo("U"), ["nombre"] = "Pieza", ["abreviatura"] = "PZA",
+                ["idUnidadMedidaTipo"] = tipo, ["base"] = true, ["factor"] = 1, ["idCompany"] = 1, ["idBranch"] = 1 })["identity"];
+
+            string hoy = DateTime.Today.ToString("yyyy-MM-dd"), pedido = "0001" + Codigo("").Substring(0, 8) + "03";
+            Sql("INSERT INTO Sales.PedidosTransacciones (Sucursal, FechaCobro, Origen, Tipo, Transaccion) VALUES (@s, @f, 'DorrivanZalteza', 'N', @x)",
+                ("@s", sucursal), ("@f", DateTime.Today), ("@x", "<P><PT IdDocumento='" + pedido + "' Fecha='" + hoy + "' CodigoCliente='" + cliente +
+                "' CondicionesPago='C' OrdenCompra='' FechaOrdenCompra='" + hoy + "' FechaEntrega='" + hoy + "' FechaCobro='" + hoy + "' Preventa='P1' Reparto='R1'>" +
+                "<PD CodigoItem='REF600' DescripcionItem='Refresco 600 ml' CantidadPTA='0' CantidadCAR='0' CantidadREC='0' Cantidad='10' PrecioUnitario='12.5'" +
+                " PorcDescuento1='0' PorcDescuento2='0' PorcDescuento3='0' PorcDescuento4='0' PorcDescuento5='0' MontoDesc1='0' MontoDesc2='0' MontoDesc3='0'" +
+                " MontoDesc4='0' MontoDesc5='0' PorcImpV1='0.16' PorcImpV2='0' MontoImpV1='2' MontoImpV2='0' MontoIEPS='0' PrecioGenerico='0' Litros='6'" +
+                " CategoriaFiscal='50202301' IdUnidadMedida_Onili='" + unidad + "' EAN='7501000000001'/></PT></P>"));
+
+            const string Ruta = "api/custom/zalteza/credito/cuentasPorCobrar/";
+            Leer(client, Ruta + "importar-saldos?IdEmpresa=1");
+            Leer(client, Ruta + "importar-saldos?IdEmpresa=1");
+
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Credit.CuentasPorCobrarTit WHERE IdDocumentoRef = @p", ("@p", pedido))));
+            JToken cuenta = Leer(client, "api/credito/cuentas-por-cobrar-tit/get-detail?documentID=" + Sql("SELECT IdCuentaPorCobrarTit FROM Credit.CuentasPorCobrarTit WHERE IdDocumentoRef = @p", ("@p", pedido)));
+            Assert.Equal(145m, (decimal)cuenta["total"]);
+            Assert.Equal(145m, (decimal)cuenta["saldo"]);
+            Assert.Equal(2, (int)cuenta["status"]);
+            Assert.Equal(1m, (decimal)cuenta["details"].Single()["cantidad"]);
+
+            string id = (string)cuenta["identity"];
+            Sql("INSERT INTO Credit.CuentasPorCobrarTitRecalculos (IdCuentaPorCobrarTit, IdDocumentoRef, FechaDocumentoRef, Total, Saldo, IdStatus, IdWorkflowStep) " +
+                "SELECT IdCuentaPorCobrarTit, IdDocumentoRef, FechaDocumentoRef, Total, Saldo, IdStatus, IdWorkflowStep FROM Credit.CuentasPorCobrarTit WHERE IdCuentaPorCobrarTit = @i", ("@i", id));
+            Enviar(client, Ruta + "importar-saldos-recalcular?idEmpresa=1", null);
+            Assert.True((bool)Sql("SELECT Reprocesado FROM Credit.CuentasPorCobrarTitRecalculos WHERE IdCuentaPorCobrarTit = @i", ("@i", id)));
+            cuenta = Leer(client, "api/credito/cuentas-por-cobrar-tit/get-detail?documentID=" + id);
+            Assert.Equal(145m, (decimal)cuenta["total"]);
+            Assert.Equal(2, (int)cuenta["status"]);
+            JToken renglon = cuenta["details"].Single();
+            Assert.Equal(10m, (decimal)renglon["cantidad"]);
+            Assert.Equal("Refresco 600 ml", (string)renglon["descripcionConcepto"]);
+        }
+
+        /// <summary>
         /// Las transferencias enviadas en días anteriores se reciben solas (lo recibido es lo enviado) y quedan anotadas; la
         /// enviada hoy sigue en tránsito.
         /// </summary>
