@@ -334,3 +334,16 @@ on conflict do nothing;
 -- Origen de las notificaciones de error del timbrado de pedidos de Dorrivan (JobGenerar, JobTimbar)
 insert into dbo.MensajesOrigenes ("Codigo", "IdEmpresa", "IdSucursal", "Nombre", "Categoria")
 values ('TIMB_PEDIDO_DORRIVAN', 1, 0, 'Timbrado de pedidos de Dorrivan', 'FensaLin') on conflict do nothing;
+
+-- ==== Distribución (007): origen 36 de la cola ====
+-- PedidoService.EncolarPedidosDispositivo encola los pedidos descargados de un dispositivo con el origen 36, fijo en el código;
+-- JobPedidosDispositivo los guarda y aplica. Va al final, con los demás orígenes ya dados de alta: el que el orden de carga dejó
+-- en el 36 (DORRIVAN_TIMBRAR_NOTA) pasa al siguiente número libre.
+update dbo.JobOrigenes set "IdJobOrigen" = nextval(pg_get_serial_sequence('dbo.joborigenes', 'IdJobOrigen'))
+where "IdJobOrigen" = 36 and "Codigo" <> 'DISTRIBUTION_PEDIDOS_DISPOSITIVO';
+insert into dbo.JobOrigenes ("IdJobOrigen", "Codigo", "IdEmpresa", "IdSucursal", "Nombre", "IdEnsamblado", "Clase", "MaxReintentos") overriding system value
+select 36, 'DISTRIBUTION_PEDIDOS_DISPOSITIVO', 1, 1, 'Pedidos descargados de los dispositivos', e."IdEnsamblado",
+    'Miratix.Business.Distribucion.JobPedidosDispositivo', 0
+from dbo.Ensamblados e where e."Ensamblado" = 'Miratix.Business.Distribucion'
+order by e."IdEnsamblado" limit 1
+on conflict do nothing;

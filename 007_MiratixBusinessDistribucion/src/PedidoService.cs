@@ -32,7 +32,7 @@ namespace Miratix.Business.Distribucion
             StoredProcedure spLog = new StoredProcedure("dbo", "JobQueueINS", Connection, Transaction);
             spLog.Parameters.Add("@IdJobQueue", DbType.Int32, ParameterDirection.InputOutput).Value = 0;
             spLog.Parameters.Add("@IdJobOrigen", DbType.Int32).Value = 36;
-            spLog.Parameters.Add("@Referencia ", DbType.String).Value = "IdRuta=" + IdRuta + "-Fecha =[" + Fecha.ToShortDateString() + "]";
+            spLog.Parameters.Add("@Referencia", DbType.String).Value = "IdRuta=" + IdRuta + "-Fecha =[" + Fecha.ToShortDateString() + "]";
             spLog.Parameters.Add("@FechaReferencia", DbType.DateTime).Value = Fecha.ToShortDateString();
             spLog.Parameters.Add("@FechaProgramada", DbType.DateTimeOffset).Value = DateTime.Now;
             spLog.Parameters.Add("@Parametros", DbType.String).Value = JSONPedidos;

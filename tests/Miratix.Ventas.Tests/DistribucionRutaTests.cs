@@ -126,6 +126,48 @@ namespace Miratix.Ventas.Tests
             Assert.Equal(2, (int)DistribucionBase.Escalar("SELECT x.IdStatus FROM Credit.CuentasPorCobrarTit x WHERE x.IdDocumentoRef = @v", ("@v", venta)));
         }
 
+        /// <summary>
+        /// Dos pedidos descargados del dispositivo (con su precio de 99) se encolan con el origen 36; el ejecutor de la cola
+        /// los tasa con los precios del servidor, los guarda y los aplica (cargados).
+        /// </summary>
+        [Fact]
+        public void PedidosDelDispositivo_SeEncolanYSeGuardanAplicadosConLosPreciosDelServidor()
+        {
+            int idRuta = DistribucionBase.Id(d.RutaReparto());
+            string referencia = DistribucionBase.Codigo();
+            var pedidos = new JArray(new[] { 4m, 6m }.Select(cantidad => new JObject
+            {
+                ["idSucursal"] = 1, ["idCliente"] = d.Cliente, ["idRutaPreventa"] = d.RutaPreventa, ["idRutaReparto"] = idRuta, ["idFormaVenta"] = d.FormaVenta,
+                ["idTipoPago"] = d.TipoPago, ["fechaEntrega"] = DateTimeOffset.Now, ["referencia"] = referencia,
+                ["details"] = new JArray(new JObject
+                {
+                    ["ID"] = 0, ["State"] = "ADDED", ["IdProducto"] = d.Producto, ["IdUnidadMedida"] = d.Pieza, ["CantidadPTA"] = cantidad, ["CantidadVTA"] = cantidad,
+                    ["PrecioUnitario"] = 99
+                })
+            }));
+            DateTimeOffset ahora = DateTimeOffset.Now;
+            d.Enviar(HttpMethod.Post, Pedidos + "encolar-pedidos-dispositivo", new JObject { ["IdRuta"] = idRuta, ["Fecha"] = hoy, ["Pedidos"] = pedidos.ToString() });
+
+            string lista = "api/kernel/queue/job-sources/job-list-id?idJobOrigen=36&fechaInicial=" + Uri.EscapeDataString(ahora.AddMinutes(-1).ToString("o")) +
+                "&fechaFinal=" + Uri.EscapeDataString(ahora.AddMinutes(10).ToString("o"));
+            JToken trabajo = Esperar(() => ((JArray)d.Enviar(HttpMethod.Get, lista, null)).FirstOrDefault(j => ((string)j["referencia"]).StartsWith("IdRuta=" + idRuta + "-")),
+                j => j != null && ((bool)j["completado"] || (int)j["cantidadErrores"] > 0), "se procesan los pedidos del dispositivo");
+            Assert.True((bool)trabajo["completado"], trabajo.ToString());
+
+            // El precio del servidor: el que da Ventas al artículo del producto para el cliente del pedido, la empresa y la zona de venta
+            // de la sucursal
+            int articulo = (int)d.Enviar(HttpMethod.Get, "api/distribucion/productos/get-detail-id?itemID=" + d.Producto, null)["articulo"]["identity"];
+            int zona = (int)d.Enviar(HttpMethod.Get, "api/ventas/sucursales/get-detail-id?itemID=1", null)["idZonaVenta"];
+            decimal precio = (decimal)d.Enviar(HttpMethod.Get, "api/ventas/articulos/precio-cliente?idArticulo=" + articulo + "&idCliente=" + d.Cliente +
+                "&idEmpresa=1&idZonaVenta=" + zona, null)["precioBase"];
+            Assert.NotEqual(99m, precio);
+            Assert.Equal(2L, Convert.ToInt64(DistribucionBase.Escalar("SELECT COUNT(*) FROM Distribution.Pedidos WHERE Referencia = @r AND IdWorkflowStep = 2",
+                ("@r", referencia))));
+            Assert.Equal(new[] { precio, precio }, Enumerable.Range(0, 2).Select(i => Convert.ToDecimal(DistribucionBase.Escalar("SELECT x.PrecioUnitario FROM " +
+                "Distribution.PedidosDet x JOIN Distribution.Pedidos p ON p.IdPedido = x.IdPedido WHERE p.Referencia = @r AND x.CantidadPTA = @c",
+                ("@r", referencia), ("@c", i == 0 ? 4m : 6m)))));
+        }
+
         [Fact]
         public void CierreDeConteo_UnaVezPorDia()
         {
