@@ -153,6 +153,11 @@ begin
         end loop;
     end loop;
 end $do$;
+-- Los recibos que genera el cálculo de la nómina (NominaService.GenerarRecibosNomina) van en la divisa 100, el peso mexicano
+-- (así lo dice también PedidoService de FensaLin); el comprobante la busca además por su código MXN en la sucursal 0.
+insert into Accounting.Divisas ("IdDivisa", "Codigo", "IdEmpresa", "IdSucursal", "Nombre", "Decimales") values (100, 'MXN', 1, 0, 'Peso mexicano', 2)
+on conflict do nothing;
+select setval(pg_get_serial_sequence('accounting.divisas', 'IdDivisa'), (select max("IdDivisa") from Accounting.Divisas));
 -- ==== Contabilidad: comprobantes fiscales (004) ====
 -- Tipos de documento que los servicios buscan por su etiqueta. El comprobante fiscal no avanza por pasos (se activa al
 -- guardarse); la cancelación va APLICAR (manda la cancelación al SAT) y de ahí AUTORIZAR o RECHAZAR.

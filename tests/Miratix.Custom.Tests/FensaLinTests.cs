@@ -140,7 +140,7 @@ namespace Miratix.Custom.Tests
 
         /// <summary>
         /// La transacción del día que deja Dorrivan para la sucursal genera, por la cola (embotelladora), la cuenta por cobrar
-        /// facturada del pedido: 10 piezas a 12.50 más IVA (los Id fijos del código: IVA 2 y peso 100); la transacción queda
+        /// facturada del pedido: 10 piezas a 12.50 más IVA (los Id fijos del código: IVA 2 y peso 100, sembrado); la transacción queda
         /// procesada y el pedido ligado con su cuenta por cobrar y su comprobante. Un segundo pedido de un cliente que no está
         /// en Onili queda con su error y no detiene al primero; dado de alta el cliente, JobGenerarPedido genera ese pedido, y
         /// JobTimbrarPedido vuelve a timbrar los del día.
@@ -150,8 +150,6 @@ namespace Miratix.Custom.Tests
         {
             var (sucursal, unidad) = SucursalQueFactura();
             Sql("INSERT INTO Accounting.Impuestos (IdImpuesto, Codigo, IdEmpresa, IdSucursal, Nombre, ValorFijo, Factor, Traslado) VALUES (2, 'IVA-2', 1, 2, 'IVA', 0.16, 'Tasa', @t) ON CONFLICT DO NOTHING", ("@t", true));
-            foreach (string divisa in new[] { "100, 'MXN', 1, 0", "100, 'MXN', 1, 100", "DEFAULT, 'MXN', 1, 0" })
-                Sql("INSERT INTO Accounting.Divisas (IdDivisa, Codigo, IdEmpresa, IdSucursal, Nombre, Decimales) VALUES (" + divisa + ", 'Peso mexicano', 2) ON CONFLICT DO NOTHING");
             void Cliente(string codigo) => Alta("api/ventas/clientes/", new JObject { ["code"] = codigo, ["nombre"] = "Abarrotes", ["idCompany"] = 1,
                 ["idBranch"] = sucursal["identity"], ["deudor"] = new JObject { ["code"] = codigo, ["nombre"] = "Abarrotes", ["diasCredito"] = 7 } });
             string cliente = Codigo("C"), nuevo = Codigo("C");

@@ -3,6 +3,8 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Net.Http;
 using System.Runtime.CompilerServices;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using Newtonsoft.Json.Linq;
@@ -29,6 +31,7 @@ namespace Miratix.RH.Tests
         public readonly string Compania, Clase, TipoNomina, Ip, Ana, Luis;
         public readonly int IdEmpresaAdam, IdCompania, IdClase, IdChecador, IdTurno, IdAna, IdLuis, IdTareaImportacion;
         private int conceptoFicha;
+        private bool timbra;
 
         /// <summary>La cola se revisa cada 2 s en las pruebas (Program.cs lo lee antes de construir el host).</summary>
         [ModuleInitializer]
@@ -120,6 +123,61 @@ namespace Miratix.RH.Tests
             int puesto = Id(Guardar("api/rh/puesto/", new JObject { ["nombre"] = "Auxiliar", ["idPadre"] = 0, ["idDepartamento"] = departamento, ["idRiesgoPuesto"] = riesgo }));
             int plaza = Id(Guardar("api/rh/plazas/", new JObject { ["nombre"] = "Auxiliar " + S, ["idPuesto"] = puesto }));
             Sql("UPDATE RH.Empleados SET IdPlaza = @p0, IdTipoRegimen = @p1 WHERE IdEmpleado IN (@p2, @p3)", plaza, regimen, IdAna, IdLuis);
+        }
+
+        /// <summary>
+        /// Lo que el timbrado de los recibos pide, una vez por corrida: un CSD de prueba (RSA autofirmado, número de serie de 20
+        /// dígitos en ASCII, llave PKCS#8 cifrada) y su serie como serie de nómina de la sucursal contable 1, el código postal de la
+        /// sucursal 1 (lugar de expedición) y la empresa 1 que emite con RFC y régimen de pruebas, timbra con el PAC DIGIBOX (el
+        /// sustituto stubs/Timbrado) e imprime los recibos con un formato.
+        /// </summary>
+        public void Timbrado()
+        {
+            lock (Candado)
+            {
+                if (timbra)
+                    return;
+                int certificado;
+                using (RSA llave = RSA.Create(2048))
+                {
+                    var solicitud = new CertificateRequest("CN=EMPRESA DE PRUEBA EPR010101AB1", llave, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+                    byte[] cer = solicitud.Create(solicitud.SubjectName, X509SignatureGenerator.CreateForRSA(llave, RSASignaturePadding.Pkcs1), DateTimeOffset.Now.AddDays(-1),
+                        DateTimeOffset.Now.AddYears(2), Encoding.ASCII.GetBytes("3000100000040000" + RandomNumberGenerator.GetInt32(1000, 9999))).RawData;
+                    byte[] key = llave.ExportEncryptedPkcs8PrivateKey("12345678a", new PbeParameters(PbeEncryptionAlgorithm.Aes256Cbc, HashAlgorithmName.SHA256, 1000));
+                    certificado = Id(Guardar("api/contabilidad/cfd-certificados/", new JObject
+                    {
+                        ["nombre"] = "CSD de prueba", ["passwordPK"] = "12345678a", ["certificado"] = Archivo(cer, "cer", "accounting-certificados"),
+                        ["llavePrivada"] = Archivo(key, "key", "accounting-certificados")
+                    }));
+                }
+                var sucursal = (JObject)Enviar(HttpMethod.Get, "api/contabilidad/sucursales/get-detail-id?itemID=1", null);
+                sucursal["idSerieNomina"] = Id(Guardar("api/contabilidad/cfdseries/", new JObject { ["idCFDCertificado"] = certificado }));
+                Enviar(HttpMethod.Post, "api/contabilidad/sucursales/update", sucursal);
+
+                var domicilio = (JObject)Enviar(HttpMethod.Get, "api/kernel/security/sucursales/get-detail-id?itemID=1", null);
+                domicilio["domicilio"]["codigoPostal"] = "06000";
+                Enviar(HttpMethod.Post, "api/kernel/security/sucursales/update", domicilio);
+
+                var empresa = (JObject)Enviar(HttpMethod.Get, "api/contabilidad/empresas/get-detail-id?itemID=1", null);
+                empresa["idRegimenFiscal"] = 601;
+                empresa["idPac"] = Enviar(HttpMethod.Get, "api/contabilidad/pacs/search-keyword?idBranch=1&keyword=DIGIBOX", null).First(p => (string)p["codigo"] == "DIGIBOX")["id"];
+                empresa["idFormatoReciboNomina"] = Id(Guardar("api/kernel/general/formatos/", new JObject
+                {
+                    ["nombre"] = "Recibo de nómina", ["archivo"] = Archivo(Encoding.UTF8.GetBytes("<Report xmlns=\"http://schemas.microsoft.com/sqlserver/reporting/2008/01/reportdefinition\" />"),
+                        "rdlc", "dbo-Formatos")
+                }));
+                var contribuyente = (JObject)empresa["contribuyente"];
+                contribuyente.Merge(new JObject { ["rfc"] = "EPR010101AB1", ["razonSocial"] = "Empresa de Prueba SA de CV", ["idCompany"] = 1, ["idBranch"] = 1 });
+                if ((string)contribuyente["code"] == string.Empty)
+                    contribuyente["code"] = "EMP-EPR010101AB1";
+                Enviar(HttpMethod.Post, "api/contabilidad/empresas/update", empresa);
+                timbra = true;
+            }
+        }
+
+        private static JObject Archivo(byte[] contenido, string extension, string dueno)
+        {
+            return new JObject { ["_id"] = "", ["owner"] = dueno, ["contentType"] = "binary", ["extension"] = extension, ["content"] = Convert.ToBase64String(contenido) };
         }
 
         /// <summary>Ficha de cargo en borrador a Ana por un préstamo, a descontar en el periodo 11.</summary>
