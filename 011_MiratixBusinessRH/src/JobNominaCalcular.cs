@@ -19,8 +19,8 @@ namespace Miratix.Business.RH
             string idNomina = jobInfo["idNomina"].ToString();
             string proceso = jobInfo["proceso"].ToString();
 
-            // Only "Calcular" triggers a calculation. Other process values complete without
-            // action.
+            // "Calcular" triggers a calculation and "Timbrar" stamps the run's receipts. Other
+            // process values complete without action.
             if(proceso == "Calcular")
             {
                 var nomina = new NominaFacade();
@@ -28,6 +28,8 @@ namespace Miratix.Business.RH
             }
             else if (proceso == "Timbrar")
             {
+                var nomina = new NominaFacade();
+                nomina.TimbrarNomina(job.Session.SessionID, idNomina);
             }
         }
 

@@ -50,6 +50,44 @@ namespace Miratix.Business.RH
         }
 
         /// <summary>
+        /// Timbra los recibos de la nómina (los que GenerarRecibosNomina le ligó), cada uno como su paso
+        /// INVOICE en recibos-nominas/next-step: en su propia transacción, así un recibo que falla no
+        /// deshace los ya timbrados.
+        /// </summary>
+        public void TimbrarNomina(Guid sessionID, string idNomina)
+        {
+            try
+            {
+                Connection = DataServices.OpenConnection();
+                NominaService Service = new NominaService(sessionID, Connection, Transaction);
+                NominaInfo nomina = Service.GetDetail(idNomina);
+                nomina.Empleados.ForEach(empleado =>
+                {
+                    Transaction = Connection.BeginTransaction();
+                    try
+                    {
+                        ReciboNominaService reciboSvc = new ReciboNominaService(sessionID, Connection, Transaction);
+                        reciboSvc.NextStep(empleado.IdReciboNomina, "INVOICE");
+                        Transaction.Commit();
+                    }
+                    catch (Exception ex)
+                    {
+                        Transaction.Rollback();
+                        throw ex;
+                    }
+                });
+            }
+            catch (Exception ex)
+            {
+                HandlException(ex);
+            }
+            finally
+            {
+                DataServices.CloseConnection(Connection);
+            }
+        }
+
+        /// <summary>
         /// Only records the calculation request for later processing; the commit makes the queued
         /// entry visible to whatever consumes the queue.
         /// </summary>
