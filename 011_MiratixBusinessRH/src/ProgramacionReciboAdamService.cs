@@ -294,8 +294,8 @@ namespace Miratix.Business.RH
             {
                 ProgramacionReciboAdamInfo _info = this.GetDetail(idProgramacion);
                 // The file name comes from the schedule's Observacion. It is resolved on disk
-                // under the file server's pdf\recibo folder.
-                string ruta = Server.FileServerPath + @"\pdf\recibo\" + _info.Observacion;
+                // under the file server's pdf/recibo folder, where DownloadRecibo writes it.
+                string ruta = Path.Combine(Server.FileServerPath, "pdf", "recibo", _info.Observacion);
                 if (File.Exists(ruta))
                 {
                     return File.ReadAllBytes(ruta);

@@ -128,8 +128,8 @@ namespace Miratix.RH.Tests
         /// <summary>
         /// Lo que el timbrado de los recibos pide, una vez por corrida: un CSD de prueba (RSA autofirmado, número de serie de 20
         /// dígitos en ASCII, llave PKCS#8 cifrada) y su serie como serie de nómina de la sucursal contable 1, el código postal de la
-        /// sucursal 1 (lugar de expedición) y la empresa 1 que emite con RFC y régimen de pruebas, timbra con el PAC DIGIBOX (el
-        /// sustituto stubs/Timbrado) e imprime los recibos con un formato.
+        /// sucursal 1 (lugar de expedición), la empresa 1 que emite en pesos con RFC y régimen de pruebas, timbra con el PAC DIGIBOX
+        /// (el sustituto stubs/Timbrado) e imprime los recibos con un formato, y el banco de la empresa de ADAM.
         /// </summary>
         public void Timbrado()
         {
@@ -160,6 +160,7 @@ namespace Miratix.RH.Tests
 
                 var empresa = (JObject)Enviar(HttpMethod.Get, "api/contabilidad/empresas/get-detail-id?itemID=1", null);
                 empresa["idRegimenFiscal"] = 601;
+                empresa["idDivisa"] = 100;
                 empresa["idPac"] = Enviar(HttpMethod.Get, "api/contabilidad/pacs/search-keyword?idBranch=1&keyword=DIGIBOX", null).First(p => (string)p["codigo"] == "DIGIBOX")["id"];
                 empresa["idFormatoReciboNomina"] = Id(Guardar("api/kernel/general/formatos/", new JObject
                 {
@@ -171,6 +172,10 @@ namespace Miratix.RH.Tests
                 if ((string)contribuyente["code"] == string.Empty)
                     contribuyente["code"] = "EMP-EPR010101AB1";
                 Enviar(HttpMethod.Post, "api/contabilidad/empresas/update", empresa);
+
+                var adam = (JObject)Enviar(HttpMethod.Get, "api/rh/empresas-adam/get-detail-id?itemID=" + IdEmpresaAdam, null);
+                adam["banco"] = Id(Guardar("api/contabilidad/bancos/", new JObject { ["nombre"] = "Banamex", ["codigoFiscal"] = "002" }));
+                Enviar(HttpMethod.Post, "api/rh/empresas-adam/update", adam);
                 timbra = true;
             }
         }

@@ -118,11 +118,12 @@ namespace Miratix.Web.Controllers.RH
         [Route("recibos-to-download")]
         public Byte[] GetReciboToDownload(String idProgramacion)
         {
-            // This action never uses idProgramacion and always returns null.
+            // Answers the bytes of the file that the schedule's download job made (the one
+            // recibos-to-download-path names).
             try
             {
-                
-                return null;
+                Facade = new ProgramacionReciboAdamFacade();
+                return Facade.GetRecibosToDownload(SessionID, idProgramacion);
             }
             catch (Exception ex)
             {
