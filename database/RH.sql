@@ -639,20 +639,20 @@ create table if not exists RH.DocumentosTipos (
 
 create or replace function RH.DocumentosTiposUPD(
     INOUT Id integer, Codigo varchar, IdEmpresa integer, IdSucursal integer, UserUpdate integer, PCUpdate varchar,
-    Nombre varchar
+    Nombre varchar, Proceso varchar default null
 ) returns integer language plpgsql as $$
 #variable_conflict use_variable
 begin
     if Id = 0 then
         insert into RH.DocumentosTipos (
-            "Codigo", "IdEmpresa", "IdSucursal", "PCUpdate", "UserCreate", "UserUpdate", "Nombre")
+            "Codigo", "IdEmpresa", "IdSucursal", "PCUpdate", "UserCreate", "UserUpdate", "Nombre", "Proceso")
         values (
-            Codigo, IdEmpresa, IdSucursal, PCUpdate, UserUpdate, UserUpdate, coalesce(Nombre, ''))
+            Codigo, IdEmpresa, IdSucursal, PCUpdate, UserUpdate, UserUpdate, coalesce(Nombre, ''), coalesce(Proceso, ''))
         returning "IdDocumentoTipo" into Id;
     else
         update RH.DocumentosTipos set
             "Codigo" = Codigo, "IdEmpresa" = IdEmpresa, "IdSucursal" = IdSucursal, "UserUpdate" = UserUpdate,
-            "PCUpdate" = PCUpdate, "LastUpdate" = localtimestamp, "Nombre" = coalesce(Nombre, '')
+            "PCUpdate" = PCUpdate, "LastUpdate" = localtimestamp, "Nombre" = coalesce(Nombre, ''), "Proceso" = coalesce(Proceso, '')
         where "IdDocumentoTipo" = Id;
     end if;
 end $$;
@@ -694,10 +694,10 @@ returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "Activo" boolea
     from RH.DocumentosTipos where "IdSucursal" = $2 or $2 = 0
 $$;
 
--- También la lee DocumentoTipoService.BuscarDocumentoTipo como DocumentoTipoInfo ("Identity", "Code").
+-- También la lee DocumentoTipoService.BuscarDocumentoTipo como DocumentoTipoInfo ("Identity", "Code"), que filtra por "Proceso".
 create or replace function RH.fxDocumentosTiposSearch(IdSucursal integer, Keyword varchar)
-returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "Identity" integer, "Code" varchar) language sql as $$
-    select "IdDocumentoTipo", "Codigo", "Nombre", "IdDocumentoTipo", "Codigo" from RH.DocumentosTipos
+returns table ("ID" integer, "Codigo" varchar, "Nombre" varchar, "Identity" integer, "Code" varchar, "Proceso" varchar) language sql as $$
+    select "IdDocumentoTipo", "Codigo", "Nombre", "IdDocumentoTipo", "Codigo", "Proceso" from RH.DocumentosTipos
     where ("IdSucursal" = $1 or $1 = 0) and ("Codigo" ilike '%' || $2 || '%' or "Nombre" ilike '%' || $2 || '%')
 $$;
 

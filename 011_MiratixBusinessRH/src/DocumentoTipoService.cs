@@ -70,11 +70,13 @@ namespace Miratix.Business.RH
         {
             base.GetDetail(idDocumentoTipo, documentoTipo, checkStatus);
             documentoTipo.Nombre = ItemInfo["Nombre"].ToString();
+            documentoTipo.Proceso = ItemInfo["Proceso"].ToString();
         }
 
         public override DocumentoTipoInfo Update(DocumentoTipoInfo documentoTipo)
         {
             SPUpdate.Parameters.Add("@Nombre", DbType.String).Value = documentoTipo.Nombre;
+            SPUpdate.Parameters.Add("@Proceso", DbType.String).Value = documentoTipo.Proceso;
             return base.Update(documentoTipo);
         }
 

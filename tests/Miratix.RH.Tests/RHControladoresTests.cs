@@ -109,6 +109,17 @@ namespace Miratix.RH.Tests
             e.Error(HttpMethod.Get, r + "get-detail?documentID=" + id, null);
         }
 
+        /// <summary>El tipo de documento se guarda con el proceso que lo pide y la búsqueda por proceso lo encuentra.</summary>
+        [Fact]
+        public void TipoDeDocumentoSeBuscaPorSuProceso()
+        {
+            string codigo = e.Codigo();
+            int id = RHEntorno.Id(e.Guardar("api/rh/documentos-tipos/", new JObject { ["code"] = codigo, ["nombre"] = "Acta de nacimiento", ["proceso"] = "EMPLEADO" }));
+            Assert.Equal("EMPLEADO", (string)e.Enviar(HttpMethod.Get, "api/rh/documentos-tipos/get-detail-id?itemID=" + id, null)["proceso"]);
+            JToken encontrado = Assert.Single(e.Enviar(HttpMethod.Get, "api/rh/documentos-tipos/search-tipo-documento?proceso=EMPLEADO&keyWord=" + codigo + "&idBranch=1", null));
+            Assert.Equal(id, RHEntorno.Id(encontrado));
+        }
+
         [Fact]
         public void CodigoRepetidoYCampoRequeridoSeRechazan()
         {
