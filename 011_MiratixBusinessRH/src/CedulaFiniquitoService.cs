@@ -43,6 +43,136 @@ namespace Miratix.Business.RH
             return new CedulaFiniquitoInfo();
         }
 
+        /// <summary>
+        /// Lee el empleado (su identificador) y los datos e importes de la cédula que guarda Update.
+        /// </summary>
+        public override void GetDetail(int idCedulaFiniquito, CedulaFiniquitoInfo cedula, bool checkStatus)
+        {
+            base.GetDetail(idCedulaFiniquito, cedula, checkStatus);
+            cedula.IdEmpleado = (int)ItemInfo["IdEmpleado"];
+            cedula.Departamento = ItemInfo["Departamento"].ToString();
+            cedula.Bodega = ItemInfo["Bodega"].ToString();
+            cedula.Puesto = ItemInfo["Puesto"].ToString();
+            cedula.Sindicalizado = (bool)ItemInfo["Sindicalizado"];
+            cedula.IdRescicionLaboral = (int)ItemInfo["IdRescicionLaboral"];
+            if (ItemInfo["FechaAntiguedad"] != DBNull.Value)
+                cedula.FechaAntiguedad = (DateTime)ItemInfo["FechaAntiguedad"];
+            if (ItemInfo["UltimoDiaLaborado"] != DBNull.Value)
+                cedula.UltimoDiaLaborado = (DateTime)ItemInfo["UltimoDiaLaborado"];
+            if (ItemInfo["FechaBaja"] != DBNull.Value)
+                cedula.FechaBaja = (DateTime)ItemInfo["FechaBaja"];
+            if (ItemInfo["FechaUltimoAguinaldo"] != DBNull.Value)
+                cedula.FechaUltimoAguinaldo = (DateTime)ItemInfo["FechaUltimoAguinaldo"];
+            cedula.DiasAguinaldoContrato = (int)ItemInfo["DiasAguinaldoContrato"];
+            cedula.DisfrutePrevioAguinaldo = (bool)ItemInfo["DisfrutePrevioAguinaldo"];
+            cedula.PrimaVacacionalPendiente = (bool)ItemInfo["PrimaVacacionalPendiente"];
+            cedula.PirmaVacExentaPagada = (decimal)ItemInfo["PirmaVacExentaPagada"];
+            cedula.PorcentajePrimaVacacional = (decimal)ItemInfo["PorcentajePrimaVacacional"];
+            cedula.DiasVacacionesPendiente = (decimal)ItemInfo["DiasVacacionesPendiente"];
+            cedula.DiasVacacionesGeneradas = (decimal)ItemInfo["DiasVacacionesGeneradas"];
+            cedula.TotalDiasVacaciones = (decimal)ItemInfo["TotalDiasVacaciones"];
+            cedula.PorcentajePrimaAntiguedad = (decimal)ItemInfo["PorcentajePrimaAntiguedad"];
+            cedula.PorcentajeVeinteDiasAnio = (decimal)ItemInfo["PorcentajeVeinteDiasAnio"];
+            cedula.SueldoDiario = (decimal)ItemInfo["SueldoDiario"];
+            cedula.SueldoPromedio = (decimal)ItemInfo["SueldoPromedio"];
+            cedula.SueldoDiarioIntegrado = (decimal)ItemInfo["SueldoDiarioIntegrado"];
+            cedula.Ausentismo = (decimal)ItemInfo["Ausentismo"];
+            cedula.SueldoDias = (decimal)ItemInfo["SueldoDias"];
+            cedula.SueldoImporte = (decimal)ItemInfo["SueldoImporte"];
+            cedula.Comisiones = (decimal)ItemInfo["Comisiones"];
+            cedula.Incentivos = (decimal)ItemInfo["Incentivos"];
+            cedula.HorasExtraImporte = (decimal)ItemInfo["HorasExtraImporte"];
+            cedula.PrimaVacacionalPendienteEntrega = (decimal)ItemInfo["PrimaVacacionalPendienteEntrega"];
+            cedula.PrimaDominicalNumDomingos = (decimal)ItemInfo["PrimaDominicalNumDomingos"];
+            cedula.PrimaDominicalImporte = (decimal)ItemInfo["PrimaDominicalImporte"];
+            cedula.RepartoUtilidades = (decimal)ItemInfo["RepartoUtilidades"];
+            cedula.DiasNegociadoIndemnizacion = (decimal)ItemInfo["DiasNegociadoIndemnizacion"];
+            cedula.IndemnnizacionAdicional = (decimal)ItemInfo["IndemnnizacionAdicional"];
+            cedula.Otros = (decimal)ItemInfo["Otros"];
+            cedula.SalarioMinimoZona = (decimal)ItemInfo["SalarioMinimoZona"];
+            cedula.UMA = (decimal)ItemInfo["UMA"];
+            cedula.IdStatus = (int)ItemInfo["IdStatus"];
+            cedula.ClaseNomina = ItemInfo["ClaseNomina"].ToString();
+            cedula.AguinaldoSindicato = (int)ItemInfo["AguinaldoSindicato"];
+            cedula.LimiteAguinaldoSindicato = (int)ItemInfo["LimiteAguinaldoSindicato"];
+            cedula.SueldoIntegradoRedondeado = (decimal)ItemInfo["SueldoIntegradoRedondeado"];
+            cedula.Infonavit = (decimal)ItemInfo["Infonavit"];
+            cedula.Fonacot = (decimal)ItemInfo["Fonacot"];
+            cedula.PeriodoPago = (int)ItemInfo["PeriodoPago"];
+            cedula.Adeudo = (decimal)ItemInfo["Adeudo"];
+            cedula.Autoriza = ItemInfo["Autoriza"].ToString();
+            cedula.InfonavitOrFonacot = (bool)ItemInfo["InfonavitOrFonacot"];
+            cedula.PrimaVacacionalExento = (decimal)ItemInfo["PrimaVacacionalExento"];
+        }
+
+        /// <summary>
+        /// Guarda con la cédula el empleado y los datos e importes que calcula LoadIngresoInformacion y
+        /// captura el usuario; la cédula impresa los lee por su identificador.
+        /// </summary>
+        public override CedulaFiniquitoInfo Update(CedulaFiniquitoInfo cedula)
+        {
+            SPUpdate.Parameters.Add("@IdEmpleado", DbType.Int32).Value = cedula.IdEmpleado;
+            SPUpdate.Parameters.Add("@Departamento", DbType.String).Value = cedula.Departamento;
+            SPUpdate.Parameters.Add("@Bodega", DbType.String).Value = cedula.Bodega;
+            SPUpdate.Parameters.Add("@Puesto", DbType.String).Value = cedula.Puesto;
+            SPUpdate.Parameters.Add("@Sindicalizado", DbType.Boolean).Value = cedula.Sindicalizado;
+            SPUpdate.Parameters.Add("@IdRescicionLaboral", DbType.Int32).Value = cedula.IdRescicionLaboral;
+            SPUpdate.Parameters.Add("@FechaAntiguedad", DbType.DateTime).Value = Fecha(cedula.FechaAntiguedad);
+            SPUpdate.Parameters.Add("@UltimoDiaLaborado", DbType.DateTime).Value = Fecha(cedula.UltimoDiaLaborado);
+            SPUpdate.Parameters.Add("@FechaBaja", DbType.DateTime).Value = Fecha(cedula.FechaBaja);
+            SPUpdate.Parameters.Add("@FechaUltimoAguinaldo", DbType.DateTime).Value = Fecha(cedula.FechaUltimoAguinaldo);
+            SPUpdate.Parameters.Add("@DiasAguinaldoContrato", DbType.Int32).Value = cedula.DiasAguinaldoContrato;
+            SPUpdate.Parameters.Add("@DisfrutePrevioAguinaldo", DbType.Boolean).Value = cedula.DisfrutePrevioAguinaldo;
+            SPUpdate.Parameters.Add("@PrimaVacacionalPendiente", DbType.Boolean).Value = cedula.PrimaVacacionalPendiente;
+            SPUpdate.Parameters.Add("@PirmaVacExentaPagada", DbType.Decimal).Value = cedula.PirmaVacExentaPagada;
+            SPUpdate.Parameters.Add("@PorcentajePrimaVacacional", DbType.Decimal).Value = cedula.PorcentajePrimaVacacional;
+            SPUpdate.Parameters.Add("@DiasVacacionesPendiente", DbType.Decimal).Value = cedula.DiasVacacionesPendiente;
+            SPUpdate.Parameters.Add("@DiasVacacionesGeneradas", DbType.Decimal).Value = cedula.DiasVacacionesGeneradas;
+            SPUpdate.Parameters.Add("@TotalDiasVacaciones", DbType.Decimal).Value = cedula.TotalDiasVacaciones;
+            SPUpdate.Parameters.Add("@PorcentajePrimaAntiguedad", DbType.Decimal).Value = cedula.PorcentajePrimaAntiguedad;
+            SPUpdate.Parameters.Add("@PorcentajeVeinteDiasAnio", DbType.Decimal).Value = cedula.PorcentajeVeinteDiasAnio;
+            SPUpdate.Parameters.Add("@SueldoDiario", DbType.Decimal).Value = cedula.SueldoDiario;
+            SPUpdate.Parameters.Add("@SueldoPromedio", DbType.Decimal).Value = cedula.SueldoPromedio;
+            SPUpdate.Parameters.Add("@SueldoDiarioIntegrado", DbType.Decimal).Value = cedula.SueldoDiarioIntegrado;
+            SPUpdate.Parameters.Add("@Ausentismo", DbType.Decimal).Value = cedula.Ausentismo;
+            SPUpdate.Parameters.Add("@SueldoDias", DbType.Decimal).Value = cedula.SueldoDias;
+            SPUpdate.Parameters.Add("@SueldoImporte", DbType.Decimal).Value = cedula.SueldoImporte;
+            SPUpdate.Parameters.Add("@Comisiones", DbType.Decimal).Value = cedula.Comisiones;
+            SPUpdate.Parameters.Add("@Incentivos", DbType.Decimal).Value = cedula.Incentivos;
+            SPUpdate.Parameters.Add("@HorasExtraImporte", DbType.Decimal).Value = cedula.HorasExtraImporte;
+            SPUpdate.Parameters.Add("@PrimaVacacionalPendienteEntrega", DbType.Decimal).Value = cedula.PrimaVacacionalPendienteEntrega;
+            SPUpdate.Parameters.Add("@PrimaDominicalNumDomingos", DbType.Decimal).Value = cedula.PrimaDominicalNumDomingos;
+            SPUpdate.Parameters.Add("@PrimaDominicalImporte", DbType.Decimal).Value = cedula.PrimaDominicalImporte;
+            SPUpdate.Parameters.Add("@RepartoUtilidades", DbType.Decimal).Value = cedula.RepartoUtilidades;
+            SPUpdate.Parameters.Add("@DiasNegociadoIndemnizacion", DbType.Decimal).Value = cedula.DiasNegociadoIndemnizacion;
+            SPUpdate.Parameters.Add("@IndemnnizacionAdicional", DbType.Decimal).Value = cedula.IndemnnizacionAdicional;
+            SPUpdate.Parameters.Add("@Otros", DbType.Decimal).Value = cedula.Otros;
+            SPUpdate.Parameters.Add("@SalarioMinimoZona", DbType.Decimal).Value = cedula.SalarioMinimoZona;
+            SPUpdate.Parameters.Add("@UMA", DbType.Decimal).Value = cedula.UMA;
+            SPUpdate.Parameters.Add("@IdStatus", DbType.Int32).Value = cedula.IdStatus;
+            SPUpdate.Parameters.Add("@ClaseNomina", DbType.String).Value = cedula.ClaseNomina;
+            SPUpdate.Parameters.Add("@AguinaldoSindicato", DbType.Int32).Value = cedula.AguinaldoSindicato;
+            SPUpdate.Parameters.Add("@LimiteAguinaldoSindicato", DbType.Int32).Value = cedula.LimiteAguinaldoSindicato;
+            SPUpdate.Parameters.Add("@SueldoIntegradoRedondeado", DbType.Decimal).Value = cedula.SueldoIntegradoRedondeado;
+            SPUpdate.Parameters.Add("@Infonavit", DbType.Decimal).Value = cedula.Infonavit;
+            SPUpdate.Parameters.Add("@Fonacot", DbType.Decimal).Value = cedula.Fonacot;
+            SPUpdate.Parameters.Add("@PeriodoPago", DbType.Int32).Value = cedula.PeriodoPago;
+            SPUpdate.Parameters.Add("@Adeudo", DbType.Decimal).Value = cedula.Adeudo;
+            SPUpdate.Parameters.Add("@Autoriza", DbType.String).Value = cedula.Autoriza;
+            SPUpdate.Parameters.Add("@InfonavitOrFonacot", DbType.Boolean).Value = cedula.InfonavitOrFonacot;
+            SPUpdate.Parameters.Add("@PrimaVacacionalExento", DbType.Decimal).Value = cedula.PrimaVacacionalExento;
+            return base.Update(cedula);
+        }
+
+        /// <summary>
+        /// Una fecha sin asignar (antes de 1900, como DateTime.MinValue) se guarda como NULL: SqlClient
+        /// no la acepta. Así queda, por ejemplo, el último aguinaldo que ADAM no trae.
+        /// </summary>
+        private static object Fecha(DateTime fecha)
+        {
+            return fecha < new DateTime(1900, 1, 1) ? (object)DBNull.Value : fecha;
+        }
+
         #region Base principal
 
         public List<ComisionPeriodo> GetPeriodos(string numEmpleado, string compania)

@@ -120,6 +120,22 @@ namespace Miratix.RH.Tests
             Assert.Equal(id, RHEntorno.Id(encontrado));
         }
 
+        /// <summary>La cédula de finiquito guardada con update-cedula se lee con su empleado, sus datos y sus importes.</summary>
+        [Fact]
+        public void CedulaDeFiniquitoGuardaSusDatos()
+        {
+            var cedula = (JObject)e.Enviar(HttpMethod.Get, "api/rh/cedulasfiniquitos/create", null);
+            cedula.Merge(new JObject
+            {
+                ["code"] = e.Codigo(), ["idCompany"] = 1, ["idBranch"] = 1, ["idEmpleado"] = e.IdLuis, ["departamento"] = "Ventas", ["sindicalizado"] = true,
+                ["fechaBaja"] = new DateTime(2024, 3, 15), ["sueldoDiario"] = 280m, ["otros"] = 150.5m, ["autoriza"] = "Gerente de RH"
+            });
+            int id = RHEntorno.Id(e.Enviar(HttpMethod.Post, "api/rh/cedulasfiniquitos/update-cedula", cedula));
+            JToken leida = e.Enviar(HttpMethod.Get, "api/rh/cedulasfiniquitos/get-detail-id?itemID=" + id, null);
+            Assert.Equal((e.IdLuis, "Ventas", true, new DateTime(2024, 3, 15), 280m, 150.5m, "Gerente de RH"), ((int)leida["idEmpleado"], (string)leida["departamento"],
+                (bool)leida["sindicalizado"], (DateTime)leida["fechaBaja"], (decimal)leida["sueldoDiario"], (decimal)leida["otros"], (string)leida["autoriza"]));
+        }
+
         [Fact]
         public void CodigoRepetidoYCampoRequeridoSeRechazan()
         {
