@@ -598,16 +598,21 @@ namespace Miratix.Business.RH
             empleado.Beneficiario.Code = empleado.Contribuyente.RFC;
             empleado.Beneficiario.Nombre = empleado.Persona.Nombre + " " + empleado.Persona.ApellidoPaterno + " " + empleado.Persona.ApellidoMaterno;
             empleado.Beneficiario.TipoBeneficiario = "E";            
+            empleado.Beneficiario.IdBranch = empleado.IdBranch;
+            empleado.Beneficiario.IdCompany = empleado.IdCompany;
             empleado._Beneficiario = beneficiarioService.Update(empleado.Beneficiario);
             empleado.IdBeneficiario = empleado.Beneficiario.Identity;
 
             // Se actualiza el Deudor
             DeudorService deudorService = new DeudorService(SessionID, Connection, Transaction);
+            empleado.Deudor.Code = empleado.Contribuyente.RFC;
             empleado.Deudor.Nombre = empleado.Persona.Nombre + " " + empleado.Persona.ApellidoPaterno + " " + empleado.Persona.ApellidoMaterno;
             empleado.Deudor.CondicionesPago = "E";
             empleado.Deudor.TipoDeudor = "E";
             empleado.Deudor.IdContribuyente = empleado.IdContribuyente;
             empleado.Deudor.Domicilio = empleado.Persona.Domicilio;
+            empleado.Deudor.IdBranch = empleado.IdBranch;
+            empleado.Deudor.IdCompany = empleado.IdCompany;
             
             if(empleado.Deudor.IdFormaPago == 0)
             {

@@ -136,6 +136,34 @@ namespace Miratix.RH.Tests
                 (bool)leida["sindicalizado"], (DateTime)leida["fechaBaja"], (decimal)leida["sueldoDiario"], (decimal)leida["otros"], (string)leida["autoriza"]));
         }
 
+        /// <summary>
+        /// Dos empleados nuevos por la API sin código ni empresa en su beneficiario y su deudor, y Luis (importado de ADAM, sin
+        /// ellos) leído y vuelto a guardar: los tres se guardan con su beneficiario y su deudor en la empresa y sucursal del empleado.
+        /// </summary>
+        [Fact]
+        public void EmpleadosSeGuardanConSuBeneficiarioYSuDeudor()
+        {
+            foreach (string n in new[] { "1", "2" })
+            {
+                var empleado = (JObject)e.Enviar(HttpMethod.Get, "api/rh/empleados/create", null);
+                string rfc = "PERJ85050" + n + e.S.Substring(0, 3);
+                empleado.Merge(new JObject
+                {
+                    ["code"] = e.Codigo(), ["idCompany"] = 1, ["idBranch"] = 1, ["sexo"] = "F", ["rfc"] = rfc, ["fechaNacimiento"] = new DateTime(1985, 5, 5),
+                    ["fechaIngreso"] = new DateTime(2024, 1, 8), ["contribuyente"] = new JObject { ["rfc"] = rfc },
+                    ["persona"] = new JObject { ["code"] = e.Codigo(), ["idCompany"] = 1, ["idBranch"] = 1, ["nombre"] = "Juana", ["apellidoPaterno"] = "Pérez" }
+                });
+                JToken guardado = e.Enviar(HttpMethod.Post, "api/rh/empleados/update", empleado);
+                Assert.Equal((1, 1, 1, 1), ((int)guardado["beneficiario"]["idCompany"], (int)guardado["beneficiario"]["idBranch"], (int)guardado["deudor"]["idCompany"],
+                    (int)guardado["deudor"]["idBranch"]));
+            }
+            // Con RFC propio de la corrida: de él toman su código el contribuyente, el beneficiario y el deudor.
+            var luis = (JObject)e.Enviar(HttpMethod.Get, "api/rh/empleados/get-detail-id?itemID=" + e.IdLuis, null);
+            luis["rfc"] = luis["contribuyente"]["rfc"] = "GOPL910202" + e.S.Substring(0, 3);
+            JToken deudor = e.Enviar(HttpMethod.Post, "api/rh/empleados/update", luis)["deudor"];
+            Assert.Equal((1, 1), ((int)deudor["idCompany"], (int)deudor["idBranch"]));
+        }
+
         [Fact]
         public void CodigoRepetidoYCampoRequeridoSeRechazan()
         {
