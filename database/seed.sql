@@ -158,6 +158,13 @@ end $do$;
 insert into Accounting.Divisas ("IdDivisa", "Codigo", "IdEmpresa", "IdSucursal", "Nombre", "Decimales") values (100, 'MXN', 1, 0, 'Peso mexicano', 2)
 on conflict do nothing;
 select setval(pg_get_serial_sequence('accounting.divisas', 'IdDivisa'), (select max("IdDivisa") from Accounting.Divisas));
+-- Rutas en el servidor de reportes de la cédula, el adeudo y el kárdex de asistencia del finiquito (CedulaFiniquitoService las
+-- lee de Configuracion/RH/Finiquitos); el servidor es el de System/Reports.
+insert into dbo.ParametrosConfiguracion ("Path", "Key", "Value") values
+    ('Configuracion/RH/Finiquitos', 'ReporteCedula', '/RH/Finiquitos/CedulaFiniquito'),
+    ('Configuracion/RH/Finiquitos', 'ReporteAdeudo', '/RH/Finiquitos/CedulaFiniquitoAdeudo'),
+    ('Configuracion/RH/Finiquitos', 'ReporteKardex', '/RH/Finiquitos/KardexAsistencia')
+on conflict do nothing;
 -- ==== Contabilidad: comprobantes fiscales (004) ====
 -- Tipos de documento que los servicios buscan por su etiqueta. El comprobante fiscal no avanza por pasos (se activa al
 -- guardarse); la cancelación va APLICAR (manda la cancelación al SAT) y de ahí AUTORIZAR o RECHAZAR.

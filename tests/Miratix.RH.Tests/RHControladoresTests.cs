@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Net.Http;
+using System.Text;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using Miratix.Web.Tests;
@@ -162,6 +163,16 @@ namespace Miratix.RH.Tests
             luis["rfc"] = luis["contribuyente"]["rfc"] = "GOPL910202" + e.S.Substring(0, 3);
             JToken deudor = e.Enviar(HttpMethod.Post, "api/rh/empleados/update", luis)["deudor"];
             Assert.Equal((1, 1), ((int)deudor["idCompany"], (int)deudor["idBranch"]));
+        }
+
+        /// <summary>El kárdex de asistencia del finiquito se pide al servidor de reportes (el sustituto) en la ruta de su configuración.</summary>
+        [Fact]
+        public void KardexDelFiniquitoSeImprimeEnElServidorDeReportes()
+        {
+            JToken pdf = e.Enviar(HttpMethod.Get, "api/rh/cedulasfiniquitos/load-kardex-asistencia?empleado=" + e.Ana + "&fechaIni=2024-03-04&fechaFin=2024-03-05", null);
+            string texto = Encoding.UTF8.GetString(Convert.FromBase64String((string)pdf));
+            Assert.StartsWith("%PDF", texto);
+            Assert.Contains(e.Ana, texto);
         }
 
         [Fact]
