@@ -139,7 +139,8 @@ namespace Miratix.Business.Mantenimiento
         }
 
         /// <summary>
-        /// Order: save the piece, bind the parameters, write the history row, then save the tire.
+        /// Order: save the piece, bind the parameters, save the tire, then write the history row with
+        /// the saved tire's id.
         /// </summary>
         public override LlantaInfo Update(LlantaInfo llanta)
         {
@@ -162,12 +163,14 @@ namespace Miratix.Business.Mantenimiento
             SPUpdate.Parameters.Add("@Refaccion", DbType.Boolean).Value = llanta.Refaccion;
             SPUpdate.Parameters.Add("@IdCuenta", DbType.Int32).Value = llanta.IdCuenta;
 
-            //Registrar en el Historico de Llantas
-            this.Historico(llanta.Identity, llanta.Profundidad, llanta.IdVehiculo, llanta.IdLlantaPosicion, Session.User.Identity, this.Session.WorkStation.ToString());
+            // The history row is written after the tire is saved, so a new tire is logged with the
+            // id it was just given.
+            LlantaInfo guardada = base.Update(llanta);
 
-            // The history row is written before the tire itself is saved; on a new tire,
-            // llanta.Identity may not be assigned yet when it is logged.
-            return base.Update(llanta);
+            //Registrar en el Historico de Llantas
+            this.Historico(guardada.Identity, llanta.Profundidad, llanta.IdVehiculo, llanta.IdLlantaPosicion, Session.User.Identity, this.Session.WorkStation.ToString());
+
+            return guardada;
         }
 
         protected override bool ValidateInfo(LlantaInfo llanta)

@@ -113,6 +113,23 @@ namespace Miratix.RH.Tests
             Assert.Equal(2, (int)m.Enviar(HttpMethod.Get, R + "localizaciones/get-detail-id?itemID=" + planta, null)["cantidadEquipos"]);
         }
 
+        /// <summary>La llanta nueva deja en el histórico su renglón con su propio id, su posición y su profundidad.</summary>
+        [Fact]
+        public void LlantaNuevaQuedaEnElHistoricoConSuId()
+        {
+            int posicion = m.Id(R + "llantas-posiciones/", new JObject { ["nombre"] = "Delantera izquierda" });
+            int llanta = m.Id(R + "llantas/", new JObject
+            {
+                ["idLlantaPosicion"] = posicion, ["profundidad"] = 12.5m,
+                ["pieza"] = MantenimientoBase.Anidado(new JObject
+                {
+                    ["equipo"] = MantenimientoBase.Equipo(m.Grupo("Llantas"), "LL-1"), ["idRefaccion"] = m.Refaccion("Llanta", m.Articulo("Llanta", 10))
+                })
+            });
+            Assert.Equal(1, RHEntorno.Escalar("SELECT COUNT(*) FROM Maintenance.LlantasHist WHERE IdLlanta = @p0 AND IdLlantaPosicion = @p1 AND Profundidad = 12.5",
+                llanta, posicion));
+        }
+
         [Fact]
         public void ElUsuarioVeLasMarcasDeSusTiposDeServicio()
         {
