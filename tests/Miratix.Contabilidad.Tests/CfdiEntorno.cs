@@ -19,8 +19,8 @@ namespace Miratix.Contabilidad.Tests
 {
     /// <summary>
     /// Lo que el timbrado pide en la base, dado de alta por la API como lo haría un usuario y una vez por corrida: un CSD de
-    /// prueba (RSA autofirmado, número de serie de 20 dígitos en ASCII, llave PKCS#8 cifrada), su serie, la divisa MXN
-    /// (de toda la empresa), un formato de impresión y la empresa 1 con su contribuyente emisor y el PAC pedido (los PAC
+    /// prueba (RSA autofirmado, número de serie de 20 dígitos en ASCII, llave PKCS#8 cifrada), su serie (la divisa MXN la
+    /// trae la semilla), un formato de impresión y la empresa 1 con su contribuyente emisor y el PAC pedido (los PAC
     /// de Accounting.sql son el sustituto stubs/Timbrado, que .ci/run levanta).
     /// </summary>
     internal sealed class CfdiEntorno
@@ -74,8 +74,6 @@ namespace Miratix.Contabilidad.Tests
             {
                 ["code"] = Serie, ["idCFDCertificado"] = idCertificado, ["idCompany"] = 1, ["idBranch"] = 1
             })["identity"];
-            // La divisa la buscan por código en la sucursal 0; puede existir de otra prueba.
-            Enviar(c, "api/contabilidad/divisas/update", new JObject { ["code"] = "MXN", ["nombre"] = "Peso mexicano", ["decimales"] = 2, ["idCompany"] = 1 });
             string rdlc = Convert.ToBase64String(Encoding.UTF8.GetBytes("<Report xmlns=\"http://schemas.microsoft.com/sqlserver/reporting/2008/01/reportdefinition\" />"));
             formato = (int)Post(c, "api/kernel/general/formatos/update", new JObject
             {

@@ -14,7 +14,9 @@ namespace Miratix.Web.Tests
     /// ensamblado de pruebas. Los demás proyectos de pruebas compilan este mismo archivo (Compile Include con Link).
     /// - Base: el sustituto en 127.0.0.1, puerto MIRATIX_SQL_PORT o 1433 (.ci/run lo levanta con stubs/SqlServer/start);
     ///   si no responde, lo levanta este fixture con ese mismo script.
-    /// - Carpetas del servidor (datos, file-server) en un directorio temporal propio.
+    /// - Carpeta de datos del servidor en un directorio temporal propio; el servidor de archivos, en uno por puerto del
+    ///   sustituto que, como la base, sigue después de cada proyecto: los comprobantes que timbra un proyecto de pruebas guardan ahí su XML, y los
+    ///   trabajos de los comprobantes del día que corre otro proyecto (o la misma prueba otra vez) lo leen.
     /// - Program.cs lee la configuración antes de construir el host, por eso va en variables de entorno.
     /// </summary>
     public class MiratixHost : IDisposable
@@ -32,7 +34,7 @@ namespace Miratix.Web.Tests
             for (int i = 0; i <= 4; i++)
                 Environment.SetEnvironmentVariable("DataSources__" + i + "__ConnectionString", ConnectionString());
             Environment.SetEnvironmentVariable("Server__ApplicationDataFolder", Path.Combine(Carpeta, "datos"));
-            Environment.SetEnvironmentVariable("Server__FileServerPath", Path.Combine(Carpeta, "file-server"));
+            Environment.SetEnvironmentVariable("Server__FileServerPath", Path.Combine(Path.GetTempPath(), "miratix-file-server-" + puerto));
 
             Factory = new WebApplicationFactory<Miratix.Web.Program>();
             Factory.CreateClient().Dispose();
