@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Net.Http;
+using System.Text;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using Miratix.Web.Tests;
@@ -107,6 +108,71 @@ namespace Miratix.RH.Tests
             Assert.Equal("Borrador", (string)fila["estatus"]);
             e.Enviar(HttpMethod.Delete, r + "delete?documentID=" + id, null);
             e.Error(HttpMethod.Get, r + "get-detail?documentID=" + id, null);
+        }
+
+        /// <summary>El tipo de documento se guarda con el proceso que lo pide y la búsqueda por proceso lo encuentra.</summary>
+        [Fact]
+        public void TipoDeDocumentoSeBuscaPorSuProceso()
+        {
+            string codigo = e.Codigo();
+            int id = RHEntorno.Id(e.Guardar("api/rh/documentos-tipos/", new JObject { ["code"] = codigo, ["nombre"] = "Acta de nacimiento", ["proceso"] = "EMPLEADO" }));
+            Assert.Equal("EMPLEADO", (string)e.Enviar(HttpMethod.Get, "api/rh/documentos-tipos/get-detail-id?itemID=" + id, null)["proceso"]);
+            JToken encontrado = Assert.Single(e.Enviar(HttpMethod.Get, "api/rh/documentos-tipos/search-tipo-documento?proceso=EMPLEADO&keyWord=" + codigo + "&idBranch=1", null));
+            Assert.Equal(id, RHEntorno.Id(encontrado));
+        }
+
+        /// <summary>La cédula de finiquito guardada con update-cedula se lee con su empleado, sus datos y sus importes.</summary>
+        [Fact]
+        public void CedulaDeFiniquitoGuardaSusDatos()
+        {
+            var cedula = (JObject)e.Enviar(HttpMethod.Get, "api/rh/cedulasfiniquitos/create", null);
+            cedula.Merge(new JObject
+            {
+                ["code"] = e.Codigo(), ["idCompany"] = 1, ["idBranch"] = 1, ["idEmpleado"] = e.IdLuis, ["departamento"] = "Ventas", ["sindicalizado"] = true,
+                ["fechaBaja"] = new DateTime(2024, 3, 15), ["sueldoDiario"] = 280m, ["otros"] = 150.5m, ["autoriza"] = "Gerente de RH"
+            });
+            int id = RHEntorno.Id(e.Enviar(HttpMethod.Post, "api/rh/cedulasfiniquitos/update-cedula", cedula));
+            JToken leida = e.Enviar(HttpMethod.Get, "api/rh/cedulasfiniquitos/get-detail-id?itemID=" + id, null);
+            Assert.Equal((e.IdLuis, "Ventas", true, new DateTime(2024, 3, 15), 280m, 150.5m, "Gerente de RH"), ((int)leida["idEmpleado"], (string)leida["departamento"],
+                (bool)leida["sindicalizado"], (DateTime)leida["fechaBaja"], (decimal)leida["sueldoDiario"], (decimal)leida["otros"], (string)leida["autoriza"]));
+        }
+
+        /// <summary>
+        /// Dos empleados nuevos por la API sin código ni empresa en su beneficiario y su deudor, y Luis (importado de ADAM, sin
+        /// ellos) leído y vuelto a guardar: los tres se guardan con su beneficiario y su deudor en la empresa y sucursal del empleado.
+        /// </summary>
+        [Fact]
+        public void EmpleadosSeGuardanConSuBeneficiarioYSuDeudor()
+        {
+            foreach (string n in new[] { "1", "2" })
+            {
+                var empleado = (JObject)e.Enviar(HttpMethod.Get, "api/rh/empleados/create", null);
+                string rfc = "PERJ85050" + n + e.S.Substring(0, 3);
+                empleado.Merge(new JObject
+                {
+                    ["code"] = e.Codigo(), ["idCompany"] = 1, ["idBranch"] = 1, ["sexo"] = "F", ["rfc"] = rfc, ["fechaNacimiento"] = new DateTime(1985, 5, 5),
+                    ["fechaIngreso"] = new DateTime(2024, 1, 8), ["contribuyente"] = new JObject { ["rfc"] = rfc },
+                    ["persona"] = new JObject { ["code"] = e.Codigo(), ["idCompany"] = 1, ["idBranch"] = 1, ["nombre"] = "Juana", ["apellidoPaterno"] = "Pérez" }
+                });
+                JToken guardado = e.Enviar(HttpMethod.Post, "api/rh/empleados/update", empleado);
+                Assert.Equal((1, 1, 1, 1), ((int)guardado["beneficiario"]["idCompany"], (int)guardado["beneficiario"]["idBranch"], (int)guardado["deudor"]["idCompany"],
+                    (int)guardado["deudor"]["idBranch"]));
+            }
+            // Con RFC propio de la corrida: de él toman su código el contribuyente, el beneficiario y el deudor.
+            var luis = (JObject)e.Enviar(HttpMethod.Get, "api/rh/empleados/get-detail-id?itemID=" + e.IdLuis, null);
+            luis["rfc"] = luis["contribuyente"]["rfc"] = "GOPL910202" + e.S.Substring(0, 3);
+            JToken deudor = e.Enviar(HttpMethod.Post, "api/rh/empleados/update", luis)["deudor"];
+            Assert.Equal((1, 1), ((int)deudor["idCompany"], (int)deudor["idBranch"]));
+        }
+
+        /// <summary>El kárdex de asistencia del finiquito se pide al servidor de reportes (el sustituto) en la ruta de su configuración.</summary>
+        [Fact]
+        public void KardexDelFiniquitoSeImprimeEnElServidorDeReportes()
+        {
+            JToken pdf = e.Enviar(HttpMethod.Get, "api/rh/cedulasfiniquitos/load-kardex-asistencia?empleado=" + e.Ana + "&fechaIni=2024-03-04&fechaFin=2024-03-05", null);
+            string texto = Encoding.UTF8.GetString(Convert.FromBase64String((string)pdf));
+            Assert.StartsWith("%PDF", texto);
+            Assert.Contains(e.Ana, texto);
         }
 
         [Fact]
