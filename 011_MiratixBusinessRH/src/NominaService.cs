@@ -233,6 +233,7 @@ namespace Miratix.Business.RH
                         detail.IdPercepcion = percepcion.IdPercepcion;
                         detail.Clave = percepcion.Code;
                         detail.Tipo = percepcion.Tipo;
+                        detail.Concepto = percepcion.Concepto;
                         detail.Gravado = percepcion.Gravado;
                         detail.Exento = percepcion.Exento;
                         detail.SetAdded();
@@ -252,13 +253,13 @@ namespace Miratix.Business.RH
                         detail.IdDeducccion = deduccion.IdDeduccion;
                         detail.Clave = deduccion.Code;
                         detail.Tipo = deduccion.Tipo;
+                        detail.Concepto = deduccion.Concepto;
                         detail.Importe = deduccion.Importe;
                         detail.SetAdded();
                         reciboNomina.Details.Add(detail);
                     }
 
-                    // Other payments take group "I" rows of transaction type 3. They are stored in
-                    // IdDeducccion as well, so they are told apart from deductions only by type.
+                    // Other payments take group "I" rows of transaction type 3, stored in IdOtroPago.
                     var otrosPagos = from d in detallesConcepto
                                      where d.Grupo == "I" && d.Conepto.TipoTransaccion == 3 && d.Conepto.Acumulable
                                      group d by new { IdOtroPago = d.Conepto.TipoPerDed.Identity, d.Conepto.Code, Tipo = d.Conepto.TipoPerDed.Code, Concepto = d.Conepto.Descripcion } into g
@@ -267,9 +268,10 @@ namespace Miratix.Business.RH
                     foreach (var otroPago in otrosPagos)
                     {
                         ReciboNominaDetail detail = new ReciboNominaDetail();
-                        detail.IdDeducccion = otroPago.IdOtroPago;
+                        detail.IdOtroPago = otroPago.IdOtroPago;
                         detail.Clave = otroPago.Code;
                         detail.Tipo = otroPago.Tipo;
+                        detail.Concepto = otroPago.Concepto;
                         detail.Importe = otroPago.Importe;
 
                         detail.SetAdded();
