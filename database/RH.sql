@@ -633,10 +633,11 @@ create table if not exists RH.DocumentosTipos (
     "ActivateDate" timestamp not null default localtimestamp,
     "DeactivateDate" timestamp null,
     "Nombre" varchar(100) not null default '',
-    "Proceso" varchar(50) not null default '',
+    "Proceso" varchar(50) null,
     unique ("Codigo", "IdSucursal")
 );
 
+-- Un tipo sin proceso lo guarda nulo: la búsqueda sin proceso (DocumentoTipoService.BuscarDocumentoTipo) da los de proceso nulo.
 create or replace function RH.DocumentosTiposUPD(
     INOUT Id integer, Codigo varchar, IdEmpresa integer, IdSucursal integer, UserUpdate integer, PCUpdate varchar,
     Nombre varchar, Proceso varchar default null
@@ -647,12 +648,12 @@ begin
         insert into RH.DocumentosTipos (
             "Codigo", "IdEmpresa", "IdSucursal", "PCUpdate", "UserCreate", "UserUpdate", "Nombre", "Proceso")
         values (
-            Codigo, IdEmpresa, IdSucursal, PCUpdate, UserUpdate, UserUpdate, coalesce(Nombre, ''), coalesce(Proceso, ''))
+            Codigo, IdEmpresa, IdSucursal, PCUpdate, UserUpdate, UserUpdate, coalesce(Nombre, ''), nullif(Proceso, ''))
         returning "IdDocumentoTipo" into Id;
     else
         update RH.DocumentosTipos set
             "Codigo" = Codigo, "IdEmpresa" = IdEmpresa, "IdSucursal" = IdSucursal, "UserUpdate" = UserUpdate,
-            "PCUpdate" = PCUpdate, "LastUpdate" = localtimestamp, "Nombre" = coalesce(Nombre, ''), "Proceso" = coalesce(Proceso, '')
+            "PCUpdate" = PCUpdate, "LastUpdate" = localtimestamp, "Nombre" = coalesce(Nombre, ''), "Proceso" = nullif(Proceso, '')
         where "IdDocumentoTipo" = Id;
     end if;
 end $$;

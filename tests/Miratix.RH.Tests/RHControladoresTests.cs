@@ -121,6 +121,16 @@ namespace Miratix.RH.Tests
             Assert.Equal(id, RHEntorno.Id(encontrado));
         }
 
+        /// <summary>El tipo de documento guardado sin proceso (su proceso queda nulo) lo encuentra la búsqueda sin proceso.</summary>
+        [Fact]
+        public void TipoDeDocumentoSinProcesoSeBuscaSinProceso()
+        {
+            string codigo = e.Codigo();
+            int id = RHEntorno.Id(e.Guardar("api/rh/documentos-tipos/", new JObject { ["code"] = codigo, ["nombre"] = "INE" }));
+            JToken encontrado = Assert.Single(e.Enviar(HttpMethod.Get, "api/rh/documentos-tipos/search-tipo-documento?keyWord=" + codigo + "&idBranch=1", null));
+            Assert.Equal(id, RHEntorno.Id(encontrado));
+        }
+
         /// <summary>La cédula de finiquito guardada con update-cedula se lee con su empleado, sus datos y sus importes.</summary>
         [Fact]
         public void CedulaDeFiniquitoGuardaSusDatos()
