@@ -44,7 +44,7 @@ namespace Miratix.Business.RH
         }
 
         /// <summary>
-        /// Lee el empleado (su identificador) y los datos e importes de la cédula que guarda Update.
+        /// Lee el empleado (su identificador), los datos e importes de la cédula y sus renglones de concepto que guarda Update.
         /// </summary>
         public override void GetDetail(int idCedulaFiniquito, CedulaFiniquitoInfo cedula, bool checkStatus)
         {
@@ -103,6 +103,7 @@ namespace Miratix.Business.RH
             cedula.Autoriza = ItemInfo["Autoriza"].ToString();
             cedula.InfonavitOrFonacot = (bool)ItemInfo["InfonavitOrFonacot"];
             cedula.PrimaVacacionalExento = (decimal)ItemInfo["PrimaVacacionalExento"];
+            LoadConceptosCedula(cedula);
         }
 
         /// <summary>
@@ -161,7 +162,85 @@ namespace Miratix.Business.RH
             SPUpdate.Parameters.Add("@Autoriza", DbType.String).Value = cedula.Autoriza;
             SPUpdate.Parameters.Add("@InfonavitOrFonacot", DbType.Boolean).Value = cedula.InfonavitOrFonacot;
             SPUpdate.Parameters.Add("@PrimaVacacionalExento", DbType.Decimal).Value = cedula.PrimaVacacionalExento;
-            return base.Update(cedula);
+            CedulaFiniquitoInfo resultInfo = base.Update(cedula);
+            // Los renglones de concepto se guardan con la cédula, cada uno con la sección de la lista de la que viene;
+            // los de Eliminar se quitan. Se vuelven a leer para devolverlos con su identificador.
+            cedula.Eliminar.ForEach(concepto => DeleteConcepto(concepto.IdCedulaConcepto));
+            UpdateConceptos(resultInfo.Identity, "NEGOCIACION", cedula.ConceptosNegociacion);
+            UpdateConceptos(resultInfo.Identity, "APOYO", cedula.ConceptosApoyo);
+            UpdateConceptos(resultInfo.Identity, "ISR_ORDINARIO", cedula.ConceptosIsr);
+            UpdateConceptos(resultInfo.Identity, "PREVIO", cedula.ConceptosPrevio);
+            LoadConceptosCedula(resultInfo);
+            base.ClearCache(resultInfo.Identity);
+            return resultInfo;
+        }
+
+        private void UpdateConceptos(int idCedulaFiniquito, string seccion, List<CedulaConcepto> conceptos)
+        {
+            try
+            {
+                conceptos.ForEach(concepto =>
+                {
+                    StoredProcedure sp = new StoredProcedure("RH", "CedulasFiniquitosConceptosUPD", Connection, Transaction);
+                    sp.Parameters.Add("@IdCedulaConcepto", DbType.Int32, ParameterDirection.InputOutput).Value = concepto.IdCedulaConcepto;
+                    sp.Parameters.Add("@IdCedulaFiniquito", DbType.Int32).Value = idCedulaFiniquito;
+                    sp.Parameters.Add("@Seccion", DbType.String).Value = seccion;
+                    sp.Parameters.Add("@IdConcepto", DbType.Int32).Value = concepto.IdConcepto;
+                    sp.Parameters.Add("@Concepto", DbType.String).Value = concepto.Concepto;
+                    sp.Parameters.Add("@IdClasificacionConcepto", DbType.Int32).Value = concepto.IdClasificacionConcepto;
+                    sp.Parameters.Add("@Cantidad", DbType.Decimal).Value = concepto.Cantidad;
+                    sp.Parameters.Add("@ImporteGravado", DbType.Decimal).Value = concepto.ImporteGravado;
+                    sp.Parameters.Add("@ImporteExento", DbType.Decimal).Value = concepto.ImporteExento;
+                    sp.Parameters.Add("@ImporteTotal", DbType.Decimal).Value = concepto.ImporteTotal;
+                    sp.Parameters.Add("@IdParent", DbType.Int32).Value = concepto.IdParent;
+                    sp.Execute();
+                    concepto.IdCedulaConcepto = (int)sp.Parameters["@IdCedulaConcepto"].Value;
+                });
+            }
+            catch (Exception ex)
+            {
+                throw new BusinessException("Error al guardar los conceptos de la cédula.", ex);
+            }
+        }
+
+        private void DeleteConcepto(int idCedulaConcepto)
+        {
+            try
+            {
+                StoredProcedure sp = new StoredProcedure("RH", "CedulasFiniquitosConceptosDEL", Connection, Transaction);
+                sp.Parameters.Add("@IdCedulaConcepto", DbType.Int32).Value = idCedulaConcepto;
+                sp.Execute();
+            }
+            catch (Exception ex)
+            {
+                throw new BusinessException("Error al eliminar el concepto de la cédula.", ex);
+            }
+        }
+
+        /// <summary>
+        /// Lee los renglones de concepto guardados con la cédula, cada uno en la lista de su sección.
+        /// </summary>
+        private void LoadConceptosCedula(CedulaFiniquitoInfo cedula)
+        {
+            cedula.ConceptosNegociacion = GetConceptosCedula(cedula.Identity, "NEGOCIACION");
+            cedula.ConceptosApoyo = GetConceptosCedula(cedula.Identity, "APOYO");
+            cedula.ConceptosIsr = GetConceptosCedula(cedula.Identity, "ISR_ORDINARIO");
+            cedula.ConceptosPrevio = GetConceptosCedula(cedula.Identity, "PREVIO");
+        }
+
+        private List<CedulaConcepto> GetConceptosCedula(int idCedulaFiniquito, string seccion)
+        {
+            try
+            {
+                FunctionSQL fn = new FunctionSQL("RH", "fxCedulasFiniquitosConceptosSEL", Connection, Transaction);
+                fn.Parameters.Add("@IdCedulaFiniquito", DbType.Int32).Value = idCedulaFiniquito;
+                fn.Parameters.Add("@Seccion", DbType.String).Value = seccion;
+                return fn.GetTable().ToList<CedulaConcepto>();
+            }
+            catch (Exception ex)
+            {
+                throw new BusinessException("Error al cargar los conceptos de la cédula.", ex);
+            }
         }
 
         /// <summary>

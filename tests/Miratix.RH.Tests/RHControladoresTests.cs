@@ -148,6 +148,36 @@ namespace Miratix.RH.Tests
         }
 
         /// <summary>
+        /// La cédula guardada con dos renglones de negociación y uno de ISR se lee con ellos en su lista; guardada otra vez con uno en
+        /// Eliminar, se lee sin él.
+        /// </summary>
+        [Fact]
+        public void CedulaDeFiniquitoGuardaSusRenglonesDeConcepto()
+        {
+            JObject Renglon(string concepto, decimal importe) => new JObject { ["concepto"] = concepto, ["importeGravado"] = importe, ["importeTotal"] = importe };
+            (string, decimal)[] Renglones(JToken lista) => lista.Select(r => ((string)r["concepto"], (decimal)r["importeTotal"])).ToArray();
+            var cedula = (JObject)e.Enviar(HttpMethod.Get, "api/rh/cedulasfiniquitos/create", null);
+            cedula.Merge(new JObject
+            {
+                ["code"] = e.Codigo(), ["idCompany"] = 1, ["idBranch"] = 1, ["idEmpleado"] = e.IdLuis,
+                ["conceptosNegociacion"] = new JArray(Renglon("Indemnización", 8400m), Renglon("Prima de antigüedad", 1200.5m)), ["conceptosIsr"] = new JArray(Renglon("ISR", 950m))
+            });
+            int id = RHEntorno.Id(e.Enviar(HttpMethod.Post, "api/rh/cedulasfiniquitos/update-cedula", cedula));
+            var leida = (JObject)e.Enviar(HttpMethod.Get, "api/rh/cedulasfiniquitos/get-detail-id?itemID=" + id, null);
+            Assert.Equal(new[] { ("Indemnización", 8400m), ("Prima de antigüedad", 1200.5m) }, Renglones(leida["conceptosNegociacion"]));
+            Assert.Equal(new[] { ("ISR", 950m) }, Renglones(leida["conceptosIsr"]));
+
+            JToken prima = leida["conceptosNegociacion"][1];
+            prima.Remove();
+            leida["eliminar"] = new JArray(prima);
+            JToken guardada = e.Enviar(HttpMethod.Post, "api/rh/cedulasfiniquitos/update-cedula", leida);
+            Assert.Equal(new[] { ("Indemnización", 8400m) }, Renglones(guardada["conceptosNegociacion"]));
+            leida = (JObject)e.Enviar(HttpMethod.Get, "api/rh/cedulasfiniquitos/get-detail-id?itemID=" + id, null);
+            Assert.Equal(new[] { ("Indemnización", 8400m) }, Renglones(leida["conceptosNegociacion"]));
+            Assert.Equal(new[] { ("ISR", 950m) }, Renglones(leida["conceptosIsr"]));
+        }
+
+        /// <summary>
         /// Dos empleados nuevos por la API sin código ni empresa en su beneficiario y su deudor, y Luis (importado de ADAM, sin
         /// ellos) leído y vuelto a guardar: los tres se guardan con su beneficiario y su deudor en la empresa y sucursal del empleado.
         /// </summary>
