@@ -121,6 +121,16 @@ namespace Miratix.RH.Tests
             Assert.Equal(id, RHEntorno.Id(encontrado));
         }
 
+        /// <summary>El tipo de documento guardado sin proceso (su proceso queda nulo) lo encuentra la búsqueda sin proceso.</summary>
+        [Fact]
+        public void TipoDeDocumentoSinProcesoSeBuscaSinProceso()
+        {
+            string codigo = e.Codigo();
+            int id = RHEntorno.Id(e.Guardar("api/rh/documentos-tipos/", new JObject { ["code"] = codigo, ["nombre"] = "INE" }));
+            JToken encontrado = Assert.Single(e.Enviar(HttpMethod.Get, "api/rh/documentos-tipos/search-tipo-documento?keyWord=" + codigo + "&idBranch=1", null));
+            Assert.Equal(id, RHEntorno.Id(encontrado));
+        }
+
         /// <summary>La cédula de finiquito guardada con update-cedula se lee con su empleado, sus datos y sus importes.</summary>
         [Fact]
         public void CedulaDeFiniquitoGuardaSusDatos()
@@ -135,6 +145,36 @@ namespace Miratix.RH.Tests
             JToken leida = e.Enviar(HttpMethod.Get, "api/rh/cedulasfiniquitos/get-detail-id?itemID=" + id, null);
             Assert.Equal((e.IdLuis, "Ventas", true, new DateTime(2024, 3, 15), 280m, 150.5m, "Gerente de RH"), ((int)leida["idEmpleado"], (string)leida["departamento"],
                 (bool)leida["sindicalizado"], (DateTime)leida["fechaBaja"], (decimal)leida["sueldoDiario"], (decimal)leida["otros"], (string)leida["autoriza"]));
+        }
+
+        /// <summary>
+        /// La cédula guardada con dos renglones de negociación y uno de ISR se lee con ellos en su lista; guardada otra vez con uno en
+        /// Eliminar, se lee sin él.
+        /// </summary>
+        [Fact]
+        public void CedulaDeFiniquitoGuardaSusRenglonesDeConcepto()
+        {
+            JObject Renglon(string concepto, decimal importe) => new JObject { ["concepto"] = concepto, ["importeGravado"] = importe, ["importeTotal"] = importe };
+            (string, decimal)[] Renglones(JToken lista) => lista.Select(r => ((string)r["concepto"], (decimal)r["importeTotal"])).ToArray();
+            var cedula = (JObject)e.Enviar(HttpMethod.Get, "api/rh/cedulasfiniquitos/create", null);
+            cedula.Merge(new JObject
+            {
+                ["code"] = e.Codigo(), ["idCompany"] = 1, ["idBranch"] = 1, ["idEmpleado"] = e.IdLuis,
+                ["conceptosNegociacion"] = new JArray(Renglon("Indemnización", 8400m), Renglon("Prima de antigüedad", 1200.5m)), ["conceptosIsr"] = new JArray(Renglon("ISR", 950m))
+            });
+            int id = RHEntorno.Id(e.Enviar(HttpMethod.Post, "api/rh/cedulasfiniquitos/update-cedula", cedula));
+            var leida = (JObject)e.Enviar(HttpMethod.Get, "api/rh/cedulasfiniquitos/get-detail-id?itemID=" + id, null);
+            Assert.Equal(new[] { ("Indemnización", 8400m), ("Prima de antigüedad", 1200.5m) }, Renglones(leida["conceptosNegociacion"]));
+            Assert.Equal(new[] { ("ISR", 950m) }, Renglones(leida["conceptosIsr"]));
+
+            JToken prima = leida["conceptosNegociacion"][1];
+            prima.Remove();
+            leida["eliminar"] = new JArray(prima);
+            JToken guardada = e.Enviar(HttpMethod.Post, "api/rh/cedulasfiniquitos/update-cedula", leida);
+            Assert.Equal(new[] { ("Indemnización", 8400m) }, Renglones(guardada["conceptosNegociacion"]));
+            leida = (JObject)e.Enviar(HttpMethod.Get, "api/rh/cedulasfiniquitos/get-detail-id?itemID=" + id, null);
+            Assert.Equal(new[] { ("Indemnización", 8400m) }, Renglones(leida["conceptosNegociacion"]));
+            Assert.Equal(new[] { ("ISR", 950m) }, Renglones(leida["conceptosIsr"]));
         }
 
         /// <summary>
