@@ -496,6 +496,14 @@ namespace SqlServer
                     continue;
                 }
 
+                if (objectPos && IsFourPartName(t, i))
+                {
+                    // [servidor].Base.Esquema.Objeto (servidor enlazado): el objeto del esquema base_esquema de esta base.
+                    put(Quote(LowerAscii(t[i + 2].Text + "_" + t[i + 4].Text)) + ".", tok.Space);
+                    i += 5;
+                    continue;
+                }
+
                 if (objectPos)
                 {
                     // Nombre de objeto: minúsculas, como PostgreSQL pliega los nombres sin comillas.
@@ -556,6 +564,17 @@ namespace SqlServer
         {
             return i + 7 < t.Count && t[i + 1].IsSym(".") && t[i + 2].Is("value") && t[i + 3].IsSym("(") && t[i + 4].Kind == K.Str
                 && t[i + 5].IsSym(",") && t[i + 6].Kind == K.Str && t[i + 7].IsSym(")");
+        }
+
+        /// <summary>¿Empieza en i un nombre de cuatro partes servidor.base.esquema.objeto?</summary>
+        private static bool IsFourPartName(List<Tok> t, int i)
+        {
+            if (i + 6 >= t.Count)
+                return false;
+            for (int k = 0; k < 7; k += 2)
+                if ((t[i + k].Kind != K.Ident && t[i + k].Kind != K.QIdent) || (k < 6 && !t[i + k + 1].IsSym(".")))
+                    return false;
+            return true;
         }
 
         /// <summary>Tras AS dentro de CAST: tipo de T-SQL → tipo de PostgreSQL; (max) se quita.</summary>

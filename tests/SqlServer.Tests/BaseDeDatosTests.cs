@@ -173,6 +173,18 @@ create function tds_prueba.fxPaisesExists(Id integer) returns boolean language s
         }
 
         [Fact]
+        public void UnNombreDeCuatroPartesLeeElObjetoDelServidorEnlazadoEnEstaBase()
+        {
+            GuardarPais(0, "ENL");
+            // Como lee FensaLin a Dorrivan: [servidor].Base.Esquema.Objeto es el objeto del esquema base_esquema (tds_prueba).
+            IDbConnection connection = DataServices.OpenConnection();
+            var sentence = new SentenceSQL("SELECT P.Nombre FROM [127.0.0.1].tds.Prueba.Paises P JOIN [127.0.0.1].tds.Prueba.Paises Q ON Q.IdPais = P.IdPais WHERE P.Codigo = 'ENL'", connection);
+            object nombre = sentence.GetScalar();
+            DataServices.CloseConnection(connection);
+            Assert.Equal("País ENL", nombre);
+        }
+
+        [Fact]
         public void UnaLlaveForaneaInexistenteEsForeignKeyException()
         {
             IDbConnection connection = DataServices.OpenConnection();
