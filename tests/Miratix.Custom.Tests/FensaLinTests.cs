@@ -248,6 +248,58 @@ namespace Miratix.Custom.Tests
         }
 
         /// <summary>
+        /// Desglosar los abonos de la Refresquera: dos pedidos a crédito del 15 de junio de 2017 generados por la cola, el primero
+        /// con una cobranza aplicada de 50. Con dos abonos (30 y 20) del pedido en el estado de cuenta de Dorrivan (que Dorrivan
+        /// llena), la acción contesta true: el detalle de la cuenta por cobrar se rehace con el renglón del pedido, la cobranza
+        /// anterior queda cancelada y quedan dos cobranzas aplicadas por esos importes.
+        /// </summary>
+        [Fact]
+        public void Dorrivan_DesglosarAbonosRehaceLasCobranzasConLosAbonosDeDorrivan()
+        {
+            var (sucursal, unidad) = SucursalQueFactura();
+            Sql("INSERT INTO Accounting.Impuestos (IdImpuesto, Codigo, IdEmpresa, IdSucursal, Nombre, ValorFijo, Factor, Traslado) VALUES (2, 'IVA-2', 1, 2, 'IVA', 0.16, 'Tasa', @t) ON CONFLICT DO NOTHING", ("@t", true));
+            string cliente = Codigo("C"), fecha = "2017-06-15", pedido = "0008" + Codigo("").Substring(0, 8) + "01", otro = "0008" + Codigo("").Substring(0, 8) + "02";
+            Alta("api/ventas/clientes/", new JObject { ["code"] = cliente, ["nombre"] = "Abarrotes", ["idCompany"] = 1, ["idBranch"] = sucursal["identity"],
+                ["deudor"] = new JObject { ["code"] = cliente, ["nombre"] = "Abarrotes", ["diasCredito"] = 7 } });
+            Alta("api/credito/formaspago/", new JObject { ["code"] = "01", ["nombre"] = "Efectivo", ["idCompany"] = 1, ["idBranch"] = sucursal["identity"], ["idFormaPagoBase"] =
+                Alta("api/contabilidad/formas-pago/", new JObject { ["code"] = Codigo("F"), ["nombre"] = "Efectivo", ["idCompany"] = 1, ["idBranch"] = sucursal["identity"] })["identity"] });
+            int caja = (int)Alta("api/credito/cajas/", new JObject { ["code"] = Codigo("K"), ["nombre"] = "Caja", ["idCompany"] = 1, ["idBranch"] = sucursal["identity"] })["identity"];
+            Leer(client, "api/credito/cajas/abrir?idCaja=" + caja + "&idCajero=2&idTurno=1");
+            var credito = (JObject)Leer(client, "api/credito/sucursales/get-detail-id?itemID=" + sucursal["identity"]);
+            credito["idCajaPredeterminada"] = caja;
+            Enviar(client, "api/credito/sucursales/update", credito);
+            string Pedido(string id) => "<PT IdDocumento='" + id + "' Fecha='" + fecha + "' CodigoCliente='" + cliente + "' CondicionesPago='C' OrdenCompra='' FechaOrdenCompra='" +
+                fecha + "' FechaEntrega='" + fecha + "' FechaCobro='" + fecha + "' Preventa='P1' Reparto='R1'><PD CodigoItem='REF600' DescripcionItem='Refresco 600 ml'" +
+                " CantidadPTA='0' CantidadCAR='0' CantidadREC='0' Cantidad='10' PrecioUnitario='12.5' PorcDescuento1='0' PorcDescuento2='0' PorcDescuento3='0' PorcDescuento4='0'" +
+                " PorcDescuento5='0' MontoDesc1='0' MontoDesc2='0' MontoDesc3='0' MontoDesc4='0' MontoDesc5='0' PorcImpV1='0.16' PorcImpV2='0' MontoImpV1='2' MontoImpV2='0'" +
+                " MontoIEPS='0' PrecioGenerico='0' Litros='6' CategoriaFiscal='50202301' IdUnidadMedida_Onili='" + unidad + "' EAN='7501000000001'/></PT>";
+            Sql("INSERT INTO Sales.PedidosTransacciones (Sucursal, FechaCobro, Origen, Tipo, Transaccion) VALUES (@s, @f, 'DorrivanRefresquera', 'N', @x)",
+                ("@s", (string)sucursal["code"]), ("@f", DateTime.Parse(fecha)), ("@x", "<P>" + Pedido(pedido) + Pedido(otro) + "</P>"));
+            Completo(Ejecutar(client, "DORRIVAN_GENERAR_PEDIDO", new JObject { ["Origen"] = "DorrivanRefresquera", ["Pedidos"] = new JArray(new[] { pedido, otro }.Select(p => new JObject {
+                ["IdPedidoTit"] = p, ["Fecha"] = fecha, ["codigoSucursal"] = sucursal["code"], ["idSucursal"] = sucursal["identity"], ["regenerar"] = false })) }.ToString()));
+            string cxc = (string)Sql("SELECT IdCuentaPorCobrar FROM Sales.PedidosDorrivan WHERE IdPedidoTit = @p", ("@p", pedido));
+
+            const string Ruta = "api/custom/zalteza/credito/cuentasPorCobrar/";
+            Assert.True((bool)Enviar(client, Ruta + "generar-abono?idSucursal=" + sucursal["identity"] + "&codigoSucursal=" + sucursal["code"] + "&idPedidoTit=" + pedido +
+                "&fechaPedido=" + fecha + "&origen=DorrivanRefresquera&abono=50&fechaAbono=2017-06-20&idCuentaPorCobrarTit=" + cxc, null));
+            string anterior = (string)Sql("SELECT IdCobranzaTit FROM Credit.CobranzasTit WHERE IdCuentaPorCobrarTit = @c AND IdStatus = 2", ("@c", cxc));
+            Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Credit.fxCobranzasRefresqueraEnero2018() WHERE IdPedidoTit IN (@p, @o)", ("@p", pedido), ("@o", otro))));
+
+            Sql("INSERT INTO dorrivan_credit.Conceptos (IdConcepto, Afectador) VALUES (1, 'A') ON CONFLICT DO NOTHING");
+            foreach (int importe in new[] { 30, 20 })
+                Sql("INSERT INTO dorrivan_credit.EstadosCuenta (IdConcepto, IdReferencia, Importe, Fecha) VALUES (1, @p, @i, '2017-07-01')", ("@p", pedido), ("@i", importe));
+
+            Assert.True((bool)Enviar(client, Ruta + "desglosar-abonos", null));
+
+            JToken cuenta = Leer(client, "api/credito/cuentas-por-cobrar-tit/get-detail?documentID=" + cxc);
+            Assert.Equal("Importacion de Saldo[Recalculado]", (string)cuenta["ordenCompra"]);
+            Assert.Equal("Refresco 600 ml", (string)cuenta["details"].Last()["descripcionConcepto"]);
+            Assert.Equal(0, Convert.ToInt32(Sql("SELECT IdStatus FROM Credit.CobranzasTit WHERE IdCobranzaTit = @c", ("@c", anterior))));
+            Assert.Equal("20.0000,30.0000", Sql("SELECT string_agg(Total::text, ',' ORDER BY Total) FROM Credit.CobranzasTit WHERE IdCuentaPorCobrarTit = @c AND IdStatus = 2", ("@c", cxc)));
+            Assert.Equal(95m, (decimal)cuenta["saldo"]);
+        }
+
+        /// <summary>
         /// Las transferencias enviadas en días anteriores se reciben solas (lo recibido es lo enviado) y quedan anotadas; la
         /// enviada hoy sigue en tránsito.
         /// </summary>

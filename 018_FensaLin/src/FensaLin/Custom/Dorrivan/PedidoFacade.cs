@@ -1333,6 +1333,7 @@ namespace FensaLin.Custom.Dorrivan
                             {
                                 foreach (PedidoInfo pedidoTemp in Transaccion.Pedidos)
                                 {
+                                    pedidoTemp.PedidoDorrivan = pedidoPix;
                                     CuentaPorCobrarInfo cXCRecalculada = RecalcularDetalleCXC(sessionID, cuentaPorCobrar, pedidoTemp);
                                     cuentaPorCobrar.Details.ForEach(detail => { detail.SetModified(); });
 
@@ -1374,6 +1375,8 @@ namespace FensaLin.Custom.Dorrivan
                             //Eliminar el documento
                             if (Cobranza.Identity != string.Empty)
                             {
+                                // Se relee: la cancelación de arriba pudo ya cancelarla (estatus 0, sin abonos que revertir)
+                                Cobranza = cbService.GetDetail(Cobranza.Identity);
                                 cbService.CancelarAbonarCuentasPorCobrar(Cobranza);
 
                                 cbService.Deactivate(Cobranza.Identity);
