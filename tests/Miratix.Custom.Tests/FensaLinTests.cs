@@ -250,7 +250,7 @@ namespace Miratix.Custom.Tests
         /// <summary>
         /// Desglosar los abonos de la Refresquera: dos pedidos a crédito del 15 de junio de 2017 generados por la cola, el primero
         /// con una cobranza aplicada de 50. Con dos abonos (30 y 20) del pedido en el estado de cuenta de Dorrivan (que Dorrivan
-        /// llena), la acción contesta true: el detalle de la cuenta por cobrar se rehace con el renglón del pedido, la cobranza
+        /// llena), la acción contesta true: el detalle de la cuenta por cobrar se rehace sólo con el renglón del pedido, la cobranza
         /// anterior queda cancelada y quedan dos cobranzas aplicadas por esos importes.
         /// </summary>
         [Fact]
@@ -293,7 +293,7 @@ namespace Miratix.Custom.Tests
 
             JToken cuenta = Leer(client, "api/credito/cuentas-por-cobrar-tit/get-detail?documentID=" + cxc);
             Assert.Equal("Importacion de Saldo[Recalculado]", (string)cuenta["ordenCompra"]);
-            Assert.Equal("Refresco 600 ml", (string)cuenta["details"].Last()["descripcionConcepto"]);
+            Assert.Equal("Refresco 600 ml", (string)cuenta["details"].Single()["descripcionConcepto"]);
             Assert.Equal(0, Convert.ToInt32(Sql("SELECT IdStatus FROM Credit.CobranzasTit WHERE IdCobranzaTit = @c", ("@c", anterior))));
             Assert.Equal("20.0000,30.0000", Sql("SELECT string_agg(Total::text, ',' ORDER BY Total) FROM Credit.CobranzasTit WHERE IdCuentaPorCobrarTit = @c AND IdStatus = 2", ("@c", cxc)));
             Assert.Equal(95m, (decimal)cuenta["saldo"]);

@@ -1324,6 +1324,13 @@ namespace FensaLin.Custom.Dorrivan
                             //Limpiar el detalle para mandar a guardar el nuevo     
                             pedidoService = new PedidoService(sessionID, Connection, Transaction);
                             cuentaPorCobrar.Details.Clear();//La idea es agregar los productos en base a lo que esta en Dorrivan.
+                            // El detalle anterior y sus impuestos se borran también de la base, como en ImportarSaldosRecalcular
+                            foreach (string tabla in new[] { "CuentasPorCobrarImpuestosDet", "CuentasPorCobrarImpuestosTit", "CuentasPorCobrarDet" })
+                            {
+                                sentence = new SentenceSQL("DELETE Credit." + tabla + " WHERE IdCuentaPorCobrarTit = @IdCuentaPorCobrarTit", Connection, Transaction);
+                                sentence.Parameters.Add("@IdCuentaPorCobrarTit", DbType.String).Value = cuentaPorCobrar.Identity;
+                                sentence.Execute();
+                            }
 
                             DataTable pedidos = pedidoService2.LoadPedidos(IdPedidoTit, fecha, "", false, "");
 
