@@ -138,6 +138,17 @@ namespace Miratix.Custom.Tests
             return (sucursal, unidad);
         }
 
+        /// <summary>Pedido a crédito de Dorrivan (10 piezas a 12.50 más IVA) como lo deja en su transacción del día.</summary>
+        private static string PedidoDorrivan(string id, string fecha, string cliente, int unidad, string ordenCompra = "")
+        {
+            return "<PT IdDocumento='" + id + "' Fecha='" + fecha + "' CodigoCliente='" + cliente + "' CondicionesPago='C' OrdenCompra='" + ordenCompra +
+                "' FechaOrdenCompra='" + fecha + "' FechaEntrega='" + fecha + "' FechaCobro='" + fecha + "' Preventa='P1' Reparto='R1'>" +
+                "<PD CodigoItem='REF600' DescripcionItem='Refresco 600 ml' CantidadPTA='0' CantidadCAR='0' CantidadREC='0' Cantidad='10' PrecioUnitario='12.5'" +
+                " PorcDescuento1='0' PorcDescuento2='0' PorcDescuento3='0' PorcDescuento4='0' PorcDescuento5='0' MontoDesc1='0' MontoDesc2='0' MontoDesc3='0'" +
+                " MontoDesc4='0' MontoDesc5='0' PorcImpV1='0.16' PorcImpV2='0' MontoImpV1='2' MontoImpV2='0' MontoIEPS='0' PrecioGenerico='0' Litros='6'" +
+                " CategoriaFiscal='50202301' IdUnidadMedida_Onili='" + unidad + "' EAN='7501000000001'/></PT>";
+        }
+
         /// <summary>
         /// La transacción del día que deja Dorrivan para la sucursal genera, por la cola (embotelladora), la cuenta por cobrar
         /// facturada del pedido: 10 piezas a 12.50 más IVA (los Id fijos del código: IVA 2 y peso 100, sembrado); la transacción queda
@@ -156,14 +167,8 @@ namespace Miratix.Custom.Tests
             Cliente(cliente);
 
             string hoy = DateTime.Today.ToString("yyyy-MM-dd"), pedido = "0001" + Codigo("").Substring(0, 8) + "01", otro = "0001" + Codigo("").Substring(0, 8) + "02";
-            string Pedido(string id, string codigoCliente) => "<PT IdDocumento='" + id + "' Fecha='" + hoy + "' CodigoCliente='" + codigoCliente +
-                "' CondicionesPago='C' OrdenCompra='OC-1' FechaOrdenCompra='" + hoy + "' FechaEntrega='" + hoy + "' FechaCobro='" + hoy + "' Preventa='P1' Reparto='R1'>" +
-                "<PD CodigoItem='REF600' DescripcionItem='Refresco 600 ml' CantidadPTA='0' CantidadCAR='0' CantidadREC='0' Cantidad='10' PrecioUnitario='12.5'" +
-                " PorcDescuento1='0' PorcDescuento2='0' PorcDescuento3='0' PorcDescuento4='0' PorcDescuento5='0' MontoDesc1='0' MontoDesc2='0' MontoDesc3='0'" +
-                " MontoDesc4='0' MontoDesc5='0' PorcImpV1='0.16' PorcImpV2='0' MontoImpV1='2' MontoImpV2='0' MontoIEPS='0' PrecioGenerico='0' Litros='6'" +
-                " CategoriaFiscal='50202301' IdUnidadMedida_Onili='" + unidad + "' EAN='7501000000001'/></PT>";
             int transaccion = Convert.ToInt32(Sql("INSERT INTO Sales.PedidosTransacciones (Sucursal, FechaCobro, Origen, Tipo, Transaccion) VALUES (@s, @f, 'DorrivanZalteza', 'A', @x) RETURNING IdPedidoTransaccion",
-                ("@s", (string)sucursal["code"]), ("@f", DateTime.Today), ("@x", "<P>" + Pedido(pedido, cliente) + Pedido(otro, nuevo) + "</P>")));
+                ("@s", (string)sucursal["code"]), ("@f", DateTime.Today), ("@x", "<P>" + PedidoDorrivan(pedido, hoy, cliente, unidad, "OC-1") + PedidoDorrivan(otro, hoy, nuevo, unidad, "OC-1") + "</P>")));
 
             Completo(Ejecutar(client, "DORRIVAN_GENERAR_EMBOTELLADORA", new JObject { ["idEmpresa"] = 1, ["fecha"] = hoy, ["regenerar"] = false,
                 ["origen"] = "DorrivanZalteza", ["imprimir"] = false }.ToString()));
@@ -216,12 +221,7 @@ namespace Miratix.Custom.Tests
 
             string hoy = DateTime.Today.ToString("yyyy-MM-dd"), pedido = "0001" + Codigo("").Substring(0, 8) + "03";
             Sql("INSERT INTO Sales.PedidosTransacciones (Sucursal, FechaCobro, Origen, Tipo, Transaccion) VALUES (@s, @f, 'DorrivanZalteza', 'N', @x)",
-                ("@s", sucursal), ("@f", DateTime.Today), ("@x", "<P><PT IdDocumento='" + pedido + "' Fecha='" + hoy + "' CodigoCliente='" + cliente +
-                "' CondicionesPago='C' OrdenCompra='' FechaOrdenCompra='" + hoy + "' FechaEntrega='" + hoy + "' FechaCobro='" + hoy + "' Preventa='P1' Reparto='R1'>" +
-                "<PD CodigoItem='REF600' DescripcionItem='Refresco 600 ml' CantidadPTA='0' CantidadCAR='0' CantidadREC='0' Cantidad='10' PrecioUnitario='12.5'" +
-                " PorcDescuento1='0' PorcDescuento2='0' PorcDescuento3='0' PorcDescuento4='0' PorcDescuento5='0' MontoDesc1='0' MontoDesc2='0' MontoDesc3='0'" +
-                " MontoDesc4='0' MontoDesc5='0' PorcImpV1='0.16' PorcImpV2='0' MontoImpV1='2' MontoImpV2='0' MontoIEPS='0' PrecioGenerico='0' Litros='6'" +
-                " CategoriaFiscal='50202301' IdUnidadMedida_Onili='" + unidad + "' EAN='7501000000001'/></PT></P>"));
+                ("@s", sucursal), ("@f", DateTime.Today), ("@x", "<P>" + PedidoDorrivan(pedido, hoy, cliente, unidad) + "</P>"));
 
             const string Ruta = "api/custom/zalteza/credito/cuentasPorCobrar/";
             Leer(client, Ruta + "importar-saldos?IdEmpresa=1");
@@ -268,13 +268,8 @@ namespace Miratix.Custom.Tests
             var credito = (JObject)Leer(client, "api/credito/sucursales/get-detail-id?itemID=" + sucursal["identity"]);
             credito["idCajaPredeterminada"] = caja;
             Enviar(client, "api/credito/sucursales/update", credito);
-            string Pedido(string id) => "<PT IdDocumento='" + id + "' Fecha='" + fecha + "' CodigoCliente='" + cliente + "' CondicionesPago='C' OrdenCompra='' FechaOrdenCompra='" +
-                fecha + "' FechaEntrega='" + fecha + "' FechaCobro='" + fecha + "' Preventa='P1' Reparto='R1'><PD CodigoItem='REF600' DescripcionItem='Refresco 600 ml'" +
-                " CantidadPTA='0' CantidadCAR='0' CantidadREC='0' Cantidad='10' PrecioUnitario='12.5' PorcDescuento1='0' PorcDescuento2='0' PorcDescuento3='0' PorcDescuento4='0'" +
-                " PorcDescuento5='0' MontoDesc1='0' MontoDesc2='0' MontoDesc3='0' MontoDesc4='0' MontoDesc5='0' PorcImpV1='0.16' PorcImpV2='0' MontoImpV1='2' MontoImpV2='0'" +
-                " MontoIEPS='0' PrecioGenerico='0' Litros='6' CategoriaFiscal='50202301' IdUnidadMedida_Onili='" + unidad + "' EAN='7501000000001'/></PT>";
             Sql("INSERT INTO Sales.PedidosTransacciones (Sucursal, FechaCobro, Origen, Tipo, Transaccion) VALUES (@s, @f, 'DorrivanRefresquera', 'N', @x)",
-                ("@s", (string)sucursal["code"]), ("@f", DateTime.Parse(fecha)), ("@x", "<P>" + Pedido(pedido) + Pedido(otro) + "</P>"));
+                ("@s", (string)sucursal["code"]), ("@f", DateTime.Parse(fecha)), ("@x", "<P>" + PedidoDorrivan(pedido, fecha, cliente, unidad) + PedidoDorrivan(otro, fecha, cliente, unidad) + "</P>"));
             Completo(Ejecutar(client, "DORRIVAN_GENERAR_PEDIDO", new JObject { ["Origen"] = "DorrivanRefresquera", ["Pedidos"] = new JArray(new[] { pedido, otro }.Select(p => new JObject {
                 ["IdPedidoTit"] = p, ["Fecha"] = fecha, ["codigoSucursal"] = sucursal["code"], ["idSucursal"] = sucursal["identity"], ["regenerar"] = false })) }.ToString()));
             string cxc = (string)Sql("SELECT IdCuentaPorCobrar FROM Sales.PedidosDorrivan WHERE IdPedidoTit = @p", ("@p", pedido));
