@@ -4073,8 +4073,9 @@ create or replace function Accounting.fxSucursalesExists(Id integer) returns boo
     select exists (select 1 from Accounting.Sucursales where "IdSucursal" = $1)
 $$;
 
+-- El código se busca dentro de la empresa que llega en el segundo parámetro (SucursalService.CodeToId)
 create or replace function Accounting.fxSucursalesID(Codigo varchar, IdSucursal integer) returns integer language sql stable as $$
-    select coalesce((select "IdSucursal" from Accounting.Sucursales where "Codigo" = $1 and "IdSucursal" = $2 limit 1), 0)
+    select coalesce((select "IdSucursal" from Accounting.Sucursales where "Codigo" = $1 and "IdEmpresa" = $2 limit 1), 0)
 $$;
 
 -- Accounting.Cuentas: catálogo de cuentas (HierarchyService; api/contabilidad/cuentas). Saldo y FechaUltMovto los lleva la afectación de pólizas

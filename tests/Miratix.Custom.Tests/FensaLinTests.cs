@@ -197,8 +197,9 @@ namespace Miratix.Custom.Tests
 
         /// <summary>
         /// Importar los saldos de Dorrivan (empresa 1, DorrivanZalteza): el pedido a crédito que Dorrivan dejó para un cliente de
-        /// la sucursal 1, sin abonos, queda como cuenta por cobrar aplicada de su deudor por su total (10 piezas a 12.50 más IVA),
-        /// en un renglón con el pedido como documento de referencia; importar otra vez no la repite. Puesta en la lista de
+        /// una sucursal nueva de la empresa (su id no es el de la empresa), sin abonos, queda como cuenta por cobrar aplicada de
+        /// su deudor por su total (10 piezas a 12.50 más IVA), en un renglón con el pedido como documento de referencia;
+        /// importar otra vez no la repite. Puesta en la lista de
         /// recálculo, el recálculo rehace su detalle con el renglón del pedido, conserva el total y el estatus y la marca.
         /// </summary>
         [Fact]
@@ -207,14 +208,14 @@ namespace Miratix.Custom.Tests
             Sql("INSERT INTO Accounting.Impuestos (IdImpuesto, Codigo, IdEmpresa, IdSucursal, Nombre, ValorFijo, Factor, Traslado) VALUES (2, 'IVA-2', 1, 2, 'IVA', 0.16, 'Tasa', @t) ON CONFLICT DO NOTHING", ("@t", true));
             foreach (string divisa in new[] { "100, 'MXN', 1, 0", "100, 'MXN', 1, 100" })
                 Sql("INSERT INTO Accounting.Divisas (IdDivisa, Codigo, IdEmpresa, IdSucursal, Nombre, Decimales) VALUES (" + divisa + ", 'Peso mexicano', 2) ON CONFLICT DO NOTHING");
-            var contable = (JObject)Leer(client, "api/contabilidad/sucursales/get-detail-id?itemID=1");
-            contable.Merge(new JObject { ["idCompany"] = 1, ["idBranch"] = 1 });
+            int idSucursal = (int)Alta("api/kernel/security/sucursales/", new JObject { ["code"] = Codigo("S"), ["nombre"] = "Dorrivan", ["idCompany"] = 1 })["identity"];
+            var contable = (JObject)Leer(client, "api/contabilidad/sucursales/get-detail-id?itemID=" + idSucursal);
             string sucursal = (string)Enviar(client, "api/contabilidad/sucursales/update", contable)["code"];
-            Alta("api/credito/sucursales/", new JObject { ["code"] = sucursal, ["idCompany"] = 1, ["idBranch"] = 1 });
+            Alta("api/credito/sucursales/", new JObject { ["code"] = sucursal, ["idCompany"] = 1, ["idBranch"] = idSucursal });
             string cliente = Codigo("C");
-            int idVentas = (int)Alta("api/ventas/clientes/", new JObject { ["code"] = cliente, ["nombre"] = "Abarrotes", ["idCompany"] = 1, ["idBranch"] = 1,
+            int idVentas = (int)Alta("api/ventas/clientes/", new JObject { ["code"] = cliente, ["nombre"] = "Abarrotes", ["idCompany"] = 1, ["idBranch"] = idSucursal,
                 ["deudor"] = new JObject { ["code"] = cliente, ["nombre"] = "Abarrotes" } })["identity"];
-            Sql("INSERT INTO Distribution.Clientes (Codigo, IdEmpresa, IdSucursal, IdClienteVentas) VALUES (@c, 1, 1, @v)", ("@c", cliente), ("@v", idVentas));
+            Sql("INSERT INTO Distribution.Clientes (Codigo, IdEmpresa, IdSucursal, IdClienteVentas) VALUES (@c, 1, @s, @v)", ("@c", cliente), ("@s", idSucursal), ("@v", idVentas));
             JToken tipo = Alta("api/inventario/unidades-medida-tipo/", new JObject { ["code"] = Codigo("T"), ["nombre"] = "Unidad", ["idCompany"] = 1, ["idBranch"] = 1 })["identity"];
             int unidad = (int)Alta("api/inventario/unidades-medida/", new JObject { ["code"] = Codigo("U"), ["nombre"] = "Pieza", ["abreviatura"] = "PZA",
                 ["idUnidadMedidaTipo"] = tipo, ["base"] = true, ["factor"] = 1, ["idCompany"] = 1, ["idBranch"] = 1 })["identity"];
