@@ -262,9 +262,9 @@ namespace Miratix.Business.Analytic
             {
                 if (item.State == "ADDED" || item.State == "MODIFIED")
                 {
-                    // item.IdDashboard is not set from RetDashboard here. On a new dashboard,
-                    // placements must already carry the right IdDashboard, unlike measures and
-                    // parameters in GraphService.Update.
+                    // item.IdDashboard is set from RetDashboard here, so on a new dashboard the
+                    // placements are stored under the newly assigned identity.
+                    item.IdDashboard = RetDashboard.Identity;
                     UpdateDashboardGraph(item);
                 }
                 else if (item.State == "DELETED")
