@@ -120,6 +120,7 @@ namespace Miratix.Business.Analytic
 
         public GraphDataResultInfo GetDataResult(Guid sessionID, int idGraph, string values)
         {
+            this.ValidateSession(sessionID);
             GraphDataResultInfo result = null;
 
             try
