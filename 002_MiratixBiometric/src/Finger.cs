@@ -45,6 +45,10 @@ namespace Miratix.Biometric
                 g.FillRectangle(brush, new RectangleF(0, 0, defaultWidth, defaultHeight));
                 g.DrawImage(inputImage, new System.Drawing.Rectangle(0, 0, intWidth, intHeight));
                 NImage nFinger_Image = NImage.FromBitmap(outputImage);
+                g.Dispose();
+                brush.Dispose();
+                inputImage.Dispose();
+                outputImage.Dispose();
                 nFinger.Image = nFinger_Image;
                 NSubject subject = new NSubject();
                 subject.Fingers.Add(nFinger);
