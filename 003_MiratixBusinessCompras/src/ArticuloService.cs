@@ -236,7 +236,7 @@ namespace Miratix.Business.Compras{
 		}
 
 		/// <summary>
-		/// Builds one detail per assigned tax, all marked as transferred ("T"). Rate taxes take the
+		/// Builds one detail per assigned tax, keeping the assignment's application type. Rate taxes take the
 		/// given cost as base; quota taxes keep their own fixed base. No amounts are computed here.
 		/// </summary>
 		private List<ImpuestoDetailInfo> CalcularImpuestos(decimal CostoBase, List<ImpuestoAsignacionInfo> impuestos) {
@@ -247,7 +247,7 @@ namespace Miratix.Business.Compras{
 				impuesto.IdImpuesto = i.IdImpuesto;
 				impuesto.Impuesto = i.Impuesto;
 				impuesto.TipoFactor = i.Impuesto.Factor;
-				impuesto.TipoAplicacion = "T";
+				impuesto.TipoAplicacion = i.TipoAplicacion;
 				impuesto.TasaOCuota = i.TasaOCuota;
 				if (i.Impuesto.Factor == "T") {
 					impuesto.Base = CostoBase;
