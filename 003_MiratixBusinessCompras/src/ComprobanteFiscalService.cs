@@ -176,7 +176,7 @@ namespace Miratix.Business.Compras
         /// </summary>
         private void ValidaEFO(string RFC, int idEmpresa)
         {
-            FunctionSQL fx = new FunctionSQL("Accounting", "fxContribuyenteEFO", Connection);
+            FunctionSQL fx = new FunctionSQL("Accounting", "fxContribuyenteEFO", Connection, Transaction);
             fx.Parameters.Add("@RFC", DbType.String).Value = RFC;
             fx.Parameters.Add("@IdEmpresa", DbType.Int32).Value = idEmpresa;
             if ((int)fx.GetScalar() > 0)
