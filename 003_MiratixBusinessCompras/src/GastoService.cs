@@ -498,6 +498,7 @@ namespace Miratix.Business.Compras
             {
                 var CRSrv = new ContrareciboService(SessionID, Connection, Transaction);
                 // The voucher is deactivated before its payable.
+                CRSrv.UnSetCPP(CRSrv.GetDetail(item.IdContrarecibo));
                 CRSrv.Deactivate(item.IdContrarecibo);
 
                 var CPPSrv = new CuentaPorPagarService(SessionID, Connection, Transaction);
