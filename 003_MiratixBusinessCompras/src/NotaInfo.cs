@@ -16,10 +16,10 @@ namespace Miratix.Business.Compras
         public DateTime FechaComprobante { get; set; }
         /// <summary>
         /// Derived backwards from the stored taxes. Example: Total 116 with 16 transferred and 0
-        /// withheld taxes gives a SubTotal of 100. Note that withheld taxes are subtracted here
-        /// too.
+        /// withheld taxes gives a SubTotal of 100. Note that withheld taxes are added back
+        /// here.
         /// </summary>
-        public decimal SubTotal { get { return Total - ImpuestosRetenidos - ImpuestosTrasladados; } }
+        public decimal SubTotal { get { return Total + ImpuestosRetenidos - ImpuestosTrasladados; } }
         public decimal ImpuestosTrasladados { get; set; }
         public decimal ImpuestosRetenidos { get; set; }
         /// <summary>
