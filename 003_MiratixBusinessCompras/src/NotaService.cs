@@ -321,8 +321,7 @@ namespace Miratix.Business.Compras
                     PresupuestosService ps = new PresupuestosService(this.SessionID, this.Connection, this.Transaction);
 
                     // Blank or "0" budget ids mean no budget. Presupuesto is left null for those
-                    // rows, and code that later reads Presupuesto.IdDepartamento will fail on
-                    // them.
+                    // rows, so apply and cancel skip them.
                     if (catPre.IdPresupuesto.Trim() != "" && catPre.IdPresupuesto.Trim() != "0")
                     {
                         presupuesto = ps.GetDetail(catPre.IdPresupuesto);
@@ -362,7 +361,7 @@ namespace Miratix.Business.Compras
 
                     foreach (NotaDetailCategoriaPresupuestal notaCatPre in detail.CategoriasPresupuestales)
                     {
-                        if (notaCatPre.IdPresupuesto.Trim() != "")
+                        if (notaCatPre.IdPresupuesto.Trim() != "" && notaCatPre.IdPresupuesto.Trim() != "0")
                         {
                             DepartamentoInfo dep = new DepartamentoInfo();
                             DepartamentoService dps = new DepartamentoService(this.SessionID, this.Connection, this.Transaction);
@@ -420,10 +419,11 @@ namespace Miratix.Business.Compras
 
                     cs.CancelarAbonoEstadoCuenta(cxp, document.Identity, document.FechaSys);
 
-                    // Unlike apply, this loop does not skip blank budget ids. It reads Presupuesto
-                    // for every category row.
+                    // Like apply, this loop skips blank or "0" budget ids, whose Presupuesto is
+                    // null. It reads Presupuesto for every other category row.
                     foreach (NotaDetailCategoriaPresupuestal notaCatPre in detail.CategoriasPresupuestales)
                     {
+                        if (notaCatPre.IdPresupuesto.Trim() == "" || notaCatPre.IdPresupuesto.Trim() == "0") continue;
                         DepartamentoInfo dep = new DepartamentoInfo();
                         DepartamentoService dps = new DepartamentoService(this.SessionID, this.Connection, this.Transaction);
 
