@@ -130,9 +130,8 @@ namespace Miratix.Business.Compras
             }
             catch (BusinessException ex)
             {
-                // This reads InnerException, so a BusinessException without an inner exception
-                // fails here with a null reference instead of rethrowing.
-                throw new BusinessException( ex.InnerException.Message.ToString() );
+                // This reads InnerException when present, otherwise the exception's own message.
+                throw new BusinessException( (ex.InnerException ?? ex).Message.ToString() );
             }
             catch (Exception ex)
             {
