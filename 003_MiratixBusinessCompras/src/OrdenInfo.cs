@@ -43,9 +43,9 @@ namespace Miratix.Business.Compras
         /// <summary>
         /// Groups the line taxes by tax identity and application type ("T" or "R"). Each line's
         /// per-unit Importe times its quantity is rounded before summing, so 0.333×3 at 2 decimals
-        /// gives 1.00 per line. Deleted lines are not filtered here, unlike Subtotal.
+        /// gives 1.00 per line. Deleted lines are filtered here, as in Subtotal.
         /// </summary>
-        public List<ImpuestoResumenInfo> Impuestos { get { var r = new List<ImpuestoResumenInfo>(); var l = from d in this.Details from i in d.Impuestos select new { d = d, i = i }; var ll = from c in l select new { k = new { IdImpuesto = c.i.Impuesto.Identity, TipoAplicacion = c.i.TipoAplicacion }, Impuesto = c.i.Impuesto, Cantidad = c.d.Cantidad, Importe = c.i.Importe }; var z = from g in ll.GroupBy(x => x.k) select new { IdImpuesto = g.Key.IdImpuesto, TipoAplicacion = g.Key.TipoAplicacion, Importe = g.Sum(x => Decimal.Round(x.Importe * x.Cantidad, Divisa.Decimales, MidpointRounding.AwayFromZero)), Details = g.ToList() }; foreach (var i in z) r.Add(new ImpuestoResumenInfo { IdImpuesto = i.IdImpuesto, Impuesto = i.Details.First().Impuesto, TipoAplicacion = i.TipoAplicacion, Importe = i.Importe }); return r; } }
+        public List<ImpuestoResumenInfo> Impuestos { get { var r = new List<ImpuestoResumenInfo>(); var l = from d in this.Details where d.State != "DELETED" from i in d.Impuestos select new { d = d, i = i }; var ll = from c in l select new { k = new { IdImpuesto = c.i.Impuesto.Identity, TipoAplicacion = c.i.TipoAplicacion }, Impuesto = c.i.Impuesto, Cantidad = c.d.Cantidad, Importe = c.i.Importe }; var z = from g in ll.GroupBy(x => x.k) select new { IdImpuesto = g.Key.IdImpuesto, TipoAplicacion = g.Key.TipoAplicacion, Importe = g.Sum(x => Decimal.Round(x.Importe * x.Cantidad, Divisa.Decimales, MidpointRounding.AwayFromZero)), Details = g.ToList() }; foreach (var i in z) r.Add(new ImpuestoResumenInfo { IdImpuesto = i.IdImpuesto, Impuesto = i.Details.First().Impuesto, TipoAplicacion = i.TipoAplicacion, Importe = i.Importe }); return r; } }
         public DivisaInfo Divisa { get; internal set; }
         public ProveedorInfo Proveedor { get; internal set; }
 
