@@ -100,7 +100,7 @@ namespace Miratix.Business.Compras
             }
             catch (BusinessException ex)
             {
-                throw new BusinessException(ex.InnerException.Message, ex);
+                throw new BusinessException(ex.InnerException != null ? ex.InnerException.Message : ex.Message, ex);
             }
             catch (Exception ex)
             {
