@@ -118,6 +118,7 @@ namespace Miratix.Business.Compras
         /// <returns></returns>
         public List<PresupuestoCategoriaPresupuestalItem> LoadArticulosServicios(Guid sessionID, List<PresupuestoCategoriaPresupuestalItem> categorias, string IdPresupuesto)
         {
+            ValidateSession(sessionID);
             try
             {
                 Connection = DataServices.OpenConnection();
@@ -152,6 +153,7 @@ namespace Miratix.Business.Compras
         /// <returns></returns>
         public List<PresupuestoItem> LoadListByDepartamento(Guid sessionID, int idDepartamento)
         {
+            ValidateSession(sessionID);
             List<PresupuestoItem> list = new List<PresupuestoItem>();
 
             try
