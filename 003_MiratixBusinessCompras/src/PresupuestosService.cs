@@ -596,6 +596,7 @@ namespace Miratix.Business.Compras
                 {
                     throw new BusinessException("No es posible cancelar presupuestos que ya tienen movimientos afectados. Debe cancelar antes estos movimientos");
                 }
+                InicializarCancelActivity(document);
             }
         }
         #endregion
@@ -697,9 +698,9 @@ namespace Miratix.Business.Compras
                                 "  <PageWidth>8.5in</PageWidth>" +
                                 "  <PageHeight>11in</PageHeight>" +
                                 "  <MarginTop>0.5in</MarginTop>" +
-                                "  <MarginLeft>>0.5in</MarginLeft>" +
-                                "  <MarginRight>>0.5in</MarginRight>" +
-                                "  <MarginBottom>>0.5in</MarginBottom>" +
+                                "  <MarginLeft>0.5in</MarginLeft>" +
+                                "  <MarginRight>0.5in</MarginRight>" +
+                                "  <MarginBottom>0.5in</MarginBottom>" +
                                 "</DeviceInfo>";
             warnings = null;
             streamIds = null;
