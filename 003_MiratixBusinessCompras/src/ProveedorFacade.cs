@@ -230,11 +230,12 @@ namespace Miratix.Business.Compras {
 			return result;
 		}
 		/// <summary>
-		/// If OpenConnection or BeginTransaction throws, Transaction may still be null or hold an
-		/// earlier value when the catch calls Rollback.
+		/// If OpenConnection or BeginTransaction throws, Transaction is still null and the catch
+		/// skips Rollback.
 		/// </summary>
 		public void UpdateProveedorArticulo(Guid sesionID, ProveedorArticulo proveedorArticulo) {
 			ValidateSession(sesionID);
+			this.Transaction = null;
 			try {
 				this.Connection = DataServices.OpenConnection();
 				this.Transaction = this.Connection.BeginTransaction();
@@ -243,7 +244,8 @@ namespace Miratix.Business.Compras {
 				this.Transaction.Commit();
 			}
 			catch(Exception ex) {
-				this.Transaction.Rollback();
+				if(this.Transaction != null)
+					this.Transaction.Rollback();
 				this.HandlException(ex);
 			}
 			finally {
@@ -433,6 +435,7 @@ namespace Miratix.Business.Compras {
 		}
 		public void UpdateProveedorServicio(Guid sesionID, ProveedorServicio proveedorServicio) {
 			ValidateSession(sesionID);
+			this.Transaction = null;
 			try {
 				this.Connection = DataServices.OpenConnection();
 				this.Transaction = this.Connection.BeginTransaction();
@@ -441,7 +444,8 @@ namespace Miratix.Business.Compras {
 				this.Transaction.Commit();
 			}
 			catch(Exception ex) {
-				this.Transaction.Rollback();
+				if(this.Transaction != null)
+					this.Transaction.Rollback();
 				this.HandlException(ex);
 			}
 			finally {
