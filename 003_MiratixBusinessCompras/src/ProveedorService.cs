@@ -310,7 +310,7 @@ namespace Miratix.Business.Compras
 
         public int GetTotalRecordsProveedorArticulo(int idArticulo, int idBranch, SearchConditionCollection conditions)
         {
-            SearchConditionCollection searchConditions = new SearchConditionCollection();
+            SearchConditionCollection searchConditions = conditions;
             SearchManager.SearchParameterCollection parameters = new SearchManager.SearchParameterCollection();
             parameters.Add("@IdArticulo", DbType.Int32).Value = idArticulo;
 
@@ -322,7 +322,7 @@ namespace Miratix.Business.Compras
 
         public int GetNumberOfPagesProveedorArticulo(int idArticulo, int idBranch, SearchConditionCollection conditions)
         {
-            SearchConditionCollection searchConditions = new SearchConditionCollection();
+            SearchConditionCollection searchConditions = conditions;
             SearchManager.SearchParameterCollection parameters = new SearchManager.SearchParameterCollection();
             parameters.Add("@IdArticulo", DbType.Int32).Value = idArticulo;
 
@@ -345,7 +345,7 @@ namespace Miratix.Business.Compras
 
         public int GetTotalRecordsProveedorArticuloByZona(int idZonaCompra, int idBranch, SearchConditionCollection conditions)
         {
-            SearchConditionCollection searchConditions = new SearchConditionCollection();
+            SearchConditionCollection searchConditions = conditions;
             SearchManager.SearchParameterCollection parameters = new SearchManager.SearchParameterCollection();
             parameters.Add("@IdZonaCompra", DbType.Int32).Value = idZonaCompra;
 
@@ -357,7 +357,7 @@ namespace Miratix.Business.Compras
 
         public int GetTotalRecordsProveedorByZona(int idZonaCompra, int idBranch, SearchConditionCollection conditions)
         {
-            SearchConditionCollection searchConditions = new SearchConditionCollection();
+            SearchConditionCollection searchConditions = conditions;
             SearchManager.SearchParameterCollection parameters = new SearchManager.SearchParameterCollection();
             parameters.Add("@IdZonaCompra", DbType.Int32).Value = idZonaCompra;
 
@@ -369,7 +369,7 @@ namespace Miratix.Business.Compras
 
         public int GetNumberOfPagesProveedorArticuloByZona(int idZonaCompra, int idBranch, SearchConditionCollection conditions)
         {
-            SearchConditionCollection searchConditions = new SearchConditionCollection();
+            SearchConditionCollection searchConditions = conditions;
             SearchManager.SearchParameterCollection parameters = new SearchManager.SearchParameterCollection();
             parameters.Add("@IdZonaCompra", DbType.Int32).Value = idZonaCompra;
 
@@ -380,7 +380,7 @@ namespace Miratix.Business.Compras
 
         public DataTable SearchProveedorArticuloByZona(int idZonaCompra, int idBranch, SearchConditionCollection conditions, SortOrderCollection sortOrder, int page, int pageSize)
         {
-            SearchConditionCollection searchConditions = new SearchConditionCollection();
+            SearchConditionCollection searchConditions = conditions;
             SearchManager.SearchParameterCollection parameters = new SearchManager.SearchParameterCollection();
             parameters.Add("@IdZonaCompra", DbType.Int32).Value = idZonaCompra;
 
@@ -392,7 +392,7 @@ namespace Miratix.Business.Compras
 
         public DataTable SearchProveedorByZona(int idZonaCompra, int idBranch, SearchConditionCollection conditions, SortOrderCollection sortOrder, int page, int pageSize)
         {
-            SearchConditionCollection searchConditions = new SearchConditionCollection();
+            SearchConditionCollection searchConditions = conditions;
             SearchManager.SearchParameterCollection parameters = new SearchManager.SearchParameterCollection();
             parameters.Add("@IdZonaCompra", DbType.Int32).Value = idZonaCompra;
 
