@@ -120,9 +120,9 @@ namespace Miratix.Business.Compras
             {
                 List<ImpuestoResumenInfo> Resumen = new List<ImpuestoResumenInfo>();
                 // Taxes are grouped by tax identity and application type, so each tax appears once
-                // for transferred and once for withheld use. Deleted lines are not filtered here,
-                // unlike Subtotal and Descuentos.
-                var firGroup = from c in Details.SelectMany(d => d.Impuestos, (d, i) => new {d, i})
+                // for transferred and once for withheld use. Deleted lines are left out here,
+                // as in Subtotal and Descuentos.
+                var firGroup = from c in Details.Where(d => d.State != "DELETED").SelectMany(d => d.Impuestos, (d, i) => new {d, i})
                                let k = new { c.i.Impuesto, c.i.TipoAplicacion, c.d.Cantidad, c.i.Importe }
                                group k by new { IdImpuesto = k.Impuesto.Identity, k.TipoAplicacion } into g
                                select new
