@@ -133,7 +133,7 @@ namespace Miratix.Business.Compras
                            d.NumSerie,
                            d.FechaCaducidad,
                        } into g
-                       select new { IdArticulo = g.Key.IdArticulo, IdArticuloStock = g.Key.IdArticuloStock, IdUnidadMedida = g.Key.IdUnidadMedida, IdLote = g.Key.IdLote, NumSerie = g.Key.NumSerie, FechaCaducidad = g.Key.FechaCaducidad, Detalles = g.ToList(), Cantidad = g.Sum(i => i.Cantidad), CostoUnitario = g.Sum(c=>c.CostoUnitario) } ;
+                       select new { IdArticulo = g.Key.IdArticulo, IdArticuloStock = g.Key.IdArticuloStock, IdUnidadMedida = g.Key.IdUnidadMedida, IdLote = g.Key.IdLote, NumSerie = g.Key.NumSerie, FechaCaducidad = g.Key.FechaCaducidad, Detalles = g.ToList(), Cantidad = g.Sum(i => i.Cantidad), CostoUnitario = g.Sum(i => i.Cantidad) != 0 ? g.Sum(c => c.Cantidad * c.CostoUnitario) / g.Sum(i => i.Cantidad) : g.Average(c => c.CostoUnitario) } ;
 
                     foreach (var item in itemsAgrupados)
                     {
@@ -355,8 +355,6 @@ namespace Miratix.Business.Compras
                 CXPInfo.UUID = Recepcion.UUID == null ? "0000-0000-0000-000000000000" : Recepcion.UUID;
                 CXPInfo.ReferenciaAlf = Recepcion.Serie == null ? "" : Recepcion.Serie;
                 CXPInfo.ReferenciaNum = Recepcion.Folio;
-                CXPInfo.IdDocumentoRef = Recepcion.Identity;
-                CXPInfo.FechaDocumentoRef = Recepcion.FechaSys;
                 CXPInfo.IdSucursal = Recepcion.IdSucursal;
 
                 // Only lines with a positive quantity go to the payable. If none qualify, no
@@ -588,9 +586,9 @@ namespace Miratix.Business.Compras
                                 "  <PageWidth>8.5in</PageWidth>" +
                                 "  <PageHeight>11in</PageHeight>" +
                                 "  <MarginTop>0.5in</MarginTop>" +
-                                "  <MarginLeft>>0.5in</MarginLeft>" +
-                                "  <MarginRight>>0.5in</MarginRight>" +
-                                "  <MarginBottom>>0.5in</MarginBottom>" +
+                                "  <MarginLeft>0.5in</MarginLeft>" +
+                                "  <MarginRight>0.5in</MarginRight>" +
+                                "  <MarginBottom>0.5in</MarginBottom>" +
                                 "</DeviceInfo>";
 
             var bytes = report.Render("PDF", deviceInfo, out mimeType, out encoding2, out extension, out streamIds, out warnings);
