@@ -51,6 +51,7 @@ namespace Miratix.Business.Compras
 
             try
             {
+                base.Transaction = null;
                 base.Connection = DataServices.OpenConnection();
                 // Transaction must start after the connection opens and before the service is
                 // built, so the service writes under it.
@@ -64,8 +65,9 @@ namespace Miratix.Business.Compras
             catch (Exception ex)
             {
                 // Rollback runs before HandlException so a failed add leaves no partial rows; if
-                // OpenConnection itself threw, Transaction may not belong to this call.
-                base.Transaction.Rollback();
+                // OpenConnection itself threw, no transaction was started for this call.
+                if (base.Transaction != null)
+                    base.Transaction.Rollback();
                 base.HandlException(ex);
             }
             finally
@@ -109,6 +111,7 @@ namespace Miratix.Business.Compras
 
             try
             {
+                base.Transaction = null;
                 base.Connection = DataServices.OpenConnection();
                 base.Transaction = Connection.BeginTransaction();
 
@@ -120,7 +123,8 @@ namespace Miratix.Business.Compras
             }
             catch (Exception ex)
             {
-                base.Transaction.Rollback();
+                if (base.Transaction != null)
+                    base.Transaction.Rollback();
                 base.HandlException(ex);
             }
             finally
