@@ -578,7 +578,7 @@ namespace Miratix.Business.Contabilidad.AMECE
                 {
                     XmlElement xmlTax = xmlDoc.CreateElement("tax");
                     // Any Tipo other than "IVA" or "IEPS" gets no type attribute. LoadInfo adds
-                    // IEPS with Tipo "GST", so that entry has no type and its percentage is 0.00.
+                    // IEPS with Tipo "IEPS", which is written with type "GST".
                     if (im.Tipo == "IVA") { xmlTax.SetAttribute("type", "VAT"); }
                     else if (im.Tipo == "IEPS") { xmlTax.SetAttribute("type", "GST"); }
 
@@ -836,10 +836,11 @@ namespace Miratix.Business.Contabilidad.AMECE
             if (iepsTraslados != null && iepsTraslados.Count() > 0)
             {
                 ImpuestoInfo imp = new ImpuestoInfo();
-                // Tipo "GST" does not match "IVA" or "IEPS" in CreateAdenda, so this tax is
-                // written without a type attribute and with a 0.00 percentage.
-                imp.Tipo = "GST";
+                // Tipo "IEPS" is written by CreateAdenda with type "GST", using the rate of the
+                // first traslado.
+                imp.Tipo = "IEPS";
                 imp.Importe = iepsTraslados.Sum(x => x.Importe);
+                imp.Porcentaje = iepsTraslados.First().TasaOCuota * 100;
                 this.Impuestos.Impuestos.Add(imp);
             }
         }
