@@ -110,7 +110,7 @@ namespace Miratix.Business.Contabilidad
                                 {
                                     var sp = new StoredProcedure("Accounting", "AcusesFoliosUPD",
                                                                    Connection, Transaction);
-                                    sp.Parameters.Add("@ID", DbType.Int32).Value = 0;
+                                    sp.Parameters.Add("@ID", DbType.Int32, ParameterDirection.InputOutput).Value = 0;
                                     sp.Parameters.Add("@IdAcuse", DbType.Int32).Value = info.IdAcuse;
                                     sp.Parameters.Add("@Folio", DbType.String).Value = folio;
                                     sp.Parameters.Add("@Estatus", DbType.String).Value = estatus;
