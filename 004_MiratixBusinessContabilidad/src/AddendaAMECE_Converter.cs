@@ -24,33 +24,32 @@ namespace Miratix.Business.Contabilidad
                 addendaAMECE.DocumentStatus = cuerpoAdenda.GetAttribute("documentStatus");
                 // The date must be exactly yyyy-MM-dd; any other format throws FormatException.
                 addendaAMECE.FechaFactura = DateTime.ParseExact(cuerpoAdenda.GetAttribute("DeliveryDate"), "yyyy-MM-dd", CultureInfo.InvariantCulture);
-                // These paths start with '/', so they are evaluated from the document root, not
-                // from cuerpoAdenda.
-                addendaAMECE.TipoDocumento = cuerpoAdenda.SelectSingleNode("/requestForPaymentIdentification/entityType", ns).InnerText;
-                string serieFolio = cuerpoAdenda.SelectSingleNode("/requestForPaymentIdentification/uniqueCreatorIdentification", ns).InnerText;
+                // These paths are relative, so they are evaluated from cuerpoAdenda.
+                addendaAMECE.TipoDocumento = cuerpoAdenda.SelectSingleNode("requestForPaymentIdentification/entityType", ns).InnerText;
+                string serieFolio = cuerpoAdenda.SelectSingleNode("requestForPaymentIdentification/uniqueCreatorIdentification", ns).InnerText;
                 // The serie is the text before the first digit, so "AB123" gives serie "AB" and
                 // folio 123. A value with no digit gives an empty serie, and int.Parse then
                 // throws.
                 string serie = GetChar(serieFolio);
                 // Replace removes every occurrence of the serie, not only the leading one.
-                string folio = serieFolio.Replace(serie, string.Empty);
+                string folio = serie.Length > 0 ? serieFolio.Replace(serie, string.Empty) : serieFolio;
                 addendaAMECE.Serie = serie;
                 addendaAMECE.Folio = int.Parse(folio);
               
                 // decimal.Parse uses the current culture, so the decimal separator depends on the
                 // machine.
-                addendaAMECE.Total = decimal.Parse(cuerpoAdenda.SelectSingleNode("/payableAmount/Amount", ns).InnerText);
-                addendaAMECE.OrdenCompra = cuerpoAdenda.SelectSingleNode("/orderIdentification/referenceIdentification", ns).InnerText;
-                addendaAMECE.FechaDocumento = DateTime.ParseExact(cuerpoAdenda.SelectSingleNode("/orderIdentification/ReferenceDate", ns).InnerText, "yyyy-MM-dd", CultureInfo.InvariantCulture);
-                addendaAMECE.GLN_Comprador = cuerpoAdenda.SelectSingleNode("/buyer/gln", ns).InnerText;
-                addendaAMECE.NumProveedor = cuerpoAdenda.SelectSingleNode("/seller/alternatePartyIdentification", ns).InnerText;
-                addendaAMECE.GLN_Tienda = cuerpoAdenda.SelectSingleNode("/shipTo/gln", ns).InnerText;
-                string strcalle = cuerpoAdenda.SelectSingleNode("/shipTo/nameAndAddress/streetAddressOne", ns).InnerText;
+                addendaAMECE.Total = decimal.Parse(cuerpoAdenda.SelectSingleNode("payableAmount/Amount", ns).InnerText);
+                addendaAMECE.OrdenCompra = cuerpoAdenda.SelectSingleNode("orderIdentification/referenceIdentification", ns).InnerText;
+                addendaAMECE.FechaDocumento = DateTime.ParseExact(cuerpoAdenda.SelectSingleNode("orderIdentification/ReferenceDate", ns).InnerText, "yyyy-MM-dd", CultureInfo.InvariantCulture);
+                addendaAMECE.GLN_Comprador = cuerpoAdenda.SelectSingleNode("buyer/gln", ns).InnerText;
+                addendaAMECE.NumProveedor = cuerpoAdenda.SelectSingleNode("seller/alternatePartyIdentification", ns).InnerText;
+                addendaAMECE.GLN_Tienda = cuerpoAdenda.SelectSingleNode("shipTo/gln", ns).InnerText;
+                string strcalle = cuerpoAdenda.SelectSingleNode("shipTo/nameAndAddress/streetAddressOne", ns).InnerText;
           
-                addendaAMECE.DiasCredito = int.Parse(cuerpoAdenda.SelectSingleNode("/paymentTerms/netPayment/paymentTimePeriod/timePeriodDue/value", ns).InnerText);
-                // Total is parsed again from the same node, and SubTotal is copied from it with no
-                // taxes subtracted.
-                addendaAMECE.Total = decimal.Parse(cuerpoAdenda.SelectSingleNode("/payableAmount/Amount", ns).InnerText);
+                addendaAMECE.DiasCredito = int.Parse(cuerpoAdenda.SelectSingleNode("paymentTerms/netPayment/paymentTimePeriod/timePeriodDue/value", ns).InnerText);
+                // Total is parsed again from the same node, and SubTotal starts from it; each tax
+                // amount is subtracted below.
+                addendaAMECE.Total = decimal.Parse(cuerpoAdenda.SelectSingleNode("payableAmount/Amount", ns).InnerText);
                 addendaAMECE.SubTotal = addendaAMECE.Total;
                 // SelectNodes never returns null, so a fresh collection is always created, even
                 // when it ends up empty.
@@ -61,13 +60,13 @@ namespace Miratix.Business.Contabilidad
                     foreach (XmlElement productoAdenda in productos)
                     {
                         ProductoInfo producto = new ProductoInfo();
-                        producto.EAN = productoAdenda.SelectSingleNode("/tradeItemIdentification/gtin", ns).InnerText;
-                        producto.Descripcion = productoAdenda.SelectSingleNode("/tradeItemDescriptionInformation/longText", ns).InnerText;
-                        producto.Cantidad = decimal.Parse(productoAdenda.SelectSingleNode("/invoicedQuantity", ns).InnerText);
-                        producto.CantidadConsumo = decimal.Parse(productoAdenda.SelectSingleNode("/aditionalQuantity", ns).InnerText);
-                        producto.ValorUnitario = decimal.Parse(productoAdenda.SelectSingleNode("/grossPrice/Amount", ns).InnerText);
+                        producto.EAN = productoAdenda.SelectSingleNode("tradeItemIdentification/gtin", ns).InnerText;
+                        producto.Descripcion = productoAdenda.SelectSingleNode("tradeItemDescriptionInformation/longText", ns).InnerText;
+                        producto.Cantidad = decimal.Parse(productoAdenda.SelectSingleNode("invoicedQuantity", ns).InnerText);
+                        producto.CantidadConsumo = decimal.Parse(productoAdenda.SelectSingleNode("aditionalQuantity", ns).InnerText);
+                        producto.ValorUnitario = decimal.Parse(productoAdenda.SelectSingleNode("grossPrice/Amount", ns).InnerText);
                         producto.Descuento = Decimal.Zero;
-                        producto.PorcentajeIVA = decimal.Parse(productoAdenda.SelectSingleNode("/tradeItemTaxInformation/tradeItemTaxAmount/taxPercentage", ns).InnerText);
+                        producto.PorcentajeIVA = decimal.Parse(productoAdenda.SelectSingleNode("tradeItemTaxInformation/tradeItemTaxAmount/taxPercentage", ns).InnerText);
                         addendaAMECE.Productos.Productos.Add(producto);
                     }
                 }
@@ -82,8 +81,9 @@ namespace Miratix.Business.Contabilidad
                         // Types other than VAT and GST leave Tipo unset.
                         if (tipo == "VAT") impuesto.Tipo = "IVA";
                         else if (tipo == "GST") impuesto.Tipo = "IEPS";
-                        impuesto.Porcentaje = decimal.Parse(impuestoAdenda.SelectSingleNode("/tax/taxPercentage", ns).InnerText);
-                        impuesto.Importe = decimal.Parse(impuestoAdenda.SelectSingleNode("/tax/taxAmount", ns).InnerText);
+                        impuesto.Porcentaje = decimal.Parse(impuestoAdenda.SelectSingleNode("taxPercentage", ns).InnerText);
+                        impuesto.Importe = decimal.Parse(impuestoAdenda.SelectSingleNode("taxAmount", ns).InnerText);
+                        addendaAMECE.SubTotal -= impuesto.Importe;
                         addendaAMECE.Impuestos.Impuestos.Add(impuesto);
                     }
                 }
