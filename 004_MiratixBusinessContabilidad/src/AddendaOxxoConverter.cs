@@ -14,25 +14,28 @@ namespace Miratix.Business.Contabilidad
             if(adenda is AddendaOxxoInfo)
             {
                 AddendaOxxoInfo adendaOxxo = (AddendaOxxoInfo)adenda;
+                // The addenda's elements are in the Oxxo namespace that AddendaOxxoInfo writes; the
+                // prefix is registered on the caller's namespace manager.
+                ns.AddNamespace("oxxo", "http://www.buzonfiscal.com/schema/xsd/oxxo");
                 //Cargando valores de los nodos padre-hijo de la adenda
-                adendaOxxo.Version = int.Parse(xmlElement.SelectSingleNode("/AddendaOXXO/noVersAdd").InnerText);
-                adendaOxxo.ClaseDoc = xmlElement.SelectSingleNode("/AddendaOXXO/claseDoc").InnerText;
-                adendaOxxo.Plaza = xmlElement.SelectSingleNode("/AddendaOXXO/plaza").InnerText;
-                adendaOxxo.TipoProv = xmlElement.SelectSingleNode("/AddendaOXXO/tipoProv").InnerText;
-                adendaOxxo.LocType = xmlElement.SelectSingleNode("/AddendaOXXO/locType").InnerText;
-                adendaOxxo.OrdCompra = xmlElement.SelectSingleNode("/AddendaOXXO/ordCompra").InnerText;
-                adendaOxxo.GLN_Emisor = xmlElement.SelectSingleNode("/AddendaOXXO/glnEmisor").InnerText;
-                adendaOxxo.GLN_Receptor = xmlElement.SelectSingleNode("/AddendaOXXO/glnReceptor").InnerText;
-                adendaOxxo.Moneda = xmlElement.SelectSingleNode("/AddendaOXXO/moneda").InnerText;
-                adendaOxxo.Serie = xmlElement.SelectSingleNode("/AddendaOXXO/cfdReferenciaSerie").InnerText;
-                adendaOxxo.Folio = xmlElement.SelectSingleNode("/AddendaOXXO/cfdReferenciaFolio").InnerText;
-                adendaOxxo.ImporteTotal = decimal.Parse(xmlElement.SelectSingleNode("/AddendaOXXO/importeTotal").InnerText);
-                adendaOxxo.TipoValidacion = xmlElement.SelectSingleNode("/AddendaOXXO/tipoValidacion").InnerText;
-                adendaOxxo.FuenteNota = xmlElement.SelectSingleNode("/AddendaOXXO/fuenteNota").InnerText;
+                adendaOxxo.Version = int.Parse(xmlElement.SelectSingleNode("descendant-or-self::oxxo:AddendaOXXO/oxxo:noVersAdd", ns).InnerText);
+                adendaOxxo.ClaseDoc = xmlElement.SelectSingleNode("descendant-or-self::oxxo:AddendaOXXO/oxxo:claseDoc", ns).InnerText;
+                adendaOxxo.Plaza = xmlElement.SelectSingleNode("descendant-or-self::oxxo:AddendaOXXO/oxxo:plaza", ns).InnerText;
+                adendaOxxo.TipoProv = xmlElement.SelectSingleNode("descendant-or-self::oxxo:AddendaOXXO/oxxo:tipoProv", ns).InnerText;
+                adendaOxxo.LocType = xmlElement.SelectSingleNode("descendant-or-self::oxxo:AddendaOXXO/oxxo:locType", ns).InnerText;
+                adendaOxxo.OrdCompra = xmlElement.SelectSingleNode("descendant-or-self::oxxo:AddendaOXXO/oxxo:ordCompra", ns).InnerText;
+                adendaOxxo.GLN_Emisor = xmlElement.SelectSingleNode("descendant-or-self::oxxo:AddendaOXXO/oxxo:glnEmisor", ns).InnerText;
+                adendaOxxo.GLN_Receptor = xmlElement.SelectSingleNode("descendant-or-self::oxxo:AddendaOXXO/oxxo:glnReceptor", ns).InnerText;
+                adendaOxxo.Moneda = xmlElement.SelectSingleNode("descendant-or-self::oxxo:AddendaOXXO/oxxo:moneda", ns).InnerText;
+                adendaOxxo.Serie = xmlElement.SelectSingleNode("descendant-or-self::oxxo:AddendaOXXO/oxxo:cfdReferenciaSerie", ns).InnerText;
+                adendaOxxo.Folio = xmlElement.SelectSingleNode("descendant-or-self::oxxo:AddendaOXXO/oxxo:cfdReferenciaFolio", ns).InnerText;
+                adendaOxxo.ImporteTotal = decimal.Parse(xmlElement.SelectSingleNode("descendant-or-self::oxxo:AddendaOXXO/oxxo:importeTotal", ns).InnerText);
+                adendaOxxo.TipoValidacion = xmlElement.SelectSingleNode("descendant-or-self::oxxo:AddendaOXXO/oxxo:tipoValidacion", ns).InnerText;
+                adendaOxxo.FuenteNota = xmlElement.SelectSingleNode("descendant-or-self::oxxo:AddendaOXXO/oxxo:fuenteNota", ns).InnerText;
 
-                // Detail lines are read with a root-based path as well, so lines from anywhere in
-                // the document under that path are included.
-                XmlNodeList productosAdenda = xmlElement.SelectNodes("/AddendaOXXO/Articulos/Detalle");
+                // Detail lines are read relative to the given element as well, so only lines
+                // under that path within it are included.
+                XmlNodeList productosAdenda = xmlElement.SelectNodes("descendant-or-self::oxxo:AddendaOXXO/oxxo:Articulos/oxxo:Detalle", ns);
 
                 //Cargando productos de la adenda
                 foreach (XmlElement productoAdenda in productosAdenda)
@@ -40,15 +43,15 @@ namespace Miratix.Business.Contabilidad
                     ProductoInfo producto = new ProductoInfo();
 
                     // The date must be exactly yyyy-MM-dd.
-                    producto.FechaEntrega = DateTime.ParseExact(productoAdenda.SelectSingleNode("/fechaEntrega").InnerText, "yyyy-MM-dd", CultureInfo.InvariantCulture);
-                    producto.NombreTienda = productoAdenda.SelectSingleNode("/nombreTienda", ns).InnerText;
-                    producto.EAN = productoAdenda.SelectSingleNode("/numProducto", ns).InnerText;
-                    producto.Descripcion = productoAdenda.SelectSingleNode("/descripcion", ns).InnerText;
-                    producto.UnidadMedida = productoAdenda.SelectSingleNode("/unidadMedida", ns).InnerText;
-                    producto.Cantidad = decimal.Parse(productoAdenda.SelectSingleNode("/cantidad", ns).InnerText);
-                    producto.PorcentajeIVA = decimal.Parse(productoAdenda.SelectSingleNode("/porcIva", ns).InnerText);
-                    producto.MontoIVA = decimal.Parse(productoAdenda.SelectSingleNode("/montoIva", ns).InnerText);
-                    producto.ImporteNeto = decimal.Parse(productoAdenda.SelectSingleNode("/importeNeto", ns).InnerText);
+                    producto.FechaEntrega = DateTime.ParseExact(productoAdenda.SelectSingleNode("oxxo:fechaEntrega", ns).InnerText, "yyyy-MM-dd", CultureInfo.InvariantCulture);
+                    producto.NombreTienda = productoAdenda.SelectSingleNode("oxxo:nombreTienda", ns).InnerText;
+                    producto.EAN = productoAdenda.SelectSingleNode("oxxo:numProducto", ns).InnerText;
+                    producto.Descripcion = productoAdenda.SelectSingleNode("oxxo:descripcion", ns).InnerText;
+                    producto.UnidadMedida = productoAdenda.SelectSingleNode("oxxo:unidadMedida", ns).InnerText;
+                    producto.Cantidad = decimal.Parse(productoAdenda.SelectSingleNode("oxxo:cantidad", ns).InnerText);
+                    producto.PorcentajeIVA = decimal.Parse(productoAdenda.SelectSingleNode("oxxo:porcIva", ns).InnerText);
+                    producto.MontoIVA = decimal.Parse(productoAdenda.SelectSingleNode("oxxo:montoIva", ns).InnerText);
+                    producto.ImporteNeto = decimal.Parse(productoAdenda.SelectSingleNode("oxxo:importeNeto", ns).InnerText);
 
                     // Adds to adendaOxxo.Productos, which must already exist because this
                     // converter never creates it.
