@@ -42,7 +42,7 @@ namespace Miratix.Business.Contabilidad
                 // Substring throws.
                 string calleComprador = tokensComprador[3].Substring(0,tokensComprador[3].IndexOf(" NO"));
                 AddendaInfo.Comprador.Calle = calleComprador;
-                string numComprador = tokensComprador[3].Replace(calleComprador + " NO ", string.Empty);
+                string numComprador = tokensComprador[3].Replace(calleComprador + " NO ", string.Empty).Split(':')[0];
                 AddendaInfo.Comprador.NumExt = numComprador;
                 // The colonia is everything after the first ':' in the address token.
                 AddendaInfo.Comprador.Colonia = tokensComprador[3].Substring(tokensComprador[3].IndexOf(":") + 1, tokensComprador[3].Length - tokensComprador[3].IndexOf(":") - 1);
@@ -98,7 +98,7 @@ namespace Miratix.Business.Contabilidad
                     producto.Importe = Decimal.Parse(lineas[index + 4].Replace("MOA+203:", string.Empty).Replace(":EA", string.Empty));
                     producto.ValorUnitario = Decimal.Parse(lineas[index + 5].Replace("PRI+AAA:", string.Empty).Replace("::::CA", string.Empty));
                     producto.PorcentajeIVA = Decimal.Parse(lineas[index + 6].Replace("TAX+7+VAT+++:::", string.Empty));
-                    producto.ImporteIVA = Decimal.Parse(lineas[index + 7].Replace("MOA+", string.Empty));
+                    producto.ImporteIVA = Decimal.Parse(lineas[index + 7].Replace("MOA+", string.Empty).Split(':')[1]);
                     index += 8;
                     producto = null;
                 }
