@@ -176,7 +176,7 @@ namespace Miratix.Business.Contabilidad
 			var certificadoJson = JObject.Parse(json);
 			certificado.Nombre = certificadoJson["Nombre"].ToString();
 			certificado.PasswordPK = certificadoJson["PasswordPK"].ToString();
-			certificado.NumeroSerie = certificadoJson["NumSerie"].ToString();
+			certificado.NumeroSerie = (certificadoJson["NumeroSerie"] ?? certificadoJson["NumSerie"])?.ToString();
 
 			var fileService = new FileService(SessionID, Connection, Transaction);
 
