@@ -47,10 +47,11 @@ namespace Miratix.Business.Contabilidad
         }
 
        /// <summary>
-       /// Unlike the other methods, the session is not validated here before the service is called.
+       /// Like the other methods, the session is validated here before the service is called.
        /// </summary>
        public void AceptarRechazarSolicitud(Guid sessionID, int idSucursal, bool aceptar, int idCancelacionSolicitud)
         {
+            ValidateSession(sessionID);
             try
             {
                 Connection = DataServices.OpenConnection();
