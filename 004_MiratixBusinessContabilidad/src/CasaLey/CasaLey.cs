@@ -50,7 +50,7 @@ namespace Miratix.Business.Contabilidad.CasaLey
             System.Xml.XmlElement node = xmlDoc.CreateElement("cley:ADDENDA_CLEY", nsaddenda);
 
             //Atributos del schema de la addenda
-            System.Xml.XmlAttribute schemaAttribute = xmlDoc.CreateAttribute("xsi", "schemaLocation", " ");
+            System.Xml.XmlAttribute schemaAttribute = xmlDoc.CreateAttribute("xsi", "schemaLocation", "http://www.w3.org/2001/XMLSchema-instance");
             schemaAttribute.Value = "http://servicios.casaley.com.mx/factura_electronica http://servicios.casaley.com.mx/factura_electronica/XSD_ADDENDA_CASALEY.xsd";
 
             node.Attributes.Append(schemaAttribute);
