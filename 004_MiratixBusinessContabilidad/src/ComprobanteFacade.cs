@@ -78,6 +78,7 @@ namespace Miratix.Business.Contabilidad
         /// </summary>
         public void UpdateComprobante(Guid sessionID, bool cancelado, Kernel.Business.FileInfo fileInfo)
         {
+            ValidateSession(sessionID);
             try
             {
                 Connection = DataServices.OpenConnection();
