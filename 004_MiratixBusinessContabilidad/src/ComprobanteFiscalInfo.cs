@@ -246,7 +246,7 @@ namespace Miratix.Business.Contabilidad
                 schemaSet.Add(schemaTFD);
             }
 			
-            if(Pago != null)
+            if(Pago != null && Pago.Count > 0)
 			{
                 StringReader txtDataPago = new StringReader(Miratix.Business.Contabilidad.Properties.Resources.pagos_xsd_10);
                 XmlSchema schemaPago = XmlSchema.Read(txtDataPago, new ValidationEventHandler(Esquema_Validation));
@@ -328,7 +328,7 @@ namespace Miratix.Business.Contabilidad
                 declaraciones += " xmlns:implocal='http://www.sat.gob.mx/implocal' ";
             }
 
-            if (Pago != null)
+            if (Pago != null && Pago.Count > 0)
             {
                 declaraciones += "  xmlns:pago10='http://www.sat.gob.mx/Pagos' ";
             }
@@ -358,7 +358,7 @@ namespace Miratix.Business.Contabilidad
                 schemaLocations += "  http://www.sat.gob.mx/implocal  http://www.sat.gob.mx/sitio_internet/cfd/implocal/implocal.xsd ";
             }
 
-            if (Pago != null)
+            if (Pago != null && Pago.Count > 0)
             {
                 schemaLocations += " http://www.sat.gob.mx/Pagos http://www.sat.gob.mx/sitio_internet/cfd/Pagos/Pagos10.xsd";
             }
@@ -744,9 +744,8 @@ namespace Miratix.Business.Contabilidad
             nomina.SetAttribute("FechaPago", comprobante.Nomina.FechaPago.ToString("yyyy-MM-dd"));
             nomina.SetAttribute("FechaInicialPago", comprobante.Nomina.FechaInicialPago.ToString("yyyy-MM-dd"));
             nomina.SetAttribute("FechaFinalPago", comprobante.Nomina.FechaFinalPago.ToString("yyyy-MM-dd"));
-            // The "n0" format rounds to a whole number and uses the current culture's grouping, so
-            // 15.5 days becomes "16".
-            nomina.SetAttribute("NumDiasPagados", comprobante.Nomina.NumDiasPagados.ToString("n0"));
+            // Days paid keep up to three decimals, so 15.5 days becomes "15.5" and 15 stays "15".
+            nomina.SetAttribute("NumDiasPagados", comprobante.Nomina.NumDiasPagados.ToString("##0.###"));
             if (comprobante.Nomina.Percepciones != null && comprobante.Nomina.Percepciones.Percepciones.Count > 0)
                 nomina.SetAttribute("TotalPercepciones", comprobante.Nomina.Percepciones.TotalPercepciones.ToString("##0.00"));
             if (comprobante.Nomina.Deducciones != null && comprobante.Nomina.Deducciones.Deducciones.Count > 0)
