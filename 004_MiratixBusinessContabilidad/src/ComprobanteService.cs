@@ -85,7 +85,7 @@ namespace Miratix.Business.Contabilidad
                 }
 
                     // Both "xml" and ".xml" are accepted because the caller's extension may or may
-                    // not carry the dot; zip is only matched without the dot.
+                    // not carry the dot; the same applies to zip.
                     if (fileInfo.Extension.ToLower() == "xml" || fileInfo.Extension.ToLower() == ".xml")
                     {
                         string nombreAdjunto = Guid.NewGuid().ToString();
@@ -101,7 +101,7 @@ namespace Miratix.Business.Contabilidad
                             Directory.Delete(filePath, true);
                             UpdateComprobante(cancelado, sFile);
                     }
-                    else if (fileInfo.Extension.ToLower() == "zip")
+                    else if (fileInfo.Extension.ToLower() == "zip" || fileInfo.Extension.ToLower() == ".zip")
                     {
 
                         String nomArchivo = Guid.NewGuid().ToString();
@@ -143,6 +143,14 @@ namespace Miratix.Business.Contabilidad
             {
                 throw new BusinessException("Ocurrió un problema al guardar el comprobante fiscal",ex);
             }
+        }
+
+        private static string GetAtributo(XmlElement elemento, string nombre)
+        {
+            string valor = elemento.GetAttribute(nombre);
+            if (valor.Length == 0)
+                valor = elemento.GetAttribute(char.ToUpper(nombre[0]) + nombre.Substring(1));
+            return valor;
         }
 
         private static void ExtraerZip(string archivoZip, string directorio)
@@ -211,19 +219,21 @@ namespace Miratix.Business.Contabilidad
                 // The same "fecha" attribute fills both fields: FechaFactura keeps only the day,
                 // HoraFactura the full timestamp, e.g. "2017-03-05T14:20:00" gives 05/03 00:00 and
                 // 05/03 14:20.
-                info.FechaFactura = DateTime.Parse( comprobante.GetAttribute("fecha")).Date;
-                info.Serie = comprobante.GetAttribute("serie");
+                info.FechaFactura = DateTime.Parse( GetAtributo(comprobante, "fecha")).Date;
+                info.Serie = GetAtributo(comprobante, "serie");
                 // GetAttribute returns an empty string for a missing attribute, so an invoice
-                // without folio or descuento makes these Parse calls throw.
-                info.Folio = int.Parse(comprobante.GetAttribute("folio").ToString());
-                info.HoraFactura = DateTime.Parse(comprobante.GetAttribute("fecha"));
+                // without folio or descuento gets 0 for that value.
+                string folio = GetAtributo(comprobante, "folio");
+                info.Folio = folio.Length > 0 ? int.Parse(folio) : 0;
+                info.HoraFactura = DateTime.Parse(GetAtributo(comprobante, "fecha"));
                 
                 // decimal.Parse uses the current culture; with a comma decimal separator a value
                 // like "100.50" would be read differently.
-                info.SubTotal = decimal.Parse(comprobante.GetAttribute("subTotal").ToString());
-                info.Descuento = decimal.Parse(comprobante.GetAttribute("descuento").ToString());
-                info.Total = decimal.Parse(comprobante.GetAttribute("total").ToString());
-                info.Version = decimal.Parse(comprobante.GetAttribute("version").ToString());
+                info.SubTotal = decimal.Parse(GetAtributo(comprobante, "subTotal"));
+                string descuento = GetAtributo(comprobante, "descuento");
+                info.Descuento = descuento.Length > 0 ? decimal.Parse(descuento) : 0;
+                info.Total = decimal.Parse(GetAtributo(comprobante, "total"));
+                info.Version = decimal.Parse(GetAtributo(comprobante, "version"));
 
 
                 // The document is serialized as UTF-8 and the declaration then relabelled utf-16
@@ -246,12 +256,12 @@ namespace Miratix.Business.Contabilidad
                     throw new BusinessException("El comprobante cargado no se encuentra timbrado");
 
                 if (emisor != null)
-                    info.RFCEmisor = emisor.GetAttribute("rfc");
+                    info.RFCEmisor = GetAtributo(emisor, "rfc");
                 else
                     throw new BusinessException("El comprobante no contiene los datos del emisor");
 
                 if (receptor != null)
-                    info.RFCReceptor = receptor.GetAttribute("rfc");
+                    info.RFCReceptor = GetAtributo(receptor, "rfc");
                 else
                     throw new BusinessException("El comprobante no contiene los datos del receptor");
 
@@ -278,7 +288,8 @@ namespace Miratix.Business.Contabilidad
             FunctionSQL function = new FunctionSQL("Accounting", "fxComparativoComprobantesSATSel", this.Connection, this.Transaction);
             function.Parameters.Add("@IdProgramacion", DbType.Int32).Value = idProgramacion;
 
-            IDataReader reader = function.GetReader();
+            using (IDataReader reader = function.GetReader())
+            {
 
             ComparativoComprobantesSAT comparativo = new ComparativoComprobantesSAT();
 
@@ -295,6 +306,7 @@ namespace Miratix.Business.Contabilidad
             }
 
             return comparativo;
+            }
         }
 
         protected byte [] GetQrCode(string qrString)
