@@ -39,7 +39,7 @@ namespace Miratix.Business.Contabilidad
 
                 ContabilizacionService service = new ContabilizacionService(sessionID, Connection, this.Transaction);
 
-                service.LoadHierarchies(type);
+                list.AddRange(service.LoadHierarchies(type));
             }
             catch (Exception e)
             {
