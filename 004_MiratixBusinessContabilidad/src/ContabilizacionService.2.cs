@@ -351,7 +351,7 @@ namespace Miratix.Business.Contabilidad
                     // Si el objeto tiene la propia referencia del atributo template de medida entonces se indica como válido
                     if (Attribute.IsDefined(currProp, typeof(MeasureAttribute)))
                     {
-                        decimal retImporte = (decimal)currProp.GetValue(currObj);
+                        decimal retImporte = (decimal)currObj;
                         return retImporte;
                     }
                     else
