@@ -42,10 +42,11 @@ namespace Miratix.Business.Contabilidad
 
                 foreach (var item in items)
                 {
+                    var itemBase = baseElement;
                     if (baseElement != null && baseElement.GetType().IsGenericType && baseElement.GetType().GetGenericTypeDefinition() == typeof(List<>))
-                        baseElement = item;
+                        itemBase = item;
 
-                    GenerarPoliza(idMapaDistribucion, item, poliza, loadedEntidad, baseElement ?? item, idMapaDistribucionDet);
+                    GenerarPoliza(idMapaDistribucion, item, poliza, loadedEntidad, itemBase ?? item, idMapaDistribucionDet);
                 }
             }
             else
@@ -270,7 +271,8 @@ namespace Miratix.Business.Contabilidad
                 return await this.SumaAsync(newMemberPath, formula, element, condition);
             }
 
-            if (typeof(List<>) == Property.GetValue(element).GetType().GetGenericTypeDefinition()) // Si es una lista
+            var propertyValue = Property.GetValue(element);
+            if (propertyValue != null && propertyValue.GetType().IsGenericType && typeof(List<>) == propertyValue.GetType().GetGenericTypeDefinition()) // Si es una lista
             {
                 var items = Property.GetValue(element) as System.Collections.IList;
 
@@ -286,7 +288,7 @@ namespace Miratix.Business.Contabilidad
                         if (filtred)
                         {
                             var tSum = valueDecimal;
-                            var params1 = await CSharpScript.EvaluateAsync<decimal>(formula, globals: new Contabilizador(base.SessionID, base.Connection, base.Transaction) { Element = item, Objects = Objects });
+                            var params1 = await CSharpScript.EvaluateAsync<decimal>(formula, globals: new Contabilizador(base.SessionID, base.Connection, base.Transaction) { Element = item, Objects = Objects, BaseElement = BaseElement });
 
                             valueDecimal = tSum + params1;
                         }
@@ -458,8 +460,11 @@ namespace Miratix.Business.Contabilidad
                         {
                             sqlQuery.Append("WHERE ");
                             sqlQuery.Append(baseCondition);
-                            sqlQuery.Append(" AND ");
-                            sqlQuery.Append(filters);
+                            if (!string.IsNullOrWhiteSpace(filters))
+                            {
+                                sqlQuery.Append(" AND ");
+                                sqlQuery.Append(filters);
+                            }
                         }
                         else
                         {
