@@ -36,13 +36,12 @@ namespace Miratix.Business.Contabilidad
                 int añoIni = document.FechaIni.Year;
                 int añoFin = document.FechaFin.Year;
 
-                // The month bounds are re-read from the document for every year, so each year only
-                // gets months between the start month and the end month. A year from 2023-07 to
-                // 2024-06 yields no periods at all, because 7 > 6 in both years.
+                // The first year starts at the start month and the last year ends at the end month;
+                // any other year covers all twelve months.
                 for (int i = añoIni; i <= añoFin; i++)
                 {
-                    int mesIni = document.FechaIni.Month;
-                    int mesFin = document.FechaFin.Month;
+                    int mesIni = (i == añoIni) ? document.FechaIni.Month : 1;
+                    int mesFin = (i == añoFin) ? document.FechaFin.Month : 12;
 
                     // The month <= 12 guard keeps the DateTime constructor from receiving an
                     // invalid month.
