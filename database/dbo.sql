@@ -119,9 +119,9 @@ begin
 end $$;
 
 create or replace function dbo.fxEmpresasSEL(Id integer, IdUsuario integer)
-returns table ("IdEmpresa" integer, "Codigo" varchar, "IdSucursal" integer, "Activo" boolean, "LastUpdate" timestamp, "CreateDate" timestamp, "PCUpdate" varchar, "UserCreate" integer, "UserUpdate" integer, "ActivateDate" timestamp, "DeactivateDate" timestamp, "Nombre" varchar, "Calle" varchar, "NumExt" varchar, "NumInt" varchar, "Colonia" varchar, "CP" varchar, "IdPoblacion" integer, "Logo" uuid)
+returns table ("IdEmpresa" integer, "Codigo" varchar, "IdSucursal" integer, "Activo" boolean, "LastUpdate" timestamp, "CreateDate" timestamp, "PCUpdate" varchar, "UserCreate" integer, "UserUpdate" integer, "ActivateDate" timestamp, "DeactivateDate" timestamp, "Nombre" varchar, "NombreLargo" varchar, "Calle" varchar, "NumExt" varchar, "NumInt" varchar, "Colonia" varchar, "CP" varchar, "IdPoblacion" integer, "Logo" uuid)
 language sql stable as $$
-    select t."IdEmpresa", t."Codigo", t."IdSucursal", t."Activo", t."LastUpdate", t."CreateDate", t."PCUpdate", t."UserCreate", t."UserUpdate", t."ActivateDate", t."DeactivateDate", t."Nombre", t."Calle", t."NumExt", t."NumInt", t."Colonia", t."CP", t."IdPoblacion", t."Logo"
+    select t."IdEmpresa", t."Codigo", t."IdSucursal", t."Activo", t."LastUpdate", t."CreateDate", t."PCUpdate", t."UserCreate", t."UserUpdate", t."ActivateDate", t."DeactivateDate", t."Nombre", t."NombreLargo", t."Calle", t."NumExt", t."NumInt", t."Colonia", t."CP", t."IdPoblacion", t."Logo"
     from dbo.Empresas t where t."IdEmpresa" = Id
 $$;
 

@@ -189,9 +189,8 @@ namespace Miratix.Business.Contabilidad
         /// </summary>
         public List<RegimenFiscal> LoadRegimenesFiscales(int idEmpresa)
         {
-            // The cache key does not include idEmpresa, so the first company to load the list
-            // fills it for every company for one day.
-            string key = "ACCOUNTING_REGIMENES_FISCALES";
+            // The cache key includes idEmpresa, so each company keeps its own list.
+            string key = "ACCOUNTING_REGIMENES_FISCALES_" + idEmpresa;
             try
             {
                 List<RegimenFiscal> lista = null;
@@ -223,8 +222,7 @@ namespace Miratix.Business.Contabilidad
         /// <returns></returns>
         public RegimenFiscal GetRegimenFiscalByID(int id)
         {
-            // It passes company 0, which only matters when the cache is empty; a cached list from
-            // any company is reused.
+            // It passes company 0, so the list loaded and cached for company 0 is used.
             List<RegimenFiscal> lst = LoadRegimenesFiscales(0);
             // Returns null when no regime has that id.
             return lst.Find(r => r.ID == id);
