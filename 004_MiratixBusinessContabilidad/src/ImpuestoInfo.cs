@@ -14,7 +14,7 @@ namespace Miratix.Business.Contabilidad
     {
         public const string FACTOR_TASA = "T";
         public const string FACTOR_COUTA = "C";
-        public const string FACTOR_EXENTO = "C";
+        public const string FACTOR_EXENTO = "E";
 
         public const string APLICACION_TRASLADO = "T";
         public const string APLICACION_RETENCION = "R";
