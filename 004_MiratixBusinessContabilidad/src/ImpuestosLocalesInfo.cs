@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 
@@ -58,7 +59,7 @@ namespace Miratix.Business.Contabilidad
                 // Tasa is held as a fraction and written as a percentage with two decimals, for
                 // example 0.03 becomes "3.00".
                 decimal tasa =  traslado.Tasa * 100;
-                nodoTraslado.SetAttribute("TasadeTraslado", tasa.ToString("#0.00"));
+                nodoTraslado.SetAttribute("TasadeTraslado", tasa.ToString("#0.00", CultureInfo.InvariantCulture));
                 nodoTraslado.SetAttribute("Importe", divisa.Format(traslado.Importe));
                 impuestosLocales.AppendChild(nodoTraslado);
             }
@@ -68,7 +69,7 @@ namespace Miratix.Business.Contabilidad
                 XmlElement nodoTraslado = xmlDoc.CreateElement("implocal:" + "RetencionesLocales", ns);
                 nodoTraslado.SetAttribute("ImpLocRetenido", retencion.Impuesto);
                 decimal tasa = retencion.Tasa * 100;
-                nodoTraslado.SetAttribute("TasadeRetencion", tasa.ToString("#0.00"));
+                nodoTraslado.SetAttribute("TasadeRetencion", tasa.ToString("#0.00", CultureInfo.InvariantCulture));
                 nodoTraslado.SetAttribute("Importe", divisa.Format(retencion.Importe));
                 impuestosLocales.AppendChild(nodoTraslado);
             }
