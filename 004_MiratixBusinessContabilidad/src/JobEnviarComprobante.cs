@@ -71,10 +71,9 @@ namespace Miratix.Business.Contabilidad
                 message.Body = parameters.Mensaje;
 
                 string xml = cbf.ContenidoXML;
-                // The stored XML may lack a declaration; one is prepended so the attachment always
-                // opens with a UTF-8 declaration, and a declaration in any other form gets a
-                // second one in front of it.
-                if (!xml.StartsWith("<?xml version=\"1.0\" encoding=\"UTF-8\"?>"))
+                // The stored XML may lack a declaration; one is prepended only when none is
+                // present, so an existing declaration is kept as it is.
+                if (!xml.StartsWith("<?xml", StringComparison.Ordinal))
                     xml = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" + xml;
 
                 byte[] buffer = cbfService.GenerarPdf(parameters.IdComprobanteFiscal);
@@ -82,15 +81,18 @@ namespace Miratix.Business.Contabilidad
                 message.AddStringAttachment(cbf.Serie.Trim() + cbf.Folio + ".xml", xml);
                 message.AddDataAttachment2(cbf.Serie.Trim() + cbf.Folio + ".pdf", buffer, "PDF");
 
-                // Any send failure is discarded here, so the follow-up task below is still
-                // inserted even when no mail went out.
+                // A send failure propagates as a BusinessException, so the follow-up task below
+                // is only inserted once the mail went out.
                 try
                 {
                     rService.SendMail(rMail, message);
                 }
-                catch (Exception) { }
+                catch (Exception ex)
+                {
+                    throw new BusinessException("Error al enviar el correo", ex);
+                }
 
-                // Unlike the send, a failure here propagates as a BusinessException, failing the
+                // Like the send, a failure here propagates as a BusinessException, failing the
                 // job.
                 try
                 {
