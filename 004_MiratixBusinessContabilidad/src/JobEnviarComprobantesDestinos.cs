@@ -102,9 +102,8 @@ namespace Miratix.Business.Contabilidad
                                 {
                                     string xmlText = string.Empty;
                                     // Puts a UTF-8 XML declaration in front when the stored text
-                                    // does not already start with exactly this one. Any other
-                                    // declaration text still gets a second one prepended.
-                                    if(!comInfo.ContenidoXML.StartsWith("<?xml version=\"1.0\" encoding=\"UTF-8\"?>"))
+                                    // does not already start with an XML declaration.
+                                    if(!comInfo.ContenidoXML.StartsWith("<?xml", StringComparison.Ordinal))
                                         xmlText = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" + comInfo.ContenidoXML;
                                     else
                                         xmlText = comInfo.ContenidoXML;
@@ -222,16 +221,16 @@ namespace Miratix.Business.Contabilidad
 
         /// <summary>
         /// Uploads the invoice text as Serie+Folio.xml. Connected FTP clients are cached for 2
-        /// hours per host address.
+        /// hours per host address, user and folder.
         /// </summary>
         private string EnviarFTP(string Serie, long Folio, string Factura, string Direccion, string folder, string userName, string Password)
         {
             Chilkat.Ftp2 ftp = new Chilkat.Ftp2();
             bool success = true;
 
-            // The cache key holds only the host. A second destination on the same host reuses the
-            // first one's login and remote folder.
-            string CacheKey = "FTPService" + Direccion;
+            // The cache key holds the host, user and folder, so each destination keeps its own
+            // login and remote folder.
+            string CacheKey = "FTPService" + Direccion + "|" + userName + "|" + folder;
             if (!Server.Cache.Contains(CacheKey))
             {
                 success = ftp.UnlockComponent("CHILKAT_FTP_UNLOCK_CODE");
@@ -260,11 +259,18 @@ namespace Miratix.Business.Contabilidad
             }
             else
             {
-                // A cached client that has dropped is reconnected without checking the result. The
-                // earlier ChangeRemoteDir is not repeated here.
+                // A cached client that has dropped is reconnected and re-enters the remote folder.
                 ftp = (Chilkat.Ftp2)Server.Cache[CacheKey];
                 if (!ftp.IsConnected)
-                    ftp.Connect();
+                {
+                    success = ftp.Connect();
+                    if (success != true) throw new BusinessException("Error al conectarse al servidor ftp " + Direccion + " con el usuario: " + userName + "\r\n" + ftp.LastErrorText);
+                    if (folder.Trim() != string.Empty)
+                    {
+                        success = ftp.ChangeRemoteDir(folder);
+                        if (success != true) throw new BusinessException("Error al abrir el directirio " + folder);
+                    }
+                }
             }
 
             // Written as UTF-8. A failed upload throws with Chilkat's LastErrorText.
