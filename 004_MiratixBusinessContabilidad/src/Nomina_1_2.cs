@@ -149,7 +149,7 @@ namespace Miratix.Business.Contabilidad
                             nomina.SeparacionIndemnizacion.IngresoAcumulable = Convert.ToDecimal(xPercepcion.GetAttribute("IngresoAcumulable"));
                             nomina.SeparacionIndemnizacion.IngresoNoAcumulable = Convert.ToDecimal(xPercepcion.GetAttribute("IngresoNoAcumulable"));
                         }
-                        else
+                        else if (xPercepcion.Name != "nomina12:JubilacionPensionRetiro")
                         {
                             Nomina.PercepcionInfo percepcion = new Nomina.PercepcionInfo();
                             percepcion.TipoPercepcion = xPercepcion.GetAttribute("TipoPercepcion");
