@@ -37,7 +37,7 @@ namespace Miratix.Business.Contabilidad
         /// gives 100, rounded half away from zero to the currency's decimals; Divisa must be loaded
         /// first.
         /// </summary>
-        public decimal SubTotal { get { return decimal.Round(this.Total - this.ImpuestosTrasladados - this.ImpuestosRetenidos, this.Divisa.Decimales, MidpointRounding.AwayFromZero); } }
+        public decimal SubTotal { get { return decimal.Round(this.Total - this.ImpuestosTrasladados + this.ImpuestosRetenidos, this.Divisa.Decimales, MidpointRounding.AwayFromZero); } }
         /// <summary>
         /// Only summary rows with TipoAplicacion "T" count as transferred, and only "R" as
         /// withheld; any other code is left out of both.
@@ -45,8 +45,8 @@ namespace Miratix.Business.Contabilidad
         public decimal ImpuestosTrasladados { get { return Impuestos.Where(i => i.TipoAplicacion == "T").Sum(i => i.Importe); } }
         public decimal ImpuestosRetenidos { get { return Impuestos.Where(i => i.TipoAplicacion == "R").Sum(i => i.Importe); } }
         /// <summary>
-        /// Lines marked DELETED are excluded here, but the Impuestos summary still groups taxes
-        /// from every line.
+        /// Lines marked DELETED are excluded here, and the Impuestos summary leaves out their taxes
+        /// as well.
         /// </summary>
         public decimal Total { get { return Details.Where(d => d.State != "DELETED").Sum(d => d.Importe); } }
         public string Observaciones { get; set; }
@@ -66,6 +66,7 @@ namespace Miratix.Business.Contabilidad
                 List<ImpuestoResumenInfo> impuestos = new List<ImpuestoResumenInfo>();
 
                 var grouped = from d in Details
+                              where d.State != "DELETED"
                               from i in d.Impuestos
                               group i by new { IdImpuesto = i.Impuesto.Identity, i.Impuesto, i.TipoAplicacion } into g
                               select new
