@@ -331,10 +331,10 @@ namespace Miratix.Business.Contabilidad
                             concepto);
                         traslado.IdImpuesto = imp.IdImpuesto;
                         traslado.Base = imp.Base;
-                        // The unit value is the sum of the bases of every tax on the line,
-                        // transfers and withholdings alike. For example, one transfer with base
-                        // 100 and one withholding with base 100 give 200.
-                        impSFI += imp.Base;
+                        // The unit value is the tax base of the line, shared by its transfers and
+                        // withholdings. For example, one transfer with base 100 and one
+                        // withholding with base 100 give 100.
+                        impSFI = imp.Base;
                         traslado.Impuesto = imp.Impuesto.TipoImpuesto.Codigo;
                         traslado.TipoFactor = ConvertirFactor(imp.TipoFactor);
                         traslado.TasaOCuota = imp.TasaOCuota;
@@ -348,7 +348,7 @@ namespace Miratix.Business.Contabilidad
                             concepto);
                         retencion.IdImpuesto = imp.IdImpuesto;
                         retencion.Base = imp.Base;
-                        impSFI += imp.Base;
+                        impSFI = imp.Base;
                         retencion.Impuesto = imp.Impuesto.TipoImpuesto.Codigo;
                         retencion.TipoFactor = ConvertirFactor(imp.TipoFactor);
                         retencion.TasaOCuota = imp.TasaOCuota;
@@ -356,7 +356,7 @@ namespace Miratix.Business.Contabilidad
                     }
                 }
 
-                // A line with no taxes, or whose tax bases add up to zero, uses the line amount
+                // A line with no taxes, or whose tax base is zero, uses the line amount
                 // instead.
                 if (impSFI == 0)
                 {
