@@ -18,10 +18,9 @@ namespace Miratix.Business.Contabilidad
 		#region Variables privadas
 
 		/// <summary>
-		/// Static, so every instance shares one token and each sign-in overwrites it for all of
-		/// them.
+		/// Token held by this instance; each sign-in on it overwrites it for this instance only.
 		/// </summary>
-		private static string _Token = string.Empty;
+		private string _Token = string.Empty;
 
 		#endregion
 
