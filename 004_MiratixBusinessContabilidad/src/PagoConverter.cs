@@ -81,11 +81,13 @@ namespace Miratix.Business.Contabilidad
                         if (docRelacionado.LocalName == "DoctoRelacionado")
                         {
                             ComprobanteFiscal.DoctoRelacionadoInfo doctoInfo = new ComprobanteFiscal.DoctoRelacionadoInfo(); 
-                            // Serie, Folio, IdDocumento, MonedaDR, MetodoDePagoDR and the amount
+                            // IdDocumento, MonedaDR, MetodoDePagoDR and the amount
                             // attributes are treated as required, and a missing one throws
                             // NullReferenceException.
-                            doctoInfo.Serie = docRelacionado.Attributes["Serie"].Value; 
-                            doctoInfo.Folio = docRelacionado.Attributes["Folio"].Value; 
+                            if (docRelacionado.Attributes["Serie"] != null)
+                                doctoInfo.Serie = docRelacionado.Attributes["Serie"].Value; 
+                            if (docRelacionado.Attributes["Folio"] != null)
+                                doctoInfo.Folio = docRelacionado.Attributes["Folio"].Value; 
                             doctoInfo.IdDocumento = docRelacionado.Attributes["IdDocumento"].Value; 
                             doctoInfo.MonedaDR = docRelacionado.Attributes["MonedaDR"].Value; 
                             if (docRelacionado.Attributes["TipoCambioDR"] != null)
