@@ -125,16 +125,15 @@ namespace Miratix.Business.Contabilidad
         {
             try
             {
-                // An empty table skips the delete too, so the stored combinations stay as they
-                // are.
+                // An empty table still runs the delete, so no stored combinations are left.
+                // The delete must run before the inserts so the rows from this table are the
+                // only ones left.
+                StoredProcedure spDEL = new StoredProcedure("Accounting", "CombinacionesDEL", Connection, Transaction);
+                spDEL.Parameters.Add("@IdPolizaPerfil", System.Data.DbType.Int32).Value = idPolizaPerfil;
+                spDEL.Execute();
+
                 if (combinacionesTable.Rows.Count > 0)
                 {
-                    // The delete must run before the inserts so the rows from this table are the
-                    // only ones left.
-                    StoredProcedure spDEL = new StoredProcedure("Accounting", "CombinacionesDEL", Connection, Transaction);
-                    spDEL.Parameters.Add("@IdPolizaPerfil", System.Data.DbType.Int32).Value = idPolizaPerfil;
-                    spDEL.Execute();
-
                     foreach (DataRow registro in combinacionesTable.Rows)
                     {
                         DbCommand dbc = new DbCommand("Accounting.CombinacionesUPD", Connection, Transaction);
@@ -234,9 +233,8 @@ namespace Miratix.Business.Contabilidad
             DataTable permisos = new DataTable();
             try
             {
-                // This call gets the connection only, with no transaction, unlike the other
-                // methods.
-                FunctionSQL fun = new FunctionSQL("Accounting", "fxPolizasPerfilesUsuarios", Connection);
+                // This call gets the connection and the transaction, like the other methods.
+                FunctionSQL fun = new FunctionSQL("Accounting", "fxPolizasPerfilesUsuarios", Connection, Transaction);
                 fun.Parameters.Add("@IdPolizaPerfil", System.Data.DbType.Int32).Value = idPolizaPerfil;
                 fun.Fill(permisos);
             }
