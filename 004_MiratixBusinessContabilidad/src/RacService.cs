@@ -119,6 +119,7 @@ namespace Miratix.Business.Contabilidad
                 // Every loaded movement carries this service's session.
                 MovimientoItem detail = new MovimientoItem(base.SessionID);
 
+                detail.ID = (int)row["ID"];
                 detail.IdCuenta = (int)row["IdCuenta"];
                 detail.IdEntidad = (int)row["IdEntidad"];
                 detail.IdImporte = (int)row["IdImporte"];

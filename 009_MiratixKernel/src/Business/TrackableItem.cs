@@ -18,7 +18,7 @@ namespace Miratix.Kernel.Business
     {
        
         [JsonProperty]
-        public int ID {get; internal set;}
+        public int ID {get; set;}
 
         [JsonProperty]
         public string State { get; internal set; }
