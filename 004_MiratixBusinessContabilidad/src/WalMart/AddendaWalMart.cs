@@ -198,8 +198,8 @@ namespace Miratix.Business.Contabilidad.WalMart
                 p.Descripcion = cd.Descripcion;
                 p.EmpaquetadoCantidad = cd.Cantidad;
                 p.UnidadesCantidad = cd.FactorUnidad;
-                // Line amount is quantity times the detail's Importe.
-                p.Importe = cd.Cantidad * cd.Importe;
+                // Line amount is the detail's Importe, which already includes the quantity.
+                p.Importe = cd.Importe;
                 p.ValorUnitario = cd.ValorUnitario;
                 // Only transferred taxes with code 002 count as VAT. Where never returns null, so
                 // only the count check matters.
