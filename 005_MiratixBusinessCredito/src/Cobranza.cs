@@ -163,10 +163,10 @@ namespace Miratix.Business.Credito
 			get
 			{
 				List<ImpuestoResumenInfo> imps = new List<ImpuestoResumenInfo>();
-				// This takes taxes from all details, whatever their State, and groups them by tax
+				// This takes taxes from all details not marked DELETED, and groups them by tax
 				// Identity and TipoAplicacion. For example, one detail with tax 2 "T" 16 and
 				// another with tax 2 "T" 8 give one entry of 24.
-				var grupo = Details.SelectMany(d => d.Impuestos, (d, i) => new { d, i }).Select(a => new { a, k = new { a.i.Impuesto, a.i.TipoAplicacion, a.i.Importe } }).GroupBy(j => new { IdImpuesto = j.k.Impuesto.Identity, j.k.TipoAplicacion }, j => j.k).Select(g => new { g.Key.IdImpuesto, g.Key.TipoAplicacion, Importe = g.Sum(x => x.Importe), Details = g.ToList() });
+				var grupo = Details.Where(d => d.State != "DELETED").SelectMany(d => d.Impuestos, (d, i) => new { d, i }).Select(a => new { a, k = new { a.i.Impuesto, a.i.TipoAplicacion, a.i.Importe } }).GroupBy(j => new { IdImpuesto = j.k.Impuesto.Identity, j.k.TipoAplicacion }, j => j.k).Select(g => new { g.Key.IdImpuesto, g.Key.TipoAplicacion, Importe = g.Sum(x => x.Importe), Details = g.ToList() });
 				foreach (var impuesto in grupo)
 				{
 					var resumen = new ImpuestoResumenInfo();
