@@ -266,9 +266,8 @@ namespace Miratix.Business.Credito
 
             ContribuyenteService Contribuyente = new ContribuyenteService(SessionID, Connection, Transaction);
             Miratix.Business.Contabilidad.EmpresaService Empresa = new Miratix.Business.Contabilidad.EmpresaService(SessionID, Connection, Transaction);
-            // One ImpuestosInfo collects the taxes of every payment method and every receivable in
-            // this receipt. The same instance is added to each payment's tax list on every pass of
-            // the receivable loop.
+            // Each payment method gets its own ImpuestosInfo, which collects the taxes of its
+            // receivables and is added once to that payment's tax list.
             ImpuestosInfo Imp = new ImpuestosInfo();
             ContribuyenteInfo contribuyenteEmisor;
             ContribuyenteInfo contribuyenteReceptor;
@@ -321,6 +320,7 @@ namespace Miratix.Business.Credito
             foreach (FormaPagoDetail formaspagos in Cobranza.FormasPagosDetails)
             {
                 PagoInfo Parcialidad = new PagoInfo();
+                Imp = new ImpuestosInfo();
 
                 // The payment date is the UTC form of the stored offset date.
                 Parcialidad.FechaPago = formaspagos.Fecha.UtcDateTime;
@@ -444,8 +444,9 @@ namespace Miratix.Business.Credito
                             }
                         }
                     }
-                    Parcialidad.Impuestos.Add(Imp);
                 }
+                if (formaspagos.cuentasPorCobrar.Count > 0)
+                    Parcialidad.Impuestos.Add(Imp);
                 CFDINew.ComprobanteBase.Pago.Add(Parcialidad);
             }
 
