@@ -28,6 +28,7 @@ namespace Miratix.Business.Credito
             catch (Exception)
             {
                 DataServices.RollbackTransaction(this.Transaction);
+                throw;
             }
             finally
             {
