@@ -79,7 +79,8 @@ namespace Miratix.Business.Credito
             {
                 try
                 {
-                    Timbrar(sessionID, result);
+                    if (result != null)
+                        Timbrar(sessionID, result);
                 }
                 catch (Exception e)
                 {
