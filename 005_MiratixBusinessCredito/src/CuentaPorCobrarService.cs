@@ -604,7 +604,7 @@ namespace Miratix.Business.Credito
             bool oReturn = false;
             try
             {
-                FunctionSQL fs = new FunctionSQL("Credit", "VerificarComprobanteTimbrado", this.Connection);
+                FunctionSQL fs = new FunctionSQL("Credit", "VerificarComprobanteTimbrado", this.Connection, this.Transaction);
                 fs.Parameters.Add("@IdCuentaPorCobrarTit", DbType.String).Value = IdCuentaPorCobrar;
                 oReturn = (bool)fs.GetScalar();
             }
@@ -881,6 +881,7 @@ namespace Miratix.Business.Credito
 
             // Related receipts are saved from the input object and reloaded into the returned one.
             this.SaveComprobantesRelacionados(CXC.Identity, cuentaPorCobrar.ComprobantesRelacionados);
+            CXC.ComprobantesRelacionados.Clear();
             this.LoadComprobantesRelacionados(CXC);
 
             return CXC;
