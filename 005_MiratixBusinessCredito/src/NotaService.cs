@@ -229,12 +229,12 @@ namespace Miratix.Business.Credito
                         DeudorService deudorService = new DeudorService(this.SessionID, this.Connection, this.Transaction);
                         DeudorInfo deudor = new DeudorInfo();
                         deudor = deudorService.GetDetailFromCache(nota.IdDeudor);
-                        // The loan is reduced only when the loan balance is above zero and no more
-                        // than the collection total. A zero balance, or one larger than the total,
+                        // The loan is reduced only when the loan balance is above zero and at least
+                        // the collection total. A zero balance, or one smaller than the total,
                         // throws, and the catch below wraps that message as the inner exception.
-                        // Example: a balance of 400 against a total of 500 proceeds; a balance of
-                        // 600 against 500, or a balance of 0, throws.
-                        if (deudor.AdeudoPrestamo > 0 && deudor.AdeudoPrestamo <= cobranzaInfo.Total)
+                        // Example: a balance of 600 against a total of 500 proceeds; a balance of
+                        // 400 against 500, or a balance of 0, throws.
+                        if (deudor.AdeudoPrestamo > 0 && deudor.AdeudoPrestamo >= cobranzaInfo.Total)
                         {
                             // A note that affects a loan may cover only one receivable, because
                             // the check and the posting below read only Details[0].
@@ -273,7 +273,7 @@ namespace Miratix.Business.Credito
                         GrupoDeudorService grupoDeudorService = new GrupoDeudorService(this.SessionID, this.Connection, this.Transaction);
                         GrupoDeudorInfo grupoDeudor = new GrupoDeudorInfo();
                         grupoDeudor = grupoDeudorService.GetDetailFromCache(nota.IdGrupoDeudor);
-                        if (grupoDeudor.AdeudoPrestamo > 0 && grupoDeudor.AdeudoPrestamo <= cobranzaInfo.Total)
+                        if (grupoDeudor.AdeudoPrestamo > 0 && grupoDeudor.AdeudoPrestamo >= cobranzaInfo.Total)
                         {
                             if (cobranzaInfo.Details.Count > 1)
                             {
