@@ -173,7 +173,8 @@ namespace Miratix.Business.Credito
             // object's, so they attach to the record as saved.
             info = base.Update(notaTipo);
 
-            NotasTiposConceptosUpdate(info.Identity, notaTipo.NotaTipoConceptos);
+            if (notaTipo.NotaTipoConceptos != null)
+                NotasTiposConceptosUpdate(info.Identity, notaTipo.NotaTipoConceptos);
 
             return info;
         }
