@@ -44,14 +44,18 @@ namespace Miratix.Data
             }
         }
         public string TableName { get; set; }
-        public int CommandTimeOut { get; set; }
+        public int CommandTimeOut
+        {
+            get { return Command.CommandTimeout; }
+            set { Command.CommandTimeout = value; }
+        }
         public ParameterCollection Parameters
         {
             get { return Command.Parameters; }
         }
         public string SortExpression { get; set; }
         /// <summary>
-        /// Every public property except TableName, CommandTimeOut and SortExpression reads or
+        /// Every public property except TableName and SortExpression reads or
         /// writes this command. It is created in the constructor.
         /// </summary>
         DbCommand Command = null;
