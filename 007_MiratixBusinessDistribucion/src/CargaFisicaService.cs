@@ -266,6 +266,9 @@ namespace Miratix.Business.Distribucion
                     else
                     {
                         this.ApartarTraspaso(item, pedido.Identity);
+                        // Only a draft load can be saved; an active one already holds its transfers.
+                        if (item.Status == 1)
+                            item = this.Update(item);
                     }
                 }
 
@@ -726,7 +729,7 @@ namespace Miratix.Business.Distribucion
                 });
                 // Loose products on the load share one separate "complement" transfer. Its
                 // reference is kept on the load header, not on any detail.
-                if (cargaFisica.Productos.Count > 0)
+                if (cargaFisica.Productos.Count > 0 && (cargaFisica.IdTraspaso == null || cargaFisica.IdTraspaso.Trim() == string.Empty))
                 {
                     conceptoSvc = new Miratix.Business.Inventario.ConceptoService(this.SessionID, this.Connection, this.Transaction);
                     var conceptoComplemento = conceptoSvc.GetDetailByTag("DISTRIBUTION_CARGA_COMPLEMENTO");
@@ -756,12 +759,12 @@ namespace Miratix.Business.Distribucion
                         traspasoDet.CantidadEnviada = item.Cantidad;
                         traspasoDet.SetAdded();
                         traspaso.Details.Add(traspasoDet);
-
-                        // The transfer is saved, activated and reserved inside the per-line loop.
-                        traspaso = TraspasoSvc.Update(traspaso);
-                        TraspasoSvc.Activate(traspaso.Identity);
-                        TraspasoSvc.Apartar(traspaso.Identity);
                     });
+
+                    // The transfer is saved, activated and reserved once, after all lines are added.
+                    traspaso = TraspasoSvc.Update(traspaso);
+                    TraspasoSvc.Activate(traspaso.Identity);
+                    TraspasoSvc.Apartar(traspaso.Identity);
 
                     cargaFisica.IdTraspaso = traspaso.Identity;
                     cargaFisica.FechaTraspaso = traspaso.FechaSys;
