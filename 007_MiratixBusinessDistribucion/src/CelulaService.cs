@@ -130,56 +130,56 @@ namespace Miratix.Business.Distribucion
                     string kmlNS = @"http://www.opengis.net/kml/2.2";
 
                     // The root element uses the KML namespace by default, so child elements
-                    // created with an empty namespace are serialized with xmlns="".
+                    // are created in that namespace too and are serialized without xmlns="".
                     Document.LoadXml("<?xml version='1.0' encoding='utf-8'?>\n<kml xmlns='" + kmlNS + "'></kml>");
 
                     XmlElement kml = (XmlElement)Document.SelectSingleNode("/kml");
 
-                    XmlElement document = Document.CreateElement(string.Empty, "Document", string.Empty);
+                    XmlElement document = Document.CreateElement(string.Empty, "Document", kmlNS);
                     document.SetAttribute("id", "root_doc");
 
-                    XmlElement schema = Document.CreateElement(string.Empty, "Schema", string.Empty);
+                    XmlElement schema = Document.CreateElement(string.Empty, "Schema", kmlNS);
                     schema.SetAttribute("name", "kml_poligono");
                     schema.SetAttribute("id", "kml_poligono");
 
-                    XmlElement simpleField = Document.CreateElement(string.Empty, "SimpleField", string.Empty);
+                    XmlElement simpleField = Document.CreateElement(string.Empty, "SimpleField", kmlNS);
                     simpleField.SetAttribute("name", "id");
                     simpleField.SetAttribute("type", "float");
 
-                    XmlElement folder = Document.CreateElement(string.Empty, "Folder", string.Empty);
+                    XmlElement folder = Document.CreateElement(string.Empty, "Folder", kmlNS);
 
-                    XmlElement name = Document.CreateElement(string.Empty, "Name", string.Empty);
+                    XmlElement name = Document.CreateElement(string.Empty, "Name", kmlNS);
                     name.InnerText = "kml_poligono";
 
                     folder.AppendChild(name);
 
-                    XmlElement placemark = Document.CreateElement(string.Empty, "Placemark", string.Empty);
+                    XmlElement placemark = Document.CreateElement(string.Empty, "Placemark", kmlNS);
 
-                    XmlElement style = Document.CreateElement(String.Empty,"Style",String.Empty);
+                    XmlElement style = Document.CreateElement(String.Empty,"Style",kmlNS);
                     
-                    XmlElement lineStyle = Document.CreateElement(String.Empty, "LineStyle", String.Empty);
+                    XmlElement lineStyle = Document.CreateElement(String.Empty, "LineStyle", kmlNS);
 
-                    XmlElement color = Document.CreateElement(String.Empty, "color", String.Empty);
+                    XmlElement color = Document.CreateElement(String.Empty, "color", kmlNS);
                     // KML colors are in aabbggrr order.
                     color.InnerText = @"ff0000ff";
 
-                    XmlElement polyStyle = Document.CreateElement(String.Empty, "PolyStyle", String.Empty);
-                    XmlElement fill = Document.CreateElement(String.Empty, "fill", String.Empty);
+                    XmlElement polyStyle = Document.CreateElement(String.Empty, "PolyStyle", kmlNS);
+                    XmlElement fill = Document.CreateElement(String.Empty, "fill", kmlNS);
                     // A fill of 0 leaves the area as an outline only.
                     fill.InnerText = "0";
 
-                    XmlElement extendedData = Document.CreateElement(String.Empty, "ExtendedData", String.Empty);
+                    XmlElement extendedData = Document.CreateElement(String.Empty, "ExtendedData", kmlNS);
 
-                    XmlElement schemaData = Document.CreateElement(String.Empty, "SchemaData", String.Empty);
+                    XmlElement schemaData = Document.CreateElement(String.Empty, "SchemaData", kmlNS);
                     schemaData.SetAttribute("schemaUrl", "#kml_poligono");
 
-                    XmlElement simpleData = Document.CreateElement(String.Empty, "SimpleData", String.Empty);
+                    XmlElement simpleData = Document.CreateElement(String.Empty, "SimpleData", kmlNS);
                     simpleData.SetAttribute("name", "id");
                     simpleData.InnerText = "2";
 
-                    XmlElement multiGeometry = Document.CreateElement(String.Empty, "MultiGeometry", String.Empty);
-                    XmlElement lineString = Document.CreateElement(String.Empty, "LineString", String.Empty);
-                    XmlElement Area = Document.CreateElement(String.Empty, "coordinates", String.Empty);
+                    XmlElement multiGeometry = Document.CreateElement(String.Empty, "MultiGeometry", kmlNS);
+                    XmlElement lineString = Document.CreateElement(String.Empty, "LineString", kmlNS);
+                    XmlElement Area = Document.CreateElement(String.Empty, "coordinates", kmlNS);
 
                     var Coordinates = string.Empty;
                     
@@ -230,8 +230,8 @@ namespace Miratix.Business.Distribucion
                     TemporaryFileInfo tempFile = new TemporaryFileInfo();
                     // Encoding.UTF8 adds no BOM to GetBytes output.
                     tempFile.Content = System.Text.Encoding.UTF8.GetBytes(result.ToString());
-                    tempFile.ContentType = "pdf";
-                    tempFile.Extension = "pdf";
+                    tempFile.ContentType = "kml";
+                    tempFile.Extension = "kml";
 
                     var newTempFile = fileService.Save(tempFile);
 
