@@ -228,7 +228,7 @@ namespace Miratix.Business.Distribucion
 				StoredProcedure sp = new StoredProcedure("Distribution", "CobranzasDocumentosDEL", this.Connection, this.Transaction);
 
 				sp.Parameters.Add("@ID", DbType.Int32).Value = idCobranzaDocumento;
-				sp.Parameters.Add("@IdDocumento", DbType.String).Value = idCobranzaDocumento;
+				sp.Parameters.Add("@IdDocumento", DbType.String).Value = idCobranza;
 
 				sp.Execute();
 			}
