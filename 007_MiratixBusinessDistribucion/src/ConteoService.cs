@@ -631,9 +631,9 @@ namespace Miratix.Business.Distribucion
                 @"  <PageWidth>11in</PageWidth>" +
                 @"  <PageHeight>8.5in</PageHeight>" +
                 @"  <MarginTop>0.5in</MarginTop>" +
-                @"  <MarginLeft>>0.5in</MarginLeft>" +
-                @"  <MarginRight>>0.5in</MarginRight>" +
-                @"  <MarginBottom>>0.5in</MarginBottom>" +
+                @"  <MarginLeft>0.5in</MarginLeft>" +
+                @"  <MarginRight>0.5in</MarginRight>" +
+                @"  <MarginBottom>0.5in</MarginBottom>" +
                 @"</DeviceInfo>";
                 byte[] renderedBytes = report.Render(@"PDF", deviceInfo, out mimeType, out encoding1, out filenameExtension, out stream, out warnings);
 
