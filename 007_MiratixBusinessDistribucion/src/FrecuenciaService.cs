@@ -159,53 +159,53 @@ namespace Miratix.Business.Distribucion
                     XmlElement KmlRoot = (XmlElement)xmlDocument.SelectSingleNode("/kml");
 
                     //Document
-                    XmlElement Document = xmlDocument.CreateElement(string.Empty, "Document", string.Empty);
+                    XmlElement Document = xmlDocument.CreateElement(string.Empty, "Document", ns);
                     Document.SetAttribute("id", "root_doc");
 
                     //Schema
-                    XmlElement Schema = xmlDocument.CreateElement(string.Empty, "Schema", string.Empty);
+                    XmlElement Schema = xmlDocument.CreateElement(string.Empty, "Schema", ns);
                     Schema.SetAttribute("name", "kml_poligono");
                     Schema.SetAttribute("id", "kml_poligono");
-                    XmlElement SimpleField = xmlDocument.CreateElement(string.Empty, "SimpleField", string.Empty);
+                    XmlElement SimpleField = xmlDocument.CreateElement(string.Empty, "SimpleField", ns);
                     SimpleField.SetAttribute("name", "id");
                     SimpleField.SetAttribute("type", "float");
 
                     //Folder 
-                    XmlElement Folder = xmlDocument.CreateElement(string.Empty, "Folder", string.Empty);
-                    XmlElement Name = xmlDocument.CreateElement(string.Empty, "Name", string.Empty);
+                    XmlElement Folder = xmlDocument.CreateElement(string.Empty, "Folder", ns);
+                    XmlElement Name = xmlDocument.CreateElement(string.Empty, "Name", ns);
                     Name.InnerText = "kml_poligono";
                     Folder.AppendChild(Name);
 
                     //Placemark 
-                    XmlElement Placemark = xmlDocument.CreateElement(string.Empty, "Placemark", string.Empty);
-                    XmlElement Style = xmlDocument.CreateElement(string.Empty, "Style", string.Empty);
-                    XmlElement LineStyle = xmlDocument.CreateElement(string.Empty, "LineStyle", string.Empty);
-                    XmlElement LcColor = xmlDocument.CreateElement(string.Empty, "color", string.Empty);
+                    XmlElement Placemark = xmlDocument.CreateElement(string.Empty, "Placemark", ns);
+                    XmlElement Style = xmlDocument.CreateElement(string.Empty, "Style", ns);
+                    XmlElement LineStyle = xmlDocument.CreateElement(string.Empty, "LineStyle", ns);
+                    XmlElement LcColor = xmlDocument.CreateElement(string.Empty, "color", ns);
                     // KML colours are aabbggrr, so "ff0000ff" is opaque red.
                     LcColor.InnerText = "ff0000ff";
-                    XmlElement PolyStyle = xmlDocument.CreateElement(string.Empty, "PolyStyle", string.Empty);
-                    XmlElement PsColor = xmlDocument.CreateElement(string.Empty, "fill", string.Empty);
+                    XmlElement PolyStyle = xmlDocument.CreateElement(string.Empty, "PolyStyle", ns);
+                    XmlElement PsColor = xmlDocument.CreateElement(string.Empty, "fill", ns);
                     PsColor.InnerText = "0";
-                    XmlElement ExtendedData = xmlDocument.CreateElement(string.Empty, "ExtendedData", string.Empty);
-                    XmlElement SchemaData = xmlDocument.CreateElement(string.Empty, "SchemaData", string.Empty);
+                    XmlElement ExtendedData = xmlDocument.CreateElement(string.Empty, "ExtendedData", ns);
+                    XmlElement SchemaData = xmlDocument.CreateElement(string.Empty, "SchemaData", ns);
                     SchemaData.SetAttribute("schemaUrl", "#kml_poligono");
-                    XmlElement SdData = xmlDocument.CreateElement(string.Empty, "SimpleData", string.Empty);
+                    XmlElement SdData = xmlDocument.CreateElement(string.Empty, "SimpleData", ns);
                     SdData.SetAttribute("name", "id");
                     SdData.InnerText = "2";
 
                     //Multigeometry-Documento 
-                    XmlElement MultiGeometry = xmlDocument.CreateElement(string.Empty, "MultiGeometry", string.Empty);
-                    XmlElement LineString = xmlDocument.CreateElement(string.Empty, "LineString", string.Empty);
-                    XmlElement Coordinates1 = xmlDocument.CreateElement(string.Empty, "coordinates", string.Empty);
+                    XmlElement MultiGeometry = xmlDocument.CreateElement(string.Empty, "MultiGeometry", ns);
+                    XmlElement LineString = xmlDocument.CreateElement(string.Empty, "LineString", ns);
+                    XmlElement Coordinates1 = xmlDocument.CreateElement(string.Empty, "coordinates", ns);
                     string Coordinates = string.Empty;
                     // Coordinates go in KML order, longitude first and then latitude, separated by
-                    // spaces. ToString follows the current culture, so a comma decimal separator
-                    // would corrupt the pairs.
+                    // spaces. Numbers are written with the invariant culture, so the decimal
+                    // separator is always a point.
                     Frecuencia.Area.ForEach(punto =>
                     {
                         // Example: the points (lat 19.4, lng -99.1) and (lat 19.5, lng -99.2) give
                         // "-99.1,19.4 -99.2,19.5 ".
-                        Coordinates = Coordinates + punto.lng.ToString() + "," + punto.lat.ToString() + " ";
+                        Coordinates = Coordinates + punto.lng.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + punto.lat.ToString(System.Globalization.CultureInfo.InvariantCulture) + " ";
                     });
                     Coordinates1.InnerText = Coordinates;
                     LineString.AppendChild(Coordinates1);
@@ -241,8 +241,8 @@ namespace Miratix.Business.Distribucion
 
                     TemporaryFileInfo t = new TemporaryFileInfo();
                     t.Content = System.Text.Encoding.UTF8.GetBytes(sb.ToString());
-                    t.ContentType = "pdf";
-                    t.Extension = "pdf";
+                    t.ContentType = "kml";
+                    t.Extension = "kml";
 
                     TemporaryFileInfo temp = FileSvc.Save(t);
                     Result.Uri = temp.FileUri;
