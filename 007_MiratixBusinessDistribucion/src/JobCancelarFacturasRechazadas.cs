@@ -77,12 +77,13 @@ namespace Miratix.Business.Distribucion
             DataTable dtable = new DataTable();
             string errores = string.Empty;
 
+            IDbConnection con = null;
             try
             {
 
                 int idSucursal = 0;
 
-                var con = DataServices.OpenConnection(origen);
+                con = DataServices.OpenConnection(origen);
 
                 // A branch id of 0 is passed as 0 to the rejected-orders query. Otherwise the
                 // branch code is read from the main database and mapped to the branch id of the
@@ -92,10 +93,13 @@ namespace Miratix.Business.Distribucion
                     //Obtener el Id_sucursal DorrivanZalteza
                     SucursalInfo suc = new SucursalInfo();
 
-                    var conn = DataServices.OpenConnection();
-                    SucursalService sService = new SucursalService(Session.SessionID, conn);
-                    sService.GetDetail(jobParams.IdSucursal, suc, false);
-                    string codigo = suc.Code;
+                    string codigo;
+                    using (var conn = DataServices.OpenConnection())
+                    {
+                        SucursalService sService = new SucursalService(Session.SessionID, conn);
+                        sService.GetDetail(jobParams.IdSucursal, suc, false);
+                        codigo = suc.Code;
+                    }
 
                     //Obtener el id_sucursal  del origen indicado
                     var funSqlG = new FunctionSQL("dbo", "fxIdSucursalByCode", con);
@@ -113,6 +117,10 @@ namespace Miratix.Business.Distribucion
             {
                 throw new BusinessException("Error al obtener listado de facturas rechazadas. " + origen, ex);
             }
+            finally
+            {
+                if (con != null) con.Dispose();
+            }
 
             var cxc = new CuentaPorCobrarInfo();
             string idpedido = string.Empty;
@@ -120,9 +128,10 @@ namespace Miratix.Business.Distribucion
             string idcPCError = string.Empty;
             string Msj_error = string.Empty;
 
+            IDbConnection conexionPedidos = null;
             try
             {
-                var conn = DataServices.OpenConnection();
+                var conn = conexionPedidos = DataServices.OpenConnection();
 
                 foreach (DataRow row in dtable.Rows)
                 {
@@ -275,13 +284,18 @@ namespace Miratix.Business.Distribucion
             {
                 throw new BusinessException("Error de conexión", ex);
             }
+            finally
+            {
+                if (conexionPedidos != null) conexionPedidos.Dispose();
+            }
 
             // The notification goes out only when at least one order failed.
             if (errores != string.Empty)
             {
+                IDbConnection conn = null;
                 try
                 {
-                    IDbConnection conn = DataServices.OpenConnection();
+                    conn = DataServices.OpenConnection();
                     IDbTransaction transaction = conn.BeginTransaction();
 
                     MessageInfo message = new MessageInfo
@@ -303,6 +317,10 @@ namespace Miratix.Business.Distribucion
                 catch (Exception ex)
                 {
                     throw new BusinessException("Error al enviar mensaje", ex);
+                }
+                finally
+                {
+                    if (conn != null) conn.Dispose();
                 }
             }
         }
