@@ -70,10 +70,11 @@ namespace Miratix.Business.Distribucion
             {
                 List<ImpuestoResumenInfo> impuestos=new List<ImpuestoResumenInfo>();
 
-                // Unlike the other totals, deleted lines are not filtered here, so their taxes
-                // still count. Taxes are grouped by tax identity and application type, and the
+                // Like the other totals, deleted lines are filtered here, so their taxes
+                // do not count. Taxes are grouped by tax identity and application type, and the
                 // same tax can appear once as "T" and once as "R".
                 var group = from d in this.Details
+                            where d.State != "DELETED"
                             from i in d.Impuestos
                             select new { d, i } into a
                             select new { impuesto = a.i.Impuesto, tipoaplicacion = a.i.TipoAplicacion, cantidad = a.d.CantidadVTA, importe = a.i.Importe } into k
