@@ -89,6 +89,7 @@ namespace Miratix.Business.Distribucion {
                 // The grouping key is the tax identity together with its TipoAplicacion. The same
                 // tax applied as "T" and as "R" therefore yields two separate summary rows.
                 var group = from d in Details
+                            where d.State != "DELETED"
                             from i in d.Impuestos
                             select new { d, i } into a
                             group new { a.i.Impuesto, a.i.TipoAplicacion, a.d.Cantidad, a.i.Importe } by new { IdImpuesto = a.i.Impuesto.Identity, a.i.TipoAplicacion } into g
@@ -222,6 +223,7 @@ namespace Miratix.Business.Distribucion {
                 List<ImpuestoResumenInfo> impuestos = new List<ImpuestoResumenInfo>();
 
                 var group = from d in Details
+                            where d.State != "DELETED"
                             from i in d.Impuestos
                             select new { d, i } into a
                             group new { a.i.Impuesto, a.i.TipoAplicacion, a.d.CantidadVTA, a.i.Importe } by new { IdImpuesto = a.i.Impuesto.Identity, a.i.TipoAplicacion } into g
