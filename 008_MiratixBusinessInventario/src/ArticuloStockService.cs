@@ -117,9 +117,9 @@ namespace Miratix.Business.Inventario
             try
             {
 
-                // This query runs on the connection only, without the transaction, so it does not
-                // see uncommitted changes made in the caller's transaction.
-                FunctionSQL function = new FunctionSQL("Inventory", "fxExistenciasAlmacenes", this.Connection);
+                // This query runs on the connection and the transaction, so it sees
+                // uncommitted changes made in the caller's transaction.
+                FunctionSQL function = new FunctionSQL("Inventory", "fxExistenciasAlmacenes", this.Connection, this.Transaction);
                 function.Parameters.Add("@IdArticuloStock", DbType.Int32).Value = idArticuloStock;
                 function.Parameters.Add("@IdSucursal", DbType.Int32).Value = idSucursal;
                 function.Fill(table);
@@ -137,8 +137,8 @@ namespace Miratix.Business.Inventario
             try
             {
 
-                // This also runs without the transaction, as LoadExistencias does.
-                FunctionSQL function = new FunctionSQL("Inventory", "fxStockAlmacenesLST", this.Connection);
+                // This also runs within the transaction, as LoadExistencias does.
+                FunctionSQL function = new FunctionSQL("Inventory", "fxStockAlmacenesLST", this.Connection, this.Transaction);
                 function.Parameters.Add("@IdArticuloStock", DbType.Int32).Value = idArticuloStock;
                 function.Parameters.Add("@IdSucursal", DbType.Int32).Value = idSucursal;
                 function.Fill(table);
@@ -372,7 +372,7 @@ namespace Miratix.Business.Inventario
             List<ArticuloStockItem> list = null;
             try
             {
-                FunctionSQL function = new FunctionSQL("Inventory", "fxArticulosStockSearch", this.Connection);
+                FunctionSQL function = new FunctionSQL("Inventory", "fxArticulosStockSearch", this.Connection, this.Transaction);
                 // A null keyword becomes an empty string so the search function never receives
                 // NULL.
                 if (keyWord == null) keyWord = "";                
