@@ -119,9 +119,9 @@ namespace Miratix.Business.Inventario
             List<UsuarioItem> usuarios = null;
             try
             {
-                // This read runs without the transaction, so access rows added or removed in an
-                // open transaction are not seen.
-                FunctionSQL function = new FunctionSQL("Inventory", "fxConceptoUsuarios", this.Connection);
+                // This read runs within the current transaction, so access rows added or removed in
+                // an open transaction are seen.
+                FunctionSQL function = new FunctionSQL("Inventory", "fxConceptoUsuarios", this.Connection, this.Transaction);
                 function.Parameters.Add("@IdConcepto", DbType.Int32).Value = idConcepto;
                 DataTable table = function.GetTable();
                 usuarios = DataTableUtils.ToList<UsuarioItem>(table);
