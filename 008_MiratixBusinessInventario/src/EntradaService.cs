@@ -398,9 +398,9 @@ namespace Miratix.Business.Inventario
             spAfectar.Parameters.Add( "@Cantidad", DbType.Decimal ).Value = detail.Cantidad;
             spAfectar.Parameters.Add( "@IdUnidadMedida", DbType.Int32 ).Value = detail.IdUnidadMedida;
             spAfectar.Parameters.Add( "@CostoUnitario", DbType.Decimal ).Value = detail.CostoUnitario;
-            // The standard cost comes from detail.Stock, which is the stock loaded for this
+            // The standard cost comes from the stock record loaded above for this
             // warehouse, not from the cost unit price the user typed.
-            spAfectar.Parameters.Add( "@CostoEstandar", DbType.Decimal ).Value = detail.Stock.CostoEstandar;
+            spAfectar.Parameters.Add( "@CostoEstandar", DbType.Decimal ).Value = stock.CostoEstandar;
             spAfectar.Parameters.Add( "@Flete", DbType.Decimal ).Value = detail.Flete;
             spAfectar.Parameters.Add( "@IdLote", DbType.Int32 ).Value = detail.IdLote;
             spAfectar.Parameters.Add( "@NumSerie", DbType.String ).Value = detail.NumeroSerie;
