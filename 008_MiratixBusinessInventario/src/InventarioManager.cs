@@ -124,7 +124,7 @@ namespace Miratix.Business.Inventario
                     detail.IdLote = serie.IdLote;
                     detail.NumeroSerie = serie.NumeroSerie;
                     detail.UnidadMedida = unidadMedida;
-                    detail.Cantidad = 1;
+                    detail.Cantidad = 1m / unidadMedida.Factor;
 
                     detail.SetAdded();
 
