@@ -88,9 +88,9 @@ namespace Miratix.Business.Inventario
             System.Data.DataTable Result = new System.Data.DataTable();
             try
             {
-                // This read does not take the transaction, so rows written in an open transaction
-                // may not be seen here.
-                FunctionSQL f = new FunctionSQL("Inventory", "fxPaquetesArticulosSEL", this.Connection);
+                // This read takes the transaction when one is set, so rows written in an open
+                // transaction are seen here.
+                FunctionSQL f = new FunctionSQL("Inventory", "fxPaquetesArticulosSEL", this.Connection, this.Transaction);
                 f.Parameters.Add("@IdPaquete", System.Data.DbType.Int32).Value = idPaquete;
                 f.Parameters.Add("@IdArticuloStock", System.Data.DbType.Int32).Value = idArticuloStock;
 
