@@ -76,7 +76,7 @@ namespace Miratix.Kernel.BPM
                         string val = string.Empty;
                         // A missing source element yields an empty string for that parameter
                         // rather than an error, so the dataset still runs with a blank argument.
-                        XmlElement multiElement = (XmlElement)contenido.SelectSingleNode(parametro.CampoOrigen.XmlPath);
+                        XmlElement multiElement = (XmlElement)contenido.SelectSingleNode("/Root/" + parametro.CampoOrigen.XmlPath);
                         if (multiElement != null)
                         {
                             // If the element exists but lacks the attribute, the indexer returns
@@ -623,14 +623,28 @@ namespace Miratix.Kernel.BPM
 
 
         /// <summary>
-        /// Clears the fixed "VERSION_FIELDS" key before saving, and entries cached under
-        /// per-version keys stay in place.
+        /// Clears the fixed "VERSION_FIELDS" key before saving, along with the per-version keys
+        /// of every parent in the saved tree (the top level is saved under parent 0) and of the
+        /// parents of the deleted nodes.
         /// </summary>
         public override List<CampoInfo> SaveHierarchy(List<CampoInfo> nodes, List<CampoInfo> deletedNodes)
         {
             Server.Cache.Remove("VERSION_FIELDS");
+            RemoveVersionFieldsCache(nodes, 0);
+            if (deletedNodes != null)
+                deletedNodes.ForEach(node => RemoveVersionFieldsCache(new List<CampoInfo> { node }, node.IdPadre));
 
             return base.SaveHierarchy(nodes, deletedNodes);
+        }
+
+        private void RemoveVersionFieldsCache(List<CampoInfo> list, int idPadre)
+        {
+            if (list == null) return;
+            foreach (CampoInfo node in list)
+            {
+                Server.Cache.Remove("VERSION_FIELDS_" + node.IdDocumento.ToString() + "_" + node.Version.ToString() + "_" + idPadre.ToString());
+                RemoveVersionFieldsCache(node.Children, node.Identity);
+            }
         }
 
         /// <summary>
