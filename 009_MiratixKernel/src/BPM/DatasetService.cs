@@ -541,13 +541,13 @@ namespace Miratix.Kernel.BPM
                         {
                               foreach(var p in parametros)
                               {
-                                    strparametro +=p.Value;
+                                    strparametro += p.Key.Length + ":" + p.Key + "=" + (p.Value ?? string.Empty).Length + ":" + p.Value + ";";
                               }
                         }
                       
-                        // The cache key joins the dataset id with the parameter values in
-                        // dictionary order, without their names. Two parameter sets with the same
-                        // values in the same order share one cached result.
+                        // The cache key joins the dataset id with each parameter name and value
+                        // in dictionary order, each prefixed by its length so distinct sets do
+                        // not produce the same text.
                         string keycache = CacheKeyRoot + idDataset.ToString() + "_Result_" + strparametro;
                         if (Server.Cache.Contains(keycache))
                         {
@@ -683,7 +683,7 @@ namespace Miratix.Kernel.BPM
                               // Matching is an exact comparison against Valor. For types "S" and
                               // "E", valueField chooses which column is compared.
                               var valor = dataset.Valores.Find((DatasetValor v) => v.Valor == id);
-                              result = JObject.FromObject(valor);
+                              result = valor != null ? JObject.FromObject(valor) : null;
                         }
                         else if (dataset.Tipo == "S")
                         {
