@@ -4,6 +4,7 @@ using System.IO;
 using System.Text;
 using System.Data;
 using System.ServiceModel;
+using System.Net;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -385,6 +386,19 @@ namespace Miratix.Kernel.BPM
             else
                 return phrase;
         }
+
+        /// <summary>
+        /// Entrega el texto como literal de cadena dentro de un binding de la plantilla.
+        /// </summary>
+        /// <param name="text">Texto.</param>
+        /// <returns>Texto apto para ir entre comillas simples en un atributo.</returns>
+        private string ToTemplateLiteral(string text)
+        {
+            if (text == null)
+                return text;
+            string literal = text.Replace("\\", "\\\\").Replace("'", "\\'");
+            return WebUtility.HtmlEncode(literal);
+        }
         //=====================================================================
         /// <summary>
         /// Carga los controles del contenedor.
@@ -765,14 +779,16 @@ namespace Miratix.Kernel.BPM
 
                 //Agrega o actualiza los controles
                 int TabIndex = 0;
-                controls.FindAll((FormControl c) => (c.State == "ADDED" || c.State == "MODIFIED"))
+                controls.FindAll((FormControl c) => (c.State != "DELETED"))
                              .ForEach((FormControl c) =>
                              {
                                  
                                  TabIndex++;
+                                 bool changed = c.State == "ADDED" || c.State == "MODIFIED" || c.TabOrder != TabIndex;
                                  c.TabOrder = TabIndex;
 
-                                 this.SaveControl(idFormulario, c);
+                                 if (changed)
+                                     this.SaveControl(idFormulario, c);
                              });
             }
             catch (Exception ex)
@@ -940,12 +956,14 @@ namespace Miratix.Kernel.BPM
 
             //Actualiza las columnas
             int ColOrder = 0;
-            grid.Columns.FindAll((GridColumn c) => (c.State == "MODIFIED" || c.State == "ADDED"))
+            grid.Columns.FindAll((GridColumn c) => (c.State != "DELETED"))
                          .ForEach((GridColumn c) =>
                          {
                             ColOrder ++;
+                            bool changed = c.State == "MODIFIED" || c.State == "ADDED" || c.Order != ColOrder;
                             c.Order = ColOrder;
-                             this.SaveColumn(idFormulario, grid.IdContenedor, grid.IdCampo, c);
+                             if (changed)
+                                 this.SaveColumn(idFormulario, grid.IdContenedor, grid.IdCampo, c);
                          });
         }
         //=====================================================================
@@ -1067,7 +1085,7 @@ namespace Miratix.Kernel.BPM
         private void CrearGroupBoxOpen(ContenedorInfo nodo, StringBuilder html)
         {
 
-            this.AgregarHtmlTag("<az-panel [header]=\"'" + nodo.Nombre + "'\">", nodo, html);
+            this.AgregarHtmlTag("<az-panel [header]=\"'" + this.ToTemplateLiteral(nodo.Nombre) + "'\">", nodo, html);
             this.AgregarHtmlTag("<div class=\"row\">", nodo, html);
         }
         //=====================================================================
@@ -1222,7 +1240,7 @@ namespace Miratix.Kernel.BPM
         {
             // The label sits inside single quotes within an Angular binding, so it is passed as a
             // string literal.
-            string FieldHtml = "<miratix-form-field [label]=\"'" + formControl.Field.Etiqueta + "'\"> \r\n";
+            string FieldHtml = "<miratix-form-field [label]=\"'" + this.ToTemplateLiteral(formControl.Field.Etiqueta) + "'\"> \r\n";
             FieldHtml += "\t" + htmlControl + "\r\n";
             FieldHtml += "</miratix-form-field>";
             FieldHtml = this.WrapWithColumn(contenedor, formControl, FieldHtml);
@@ -1346,7 +1364,7 @@ namespace Miratix.Kernel.BPM
                 {
                     // The column width is written as a star size, so columns share the grid width
                     // in proportion. For example, widths 1 and 2 give one third and two thirds.
-                    ControlHtml += "\t <wj-flex-grid-column [header]=\"'" + col.Header + "'\" [binding]=\"'" + col.Field.XmlTag + "'\" [width]=\"'" + col.Width.ToString() + "*'\" [isReadOnly]=\"" + col.ReadOnly.ToString().ToLower() + "\"></wj-flex-grid-column>\r\n";
+                    ControlHtml += "\t <wj-flex-grid-column [header]=\"'" + this.ToTemplateLiteral(col.Header) + "'\" [binding]=\"'" + col.Field.XmlTag + "'\" [width]=\"'" + col.Width.ToString() + "*'\" [isReadOnly]=\"" + col.ReadOnly.ToString().ToLower() + "\"></wj-flex-grid-column>\r\n";
                 });
                 ControlHtml += "</wj-flex-grid>\r\n";
 
@@ -1638,7 +1656,7 @@ namespace Miratix.Kernel.BPM
                 //Determina el id del control
                 string controlName = GetFormControlName(formControl);
                 //Crea el checkbox
-                string ControlHtml = "<az-checkbox [label]=\"'" + formControl.Field.Etiqueta + "'\" formControlName=\"" + controlName + "\" " + this.GetNgModelBinding(formControl.Field) + " [enabled]=\"" + (!formControl.ReadOnly).ToString().ToLower() + "\"></az-checkbox>";
+                string ControlHtml = "<az-checkbox [label]=\"'" + this.ToTemplateLiteral(formControl.Field.Etiqueta) + "'\" formControlName=\"" + controlName + "\" " + this.GetNgModelBinding(formControl.Field) + " [enabled]=\"" + (!formControl.ReadOnly).ToString().ToLower() + "\"></az-checkbox>";
                 ControlHtml =  this.WrapWithColumn(contenedor, formControl, ControlHtml);
                 this.AgregarHtmlTag(ControlHtml, contenedor, html);
             }
