@@ -34,10 +34,9 @@ namespace Miratix.Kernel.BPM
          }
          else if (tipoDato.Tag== "INT"|| tipoDato.Tag == "BIGINT" || tipoDato.Tag == "DECIMAL")
          {
-            // Stores a boxed int even for BIGINT and DECIMAL, so a later cast to long or decimal
-            // fails until the value is replaced.
-            Value = 0;
-            OldValue = 0;
+            // Stores a boxed zero of the type matching the Tag: int, long or decimal.
+            Value = tipoDato.Tag == "BIGINT" ? (object)0L : tipoDato.Tag == "DECIMAL" ? (object)0m : (object)0;
+            OldValue = Value;
          }
          else if (tipoDato.Tag == "DATE"|| tipoDato.Tag == "TIME" || tipoDato.Tag == "DATETIME")
          {
