@@ -250,9 +250,8 @@ namespace Miratix.Kernel.Business
                     ParametrosService.SaveValores(this.EntityName, retValue.Identity, infoParametrizable.Parametros);
                 }
                 ClearCache(retValue.Identity);
-                // Parameters must be cleared because SPUpdate is reused. Leftover parameters would
-                // be added twice on the next call. If an exception is thrown before this line,
-                // they are not cleared.
+                // Parameters are cleared because SPUpdate is reused. If an exception is thrown
+                // before this line, they are cleared in the finally below.
                 SPUpdate.Parameters.Clear();
                 // Reloads without the status check, so saving an inactive record still succeeds.
                 GetDetail(retValue.Identity, retValue, false);
@@ -281,6 +280,10 @@ namespace Miratix.Kernel.Business
             catch (Exception ex)
             {
                 throw new BusinessException("Error al actualizar la información del elemento.", ex);
+            }
+            finally
+            {
+                SPUpdate.Parameters.Clear();
             }
         }
 
