@@ -1190,12 +1190,11 @@ namespace Miratix.Kernel.Business
                 });
 
                 // A positive remaining size means an earlier step is still recorded.
-                // ApplyingPreviousStep's base version already calls PreviousStepApplied, so an
-                // override that keeps the base call runs that hook twice.
+                // ApplyingPreviousStep's base version already calls PreviousStepApplied, so the
+                // hook is not called again here.
                 if (size > 0)
                 {
                     ApplyingPreviousStep(Document, DocType, IdWorkflowStep, stepTag);
-                    PreviousStepApplied(Document, DocType, IdWorkflowStep, stepTag);
                 }
                 else CancelDocument(Document);
             }
