@@ -518,7 +518,9 @@ namespace Miratix.Kernel.Business
         {
             string[] match = new string[] { "*.jpg", "*.jpeg", "*.gif", "*.bmp", "*.png" , "*.tif"};
 
-            return ExtractFiles(zipFile, match);
+            List<FileInfo> files = ExtractFiles(zipFile, match);
+            files.ForEach(f => f.ContentType = FileInfo.FileType.IMAGE);
+            return files;
         }
 
     }
