@@ -70,6 +70,7 @@ namespace Miratix.Kernel.Business
 
 		public virtual TNode Create(Guid sessionID, int idParent, int idCompany)
 		{
+			ValidateSession(sessionID);
 			TNode info = Service.Create();
 			try
 			{
