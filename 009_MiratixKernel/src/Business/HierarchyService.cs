@@ -161,7 +161,7 @@ namespace Miratix.Kernel.Business
 				node.Nivel = info.Nivel;
 				node.IsLeaf = info.IsLeaf;
 
-				if(node.Children.Count > 0)
+				if(node.Children != null && node.Children.Count > 0)
 					SaveNodes(node.Children, node.Identity);
 			}
 		}
@@ -223,7 +223,8 @@ namespace Miratix.Kernel.Business
 				if(node.Identity > 0)
 					Delete(node.Identity);
 
-				DeleteNodes(node.Children);
+				if(node.Children != null)
+					DeleteNodes(node.Children);
 			}
 		}
 
@@ -261,7 +262,7 @@ namespace Miratix.Kernel.Business
 
                 sp.Execute();
 
-                if(node.Children.Count > 0)
+                if(node.Children != null && node.Children.Count > 0)
                     UpdateReferenceData(node.Children);
 
             });
