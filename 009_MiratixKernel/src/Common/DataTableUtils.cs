@@ -94,8 +94,8 @@ namespace Miratix.Kernel.Common
 					else
 					{
 						// Rows without a State get ID 0 and are treated as new.
-						item["ID"] = 0;
 						item.Row.SetAdded();
+						item.Row["ID"] = 0;
 					}
 				}
 			}
