@@ -14,8 +14,8 @@ namespace Miratix.Kernel.General
 		#region Contructors
 		public EstadoInfo() : base()
 		{
-            // The country object is created here and never replaced, so GetDetail can fill it in
-            // place.
+            // The country object is created here and replaced only on deserialization, so GetDetail
+            // can fill it in place.
             _Pais  = new PaisInfo();
 			Nombre = string.Empty;
 		}
@@ -39,6 +39,10 @@ namespace Miratix.Kernel.General
             get
             {
                 return this._Pais;
+            }
+            private set
+            {
+                this._Pais = value;
             }
         }
         [DataMember]
