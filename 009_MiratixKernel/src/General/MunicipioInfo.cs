@@ -14,7 +14,7 @@ namespace Miratix.Kernel.General
         #region Contructors
         public MunicipioInfo() : base()
 		{
-            // Created once and filled in place by GetDetail, since Estado has no setter.
+            // Created once and filled in place by GetDetail, since Estado has no public setter.
             _Estado = new EstadoInfo();
 			Nombre = string.Empty;
 		}
@@ -46,6 +46,10 @@ namespace Miratix.Kernel.General
             get
             {
                 return this._Estado;
+            }
+            private set
+            {
+                this._Estado = value;
             }
         }
         
