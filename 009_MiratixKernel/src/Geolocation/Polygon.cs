@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Data.SqlTypes;
+using System.Globalization;
 using Microsoft.SqlServer.Types;
 
 namespace Miratix.Kernel.Geolocation
@@ -71,16 +72,16 @@ namespace Miratix.Kernel.Geolocation
             builder.Append("POLYGON((");
             for (int i = 0; i < this.Vertices.Count; i++)
             {
-                string latitud = this.Vertices[i].lat.ToString();
-                string longitud = this.Vertices[i].lng.ToString();
+                string latitud = this.Vertices[i].lat.ToString(CultureInfo.InvariantCulture);
+                string longitud = this.Vertices[i].lng.ToString(CultureInfo.InvariantCulture);
                 builder.Append(longitud);
                 builder.Append(" ");
                 builder.Append(latitud);
                 builder.Append(", ");
             }
-            builder.Append(this.Vertices[0].lng.ToString());
+            builder.Append(this.Vertices[0].lng.ToString(CultureInfo.InvariantCulture));
             builder.Append(" ");
-            builder.Append(this.Vertices[0].lat.ToString());
+            builder.Append(this.Vertices[0].lat.ToString(CultureInfo.InvariantCulture));
             builder.Append("))");
             return builder.ToString();
         }
@@ -96,17 +97,17 @@ namespace Miratix.Kernel.Geolocation
             for (int i = 0; i < path.Count; i++)
             {
                 Position pos = path[i];
-                string latitud = pos.lat.ToString();
-                string longitud = pos.lng.ToString();
+                string latitud = pos.lat.ToString(CultureInfo.InvariantCulture);
+                string longitud = pos.lng.ToString(CultureInfo.InvariantCulture);
                 builder.Append(longitud);
                 builder.Append(" ");
                 builder.Append(latitud);
                 builder.Append(", ");
             }
             Position position = path[0];
-            builder.Append(position.lng.ToString());
+            builder.Append(position.lng.ToString(CultureInfo.InvariantCulture));
             builder.Append(" ");
-            builder.Append(position.lat.ToString());
+            builder.Append(position.lat.ToString(CultureInfo.InvariantCulture));
             builder.Append("))");
             return builder.ToString();
         }
