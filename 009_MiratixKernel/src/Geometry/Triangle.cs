@@ -26,6 +26,11 @@ namespace Miratix.Kernel.Geometry
             if ((b.X - mPointMidAC.X) != 0)
                 mfSlopeB = (b.Y - mPointMidAC.Y)/(b.X - mPointMidAC.X);
 
+            if ((c.X - mPointMidAB.X) == 0)
+                return new Point(c.X, mfSlopeB*(c.X - mPointMidAC.X) + mPointMidAC.Y);
+            if ((b.X - mPointMidAC.X) == 0)
+                return new Point(b.X, mfSlopeC*(b.X - mPointMidAB.X) + mPointMidAB.Y);
+
             // These are the intersection formulas for y = m(x - x0) + y0 for both medians. They
             // divide by (slopeB - slopeC), so the two slopes must differ.
             double mfCentroidX = (-mfSlopeC*mPointMidAB.X + mPointMidAB.Y - (-mfSlopeB*mPointMidAC.X + mPointMidAC.Y))/(-mfSlopeC + mfSlopeB);
@@ -60,6 +65,11 @@ namespace Miratix.Kernel.Geometry
             double mfPerpendicularMidSlopeAC = 0;
             if (mfSlopeAC != 0)
                 mfPerpendicularMidSlopeAC = -1 / mfSlopeAC;
+
+            if ((a.Y - b.Y) == 0)
+                return new Point(mPointMidAB.X, mfPerpendicularMidSlopeAC*(mPointMidAB.X - mPointMidAC.X) + mPointMidAC.Y);
+            if ((a.Y - c.Y) == 0)
+                return new Point(mPointMidAC.X, mfPerpendicularMidSlopeAB*(mPointMidAC.X - mPointMidAB.X) + mPointMidAB.Y);
 
             // This is the same line-intersection formula as the centroid, applied to the two
             // bisectors.
