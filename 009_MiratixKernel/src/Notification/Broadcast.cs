@@ -15,7 +15,7 @@ namespace Miratix.Kernel.Notification
 
 		public static void PropageAction(int idBroadcastEvent) {
 
-			IDbConnection connection;
+			IDbConnection connection = null;
 			try
 			{
 				connection = DataServices.OpenConnection();
@@ -97,12 +97,16 @@ namespace Miratix.Kernel.Notification
 						broadcastService.UpdateEvent(eventInfo);
 
 						DataServices.CloseConnection(connection);
+						connection = null;
 					}
 				}
 			}
 			catch (Exception ex)
 			{
 				EventLog.LogException(ex);
+			}
+			finally{
+				DataServices.CloseConnection(connection);
 			}
 		}
 
