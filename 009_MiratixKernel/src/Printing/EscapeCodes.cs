@@ -22,7 +22,7 @@ namespace Miratix.Kernel.Printing
         public static string Lines
         {
             // ESC C needs a following argument byte that callers must append.
-            get { return "\x1BC"; }
+            get { return "\x001BC"; }
 
         }
 
@@ -31,7 +31,7 @@ namespace Miratix.Kernel.Printing
         /// </summary>
         public static string Space
         {
-            get { return "\x1B3"; }
+            get { return "\x001B3"; }
         }
 
         /// <summary>
@@ -39,7 +39,7 @@ namespace Miratix.Kernel.Printing
         /// </summary>
         public static string Sexto
         {
-            get { return "\x1B2"; }
+            get { return "\x001B2"; }
         }
 
         /// <summary>
@@ -48,7 +48,7 @@ namespace Miratix.Kernel.Printing
         public static string Octavo
         {
             // Same sequence as CPI5 and LineSpace_1_8.
-            get { return "\x1B0"; }
+            get { return "\x001B0"; }
         }
 
         /// <summary>
@@ -56,7 +56,7 @@ namespace Miratix.Kernel.Printing
         /// </summary>
         public static string CPI5
         {
-            get { return "\x1B0"; }
+            get { return "\x001B0"; }
         }
 
         /// <summary>
@@ -99,7 +99,7 @@ namespace Miratix.Kernel.Printing
         public static string LineSpacing
         {
             // ESC A takes a numeric argument appended by the caller.
-            get { return "\x1BA"; }
+            get { return "\x001BA"; }
         }
 
         /// <summary>
@@ -107,7 +107,7 @@ namespace Miratix.Kernel.Printing
         /// </summary>
         public static string LineSpace_1_8
         {
-            get { return "\x1B0"; }
+            get { return "\x001B0"; }
         }
 
         /// <summary>
@@ -115,7 +115,7 @@ namespace Miratix.Kernel.Printing
         /// </summary>
         public static string LineSpace_1_6
         {
-            get { return "\x1B2"; }
+            get { return "\x001B2"; }
         }
 
         /// <summary>
@@ -125,7 +125,7 @@ namespace Miratix.Kernel.Printing
         {
             // Begins with a single control character before ESC C, so it also changes the
             // character pitch, not only the spacing.
-            get { return "\x0F\x1BCX"; }
+            get { return "\x0F\x001BCX"; }
         }
 
         /// <summary>
