@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.Text;
 
 namespace Miratix.Kernel.Printing
@@ -84,8 +85,10 @@ namespace Miratix.Kernel.Printing
             // Compute filter expressions, for example O'Neil becomes 'O''Neil'.
             if (value is string)
                 return "'" + value.ToString().Replace("'", "''") + "'";
+            else if (value is DateTime)
+                return "#" + ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss.fffffff", CultureInfo.InvariantCulture) + "#";
             else
-                return value.ToString();
+                return Convert.ToString(value, CultureInfo.InvariantCulture);
 
         }
 
@@ -329,12 +332,14 @@ namespace Miratix.Kernel.Printing
                 }
 
                 // Pads the section to its height; the number of lines appended assumes Line is
-                // counted from 0 within the section. An empty section adds no lines at all.
+                // counted from 0 within the section. An empty section adds blank lines for its height.
                 for (int i = 1; i <= sectionHeight - lastLine; i++)
                 {
                     sb.AppendLine();
                 }
             }
+            else
+                InsertLines(sb, sectionHeight);
         }
 
         /// <summary>
@@ -434,9 +439,13 @@ namespace Miratix.Kernel.Printing
             foreach (string s in groupFields)
             {
                 if (filter.Length > 0) filter += " AND ";
-                // Builds a DataView filter such as Campo1='A' AND Campo2=5; numbers use ToString,
-                // so their text depends on the current culture.
-                filter += s.Trim() + "=" + FormatValue(dr[s.Trim()]);
+                // Builds a DataView filter such as Campo1='A' AND Campo2=5; values are written in
+                // the invariant culture and nulls use IS NULL.
+                object v = dr[s.Trim()];
+                if (v == DBNull.Value)
+                    filter += s.Trim() + " IS NULL";
+                else
+                    filter += s.Trim() + "=" + FormatValue(v);
             }
             return filter;
         }
@@ -474,9 +483,11 @@ namespace Miratix.Kernel.Printing
 
                     // establecer cuánto hay disponible para detalles
                     int alturaDetail = Report.PaperHeight - Report.GroupHeader.Height - Report.GroupFooter.Height;
+                    int alturaFila = Math.Max(1, Report.Detail.Height);
+                    int filasPorPagina = alturaDetail / alturaFila;
 
                     // calcular cuántos reportes debemos obtener, pues puede pasar que el grupo rebase el tamaño de página
-                    int reportes = (int)Math.Ceiling((decimal)dv.Count / (decimal)alturaDetail);
+                    int reportes = (int)Math.Ceiling((decimal)dv.Count / (decimal)filasPorPagina);
 
                     // imprimir reportes para el grupo
                     for (int i = 1; i <= reportes; i++)
@@ -485,19 +496,19 @@ namespace Miratix.Kernel.Printing
                         // encontrar la cantidad de registros detalle
                         int detalles = 0;
 
-                        if ((i * alturaDetail) > dv.Count)
+                        if ((i * filasPorPagina) > dv.Count)
                         {
                             // On the last page only the remainder is printed, for example 50 rows
                             // with 39 per page gives 39 then 11.
-                            detalles = dv.Count % alturaDetail;
+                            detalles = dv.Count % filasPorPagina;
                         }
                         else
                         {
-                            detalles = alturaDetail;
+                            detalles = filasPorPagina;
                         }
 
                         // establecer el studio inicial
-                        int inicioIndice = alturaDetail * (i - 1) + 1;
+                        int inicioIndice = filasPorPagina * (i - 1) + 1;
                         int finIndice = inicioIndice + detalles - 1;
 
                         // imprimir encabezado del grupo
@@ -507,9 +518,9 @@ namespace Miratix.Kernel.Printing
                         GenerateGroupDetail(sb, grupoFilter, inicioIndice, finIndice);
 
                         // encontrar cuántas líneas se deben insertar entre la última fila del detalle y el pie del grupo
-                        int insert = Report.PaperHeight - Report.GroupHeader.Height - detalles - Report.GroupFooter.Height;
+                        int insert = Report.PaperHeight - Report.GroupHeader.Height - detalles * alturaFila - Report.GroupFooter.Height;
 
-                        // si el número de hojas es mayor al actual, se debe insertar el pie de hoja, así como el encabezado del grupo
+                        // si el número de hojas es mayor al actual, el espacio del pie del grupo se deja en blanco
                         if (i < reportes)
                             insert += Report.GroupFooter.Height;
 
@@ -517,7 +528,8 @@ namespace Miratix.Kernel.Printing
                         InsertLines(sb, insert);
 
                         // imprimir pie del grupo
-                        PrintObjects(Report.GroupFooter.Objects, sb, currentRow, Report.GroupFooter.Height);
+                        if (i == reportes)
+                            PrintObjects(Report.GroupFooter.Objects, sb, currentRow, Report.GroupFooter.Height);
 
                         // añadir a la lista de registros procesados
                         registros.Add(grupoValue);
