@@ -36,11 +36,13 @@ namespace Miratix.Kernel.Queue
         public string Result { get; set; }
 
         /// <summary>
-        /// Runtime handles are kept alongside the data; they are serialized too, because of opt-out
+        /// Runtime handles are kept alongside the data; they are excluded from the opt-out
         /// serialization.
         /// </summary>
+        [JsonIgnore]
         public Task Task { get; set; }
 
+        [JsonIgnore]
         public CancellationTokenSource TokenSource { get; set; }
 
 
