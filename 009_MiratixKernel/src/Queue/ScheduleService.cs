@@ -238,8 +238,9 @@ namespace Miratix.Kernel.Queue
 
         /// <summary>
         /// Walks forward from the last review date, or from FechaIni, in steps of
-        /// IntervaloFrecuencia days, weeks or months until a step reaches fecha's date. Example:
-        /// FechaIni 1 March with weekly interval 2 matches 15 March and 29 March.
+        /// IntervaloFrecuencia days, or through each day of every IntervaloFrecuencia-th week or
+        /// month, until a step reaches fecha's date. Example: FechaIni 1 March with weekly
+        /// interval 2 matches 1 to 7 March and 15 to 21 March.
         /// </summary>
         private bool ReviewFrequencyInterval(DateTimeOffset fecha, ScheduleInfo info)
         {
@@ -277,7 +278,7 @@ namespace Miratix.Kernel.Queue
         }
 
         /// <summary>
-        /// Adds one interval unit according to Frecuencia ("D", "S", "M"). Any other code throws,
+        /// Advances one step according to Frecuencia ("D", "S", "M"). Any other code throws,
         /// which aborts the whole review.
         /// </summary>
         private DateTimeOffset AddFrequencyInterval(DateTimeOffset fecha, ScheduleInfo info) 
@@ -288,11 +289,17 @@ namespace Miratix.Kernel.Queue
                     return fecha.AddDays(info.IntervaloFrecuencia);
                 case "S": 
                     GregorianCalendar calendar = new GregorianCalendar();
-                    return new DateTimeOffset(calendar.AddWeeks(fecha.DateTime, info.IntervaloFrecuencia));
+                    DateTimeOffset nextDay = fecha.AddDays(1);
+                    if ((nextDay.Date - info.FechaIni.Date).Days % 7 != 0)
+                        return nextDay;
+                    return new DateTimeOffset(calendar.AddWeeks(nextDay.DateTime, info.IntervaloFrecuencia - 1));
                  case "M": 
-                    // AddMonths clamps to the month's last day: 31 January plus one month gives 28
-                    // or 29 February.
-                    return fecha.AddMonths(info.IntervaloFrecuencia);
+                    // Walks the days of an active month; from the first day of the following
+                    // month it jumps to the first day of the next active month.
+                    DateTimeOffset nextDate = fecha.AddDays(1);
+                    if (nextDate.Month == fecha.Month)
+                        return nextDate;
+                    return nextDate.AddMonths(info.IntervaloFrecuencia - 1);
                 default: 
                     throw new BusinessException("Parametro no definido correctamente");
             }
