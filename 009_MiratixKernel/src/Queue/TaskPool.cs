@@ -18,9 +18,9 @@ namespace Miratix.Kernel.Queue
 
         public bool IsTaskRunning(int id)
         {
-            // The indexer throws KeyNotFoundException for an unknown id instead of returning
-            // false.
-            AsyncTaskInfo activeTask = Tasks[id];
+            // An unknown id leaves activeTask null, so the check below returns false.
+            AsyncTaskInfo activeTask;
+            Tasks.TryGetValue(id, out activeTask);
             
             return activeTask?.Task?.Status == TaskStatus.Running;
         }
