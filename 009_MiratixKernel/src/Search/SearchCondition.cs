@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using Miratix.Kernel.Serialization;
 using Newtonsoft.Json;
 
@@ -38,7 +39,7 @@ namespace Miratix.Kernel.Search
             }
             else if (IsNumericType(ValueType))
             {
-                return Value.ToString();
+                return Convert.ToString(Value, CultureInfo.InvariantCulture);
             }
             else if (IsDateType(ValueType))
             {
@@ -165,7 +166,7 @@ namespace Miratix.Kernel.Search
                     ValueType = typeof(decimal);
                     break;
                 case DbType.String:
-                    ValueType = typeof(DateTime);
+                    ValueType = typeof(string);
                     break;
                 case DbType.Boolean:
                     ValueType = typeof(bool);
