@@ -285,7 +285,7 @@ namespace Miratix.Kernel.Search
             result.Append(GetSearchFilter(conditions, true));
 
             if (page > 0  && DataServices.SupportServerPaging())
-                result.Append(") AS X WHERE rownumber > " + (DataServices.PageSize() * (page - 1)).ToString());
+                result.Append(") AS X WHERE rownumber > " + (DataServices.PageSize() * (page - 1)).ToString() + " ORDER BY rownumber");
             else
                 result.Append(GetSortOrder(sortOrder, true));
             
@@ -428,7 +428,9 @@ namespace Miratix.Kernel.Search
             if (UseLocalCache)
             {
                 LoadLocalTable(functionName, parametros, idBranch);
-                return (LocalTable.Rows.Count / DataServices.PageSize());
+                var filter = GetSearchFilter(conditions, false);
+                var view = new DataView(LocalTable, filter, string.Empty, DataViewRowState.CurrentRows);
+                return ((view.Count + DataServices.PageSize() - 1) / DataServices.PageSize());
             }
 
             var sql = "SELECT Count(*) AS Cantidad FROM " + functionName;
@@ -445,7 +447,7 @@ namespace Miratix.Kernel.Search
 
                 SetSearchParameters(sentence, conditions);
 
-                return (int)((int)sentence.GetScalar() / DataServices.PageSize());
+                return (int)(((int)sentence.GetScalar() + DataServices.PageSize() - 1) / DataServices.PageSize());
             }
             catch (Exception e)
             {
