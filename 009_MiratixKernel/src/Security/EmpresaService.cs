@@ -109,9 +109,8 @@ namespace Miratix.Kernel.Security
         {
             base.GetDetail(idEmpresa, empresa, checkStatus);
             empresa.Nombre = base.ItemInfo["Nombre"].ToString();
-            // NombreLargo is read from the Nombre column, so both properties always end up equal
-            // after a load.
-            empresa.NombreLargo = base.ItemInfo["Nombre"].ToString();
+            // NombreLargo is read from its own column.
+            empresa.NombreLargo = base.ItemInfo["NombreLargo"].ToString();
             empresa.Domicilio.Calle = base.ItemInfo["Calle"].ToString();
             empresa.Domicilio.NumeroExterior = base.ItemInfo["NumExt"].ToString();
             empresa.Domicilio.NumeroInterior = base.ItemInfo["NumInt"].ToString();
@@ -143,9 +142,8 @@ namespace Miratix.Kernel.Security
                 empresa.Logo = fileService.Save(empresa.Logo);
             }
             SPUpdate.Parameters.Add("@Nombre", DbType.String).Value = empresa.Nombre;
-            // @NombreLargo is filled from Nombre, so any value stored in NombreLargo is never
-            // saved.
-            SPUpdate.Parameters.Add("@NombreLargo", DbType.String).Value = empresa.Nombre;
+            // @NombreLargo is filled from NombreLargo.
+            SPUpdate.Parameters.Add("@NombreLargo", DbType.String).Value = empresa.NombreLargo;
             SPUpdate.Parameters.Add("@Logo", DbType.Guid).Value = empresa.Logo.ID;
             SPUpdate.Parameters.Add("@Calle", DbType.String).Value = empresa.Domicilio.Calle;
             SPUpdate.Parameters.Add("@NumExt", DbType.String).Value = empresa.Domicilio.NumeroExterior;
