@@ -18,6 +18,7 @@ namespace Miratix.Kernel.Security
         //FUNCIONES GENERALES
         public List<CategoriaModulos> LoadCategoriesList(Guid sessionID)
         {
+            ValidateSession(sessionID);
             List<CategoriaModulos> response = null;
             try
             {
@@ -40,6 +41,7 @@ namespace Miratix.Kernel.Security
         }
         public List<ModuloItem> LoadRootModules(Guid sessionID, int idCategory)
         {
+            ValidateSession(sessionID);
             List<ModuloItem> response = null;
             try
             {
@@ -60,6 +62,7 @@ namespace Miratix.Kernel.Security
         }
         public List<ProcesoItem> LoadProcesos(Guid sessionID, int idModulo)
         {
+            ValidateSession(sessionID);
             List<ProcesoItem> response = null;
             try
             {
