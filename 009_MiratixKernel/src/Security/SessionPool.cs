@@ -281,14 +281,14 @@ namespace Miratix.Kernel.Security
             #region Elimina las sesiones locales expiradas
             if (Server.SessionStorage == "memory")
             {
-                foreach (Guid key in Sessions.Where(kv => kv.Value.ExpirationDate <= DateTimeOffset.UtcNow && kv.Value.User.Code != "system").Select(kv => kv.Key).ToList())
+                foreach (Guid key in Sessions.Where(kv => !ValidateTimeout(kv.Value)).Select(kv => kv.Key).ToList())
                     Sessions.Remove(key);
             }
             #endregion
             #region Elimina las sesiones de la BD expiradas
             else if (Server.SessionStorage == "database")
             {
-                foreach (Guid key in Sessions.Where(kv => kv.Value.ExpirationDate <= DateTimeOffset.UtcNow && kv.Value.User.Code != "system").Select(kv => kv.Key).ToList())
+                foreach (Guid key in Sessions.Where(kv => !ValidateTimeout(kv.Value)).Select(kv => kv.Key).ToList())
                     Sessions.Remove(key);
                 // Expiry in the database is decided there, independently of the cache pass above.
                 this.RemoveExpiredSessionsDB();
