@@ -98,6 +98,8 @@ namespace Miratix.Kernel.Serialization
 					{
 						if (row["_added"] != DBNull.Value && (Boolean)row["_added"])
 						{ 
+							if (row.Row.RowState == DataRowState.Modified)
+								row.Row.AcceptChanges();
 							row.Row.SetAdded();
 						}
 					}
