@@ -69,9 +69,8 @@ namespace Miratix.Kernel.Serialization
         public static DateTime GetDate(Int64 milliseconds, int timezoneOffset)
         {
             TimeSpan ts = TimeSpan.FromMilliseconds(System.Convert.ToDouble(milliseconds));
-            // Adds the offset where the session overload below subtracts it, so the two overloads
-            // do not agree for the same offset.
-            return startDate.Add(ts).AddHours((double)timezoneOffset);
+            // Subtracts the offset, as the session overload below does.
+            return startDate.Add(ts).AddHours((double)(timezoneOffset * -1));
         }
         public static DateTime GetDate(Int64 milliseconds, Guid sessionID)
         {
@@ -86,9 +85,10 @@ namespace Miratix.Kernel.Serialization
         public static Int64 GetMilliseconds(DateTime date, Guid sessionID)
         {
             Security.SessionInfo sessionInfo = Server.Sessions[sessionID];
-            // Unlike WriteJson, MinValue is not spared here; a negative offset on MinValue throws
-            // ArgumentOutOfRangeException.
-            TimeSpan ts = date.AddHours((double)sessionInfo.TimezoneOffset).Subtract(startDate);
+            // As in WriteJson, MinValue is left unshifted so an empty date keeps its value.
+            if (date > new DateTime(1, 1, 1))
+                date = date.AddHours((double)sessionInfo.TimezoneOffset);
+            TimeSpan ts = date.Subtract(startDate);
             return Convert.ToInt64(ts.TotalMilliseconds);
         }
         public static Int64 GetMilliseconds(DateTime date, int timezoneOffset)
