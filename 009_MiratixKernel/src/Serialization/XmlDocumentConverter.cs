@@ -18,8 +18,8 @@ namespace Miratix.Kernel.Serialization
 		{
 			XmlDocument document = new XmlDocument();
 
-			// Expects the next token to be that string. It is parsed back with LoadXml.
-			String xml = reader.ReadAsString();
+			// Expects the current token to be that string. It is parsed back with LoadXml.
+			String xml = (String)reader.Value;
 			document.LoadXml(xml);
 
 			return document;
