@@ -28,18 +28,18 @@ namespace Miratix.Kernel.Tracing
             // rows are appended to the cached dataset.
             if (CurrentLogFileName != fileName)
             {
-                CurrentLogFileName = fileName;
                 CurrentFileLog = new EventLogDS();
 
-                if (System.IO.File.Exists(CurrentLogFileName))
+                if (System.IO.File.Exists(fileName))
                 {
-                    CurrentFileLog.ReadXml(CurrentLogFileName);
+                    CurrentFileLog.ReadXml(fileName);
                 }
                 else
                 {
                     // Writes the empty dataset so that the day's file exists from the first entry.
-                    CurrentFileLog.WriteXml(CurrentLogFileName);
+                    CurrentFileLog.WriteXml(fileName);
                 }
+                CurrentLogFileName = fileName;
             }
 
         }
@@ -73,9 +73,8 @@ namespace Miratix.Kernel.Tracing
                 }
                 catch (Exception ex2)
                 {
-                    // This goes through the three-argument overload, so it is written to the
-                    // database repository again, with an empty workstation.
-                    WriteEntry("Error en sistema de eventos." + ex2.ToString() + "\n Error original: " + message, EventLogType.Error, source);
+                    // This is written to the Windows log, which never throws.
+                    WriteEntryWindowsLog("Error en sistema de eventos." + ex2.ToString() + "\n Error original: " + message, EventLogType.Error, workstation, source);
                 }                
             }
             finally
