@@ -239,7 +239,8 @@ namespace Miratix.Business.Mantenimiento
                 function.Parameters.Add("@IdAplicacion", DbType.Int32).Value = idAplicacion;
                 function.Parameters.Add("@VersionAplicacion", DbType.String).Value = versionAplicacion;
 
-                return (int)function.GetScalar();
+                var result = function.GetScalar();
+                return (result == null || result == DBNull.Value) ? 0 : (int)result;
             }
             catch (Exception ex)
             {
@@ -299,7 +300,7 @@ namespace Miratix.Business.Mantenimiento
             {
                 var versionAplicacionID = this.GetVersionID(idAplicacion, item.VersionAplicacion);
 
-                if (versionAplicacionID != item.ID)
+                if (versionAplicacionID != 0 && versionAplicacionID != item.ID)
                 {
                     throw new BusinessException(string.Format("La versión {0} ya se encuentra registrada", item.VersionAplicacion));
                 }
