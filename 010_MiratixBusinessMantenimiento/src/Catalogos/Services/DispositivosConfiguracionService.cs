@@ -109,8 +109,8 @@ namespace Miratix.Business.Mantenimiento.Catalogos.Services
                 URL.Headers.Add(string.Format("Sender: id={0}", senderId));
                 URL.ContentType = "application/json";
 
-                // Property names become the JSON field names. registration_ids is wrapped in an
-                // object, so it serializes as {"lstDispositivos":[...]}.
+                // Property names become the JSON field names. registration_ids is the list itself,
+                // so it serializes as a JSON array [...].
                 var notification = new
                 {
                     to = firebasesv, //App Origen
@@ -122,7 +122,7 @@ namespace Miratix.Business.Mantenimiento.Catalogos.Services
                         title = aplicacion.ToUpper(),
                         activity = 1
                     },
-                    registration_ids = new { lstDispositivos }
+                    registration_ids = lstDispositivos
                 };
 
                 string jsonNotification = JsonConvert.SerializeObject(notification).ToString();
