@@ -119,7 +119,7 @@ namespace Miratix.Business.Mantenimiento
                 }
                 catch (Exception e)
                 {
-                    HandlException(e);
+                    Transaction.Rollback();
                     throw e;
                 }
             }
