@@ -31,8 +31,9 @@ namespace Miratix.Business.Mantenimiento
         }
 
         /// <summary>
-        /// Reads the header columns from DocInfo. Every date and decimal is cast directly, so a
-        /// null in the database throws.
+        /// Reads the header columns from DocInfo. A transfer, entry or exit date stored as null (Update
+        /// sends an unset one as null) is read back as DateTime.MinValue; the other dates and decimals
+        /// are cast directly, so a null there throws.
         /// </summary>
         public override ServicioRequisicionInfo GetDetail(string documentId)
         {
@@ -41,17 +42,27 @@ namespace Miratix.Business.Mantenimiento
             servicioRequisicion.IdOrdenServicio = DocInfo["IdOrdenServicio"].ToString();
             servicioRequisicion.FechaOrdenServicio = (DateTime)DocInfo["FechaOrdenServicio"];
             servicioRequisicion.IdTraspasoTit = DocInfo["IdTraspasoTit"].ToString();
-            servicioRequisicion.FechaTraspasoTit = (DateTime)DocInfo["FechaTraspasoTit"];
+            servicioRequisicion.FechaTraspasoTit = ReadDate(DocInfo["FechaTraspasoTit"]);
             servicioRequisicion.TraspasoDevolucion = DocInfo["TraspasoDevolucion"].ToString();
-            servicioRequisicion.FechaTraspasoDevolucion = (DateTime)DocInfo["FechaTraspasoDevolucion"];
+            servicioRequisicion.FechaTraspasoDevolucion = ReadDate(DocInfo["FechaTraspasoDevolucion"]);
             servicioRequisicion.EntradaUsado = DocInfo["EntradaUsado"].ToString();
-            servicioRequisicion.FechaEntradaUsado = (DateTime)DocInfo["FechaEntradaUsado"];
+            servicioRequisicion.FechaEntradaUsado = ReadDate(DocInfo["FechaEntradaUsado"]);
             servicioRequisicion.SalidaUtilizado = DocInfo["SalidaUtilizado"].ToString();
-            servicioRequisicion.FechaSalidaUtilizado = (DateTime)DocInfo["FechaSalidaUtilizado"];
+            servicioRequisicion.FechaSalidaUtilizado = ReadDate(DocInfo["FechaSalidaUtilizado"]);
             servicioRequisicion.Cantidad = (decimal)DocInfo["Cantidad"];
             servicioRequisicion.Costo = (decimal)DocInfo["Costo"];
 
             return servicioRequisicion;
+        }
+
+        private static DateTime ReadDate(object value)
+        {
+            return value == null || value == DBNull.Value ? DateTime.MinValue : (DateTime)value;
+        }
+
+        private static object DateOrNull(DateTime value)
+        {
+            return value == DateTime.MinValue ? (object)DBNull.Value : value;
         }
 
 
@@ -62,16 +73,17 @@ namespace Miratix.Business.Mantenimiento
         public override ServicioRequisicionInfo Update(ServicioRequisicionInfo servicioRequisicion)
         {
             SPUpdate.Parameters.Add("@IdOrdenServicio", DbType.String).Value = servicioRequisicion.IdOrdenServicio;
-            // Dates left unset are DateTime.MinValue, which a SQL datetime column cannot store.
+            // Dates left unset are DateTime.MinValue, which a SQL datetime column cannot store, so
+            // the transfer, entry and exit dates are sent as null then.
             SPUpdate.Parameters.Add("@FechaOrdenServicio", DbType.DateTime).Value = servicioRequisicion.FechaOrdenServicio;
             SPUpdate.Parameters.Add("@IdTraspasoTit", DbType.String).Value = servicioRequisicion.IdTraspasoTit;
-            SPUpdate.Parameters.Add("@FechaTraspasoTit", DbType.DateTime).Value = servicioRequisicion.FechaTraspasoTit;
+            SPUpdate.Parameters.Add("@FechaTraspasoTit", DbType.DateTime).Value = DateOrNull(servicioRequisicion.FechaTraspasoTit);
             SPUpdate.Parameters.Add("@TraspasoDevolucion", DbType.String).Value = servicioRequisicion.TraspasoDevolucion;
-            SPUpdate.Parameters.Add("@FechaTraspasoDevolucion", DbType.DateTime).Value = servicioRequisicion.FechaTraspasoDevolucion;
+            SPUpdate.Parameters.Add("@FechaTraspasoDevolucion", DbType.DateTime).Value = DateOrNull(servicioRequisicion.FechaTraspasoDevolucion);
             SPUpdate.Parameters.Add("@EntradaUsado", DbType.String).Value = servicioRequisicion.EntradaUsado;
-            SPUpdate.Parameters.Add("@FechaEntradaUsado", DbType.DateTime).Value = servicioRequisicion.FechaEntradaUsado;
+            SPUpdate.Parameters.Add("@FechaEntradaUsado", DbType.DateTime).Value = DateOrNull(servicioRequisicion.FechaEntradaUsado);
             SPUpdate.Parameters.Add("@SalidaUtilizado", DbType.String).Value = servicioRequisicion.SalidaUtilizado;
-            SPUpdate.Parameters.Add("@FechaSalidaUtilizado", DbType.DateTime).Value = servicioRequisicion.FechaSalidaUtilizado;
+            SPUpdate.Parameters.Add("@FechaSalidaUtilizado", DbType.DateTime).Value = DateOrNull(servicioRequisicion.FechaSalidaUtilizado);
             SPUpdate.Parameters.Add("@Cantidad", DbType.Decimal).Value = servicioRequisicion.Cantidad;
             SPUpdate.Parameters.Add("@Costo", DbType.Decimal).Value = servicioRequisicion.Costo;
 
