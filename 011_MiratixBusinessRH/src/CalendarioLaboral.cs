@@ -132,7 +132,7 @@ namespace Miratix.Business.RH
                 if (Tipo == TipoCalendario.Semanal)
                 {
                     int daysInWeek = 7;
-                    int incDay = (daysInWeek - (int)FechaInicio.Value.DayOfWeek) + (int)FirtsDayOfWeek;
+                    int incDay = (daysInWeek - (int)FechaInicio.Value.DayOfWeek + (int)FirtsDayOfWeek - 1) % daysInWeek + 1;
                     periodo.Numero = ++semana;
                     FechaInicio = FechaInicio.Value.AddDays(incDay);
                 }
@@ -174,6 +174,7 @@ namespace Miratix.Business.RH
                 }
                 if (Dias > 0)
                     ciclo.FechaTermino = ciclo.FechaTermino.AddDays(Dias);
+                startDate = startDate.AddDays(Dias);
 
             } while ((startDate = startDate.AddDays(1)) <= ciclo.FechaTermino);
             return diasInhabilitados;
