@@ -112,7 +112,7 @@ namespace Miratix.Business.RH
                 CedulaInfo.LimiteAguinaldoSindicato = CedulaInfo.Clase.LimiteAguinaldoSindicato;
 
                 // The seniority anniversary falls in the separation year.
-                var dt = new DateTime(CedulaInfo.FechaBaja.Year, CedulaInfo.FechaAntiguedad.Month, CedulaInfo.FechaAntiguedad.Day);
+                var dt = new DateTime(CedulaInfo.FechaBaja.Year, CedulaInfo.FechaAntiguedad.Month, Math.Min(CedulaInfo.FechaAntiguedad.Day, DateTime.DaysInMonth(CedulaInfo.FechaBaja.Year, CedulaInfo.FechaAntiguedad.Month)));
                 decimal primaVacExenta = 0;
                 // If the anniversary comes later in the separation month, that date is queried
                 // once. The while loop below does not run in that case.
