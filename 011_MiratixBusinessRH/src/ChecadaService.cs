@@ -41,12 +41,12 @@ namespace Miratix.Business.RH
 
                     ChecadorService checadorSvc = new ChecadorService(SessionID, Connection, Transaction);
 
-                    // Each slot is matched on the date of its own scheduled time, so a shift
-                    // crossing midnight reads exit punches from the next day; a missing time falls
-                    // back to fecha.
-                    DateTime fechaIni = (periodo.Entrada ?? fecha).Date;
-                    DateTime fechaMidle = (periodo.Comida ?? fecha).Date;
-                    DateTime fechaFin = (periodo.Salida ?? fecha).Date;
+                    // Each slot is matched on fecha moved by its scheduled day offset from the
+                    // entry, so a shift crossing midnight reads exit punches from the next day; a
+                    // missing time falls back to fecha.
+                    DateTime fechaIni = fecha.Date;
+                    DateTime fechaMidle = GetFechaSlot(fecha, periodo.Entrada, periodo.Comida);
+                    DateTime fechaFin = GetFechaSlot(fecha, periodo.Entrada, periodo.Salida);
 
                     // Punches are fetched from the entry date through the exit date, so all four
                     // slots choose from the same list.
@@ -143,6 +143,12 @@ namespace Miratix.Business.RH
             {
                 throw new BusinessException("Error al evaluar las checadas", ex);
             }
+        }
+
+        private static DateTime GetFechaSlot(DateTime fecha, DateTime? entrada, DateTime? hora)
+        {
+            if (entrada == null || hora == null) return fecha.Date;
+            return fecha.Date.AddDays((hora.Value.Date - entrada.Value.Date).Days);
         }
 
         /// <summary>
