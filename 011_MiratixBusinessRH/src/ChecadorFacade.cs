@@ -47,7 +47,6 @@ namespace Miratix.Business.RH
             try
             {
                 Connection = DataServices.OpenConnection();
-                Connection = DataServices.OpenConnection();
 
                 ChecadorService  ChecadorSvc = new ChecadorService(sessionID, Connection, Transaction);
                 result = ChecadorSvc.TestConnection(idChecador);
