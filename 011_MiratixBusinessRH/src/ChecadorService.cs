@@ -1079,6 +1079,7 @@ namespace Miratix.Business.RH {
 				huella.Identificador = finger.IdDedo;
 				huella.Huella = finger.Huella;
 				huella.Version =version;
+				items.Add(huella);
 			});
 			return items;
 		}
