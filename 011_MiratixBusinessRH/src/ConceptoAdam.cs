@@ -155,12 +155,13 @@ namespace Miratix.Business.RH
                 expresion.ID = (int)spConceptosExpresionesUPD.Parameters["@ID"].Value;
                 expresion.ExpresionesParametros.ForEach(param =>
                 {
-                    // Deleted parameters with no ID were never stored, so they fall through; since
-                    // their State is not "UNCHANGED" they reach UpdateParametro, which inserts
-                    // them.
-                    if(param.ID > 0 && param.State == "DELETED")
+                    // Deleted parameters with no ID were never stored, so they are skipped.
+                    if(param.State == "DELETED")
                     {
-                        this.DeleteParametro(param.ID);
+                        if (param.ID > 0)
+                        {
+                            this.DeleteParametro(param.ID);
+                        }
                     }
                     else if (param.State != "UNCHANGED")
                     {
