@@ -142,6 +142,8 @@ namespace Miratix.Business.RH
 
         public void ImportarEmpleado(Guid sessionID, int idEmpresaAdam, string compania, string codigoEmpleado)
         {
+            this.ValidateSession(sessionID);
+
             try
             {
                 this.Connection = DataServices.OpenConnection();
@@ -177,6 +179,8 @@ namespace Miratix.Business.RH
         /// </summary>
         public void ProgramarCambioTurno(Guid sessionID, int IdEmpleado, int IdTurnoActual, int IdTurnoNuevo, DateTime Fecha)
         {
+            this.ValidateSession(sessionID);
+
             try
             {
                 this.Connection = DataServices.OpenConnection();
@@ -211,6 +215,8 @@ namespace Miratix.Business.RH
         /// </summary>
         public void EstablecerPassword(Guid sessionID, int IdEmpleado, String Password)
         {
+            this.ValidateSession(sessionID);
+
             try
             {
                 this.Connection = DataServices.OpenConnection();
@@ -268,13 +274,16 @@ namespace Miratix.Business.RH
             this.ValidateSession(sessionID);
 
             Miratix.Kernel.Queue.AsyncTaskInfo result = null;
+            // Local connection: the queued task runs ImportarEmpleadosAdam on this same facade and
+            // its this.Connection, which must not be closed here.
+            IDbConnection connection = null;
 
             try
             {
                 Miratix.Kernel.Queue.AsyncTaskFacade Facade = new Miratix.Kernel.Queue.AsyncTaskFacade();
                 result = Facade.QueueTask(sessionID, this, "ImportarEmpleadosAdam", new object[] { sessionID, idSucursal });
 
-                this.Connection = DataServices.OpenConnection();
+                connection = DataServices.OpenConnection();
 
                 EmpleadoService service = new EmpleadoService(sessionID);
                 service.ClearCache();
@@ -282,6 +291,10 @@ namespace Miratix.Business.RH
             catch (Exception ex)
             {
                 this.HandlException(ex);
+            }
+            finally
+            {
+                DataServices.CloseConnection(connection);
             }
     
             return result;
@@ -395,6 +408,8 @@ namespace Miratix.Business.RH
 
         public DocumentoEmpleadoItem UpdateDocumento(Guid sessionID, int idEmpleado, DocumentoEmpleadoItem item)
         {
+            this.ValidateSession(sessionID);
+
             try
             {
                 this.Connection = DataServices.OpenConnection();
@@ -428,6 +443,8 @@ namespace Miratix.Business.RH
 
         public void DeleteDocumento(Guid sessionID, int idDocumentoEmpleado)
         {
+            this.ValidateSession(sessionID);
+
             try
             {
                 this.Connection = DataServices.OpenConnection();
