@@ -466,7 +466,7 @@ namespace Miratix.Business.RH
             empleado.IdTurno = (int)ItemInfo["IdTurno"];
             empleado.IdCuenta = (int)ItemInfo["IdCuenta"];
             empleado.IdBeneficiario = (int)ItemInfo["IdBeneficiario"];
-            if (ItemInfo["IdDeudor"] != null)
+            if (ItemInfo["IdDeudor"] != null && ItemInfo["IdDeudor"] != DBNull.Value)
                 empleado.IdDeudor = (int)ItemInfo["IdDeudor"];
             empleado.IdCompania = (int)ItemInfo["IdCompania"];
             empleado.IdTipoRegimen = (int)ItemInfo["IdTipoRegimen"];
