@@ -71,6 +71,7 @@ namespace Miratix.Business.RH
         }
         public void ProcesarTransacciones(Guid sessionID, EvaluacionKardexInfo info, DateTime fecha)
         {
+            this.ValidateSession(sessionID);
             try
             {
                 this.Connection = DataServices.OpenConnection();
