@@ -12,7 +12,7 @@ namespace Miratix.Business.RH
     {
         public int GetCuentaEmpleado(string idFichaTit)
         {
-            var fnObtenerCuenta = new FunctionSQL("RH", "fxCuentaIdByFicha", Connection);
+            var fnObtenerCuenta = new FunctionSQL("RH", "fxCuentaIdByFicha", Connection, Transaction);
             fnObtenerCuenta.Parameters.Add("@IdFichaTit", DbType.String).Value = idFichaTit;
             // A null scalar from the function makes ToString throw, so a slip with no account
             // fails instead of returning zero.
