@@ -714,7 +714,7 @@ namespace Miratix.Business.RH
                         if (turno.DiasAccion > 0)
                             fechaSuspension = fechas[turno.DiasAccion - 1].Fecha;
                         else
-                            fechaSuspension = fechas[0].Fecha;
+                            fechaSuspension = fechas.FirstOrDefault()?.Fecha;
 
                         //Verificar que no exista registrada una suspensión
                         while (fechaSuspension.HasValue)
@@ -733,11 +733,13 @@ namespace Miratix.Business.RH
                     {
                         // With fewer candidates than DiasAccion, the last candidate is used
                         // instead.
-                        var fechaSuspension2 = fechas.Last()?.Fecha;
+                        var fechaSuspension2 = fechas.LastOrDefault()?.Fecha;
 
                         if (fechaSuspension2.HasValue)
                             fechaSuspension = fechaSuspension2.Value;
                     }
+
+                    if (!fechaSuspension.HasValue) return;
 
                     //Buscamos si existe un registro en la fecha de suspensión para eliminarlo
                     var asisSusp = this.GetKardexAsistenciaEmpleado(fechaSuspension.Value, kardex.IdEmpleado);
