@@ -11,11 +11,12 @@ namespace Miratix.Business.RH
         public NominaFacade() : base(new NominaService()) { }
 
         /// <summary>
-        /// Unlike the enqueue methods, this one does not call ValidateSession before opening the
+        /// Like the enqueue methods, this one calls ValidateSession before opening the
         /// connection.
         /// </summary>
         public void CalcularNomina(Guid sessionID, string idNomina)
         {
+            ValidateSession(sessionID);
             try
             {
                 // Connection and Transaction are fields on the facade, so each call overwrites
