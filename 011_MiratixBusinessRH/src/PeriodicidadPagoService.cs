@@ -78,8 +78,14 @@ namespace Miratix.Business.RH
 				storedProcedure.Parameters.Add("@FechaFinIncidencia", DbType.DateTime).Value = periodo.FechaFinIncidencia.Date;
 				storedProcedure.Execute();
 				periodo.ID = (int)storedProcedure.Parameters["@ID"].Value;
-                // Every day is saved whatever its State; deleted days are not removed here.
-                periodo.PeriodoDias.ForEach((PeriodoDiaItem periodoDia) => UpdatePeriodoDia(periodo.ID, periodoDia));
+                // Days marked "DELETED" are removed; every other day is saved whatever its State.
+                periodo.PeriodoDias.ForEach((PeriodoDiaItem periodoDia) =>
+                {
+                    if (periodoDia.State == "DELETED")
+                        DeletePeriodoDia(periodoDia.ID);
+                    else
+                        UpdatePeriodoDia(periodo.ID, periodoDia);
+                });
 			}
 			catch (BusinessException ex)
 			{
