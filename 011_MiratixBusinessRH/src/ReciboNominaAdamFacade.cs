@@ -228,6 +228,13 @@ namespace Miratix.Business.RH
                             }
                         }
 
+                        if (dtDeduccion.Rows.Count == 0)
+                        {
+                            object sumAdeudo = dtAdeudo.Compute("Sum(Importe)", string.Empty);
+                            if (sumAdeudo != System.DBNull.Value && (decimal)sumAdeudo > 0)
+                                throw new BusinessException("Importe adeudo pendiente por saldar");
+                        }
+
                         if (dtDeduccion.Rows.Count > 0)
                         {
                             // Reassigning dtReciboDet changes the caller's nominaAdam, which
