@@ -227,11 +227,10 @@ namespace Miratix.Business.RH
                 recibo.Trabajador = drRecibo["Nombre"].ToString();
                 recibo.Emisor.Nombre = drRecibo["Emisor"].ToString().Trim();
                 recibo.Emisor.RFC = drRecibo["RFCEmisor"].ToString();
-                // The issuer RFC read from the row is overwritten by the configured RfcPrueba
-                // value on the next assignment.
+                // The issuer RFC read from the row is kept; the configured RfcPrueba value is
+                // only read here.
                 string RfcPrueba = Configuration.GetValue("Configuracion/Contabilidad/Certificado", "RfcPrueba");
 
-                recibo.Emisor.RFC = RfcPrueba;
                 recibo.Emisor.RegimenFiscal = emisor.IdRegimenFiscal.ToString();
                 recibo.Emisor.RegistroPatronal = drRecibo["RegistroPatronal"].ToString();
                 #endregion
@@ -454,6 +453,7 @@ namespace Miratix.Business.RH
                         // the next year. Example: a start in March and an end in October of the
                         // same anniversary year gives auxMes = 7, so one more year is counted.
                         int auxMes = recibo.FechaFinalPago.Month - recibo.Receptor.FechaInicioRelLaboral.AddYears(aniosAntiguedad).Month;
+                        if (auxMes < 0) { aniosAntiguedad--; auxMes += 12; }
                         aniosAntiguedad = auxMes > 6 ? aniosAntiguedad + 1 : aniosAntiguedad;
                         // The monthly ordinary salary is SMO plus the bonus PRA spread per day
                         // over 360 days and scaled to 30.4 days. Example: with SMO = 10000 and PRA
