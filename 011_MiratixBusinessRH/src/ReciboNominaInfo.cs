@@ -243,9 +243,9 @@ namespace Miratix.Business.RH
         {
             public void Add(string idComprobante, DateTime fechaComprobante, string uuid)
             {
-                // SingleOrDefault throws if more than one entry matches, e.g. one by id/date and
-                // another by UUID. A null uuid matches every existing entry whose UUID is null.
-                var obj = this.Where(r => (r.IdComprobante == idComprobante && r.FechaComprobante == fechaComprobante) || r.UUID == uuid).SingleOrDefault();
+                // Any matching entry, by id/date or by UUID, counts as a duplicate. An empty or null
+                // uuid is not used for matching.
+                var obj = this.Where(r => (r.IdComprobante == idComprobante && r.FechaComprobante == fechaComprobante) || (!string.IsNullOrEmpty(uuid) && r.UUID == uuid)).FirstOrDefault();
 
                 if (obj == null)
                 {
