@@ -710,7 +710,7 @@ namespace Miratix.Business.RH
                         // A relation with its own UUID is used as is. Otherwise the related
                         // voucher is loaded and its stamp UUID is used, so that voucher must
                         // already be stamped.
-                        if (item.UUID.Trim() != string.Empty)
+                        if (!string.IsNullOrWhiteSpace(item.UUID))
                         {
                             recibo.ComprobanteFiscal.ComprobantesRelacionados.Comprobantes.Add(item.UUID);
                         }
