@@ -63,7 +63,7 @@ namespace Miratix.Business.Tesoreria
         /// <summary>
         /// Rebuilt on every get, so adding to the returned list has no effect. Line taxes are
         /// grouped by tax identity plus TipoAplicacion, e.g. two lines with the same tax "T" of 16
-        /// and 8 give one entry of 24. Unlike Total, lines in state "DELETED" are not filtered
+        /// and 8 give one entry of 24. As in Total, lines in state "DELETED" are left out
         /// here.
         /// </summary>
         public List<ImpuestoResumenInfo> Impuestos
@@ -73,6 +73,7 @@ namespace Miratix.Business.Tesoreria
                 List<ImpuestoResumenInfo> list = new List<ImpuestoResumenInfo>();
                 var result =
                     from d in Details
+                    where d.State != "DELETED"
                     from i in d.Impuestos
                     let k = new { i.Impuesto, i.TipoAplicacion, i.Importe }
                     group k by new { IdImpuesto = k.Impuesto.Identity, k.TipoAplicacion } 
