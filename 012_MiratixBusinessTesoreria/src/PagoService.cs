@@ -388,16 +388,15 @@ namespace Miratix.Business.Tesoreria
                         // 800 paid at 0.25 gives 200 on this line.
                         Detail.SubTotal = Detail.CuentaPorPagar.SubTotal * (Detail.Proporcion);
 
-                        // The join runs over every payment line that points at the same payable,
-                        // so two lines paying the same payable each pick up that payable's tax
-                        // lines, and the summed base grows with the number of such lines.
+                        // The join runs over this payment line only, so each line picks up its
+                        // payable's tax lines once, even when another line pays the same payable.
                         var Impuestos =
                                         (from a in
                                              (
                                                 from PagDet in Pago.Details
                                                 from CXPdet in PagDet.CuentaPorPagar.Details
                                                 from i in CXPdet.Impuestos
-                                                where PagDet.IdCuentaPorPagar == Detail.IdCuentaPorPagar
+                                                where ReferenceEquals(PagDet, Detail)
                                                 select new { PagDet, CXPdet, i }
                                             )
                                          select new
