@@ -512,7 +512,7 @@ namespace Miratix.Business.Tesoreria
             try
             {
                 FunctionSQL fnList = new FunctionSQL("Treasury", "[fxPagosTipoCBO]", Connection);
-                fnList.Parameters.Add("@IdSucursal", System.Data.DbType.Int32).Value = Session.User.IdBranch;
+                fnList.Parameters.Add("@IdSucursal", System.Data.DbType.Int32).Value = idSUcursal;
                 dt = fnList.GetTable();
 
             }
