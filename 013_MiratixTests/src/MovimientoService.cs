@@ -10,7 +10,10 @@ namespace Miratix.Tests
     {
         public MovimientoService(Guid sessionID, IDbConnection connection, IDbTransaction transaction) :
             base("Inventory", "MovimientosTit", "MovimientosDet", "INV_ENT", "IdMovimientoTit", sessionID)
-        { }
+        {
+            this.Connection = connection;
+            this.Transaction = transaction;
+        }
 
         internal MovimientoService() : this(Guid.Empty, null, null)
         { }
