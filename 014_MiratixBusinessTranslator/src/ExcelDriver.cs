@@ -59,7 +59,7 @@ namespace Miratix.Business.Translator
                 }
 
                 var bytes = Convert.FromBase64String(FileContent);
-                var tempFile = Path.GetTempPath() + Guid.NewGuid() + "." + Extension;
+                var tempFile = Path.GetTempPath() + Guid.NewGuid() + "." + Path.GetFileName(Extension);
                 File.WriteAllBytes(tempFile, bytes);
 
                
@@ -146,8 +146,14 @@ namespace Miratix.Business.Translator
 
         private string GetLetter(int number, bool isCaps=false)
         {
-            char c = (char)((isCaps ? 65 : 97) + (number - 1));
-            return c.ToString();
+            var letters = string.Empty;
+            while (number > 0)
+            {
+                number--;
+                letters = (char)((isCaps ? 65 : 97) + number % 26) + letters;
+                number /= 26;
+            }
+            return letters;
         }
     }
 }
