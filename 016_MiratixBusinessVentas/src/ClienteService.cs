@@ -321,7 +321,7 @@ namespace Miratix.Business.Ventas
 
             try
             {
-                FunctionSQL fx = new FunctionSQL("Sales", "fxClientesPreRegistroLST", this.Connection);
+                FunctionSQL fx = new FunctionSQL("Sales", "fxClientesPreRegistroLST", this.Connection, this.Transaction);
 
                 DataTable dt = new DataTable();
 
