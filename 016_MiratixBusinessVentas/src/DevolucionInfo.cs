@@ -50,14 +50,14 @@ namespace Miratix.Business.Ventas
         public string Observaciones { get; set; }
         public string OrdenCompra { get; set; }
         /// <summary>
-        /// Rebuilt on every read, so each access of the totals regroups all details. Unlike
-        /// SubTotal, deleted lines are included here.
+        /// Rebuilt on every read, so each access of the totals regroups all details. As in
+        /// SubTotal, deleted lines are left out here.
         /// </summary>
         public List<ImpuestoResumenInfo> Impuestos {
             get {
                 List<ImpuestoResumenInfo> l_ImpuestosResumen = new List<ImpuestoResumenInfo>();
                 var l_Impuestos = from x in
-                                        (from d in this.Details
+                                        (from d in this.Details.Where(d => d.State != "DELETED")
                                          from i in d.Impuestos
                                          select new
                                          {
