@@ -224,6 +224,8 @@ namespace Miratix.Business.Ventas
         /// </summary>
         public DataSet loadPrintTicketInfo(Guid sessionID, VentaInfo Venta)
         {
+            ValidateSession(sessionID);
+
             DataSet dataset = new DataSet();
             try
             {
