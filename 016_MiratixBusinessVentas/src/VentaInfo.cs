@@ -128,7 +128,7 @@ namespace Miratix.Business.Ventas
                 List<ImpuestoResumenInfo> resumen = new List<ImpuestoResumenInfo>();
                 // Flattens every line's taxes, then groups by tax identity and application kind,
                 // so one tax that is both transferred and withheld yields two entries.
-                var impuestos = from d in Details.SelectMany(d => d.Impuestos, (d, i) => new { d, i }).Select(x => new { x.i.Impuesto, x.i.TipoAplicacion, Cantidad = x.d.Cantidad, x.i.Importe })
+                var impuestos = from d in Details.Where(d => d.State != "DELETED").SelectMany(d => d.Impuestos, (d, i) => new { d, i }).Select(x => new { x.i.Impuesto, x.i.TipoAplicacion, Cantidad = x.d.Cantidad, x.i.Importe })
                                 group d by new { IdImpuesto = d.Impuesto.Identity, d.TipoAplicacion } into g
                                 select new
                                 {
