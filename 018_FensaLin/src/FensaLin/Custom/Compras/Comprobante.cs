@@ -81,7 +81,7 @@ namespace FensaLin.Custom.Compras
                 else
                     return info;
 
-                IDbConnection cnnDorrivan = DataServices.OpenConnection(databaseDorrivan);
+                using (IDbConnection cnnDorrivan = DataServices.OpenConnection(databaseDorrivan))
                 // Copying happens only for stamped invoices whose UUID is not yet in the target
                 // database, so saving the same invoice again does not duplicate it there.
                 if (info.ComprobanteBase.TimbreFiscal.UUID != string.Empty && !this.CFDExists(info.ComprobanteBase.TimbreFiscal.UUID, cnnDorrivan))
