@@ -40,7 +40,7 @@ namespace FensaLin.Custom.Contabilidad
                 else
                     return;
 
-                IDbConnection cnnDorrivan = DataServices.OpenConnection(strDorrivanDB);
+                using (IDbConnection cnnDorrivan = DataServices.OpenConnection(strDorrivanDB))
                 if (comprobante.TimbreFiscal.UUID != string.Empty && !CFDExists(comprobante.TimbreFiscal.UUID, comprobante.Serie, comprobante.Folio, cnnDorrivan))
                 {
                     IDbTransaction txnDorrivan = cnnDorrivan.BeginTransaction();
