@@ -73,6 +73,10 @@ namespace FensaLin.Custom.Contabilidad
                         }
                         respuesta.xml = responseXml.Content.ReadAsStringAsync().Result.ToString();
                         HttpResponseMessage responsePdf = cliente.GetAsync("api/custom/zalteza/credito/cuentasPorCobrar/generar-impresion?idComprobanteTit=" + identity).Result;
+                        if (!responsePdf.IsSuccessStatusCode)
+                        {
+                            throw new Exception("Problemas al generar el PDF: " + String.Format("{0} ({1})", (int)responsePdf.StatusCode, responsePdf.ReasonPhrase));
+                        }
                         if (responsePdf.IsSuccessStatusCode)
                         {
                             string resultadoPdfBase64 = responsePdf.Content.ReadAsStringAsync().Result.ToString().Replace("\"", string.Empty);
@@ -109,7 +113,7 @@ namespace FensaLin.Custom.Contabilidad
                                 mail.Body = body;
                                 mail.IsBodyHtml = true;
                                 mail.Attachments.Add(new Attachment(new MemoryStream(respuesta.pdf), Serie + " " + Folio.ToString()+".pdf"));
-                                mail.Attachments.Add(new Attachment(new MemoryStream(Encoding.ASCII.GetBytes(respuesta.xml)), Serie + " " + Folio.ToString() + ".xml"));
+                                mail.Attachments.Add(new Attachment(new MemoryStream(Encoding.UTF8.GetBytes(respuesta.xml)), Serie + " " + Folio.ToString() + ".xml"));
                                 using (SmtpClient client = new SmtpClient(smtpServer, port))
                                 {
                                     client.Credentials = new NetworkCredential(fromAddress, fromAddressPassword);
