@@ -118,6 +118,8 @@ namespace FensaLin.Custom.Credito
                     // Offset rule, worked through with credit 300. Folio A of 200 gives -100, so A
                     // is recorded as 0 and 100 of credit is carried. Folio B of 500 is at least
                     // 100, so it is recorded as 400 and the flag stops any further offsets.
+                    decimal totalImportesPrevio = totalImportes;
+                    bool flagImporteTotalValidoPrevio = flagImporteTotalValido;
                     if (sumaImporte > decimal.Zero && totalImportes > decimal.Zero)
                     {
                         if (sumaImporte >= totalImportes && !flagImporteTotalValido)
@@ -164,6 +166,11 @@ namespace FensaLin.Custom.Credito
 
                         if (comprobanteFiscalInfo != null)
                             AddComprobante(comprobanteFiscalInfo, importeAnticipoParcial);
+                        else
+                        {
+                            totalImportes = totalImportesPrevio;
+                            flagImporteTotalValido = flagImporteTotalValidoPrevio;
+                        }
                      
                     }
                     catch (BusinessException exApplicant)
@@ -171,6 +178,8 @@ namespace FensaLin.Custom.Credito
                         // Business errors on one folio are collected so the rest of the file still
                         // goes through.
                         errorResult += " " + exApplicant.Message + " En Folio: " + folio;
+                        totalImportes = totalImportesPrevio;
+                        flagImporteTotalValido = flagImporteTotalValidoPrevio;
                     }
                 }
 
