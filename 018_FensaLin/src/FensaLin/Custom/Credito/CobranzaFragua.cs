@@ -74,6 +74,7 @@ namespace FensaLin.Custom.Credito
                             if (string.IsNullOrEmpty(importes?.Trim()))
                             {
                                 ErrorMSG = ErrorMSG + "-Importe incorrecto para folio: -" + folio;
+                                uuid = "";
                                 continue;
                             }
 
