@@ -93,6 +93,8 @@ namespace FensaLin.Custom.Credito
                                    select new { importes_ = importe_.Field<string>("IMPORTE NETO"), noDoc_ = importe_.Field<string>("No DOCUMENTO") };
 
                     CantidadDocumentos = importes.Count();
+                    importeDecimal = 0;
+                    importeResta = 0;
 
                     foreach (var importes_ in importes)
                     {
@@ -103,29 +105,29 @@ namespace FensaLin.Custom.Credito
                             if (importes_.importes_.Contains("-"))
                             {
                                 restaFolio = importes_.importes_.Replace("-", string.Empty);
-                                importeResta = Convert.ToDecimal(restaFolio);
+                                importeResta += Convert.ToDecimal(restaFolio);
                             }
                             else if (!importes_.importes_.Contains("-"))
                             {
-                                importeDecimal = Convert.ToDecimal(importes_.importes_);
-                                importeResta = 0;
+                                importeDecimal += Convert.ToDecimal(importes_.importes_);
                             }
-
-                            // A deduction larger than the positive amount read so far stops the
-                            // whole import.
-                            if (importeResta > importeDecimal)
-                            {
-                                throw new BusinessException("El importe a descontar del docto. " + DOCUMENTO + " es mayor al importe positivo");
-                            }
-
-                            importe = importeDecimal - importeResta;
                         }
                     }
 
-                    // A document is added only when it appears once, or when it repeats the
-                    // previous row's number. For two consecutive rows it is added on the second
-                    // row, once both amounts are known.
-                    if(noDoc.Equals(DocOld) || CantidadDocumentos == 1)
+                    // A deduction larger than the document's positive amount stops the
+                    // whole import.
+                    if (importeResta > importeDecimal)
+                    {
+                        throw new BusinessException("El importe a descontar del docto. " + DOCUMENTO + " es mayor al importe positivo");
+                    }
+
+                    importe = importeDecimal - importeResta;
+
+                    // A document is added when it appears once, when it repeats the previous
+                    // row's number, or on its last row with an amount. For two consecutive rows
+                    // it is added on the second row, once both amounts are known.
+                    bool ultimaFilaDoc = !DataInput.AsEnumerable().Skip(numLineaExcel).Any(r => r["IMPORTE NETO"] != DBNull.Value && r.Field<string>("No DOCUMENTO") == noDoc);
+                    if(noDoc.Equals(DocOld) || CantidadDocumentos == 1 || ultimaFilaDoc)
                     {
                         try
                         {
