@@ -77,12 +77,14 @@ namespace FensaLin.Custom.Credito
                         if (Connection == null || Connection.State != ConnectionState.Open)
                             Connection = DataServices.OpenConnection();
 
-                        // The date is parsed with the current culture and then formatted and
-                        // parsed again as dd/MM/yyyy. This removes any time of day, so 05/03/2021
-                        // 14:30 becomes 05/03/2021 00:00.
-                        string date = Convert.ToDateTime(pago).ToString("dd/MM/yyyy");
-
-                        DateTime fechaConvert = DateTime.ParseExact(date, "dd/MM/yyyy", CultureInfo.InvariantCulture);   
+                        // The date is parsed as dd/MM/yyyy regardless of the server culture. A row
+                        // whose date does not parse is skipped with its error.
+                        DateTime fechaConvert;
+                        if (!DateTime.TryParseExact(pago, "dd/MM/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out fechaConvert))
+                        {
+                            ErrorMSG += "-Fecha no definida-";
+                            continue;
+                        }
 
                         // The invoice is found by receiver RFC, numeric folio and payment date.
                         string comprobante = GetComprobanteByRfcFolioFecha(RfcReceptor, folio, fechaConvert);
