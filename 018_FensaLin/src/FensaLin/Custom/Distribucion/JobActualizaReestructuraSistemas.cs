@@ -114,9 +114,8 @@ namespace FensaLin.Custom.Distribucion
             }
             catch (Exception ex)
             {
-                // By this point this.Transaction may hold the last per-detail transaction rather
-                // than the one the job received.
-                this.Transaction.Rollback();
+                // The per-detail transaction was already rolled back above, and the queue runner
+                // rolls back the one the job received when this error reaches it.
                 throw new BusinessException("Error de conexión", ex);
             }
             finally
