@@ -128,11 +128,10 @@ namespace FensaLin.Custom.Distribucion
             lstTripData = tripService.DetailNewDocument(tipoTripulacion, idSucursal);
 
 
-            // Matches with Contains, so a route code that is a substring of another (for example
-            // "1" inside "12") also picks up that route's rows.
-            var listaOrdenada = lstCuadrosBase.Where(det => det.CodigoRuta.Contains(codgoRuta));
+            // Only the rows whose route code equals the given route code are taken.
+            var listaOrdenada = lstCuadrosBase.Where(det => det.CodigoRuta == codgoRuta);
             //Es necesario que siempre el vendedor sea el primero en guardarse en el listado
-            listaOrdenada.OrderBy(c => c.Puesto);
+            listaOrdenada = listaOrdenada.OrderBy(c => c.Puesto);
 
             int contador = 0;
             foreach (var det in listaOrdenada)
