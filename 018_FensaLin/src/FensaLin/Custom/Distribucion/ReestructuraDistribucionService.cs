@@ -259,8 +259,7 @@ namespace FensaLin.Custom.Distribucion
         }
 
         /// <summary>
-        /// Counts from fxJobQueueLST, while SearchJobs pages over fxReestructurasTitSEL, so the
-        /// total and the page come from different sources.
+        /// Counts from fxReestructurasTitSEL, the same source SearchJobs pages over.
         /// </summary>
         public int GetTotalRecorsJobs(int idBranch, SearchConditionCollection conditions)
         {
@@ -270,7 +269,7 @@ namespace FensaLin.Custom.Distribucion
 
             var localConditions = LoadConditions(conditions, parameters);
 
-            return searchManager.GetTotalRecords("dbo.fxJobQueueLST", parameters, idBranch, localConditions);
+            return searchManager.GetTotalRecords("Distribution.fxReestructurasTitSEL", parameters, idBranch, localConditions);
         }
 
         public DataTable SearchJobs(int idBranch, SearchConditionCollection conditions, SortOrderCollection sortOrder, int page, int pageSize)
