@@ -136,6 +136,21 @@ namespace FensaLin.Custom.Distribucion
                     Transaction.Rollback();
                 throw ex;
             }
+            catch (Exception)
+            {
+                if (Transaction != null)
+                    Transaction.Rollback();
+                throw;
+            }
+            finally
+            {
+                if (Transaction != null)
+                    Transaction.Dispose();
+                if (Connection != null)
+                    Connection.Dispose();
+                Transaction = null;
+                Connection = null;
+            }
         }
 
        
