@@ -69,9 +69,9 @@ namespace Miratix.Business.Compras
 		public decimal Total { get { return (Subtotal - Descuentos + ImpuestosTrasladados - ImpuestosRetenidos); } }
 
 		/// <summary>
-		/// Rebuilt on every read. Tax lines from all items are merged into one entry per tax
-		/// identity and application type, so one tax can appear once as transferred and once as
-		/// withheld.
+		/// Rebuilt on every read. Tax lines from all items not marked DELETED are merged into one
+		/// entry per tax identity and application type, so one tax can appear once as transferred
+		/// and once as withheld.
 		/// </summary>
 		public List<ImpuestoResumenInfo> ImpuestosArticulos
 		{
@@ -81,7 +81,7 @@ namespace Miratix.Business.Compras
 				// Each line's Importe is multiplied by that line's quantity. For example, lines of
 				// 2 and 5 units at 1.6 each sum to 11.2.
 				var grpimpuestos =
-					from c in this.Articulos.SelectMany(d => d.Impuestos, (d, i) => new { d, i })
+					from c in this.Articulos.Where(d => d.State != "DELETED").SelectMany(d => d.Impuestos, (d, i) => new { d, i })
 					let g = new { c.i.Impuesto, c.i.TipoAplicacion, c.d.Cantidad, c.i.Importe }
 					group g by new { IdImpuesto = g.Impuesto.Identity, g.TipoAplicacion } into v
 					select new { v.Key.IdImpuesto, v.Key.TipoAplicacion, Importe = v.Sum(x => x.Importe * x.Cantidad), Details = v.ToList() };
@@ -108,7 +108,7 @@ namespace Miratix.Business.Compras
 			get
 			{
 				List<ImpuestoResumenInfo> impuestos = new List<ImpuestoResumenInfo>();
-				var grpimpuestos = from c in Servicios.SelectMany(d => d.Impuestos, (d, i) => new { d, i }) 
+				var grpimpuestos = from c in Servicios.Where(d => d.State != "DELETED").SelectMany(d => d.Impuestos, (d, i) => new { d, i }) 
 														 let g = new { c.i.Impuesto, c.i.TipoAplicacion, c.d.Cantidad, c.i.Importe }
 														 group g by new { IdImpuesto = g.Impuesto.Identity, g.TipoAplicacion } into v
 														 select new { v.Key.IdImpuesto, v.Key.TipoAplicacion, Importe = v.Sum(x => x.Importe * x.Cantidad), Details = v.ToList() };
