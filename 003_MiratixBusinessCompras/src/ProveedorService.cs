@@ -525,7 +525,7 @@ namespace Miratix.Business.Compras
 
         public int GetTotalRecordsProveedorServicio(int idServicio, int idBranch, SearchConditionCollection conditions)
         {
-            SearchConditionCollection searchConditions = new SearchConditionCollection();
+            SearchConditionCollection searchConditions = conditions;
             SearchManager.SearchParameterCollection parameters = new SearchManager.SearchParameterCollection();
             parameters.Add("@IdServicio", DbType.Int32).Value = idServicio;
 
@@ -537,7 +537,7 @@ namespace Miratix.Business.Compras
 
         public int GetNumberOfPagesProveedorServicio(int idServicio, int idBranch, SearchConditionCollection conditions)
         {
-            SearchConditionCollection searchConditions = new SearchConditionCollection();
+            SearchConditionCollection searchConditions = conditions;
             SearchManager.SearchParameterCollection parameters = new SearchManager.SearchParameterCollection();
             parameters.Add("@IdServicio", DbType.Int32).Value = idServicio;
 
@@ -548,7 +548,7 @@ namespace Miratix.Business.Compras
 
         public DataTable SearchProveedorServicio(int idServicio, int idBranch, SearchConditionCollection conditions, SortOrderCollection sortOrder, int page, int pageSize)
         {
-            SearchConditionCollection searchConditions = new SearchConditionCollection();
+            SearchConditionCollection searchConditions = conditions;
             SearchManager.SearchParameterCollection parameters = new SearchManager.SearchParameterCollection();
             parameters.Add("@IdServicio", DbType.Int32).Value = idServicio;
 
@@ -563,7 +563,7 @@ namespace Miratix.Business.Compras
 
         public int GetTotalRecordsProveedorServicioByZona(int idZonaCompra, int idBranch, SearchConditionCollection conditions)
         {
-            SearchConditionCollection searchConditions = new SearchConditionCollection();
+            SearchConditionCollection searchConditions = conditions;
             SearchManager.SearchParameterCollection parameters = new SearchManager.SearchParameterCollection();
             parameters.Add("@IdZonaCompra", DbType.Int32).Value = idZonaCompra;
 
@@ -575,7 +575,7 @@ namespace Miratix.Business.Compras
 
         public int GetNumberOfPagesProveedorServicioByZona(int idZonaCompra, int idBranch, SearchConditionCollection conditions)
         {
-            SearchConditionCollection searchConditions = new SearchConditionCollection();
+            SearchConditionCollection searchConditions = conditions;
             SearchManager.SearchParameterCollection parameters = new SearchManager.SearchParameterCollection();
             parameters.Add("@IdZonaCompra", DbType.Int32).Value = idZonaCompra;
 
@@ -586,7 +586,7 @@ namespace Miratix.Business.Compras
 
         public DataTable SearchProveedorServicioByZona(int idZonaCompra, int idBranch, SearchConditionCollection conditions, SortOrderCollection sortOrder, int page, int pageSize)
         {
-            SearchConditionCollection searchConditions = new SearchConditionCollection();
+            SearchConditionCollection searchConditions = conditions;
             SearchManager.SearchParameterCollection parameters = new SearchManager.SearchParameterCollection();
             parameters.Add("@IdZonaCompra", DbType.Int32).Value = idZonaCompra;
 
