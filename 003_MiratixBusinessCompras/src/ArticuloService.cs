@@ -84,11 +84,11 @@ namespace Miratix.Business.Compras{
 
 		#region Conciliacion Costo
 		/// <summary>
-		/// The conditions argument is not passed on; only the supplier id and branch filter the
-		/// count.
+		/// The caller's conditions filter the count along with the supplier id and branch, as in
+		/// SearchArticulosProveedor.
 		/// </summary>
 		public int GetTotalRecordsArticulosProveedor(int idProveedor, int idBranch, SearchConditionCollection conditions) {
-			SearchConditionCollection userFilters = new SearchConditionCollection();
+			SearchConditionCollection userFilters = conditions;
 			SearchManager.SearchParameterCollection parameters = new SearchManager.SearchParameterCollection();
 			parameters.Add("@IdProveedor", DbType.Int32).Value = idProveedor;			
 			SearchManager search = new SearchManager(SessionID, this.Connection, this.Transaction);
@@ -98,7 +98,7 @@ namespace Miratix.Business.Compras{
 			return search.GetTotalRecords("Purchasing.fxArticulosByProveedor", parameters, idBranch, userFilters);
 		}
 		public int GetNumberOfPagesArticulosProveedor(int idProveedor, int idBranch, SearchConditionCollection conditions) {
-			SearchConditionCollection userFilters = new SearchConditionCollection();
+			SearchConditionCollection userFilters = conditions;
 			SearchManager.SearchParameterCollection parameters = new SearchManager.SearchParameterCollection();
 			parameters.Add("@IdProveedor", DbType.Int32).Value = idProveedor;			
 			SearchManager search = new SearchManager(SessionID, this.Connection, this.Transaction);
@@ -106,7 +106,7 @@ namespace Miratix.Business.Compras{
 			return search.GetNumberOfPages("Purchasing.fxArticulosByProveedor", parameters, idBranch, userFilters);
 		}
 		public DataTable SearchArticulosProveedor(int idProveedor, int idBranch, SearchConditionCollection conditions, SortOrderCollection sortOrder, int page, int pageSize) {
-			SearchConditionCollection userFilters = new SearchConditionCollection();
+			SearchConditionCollection userFilters = conditions;
 			SearchManager.SearchParameterCollection parameters = new SearchManager.SearchParameterCollection();
 			parameters.Add("@IdProveedor", DbType.Int32).Value = idProveedor;			
 			SearchManager search = new SearchManager(SessionID, this.Connection, this.Transaction);
