@@ -61,6 +61,7 @@ namespace Miratix.Business.Compras
         //Metodo para regresar las requisiciones pendientes
         public List<OrdenRequisicionDetail> RequisicionesPendientesList(Guid SessionID, int IdCentral, DateTime FechaIni, DateTime FechaFin)
         {
+            ValidateSession(SessionID);
             List<OrdenRequisicionDetail> requisiciones = new List<OrdenRequisicionDetail>();
 
             try
@@ -84,6 +85,7 @@ namespace Miratix.Business.Compras
         //Metodo para generar la Ordenes de Compras.
         public void GenerarDesdeRequisiciones(Guid SessionID, int IdCentral, int IdDepartamento, List<OrdenRequisicionDetail> Requisiciones, int IdSucursal, int IdEmpresa)
         {
+            ValidateSession(SessionID);
             try
             {
                 Connection = DataServices.OpenConnection();
