@@ -100,6 +100,25 @@ namespace Miratix.Custom.Tests
         }
 
         /// <summary>
+        /// Un tablero nuevo que se guarda ya con una gráfica colocada deja la colocación bajo el tablero recién creado.
+        /// </summary>
+        [Fact]
+        public void TableroNuevo_GuardaLasGraficasQueTraeColocadas()
+        {
+            int idGrafica = (int)Enviar(client, "api/analytic/graphs/update", new JObject { ["code"] = Codigo("G"), ["nombre"] = "Gráfica", ["idCompany"] = 1,
+                ["idBranch"] = 1, ["graphType"] = "bar", ["dimension"] = "Codigo" })["identity"];
+
+            JToken tablero = Enviar(client, "api/analytic/dashboards/update", new JObject { ["code"] = Codigo("D"), ["nombre"] = "Tablero", ["tipo"] = "grid",
+                ["width"] = 800, ["height"] = 600, ["idCompany"] = 1, ["idBranch"] = 1,
+                ["graphs"] = new JArray(new JObject { ["state"] = "ADDED", ["idGraph"] = idGrafica, ["x"] = 10, ["y"] = 20, ["width"] = 300, ["height"] = 200 }) });
+
+            JToken colocada = Leer(client, "api/analytic/dashboards/get-detail-id?itemID=" + (int)tablero["identity"])["graphs"].Single();
+            Assert.Equal((int)tablero["identity"], (int)colocada["idDashboard"]);
+            Assert.Equal(idGrafica, (int)colocada["idGraph"]);
+            Assert.Equal(300m, (decimal)colocada["width"]);
+        }
+
+        /// <summary>
         /// El resultado de una gráfica calculado con valores para los parámetros de su consulta se guarda con esos valores y
         /// se lee con los mismos.
         /// </summary>
