@@ -101,6 +101,28 @@ namespace Miratix.Compras.Tests
             Assert.Equal(new[] { 1, 1 }, leida["details"].Select(d => Leer(Recepciones, (string)d["idRecepcion"])["details"].Count()));
         }
 
+        /// <summary>
+        /// Dos renglones del mismo artículo y unidad (2 a 10 y 2 a 20) entran al almacén en un solo renglón de 4 piezas con
+        /// el costo unitario promedio ponderado, 15, no con la suma de los costos.
+        /// </summary>
+        [Fact]
+        public void Recepcion_RenglonesDelMismoArticuloEntranConElCostoPromedio()
+        {
+            JObject orden = b.Documento(Ordenes, new JObject
+            {
+                ["idProveedor"] = b.Proveedor, ["idDepartamento"] = b.Departamento, ["idCentroRecepcion"] = b.CentroRecepcion, ["idCentralCompras"] = b.Central,
+                ["idDivisa"] = b.Divisa, ["tipoCambio"] = 1
+            },
+                new JObject { ["ID"] = 0, ["IdArticulo"] = b.Articulo, ["IdUnidadMedida"] = b.Pieza, ["Cantidad"] = 2, ["CostoUnitario"] = 10, ["IdDepartamento"] = b.Departamento },
+                new JObject { ["ID"] = 0, ["IdArticulo"] = b.Articulo, ["IdUnidadMedida"] = b.Pieza, ["Cantidad"] = 2, ["CostoUnitario"] = 20, ["IdDepartamento"] = b.Departamento });
+            b.Avanzar(Ordenes, (string)orden["identity"], 1);
+
+            JObject recepcion = Recibir(Leer(Ordenes, (string)orden["identity"]), 2, (string)b.Comprobante(b.Rfc, 60)["identity"]);
+            JToken entrada = Leer("api/inventario/entradas/", (string)recepcion["idEntrada"])["details"].Single();
+            Assert.Equal(4m, (decimal)entrada["cantidad"]);
+            Assert.Equal(15m, (decimal)entrada["costoUnitario"]);
+        }
+
         [Fact]
         public void RequisicionOrdenRecepcionYComprobante()
         {

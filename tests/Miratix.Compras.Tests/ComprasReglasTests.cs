@@ -84,6 +84,61 @@ namespace Miratix.Compras.Tests
             Assert.Equal(90m, (decimal)b.Enviar(HttpMethod.Get, "api/compras/proveedores/get-detail-proveedor-servicio?idProveedorServicio=" + guardado["id"], null)["costo"]);
         }
 
+        /// <summary>
+        /// El costo neto del proveedor resta los impuestos retenidos del artículo: costo 100 con IVA trasladado de 16 % e ISR
+        /// retenido de 10 % da 106, y cada impuesto conserva su tipo de aplicación.
+        /// </summary>
+        [Fact]
+        public void CostoProveedor_RestaLosImpuestosRetenidos()
+        {
+            int iva = Impuesto("IVA"), isr = Impuesto("ISR");
+            int articulo = ComprasBase.Id(b.Guardar("api/compras/articulos/", new JObject
+            {
+                ["nombre"] = "Tornillo con retención",
+                ["articuloStock"] = new JObject { ["nombre"] = "Tornillo con retención", ["descripcion"] = "", ["gtin"] = "", ["idUnidadMedida"] = b.Pieza, ["metodoValuacion"] = "N" },
+                ["impuestos"] = new JArray(
+                    new JObject { ["idImpuesto"] = iva, ["tipoAplicacion"] = "T", ["tasaOCuota"] = 0.16m, ["state"] = "ADDED" },
+                    new JObject { ["idImpuesto"] = isr, ["tipoAplicacion"] = "R", ["tasaOCuota"] = 0.10m, ["state"] = "ADDED" })
+            }));
+            b.Enviar(HttpMethod.Post, "api/compras/proveedores/update-proveedor-articulo", new JObject
+            {
+                ["idProveedorArticulo"] = 0, ["idProveedor"] = b.Proveedor, ["idZonaCompra"] = b.Zona, ["idArticulo"] = articulo, ["idDivisa"] = b.Divisa,
+                ["costo"] = 100, ["idUnidadMedida"] = b.Pieza, ["predeterminado"] = true, ["articulo"] = new JObject { ["impuestos"] = new JArray() }
+            });
+
+            JToken costo = b.Enviar(HttpMethod.Get, "api/compras/articulos/costo-proveedor?idArticulo=" + articulo + "&idUnidadMedida=" + b.Pieza
+                + "&idProveedor=" + b.Proveedor + "&idEmpresa=1", null);
+            Assert.Equal(new[] { "R", "T" }, costo["impuestos"].Select(i => (string)i["tipoAplicacion"]).OrderBy(t => t));
+            Assert.Equal(16m, (decimal)costo["totalImpuestosTrasladados"]);
+            Assert.Equal(10m, (decimal)costo["totalImpuestosRetenidos"]);
+            Assert.Equal(106m, (decimal)costo["costoNeto"]);
+        }
+
+        /// <summary>
+        /// Impuesto de tasa dado de alta en la base con identidad propia y alta: FensaLinTests inserta a mano el impuesto 2,
+        /// así que un alta por la API, que toma la identidad de la secuencia de la tabla, chocaría con él según el orden de
+        /// las pruebas.
+        /// </summary>
+        private static int Impuesto(string nombre)
+        {
+            int id = new Random().Next(800000, 900000);
+            IDbConnection conexion = DataServices.OpenConnection();
+            try
+            {
+                var sentencia = new SentenceSQL("INSERT INTO Accounting.Impuestos (IdImpuesto, Codigo, IdEmpresa, IdSucursal, Nombre, Factor) "
+                    + "VALUES (@Id, @Codigo, 1, 1, @Nombre, 'T')", conexion);
+                sentencia.Parameters.Add("@Id", DbType.Int32).Value = id;
+                sentencia.Parameters.Add("@Codigo", DbType.String).Value = ComprasBase.Codigo();
+                sentencia.Parameters.Add("@Nombre", DbType.String).Value = nombre;
+                sentencia.Execute();
+                return id;
+            }
+            finally
+            {
+                DataServices.CloseConnection(conexion);
+            }
+        }
+
         [Fact]
         public void ListasPorUsuario_SiguenLosAccesos()
         {
