@@ -74,8 +74,8 @@ namespace Miratix.Business.Mantenimiento
         {
             SPUpdate.Parameters.Add("@IdOrdenServicio", DbType.String).Value = servicioRequisicion.IdOrdenServicio;
             // Dates left unset are DateTime.MinValue, which a SQL datetime column cannot store, so
-            // the transfer, entry and exit dates are sent as null then.
-            SPUpdate.Parameters.Add("@FechaOrdenServicio", DbType.DateTime).Value = servicioRequisicion.FechaOrdenServicio;
+            // they are sent as null then.
+            SPUpdate.Parameters.Add("@FechaOrdenServicio", DbType.DateTime).Value = DateOrNull(servicioRequisicion.FechaOrdenServicio);
             SPUpdate.Parameters.Add("@IdTraspasoTit", DbType.String).Value = servicioRequisicion.IdTraspasoTit;
             SPUpdate.Parameters.Add("@FechaTraspasoTit", DbType.DateTime).Value = DateOrNull(servicioRequisicion.FechaTraspasoTit);
             SPUpdate.Parameters.Add("@TraspasoDevolucion", DbType.String).Value = servicioRequisicion.TraspasoDevolucion;
