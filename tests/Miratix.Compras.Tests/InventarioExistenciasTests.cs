@@ -71,6 +71,32 @@ namespace Miratix.Compras.Tests
         }
 
         [Fact]
+        public void Salida_EnCajasDeArticuloConSeries_SacaUnaPiezaPorNumeroDeSerie()
+        {
+            int art = InventarioBase.Id(inv.Guardar("api/inventory/articulos-stock/", new JObject
+            {
+                ["nombre"] = "Artículo con series", ["descripcion"] = "", ["gtin"] = "", ["origen"] = "", ["idUnidadMedida"] = inv.Pieza,
+                ["manejaLotes"] = true, ["manejaSeries"] = true, ["metodoValuacion"] = "F"
+            }));
+            JObject entrada = inv.Documento(Entradas, new JObject { ["idAlmacen"] = inv.Almacen1, ["idConcepto"] = inv.ConceptoEntrada },
+                Enumerable.Range(1, 10).Select(i => new JObject
+                {
+                    ["IdArticuloStock"] = art, ["Cantidad"] = 1, ["IdUnidadMedida"] = inv.Pieza, ["CostoUnitario"] = 5, ["NumeroSerie"] = "S" + art + "-" + i
+                }).ToArray());
+            inv.Avanzar(Entradas, entrada, 1);
+
+            // Una caja (10 piezas): una partida por número de serie, cada una de una décima de caja.
+            JObject salida = inv.Documento(Salidas, new JObject { ["idAlmacen"] = inv.Almacen1, ["idConcepto"] = inv.ConceptoSalida },
+                new JObject { ["IdArticuloStock"] = art, ["Cantidad"] = 1, ["IdUnidadMedida"] = inv.Caja });
+            inv.Avanzar(Salidas, salida, 1);
+
+            JToken leida = Detalle(Salidas, salida);
+            Assert.Equal(10, leida["details"].Select(d => (string)d["numeroSerie"]).Distinct().Count());
+            Assert.Equal(1m, leida["details"].Sum(d => (decimal)d["cantidad"]));
+            Assert.Equal(new[] { 0m, 0m, 0m }, inv.Stock(inv.Almacen1, art));
+        }
+
+        [Fact]
         public void Salida_SinExistenciaSuficiente_NoSeAplica()
         {
             int art = inv.Articulo();
