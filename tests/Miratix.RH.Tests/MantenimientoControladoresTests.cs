@@ -81,6 +81,34 @@ namespace Miratix.RH.Tests
                 VueltaCatalogo(ruta, campos, tipo == "Hie");
         }
 
+        [Fact]
+        public void VersionGuardadaDeUnaAplicacionCambiaDeNumero_YUnNumeroRepetidoSeRechaza()
+        {
+            const string ruta = MantenimientoBase.Ruta + "aplicaciones/";
+            JObject aplicacion = m.Guardar(ruta, new JObject
+            {
+                ["nombre"] = "Preventa", ["versiones"] = new JArray(new JObject { ["versionAplicacion"] = "1.0", ["State"] = "ADDED" })
+            });
+            var version = (JObject)Assert.Single(aplicacion["versiones"]);
+            version.Remove("state");
+            version["versionAplicacion"] = "1.1";
+            version["State"] = "MODIFIED";
+            JObject guardada = (JObject)m.Enviar(HttpMethod.Post, ruta + "update", aplicacion);
+            Assert.Equal("1.1", (string)Assert.Single(guardada["versiones"])["versionAplicacion"]);
+
+            guardada["versiones"] = new JArray(new JObject { ["versionAplicacion"] = "1.1", ["State"] = "ADDED" });
+            Assert.Contains("La versión 1.1 ya se encuentra registrada", m.Error(HttpMethod.Post, ruta + "update", guardada));
+        }
+
+        [Fact]
+        public void RequisicionDeRefaccionesNuevaSinFechasDeTraspasoEntradaNiSalidaSeGuarda()
+        {
+            const string ruta = MantenimientoBase.Ruta + "servicios-requisiciones-tit/";
+            string os = (string)m.Documento(MantenimientoBase.Ruta + "ordenes-servicios/", new JObject { ["idOrden"] = Orden() })["identity"];
+            string id = (string)m.Documento(ruta, new JObject { ["idOrdenServicio"] = os })["identity"];
+            Assert.Equal(os, (string)m.Leer(ruta, id)["idOrdenServicio"]);
+        }
+
         private void VueltaCatalogo(string ruta, JObject campos, bool jerarquia)
         {
             if (campos["nombre"] == null)
