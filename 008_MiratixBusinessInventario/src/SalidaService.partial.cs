@@ -173,9 +173,10 @@ namespace Miratix.Business.Inventario
             spDocumentDetail.Parameters.Add("@Cantidad", DbType.Decimal).Value = detail.Cantidad;
             spDocumentDetail.Parameters.Add("@IdUnidadMedida", DbType.Int32).Value = detail.IdUnidadMedida;
             spDocumentDetail.Parameters.Add("@CostoUnitario", DbType.Decimal).Value = detail.CostoUnitario;
-            // Takes the standard cost from the line's Stock, so Stock must be loaded. GetDetail
-            // loads it, but MapDetails alone does not.
-            spDocumentDetail.Parameters.Add("@CostoEstandar", DbType.Decimal).Value = detail.Stock.CostoEstandar;
+            // Takes the standard cost from the stock record of this warehouse, loaded here, since a
+            // new line's Stock was never loaded by GetDetail.
+            StockItem stock = new AlmacenService(SessionID, Connection, Transaction).LoadStock(document.IdAlmacen, detail.IdArticuloStock);
+            spDocumentDetail.Parameters.Add("@CostoEstandar", DbType.Decimal).Value = stock.CostoEstandar;
             spDocumentDetail.Parameters.Add("@Flete", DbType.Decimal).Value = detail.Flete;
             spDocumentDetail.Parameters.Add("@IdLote", DbType.Int32).Value = detail.IdLote;
             spDocumentDetail.Parameters.Add("@NumSerie", DbType.String).Value = detail.NumeroSerie;
