@@ -1039,7 +1039,7 @@ namespace Miratix.Kernel.BPM
         /// <param name="html">Html en el cual se insertara el código.</param>
         private void CrearAcordeonPageOpen(ContenedorInfo nodo, StringBuilder html)
         {
-            this.AgregarHtmlTag("<accordion-group heading=\"" + nodo.Nombre + "\">", nodo, html);
+            this.AgregarHtmlTag("<accordion-group heading=\"" + WebUtility.HtmlEncode(nodo.Nombre) + "\">", nodo, html);
             this.AgregarHtmlTag("<div class=\"row\">", nodo, html);
         }
         //=====================================================================
@@ -1062,7 +1062,7 @@ namespace Miratix.Kernel.BPM
         private void CrearTabPageOpen(ContenedorInfo nodo, StringBuilder html)
         {
 
-            this.AgregarHtmlTag("<tab heading=\"" + nodo.Nombre + "\" (select)=\"onTabPageSelected($event)\" >", nodo, html);
+            this.AgregarHtmlTag("<tab heading=\"" + WebUtility.HtmlEncode(nodo.Nombre) + "\" (select)=\"onTabPageSelected($event)\" >", nodo, html);
             this.AgregarHtmlTag("<div class=\"row\">", nodo, html);
         }
         //=====================================================================
@@ -1256,7 +1256,7 @@ namespace Miratix.Kernel.BPM
         /// <param name="html">Html existente.</param>
         private void CreateLabel(ContenedorInfo contenedor, FormControl formControl, StringBuilder html)
         {
-            string text = formControl.Field.Etiqueta;
+            string text = WebUtility.HtmlEncode(formControl.Field.Etiqueta);
             string ControlHtml = "<label class=\"control-label\">" + text + "</label>";
             this.AgregarHtmlTag(ControlHtml, contenedor, html);
         }
@@ -1440,7 +1440,7 @@ namespace Miratix.Kernel.BPM
                 if (formControl.Height > 0)
                     alto = formControl.Height;
 
-                string ControlHtml = "<label>" + formControl.Field.Etiqueta + ":</label><br>\r\n";
+                string ControlHtml = "<label>" + WebUtility.HtmlEncode(formControl.Field.Etiqueta) + ":</label><br>\r\n";
                 ControlHtml += "<az-toolbar (buttonClick)=\"onCollectionToolbar($event, " + formControl.Field.Identity.ToString() + ", '" + formControl.Field.MemberPath + "')\">\r\n";
                 ControlHtml += "\t <az-toolbar-button [name]=\"'ADD'\" [type]=\"'primary'\" [text]=\"'Nuevo'\" [toolTip]=\"'Agregar nuevo registro'\" [icon]=\"'glyphicon glyphicon-plus'\"></az-toolbar-button>\r\n";
                 ControlHtml += "</az-toolbar>\r\n";
