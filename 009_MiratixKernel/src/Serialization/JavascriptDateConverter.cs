@@ -93,7 +93,9 @@ namespace Miratix.Kernel.Serialization
         }
         public static Int64 GetMilliseconds(DateTime date, int timezoneOffset)
         {
-            TimeSpan ts = date.AddHours((double)timezoneOffset).Subtract(startDate);
+            if (date > new DateTime(1, 1, 1))
+                date = date.AddHours((double)timezoneOffset);
+            TimeSpan ts = date.Subtract(startDate);
             return Convert.ToInt64(ts.TotalMilliseconds);
         }
         public static Int64 GetMilliseconds(DateTime date)
