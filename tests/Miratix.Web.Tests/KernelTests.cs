@@ -97,6 +97,22 @@ namespace Miratix.Web.Tests
             Pedir(HttpMethod.Delete, ruta + "/delete?itemID=" + id);
         }
 
+        /// <summary>
+        /// Una empresa guardada con nombre largo distinto del corto lo conserva: se guarda y se lee de su propia columna.
+        /// </summary>
+        [Fact]
+        public void Empresa_ConservaSuNombreLargo()
+        {
+            JObject empresa = (JObject)Pedir(HttpMethod.Get, "api/kernel/security/empresas/create");
+            empresa["nombre"] = "Corto";
+            empresa["nombreLargo"] = "Empresa de Nombre Largo SA de CV";
+            int id = Guardar("api/kernel/security/empresas", empresa);
+
+            JToken leida = Pedir(HttpMethod.Get, "api/kernel/security/empresas/get-detail-id?itemID=" + id);
+            Assert.Equal("Corto", (string)leida["nombre"]);
+            Assert.Equal("Empresa de Nombre Largo SA de CV", (string)leida["nombreLargo"]);
+        }
+
         [Fact]
         public void Procesos_CodigoRepetidoYModuloRequerido()
         {
