@@ -186,6 +186,53 @@ namespace Miratix.Web.Tests
         }
 
         /// <summary>
+        /// Una programación semanal que empezó ayer y marca sólo el día de hoy encola hoy a su hora: la semana se recorre
+        /// día por día, no sólo en el día de la semana de la fecha de inicio.
+        /// </summary>
+        [Fact]
+        public void ProgramacionSemanal_EncolaEnOtroDiaMarcadoDeLaSemana()
+        {
+            int idOrigen = (int)Leer(Cola + "job-sources/get-detail-code?idBranch=0&code=KERNEL_BROADCAST")["identity"];
+            DateTimeOffset ahora = DateTimeOffset.Now;
+            DateTimeOffset hora = new DateTimeOffset(ahora.Year, ahora.Month, ahora.Day, ahora.Hour, ahora.Minute, 0, ahora.Offset).AddMinutes(1);
+            string[] dias = { "domingo", "lunes", "martes", "miercoles", "jueves", "viernes", "sabado" };
+
+            string codigo = "S" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var programacion = new JObject
+            {
+                ["code"] = codigo, ["idCompany"] = 1, ["idBranch"] = 1, ["nombre"] = "Prueba semanal " + codigo,
+                ["frecuencia"] = "S", ["intervaloFrecuencia"] = 1, ["fechaIni"] = ahora.Date.AddDays(-1),
+                ["evaluarHoraEjecucion"] = true, ["horaEjecucion"] = hora
+            };
+            foreach (string dia in dias)
+                programacion[dia] = dia == dias[(int)hora.DayOfWeek];
+            int idSchedule = (int)Enviar(Cola + "schedules/update", programacion)["identity"];
+            try
+            {
+                using (var cn = new SqlConnection(Environment.GetEnvironmentVariable("DataSources__0__ConnectionString")))
+                using (var cmd = new SqlCommand("INSERT INTO dbo.JobSchedules (IdSchedule, IdJobOrigen) VALUES (@IdSchedule, @IdJobOrigen)", cn))
+                {
+                    cmd.Parameters.AddWithValue("@IdSchedule", idSchedule);
+                    cmd.Parameters.AddWithValue("@IdJobOrigen", idOrigen);
+                    cn.Open();
+                    cmd.ExecuteNonQuery();
+                }
+
+                string referencia = hora.ToString("yyyyMMddHHmm") + idSchedule;
+                string ruta = Cola + "job-sources/job-list-tag?sourceTag=KERNEL_BROADCAST&fechaInicial=" +
+                    Uri.EscapeDataString(hora.AddMinutes(-1).ToString("o")) + "&fechaFinal=" + Uri.EscapeDataString(hora.AddMinutes(5).ToString("o"));
+                JToken trabajo = Esperar(() => ((JArray)Leer(ruta)).FirstOrDefault(j => (string)j["referencia"] == referencia),
+                    j => j != null && (bool)j["completado"],
+                    hora - DateTimeOffset.Now + TimeSpan.FromSeconds(45), "la programación semanal " + idSchedule + " encola y completa " + referencia);
+                Assert.Equal(0, (int)trabajo["cantidadErrores"]);
+            }
+            finally
+            {
+                client.DeleteAsync(Cola + "schedules/delete?itemID=" + idSchedule).Wait();
+            }
+        }
+
+        /// <summary>
         /// Un trabajo de KERNEL_BROADCAST encolado (dbo.JobQueueINS, como lo encola una programación) se completa, y las
         /// listas de la cola por etiqueta y por origen lo muestran con sus horas de inicio y de término.
         /// </summary>
