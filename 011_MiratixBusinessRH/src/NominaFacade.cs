@@ -57,6 +57,7 @@ namespace Miratix.Business.RH
         /// </summary>
         public void TimbrarNomina(Guid sessionID, string idNomina)
         {
+            ValidateSession(sessionID);
             try
             {
                 Connection = DataServices.OpenConnection();
