@@ -215,6 +215,34 @@ namespace Miratix.RH.Tests
             Assert.Contains(e.Ana, texto);
         }
 
+        /// <summary>Un día del periodo marcado como borrado se quita al guardar la periodicidad, en lugar de volver a guardarse.</summary>
+        [Fact]
+        public void DiaBorradoDelPeriodoSeQuitaAlGuardarLaPeriodicidad()
+        {
+            JToken guardada = e.Guardar("api/rh/periodicidad-pago/", new JObject
+            {
+                ["nombre"] = "Semanal", ["descripcion"] = "Semanal", ["dias"] = 7,
+                ["periodos"] = new JArray(new JObject
+                {
+                    ["codigo"] = "2024-11", ["nombre"] = "Semana 11", ["fechaIniPago"] = new DateTime(2024, 3, 11), ["fechaFinPago"] = new DateTime(2024, 3, 17),
+                    ["fechaIniIncidencia"] = new DateTime(2024, 3, 11), ["fechaFinIncidencia"] = new DateTime(2024, 3, 17), ["state"] = "ADDED",
+                    ["periodoDias"] = new JArray(new JObject { ["fechaIncidencia"] = new DateTime(2024, 3, 11), ["state"] = "ADDED" },
+                        new JObject { ["fechaIncidencia"] = new DateTime(2024, 3, 15), ["feriado"] = true, ["state"] = "ADDED" })
+                })
+            });
+            string detalle = "api/rh/periodicidad-pago/get-detail-id?itemID=" + RHEntorno.Id(guardada);
+            var periodicidad = (JObject)e.Enviar(HttpMethod.Get, detalle, null);
+            JToken periodo = periodicidad["periodos"][0];
+            Assert.Equal(2, periodo["periodoDias"].Count());
+
+            periodo["state"] = "MODIFIED";
+            periodo["periodoDias"].Single(d => (bool)d["feriado"])["state"] = "DELETED";
+            e.Enviar(HttpMethod.Post, "api/rh/periodicidad-pago/update", periodicidad);
+
+            JToken dias = e.Enviar(HttpMethod.Get, detalle, null)["periodos"][0]["periodoDias"];
+            Assert.Equal(new DateTime(2024, 3, 11), (DateTime)Assert.Single(dias)["fechaIncidencia"]);
+        }
+
         [Fact]
         public void CodigoRepetidoYCampoRequeridoSeRechazan()
         {

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -35,6 +36,16 @@ namespace Miratix.RH.Tests
             relaciones.Add("UUID-1");
 
             Assert.Single(relaciones);
+        }
+
+        [Fact]
+        public void RelacionesDistintasSinUuidSeConservanAmbas()
+        {
+            var relaciones = new ReciboNominaInfo.RelaccionesCollection();
+            relaciones.Add("A1", new DateTime(2024, 1, 15), null);
+            relaciones.Add("A2", new DateTime(2024, 1, 22), null);
+
+            Assert.Equal(new[] { "A1", "A2" }, relaciones.Select(r => r.IdComprobante));
         }
 
         [Fact]
