@@ -99,6 +99,8 @@ namespace FensaLin.Custom.Credito
                     // Same offset rule as the other formats. With credit 50, a row of 30 is
                     // recorded as 0 and 20 is carried. A following row of 80 is recorded as 60 and
                     // offsets stop.
+                    decimal totalImportesPrevio = totalImportes;
+                    bool flagImporteTotalValidoPrevio = flagImporteTotalValido;
                     if (importeAnticipoParcial > decimal.Zero && totalImportes > decimal.Zero)
                     {
                         if (importeAnticipoParcial >= totalImportes && !flagImporteTotalValido)
@@ -141,6 +143,8 @@ namespace FensaLin.Custom.Credito
                     if (comprobante == null)
                     {
                         errorProcess += "-No se encontró comprobante para el folio: " + folio;
+                        totalImportes = totalImportesPrevio;
+                        flagImporteTotalValido = flagImporteTotalValidoPrevio;
                         continue;
 
                     }
@@ -153,6 +157,11 @@ namespace FensaLin.Custom.Credito
 
                         if (comprobanteFiscalInfo != null)
                         AddComprobante(comprobanteFiscalInfo, importeAnticipoParcial);
+                        else
+                        {
+                            totalImportes = totalImportesPrevio;
+                            flagImporteTotalValido = flagImporteTotalValidoPrevio;
+                        }
 
                     }
                     catch (BusinessException exApplicant)
@@ -160,6 +169,8 @@ namespace FensaLin.Custom.Credito
                         // Per-folio business errors are collected so that later rows still
                         // process.
                         errorProcess += " " + exApplicant.Message + " En Folio: " + folio;
+                        totalImportes = totalImportesPrevio;
+                        flagImporteTotalValido = flagImporteTotalValidoPrevio;
                     }
                  
                 }
