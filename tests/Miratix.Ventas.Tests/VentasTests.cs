@@ -301,6 +301,34 @@ namespace Miratix.Ventas.Tests
         }
 
         /// <summary>
+        /// Venta guardada con dos partidas de una pieza a 100 más IVA 16 %; se borra la segunda y se vuelve a guardar: el total
+        /// que queda en la venta (el de la búsqueda) es 116, sin el IVA de la partida borrada.
+        /// </summary>
+        [Fact]
+        public void Ventas_PartidaBorradaNoSumaSuImpuestoAlTotalGuardado()
+        {
+            var (divisa, iva, zona, pieza, articulo, formaPago, caja) = Entorno();
+            int cliente = Cliente(new JObject());
+            JObject Partida() => new JObject { ["id"] = 0, ["state"] = "ADDED", ["idArticulo"] = articulo, ["cantidad"] = 1, ["idUnidadMedida"] = pieza,
+                ["precioUnitario"] = 100, ["impuestos"] = new JArray(new JObject { ["idImpuesto"] = iva, ["impuesto"] = new JObject { ["identity"] = iva },
+                    ["base"] = 100, ["tasaOCuota"] = 0.16m, ["tipoFactor"] = "T", ["tipoAplicacion"] = "T" }) };
+            var venta = (JObject)Leer(Ventas + "ventas/create");
+            venta.Merge(new JObject { ["idSucursal"] = 1, ["idCliente"] = cliente, ["idDivisa"] = divisa, ["tipoCambio"] = 1, ["condicionesPago"] = "E",
+                ["idCaja"] = caja, ["idUnidadNegocio"] = Alta(Ventas + "unidades-negocio/", new JObject { ["nombre"] = "Mostrador" }),
+                ["details"] = new JArray(Partida(), Partida()) });
+            venta = (JObject)Post(Ventas + "ventas/save", venta);
+            Assert.Equal(232m, (decimal)venta["total"]);
+
+            venta["details"][1]["state"] = "DELETED";
+            venta = (JObject)Post(Ventas + "ventas/save", venta);
+            Assert.Equal(116m, (decimal)venta["total"]);
+
+            JToken renglon = ((JArray)Post(Ventas + "ventas/search?idSucursal=1", new JObject { ["conditions"] = new JArray() })["rows"])
+                .Single(r => (string)r["id"] == (string)venta["identity"]);
+            Assert.Equal(116m, (decimal)renglon["total"]);
+        }
+
+        /// <summary>
         /// La unidad de negocio afecta el inventario en línea: aplicar la venta de 3 piezas saca 3 del almacén (salida ligada a
         /// la venta). La devolución de 1 pieza la regresa con una entrada y la anota en la partida de la venta; devolver más
         /// de lo vendido se rechaza.
