@@ -296,6 +296,81 @@ namespace Miratix.Custom.Tests
         }
 
         /// <summary>
+        /// Formatos de cobranza por la cola, sobre tres cuentas por cobrar de 145 (pedidos de Dorrivan generados por la cola, con
+        /// su comprobante timbrado para el RFC del formato). Chedraui: 30 de crédito ("COBRO PORTAL"); el primer folio se paga
+        /// con 200, más que su saldo, y queda con su error; el crédito pasa entero al siguiente, que se abona por 115. SAP: el
+        /// documento con su descuento (-20) antes de su importe (145) se abona por 125.
+        /// </summary>
+        [Fact]
+        public void Cobranza_ChedrauiYSapAbonanConElDescuentoDelFolio()
+        {
+            var (sucursal, unidad) = SucursalQueFactura();
+            Sql("INSERT INTO Accounting.Impuestos (IdImpuesto, Codigo, IdEmpresa, IdSucursal, Nombre, ValorFijo, Factor, Traslado) VALUES (2, 'IVA-2', 1, 2, 'IVA', 0.16, 'Tasa', @t) ON CONFLICT DO NOTHING", ("@t", true));
+            string cliente = Codigo("C"), fecha = DateTime.Today.ToString("yyyy-MM-dd"), rfc = "CHE" + RandomNumberGenerator.GetInt32(100000, 999999) + "AB1";
+            Alta("api/ventas/clientes/", new JObject { ["code"] = cliente, ["nombre"] = "Tiendas", ["idCompany"] = 1, ["idBranch"] = sucursal["identity"],
+                ["deudor"] = new JObject { ["code"] = cliente, ["nombre"] = "Tiendas", ["diasCredito"] = 7 } });
+            int caja = (int)Alta("api/credito/cajas/", new JObject { ["code"] = Codigo("K"), ["nombre"] = "Caja", ["idCompany"] = 1, ["idBranch"] = sucursal["identity"] })["identity"];
+            Leer(client, "api/credito/cajas/abrir?idCaja=" + caja + "&idCajero=2&idTurno=1");
+            var credito = (JObject)Leer(client, "api/credito/sucursales/get-detail-id?itemID=" + sucursal["identity"]);
+            credito["idCajaPredeterminada"] = caja;
+            Enviar(client, "api/credito/sucursales/update", credito);
+            string[] pedidos = Enumerable.Range(1, 3).Select(i => "0009" + Codigo("").Substring(0, 8) + "0" + i).ToArray();
+            Sql("INSERT INTO Sales.PedidosTransacciones (Sucursal, FechaCobro, Origen, Tipo, Transaccion) VALUES (@s, @f, 'DorrivanRefresquera', 'N', @x)",
+                ("@s", (string)sucursal["code"]), ("@f", DateTime.Today), ("@x", "<P>" + string.Concat(pedidos.Select(p => PedidoDorrivan(p, fecha, cliente, unidad))) + "</P>"));
+            Completo(Ejecutar(client, "DORRIVAN_GENERAR_PEDIDO", new JObject { ["Origen"] = "DorrivanRefresquera", ["Pedidos"] = new JArray(pedidos.Select(p => new JObject {
+                ["IdPedidoTit"] = p, ["Fecha"] = fecha, ["codigoSucursal"] = sucursal["code"], ["idSucursal"] = sucursal["identity"], ["regenerar"] = false })) }.ToString()));
+            var cuentas = pedidos.Select(p =>
+            {
+                string comprobante = (string)Sql("SELECT IdComprobante FROM Sales.PedidosDorrivan WHERE IdPedidoTit = @p", ("@p", p));
+                Sql("UPDATE Accounting.Comprobantes SET UUID = @u, RFCReceptor = @r WHERE IdComprobante = @c", ("@u", Guid.NewGuid().ToString().ToUpperInvariant()), ("@r", rfc), ("@c", comprobante));
+                return (cxc: (string)Sql("SELECT IdCuentaPorCobrar FROM Sales.PedidosDorrivan WHERE IdPedidoTit = @p", ("@p", p)),
+                    folio: (string)Sql("SELECT Serie || CAST(Folio AS varchar) FROM Accounting.Comprobantes WHERE IdComprobante = @c", ("@c", comprobante)),
+                    fecha: ((DateTime)Sql("SELECT CAST(FechaComprobante AS date) FROM Accounting.Comprobantes WHERE IdComprobante = @c", ("@c", comprobante))).ToString("yyyyMMdd"));
+            }).ToArray();
+
+            var ensamblado = new Miratix.Kernel.Custom.EnsambladoFacade().Update(sessionID, new Miratix.Kernel.Custom.EnsambladoInfo
+            {
+                Code = Codigo("E"), Nombre = "Translator", AssemblyName = "Miratix.Business.Translator", IdCompany = 1, IdBranch = 1
+            });
+            int idDriver = new DriverFacade().Update(sessionID, new DriverInfo { Code = Codigo("D"), Nombre = "Delimitado", IdEnsamblado = ensamblado.Identity,
+                Clase = "Miratix.Business.Translator.FileSystemDriver", IdCompany = 1, IdBranch = 1 }).Identity;
+            int idFensaLin = (int)Sql("SELECT IdEnsamblado FROM dbo.Ensamblados WHERE Ensamblado = 'FensaLin.Custom'");
+            decimal Abono(string cxc) => Convert.ToDecimal(Sql("SELECT COALESCE(SUM(Importe), 0) FROM Credit.CobranzasDet WHERE IdCuentaPorCobrarTit = @c", ("@c", cxc)));
+            JObject Transpilar(string clase, string[] columnas, string archivo)
+            {
+                string nombre = Codigo("F") + ".csv";
+                Assert.True((bool)Enviar(client, "api/custom/zalteza/credito/cobranza/update-cobranza-formato", new JObject
+                {
+                    ["transpiler"] = new JObject
+                    {
+                        ["code"] = Codigo("T"), ["customClass"] = clase,
+                        ["customEnsamblado"] = new JObject { ["identity"] = idFensaLin, ["assemblyName"] = "FensaLin.Custom" },
+                        ["datasetInput"] = new JObject
+                        {
+                            ["idDriver"] = idDriver,
+                            ["fields"] = new JArray(columnas.Select((c, i) => new JObject { ["name"] = c, ["field"] = c, ["orderColumn"] = i + 1, ["startRow"] = 2 })),
+                            ["parameters"] = new JArray(new JObject { ["field"] = "FileContent", ["value"] = "" }, new JObject { ["field"] = "Delimiter", ["value"] = "," },
+                                new JObject { ["field"] = "FileName", ["value"] = nombre }, new JObject { ["field"] = "RfcReceptor", ["value"] = rfc },
+                                new JObject { ["field"] = "IdSucursal", ["value"] = sucursal["identity"].ToString() })
+                        }
+                    },
+                    ["file"] = new JObject { ["originalFileName"] = nombre, ["content"] = Convert.ToBase64String(Encoding.UTF8.GetBytes(archivo)) }
+                }));
+                int id = Convert.ToInt32(Sql("SELECT IdJobQueue FROM dbo.JobQueue WHERE Referencia LIKE @n", ("@n", "%" + nombre)));
+                return Trabajo(client, id);
+            }
+
+            Completo(Transpilar("FensaLin.Custom.Credito.CobranzaChedraui", new[] { "Factura.", "Tipo Mov.", "Importe." },
+                "Factura.,Tipo Mov.,Importe.\nCOBRO PORTAL,NC,-30\n" + cuentas[0].folio + ",VF,200\n" + cuentas[1].folio + ",VF,145\n"));
+            Assert.Equal(0m, Abono(cuentas[0].cxc));
+            Assert.Equal(115m, Abono(cuentas[1].cxc));
+
+            Completo(Transpilar("FensaLin.Custom.Credito.CobranzaSAP", new[] { "No DOCUMENTO", "FECHA DEL DOC", "IMPORTE NETO" },
+                "No DOCUMENTO,FECHA DEL DOC,IMPORTE NETO\n" + cuentas[2].folio + "," + cuentas[2].fecha + ",-20\n" + cuentas[2].folio + "," + cuentas[2].fecha + ",145\n"));
+            Assert.Equal(125m, Abono(cuentas[2].cxc));
+        }
+
+        /// <summary>
         /// Las transferencias enviadas en días anteriores se reciben solas (lo recibido es lo enviado) y quedan anotadas; la
         /// enviada hoy sigue en tránsito.
         /// </summary>
