@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 using Newtonsoft.Json;
 using Miratix.Kernel.Business;
@@ -40,7 +41,7 @@ namespace Miratix.Business.Contabilidad
         
         /// <summary>
         /// Fixed-decimal text with no group separator. With Decimales 2 the mask is "##0.00", so
-        /// 1234.5 gives "1234.50" and 0.5 gives "0.50".
+        /// 1234.5 gives "1234.50" and 0.5 gives "0.50", always with a point as the XML requires.
         /// </summary>
         public string Format(decimal valor)
         {
@@ -50,7 +51,7 @@ namespace Miratix.Business.Contabilidad
                 // error is wrapped below.
                 string zeros = new string('0',Decimales);
                 string mask = "##0." + zeros;
-                return valor.ToString(mask);
+                return valor.ToString(mask, CultureInfo.InvariantCulture);
             }
             catch (Exception ex)
             {
