@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -61,6 +62,22 @@ namespace Miratix.Contabilidad.Tests
             api.Paso(Polizas, tardia, 1);
             Assert.Contains("Error al avanzar al paso 2", api.Error(Polizas + "/next-step?documentID=" + tardia + "&idWorkflowStep=2"));
             Assert.Equal(1500.25m, api.Saldo(caja));
+        }
+
+        [Fact]
+        public void Ejercicio_DeJulioAJunio_AbreSusDocePeriodos()
+        {
+            int anio = 3000 + System.Random.Shared.Next(5000);
+            var ejercicio = (JObject)api.Get(Ejercicios + "/create");
+            ejercicio["idSucursal"] = 1; ejercicio["nombre"] = "Ejercicio fiscal " + anio;
+            ejercicio["fechaIni"] = anio + "-07-01T00:00:00Z"; ejercicio["fechaFin"] = (anio + 1) + "-06-30T00:00:00Z";
+            string idEjercicio = (string)api.Post(Ejercicios + "/update", ejercicio)["identity"];
+            api.Paso(Ejercicios, idEjercicio, 1);
+
+            // De julio a diciembre del primer año y de enero a junio del siguiente.
+            JArray periodos = (JArray)api.Get("api/contabilidad/empresas/cargar-periodos?IdEjercicio=" + idEjercicio + "&SoloAbiertos=false");
+            Assert.Equal(Enumerable.Range(7, 6).Concat(Enumerable.Range(1, 6)).OrderBy(m => m), periodos.Select(p => (int)p["idMes"]).OrderBy(m => m));
+            Assert.Equal(anio + 1, ((DateTime)periodos.Single(p => (int)p["idMes"] == 6)["fechaIni"]).Year);
         }
 
         [Fact]
