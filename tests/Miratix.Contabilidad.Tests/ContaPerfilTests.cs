@@ -47,6 +47,29 @@ namespace Miratix.Contabilidad.Tests
             Assert.Equal(321.5m, api.Saldo(ventas));
         }
 
+        [Fact]
+        public void Regla_MovimientosLeidos_SeModificanYBorranSinDuplicarse()
+        {
+            int caja = api.Cuenta("Caja", 0, 1, true), bancos = api.Cuenta("Bancos", 0, 1, true), ventas = api.Cuenta("Ventas", 0, 4, true);
+            var reglas = new RacFacade();
+            var regla = new RacInfo { Code = ContaApi.Codigo("R"), Nombre = "Regla editada", IdCompany = 1 };
+            regla.Movimientos.Add(Movimiento(caja, 0, 0, "C", 1));
+            regla.Movimientos.Add(Movimiento(ventas, 0, 0, "A", 2));
+            int id = reglas.Update(sesion, regla).Identity;
+
+            // Los movimientos leídos traen su ID: el modificado se actualiza en su renglón y el borrado se quita.
+            RacInfo leida = reglas.GetDetail(sesion, id, false);
+            MovimientoItem cargo = leida.Movimientos.Single(m => m.Afectador == "C");
+            cargo.IdCuenta = bancos;
+            cargo.SetModified();
+            leida.Movimientos.Single(m => m.Afectador == "A").Delete();
+            reglas.Update(sesion, leida);
+
+            MovimientoItem queda = reglas.GetDetail(sesion, id, false).Movimientos.Single();
+            Assert.Equal(cargo.ID, queda.ID);
+            Assert.Equal(bancos, queda.IdCuenta);
+        }
+
         private void Configurar(int idTipoFicha, int cuentaAbono, string nombrePerfil)
         {
             var vistas = new VistaContableFacade();
