@@ -2238,9 +2238,9 @@ namespace Miratix.Business.Contabilidad
 			  "  <PageWidth>8.5in</PageWidth>" +
 			  "  <PageHeight>11in</PageHeight>" +
 			  "  <MarginTop>0.5in</MarginTop>" +
-			  "  <MarginLeft>>0.5in</MarginLeft>" +
-			  "  <MarginRight>>0.5in</MarginRight>" +
-			  "  <MarginBottom>>0.5in</MarginBottom>" +
+			  "  <MarginLeft>0.5in</MarginLeft>" +
+			  "  <MarginRight>0.5in</MarginRight>" +
+			  "  <MarginBottom>0.5in</MarginBottom>" +
 			  "</DeviceInfo>";
 			Warning[] warnings;
 			String[] streams;
@@ -2277,9 +2277,9 @@ namespace Miratix.Business.Contabilidad
 			  "  <PageWidth>8.5in</PageWidth>" +
 			  "  <PageHeight>11in</PageHeight>" +
 			  "  <MarginTop>0.5in</MarginTop>" +
-			  "  <MarginLeft>>0.5in</MarginLeft>" +
-			  "  <MarginRight>>0.5in</MarginRight>" +
-			  "  <MarginBottom>>0.5in</MarginBottom>" +
+			  "  <MarginLeft>0.5in</MarginLeft>" +
+			  "  <MarginRight>0.5in</MarginRight>" +
+			  "  <MarginBottom>0.5in</MarginBottom>" +
 			  "</DeviceInfo>";
 			Warning[] warnings;
 			String[] streams;
