@@ -185,9 +185,9 @@ namespace Miratix.Business.Distribucion
                     
                     Celula.Area.ForEach(punto => {
                         // KML wants longitude before latitude, separated by commas, with spaces
-                        // between points. No altitude is written. The number text depends on the
-                        // current culture.
-                        Coordinates += punto.lng.ToString() + "," + punto.lat + " ";
+                        // between points. No altitude is written. Numbers are written with the
+                        // invariant culture, so the decimal separator is always a point.
+                        Coordinates += punto.lng.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + punto.lat.ToString(System.Globalization.CultureInfo.InvariantCulture) + " ";
                     });
                     
                     Area.InnerText = Coordinates;
