@@ -262,7 +262,9 @@ namespace Miratix.Data
         public int Execute(string paramName, int paramValue)
         {
             DbCommand command = this.Command;
-            IDbDataParameter parameter = command.Parameters.Add(paramName, System.Data.DbType.Int32);
+            // As above, a parameter already added with this name is reused.
+            IDbDataParameter parameter = command.Parameters.Contains(paramName) ? command.Parameters[paramName] : command.Parameters.Add(paramName, System.Data.DbType.Int32);
+            parameter.DbType = System.Data.DbType.Int32;
             parameter.Value = paramValue;
             return this.Command.ExecuteNonQuery();
         }
