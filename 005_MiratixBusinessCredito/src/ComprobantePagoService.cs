@@ -88,8 +88,8 @@ namespace Miratix.Business.Credito
             CuentaPorCobrarService cuentaPorCobrarService = new (SessionID, Connection, Transaction);
             ContribuyenteService contribuyenteService = new (SessionID, Connection, Transaction);
             Contabilidad.EmpresaService empresaService = new (SessionID, Connection, Transaction);
-            // A single tax summary for the whole call. The loops below keep adding into it across
-            // every payment form and every receivable.
+            // Each payment form gets its own tax summary, which collects the taxes of its
+            // receivables and is added once to that payment.
             ImpuestosInfo impuestosInfo = new();
             ContribuyenteInfo contribuyenteInfo = new();
             Contabilidad.EmpresaInfo empresaInfo = new();
@@ -150,6 +150,7 @@ namespace Miratix.Business.Credito
             foreach (FormaPagoDetail formaPagoCob in Cobranza.FormasPagosDetails)
             {
                 pago = new PagoInfo();
+                impuestosInfo = new();
                 pago.FechaPago = formaPagoCob.Fecha.UtcDateTime;
                 // Year 1 means the date was never set. Only for IdFormaPago 1 is it replaced, and
                 // then with local time rather than UTC.
@@ -265,9 +266,10 @@ namespace Miratix.Business.Credito
                             }
                         }
                     }
-                    //Agregar Impuestos
-                    pago.Impuestos.Add(impuestosInfo);
                 }
+                //Agregar Impuestos
+                if (formaPagoCob.cuentasPorCobrar.Count > 0)
+                    pago.Impuestos.Add(impuestosInfo);
                 //agregar el pago 
                 comprobanteInfo.ComprobanteBase.Pago.Add(pago);
             }
