@@ -399,6 +399,9 @@ namespace Miratix.Business.Distribucion
                     else
                     {
                         this.ApartarTraspaso(item, vale.Identity);
+                        // Only a draft load can be saved; an active one already holds its transfers.
+                        if (item.Status == 1)
+                            item = this.Update(item);
                     }
                 }
 
