@@ -168,6 +168,33 @@ namespace Miratix.Ventas.Tests
                 ("@r", referencia), ("@c", i == 0 ? 4m : 6m)))));
         }
 
+        /// <summary>
+        /// Una carga nueva con dos productos sueltos (sin documentos) se carga por la API: los dos van en un solo traspaso de
+        /// complemento, que se guarda, activa, aparta y aplica una vez; lo cargado pasa del almacén de carga al de la ruta.
+        /// </summary>
+        [Fact]
+        public void CargaFisica_ProductosSueltosVanEnUnSoloTraspasoDeComplemento()
+        {
+            JObject ruta = d.RutaReparto();
+            int almacenRuta = (int)ruta["idAlmacen"];
+            decimal carga = d.Stock(d.Carga)[0];
+            JToken producto = d.Enviar(HttpMethod.Get, "api/distribucion/productos/get-detail-id?itemID=" + d.Producto, null);
+            var cargaFisica = (JObject)d.Enviar(HttpMethod.Get, "api/distribution/cargas-fisicas/create", null);
+            cargaFisica.Merge(new JObject
+            {
+                ["idSucursal"] = 1, ["idRutaReparto"] = DistribucionBase.Id(ruta),
+                ["productos"] = new JArray(new[] { 2m, 3m }.Select(cantidad => new JObject
+                {
+                    ["ID"] = 0, ["State"] = "ADDED", ["idProducto"] = d.Producto, ["cantidad"] = cantidad, ["producto"] = producto.DeepClone()
+                }))
+            });
+            var cargada = (JObject)d.Enviar(HttpMethod.Post, "api/distribution/cargas-fisicas/cargar-documentos", cargaFisica);
+            Assert.NotEqual(string.Empty, (string)cargada["idTraspaso"]);
+            Assert.Equal(2, ((JArray)cargada["productos"]).Count);
+            Assert.Equal(carga - 5, d.Stock(d.Carga)[0]);
+            Assert.Equal(new[] { 5m, 0m }, d.Stock(almacenRuta));
+        }
+
         [Fact]
         public void CierreDeConteo_UnaVezPorDia()
         {
