@@ -195,6 +195,34 @@ namespace Miratix.Ventas.Tests
             Assert.Equal(new[] { 5m, 0m }, d.Stock(almacenRuta));
         }
 
+        /// <summary>
+        /// Un pedido con dos partidas con IVA guarda en su total sólo los impuestos de las partidas vigentes: al borrar una
+        /// partida, ni su importe ni su impuesto quedan en el total guardado.
+        /// </summary>
+        [Fact]
+        public void Pedido_PartidaBorradaNoSumaSusImpuestosAlTotal()
+        {
+            int iva = DistribucionBase.Id(d.Guardar("api/contabilidad/impuestos/", new JObject { ["nombre"] = "IVA", ["factor"] = "T" }));
+            JObject Partida(decimal cantidad) => new JObject
+            {
+                ["IdProducto"] = d.Producto, ["IdUnidadMedida"] = d.Pieza, ["CantidadPTA"] = cantidad, ["CantidadVTA"] = cantidad, ["PrecioUnitario"] = 15,
+                ["impuestos"] = new JArray(new JObject { ["idImpuesto"] = iva, ["impuesto"] = new JObject { ["identity"] = iva }, ["base"] = 15,
+                    ["tasaOCuota"] = 0.16m, ["tipoFactor"] = "T", ["tipoAplicacion"] = "T" })
+            };
+            JObject pedido = d.Documento(Pedidos, new JObject
+            {
+                ["idCliente"] = d.Cliente, ["idRutaPreventa"] = d.RutaPreventa, ["idRutaReparto"] = DistribucionBase.Id(d.RutaReparto()),
+                ["idFormaVenta"] = d.FormaVenta, ["idTipoPago"] = d.TipoPago, ["fechaEntrega"] = DateTimeOffset.Now
+            }, Partida(2), Partida(1));
+            string id = (string)pedido["identity"];
+            Assert.Equal(52.2m, Convert.ToDecimal(DistribucionBase.Escalar("SELECT x.Total FROM Distribution.Pedidos x WHERE x.IdPedido = @p", ("@p", id))));
+
+            JObject borrada = (JObject)pedido["details"].Single(p => (decimal)p["cantidadPTA"] == 1);
+            borrada["State"] = "DELETED";
+            d.Enviar(HttpMethod.Post, Pedidos + "update", pedido);
+            Assert.Equal(34.8m, Convert.ToDecimal(DistribucionBase.Escalar("SELECT x.Total FROM Distribution.Pedidos x WHERE x.IdPedido = @p", ("@p", id))));
+        }
+
         [Fact]
         public void CierreDeConteo_UnaVezPorDia()
         {
