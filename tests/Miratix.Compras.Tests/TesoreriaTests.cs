@@ -228,6 +228,50 @@ namespace Miratix.Compras.Tests
         }
 
         /// <summary>
+        /// Dos renglones de un pago que abonan la misma cuenta por pagar con IVA (10 × 100, IVA de 16 por unidad: 1160): cada
+        /// renglón toma la base del IVA en su proporción (580 → 500, 290 → 250), no la de los dos renglones juntos, así que el
+        /// pago guarda 120 de IVA trasladado (80 + 40).
+        /// </summary>
+        [Fact]
+        public void Pago_DosRenglonesDeLaMismaCuentaPorPagarNoDuplicanSuImpuesto()
+        {
+            var c = Catalogos();
+            int iva = (int)Enviar("api/contabilidad/impuestos/update", new JObject
+            {
+                ["code"] = Codigo("I"), ["nombre"] = "IVA", ["factor"] = "T", ["idCompany"] = 1, ["idBranch"] = 1
+            })["identity"];
+            string cxp = (string)Documento("cuentas-por-pagar", new JObject
+            {
+                ["idBeneficiario"] = c.beneficiario, ["idOperacionTipo"] = c.operacionCargo, ["vencimiento"] = DateTime.Today.AddDays(30),
+                ["fechaDocumentoRef"] = DateTime.Today, ["referenciaAlf"] = "F", ["referenciaNum"] = 1002, ["idDivisa"] = 1, ["tipoCambio"] = 1
+            }, new JObject
+            {
+                ["codigoConcepto"] = "PAP", ["descripcionConcepto"] = "Papel", ["cantidad"] = 10, ["costoUnitario"] = 100,
+                ["impuestos"] = new JArray(new JObject { ["idImpuesto"] = iva, ["impuesto"] = new JObject { ["identity"] = iva }, ["base"] = 100,
+                    ["tasaOCuota"] = 0.16m, ["tipoFactor"] = "T", ["tipoAplicacion"] = "T" })
+            })["identity"];
+            Aplicar("cuentas-por-pagar", cxp);
+            Assert.Equal(1160m, (decimal)Detalle("cuentas-por-pagar", cxp)["total"]);
+
+            JObject Renglon(decimal importe) => new JObject { ["idCuentaPorPagar"] = cxp, ["fechaCuentaPorPagar"] = DateTime.Today, ["importe"] = importe };
+            JObject pago = Documento("pagos", new JObject
+            {
+                ["idBeneficiario"] = c.beneficiario, ["idPagoTipo"] = c.pagoTipo, ["idChequera"] = c.chequera, ["idDivisa"] = 1, ["tipoCambio"] = 1
+            }, Renglon(580), Renglon(290));
+            IDbConnection conexion = DataServices.OpenConnection();
+            try
+            {
+                var sentencia = new SentenceSQL("SELECT ImpuestosTrasladados FROM Treasury.Pagos WHERE IdPago = @Id", conexion);
+                sentencia.Parameters.Add("@Id", DbType.String).Value = (string)pago["identity"];
+                Assert.Equal(120m, Convert.ToDecimal(sentencia.GetTable().Rows[0][0]));
+            }
+            finally
+            {
+                DataServices.CloseConnection(conexion);
+            }
+        }
+
+        /// <summary>
         /// La cadena completa: requisición → orden → recepción con el comprobante del proveedor → su paso CXP (Compras
         /// genera la cuenta por pagar con el beneficiario del proveedor) → contrarecibo → pago → conciliación bancaria.
         /// </summary>
