@@ -149,40 +149,16 @@ namespace Miratix.Web.Tests
         [Fact]
         public void Programacion_EncolaASuHoraYElTrabajoSeCompleta()
         {
-            int idOrigen = (int)Leer(Cola + "job-sources/get-detail-code?idBranch=0&code=KERNEL_BROADCAST")["identity"];
             DateTimeOffset ahora = DateTimeOffset.Now;
             DateTimeOffset hora = new DateTimeOffset(ahora.Year, ahora.Month, ahora.Day, ahora.Hour, ahora.Minute, 0, ahora.Offset).AddMinutes(1);
 
             string codigo = "S" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            int idSchedule = (int)Enviar(Cola + "schedules/update", new JObject
+            EncolaYCompleta(new JObject
             {
                 ["code"] = codigo, ["idCompany"] = 1, ["idBranch"] = 1, ["nombre"] = "Prueba " + codigo,
                 ["frecuencia"] = "D", ["intervaloFrecuencia"] = 1, ["fechaIni"] = ahora.Date,
                 ["evaluarHoraEjecucion"] = true, ["horaEjecucion"] = hora
-            })["identity"];
-            try
-            {
-                using (var cn = new SqlConnection(Environment.GetEnvironmentVariable("DataSources__0__ConnectionString")))
-                using (var cmd = new SqlCommand("INSERT INTO dbo.JobSchedules (IdSchedule, IdJobOrigen) VALUES (@IdSchedule, @IdJobOrigen)", cn))
-                {
-                    cmd.Parameters.AddWithValue("@IdSchedule", idSchedule);
-                    cmd.Parameters.AddWithValue("@IdJobOrigen", idOrigen);
-                    cn.Open();
-                    cmd.ExecuteNonQuery();
-                }
-
-                string referencia = hora.ToString("yyyyMMddHHmm") + idSchedule;
-                string ruta = Cola + "job-sources/job-list-tag?sourceTag=KERNEL_BROADCAST&fechaInicial=" +
-                    Uri.EscapeDataString(hora.AddMinutes(-1).ToString("o")) + "&fechaFinal=" + Uri.EscapeDataString(hora.AddMinutes(5).ToString("o"));
-                JToken trabajo = Esperar(() => ((JArray)Leer(ruta)).FirstOrDefault(j => (string)j["referencia"] == referencia),
-                    j => j != null && (bool)j["completado"],
-                    hora - DateTimeOffset.Now + TimeSpan.FromSeconds(45), "la programación " + idSchedule + " encola y completa " + referencia);
-                Assert.Equal(0, (int)trabajo["cantidadErrores"]);
-            }
-            finally
-            {
-                client.DeleteAsync(Cola + "schedules/delete?itemID=" + idSchedule).Wait();
-            }
+            }, hora, "la programación ");
         }
 
         /// <summary>
@@ -192,7 +168,6 @@ namespace Miratix.Web.Tests
         [Fact]
         public void ProgramacionSemanal_EncolaEnOtroDiaMarcadoDeLaSemana()
         {
-            int idOrigen = (int)Leer(Cola + "job-sources/get-detail-code?idBranch=0&code=KERNEL_BROADCAST")["identity"];
             DateTimeOffset ahora = DateTimeOffset.Now;
             DateTimeOffset hora = new DateTimeOffset(ahora.Year, ahora.Month, ahora.Day, ahora.Hour, ahora.Minute, 0, ahora.Offset).AddMinutes(1);
             string[] dias = { "domingo", "lunes", "martes", "miercoles", "jueves", "viernes", "sabado" };
@@ -206,6 +181,16 @@ namespace Miratix.Web.Tests
             };
             foreach (string dia in dias)
                 programacion[dia] = dia == dias[(int)hora.DayOfWeek];
+            EncolaYCompleta(programacion, hora, "la programación semanal ");
+        }
+
+        /// <summary>
+        /// Guarda la programación, la liga al origen KERNEL_BROADCAST y espera que encole a su hora un trabajo que se
+        /// completa sin errores; al final la borra.
+        /// </summary>
+        private void EncolaYCompleta(JObject programacion, DateTimeOffset hora, string descripcion)
+        {
+            int idOrigen = (int)Leer(Cola + "job-sources/get-detail-code?idBranch=0&code=KERNEL_BROADCAST")["identity"];
             int idSchedule = (int)Enviar(Cola + "schedules/update", programacion)["identity"];
             try
             {
@@ -223,7 +208,7 @@ namespace Miratix.Web.Tests
                     Uri.EscapeDataString(hora.AddMinutes(-1).ToString("o")) + "&fechaFinal=" + Uri.EscapeDataString(hora.AddMinutes(5).ToString("o"));
                 JToken trabajo = Esperar(() => ((JArray)Leer(ruta)).FirstOrDefault(j => (string)j["referencia"] == referencia),
                     j => j != null && (bool)j["completado"],
-                    hora - DateTimeOffset.Now + TimeSpan.FromSeconds(45), "la programación semanal " + idSchedule + " encola y completa " + referencia);
+                    hora - DateTimeOffset.Now + TimeSpan.FromSeconds(45), descripcion + idSchedule + " encola y completa " + referencia);
                 Assert.Equal(0, (int)trabajo["cantidadErrores"]);
             }
             finally

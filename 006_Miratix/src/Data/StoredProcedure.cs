@@ -247,14 +247,7 @@ namespace Miratix.Data
             DbCommand command = this.Command;
             // The parameter stays in Parameters after the call, so calling again with the same
             // name reuses that parameter and only replaces its value.
-            IDbDataParameter parameter = null;
-            for (int i = 0; i < command.Parameters.Count; i++)
-            {
-                if (String.Equals(command.Parameters[i].ParameterName, paramName, StringComparison.OrdinalIgnoreCase))
-                    parameter = command.Parameters[i];
-            }
-            if (parameter == null)
-                parameter = command.Parameters.Add(paramName, System.Data.DbType.String);
+            IDbDataParameter parameter = command.Parameters.Contains(paramName) ? command.Parameters[paramName] : command.Parameters.Add(paramName, System.Data.DbType.String);
             parameter.DbType = System.Data.DbType.String;
             parameter.Value = paramValue;
             return this.Command.ExecuteNonQuery();
