@@ -221,7 +221,7 @@ namespace FensaLin.Custom.Dorrivan
                         PedidoService dorrivanService = new PedidoService(sessionID, ConnectionDorrivan);
                         DataTable pedidos = dorrivanService.LoadPedidos(dr["IdDocumentoRef"].ToString(), (DateTime)dr["FechaDocumentoRef"], "", false, "");
 
-                        if (pedidos.Rows[0]["Transaccion"].ToString() != string.Empty)
+                        if (pedidos.Rows.Count > 0 && pedidos.Rows[0]["Transaccion"].ToString() != string.Empty)
                         {
                             List<TransaccionDorrivan> transacciones = dorrivanService.TraducirPedidos(pedidos);
 
@@ -270,6 +270,8 @@ namespace FensaLin.Custom.Dorrivan
                                 }
                             }
                         }
+                        else
+                            Transaction.Rollback();
                     }
                     catch (Exception ex)
                     {
@@ -300,10 +302,12 @@ namespace FensaLin.Custom.Dorrivan
             Miratix.Business.Ventas.ClienteService clienteService = new Miratix.Business.Ventas.ClienteService(sessionID, Connection, Transaction);
             clienteService.GetDetail(CxC.IdSucursal, Pedido.CodigoCliente, cliente);
 
-            PedidoDescuentoInfo pedidoDescuento = pedidoService.GetPedidoImpDescPorc(Pedido.IdDocumento, Pedido.Fecha, Pedido.PedidoDorrivan.Origen);
+            PedidoDescuentoInfo pedidoDescuentoPedido = pedidoService.GetPedidoImpDescPorc(Pedido.IdDocumento, Pedido.Fecha, Pedido.PedidoDorrivan.Origen);
+            PedidoDescuentoInfo pedidoDescuento;
 
             foreach (PedidoDetInfo detalle in Pedido.Detalles)
             {
+                pedidoDescuento = pedidoDescuentoPedido;
                 CuentaPorCobrarDetail detail = new CuentaPorCobrarDetail();
                 detail.SetAdded();
                 Miratix.Business.Contabilidad.SucursalService sucursalService = new Miratix.Business.Contabilidad.SucursalService(sessionID, Connection, Transaction);
@@ -387,6 +391,10 @@ namespace FensaLin.Custom.Dorrivan
                         {
                             impuesto.Base = (detalle.MontoIEPS * ivaPedido/divisorPago) - (detalle.MontoIEPS * ivaPedido / divisorPago * (pedidoDescuento.Cantidad / 100));
                         }
+                        else
+                        {
+                            impuesto.Base = detalle.MontoIEPS * ivaPedido / divisorPago;
+                        }
                     }
                     else
                     {
@@ -408,6 +416,10 @@ namespace FensaLin.Custom.Dorrivan
                         if (pedidoDescuento.Porcentaje)
                         {
                             impuesto.Base = detalle.Litros - (detalle.Litros * (pedidoDescuento.Cantidad / 100));
+                        }
+                        else
+                        {
+                            impuesto.Base = detalle.Litros;
                         }
                     }
                     else
