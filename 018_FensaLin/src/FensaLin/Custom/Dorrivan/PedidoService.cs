@@ -346,7 +346,7 @@ namespace FensaLin.Custom.Dorrivan
                 List<PedidoInfo> pedidos = new List<PedidoInfo>();
                 // An empty string is replaced with an empty root document, so an order without XML
                 // yields an empty list and no parse error.
-                XDocument xTransaccion = XDocument.Parse(transaccion == string.Empty ? "<P><PT/></P>" : transaccion);
+                XDocument xTransaccion = XDocument.Parse(transaccion == string.Empty ? "<P/>" : transaccion);
                 XDocument xRelacion = XDocument.Parse(relacion == string.Empty ? "<P><PT/></P>" : relacion);
 
                 // Traducir la transacción
@@ -1018,9 +1018,10 @@ namespace FensaLin.Custom.Dorrivan
                 }
                 // The discount lookup needs pedido.PedidoDorrivan to be loaded before this call,
                 // because its Origen is part of the key.
-                pedidoDesc = this.GetPedidoImpDescPorc(pedido.IdDocumento, pedido.Fecha, pedido.PedidoDorrivan.Origen);
+                PedidoDescuentoInfo pedidoDescPedido = this.GetPedidoImpDescPorc(pedido.IdDocumento, pedido.Fecha, pedido.PedidoDorrivan.Origen);
                 foreach (PedidoDetInfo detPedido in pedido.Detalles)
                 {
+                    pedidoDesc = pedidoDescPedido;
                     CuentaPorCobrarDetail cxcDetail = new CuentaPorCobrarDetail();
                     cxcDetail.SetAdded();
                     // The branch is loaded from cache for each line. Its IdCompany selects the
@@ -1080,9 +1081,9 @@ namespace FensaLin.Custom.Dorrivan
                         }
                         else
                         {
-                            // Once a line has its own discounts, pedidoDesc is cleared. Every
-                            // later line in this loop is then treated as having no order-level
-                            // discount, so the order of Detalles affects the result.
+                            // Once a line has its own discounts, pedidoDesc is cleared for
+                            // this line only, so it is treated as having no order-level
+                            // discount.
                             pedidoDesc = null;
                         }
                     }
@@ -1126,6 +1127,10 @@ namespace FensaLin.Custom.Dorrivan
                                 // gives 10 - 10 * 0.05 = 9.5.
                                 impuesto.Base = detPedido.MontoIEPS * iepsFecha / iepsFechaCobro - detPedido.MontoIEPS * iepsFecha / iepsFechaCobro * (pedidoDesc.Cantidad / 100);
                             }
+                            else
+                            {
+                                impuesto.Base = detPedido.MontoIEPS * iepsFecha / (iepsFechaCobro == 0 ? 1 : iepsFechaCobro);
+                            }
                         }
                         else
                         {
@@ -1148,6 +1153,10 @@ namespace FensaLin.Custom.Dorrivan
                                 // The IEPS quota is charged per litre, so the percentage discount
                                 // scales the litres. Example: 12 litres at 5% gives 11.4.
                                 impuesto.Base = detPedido.Litros - detPedido.Litros * (pedidoDesc.Cantidad / 100);
+                            }
+                            else
+                            {
+                                impuesto.Base = detPedido.Litros;
                             }
                         }
                         else
