@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
+using System.Net;
 using System.Net.Http;
 
 namespace Lorlerel.Custom
@@ -50,7 +51,7 @@ namespace Lorlerel.Custom
         {
             try
             {
-                string data = "txtUsername=" + userName + "&txtPassword=" + passwd;
+                string data = "txtUsername=" + WebUtility.UrlEncode(userName) + "&txtPassword=" + WebUtility.UrlEncode(passwd);
                 Connector.Request("/App/Login.aspx", string.Empty, data, "POST", "application/x-www-form-urlencoded");
 
             }
@@ -135,10 +136,10 @@ namespace Lorlerel.Custom
             try
             {
                 Dictionary<string, string> formData = new Dictionary<string, string>();
-                formData.Add("Referencia", responsable);
-                formData.Add("Observaciones", proceso);
-                formData.Add("Responsable", referencia);
-                formData.Add("Proceso", observaciones);
+                formData.Add("Responsable", responsable);
+                formData.Add("Proceso", proceso);
+                formData.Add("Referencia", referencia);
+                formData.Add("Observaciones", observaciones);
 
                 string response = Connector.SendFormFile("/App/FileHandler.ashx", fileName + ".xml", fileContent, formData);
                 JObject data = JObject.Parse(response);
