@@ -57,9 +57,9 @@ namespace Lorlerel.Custom
         {
             try
             {
-                // ASCII encoding replaces any non-ASCII character with '?'. Callers pass
+                // The body is encoded as UTF-8. Callers pass
                 // string.Empty, not null, when there is no body, since null throws.
-                byte[] dataBytes = System.Text.Encoding.ASCII.GetBytes(data);
+                byte[] dataBytes = System.Text.Encoding.UTF8.GetBytes(data);
 
                 string requestUrl = host + path + methodPath;
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(requestUrl);
@@ -76,9 +76,12 @@ namespace Lorlerel.Custom
                 }
 
                 // GetResponse throws for error status codes, and that is wrapped below.
-                HttpWebResponse webResponse = (HttpWebResponse)request.GetResponse();
-                string res = (new StreamReader(webResponse.GetResponseStream(), Encoding.UTF8)).ReadToEnd();
-                return res;
+                using (HttpWebResponse webResponse = (HttpWebResponse)request.GetResponse())
+                using (StreamReader reader = new StreamReader(webResponse.GetResponseStream(), Encoding.UTF8))
+                {
+                    string res = reader.ReadToEnd();
+                    return res;
+                }
             }
             catch (Exception ex)
             {
