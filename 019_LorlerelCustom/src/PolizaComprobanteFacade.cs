@@ -62,9 +62,9 @@ namespace Lorlerel.Custom
                         continue;
 
                     polizaComprobanteInfo.Serie = row["Serie"].ToString();
-                    // Folio must be numeric here. An empty or non-numeric value throws and leaves
+                    // An empty Folio becomes 0. A non-numeric value throws and leaves
                     // the remaining rows unprocessed.
-                    polizaComprobanteInfo.Folio = long.Parse(row["Folio"].ToString());
+                    polizaComprobanteInfo.Folio = row["Folio"].ToString() != string.Empty ? long.Parse(row["Folio"].ToString()) : 0;
                     polizaComprobanteInfo.ComprobanteOrigen = row["ComprobanteOrigen"].ToString();
                     polizaComprobanteInfo.Tipo = row["Tipo"].ToString();
                     polizaComprobanteInfo.Comprobante = polizaComprobanteServiceOrigen.GetComprobante(polizaComprobanteInfo.ComprobanteOrigen, polizaComprobanteInfo.UUID);
