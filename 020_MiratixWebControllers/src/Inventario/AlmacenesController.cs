@@ -308,9 +308,10 @@ namespace Miratix.Web.Controllers.Inventario
                 // block.
                 AlmacenFacade Facade = new AlmacenFacade();
 
-                // Passes MetodoValuacionDspl rather than MetodoValuacion, and applies no "N"
-                // default.
-                Facade.UpdateStock(SessionID, idArticulo, Stock.IdAlmacen, Stock.StockMaximo, Stock.StockMinimo, Stock.PuntoReorden, Stock.Reserva, Stock.ManejaSeries, Stock.ManejaCaducidad, Stock.ManejaLotes, Stock.MetodoValuacionDspl, Stock.IdUbicacion, Stock.IdTipoInventario);
+                // A null or empty valuation method defaults to "N" before saving.
+                if (Stock.MetodoValuacion == null || Stock.MetodoValuacion == string.Empty)
+                    Stock.MetodoValuacion = "N";
+                Facade.UpdateStock(SessionID, idArticulo, Stock.IdAlmacen, Stock.StockMaximo, Stock.StockMinimo, Stock.PuntoReorden, Stock.Reserva, Stock.ManejaSeries, Stock.ManejaCaducidad, Stock.ManejaLotes, Stock.MetodoValuacion, Stock.IdUbicacion, Stock.IdTipoInventario);
 
             }
 
