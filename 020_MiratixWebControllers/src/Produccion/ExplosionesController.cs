@@ -38,9 +38,9 @@ namespace Miratix.Web.Controllers.Produccion
                 System.Data.DataTable dtComparativo = facExplosion.LoadComparativo(SessionID, IdSucursal,FechaIni,FechaFin);
 
                 LocalReport report = new LocalReport();
-                // The report definition is read from this absolute path on the server's disk, so
-                // the .rdlc file must exist there at runtime.
-                report.ReportPath = "C:\\Desarrollo\\Onili2\\src\\business\\Miratix.Produccion\\Reportes\\ExplosionesComparativo.rdlc";
+                // The report definition is read from the Reportes folder under the application's
+                // base directory, so the .rdlc file must be deployed there at runtime.
+                report.ReportPath = System.IO.Path.Combine(AppContext.BaseDirectory, "Reportes", "ExplosionesComparativo.rdlc");
                 // The dataset names "Comparativo" and "SystemInfo" must match the names declared
                 // in the .rdlc, or rendering fails.
                 report.DataSources.Add(new ReportDataSource("Comparativo", dtComparativo));
