@@ -51,6 +51,20 @@ namespace Miratix.Compras.Tests
             Assert.Equal(0, (int)Detalle(Entradas, piezas)["status"]);
         }
 
+        /// <summary>La configuración de stock guardada por artículo conserva la clave del método de valuación, no su texto.</summary>
+        [Fact]
+        public void StockPorArticulo_GuardaLaClaveDelMetodoDeValuacion()
+        {
+            int art = inv.Articulo();
+            inv.Enviar(HttpMethod.Post, "api/inventario/almacenes/update-stock-by-article?idArticulo=" + art, new JObject
+            {
+                ["idAlmacen"] = inv.Almacen1, ["stockMaximo"] = 50, ["metodoValuacion"] = "P", ["metodoValuacionDspl"] = "Promedio"
+            });
+            JToken stock = inv.Enviar(HttpMethod.Get, "api/inventario/almacenes/stock?idAlmacen=" + inv.Almacen1 + "&idArticuloStock=" + art, null);
+            Assert.Equal("P", (string)stock["metodoValuacion"]);
+            Assert.Equal(50m, (decimal)stock["stockMaximo"]);
+        }
+
         [Fact]
         public void Salida_ConLotesFIFO_TomaPrimeroElLoteMasAntiguoASuCosto()
         {
