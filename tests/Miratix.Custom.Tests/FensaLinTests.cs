@@ -249,6 +249,51 @@ namespace Miratix.Custom.Tests
         }
 
         /// <summary>
+        /// Descuento de importe fijo (1.50) del pedido completo de Dorrivan, cuyo primer renglón trae descuento propio: el
+        /// segundo, sin descuento propio y con IEPS, lleva el descuento del pedido y sus bases de IVA sobre IEPS (el monto del
+        /// IEPS) y de IEPS (sus litros), en la cuenta por cobrar que genera la cola y en la que rehace el recálculo. En el
+        /// recálculo, la cuenta anterior de la lista, cuyo pedido Dorrivan no tiene, se salta sin detener a las demás.
+        /// </summary>
+        [Fact]
+        public void Dorrivan_DescuentoDelPedidoVaEnCadaRenglonSinDescuentoPropio_ConSusBasesDeIeps()
+        {
+            var (sucursal, unidad) = SucursalQueFactura();
+            Sql("INSERT INTO Accounting.Impuestos (IdImpuesto, Codigo, IdEmpresa, IdSucursal, Nombre, ValorFijo, Factor, Traslado) VALUES (2, 'IVA-2', 1, 2, 'IVA', 0.16, 'Tasa', @t), " +
+                "(21, 'IVA-21', 1, 2, 'IVA', 0.16, 'Tasa', @t), (17, 'IEPS-17', 1, 2, 'IEPS', 0, 'Cuota', @t) ON CONFLICT DO NOTHING", ("@t", true));
+            string cliente = Codigo("C"), hoy = DateTime.Today.ToString("yyyy-MM-dd"), pedido = "0001" + Codigo("").Substring(0, 8) + "04", otro = "0001" + Codigo("").Substring(0, 8) + "05";
+            Alta("api/ventas/clientes/", new JObject { ["code"] = cliente, ["nombre"] = "Abarrotes", ["idCompany"] = 1, ["idBranch"] = sucursal["identity"],
+                ["deudor"] = new JObject { ["code"] = cliente, ["nombre"] = "Abarrotes", ["diasCredito"] = 7 } });
+            string xml = PedidoDorrivan(pedido, hoy, cliente, unidad), renglon = xml.Substring(xml.IndexOf("<PD"), xml.IndexOf("</PT>") - xml.IndexOf("<PD"));
+            xml = xml.Replace(renglon, renglon.Replace("MontoDesc1='0'", "MontoDesc1='1'") + renglon.Replace("REF600", "REF2L").Replace("MontoIEPS='0'", "MontoIEPS='2'"));
+            Sql("INSERT INTO Sales.PedidosTransacciones (Sucursal, FechaCobro, Origen, Tipo, Transaccion) VALUES (@s, @f, 'DorrivanZalteza', 'N', @x)",
+                ("@s", (string)sucursal["code"]), ("@f", DateTime.Today), ("@x", "<P>" + xml + PedidoDorrivan(otro, hoy, cliente, unidad) + "</P>"));
+            Sql("INSERT INTO Sales.PedidosDorrivanDescuentos (IdPedidoTit, FechaPedido, Origen, Cantidad, Porcentaje) VALUES (@p, @f, 'DorrivanZalteza', 1.5, @b)",
+                ("@p", pedido), ("@f", DateTime.Today), ("@b", false));
+            Completo(Ejecutar(client, "DORRIVAN_GENERAR_PEDIDO", new JObject { ["Origen"] = "DorrivanZalteza", ["Pedidos"] = new JArray(new[] { pedido, otro }.Select(p => new JObject {
+                ["IdPedidoTit"] = p, ["Fecha"] = hoy, ["codigoSucursal"] = sucursal["code"], ["idSucursal"] = sucursal["identity"], ["regenerar"] = false })) }.ToString()));
+            string cxc = (string)Sql("SELECT IdCuentaPorCobrar FROM Sales.PedidosDorrivan WHERE IdPedidoTit = @p", ("@p", pedido));
+
+            void ConDescuentoEIeps()
+            {
+                JToken renglones = Leer(client, "api/credito/cuentas-por-cobrar-tit/get-detail?documentID=" + cxc)["details"];
+                Assert.Equal(1m, (decimal)renglones.Single(d => (string)d["codigoConcepto"] == "REF600")["descuentos"]["descuento1"]);
+                JToken ieps = renglones.Single(d => (string)d["codigoConcepto"] == "REF2L");
+                Assert.Equal(1.5m, (decimal)ieps["descuentos"]["descuento1"]);
+                Assert.Equal(2m, (decimal)ieps["impuestos"].Single(i => (string)i["clasificacion"] == "IVA_IEPS")["base"]);
+                Assert.Equal(6m, (decimal)ieps["impuestos"].Single(i => (string)i["clasificacion"] == "IEPS")["base"]);
+            }
+            ConDescuentoEIeps();
+
+            string sinPedido = (string)Sql("SELECT IdCuentaPorCobrar FROM Sales.PedidosDorrivan WHERE IdPedidoTit = @p", ("@p", otro));
+            foreach (var (cuenta, referencia, fecha) in new[] { (sinPedido, "0007" + Codigo("").Substring(0, 8) + "01", new DateTime(2000, 1, 1)), (cxc, pedido, DateTime.Today) })
+                Sql("INSERT INTO Credit.CuentasPorCobrarTitRecalculos (IdCuentaPorCobrarTit, IdDocumentoRef, FechaDocumentoRef, Total, Saldo, IdStatus, IdWorkflowStep) " +
+                    "SELECT IdCuentaPorCobrarTit, @r, @f, Total, Saldo, IdStatus, IdWorkflowStep FROM Credit.CuentasPorCobrarTit WHERE IdCuentaPorCobrarTit = @i", ("@r", referencia), ("@f", fecha), ("@i", cuenta));
+            Enviar(client, "api/custom/zalteza/credito/cuentasPorCobrar/importar-saldos-recalcular?idEmpresa=1", null);
+            Assert.True((bool)Sql("SELECT Reprocesado FROM Credit.CuentasPorCobrarTitRecalculos WHERE IdCuentaPorCobrarTit = @i", ("@i", cxc)));
+            ConDescuentoEIeps();
+        }
+
+        /// <summary>
         /// Desglosar los abonos de la Refresquera: dos pedidos a crédito del 15 de junio de 2017 generados por la cola, el primero
         /// con una cobranza aplicada de 50. Con dos abonos (30 y 20) del pedido en el estado de cuenta de Dorrivan (que Dorrivan
         /// llena), la acción contesta true: el detalle de la cuenta por cobrar se rehace sólo con el renglón del pedido, la cobranza
