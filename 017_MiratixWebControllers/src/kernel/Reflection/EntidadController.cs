@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Miratix.Kernel.Refklection;
+using Miratix.Kernel.Reflection;
 using Microsoft.AspNetCore.Mvc;
 
 namespace Miratix.Web.Controllers.Kernel.Reflection

@@ -1,4 +1,4 @@
-namespace Miratix.Kernel.Refklection
+namespace Miratix.Kernel.Reflection
 {
     /// <summary>
     /// The explicit values start at 1, so 0 is not a defined member.

@@ -7,7 +7,7 @@ using Miratix.Data;
 using System.Reflection;
 using Miratix.Kernel.Custom;
 
-namespace Miratix.Kernel.Refklection
+namespace Miratix.Kernel.Reflection
 {
     public class EntidadService : Service
     {

@@ -1,4 +1,4 @@
-namespace Miratix.Kernel.Refklection
+namespace Miratix.Kernel.Reflection
 {
     public class EntidadInfo
     {

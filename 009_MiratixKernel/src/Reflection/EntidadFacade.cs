@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Miratix.Kernel.Business;
 using Miratix.Data;
 
-namespace Miratix.Kernel.Refklection
+namespace Miratix.Kernel.Reflection
 {
     public class EntidadFacade : Facade
     {
