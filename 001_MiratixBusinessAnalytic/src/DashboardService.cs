@@ -253,7 +253,7 @@ namespace Miratix.Business.Analytic
             {
                 // The creator gets access to the new dashboard. This assumes Session.User is a
                 // CatalogInfo, otherwise the cast throws.
-                UpdateUsuarioDashboard(((CatalogInfo)this.Session.User).Identity, RetDashboard.Identity, true);
+                UpdateUsuarioDashboard(this.Session.User.Identity, RetDashboard.Identity, true);
             }
 
             // Items with any State other than ADDED, MODIFIED or DELETED are left untouched.

@@ -27,7 +27,7 @@ namespace Miratix.Business.Compras
                 FunctionSQL functionSQL = new FunctionSQL("Purchasing", "fxSecurityContext", Connection);
                 // Casts the session user to CatalogInfo; a user object of another type throws
                 // InvalidCastException before the query runs.
-                functionSQL.Parameters.Add("@IdUsuario", DbType.Int32).Value = ((CatalogInfo)base.Session.User).Identity;
+                functionSQL.Parameters.Add("@IdUsuario", DbType.Int32).Value = base.Session.User.Identity;
                 functionSQL.Parameters.Add("@IdEmpresa", DbType.Int32).Value = IdEmpresa;
                 table = functionSQL.GetTable();
             }
@@ -51,7 +51,7 @@ namespace Miratix.Business.Compras
             try
             {
                 FunctionSQL functionSQL = new FunctionSQL("Purchasing", "fxCentralesCBO", Connection);
-                functionSQL.Parameters.Add("@IdUsuario", DbType.Int32).Value = ((CatalogInfo)base.Session.User).Identity;
+                functionSQL.Parameters.Add("@IdUsuario", DbType.Int32).Value = base.Session.User.Identity;
                 functionSQL.Parameters.Add("@IdSucursal", DbType.Int32).Value = idSucursal;
                 table = functionSQL.GetTable();
             }
@@ -93,7 +93,7 @@ namespace Miratix.Business.Compras
                 StoredProcedure storedProcedure = new StoredProcedure("[Purchasing]", "[CentralesAccesosUPD]", Connection, Transaction);
                 storedProcedure.Parameters.Add("@IdCentral", DbType.Int32).Value = idCentral;
                 storedProcedure.Parameters.Add("@IdUsuario", DbType.Int32).Value = idUsuario;
-                storedProcedure.Parameters.Add("@UserUpdate", DbType.Int32).Value = ((CatalogInfo)base.Session.User).Identity;
+                storedProcedure.Parameters.Add("@UserUpdate", DbType.Int32).Value = base.Session.User.Identity;
                 storedProcedure.Execute();
             }
             catch (Exception arg)
@@ -151,7 +151,7 @@ namespace Miratix.Business.Compras
                 StoredProcedure storedProcedure = new StoredProcedure("Purchasing", "CentralesCentrosRecepcionUPD", Connection, Transaction);
                 storedProcedure.Parameters.Add("@IdCentral", DbType.Int32).Value = idCentral;
                 storedProcedure.Parameters.Add("@IdCentroRecepcion", DbType.Int32).Value = IdCentroRecepcion;
-                storedProcedure.Parameters.Add("@UserUpdate", DbType.Int32).Value = ((CatalogInfo)base.Session.User).Identity;
+                storedProcedure.Parameters.Add("@UserUpdate", DbType.Int32).Value = base.Session.User.Identity;
                 storedProcedure.Execute();
             }
             catch (Exception arg)
@@ -206,7 +206,7 @@ namespace Miratix.Business.Compras
                 StoredProcedure storedProcedure = new StoredProcedure("Purchasing", "CentralesDepartamentosUPD", Connection, Transaction);
                 storedProcedure.Parameters.Add("@IdCentral", DbType.Int32).Value = idCentral;
                 storedProcedure.Parameters.Add("@IdDepartamento", DbType.Int32).Value = IdDepartamento;
-                storedProcedure.Parameters.Add("@UserUpdate", DbType.Int32).Value = ((CatalogInfo)base.Session.User).Identity;
+                storedProcedure.Parameters.Add("@UserUpdate", DbType.Int32).Value = base.Session.User.Identity;
                 storedProcedure.Execute();
             }
             catch (Exception arg)

@@ -112,7 +112,7 @@ namespace Miratix.Business.Compras
             try
             {
                 FunctionSQL functionSQL = new FunctionSQL("Purchasing", "fxCentrosCostosCBO", Connection);
-                functionSQL.Parameters.Add("@IdUsuario", DbType.Int32).Value = ((CatalogInfo)base.Session.User).Identity;
+                functionSQL.Parameters.Add("@IdUsuario", DbType.Int32).Value = base.Session.User.Identity;
                 functionSQL.Parameters.Add("@IdSucursal", DbType.Int32).Value = idSucursal;
                 functionSQL.Parameters.Add("@type", DbType.String).Value = type;
                 functionSQL.Parameters.Add("@id", DbType.Int32).Value = id;
@@ -155,7 +155,7 @@ namespace Miratix.Business.Compras
                 StoredProcedure storedProcedure = new StoredProcedure("[Purchasing]", "[CentrosCostoAccesosUPD]", Connection, Transaction);
                 storedProcedure.Parameters.Add("@IdCentroCosto", DbType.Int32).Value = idCentroCosto;
                 storedProcedure.Parameters.Add("@IdUsuario", DbType.Int32).Value = idUsuario;
-                storedProcedure.Parameters.Add("@UserUpdate", DbType.Int32).Value = ((CatalogInfo)base.Session.User).Identity;
+                storedProcedure.Parameters.Add("@UserUpdate", DbType.Int32).Value = base.Session.User.Identity;
                 storedProcedure.Execute();
             }
             catch (Exception arg)

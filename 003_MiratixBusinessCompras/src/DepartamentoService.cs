@@ -27,7 +27,7 @@ namespace Miratix.Business.Compras
                 // The list depends on the logged-in user. Session.User must be a CatalogInfo, or
                 // the cast throws before the function runs and the failure is reported through the
                 // catch below.
-                func.Parameters.Add("@IdUsuario", DbType.Int32).Value = ((CatalogInfo)Session.User).Identity;
+                func.Parameters.Add("@IdUsuario", DbType.Int32).Value = Session.User.Identity;
                 func.Parameters.Add("@IdSucursal", DbType.Int32).Value = idSucursal;
                 tableMetadata = func.GetTable();
             }
@@ -55,7 +55,7 @@ namespace Miratix.Business.Compras
                 // Parameter names must match those declared by the database function.
                 FunctionSQL func = new FunctionSQL("Purchasing", "fxDepartamentosByCentralUser", this.Connection);
                 func.Parameters.Add("@IdCentral", DbType.Int32).Value = idCentral;
-                func.Parameters.Add("@IdUsuario", DbType.Int32).Value = ((CatalogInfo)Session.User).Identity;
+                func.Parameters.Add("@IdUsuario", DbType.Int32).Value = Session.User.Identity;
                 func.Parameters.Add("@IdSucursal", DbType.Int32).Value = idSucursal;
                 tableMetadata = func.GetTable();
             }
@@ -103,7 +103,7 @@ namespace Miratix.Business.Compras
                 StoredProcedure sp = new StoredProcedure("[Purchasing]", "[DepartamentosAccesosUPD]", this.Connection, this.Transaction);
                 sp.Parameters.Add("@IdDepartamento", DbType.Int32).Value = IdDepartamento;
                 sp.Parameters.Add("@IdUsuario", DbType.Int32).Value = idUsuario;
-                sp.Parameters.Add("@UserUpdate", DbType.Int32).Value = ((CatalogInfo)Session.User).Identity;
+                sp.Parameters.Add("@UserUpdate", DbType.Int32).Value = Session.User.Identity;
                 sp.Execute();
             }
             catch (Exception ex)
@@ -168,7 +168,7 @@ namespace Miratix.Business.Compras
                 StoredProcedure sp = new StoredProcedure("[Purchasing]", "[DepartamentosCentrosRecepcionUPD]", this.Connection, this.Transaction);
                 sp.Parameters.Add("@IdDepartamento", DbType.Int32).Value = IdDepartamento;
                 sp.Parameters.Add("@IdCentroRecepcion", DbType.Int32).Value = IdCentroRecepcion;
-                sp.Parameters.Add("@UserUpdate", DbType.Int32).Value = ((CatalogInfo)Session.User).Identity;
+                sp.Parameters.Add("@UserUpdate", DbType.Int32).Value = Session.User.Identity;
                 sp.Execute();
             }
             catch (Exception ex)
@@ -235,7 +235,7 @@ namespace Miratix.Business.Compras
                 StoredProcedure sp = new StoredProcedure("[Purchasing]", "[DepartamentosCategoriasPresupuestalesUPD]", this.Connection, this.Transaction);
                 sp.Parameters.Add("@IdDepartamento", DbType.Int32).Value = IdDepartamento;
                 sp.Parameters.Add("@IdCategoriaPresupuestal", DbType.Int32).Value = IdCategoriaPresupuestal;
-                sp.Parameters.Add("@UserUpdate", DbType.Int32).Value = ((CatalogInfo)Session.User).Identity;
+                sp.Parameters.Add("@UserUpdate", DbType.Int32).Value = Session.User.Identity;
                 sp.Execute();
             }
             catch (Exception ex)

@@ -28,7 +28,7 @@ namespace Miratix.Business.Compras
                 DataTable table = new DataTable();            
                 FunctionSQL func = new FunctionSQL("Purchasing", "fxGastoTiposCBO", this.Connection);
                 func.Parameters.Add("@IdSucursal", DbType.Int32).Value = idSucursal;
-                func.Parameters.Add("@IdUsuario", DbType.Int32).Value = ((CatalogInfo)Session.User).Identity;
+                func.Parameters.Add("@IdUsuario", DbType.Int32).Value = Session.User.Identity;
                 // Fill loads into the local table, which is then mapped to GastoTipoItem. Property
                 // names on the item have to line up with the returned columns for the mapping.
                 func.Fill(table);

@@ -28,7 +28,7 @@ namespace Miratix.Business.Compras
                 // is not a CatalogInfo fails the cast and is rethrown as a BusinessException.
                 FunctionSQL func = new FunctionSQL("Purchasing", "fxOperacionesTiposCBO", this.Connection);
                 func.Parameters.Add("@IdSucursal", DbType.Int32).Value = idSucursal;
-                func.Parameters.Add("@IdUsuario", DbType.Int32).Value = ((CatalogInfo)Session.User).Identity;
+                func.Parameters.Add("@IdUsuario", DbType.Int32).Value = Session.User.Identity;
                 tableMetadata = func.GetTable();
             }
             catch (Exception ex)

@@ -451,7 +451,7 @@ namespace Miratix.Business.Compras
 
             foreach (Newtonsoft.Json.Linq.JObject content in json)
             {
-                PresupuestoCategoriaDetail PresupuestoDetail = ((Newtonsoft.Json.Linq.JToken)content).ToObject<PresupuestoCategoriaDetail>();
+                PresupuestoCategoriaDetail PresupuestoDetail = content.ToObject<PresupuestoCategoriaDetail>();
 
                 CategoriasPresupuestalesService CatService = new CategoriasPresupuestalesService(this.SessionID, this.Connection, this.Transaction);
                 PresupuestoDetail.CategoriaPresupuestal = CatService.GetDetailFromCache(PresupuestoDetail.IdCategoriaPresupuestal);

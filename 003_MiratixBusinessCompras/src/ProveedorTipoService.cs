@@ -128,7 +128,7 @@ namespace Miratix.Business.Compras
 
             // The cast throws if Session.User is not a CatalogInfo; the function receives the user
             // id alongside the branch id.
-            sqlSp.Parameters.Add("@IdUsuario", DbType.Int32).Value = ((CatalogInfo)Session.User).Identity;
+            sqlSp.Parameters.Add("@IdUsuario", DbType.Int32).Value = Session.User.Identity;
             sqlSp.Parameters.Add("@IdSucursal", DbType.Int32).Value = idSucursal;
 
             return sqlSp.GetTable();

@@ -565,7 +565,7 @@ namespace Miratix.Business.Compras
                 system.AddSystemInfoRow(row);
             }
             
-            report.DataSources.Add(new ReportDataSource("SystemInfo", system as DataTable));
+            report.DataSources.Add(new ReportDataSource("SystemInfo", system));
             report.DataSources.Add(new ReportDataSource("RecepcionesRPT", table));
 
             var parameters = new List<ReportParameter>();

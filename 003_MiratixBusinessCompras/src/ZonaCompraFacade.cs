@@ -201,7 +201,7 @@ namespace Miratix.Business.Compras
 
                 // Service is typed by the base class, so the cast is needed to reach
                 // GetTotalRecords2.
-                totalRecords = ((ZonaCompraService)Service).GetTotalRecords2(idBranch, conditions);
+                totalRecords = Service.GetTotalRecords2(idBranch, conditions);
             }
             catch (Exception ex)
             {
@@ -228,7 +228,7 @@ namespace Miratix.Business.Compras
                 Service = new ZonaCompraService(sessionID, Connection, Transaction);
 
                 // Cast needed for Search2, which the base service type does not expose.
-                dt = ((ZonaCompraService)Service).Search2(idBranch, conditions, sortOrder, page, pageSize);
+                dt = Service.Search2(idBranch, conditions, sortOrder, page, pageSize);
             }
             catch (Exception ex)
             {

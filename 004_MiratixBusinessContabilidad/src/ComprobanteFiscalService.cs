@@ -1294,10 +1294,10 @@ namespace Miratix.Business.Contabilidad
 					// file exists. Each extension listed for it swaps the extension's Path text
 					// for the full local path of the extension file. Extensions whose files are
 					// missing on disk are skipped, and their Path text stays as it was.
-					if (plantillaService.Exists(((CatalogInfo)this.Session.User).IdBranch, key))
+					if (plantillaService.Exists(this.Session.User.IdBranch, key))
 					{
 						PlantillaComprobanteInfo plantilla = plantillaService.Create();
-						plantillaService.GetDetail(((CatalogInfo)this.Session.User).IdBranch, key, plantilla, true);
+						plantillaService.GetDetail(this.Session.User.IdBranch, key, plantilla, true);
 
 						FileService fileService = new FileService(this.SessionID, this.Connection, this.Transaction);
 						Boolean hasRulesFile = fileService.Exists(plantilla.Plantilla);
@@ -1311,7 +1311,7 @@ namespace Miratix.Business.Contabilidad
 							{
 								plantillaService = new PlantillaComprobanteService(this.SessionID, this.Connection, this.Transaction);
 								plantilla = plantillaService.Create();
-								plantillaService.GetDetail(((CatalogInfo)this.Session.User).IdBranch, extension.Extension, plantilla, true);
+								plantillaService.GetDetail(this.Session.User.IdBranch, extension.Extension, plantilla, true);
 
 								fileService = new FileService(this.SessionID, this.Connection, this.Transaction);
 
@@ -2543,8 +2543,8 @@ namespace Miratix.Business.Contabilidad
 		{
 			LoteImpresionService LoteDescargaService = new LoteImpresionService(Session.SessionID, this.Connection, this.Transaction);
 			JobDescargarComprobantes.Parameters parameters = new JobDescargarComprobantes.Parameters();
-			parameters.IdEmpresa = ((CatalogInfo)Session.User).IdCompany;
-			parameters.IdSucursal = ((CatalogInfo)Session.User).IdBranch;
+			parameters.IdEmpresa = Session.User.IdCompany;
+			parameters.IdSucursal = Session.User.IdBranch;
 			parameters.Referencia = "Descarga de comprobantes";
 			parameters.idComprobantes = IdComprobantes;
 			return LoteDescargaService.Create("ACCOUNTING_COMPROBANTES_DOWNLOAD", parameters);

@@ -203,7 +203,7 @@ namespace Miratix.Business.Contabilidad
             DataTable spDoc = function.GetTable();
             // The cast assumes ToList returns a List of the item type; another collection type
             // would throw here.
-            info.Entidades = (List<EntidadItem>)DataTableUtils.ToList<EntidadItem>(spDoc);
+            info.Entidades = DataTableUtils.ToList<EntidadItem>(spDoc);
 
         }
         /// <summary>
@@ -221,7 +221,7 @@ namespace Miratix.Business.Contabilidad
             FunctionSQL function = new FunctionSQL("Accounting", "fxImportesSEL", this.Connection, Transaction);
             function.Parameters.Add("@IdDocumentoContable", DbType.Int32).Value = idDocumentoContable;
             DataTable spDoc = function.GetTable();
-            info.Importes = (List<ImporteItem>)DataTableUtils.ToList<ImporteItem>(spDoc);
+            info.Importes = DataTableUtils.ToList<ImporteItem>(spDoc);
         }
         public ImporteItem CreateImporte(string json)
         {

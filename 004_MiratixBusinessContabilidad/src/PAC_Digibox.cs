@@ -255,7 +255,7 @@ namespace Miratix.Business.Contabilidad
 					using (Stream responseStream = response.GetResponseStream())
 					{
 						StreamReader reader = new StreamReader(responseStream, Encoding.UTF8);
-						result = (string)reader.ReadToEnd();
+						result = reader.ReadToEnd();
 					}
 				}
 				else

@@ -34,7 +34,7 @@ namespace Miratix.Business.Credito
                 Connection = DataServices.OpenConnection();
                 // Replaces the facade's Service, and the replacement outlives this call.
                 Service = new CajeroService(sessionID, this.Connection);
-                result = ((CajeroService)Service).IsCajero();
+                result = Service.IsCajero();
             }
             catch (Exception ex)
             {

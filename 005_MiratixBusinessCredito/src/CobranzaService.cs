@@ -1031,7 +1031,7 @@ namespace Miratix.Business.Credito
 
             // Accounting entries are posted for every activity, not only for APPLY.
             Miratix.Business.Contabilidad.PolizaService polizaSvc = new Business.Contabilidad.PolizaService(SessionID, Connection, Transaction);
-            string resultado = polizaSvc.ContabilizarByDocumento(document.Identity, ((TrackableItem)activity).ID);
+            string resultado = polizaSvc.ContabilizarByDocumento(document.Identity, activity.ID);
         }
 
         /// <summary>

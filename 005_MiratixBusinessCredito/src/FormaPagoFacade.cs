@@ -23,7 +23,7 @@ namespace Miratix.Business.Credito
 
                 // Replaces the facade's Service, and the replacement outlives this call.
                 Service = new FormaPagoService(sessionID, this.Connection);
-                dt = ((FormaPagoService)Service).LoadList(idSucursal);
+                dt = Service.LoadList(idSucursal);
             }
             catch (Exception e)
             {

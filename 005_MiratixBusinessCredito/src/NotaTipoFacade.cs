@@ -32,7 +32,7 @@ namespace Miratix.Business.Credito
                 // Replaces the facade's Service with one bound to this session and connection; the
                 // replacement stays on the facade after the call.
                 Service = new NotaTipoService(sessionID, this.Connection);
-                dt = ((NotaTipoService)Service).LoadList(idSucursal);
+                dt = Service.LoadList(idSucursal);
             }
             catch (Exception ex)
             {
@@ -56,7 +56,7 @@ namespace Miratix.Business.Credito
             {
                 this.Connection = DataServices.OpenConnection();
                 Service = new NotaTipoService(sessionID, this.Connection);
-                dt = ((NotaTipoService)Service).LoadConceptosList(idSucursal, idNotaTipo);
+                dt = Service.LoadConceptosList(idSucursal, idNotaTipo);
             }
             catch (Exception ex)
             {

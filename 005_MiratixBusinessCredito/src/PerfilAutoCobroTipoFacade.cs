@@ -30,7 +30,7 @@ namespace Miratix.Business.Credito
                 this.Connection = DataServices.OpenConnection();
                 // Replaces the facade's Service, and the replacement outlives this call.
                 Service = new PerfilAutoCobroTipoService(sessionID, this.Connection);
-                dt = ((PerfilAutoCobroTipoService)Service).LoadList(idSucursal);
+                dt = Service.LoadList(idSucursal);
             }
             catch (Exception ex)
             {

@@ -539,11 +539,11 @@ namespace Miratix.Business.Inventario {
       Traspaso.Observaciones = DocInfo["Observaciones"].ToString();
 
       AlmacenService AlmacenSvc = new AlmacenService(base.SessionID, base.Connection, base.Transaction);
-      Traspaso._AlmacenOrigen = (AlmacenInfo)AlmacenSvc.GetDetailFromCache(Traspaso.IdAlmacenOrigen);
+      Traspaso._AlmacenOrigen = AlmacenSvc.GetDetailFromCache(Traspaso.IdAlmacenOrigen);
       // The destination warehouse is loaded only when one is set. With 0, _AlmacenDestino keeps
       // its default.
       if (Traspaso.IdAlmacenDestino != 0) {
-        Traspaso._AlmacenDestino = (AlmacenInfo)AlmacenSvc.GetDetailFromCache(Traspaso.IdAlmacenDestino);
+        Traspaso._AlmacenDestino = AlmacenSvc.GetDetailFromCache(Traspaso.IdAlmacenDestino);
       }
       Traspaso.Details.ForEach(delegate (TraspasoDetail docDetail) {
         // Stock is always read from the origin warehouse, which is where the items leave from.
@@ -597,9 +597,9 @@ namespace Miratix.Business.Inventario {
       base.MapDetails(document, details);
       document.Details.ForEach(delegate (TraspasoDetail docDetail) {
         ArticuloStockService artSvc = new ArticuloStockService(base.SessionID, base.Connection, base.Transaction);
-        docDetail.ArticuloStock = (ArticuloStockInfo)artSvc.GetDetailFromCache(docDetail.IdArticuloStock);
+        docDetail.ArticuloStock = artSvc.GetDetailFromCache(docDetail.IdArticuloStock);
         UnidadMedidaService unidadSvc = new UnidadMedidaService(base.SessionID, base.Connection, base.Transaction);
-        docDetail.UnidadMedida = (UnidadMedidaInfo)unidadSvc.GetDetailFromCache(docDetail.IdUnidadMedida);
+        docDetail.UnidadMedida = unidadSvc.GetDetailFromCache(docDetail.IdUnidadMedida);
       });
     }
     #endregion

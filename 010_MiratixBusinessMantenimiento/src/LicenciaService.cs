@@ -43,7 +43,7 @@ namespace Miratix.Business.Mantenimiento
                     onStoredProcedure.Parameters.Add("@Documento", DbType.String).Value = i.Documento;
                     // The session user is cast to CatalogInfo; a user of another type makes this
                     // throw.
-                    onStoredProcedure.Parameters.Add("@UserUpdate", DbType.Int32).Value = ((CatalogInfo)this.Session.User).Identity;
+                    onStoredProcedure.Parameters.Add("@UserUpdate", DbType.Int32).Value = this.Session.User.Identity;
                     onStoredProcedure.Parameters.Add("@PCUpdate", DbType.String).Value = this.Session.WorkStation.ToString();
 
                     onStoredProcedure.Execute();
@@ -135,7 +135,7 @@ namespace Miratix.Business.Mantenimiento
                 onStoredProcedure.Parameters.Add("@IdTipoDocumento", DbType.Int32).Value = idTipoDocumento;
                 onStoredProcedure.Parameters.Add("@Documento", DbType.Guid).Value = documento.ID;
                 onStoredProcedure.Parameters.Add("@PCUpdate", DbType.String).Value = this.Session.WorkStation;
-                onStoredProcedure.Parameters.Add("@UserUpdate", DbType.Int32).Value = ((CatalogInfo)this.Session.User).Identity;
+                onStoredProcedure.Parameters.Add("@UserUpdate", DbType.Int32).Value = this.Session.User.Identity;
 
                 onStoredProcedure.Execute();
             }

@@ -104,7 +104,7 @@ namespace Miratix.Business.Mantenimiento
 
         public LlantaService(Guid sessionID, IDbConnection connection) : this(sessionID, connection, null){}
 
-        public LlantaService(Guid sessionID) : this(sessionID, (IDbConnection)null){}
+        public LlantaService(Guid sessionID) : this(sessionID, null){}
 
         internal LlantaService() : this(Guid.Empty){}
 

@@ -65,13 +65,13 @@ namespace Miratix.Business.Mantenimiento
                 // Default name and location type given to every new node until the user edits it.
                 node.Nombre = "Nuevo nodo";
                 node.IdLocalizacionTipo = 1;
-                ((CatalogInfo)node).IdCompany = idCompany;
+                node.IdCompany = idCompany;
                 // A separate instance on the same session, connection and transaction saves the
                 // node.
                 LocalizacionService localizacionService = new LocalizacionService(this.SessionID, this.Connection, this.Transaction);
                 // The cast makes the call go through the catalog Update, which still dispatches to
                 // this class's override and adds @IdLocalizacionTipo.
-                node = ((CatalogService<LocalizacionInfo>)localizacionService).Update(node);
+                node = localizacionService.Update(node);
                 return node;
             }
             catch (Exception e)

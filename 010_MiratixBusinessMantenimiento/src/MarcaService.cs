@@ -29,7 +29,7 @@ namespace Miratix.Business.Mantenimiento
                 fxMarcasSearch.Parameters.Add("@Keyword", DbType.String).Value = keyword;
                 // The session user is cast to CatalogInfo to get its identity, so the user object
                 // must derive from CatalogInfo or the cast throws.
-                fxMarcasSearch.Parameters.Add("@IdUsuario", DbType.Int32).Value = ((CatalogInfo)Session.User).Identity;
+                fxMarcasSearch.Parameters.Add("@IdUsuario", DbType.Int32).Value = Session.User.Identity;
                 fxMarcasSearch.Parameters.Add("@IdServicioTipo", DbType.Int32).Value = idServicioTipo;
 
                 DataTable resultTable = new DataTable();
@@ -86,7 +86,7 @@ namespace Miratix.Business.Mantenimiento
                 SPUpsertSubMarca.Parameters.Add("@Nombre", DbType.String).Value = Nombre;
                 SPUpsertSubMarca.Parameters.Add("@IdMarca", DbType.Int32).Value = idMarca;
                 SPUpsertSubMarca.Parameters.Add("@IdCuenta", DbType.Int32).Value = idCuenta;
-                SPUpsertSubMarca.Parameters.Add("@UserUpdate", DbType.Int32).Value = ((CatalogInfo)Session.User).Identity;
+                SPUpsertSubMarca.Parameters.Add("@UserUpdate", DbType.Int32).Value = Session.User.Identity;
                 SPUpsertSubMarca.Parameters.Add("@PCUpdate", DbType.String).Value = Session.WorkStation;
                 SPUpsertSubMarca.Execute();
             }
@@ -121,7 +121,7 @@ namespace Miratix.Business.Mantenimiento
                 StoredProcedure SPChangeStatusSubMarca = new StoredProcedure("Maintenance", "SubMarcasStatus", Connection, Transaction);
                 SPChangeStatusSubMarca.Parameters.Add("@ID", DbType.Int32).Value = idSubMarca;
                 SPChangeStatusSubMarca.Parameters.Add("@Activo", DbType.Byte).Value = Activo;
-                SPChangeStatusSubMarca.Parameters.Add("@IdUsuario", DbType.Int32).Value = ((CatalogInfo)Session.User).Identity;
+                SPChangeStatusSubMarca.Parameters.Add("@IdUsuario", DbType.Int32).Value = Session.User.Identity;
                 SPChangeStatusSubMarca.Execute();
             }
             catch (Exception ex)

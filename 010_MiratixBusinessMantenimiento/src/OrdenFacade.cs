@@ -66,7 +66,7 @@ namespace Miratix.Business.Mantenimiento
 
                 // Maps each row of the table to a RecursoItem, so column names must match its
                 // properties.
-                recursos = (List<RecursoItem>)DataTableUtils.ToList<RecursoItem>(dt); ;
+                recursos = DataTableUtils.ToList<RecursoItem>(dt); ;
             }
             catch (Exception exc) { HandlException(exc); }
             finally { DataServices.CloseConnection(Connection); }

@@ -53,7 +53,7 @@ namespace Miratix.Business.Mantenimiento
 
         public PoliticaService(Guid sessionID, IDbConnection connection) : this(sessionID, connection, null){}
 
-        public PoliticaService(Guid sessionID) : this(sessionID, (IDbConnection)null){}
+        public PoliticaService(Guid sessionID) : this(sessionID, null){}
 
         internal PoliticaService() : this(Guid.Empty){}
 

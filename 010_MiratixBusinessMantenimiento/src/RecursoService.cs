@@ -80,7 +80,7 @@ namespace Miratix.Business.Mantenimiento
 
         public RecursoService(Guid sessionID, IDbConnection connection) : this(sessionID, connection, null){}
 
-        public RecursoService(Guid sessionID) : this(sessionID, (IDbConnection)null){}
+        public RecursoService(Guid sessionID) : this(sessionID, null){}
 
         internal RecursoService() : this(Guid.Empty){}
 

@@ -24,7 +24,7 @@ namespace Miratix.Business.Mantenimiento
                 Connection = DataServices.OpenConnection();
                 Service = new TipoCombustibleService(sessionID, Connection);
 
-                listaTipoCombustible = ((TipoCombustibleService)Service).LoadList();
+                listaTipoCombustible = Service.LoadList();
 
             }
             catch (Exception ex)

@@ -24,7 +24,7 @@ namespace Miratix.Business.Mantenimiento
                 Connection = DataServices.OpenConnection();
                 Service = new TipoMotorService(sessionID, Connection);
 
-                tipoMotor = ((TipoMotorService)Service).LoadList();
+                tipoMotor = Service.LoadList();
 
             }
             catch (Exception ex)

@@ -27,7 +27,7 @@ namespace Miratix.Business.Mantenimiento
                 Connection = DataServices.OpenConnection();
                 Service = new TipoServicioService(sessionID, Connection);
 
-                tipoMotor = ((TipoServicioService)Service).LoadList();
+                tipoMotor = Service.LoadList();
 
             }
             catch (Exception ex)
@@ -56,7 +56,7 @@ namespace Miratix.Business.Mantenimiento
                 base.Connection = DataServices.OpenConnection();
                 Service = new TipoServicioService(sessionID, Connection);
 
-                tipoMotor = ((TipoServicioService)Service).LoadTipoServicioAccess(idTipoServicio);
+                tipoMotor = Service.LoadTipoServicioAccess(idTipoServicio);
 
             }
             catch (Exception ex)
@@ -86,7 +86,7 @@ namespace Miratix.Business.Mantenimiento
                     Transaction = Connection.BeginTransaction();
 
                     Service = new TipoServicioService(sessionID, this.Connection, Transaction);
-                    ((TipoServicioService)Service).RemoveUser(idTipoServicio, idUsuario);
+                    Service.RemoveUser(idTipoServicio, idUsuario);
 
                     Transaction.Commit();
                 }
@@ -126,7 +126,7 @@ namespace Miratix.Business.Mantenimiento
                     Transaction = Connection.BeginTransaction();
 
                     Service = new TipoServicioService(sessionID, this.Connection, Transaction);
-                    ((TipoServicioService)Service).AddUser(idTipoServicio, IdUsuario);
+                    Service.AddUser(idTipoServicio, IdUsuario);
 
                     Transaction.Commit();
                 }

@@ -230,11 +230,11 @@ namespace Miratix.Business.RH
 
                 }
 
-                CedulaInfo.SueldoDias = (decimal)service.GetAdeudoDias(CedulaInfo.Empleado.Code, CedulaInfo.FechaBaja);
+                CedulaInfo.SueldoDias = service.GetAdeudoDias(CedulaInfo.Empleado.Code, CedulaInfo.FechaBaja);
                 // SueldoDiarioIntegrado equals SueldoDiario at this point, not the rounded value.
                 // Example: 3 days × 102.50 = 307.50.
                 CedulaInfo.SueldoImporte = CedulaInfo.SueldoDias * CedulaInfo.SueldoDiarioIntegrado;
-                CedulaInfo.Ausentismo = (decimal)service.GetAusentismo(CedulaInfo.Empleado.Code, CedulaInfo.FechaAntiguedad, CedulaInfo.FechaBaja);
+                CedulaInfo.Ausentismo = service.GetAusentismo(CedulaInfo.Empleado.Code, CedulaInfo.FechaAntiguedad, CedulaInfo.FechaBaja);
 
                 CedulaInfo.TarifasPagosProvicionales.AddRange(service.GetTarifaPagoProvicional(CedulaInfo.Empleado.IdCompania));
                 CedulaInfo.SubsidiosEmpleo.AddRange(service.GetSubsidioEmpleo(CedulaInfo.Empleado.IdCompania));

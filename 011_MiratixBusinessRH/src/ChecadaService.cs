@@ -242,7 +242,7 @@ namespace Miratix.Business.RH
         {
             FunctionSQL fx = new FunctionSQL("RH", "fxChecadasSEL", Connection, Transaction);
             fx.Parameters.Add("@ID", DbType.Int32).Value = identity;
-            fx.Parameters.Add("@IdUsuario", DbType.Int32).Value = ((CatalogInfo)Session.User).Identity;
+            fx.Parameters.Add("@IdUsuario", DbType.Int32).Value = Session.User.Identity;
             DataTable table = fx.GetTable();
 
             if (table.Rows.Count == 0)
@@ -279,7 +279,7 @@ namespace Miratix.Business.RH
             sp.Parameters.Add("@IdChecadorSalida", DbType.Int32).Value = info.IdChecadorSalida;
             sp.Parameters.Add("@IdChecadorInicioComida", DbType.Int32).Value = info.IdChecadorInicioComida;
             sp.Parameters.Add("@IdChecadorFinComida", DbType.Int32).Value = info.IdChecadorFinComida;            
-            sp.Parameters.Add("@UserUpdate", DbType.Int32).Value = ((CatalogInfo)Session.User).Identity;
+            sp.Parameters.Add("@UserUpdate", DbType.Int32).Value = Session.User.Identity;
             sp.Parameters.Add("@PCUpdate", DbType.String).Value = Session.WorkStation;     
             sp.Execute();
 

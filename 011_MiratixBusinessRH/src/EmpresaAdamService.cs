@@ -54,7 +54,7 @@ namespace Miratix.Business.RH
 
         public EmpresaAdamService(Guid sessionID, IDbConnection connection) : this(sessionID, connection, null) { }
 
-        public EmpresaAdamService(Guid sessionID) : this(sessionID, (IDbConnection)null) { }
+        public EmpresaAdamService(Guid sessionID) : this(sessionID, null) { }
 
         internal EmpresaAdamService() : this(Guid.Empty) { }
         #endregion

@@ -18,7 +18,7 @@ namespace Miratix.Business.RH
 		{
 		}
 
-		public HorarioService(Guid sessionID) : this(sessionID, (IDbConnection)null)
+		public HorarioService(Guid sessionID) : this(sessionID, null)
 		{
 		}
 

@@ -211,12 +211,12 @@ namespace Miratix.Business.RH
         }
 
         public PeriodicidadPagoService(Guid sessionID, IDbConnection connection)
-          : this(sessionID, connection, (IDbTransaction)null)
+          : this(sessionID, connection, null)
         {
         }
 
         public PeriodicidadPagoService(Guid sessionID)
-          : this(sessionID, (IDbConnection)null)
+          : this(sessionID, null)
         {
         }
 

@@ -214,13 +214,13 @@ namespace Miratix.Business.RH
                 recibo.IdEmpleado = Empleado.Identity;
 
                 Miratix.Kernel.Security.SucursalService emisorExpedidoEnService = new Miratix.Kernel.Security.SucursalService(this.SessionID, this.Connection, this.Transaction);
-                Miratix.Kernel.Security.SucursalInfo emisorExpedidoEn = ((CatalogService<Miratix.Kernel.Security.SucursalInfo>)emisorExpedidoEnService).GetDetailFromCache(empresaAdam.IdBranch);
+                Miratix.Kernel.Security.SucursalInfo emisorExpedidoEn = emisorExpedidoEnService.GetDetailFromCache(empresaAdam.IdBranch);
 
                 Miratix.Business.Contabilidad.SucursalService sucursalService = new Miratix.Business.Contabilidad.SucursalService(this.SessionID, this.Connection, this.Transaction);
-                Miratix.Business.Contabilidad.SucursalInfo sucursal = ((CatalogService<Miratix.Business.Contabilidad.SucursalInfo>)sucursalService).GetDetailFromCache(empresaAdam.IdBranch);
+                Miratix.Business.Contabilidad.SucursalInfo sucursal = sucursalService.GetDetailFromCache(empresaAdam.IdBranch);
 
                 Miratix.Business.Contabilidad.EmpresaService emisorService = new Miratix.Business.Contabilidad.EmpresaService(this.SessionID, this.Connection, this.Transaction);
-                Miratix.Business.Contabilidad.EmpresaInfo emisor = ((CatalogService<Miratix.Business.Contabilidad.EmpresaInfo>)emisorService).GetDetailFromCache(empresaAdam.IdCompany);
+                Miratix.Business.Contabilidad.EmpresaInfo emisor = emisorService.GetDetailFromCache(empresaAdam.IdCompany);
 
                 recibo.IdDivisa = emisor.IdDivisa;
                 recibo.IdCFDSerie = sucursal.IdSerieNomina;
@@ -284,7 +284,7 @@ namespace Miratix.Business.RH
                                 var comprobanteFiscalService = new Miratix.Business.Contabilidad.ComprobanteFiscalService(this.SessionID, this.Connection, this.Transaction);
                                 var comprobante = comprobanteFiscalService.GetDetail(reciboNomina1.IdComprobante);
                                 recibo.Relaciones = new ReciboNominaInfo.RelaccionesCollection();
-                                recibo.Relaciones.Add((string)comprobante.Identity, (DateTime)comprobante.FechaSys, comprobante.TimbreFiscal.UUID);
+                                recibo.Relaciones.Add(comprobante.Identity, comprobante.FechaSys, comprobante.TimbreFiscal.UUID);
                                 reciboNominaService1.CancelarTimbrarRecibo(reciboNomina1);
                             }
                         }
@@ -326,7 +326,7 @@ namespace Miratix.Business.RH
                     .Select(r => r["Codigo"].ToString()).DefaultIfEmpty("99").Single();
 
                 var bancoService = new Miratix.Business.Contabilidad.BancoService(this.SessionID, this.Connection, this.Transaction);
-                var banco = ((CatalogService<Miratix.Business.Contabilidad.BancoInfo>)bancoService).GetDetailFromCache(empresaAdam.Banco);
+                var banco = bancoService.GetDetailFromCache(empresaAdam.Banco);
 
                 //Recibo
                 recibo.TipoNomina = (periodicidadPago == "99") ? "E" : "O";

@@ -118,7 +118,7 @@ namespace Miratix.Business.RH
             recibo.IdDivisa = (Int32)DocInfo["IdDivisa"];
             recibo.TipoCambio = (Decimal)DocInfo["TipoCambio"];
             if (DocInfo["IdDocumento"]!= DBNull.Value)
-                recibo.IdDocumento = (String)DocInfo["IdDocumento"].ToString();
+                recibo.IdDocumento = DocInfo["IdDocumento"].ToString();
             if (DocInfo["FechaDocumento"] != DBNull.Value)
                 recibo.FechaDocumento = (DateTime)DocInfo["FechaDocumento"];
             recibo.IdCFDSerie = (Int32)DocInfo["IdCFDSerie"];

@@ -149,11 +149,11 @@ namespace Miratix.Business.Tesoreria
         }
 
         public CuentaPorPagarService(Guid sessionID, IDbConnection connection)
-            : this(sessionID, connection, (IDbTransaction)null)
+            : this(sessionID, connection, null)
         { }
 
         public CuentaPorPagarService(Guid sessionID)
-            : this(sessionID, (IDbConnection)null)
+            : this(sessionID, null)
         { }
 
         internal CuentaPorPagarService()

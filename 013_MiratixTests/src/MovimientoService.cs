@@ -61,9 +61,9 @@ namespace Miratix.Tests
             // The line is linked to its header through the header's Identity.
             updateDetail.Parameters.Add("@IdMovimientoTit", DbType.String).Value = info.Identity;
             updateDetail.Parameters.Add("@FechaSys", DbType.DateTime).Value = info.FechaSys;
-            updateDetail.Parameters.Add("@Articulo", DbType.String).Value = ((MovimientoDetail)docDetail).Articulo;
-            updateDetail.Parameters.Add("@Unidad", DbType.String).Value = ((MovimientoDetail)docDetail).Unidad;
-            updateDetail.Parameters.Add("@Cantidad", DbType.Decimal).Value = ((MovimientoDetail)docDetail).Cantidad;
+            updateDetail.Parameters.Add("@Articulo", DbType.String).Value = docDetail.Articulo;
+            updateDetail.Parameters.Add("@Unidad", DbType.String).Value = docDetail.Unidad;
+            updateDetail.Parameters.Add("@Cantidad", DbType.Decimal).Value = docDetail.Cantidad;
 
             updateDetail.Execute();
         }

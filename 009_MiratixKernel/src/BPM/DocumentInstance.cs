@@ -406,7 +406,7 @@ namespace Miratix.Kernel.BPM
         public string GetJSON()
         {
             // Serializes Nodes, not ContenidoJson.
-            return JsonConvert.SerializeObject((object)this.Nodes);
+            return JsonConvert.SerializeObject(this.Nodes);
         }
     }
 }

@@ -30,7 +30,7 @@ namespace Miratix.Kernel.Business
             // Every method below reconfigures this single service instance and the facade's
             // Connection and Transaction fields per call, so one facade instance should not serve
             // two calls at the same time.
-            this.Service = (service)svc;
+            this.Service = svc;
         }
 
         /// <summary>
@@ -793,7 +793,7 @@ namespace Miratix.Kernel.Business
                 this.Service.SessionID = sessionID;
                 this.Service.Connection = this.Connection;
 
-                ISearchableService searchService = (ISearchableService)this.Service;
+                ISearchableService searchService = this.Service;
                 // Keyword search scoped to one branch; matching rules belong to the service.
                 data = searchService.Search(idBranch, keyword);
             }

@@ -128,7 +128,7 @@ namespace Miratix.Kernel.Business
                 SPLogUpdate.Parameters.Add("@Entidad", DbType.String).Value = this.EntityName;
                 // UserUpdate comes from the record as reloaded after the save, not from the
                 // session.
-                SPLogUpdate.Parameters.Add("@IdUsuario", DbType.Int32).Value = (int)info.UserUpdate;
+                SPLogUpdate.Parameters.Add("@IdUsuario", DbType.Int32).Value = info.UserUpdate;
                 SPLogUpdate.Parameters.Add("@Datos", DbType.String).Value = jsonData;
                 SPLogUpdate.Execute();
             }

@@ -418,7 +418,7 @@ namespace Miratix.Kernel.Business
 
 				// A direct cast: a service that does not implement ISearchableService throws
 				// InvalidCastException, which HandlException then receives.
-				ISearchableService searchable = (ISearchableService)Service;
+				ISearchableService searchable = Service;
 				table = searchable.GetSearchStructure();
 			}
 			catch (Exception exc)
@@ -476,7 +476,7 @@ namespace Miratix.Kernel.Business
 				Service.SessionID = sessionID;
 				Service.Connection = Connection;
 
-				ISearchableService searchable = (ISearchableService)Service;
+				ISearchableService searchable = Service;
 				nPages = searchable.GetNumberOfPages(idBranch, conditions);
 			}
 			catch (Exception exc)
@@ -504,7 +504,7 @@ namespace Miratix.Kernel.Business
 				Service.SessionID = sessionID;
 				Service.Connection = Connection;
 
-				ISearchableService searchable = (ISearchableService)Service;
+				ISearchableService searchable = Service;
 				records = searchable.GetTotalRecords(idBranch, conditions);
 			}
 			catch (Exception exc)
@@ -561,7 +561,7 @@ namespace Miratix.Kernel.Business
 				Service.SessionID = sessionID;
 				Service.Connection = Connection;
 
-				ISearchableService searchable = (ISearchableService)Service;
+				ISearchableService searchable = Service;
 				table = searchable.Search(idBranch, conditions,sortOrder,page,pageSize);
 			}
 			catch (Exception exc)
@@ -592,7 +592,7 @@ namespace Miratix.Kernel.Business
 				Service.SessionID = sessionID;
 				Service.Connection = Connection;
 
-				ISearchableService searchable = (ISearchableService)Service;
+				ISearchableService searchable = Service;
 				table = searchable.Search(idBranch, conditions,sortOrder);
 			}
 			catch (Exception exc)

@@ -198,16 +198,16 @@ namespace Miratix.Kernel.Business
 			{
                 JObject root = JObject.Parse(json);
 
-				if(((object)root["_ID"]).ToString().Trim() == string.Empty)
+				if(root["_ID"].ToString().Trim() == string.Empty)
 					info.ID = System.Guid.Empty;
 				else
-					info.ID = Guid.Parse(((object)root["_ID"]).ToString());
+					info.ID = Guid.Parse(root["_ID"].ToString());
 
-				info.Owner = ((object)root["Owner"]).ToString();
-				info.ContentType = ((object)root["ContentType"]).ToString();
-				info.Extension = ((object)root["Extension"]).ToString();
-				info.FileUri = ((object)root["FileUri"]).ToString();				
-				info.Content = DecodeContent(((object)root["Content"]).ToString());				
+				info.Owner = root["Owner"].ToString();
+				info.ContentType = root["ContentType"].ToString();
+				info.Extension = root["Extension"].ToString();
+				info.FileUri = root["FileUri"].ToString();				
+				info.Content = DecodeContent(root["Content"].ToString());				
 			}
 			catch (Exception ex)
 			{
@@ -441,7 +441,7 @@ namespace Miratix.Kernel.Business
                 success = zip.UnlockComponent("CHILKAT_UNLOCK_CODE");
                 if (success == true)
                 {
-                    success = zip.OpenFromMemory((byte[])zipFile.Content);
+                    success = zip.OpenFromMemory(zipFile.Content);
                     if (success == true)
                     {
                         ZipEntry firstMatch = zip.FirstMatchingEntry(match);
@@ -483,7 +483,7 @@ namespace Miratix.Kernel.Business
             success = zip.UnlockComponent("CHILKAT_UNLOCK_CODE");
             if (success == true)
             {
-                success = zip.OpenFromMemory((byte[])zipFile.Content);
+                success = zip.OpenFromMemory(zipFile.Content);
                 if (success == true)
                 {
                     foreach (string m in match)

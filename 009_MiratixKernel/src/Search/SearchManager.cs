@@ -447,7 +447,7 @@ namespace Miratix.Kernel.Search
 
                 SetSearchParameters(sentence, conditions);
 
-                return (int)(((int)sentence.GetScalar() + DataServices.PageSize() - 1) / DataServices.PageSize());
+                return ((int)sentence.GetScalar() + DataServices.PageSize() - 1) / DataServices.PageSize();
             }
             catch (Exception e)
             {

@@ -40,7 +40,7 @@ namespace Miratix.Kernel.Serialization
             // DateTime.MinValue is left unshifted so an empty date keeps its value instead of
             // being pushed by the offset.
             if (date > new DateTime(1, 1, 1))
-                date = date.AddHours((double)TimezoneOffset);
+                date = date.AddHours(TimezoneOffset);
             // Example: 1970-01-02 00:00 with offset -5 becomes 1970-01-01 19:00, which is written
             // as 68400000.
             TimeSpan ts = date.Subtract(startDate);
@@ -57,7 +57,7 @@ namespace Miratix.Kernel.Serialization
             TimeSpan ts = TimeSpan.FromMilliseconds(milliseconds);
             DateTime date = startDate.Add(ts);
             if (date > new DateTime(1, 1, 1))
-                date = date.AddHours((double)(TimezoneOffset * -1));
+                date = date.AddHours(TimezoneOffset * -1);
             return date;
         }
 
@@ -70,7 +70,7 @@ namespace Miratix.Kernel.Serialization
         {
             TimeSpan ts = TimeSpan.FromMilliseconds(System.Convert.ToDouble(milliseconds));
             // Subtracts the offset, as the session overload below does.
-            return startDate.Add(ts).AddHours((double)(timezoneOffset * -1));
+            return startDate.Add(ts).AddHours(timezoneOffset * -1);
         }
         public static DateTime GetDate(Int64 milliseconds, Guid sessionID)
         {
@@ -78,7 +78,7 @@ namespace Miratix.Kernel.Serialization
             Security.SessionInfo sessionInfo = Server.Sessions[sessionID];
             DateTime date = startDate.Add(ts);
             if (date > new DateTime(1, 1, 1))
-                date = date.AddHours((double)(sessionInfo.TimezoneOffset * -1));
+                date = date.AddHours(sessionInfo.TimezoneOffset * -1);
             return date;
         }
 
@@ -87,14 +87,14 @@ namespace Miratix.Kernel.Serialization
             Security.SessionInfo sessionInfo = Server.Sessions[sessionID];
             // As in WriteJson, MinValue is left unshifted so an empty date keeps its value.
             if (date > new DateTime(1, 1, 1))
-                date = date.AddHours((double)sessionInfo.TimezoneOffset);
+                date = date.AddHours(sessionInfo.TimezoneOffset);
             TimeSpan ts = date.Subtract(startDate);
             return Convert.ToInt64(ts.TotalMilliseconds);
         }
         public static Int64 GetMilliseconds(DateTime date, int timezoneOffset)
         {
             if (date > new DateTime(1, 1, 1))
-                date = date.AddHours((double)timezoneOffset);
+                date = date.AddHours(timezoneOffset);
             TimeSpan ts = date.Subtract(startDate);
             return Convert.ToInt64(ts.TotalMilliseconds);
         }

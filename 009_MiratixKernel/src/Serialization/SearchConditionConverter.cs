@@ -37,7 +37,7 @@ namespace Miratix.Kernel.Serialization
                             // Takes the next token's value as-is, so a nested object or array
                             // under value is not read whole.
                             reader.Read();
-                            sc.Value = (object)reader.Value;
+                            sc.Value = reader.Value;
                             // The date is converted to UTC only when valueType came earlier in the
                             // JSON; if value comes first it stays as read.
                             if (sc.ValueType != null && sc.ValueType == typeof(DateTime))

@@ -128,8 +128,8 @@ namespace Miratix.Web.Controllers.Kernel
                 }
                 else
                 {
-                    result.TotalRows = this.Facade.GetTotalRecords(this.SessionID, idBranch, (SearchConditionCollection)null);
-                    result.Rows = this.Facade.Search(this.SessionID, idBranch, (SearchConditionCollection)null, (SortOrderCollection)null);
+                    result.TotalRows = this.Facade.GetTotalRecords(this.SessionID, idBranch, null);
+                    result.Rows = this.Facade.Search(this.SessionID, idBranch, null, null);
                 }
                 return result;
             }

@@ -111,12 +111,12 @@ namespace Miratix.Web.Controllers.Kernel
                 filter_Draft.ID = 1;
                 filter_Draft.Tag = "STATUS";
                 filter_Draft.Name = "Borradores";
-                filter_Draft.RowCount = all.Count(r => (int)r["IdStatus"] == (int)DocumentStatus.BORRADOR);
+                filter_Draft.RowCount = all.Count(r => (int)r["IdStatus"] == DocumentStatus.BORRADOR);
                 result.FilterGroups.Add(filter_Draft);
                 
                 // Grupos de Pasos
                 var filterGroups_Step = from r in all
-                    where (int)r["IdStatus"] == (int)DocumentStatus.ACTIVO
+                    where (int)r["IdStatus"] == DocumentStatus.ACTIVO
                     group r by new {IdWorkflowStep = (int)r["IdWorkflowStep"], WorkflowStep = r["WorkflowStep"].ToString()} into Group
                     select new {IdWorkflowStep = Group.Key.IdWorkflowStep, WorkflowStep = Group.Key.WorkflowStep, Cantidad = Group.Count(), Rows = Group.ToList()};
 

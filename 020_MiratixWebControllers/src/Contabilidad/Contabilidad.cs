@@ -296,7 +296,7 @@ namespace Miratix.Web.Controllers.Contabilidad
             {
                 if (nestedProp.DeclaringType.IsGenericType && typeof(List<>) == nestedProp.DeclaringType.GetGenericTypeDefinition())
                 {
-                    Type tupleElementType = ((System.Collections.IEnumerable)nestedProp.DeclaringType.GetGenericArguments()).Cast<System.Type>().FirstOrDefault();
+                    Type tupleElementType = nestedProp.DeclaringType.GetGenericArguments().Cast<System.Type>().FirstOrDefault();
                     if (tupleElementType != null)
                     {
                         lst.AddRange(LoadElements(tupleElementType, basePath));

@@ -46,11 +46,11 @@ namespace Miratix.Business.RH.Catalogos.Services
             }
 
             public ConsultaAsistenciaEmpleado(Guid sessionID, IDbConnection connection)
-                : this(sessionID, connection, (IDbTransaction)null)
+                : this(sessionID, connection, null)
             { }
 
             public ConsultaAsistenciaEmpleado(Guid sessionID)
-                : this(sessionID, (IDbConnection)null)
+                : this(sessionID, null)
             { }
 
             /// <summary>
