@@ -167,7 +167,7 @@ namespace Miratix.Business.Compras
                         spEntradaRecep.Execute();
 
                         // The receipt is only activated here when it is still at status 1.
-                        if (Recepcion.Status == 1)
+                        if (Recepcion.Status == DocumentStatus.BORRADOR)
                             this.Activate(Recepcion.Identity);
                     }
                 }

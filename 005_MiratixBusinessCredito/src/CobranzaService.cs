@@ -488,7 +488,7 @@ namespace Miratix.Business.Credito
                 ComprobanteFiscalService ComprobanteSvc = new ComprobanteFiscalService(this.SessionID, this.Connection, this.Transaction);
 
                 // Status 0 is rejected here, matching the cancelled-collection message.
-                if (Cobranza.Status == 0)
+                if (Cobranza.Status == DocumentStatus.CANCELADO)
                     throw new BusinessException("No puedes sustituir una cobranza cancelada");
 
                 // A receipt that already has a stamped UUID is cancelled before the replacement is
@@ -1213,7 +1213,7 @@ namespace Miratix.Business.Credito
         public void CancelarAbonarCuentasPorCobrar(CobranzaInfo Cobranza)
         {
             // A collection with status 0 has no credits to reverse.
-            if (Cobranza.Status != 0)
+            if (Cobranza.Status != DocumentStatus.CANCELADO)
             {
                 CobroTipoService CobroSvc = new CobroTipoService(SessionID, Connection, Transaction);
                 CobroTipoInfo CobroInfo = CobroSvc.GetDetailFromCache(Cobranza.IdCobroTipo);
@@ -1276,7 +1276,7 @@ namespace Miratix.Business.Credito
                             Detail.CuentaPorCobrar = CXCsvc.GetDetail(Detail.IdCuentaPorCobrarTit);
 
                             // Paying a receivable with status 0 is rejected.
-                            if (Detail.CuentaPorCobrar.Status == 0)
+                            if (Detail.CuentaPorCobrar.Status == DocumentStatus.CANCELADO)
                                 throw new BusinessException("La cuenta por cobrar que intenta pagar, esta cancelada");
 
                             // Example: Importe 250 on a receivable with Total 1000 gives

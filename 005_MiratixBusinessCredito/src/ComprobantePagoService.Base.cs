@@ -122,7 +122,7 @@ namespace Miratix.Business.Credito
 			comprobanteService.Cancelar(ComprobanteInfo.Identity, true);
 
             //Desactivar el comprobante de pago.
-            if (document.Status == 2)
+            if (document.Status == DocumentStatus.ACTIVO)
                 Deactivate(document.Identity);
         }
 

@@ -317,7 +317,7 @@ namespace Miratix.Business.Credito
                 comprobanteInfo = Update(comprobanteInfo);
 
                 //Activar el comprobante de pago.
-                if (comprobanteInfo.Status == 1)
+                if (comprobanteInfo.Status == DocumentStatus.BORRADOR)
                     Activate(comprobanteInfo.Identity);
 
                 //Actualizar comprobante de Pago en el documento de Cobranza.

@@ -177,7 +177,7 @@ namespace Miratix.Business.Credito
                     throw new BusinessException("La cuenta por cobrar " + CxC.Identity + " no tiene asignada una serie de facturación.");
 
                 // Only receivables in status 1 are activated after invoicing.
-                if (CxC.Status == 1) { this.Activate(CxC.Identity); }
+                if (CxC.Status == DocumentStatus.BORRADOR) { this.Activate(CxC.Identity); }
                 return Factura;
             }
             catch (Exception ex)
@@ -349,7 +349,7 @@ namespace Miratix.Business.Credito
 
                 Miratix.Business.Contabilidad.ComprobanteFiscalService csrv = new Miratix.Business.Contabilidad.ComprobanteFiscalService(this.SessionID, this.Connection, this.Transaction);
 
-                if (CxC.Status == 0)
+                if (CxC.Status == DocumentStatus.CANCELADO)
                     throw new BusinessException("No puedes sustituir una cuenta por pagar cancelada");
 
                 /// Fijar si ya fue timbrado solo se quiere regenerar
@@ -1536,7 +1536,7 @@ namespace Miratix.Business.Credito
                     CuentaPorCobrarInfo CXC = this.GetDetail(Documento);
                     // Only active receivables are processed, so a repeated notification for an
                     // already deactivated one has no effect.
-                    if (CXC.Status > 0)
+                    if (CXC.Status > DocumentStatus.CANCELADO)
                     {
                         if (CXC.IdFactura != string.Empty)
                         {

@@ -259,7 +259,7 @@ namespace Miratix.Business.Distribucion
                 {
                     // A cancelled load is ignored, and a new load is built for the order as if
                     // none existed.
-                    if (item.Status == 0)   // Cancelado
+                    if (item.Status == DocumentStatus.CANCELADO)   // Cancelado
                     {
                         item = null;
                     }
@@ -267,7 +267,7 @@ namespace Miratix.Business.Distribucion
                     {
                         this.ApartarTraspaso(item, pedido.Identity);
                         // Only a draft load can be saved; an active one already holds its transfers.
-                        if (item.Status == 1)
+                        if (item.Status == DocumentStatus.BORRADOR)
                             item = this.Update(item);
                     }
                 }
@@ -327,7 +327,7 @@ namespace Miratix.Business.Distribucion
                 {
                     // ApartarPedido never returns a cancelled load, so this check fires only when
                     // an existing cancelled load was found above.
-                    if (item.Status == 0)   // Cancelado
+                    if (item.Status == DocumentStatus.CANCELADO)   // Cancelado
                     {
                         throw new BusinessException("La carga del pedido [" + pedido.Identity + "] se encuentra cancelada");
                     }
@@ -359,7 +359,7 @@ namespace Miratix.Business.Distribucion
 
                 if (item != null)
                 {
-                    if (item.Status == 0)   // Cancelado
+                    if (item.Status == DocumentStatus.CANCELADO)   // Cancelado
                     {
                         throw new BusinessException("La carga del pedido [" + pedido.Identity + "] se encuentra cancelada");
                     }
@@ -392,7 +392,7 @@ namespace Miratix.Business.Distribucion
 
                 if (item != null)
                 {
-                    if (item.Status == 0)   // Cancelado
+                    if (item.Status == DocumentStatus.CANCELADO)   // Cancelado
                     {
                         item = null;
                     }
@@ -400,7 +400,7 @@ namespace Miratix.Business.Distribucion
                     {
                         this.ApartarTraspaso(item, vale.Identity);
                         // Only a draft load can be saved; an active one already holds its transfers.
-                        if (item.Status == 1)
+                        if (item.Status == DocumentStatus.BORRADOR)
                             item = this.Update(item);
                     }
                 }
@@ -454,7 +454,7 @@ namespace Miratix.Business.Distribucion
 
                 if (item != null)
                 {
-                    if (item.Status == 0)   // Cancelado
+                    if (item.Status == DocumentStatus.CANCELADO)   // Cancelado
                     {
                         throw new BusinessException("La carga del vale [" + vale.Identity + "] se encuentra cancelada");
                     }
@@ -485,7 +485,7 @@ namespace Miratix.Business.Distribucion
 
                 if (item != null)
                 {
-                    if (item.Status == 0)   // Cancelado
+                    if (item.Status == DocumentStatus.CANCELADO)   // Cancelado
                     {
                         throw new BusinessException("La carga del vale [" + vale.Identity + "] se encuentra cancelada");
                     }
@@ -549,7 +549,7 @@ namespace Miratix.Business.Distribucion
                         var pedido = pedidoService.GetDetail(idDocumento);
                         // Status 2 is treated as active. The order moves forward only when its
                         // next workflow step is tagged "APPLY", which means it is still reserved.
-                        if (pedido.Status == 2)  // Activo
+                        if (pedido.Status == DocumentStatus.ACTIVO)  // Activo
                         {
                             if (pedido.CurrentStep.NextStep.Tag == "APPLY")
                             {   // Apartado
@@ -589,7 +589,7 @@ namespace Miratix.Business.Distribucion
                         var pedido = pedidoService.GetDetail(idDocumento);
                         // Reversing needs the current step to be "APPLY". The order then moves
                         // back one workflow step.
-                        if (pedido.Status == 2)  // Activo
+                        if (pedido.Status == DocumentStatus.ACTIVO)  // Activo
                         {
                             if (pedido.CurrentStep.Tag == "APPLY")
                             {   // Aplicado
@@ -799,7 +799,7 @@ namespace Miratix.Business.Distribucion
                         var traspaso = TraspasoSvc.GetDetail(item.IdTraspaso);
                         // A cancelled transfer stops the whole call. Transfers handled before it
                         // in this loop stay applied within the current transaction.
-                        if (traspaso.Status == 0)
+                        if (traspaso.Status == DocumentStatus.CANCELADO)
                             throw new BusinessException("El traspaso del documento [" + item.IdDocumento + "] se encuentra cancelado");
                         // A time at or before 1900-01-01 means the step has not happened yet.
                         // Apply and load are each skipped once done, so repeated calls do nothing
@@ -817,7 +817,7 @@ namespace Miratix.Business.Distribucion
                 {
                     var TraspasoSvc = new Inventario.TraspasoService(this.SessionID, this.Connection, this.Transaction);
                     var traspaso = TraspasoSvc.GetDetail(cargaFisica.IdTraspaso);
-                    if (traspaso.Status == 0)
+                    if (traspaso.Status == DocumentStatus.CANCELADO)
                         throw new BusinessException("El traspaso del documento [" + cargaFisica.Identity + "] se encuentra cancelado");
                     if (traspaso.HoraAplicado <= new DateTime(1900, 1, 1))
                         TraspasoSvc.Aplicar(traspaso.Identity);
@@ -849,7 +849,7 @@ namespace Miratix.Business.Distribucion
                     {
                         var TraspasoSvc = new Inventario.TraspasoService(this.SessionID, this.Connection, this.Transaction);
                         var traspaso = TraspasoSvc.GetDetail(item.IdTraspaso);
-                        if (traspaso.Status == 0)
+                        if (traspaso.Status == DocumentStatus.CANCELADO)
                             throw new BusinessException("El traspaso del documento [" + item.IdDocumento + "] se encuentra cancelado");
                         // The transfer's effect is reversed first. Then its load time is cleared
                         // with null, but only if the transfer was marked as loaded.
@@ -866,7 +866,7 @@ namespace Miratix.Business.Distribucion
                     {
                         var TraspasoSvc = new Inventario.TraspasoService(this.SessionID, this.Connection, this.Transaction);
                         var traspaso = TraspasoSvc.GetDetail(cargaFisica.IdTraspaso);
-                        if (traspaso.Status == 0)
+                        if (traspaso.Status == DocumentStatus.CANCELADO)
                             throw new BusinessException("El traspaso del documento [" + cargaFisica.Identity + "] se encuentra cancelado");
                         TraspasoSvc.CancelarAfectacion(traspaso.Identity);
                         if (traspaso.HoraCarga > new DateTime(1900, 1, 1))

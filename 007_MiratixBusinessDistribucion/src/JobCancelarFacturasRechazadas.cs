@@ -175,7 +175,7 @@ namespace Miratix.Business.Distribucion
                             // Cancels only receivables in status 2. The tax document is cancelled
                             // before the applied amounts are undone and the receivable is
                             // deactivated; the credit documents and the success log come after.
-                            if ((cxc.Status == 2) & (continuar))
+                            if ((cxc.Status == DocumentStatus.ACTIVO) & (continuar))
                             {
                                 var compService = new ComprobanteCancelacionService(Session.SessionID, conn, transaction);
 

@@ -59,7 +59,7 @@ namespace Miratix.Business.Inventario
                 entrada = this.GetDetail(idEntrada);
                 // Only a receipt with a status above zero is reversed through EntradaAplicarCNL. A
                 // receipt with status zero or below is left untouched and no error is raised.
-                if( entrada.Status > 0 )
+                if( entrada.Status > DocumentStatus.CANCELADO )
                 {
                     StoredProcedure spCancelar = new StoredProcedure("Inventory", "EntradaAplicarCNL", Connection, Transaction);
                     spCancelar.Parameters.Add( "@ID", DbType.String ).Value = idEntrada;

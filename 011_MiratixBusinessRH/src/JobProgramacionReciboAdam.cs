@@ -25,7 +25,7 @@ namespace Miratix.Business.RH
                 var programacion = programacionService.GetDetail(job.Reference);
 
                 // Status 0 means the schedule is inactive, and the job exits without work.
-                if (programacion.Status == 0)
+                if (programacion.Status == DocumentStatus.CANCELADO)
                     return;
 
                 // Type "R" generates, stamps, sends or cancels receipts per employee. Any other
@@ -39,7 +39,7 @@ namespace Miratix.Business.RH
 
                     // Only on the first pass with status 1 is the receipt count stored and the
                     // schedule activated.
-                    if (programacion.Status == 1)
+                    if (programacion.Status == DocumentStatus.BORRADOR)
                     {
                         programacion.Recibos = dtTit.Rows.Count;
                         programacionService.Update(programacion);
@@ -111,7 +111,7 @@ namespace Miratix.Business.RH
                                 }
                             }
                         //Si ya existe el recibo no se genera
-                        if ((iRecibo == null || iRecibo.Status == 0) && programacion.Generar)
+                        if ((iRecibo == null || iRecibo.Status == DocumentStatus.CANCELADO) && programacion.Generar)
                             {
                                 // A generation failure is logged with step "G". iRecibo then keeps
                                 // its previous value, possibly null, and the later steps depend on
@@ -158,7 +158,7 @@ namespace Miratix.Business.RH
                                 try
                                 {
                                     // Only receipts with a nonzero status are cancelled.
-                                    if (iRecibo.Status != 0)
+                                    if (iRecibo.Status != DocumentStatus.CANCELADO)
                                         reciboSvc.CancelarRecibo(job.Session.SessionID, iRecibo.Identity);
                                 }
                                 catch (Exception ex)

@@ -73,7 +73,7 @@ namespace Miratix.Business.Tesoreria
             cpp = cppSrv.GetDetail(idCuentaPorPagarTit);
 
             // Status 0 counts as inactive; any other value counts as active.
-            return (cpp.Status != 0);
+            return (cpp.Status != DocumentStatus.CANCELADO);
         }
 
         #endregion

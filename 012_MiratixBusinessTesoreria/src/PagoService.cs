@@ -378,7 +378,7 @@ namespace Miratix.Business.Tesoreria
                             Detail.CuentaPorPagar = CXPsvc.GetDetail(Detail.IdCuentaPorPagar);
                             // Status 0 marks a cancelled payable; paying against one stops the
                             // whole update before anything is written.
-                            if (Detail.CuentaPorPagar.Status == 0)
+                            if (Detail.CuentaPorPagar.Status == DocumentStatus.CANCELADO)
                                 throw new BusinessException("La cuenta por pagar que intenta pagar, esta cancelada");
                             //Los impuestos fueron recalculados, se debe modificar la proporción para mantener
                             //la misma base que las otras partidas
@@ -552,7 +552,7 @@ namespace Miratix.Business.Tesoreria
         {
             // Status 0 skips the loop, so a payment in that state never has its payable credits
             // cancelled here.
-            if (Pago.Status != 0)
+            if (Pago.Status != DocumentStatus.CANCELADO)
             {
                 foreach (PagoDetail PagDet in Pago.Details)
                 {

@@ -119,7 +119,7 @@ namespace Miratix.Business.Ventas
                 sp.Execute();
 
                 // Activar devolucion
-                if (devolucion.Status == 1)
+                if (devolucion.Status == DocumentStatus.BORRADOR)
                     this.Activate(devolucion.Identity);
             }
             catch (Exception e)
@@ -226,7 +226,7 @@ namespace Miratix.Business.Ventas
                     sp.Execute();
 
                     // Activar devolucion
-                    if (devolucion.Status == 1)
+                    if (devolucion.Status == DocumentStatus.BORRADOR)
                         this.Activate(devolucion.Identity);
                 }
 

@@ -130,7 +130,7 @@ namespace Miratix.Business.Ventas
 
 					// Status 1 is activated only after the withdrawal succeeds. A sale in any
 					// other status keeps its status.
-					if(venta.Status == 1) // Si estaba en autorización activarlo
+					if(venta.Status == DocumentStatus.BORRADOR) // Si estaba en autorización activarlo
 					{
 						Activate(venta.Identity);
 					}

@@ -67,7 +67,7 @@ namespace Miratix.Kernel.Business
 			this.FechaCreacion = DateTimeOffset.Now;
             this.FechaAfectacion = DateTimeOffset.Now;
             this.Details = new List<TDetail>();
-            this.Status = 1;
+            this.Status = DocumentStatus.BORRADOR;
             this.CurrentStep = new WorkflowStep();
         }
 

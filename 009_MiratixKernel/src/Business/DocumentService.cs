@@ -216,13 +216,13 @@ namespace Miratix.Kernel.Business
 		{
 			switch (idStatus)
 			{
-				case 0:
+				case DocumentStatus.CANCELADO:
 					return "Cancelado";
-				case 1:
+				case DocumentStatus.BORRADOR:
 					return "Borrador";
-				case 2:
+				case DocumentStatus.ACTIVO:
 					return "Activo";
-				case 3:
+				case DocumentStatus.QUEUED:
 					return "Procesando";
 			}
 			return "N/A";
@@ -713,7 +713,7 @@ namespace Miratix.Kernel.Business
 		{
 			// Only drafts (Status 1) can be edited, and any other status is rejected before
 			// anything is written.
-			if (info.Status != 1)
+			if (info.Status != DocumentStatus.BORRADOR)
 				throw new BusinessException("El documento se encuentra en un estatus que no permite ser editado.");
 
 			// A blank Identity marks a new document, which gets today's UTC date as FechaSys.
@@ -806,7 +806,7 @@ namespace Miratix.Kernel.Business
                 unprocessed.FechaSys = DateTime.UtcNow.Date;
                 unprocessed.FechaCreacion = DateTimeOffset.Now;
                 unprocessed.FechaAfectacion = DateTimeOffset.Now;
-                unprocessed.Status = 1;
+                unprocessed.Status = DocumentStatus.BORRADOR;
                 unprocessed.StatusDescription = string.Empty;
                 unprocessed.CurrentStep = null;
                 unprocessed.UserUpdate = Session.User.Identity;
@@ -1121,9 +1121,9 @@ namespace Miratix.Kernel.Business
             try
             {
                 TDocument Document = GetDetail(documentID);
-                if (Document.Status == 0)
+                if (Document.Status == DocumentStatus.CANCELADO)
                     throw new BusinessException("El documento ya está cancelado.");
-                if (Document.Status == 1)
+                if (Document.Status == DocumentStatus.BORRADOR)
                     throw new BusinessException("El documento es un borrador.");
 
                 DocumentTypeService service = new DocumentTypeService(SessionID, Connection, Transaction);
@@ -1264,13 +1264,13 @@ namespace Miratix.Kernel.Business
 			{
 				// Drafts and cancelled documents get one group each, with workflow step 0. Active
 				// ones are grouped by their workflow step below.
-				dvRows = new DataView(rows, "IdStatus=" + 1, string.Empty, DataViewRowState.CurrentRows);
-				AddFilterGroup(rows, tbl, 1, 0, string.Empty, dvRows.Count);
-				dvRows = new DataView(rows, "IdStatus=" + 0, string.Empty, DataViewRowState.CurrentRows);
-				AddFilterGroup(rows, tbl, 0, 0, string.Empty, dvRows.Count);
+				dvRows = new DataView(rows, "IdStatus=" + DocumentStatus.BORRADOR, string.Empty, DataViewRowState.CurrentRows);
+				AddFilterGroup(rows, tbl, DocumentStatus.BORRADOR, 0, string.Empty, dvRows.Count);
+				dvRows = new DataView(rows, "IdStatus=" + DocumentStatus.CANCELADO, string.Empty, DataViewRowState.CurrentRows);
+				AddFilterGroup(rows, tbl, DocumentStatus.CANCELADO, 0, string.Empty, dvRows.Count);
 
 				var Groups = from r in rows.AsEnumerable()
-							 where (int)r["IdStatus"] == 2
+							 where (int)r["IdStatus"] == DocumentStatus.ACTIVO
 							 group r by (int)r["IdWorkflowStep"] into g
 							 select new { IdWorkfowStep = g.Key, Rows = g };
 
@@ -1281,7 +1281,7 @@ namespace Miratix.Kernel.Business
 					// its first row.
 					if (g.Rows.Count() > 0)
 						descrip = g.Rows.First()["WorkflowStep"].ToString();
-					AddFilterGroup(rows, tbl, 2, g.IdWorkfowStep, descrip, g.Rows.Count());
+					AddFilterGroup(rows, tbl, DocumentStatus.ACTIVO, g.IdWorkfowStep, descrip, g.Rows.Count());
 				}
 			}
 			catch (Exception ex)

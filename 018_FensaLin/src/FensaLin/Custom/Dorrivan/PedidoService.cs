@@ -873,7 +873,7 @@ namespace FensaLin.Custom.Dorrivan
                 CuentaPorCobrarService cxcService = new CuentaPorCobrarService(this.SessionID, this.Connection, this.Transaction);
 
                 // Aplicar la cuenta por cobrar si está en captura
-                if (CxC.Status == 1)
+                if (CxC.Status == DocumentStatus.BORRADOR)
                 {
                     Dictionary<string, object> args = null;
                     if (nuevaFechaEdoCuenta.HasValue)
@@ -1419,7 +1419,7 @@ namespace FensaLin.Custom.Dorrivan
                 CuentaPorCobrarInfo cxcInfo = cxcService.GetDetail(idCuentaPorCobrar);
                 // Receivables with status 0 or lower are left unchanged. The invoice is cancelled
                 // only when one is linked.
-                if (cxcInfo.Status > 0)
+                if (cxcInfo.Status > DocumentStatus.CANCELADO)
                 {
                     if (cxcInfo.IdFactura != string.Empty)
                     {
