@@ -20,14 +20,14 @@ namespace Miratix.Business.Mantenimiento
         {
             base.ValidateSession(sessionID);
 
-            DataTable tipoMotor = new DataTable();
+            DataTable tiposServicio = new DataTable();
 
             try
             {
                 Connection = DataServices.OpenConnection();
                 Service = new TipoServicioService(sessionID, Connection);
 
-                tipoMotor = Service.LoadList();
+                tiposServicio = Service.LoadList();
 
             }
             catch (Exception ex)
@@ -38,7 +38,7 @@ namespace Miratix.Business.Mantenimiento
             {
                 DataServices.CloseConnection(Connection);
             }
-            return tipoMotor;
+            return tiposServicio;
         }
 
         /// <summary>
@@ -49,14 +49,14 @@ namespace Miratix.Business.Mantenimiento
 
             base.ValidateSession(sessionID);
 
-            DataTable tipoMotor = new DataTable();
+            DataTable accesos = new DataTable();
 
             try
             {
                 base.Connection = DataServices.OpenConnection();
                 Service = new TipoServicioService(sessionID, Connection);
 
-                tipoMotor = Service.LoadTipoServicioAccess(idTipoServicio);
+                accesos = Service.LoadTipoServicioAccess(idTipoServicio);
 
             }
             catch (Exception ex)
@@ -67,7 +67,7 @@ namespace Miratix.Business.Mantenimiento
             {
                 DataServices.CloseConnection(Connection);
             }
-            return tipoMotor;
+            return accesos;
         }
 
         /// <summary>

@@ -17,15 +17,14 @@ namespace Miratix.Business.Mantenimiento
         {
             base.ValidateSession(sessionID);
 
-            DataTable tipoMotor = new DataTable();
+            DataTable tiposTransmision = new DataTable();
 
             try
             {
                 Connection = DataServices.OpenConnection();
                 Service = new TipoTransmisionService(sessionID, Connection);
 
-                // Called without a cast, unlike the sibling facades.
-                tipoMotor = Service.LoadList(idEmpresa);
+                tiposTransmision = Service.LoadList(idEmpresa);
 
             }
             catch (Exception ex)
@@ -37,7 +36,7 @@ namespace Miratix.Business.Mantenimiento
                 // Always closes the connection opened above.
                 DataServices.CloseConnection(Connection);
             }
-            return tipoMotor;
+            return tiposTransmision;
         }
 
          public TipoTransmisionFacade()
