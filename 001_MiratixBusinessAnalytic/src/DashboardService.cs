@@ -251,8 +251,7 @@ namespace Miratix.Business.Analytic
 
             if (isNew)
             {
-                // The creator gets access to the new dashboard. This assumes Session.User is a
-                // CatalogInfo, otherwise the cast throws.
+                // The creator gets access to the new dashboard.
                 UpdateUsuarioDashboard(this.Session.User.Identity, RetDashboard.Identity, true);
             }
 

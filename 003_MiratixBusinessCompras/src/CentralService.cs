@@ -25,8 +25,6 @@ namespace Miratix.Business.Compras
             try
             {
                 FunctionSQL functionSQL = new FunctionSQL("Purchasing", "fxSecurityContext", Connection);
-                // Casts the session user to CatalogInfo; a user object of another type throws
-                // InvalidCastException before the query runs.
                 functionSQL.Parameters.Add("@IdUsuario", DbType.Int32).Value = base.Session.User.Identity;
                 functionSQL.Parameters.Add("@IdEmpresa", DbType.Int32).Value = IdEmpresa;
                 table = functionSQL.GetTable();

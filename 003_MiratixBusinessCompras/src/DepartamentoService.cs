@@ -24,17 +24,15 @@ namespace Miratix.Business.Compras
             try
             {               
                 FunctionSQL func = new FunctionSQL("Purchasing", "fxDepartamentosByUser", this.Connection);
-                // The list depends on the logged-in user. Session.User must be a CatalogInfo, or
-                // the cast throws before the function runs and the failure is reported through the
-                // catch below.
+                // The list depends on the logged-in user.
                 func.Parameters.Add("@IdUsuario", DbType.Int32).Value = Session.User.Identity;
                 func.Parameters.Add("@IdSucursal", DbType.Int32).Value = idSucursal;
                 tableMetadata = func.GetTable();
             }
             catch (Exception ex)
             {
-                // Any failure is rethrown as a BusinessException, including the cast of the
-                // session user. The text of the original exception is appended to the message.
+                // Any failure is rethrown as a BusinessException. The text of the original
+                // exception is appended to the message.
                 throw new BusinessException("Error al cargar la lista de departamentos" + ex);
             }
             return tableMetadata;

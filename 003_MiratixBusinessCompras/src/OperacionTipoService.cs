@@ -24,8 +24,7 @@ namespace Miratix.Business.Compras
             DataTable tableMetadata = new DataTable();
             try
             {
-                // The combo source is filtered by branch and the session user. A session user that
-                // is not a CatalogInfo fails the cast and is rethrown as a BusinessException.
+                // The combo source is filtered by branch and the session user.
                 FunctionSQL func = new FunctionSQL("Purchasing", "fxOperacionesTiposCBO", this.Connection);
                 func.Parameters.Add("@IdSucursal", DbType.Int32).Value = idSucursal;
                 func.Parameters.Add("@IdUsuario", DbType.Int32).Value = Session.User.Identity;

@@ -126,8 +126,7 @@ namespace Miratix.Business.Compras
             // unit of work when one is open.
             FunctionSQL sqlSp = new FunctionSQL("Purchasing", "fxProveedoresTiposCBO", Connection, Transaction);
 
-            // The cast throws if Session.User is not a CatalogInfo; the function receives the user
-            // id alongside the branch id.
+            // The function receives the user id alongside the branch id.
             sqlSp.Parameters.Add("@IdUsuario", DbType.Int32).Value = Session.User.Identity;
             sqlSp.Parameters.Add("@IdSucursal", DbType.Int32).Value = idSucursal;
 

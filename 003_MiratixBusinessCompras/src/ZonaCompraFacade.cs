@@ -199,8 +199,6 @@ namespace Miratix.Business.Compras
 
                 Service = new ZonaCompraService(sessionID, Connection, Transaction);
 
-                // Service is typed by the base class, so the cast is needed to reach
-                // GetTotalRecords2.
                 totalRecords = Service.GetTotalRecords2(idBranch, conditions);
             }
             catch (Exception ex)
@@ -227,7 +225,6 @@ namespace Miratix.Business.Compras
 
                 Service = new ZonaCompraService(sessionID, Connection, Transaction);
 
-                // Cast needed for Search2, which the base service type does not expose.
                 dt = Service.Search2(idBranch, conditions, sortOrder, page, pageSize);
             }
             catch (Exception ex)

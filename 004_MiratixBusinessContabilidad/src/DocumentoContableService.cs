@@ -201,8 +201,6 @@ namespace Miratix.Business.Contabilidad
             FunctionSQL function = new FunctionSQL("Accounting", "fxEntidadesSEL", this.Connection, Transaction);
             function.Parameters.Add("@IdDocumentoContable", DbType.Int32).Value = idDocumentoContable;
             DataTable spDoc = function.GetTable();
-            // The cast assumes ToList returns a List of the item type; another collection type
-            // would throw here.
             info.Entidades = DataTableUtils.ToList<EntidadItem>(spDoc);
 
         }

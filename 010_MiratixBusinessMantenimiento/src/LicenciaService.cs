@@ -41,8 +41,6 @@ namespace Miratix.Business.Mantenimiento
                     onStoredProcedure.Parameters.Add("@IdLicencia", DbType.Int32).Value = idLicencia;
                     onStoredProcedure.Parameters.Add("@IdTipoDocumento", DbType.Int32).Value = i.IdTipoDocumeno;
                     onStoredProcedure.Parameters.Add("@Documento", DbType.String).Value = i.Documento;
-                    // The session user is cast to CatalogInfo; a user of another type makes this
-                    // throw.
                     onStoredProcedure.Parameters.Add("@UserUpdate", DbType.Int32).Value = this.Session.User.Identity;
                     onStoredProcedure.Parameters.Add("@PCUpdate", DbType.String).Value = this.Session.WorkStation.ToString();
 

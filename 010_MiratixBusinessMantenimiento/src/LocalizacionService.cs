@@ -69,8 +69,8 @@ namespace Miratix.Business.Mantenimiento
                 // A separate instance on the same session, connection and transaction saves the
                 // node.
                 LocalizacionService localizacionService = new LocalizacionService(this.SessionID, this.Connection, this.Transaction);
-                // The cast makes the call go through the catalog Update, which still dispatches to
-                // this class's override and adds @IdLocalizacionTipo.
+                // The catalog Update dispatches to this class's override, which adds
+                // @IdLocalizacionTipo.
                 node = localizacionService.Update(node);
                 return node;
             }

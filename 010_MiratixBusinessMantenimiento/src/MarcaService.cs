@@ -27,8 +27,6 @@ namespace Miratix.Business.Mantenimiento
                 FunctionSQL fxMarcasSearch = new FunctionSQL("Maintenance", "fxMarcasSearch", Connection, Transaction);
                 fxMarcasSearch.Parameters.Add("@IdBranch", DbType.Int32).Value = idBranch;
                 fxMarcasSearch.Parameters.Add("@Keyword", DbType.String).Value = keyword;
-                // The session user is cast to CatalogInfo to get its identity, so the user object
-                // must derive from CatalogInfo or the cast throws.
                 fxMarcasSearch.Parameters.Add("@IdUsuario", DbType.Int32).Value = Session.User.Identity;
                 fxMarcasSearch.Parameters.Add("@IdServicioTipo", DbType.Int32).Value = idServicioTipo;
 

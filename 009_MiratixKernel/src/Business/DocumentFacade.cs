@@ -416,8 +416,6 @@ namespace Miratix.Kernel.Business
 				Service.SessionID = sessionID;
 				Service.Connection = Connection;
 
-				// A direct cast: a service that does not implement ISearchableService throws
-				// InvalidCastException, which HandlException then receives.
 				ISearchableService searchable = Service;
 				table = searchable.GetSearchStructure();
 			}

@@ -556,8 +556,6 @@ namespace Miratix.Web.Controllers.RH
                 else
                 {
                     Facade = new ChecadorFacade();
-                    // The null casts select the overloads that take condition and order
-                    // collections.
                     searchResult.TotalRows = Facade.GetTotalRecordsAdminChecadores(SessionID, idUsuario, idBranch, null);
                     // With no request body, returns page 1 with 20 rows, unfiltered and unsorted.
                     searchResult.Rows = Facade.SearchAdminChecadores(SessionID, idUsuario, idBranch, null, null, 1, 20);
