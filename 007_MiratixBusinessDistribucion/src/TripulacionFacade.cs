@@ -22,14 +22,14 @@ namespace Miratix.Business.Distribucion
 		{
 			ValidateSession(sessionID);
 
-			List<TripulacionDetail> productos = new List<TripulacionDetail>();
+			List<TripulacionDetail> tripulantes = new List<TripulacionDetail>();
 
 			try
 			{
 				this.Connection = DataServices.OpenConnection();
 				TripulacionService svcService = new TripulacionService(sessionID, this.Connection);
 
-				productos = svcService.DetailNewDocument(tipoTripulacion, idSucursal);
+				tripulantes = svcService.DetailNewDocument(tipoTripulacion, idSucursal);
 			}
 			catch(Exception e)
 			{
@@ -40,7 +40,7 @@ namespace Miratix.Business.Distribucion
 				DataServices.CloseConnection(this.Connection);
 			}
 
-			return productos;
+			return tripulantes;
 		}
 	}
 }
