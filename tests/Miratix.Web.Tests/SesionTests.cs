@@ -24,12 +24,24 @@ namespace Miratix.Web.Tests
         [Fact]
         public void Arranque_AbreLaSesionDelUsuarioDeSistema()
         {
-            using (HttpClient client = host.Factory.CreateClient())
+            using (HttpClient client = host.Entrar())
             {
                 JObject sesion = JObject.Parse(client.GetStringAsync("api/kernel/server/system-session").Result);
 
                 Assert.Equal("system", (string)sesion["user"]["userName"]);
                 Assert.NotEqual(Guid.Empty, (Guid)sesion["sessionID"]);
+                Assert.Equal("http://127.0.0.1:14350/ReportServer",
+                    client.GetStringAsync("api/kernel/server/parameter?path=System/Reports&name=ReportServerUrl").Result);
+            }
+        }
+
+        [Fact]
+        public void Servidor_SinSesionNoDaLaSesionDelSistemaNiSusParametros()
+        {
+            using (HttpClient client = host.Factory.CreateClient())
+            {
+                Assert.False(client.GetAsync("api/kernel/server/system-session").Result.IsSuccessStatusCode);
+                Assert.False(client.GetAsync("api/kernel/server/parameter?path=System/Reports&name=ReportServerUrl").Result.IsSuccessStatusCode);
             }
         }
 

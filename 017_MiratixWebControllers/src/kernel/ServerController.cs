@@ -14,6 +14,7 @@ namespace Miratix.Web.Controllers.Kernel
         {
             try
             {
+                Server.Sessions.Validate(SessionID);
                 string value = Server.Configuration.GetValue(path, name);
                 return value;
             }
@@ -28,6 +29,7 @@ namespace Miratix.Web.Controllers.Kernel
         [Route("system-session")]
         public SessionInfo GetSystemSession()
         {
+            Server.Sessions.Validate(SessionID);
             return Server.SystemSession;
         }
         
