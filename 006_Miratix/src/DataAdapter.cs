@@ -28,6 +28,8 @@ namespace Miratix
                 // SqlConnection nor OleDbConnection, so an unsupported connection fails here.
                 if (selectionCommand != null)
                     source = DataServices.GetConnectionProvider(selectionCommand.Connection);
+                else if (DataServices.Configured)
+                    source = DataServices.Provider();
 
                 // For Oracle or Odbc sources GetDataAdapterObject returns null, and every later
                 // member then fails with a null reference.
