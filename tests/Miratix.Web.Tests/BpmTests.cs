@@ -83,7 +83,13 @@ namespace Miratix.Web.Tests
             return doc;
         }
 
-        private JToken Flujo(int doc)
+        private static JObject Forma(int x)
+        {
+            return new JObject { ["id"] = 0, ["state"] = "ADDED", ["type"] = "basic.Rect",
+                ["position"] = new JObject { ["x"] = x, ["y"] = 0 }, ["size"] = new JObject { ["width"] = 80, ["height"] = 40 } };
+        }
+
+        private JToken Flujo(int doc, bool conOpciones = false)
         {
             var pasos = new JArray();
             foreach (var (n, tag) in new[] { (1, "CAPTURA"), (2, "REVISION"), (3, "CERRADO") })
@@ -91,9 +97,16 @@ namespace Miratix.Web.Tests
                 {
                     ["state"] = "ADDED", ["idWorkflowStep"] = n, ["tag"] = tag, ["statusText"] = tag, ["order"] = n, ["isStart"] = n == 1,
                     ["isEnd"] = n == 3, ["nextStep"] = n < 3 ? new JObject { ["idWorkflowStep"] = n + 1 } : null, ["options"] = new JArray(),
-                    ["stepShape"] = new JObject { ["id"] = 0, ["state"] = "ADDED", ["type"] = "basic.Rect",
-                        ["position"] = new JObject { ["x"] = n * 100, ["y"] = 0 }, ["size"] = new JObject { ["width"] = 80, ["height"] = 40 } }
+                    ["stepShape"] = Forma(n * 100)
                 });
+            if (conOpciones)
+            {
+                // REVISION aprueba hacia CERRADO o rechaza hacia CAPTURA.
+                pasos[1]["hasOptions"] = true;
+                pasos[1]["optionsShape"] = Forma(250);
+                pasos[1]["options"] = new JArray(new JObject { ["tag"] = "APROBAR", ["text"] = "Aprobar", ["nextStep"] = new JObject { ["idWorkflowStep"] = 3 } },
+                                                 new JObject { ["tag"] = "RECHAZAR", ["text"] = "Rechazar", ["nextStep"] = new JObject { ["idWorkflowStep"] = 1 } });
+            }
             Assert.True((bool)Ok(HttpMethod.Post, "workflow/save-workflow?idDocumento=" + doc + "&version=1", pasos));
             return Ok(HttpMethod.Get, "workflow/load-workflow?idDocumento=" + doc + "&version=1");
         }
@@ -176,6 +189,22 @@ namespace Miratix.Web.Tests
 
             JObject otra = (JObject)Ok(HttpMethod.Get, "documentos/create-instance-json?idDocumento=" + doc + "&version=1");
             Assert.Equal("PED" + sufijo + "-000002", (string)Ok(HttpMethod.Post, "documentos/save-instance-json", otra)["folio"]);
+        }
+
+        [Fact]
+        public void Flujo_GuardarOtraVezConservaLasOpcionesDeLosPasosSinCambios()
+        {
+            int doc = Documento("OPC");
+            JToken flujo = Flujo(doc, conOpciones: true);
+            Assert.Equal(2, flujo[1]["options"].Count());
+
+            flujo[2]["state"] = "MODIFIED";
+            flujo[2]["statusText"] = "TERMINADO";
+            Assert.True((bool)Ok(HttpMethod.Post, "workflow/save-workflow?idDocumento=" + doc + "&version=1", flujo));
+
+            JToken leido = Ok(HttpMethod.Get, "workflow/load-workflow?idDocumento=" + doc + "&version=1");
+            Assert.Equal("TERMINADO", (string)leido[2]["statusText"]);
+            Assert.Equal(new[] { "APROBAR", "RECHAZAR" }, leido[1]["options"].Select(o => (string)o["tag"]).OrderBy(t => t));
         }
 
         [Fact]

@@ -385,9 +385,9 @@ namespace Miratix.Kernel.BPM
             //Insertar o actualizar steps
             workflow.FindAll(delegate(WorkflowStep step)
                                  {
-                                    // UNCHANGED steps are skipped entirely, including their
-                                    // options.
-                                    return (step.State == "ADDED" || step.State == "MODIFIED");
+                                    // Los pasos UNCHANGED no se reescriben, pero sus opciones sí:
+                                    // arriba se eliminaron todas las de la versión.
+                                    return (step.State != "DELETED");
                                  }
             ).ForEach(delegate(WorkflowStep step)
             {
@@ -396,7 +396,8 @@ namespace Miratix.Kernel.BPM
 
                // The step is written before its options, and before the self-reference check on
                // its options.
-               SaveStep(idDocumento, version, step);
+               if (step.State == "ADDED" || step.State == "MODIFIED")
+                  SaveStep(idDocumento, version, step);
 
                foreach (WorkflowOption option in step.Options)
                {
