@@ -110,6 +110,46 @@ namespace Miratix.Web.Tests
         }
 
         /// <summary>
+        /// El flujo de un tipo de documento se guarda otra vez con sólo el último paso cambiado: el primero, sin cambios,
+        /// conserva su opción y su actividad.
+        /// </summary>
+        [Fact]
+        public void Flujo_GuardarOtraVezConservaOpcionesYActividadesDePasosSinCambios()
+        {
+            const string Ruta = "api/business/document-type/";
+            JObject tipo = Pedir(HttpMethod.Get, Ruta + "create");
+            tipo["code"] = "TF" + Guid.NewGuid().ToString("N").Substring(0, 6);
+            tipo["nombre"] = "Tipo con flujo";
+            tipo["idCompany"] = 1;
+            tipo["idBranch"] = 1;
+            tipo["activities"] = new JArray(new JObject { ["state"] = "ADDED", ["tag"] = "REVISAR", ["descripcion"] = "Revisar" });
+            tipo = Pedir(HttpMethod.Post, Ruta + "update", tipo);
+            int id = (int)tipo["identity"];
+            Func<int, JObject> forma = x => new JObject { ["type"] = "R", ["position"] = new JObject { ["x"] = x, ["y"] = 0 }, ["size"] = new JObject { ["width"] = 80, ["height"] = 40 } };
+            var pasos = new JArray(
+                new JObject { ["state"] = "ADDED", ["idWorkflowStep"] = 1, ["tag"] = "CAPTURA", ["hasOptions"] = true, ["stepShape"] = forma(0), ["optionsShape"] = forma(50),
+                    ["options"] = new JArray(new JObject { ["tag"] = "ENVIAR", ["text"] = "Enviar", ["nextStep"] = new JObject { ["idWorkflowStep"] = 2 } }),
+                    ["activities"] = new JArray(new JObject { ["id"] = tipo["activities"][0]["id"] }) },
+                new JObject { ["state"] = "ADDED", ["idWorkflowStep"] = 2, ["tag"] = "CERRADO", ["stepShape"] = forma(100), ["options"] = new JArray() });
+            Action<JToken> guardarFlujo = flujo =>
+            {
+                HttpResponseMessage r = client.PostAsync(Ruta + "save-workflow?idTipoDocumento=" + id, new StringContent(flujo.ToString(), Encoding.UTF8, "application/json")).Result;
+                Assert.Equal("true", r.Content.ReadAsStringAsync().Result);
+            };
+            guardarFlujo(pasos);
+
+            JToken leidos = Pedir(HttpMethod.Get, Ruta + "get-detail-id?itemID=" + id)["workflowSteps"];
+            leidos[1]["state"] = "MODIFIED";
+            leidos[1]["statusText"] = "Cerrado";
+            guardarFlujo(leidos);
+
+            leidos = Pedir(HttpMethod.Get, Ruta + "get-detail-id?itemID=" + id)["workflowSteps"];
+            Assert.Equal("Cerrado", (string)leidos[1]["statusText"]);
+            Assert.Equal("ENVIAR", (string)leidos[0]["options"].Single()["tag"]);
+            Assert.Equal("REVISAR", (string)leidos[0]["activities"].Single()["tag"]);
+        }
+
+        /// <summary>
         /// Un documento guardado con dos renglones (costo presupuestal, con fechas en el encabezado y en los renglones) se
         /// clona: vuelve como borrador nuevo con el encabezado y los renglones del original, y al guardarlo por update queda
         /// otro documento con los mismos renglones.

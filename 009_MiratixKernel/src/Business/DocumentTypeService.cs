@@ -211,9 +211,9 @@ namespace Miratix.Kernel.Business
         /// <param name="workflow">Definición del flujo de trabajo.</param>
         public void SaveWorkflow(int idTipoDocumento, List<WorkflowStep> workflow)
         {
-            // The option and activity links of the whole document type are deleted first and then
-            // rewritten only for steps marked ADDED or MODIFIED. Unchanged steps therefore lose
-            // their options and activities on every save.
+            // Las opciones y las actividades de todo el tipo de documento se eliminan primero y se
+            // reescriben para cada paso que no se elimina; sólo los pasos ADDED o MODIFIED se
+            // guardan de nuevo.
             try
             {
                 //Eliminar las opciones asociadas al tipo de documento
@@ -232,14 +232,15 @@ namespace Miratix.Kernel.Business
 
                 // Steps are saved before their options, activities and access rights because those
                 // rows reference the step's IdWorkflowStep.
-                workflow.FindAll(step => step.State == "ADDED" || step.State == "MODIFIED").ForEach(step =>
+                workflow.FindAll(step => step.State != "DELETED").ForEach(step =>
                 {
                     //Validar el paso a guardar
                     if (step.NextStep != null && step.NextStep.IdWorkflowStep == step.IdWorkflowStep)
                         throw new BusinessException("El paso [" + step.Tag + "] hace referencia a sí mismo y crea una referencia circular.");
 
                     //Guardar el paso
-                    SaveStep(idTipoDocumento, step);
+                    if (step.State == "ADDED" || step.State == "MODIFIED")
+                        SaveStep(idTipoDocumento, step);
 
                     //Guardar las opciones
                     step.Options.ForEach(option =>
