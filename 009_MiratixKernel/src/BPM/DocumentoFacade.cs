@@ -1120,6 +1120,19 @@ namespace Miratix.Kernel.BPM
                         Transaction.Rollback();
                         throw ex;
                     }
+                    // Como en NextStep, el gancho corre después del commit y antes de cerrar la
+                    // conexión.
+                    if (result != null)
+                    {
+                        this.Session = Server.Sessions[sessionID];
+                        var service_1 = new DocumentoService(sessionID, Connection);
+                        var documentInfo = service_1.GetDetailFromCache(instance.IdDocumento);
+                        var versionInfo = service_1.LoadVersion(documentInfo.Identity, instance.Version);
+                        var customActions = service_1.GetCustomActions(documentInfo, versionInfo);
+                        // The hook gets the step the incoming instance was on when the call was made, not
+                        // a step looked up from the workflow, and no transaction.
+                        if (customActions != null) customActions.PreviousStepApplied(this.Session, documentInfo, result, result.Contenido, instance.CurrentStep, null, Connection, null);
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -1129,20 +1142,6 @@ namespace Miratix.Kernel.BPM
             finally
             {
                 DataServices.CloseConnection(Connection);
-            }
-
-            // This block runs after the finally has already handed the connection to
-            // CloseConnection. The hook still receives that same Connection object.
-            if (result != null)
-            {
-                this.Session = Server.Sessions[sessionID];
-                var service_1 = new DocumentoService(sessionID, Connection);
-                var documentInfo = service_1.GetDetailFromCache(instance.IdDocumento);
-                var versionInfo = service_1.LoadVersion(documentInfo.Identity, instance.Version);
-                var customActions = service_1.GetCustomActions(documentInfo, versionInfo);
-                // The hook gets the step the incoming instance was on when the call was made, not
-                // a step looked up from the workflow, and no transaction.
-                if (customActions != null) customActions.PreviousStepApplied(this.Session, documentInfo, result, result.Contenido, instance.CurrentStep, null, Connection, null);
             }
             return result;
 
