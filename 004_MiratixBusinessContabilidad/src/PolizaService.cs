@@ -338,6 +338,10 @@ namespace Miratix.Business.Contabilidad
             foreach (PolizaDetail item in PolizaOrigen.Details)
             {
                 PolizaDetail detail = item;
+                // Cada movimiento se guarda como renglón nuevo (ID 0, agregado) de la póliza de
+                // cancelación, no sobre el de la póliza origen.
+                detail.ID = 0;
+                detail.SetAdded();
                 // The sign of each amount is flipped so the reversing entry offsets the source
                 // one. For example, 150.00 becomes -150.00, so charges and credits swap sides
                 // while the totals still balance.

@@ -3,6 +3,7 @@ using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using Miratix.Business.Contabilidad;
+using Miratix.Kernel.Business;
 using Miratix.Web.Tests;
 
 namespace Miratix.Contabilidad.Tests
@@ -45,6 +46,32 @@ namespace Miratix.Contabilidad.Tests
             Assert.True((bool)poliza["afectada"]);
             Assert.Equal(321.5m, (decimal)poliza["cargos"]);
             Assert.Equal(321.5m, api.Saldo(ventas));
+        }
+
+        [Fact]
+        public void Ficha_Cancelada_GeneraPolizaDeCancelacionSinTocarLaOriginal()
+        {
+            AbrirPeriodoDeHoy();
+            DivisaDeLaEmpresa();
+            int bancos = api.Cuenta("Bancos", 0, 1, true), ventas = api.Cuenta("Ventas", 0, 4, true);
+            var ficha = (JObject)api.Get(Fichas + "/create");
+            ficha["idSucursal"] = 1; ficha["tipoAfectacion"] = "C"; ficha["idCuentaAfectacion"] = bancos; ficha["importe"] = 80m;
+            ficha["observaciones"] = "Depósito cancelado";
+            string idFicha = (string)api.Post(Fichas + "/update", ficha)["identity"];
+            string perfil = "Fichas canceladas " + ContaApi.Codigo("");
+            Configurar(int.Parse(idFicha.Substring(0, 3)), ventas, perfil);
+            api.Paso(Fichas, idFicha, 1);
+            api.Paso(Fichas, idFicha, 2);
+            var polizas = new PolizaFacade();
+
+            string idCancelacion = polizas.ContabilizarByDocumentoCancel(sesion, idFicha, new WorkflowStep { IdWorkflowStep = 2 });
+
+            // La póliza de cancelación lleva sus propios renglones con los importes invertidos; la original conserva los suyos.
+            PolizaInfo cancelacion = polizas.GetDetail(sesion, idCancelacion);
+            Assert.Equal(new[] { -80m, -80m }, cancelacion.Details.Select(d => d.Importe));
+            JToken original = api.Post("api/contabilidad/polizas-tit/search?idSucursal=1", new JObject { ["conditions"] = new JArray() })["rows"]
+                .Single(r => (string)r["concepto"] == perfil + " [" + idFicha + "]");
+            Assert.Equal(new[] { 80m, 80m }, polizas.GetDetail(sesion, (string)original["id"]).Details.Select(d => d.Importe));
         }
 
         [Fact]
@@ -96,6 +123,23 @@ namespace Miratix.Contabilidad.Tests
             var m = new MovimientoItem(sesion) { IdCuenta = idCuenta, IdEntidad = idEntidad, IdImporte = idImporte, Afectador = afectador, Orden = orden, TipoRenglon = "D" };
             m.SetAdded();
             return m;
+        }
+
+        /// <summary>
+        /// La empresa 1 con la divisa MXN de la semilla (la póliza de un documento la toma de ella y la de cancelación, de la
+        /// original); sin emisor, le da el de pruebas que pide guardarla.
+        /// </summary>
+        private void DivisaDeLaEmpresa()
+        {
+            var empresa = (JObject)api.Get("api/contabilidad/empresas/get-detail-id?itemID=1");
+            empresa["idDivisa"] = 100;
+            var contribuyente = (JObject)empresa["contribuyente"];
+            if (string.IsNullOrEmpty((string)contribuyente["rfc"]))
+            {
+                contribuyente["rfc"] = CfdiEntorno.RfcEmisor; contribuyente["razonSocial"] = "Empresa de Prueba SA de CV";
+                contribuyente["code"] = "EMP-" + CfdiEntorno.RfcEmisor; contribuyente["idCompany"] = 1; contribuyente["idBranch"] = 1;
+            }
+            api.Post("api/contabilidad/empresas/update", empresa);
         }
 
         /// <summary>El ejercicio de la empresa que cubre hoy (lo crea y abre si no hay) y su periodo del mes, abiertos.</summary>
