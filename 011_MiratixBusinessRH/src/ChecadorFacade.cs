@@ -866,11 +866,17 @@ namespace Miratix.Business.RH
 
                 if (huellas != null)
                 {
+                    // Plantilla de la huella recibida, comparada con la plantilla (en base64) de cada huella del reloj.
+                    byte[] plantilla = mFinger.GetTemplate(huella);
+
                     foreach (DataRow item in huellas.Rows)
                     {
-                        ResultInfo result = new ResultInfo();
+                        ResultInfo result = mFinger.VerFingerTemplate(Convert.FromBase64String(item["Huella"].ToString()), plantilla);
 
-                        bool resultado = true;
+                        bool resultado = result.Result;
+
+                        if (!resultado)
+                            continue;
 
                         found = true;
 
