@@ -137,7 +137,7 @@ namespace Miratix.Business.RH
             {
                 this.Connection = DataServices.OpenConnection();
                 EvaluacionKardexService service = new EvaluacionKardexService(sessionID, this.Connection, this.Transaction);
-                numberOfPages = service.GetTotalRecords(idBranch, conditions);
+                numberOfPages = service.GetNumberOfPages(idBranch, conditions);
             }
             catch (Exception ex)
             {

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net.Http;
 using Miratix.Business.RH;
 using Miratix.Data;
+using Miratix.Kernel.Search;
 using Xunit;
 using Miratix.Web.Tests;
 
@@ -20,11 +21,11 @@ namespace Miratix.RH.Tests
         private readonly IDbConnection conexion;
         private readonly IDbTransaction transaccion;
         private readonly KardexAsistenciaService service;
+        private readonly Guid sessionID;
         private readonly int idEmpleado = new Random().Next(1000000, int.MaxValue);
 
         public KardexAsistenciaTests(MiratixHost host)
         {
-            Guid sessionID;
             using (HttpClient client = host.Entrar())
                 sessionID = Guid.Parse(client.DefaultRequestHeaders.GetValues("Miratix-sessionID").First());
             conexion = DataServices.OpenConnection();
@@ -138,6 +139,44 @@ namespace Miratix.RH.Tests
             KardexAsistenciaInfo segundo = service.Generar(dia.AddDays(1), idEmpleado, Periodo(10, 30), Checada(dia.AddDays(1), "09:00"));
             Assert.Equal(primero.ID, segundo.ID);
             Assert.Equal("R", segundo.Estatus);
+        }
+
+        /// <summary>
+        /// Dos evaluaciones del kárdex que cubren el mismo día caben en una página de la búsqueda por fecha
+        /// (EvaluacionKardexFacade.GetNumberOfPages), aunque sean dos registros.
+        /// </summary>
+        [Fact]
+        public void NumeroDePaginasDeLaBusquedaDeEvaluacionesNoEsElDeRegistros()
+        {
+            var dia = new DateTime(1950, 1, 1).AddDays(new Random().Next(10000));
+            Evaluaciones("INSERT INTO RH.EvaluacionesKardex (FechaIni, FechaFin, IdSucursal) VALUES (@Dia, @Dia, 1), (@Dia, @Dia, 1)", dia);
+            try
+            {
+                var condiciones = new SearchConditionCollection { new SearchCondition { Field = "fecha", Value = dia, ValueType = typeof(DateTime) } };
+                var facade = new EvaluacionKardexFacade();
+                Assert.Equal(2, facade.GetTotalRecords(sessionID, 1, condiciones));
+                Assert.Equal(1, facade.GetNumberOfPages(sessionID, 1, condiciones));
+            }
+            finally
+            {
+                Evaluaciones("DELETE FROM RH.EvaluacionesKardex WHERE FechaIni = @Dia", dia);
+            }
+        }
+
+        /// <summary>Fuera de la transacción de la prueba: la fachada lee con su propia conexión.</summary>
+        private static void Evaluaciones(string sentencia, DateTime dia)
+        {
+            IDbConnection otra = DataServices.OpenConnection();
+            try
+            {
+                var sql = new SentenceSQL(sentencia, otra);
+                sql.Parameters.Add("@Dia", DbType.Date).Value = dia;
+                sql.Execute();
+            }
+            finally
+            {
+                DataServices.CloseConnection(otra);
+            }
         }
     }
 }
