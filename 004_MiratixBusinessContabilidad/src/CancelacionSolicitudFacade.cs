@@ -79,8 +79,7 @@ namespace Miratix.Business.Contabilidad
             return total;
         }
         /// <summary>
-        /// Returns the value of GetTotalRecords, which is the record count, with no division by a
-        /// page size.
+        /// Número de páginas de la búsqueda de solicitudes de cancelación.
         /// </summary>
         public int GetNumberOfPages(Guid sessionID, int idBranch, SearchConditionCollection conditions)
         { 
@@ -91,7 +90,7 @@ namespace Miratix.Business.Contabilidad
                 Connection = DataServices.OpenConnection();
 
                 CancelacionSolicitudService service = new CancelacionSolicitudService(sessionID, Connection, Transaction);
-                totalPages = service.GetTotalRecords(idBranch,conditions);
+                totalPages = service.GetNumberOfPages(idBranch,conditions);
             }
             catch (System.Exception iEx) { HandlException(iEx); }
             finally { DataServices.CloseConnection(Connection); }

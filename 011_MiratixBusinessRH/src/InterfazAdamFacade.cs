@@ -51,7 +51,7 @@ namespace Miratix.Business.RH
             {
                 this.Connection = DataServices.OpenConnection();
                 InterfazAdamService service = new InterfazAdamService(sessionID, this.Connection, this.Transaction);
-                numberOfPages = service.GetTotalRecords(idBranch, conditions);
+                numberOfPages = service.GetNumberOfPages(idBranch, conditions);
             }
             catch (Exception ex)
             {

@@ -51,7 +51,7 @@ namespace Miratix.Business.RH
             {
                 this.Connection = DataServices.OpenConnection();
                 KardexAsistenciaService service = new KardexAsistenciaService(sessionID, this.Connection, this.Transaction);
-                numberOfPages = service.GetTotalRecords(idBranch, conditions);
+                numberOfPages = service.GetNumberOfPages(idBranch, conditions);
             }
             catch (Exception ex)
             {
