@@ -534,7 +534,7 @@ namespace Miratix.Business.Credito
                 Miratix.Business.Contabilidad.SucursalInfo sucursal = new Contabilidad.SucursalInfo();
                 Miratix.Business.Contabilidad.SucursalService SucursalService = new Contabilidad.SucursalService(this.SessionID, Connection, Transaction);
                 SucursalService.GetDetail(document.IdSucursal, sucursal);
-                GenerarComprobanteEgreso(sucursal.IdSerieIngreso, sucursal.IdCompany, document);
+                GenerarComprobanteEgreso(sucursal.IdSerieCredito, sucursal.IdCompany, document);
             }
         }
 

@@ -423,6 +423,42 @@ namespace Miratix.Ventas.Tests
             Assert.Contains(uuid, texto, StringComparison.OrdinalIgnoreCase);
         }
 
+        /// <summary>
+        /// Anticipo de un deudor facturable (100 más IVA): FACTURAR emite su comprobante de ingreso con la serie de ingresos de
+        /// la sucursal contable y SALDAR el de egreso con la de crédito (la de los comprobantes de egreso), no con la de ingresos.
+        /// </summary>
+        [Fact]
+        public void Credito_AnticipoSaldadoEmiteElEgresoConLaSerieDeCredito()
+        {
+            var (ingresos, divisa, _) = Facturacion();
+            int credito = (int)Enviar("api/contabilidad/cfdseries/update", new JObject { ["code"] = Codigo("S"), ["idCompany"] = 1, ["idBranch"] = 1,
+                ["idCFDCertificado"] = Leer("api/contabilidad/cfdseries/get-detail-id?itemID=" + ingresos)["idCFDCertificado"] })["identity"];
+            var contable = (JObject)Leer("api/contabilidad/sucursales/get-detail-id?itemID=1");
+            contable.Merge(new JObject { ["identity"] = 0, ["idCompany"] = 1, ["idBranch"] = 1, ["idSerieIngreso"] = ingresos, ["idSerieCredito"] = credito });
+            Enviar("api/contabilidad/sucursales/update", contable);
+            var empresa = (JObject)Leer("api/contabilidad/empresas/get-detail-id?itemID=1");
+            empresa["idDivisa"] = divisa;
+            empresa["idPac"] = ((JArray)Leer("api/contabilidad/pacs/search-keyword?idBranch=1&keyword=DIGIBOX")).First(p => (string)p["codigo"] == "DIGIBOX")["id"];
+            Enviar("api/contabilidad/empresas/update", empresa);
+
+            Catalogo("sucursales", new JObject { ["code"] = "SUC01" });
+            int deudor = (int)Catalogo("deudores", new JObject { ["nombre"] = "Deudor", ["facturable"] = true, ["contribuyente"] = new JObject
+                { ["rfc"] = "XEX" + RandomNumberGenerator.GetInt32(100000, 999999) + "AB1", ["razonSocial"] = "Cliente de prueba", ["idUsoCFDI"] = 3 } })["identity"];
+            JToken efectivo = Obtener("api/contabilidad/formas-pago/", "01", 1, new JObject { ["nombre"] = "Efectivo" });
+            JToken formaPago = Obtener(Credito + "formaspago/", "01", 1, new JObject { ["nombre"] = "Efectivo", ["idFormaPagoBase"] = efectivo });
+            JToken iva = Enviar("api/contabilidad/impuestos/update", new JObject { ["code"] = Codigo("I"), ["nombre"] = "IVA", ["factor"] = "T", ["idCompany"] = 1,
+                ["idBranch"] = 1, ["idTipoImpuesto"] = (int)Escalar("SELECT IdTipoImpuesto FROM Accounting.TiposImpuestos WHERE Codigo = '002'") })["identity"];
+            string id = (string)Documento("anticipos", new JObject { ["idSucursal"] = 1, ["idDeudor"] = deudor, ["idFormaPago"] = formaPago, ["idImpuesto"] = iva,
+                ["baseImpuesto"] = 100, ["tipoFactor"] = "T", ["tasaOCuota"] = 0.16m, ["importeImpuesto"] = 16, ["importe"] = 116, ["concepto"] = "Anticipo" })["identity"];
+
+            Avanzar("anticipos", id, "FACTURAR", new JObject());
+            Avanzar("anticipos", id, "SALDAR", new JObject());
+            JToken anticipo = Leer(Credito + "anticipos/get-detail?documentID=" + id);
+            Assert.Equal(ingresos, (int)anticipo["comprobanteIngreso"]["idSerie"]);
+            Assert.Equal("E", (string)anticipo["comprobanteEgreso"]["tipoComprobante"]);
+            Assert.Equal(credito, (int)anticipo["comprobanteEgreso"]["idSerie"]);
+        }
+
         /// <summary>El PDF del corte abierto de una caja es el informe de cortes de Crédito del servidor de informes, con el corte.</summary>
         [Fact]
         public void Credito_PdfDelCorteSePideAlServidorDeInformes()
