@@ -414,7 +414,6 @@ namespace Miratix.Business.Credito
                 DeudorService deudorService = new DeudorService(this.SessionID, this.Connection, this.Transaction);
                 DeudorInfo deudor = new DeudorInfo();
                 deudorService.GetDetail(factura.IdDeudor, deudor, false);
-                GenerarAdenda(factura, deudor, empresa);
 
                 factura.ComprobanteFiscal.Receptor.Domicilio = new ComprobanteFiscal.DomicilioInfo();
                 factura.ComprobanteFiscal.Receptor.Domicilio.Calle = deudor.Contribuyente.Domicilio.Calle;
@@ -422,6 +421,8 @@ namespace Miratix.Business.Credito
                 factura.ComprobanteFiscal.Receptor.Domicilio.NumeroInterior = deudor.Contribuyente.Domicilio.NumeroInterior;
                 factura.ComprobanteFiscal.Receptor.Domicilio.Colonia = deudor.Contribuyente.Domicilio.Colonia;
                 factura.ComprobanteFiscal.Receptor.Domicilio.CodigoPostal = deudor.Contribuyente.Domicilio.CodigoPostal;
+                // Después de armar el domicilio del receptor: GenerarAdenda le agrega la población, el municipio, el estado y el país.
+                GenerarAdenda(factura, deudor, empresa);
 
                 ComprobanteFiscalService comprobanteService = new ComprobanteFiscalService(SessionID, Connection, Transaction);
                 comprobanteService.IncrustrarAddenda(factura.ComprobanteFiscal);

@@ -459,6 +459,45 @@ namespace Miratix.Ventas.Tests
             Assert.Equal(credito, (int)anticipo["comprobanteEgreso"]["idSerie"]);
         }
 
+        /// <summary>
+        /// La cuenta por cobrar facturada de un pedido de Dorrivan, a un deudor con addenda AMECE cuyo contribuyente tiene
+        /// población: regenerar la addenda (generar-adenda) la deja con la ciudad del receptor, la población del contribuyente.
+        /// </summary>
+        [Fact]
+        public void Credito_AddendaRegeneradaConservaLaPoblacionDelReceptor()
+        {
+            var (serie, divisa, unidad) = Facturacion();
+            string poblacion = Codigo("Poblado ");
+            JToken pais = Alta("api/kernel/general/paises/", new JObject { ["nombre"] = "México" })["identity"];
+            JToken estado = Alta("api/kernel/general/estados/", new JObject { ["nombre"] = "Sinaloa", ["idPais"] = pais })["identity"];
+            JToken municipio = Alta("api/kernel/general/municipios/", new JObject { ["nombre"] = "Culiacán", ["idEstado"] = estado })["identity"];
+            JToken idPoblacion = Alta("api/kernel/general/poblaciones/", new JObject { ["nombre"] = poblacion, ["idMunicipio"] = municipio })["identity"];
+            Catalogo("sucursales", new JObject { ["code"] = "SUC01" });
+            int deudor = (int)Catalogo("deudores", new JObject { ["nombre"] = "Deudor", ["facturable"] = true,
+                ["domicilio"] = new JObject { ["idPoblacion"] = idPoblacion }, ["idComprobanteAddenda"] = Obtener("api/contabilidad/addendas/", "AMECE", 0, new JObject { ["nombre"] = "AMECE" }),
+                ["contribuyente"] = new JObject { ["rfc"] = "XEX" + RandomNumberGenerator.GetInt32(100000, 999999) + "AB1", ["razonSocial"] = "Cliente de prueba",
+                    ["idUsoCFDI"] = 3, ["domicilio"] = new JObject { ["calle"] = "Obregón", ["codigoPostal"] = "80000", ["idPoblacion"] = idPoblacion } } })["identity"];
+            string articulo = Codigo("A");
+            Alta("api/ventas/articulos/", new JObject { ["code"] = articulo, ["idUnidadMedida"] = unidad, ["articuloStock"] = new JObject { ["code"] = articulo,
+                ["nombre"] = "Artículo", ["idUnidadMedida"] = unidad, ["descripcion"] = "", ["gtin"] = "", ["origen"] = "", ["idCompany"] = 1, ["idBranch"] = 1 } });
+            string id = (string)Documento("cuentas-por-cobrar-tit", new JObject
+            {
+                ["idSucursal"] = 1, ["idDeudor"] = deudor, ["condicionesPago"] = "C", ["idCFDSerie"] = serie, ["idDivisa"] = divisa, ["tipoCambio"] = 1,
+                ["fechaDocumentoRef"] = "2026-01-01T00:00:00",
+                ["details"] = new JArray(new JObject { ["id"] = 0, ["state"] = "ADDED", ["idConcepto"] = 1, ["codigoConcepto"] = articulo, ["descripcionConcepto"] = "Venta",
+                    ["claveProductoServicio"] = "01010101", ["idUnidadMedida"] = unidad, ["cantidad"] = 1, ["precioUnitario"] = 80 })
+            })["identity"];
+            Enviar(Credito + "cuentas-por-cobrar-tit/genera-factura?IdCfdSerie=" + serie + "&CodigoMetodoPago=PUE&CuentaBanco=&IdSucursal=1&IdContribuyente=0",
+                new JArray(new JObject { ["id"] = id }));
+            string pedido = Codigo("P");
+            Sql("INSERT INTO Sales.PedidosDorrivan (IdPedidoTit, FechaPedido, IdCuentaPorCobrar, Origen, Timbrado) VALUES (@p, @f, @c, 'DorrivanZalteza', @t)",
+                ("@p", pedido), ("@f", DateTime.Today), ("@c", id), ("@t", false));
+
+            Enviar("api/custom/zalteza/credito/cuentasPorCobrar/generar-adenda?idPedidoTit=" + pedido + "&fecha=" + DateTime.Today.ToString("yyyy-MM-dd") + "&origen=DorrivanZalteza", null);
+            string comprobante = (string)Leer(Credito + "cuentas-por-cobrar-tit/get-detail?documentID=" + id)["idComprobanteTit"];
+            Assert.Contains(">" + poblacion + "<", client.GetStringAsync("api/contabilidad/comprobantes/get-addenda?idComprobanteFiscal=" + comprobante).Result);
+        }
+
         /// <summary>El PDF del corte abierto de una caja es el informe de cortes de Crédito del servidor de informes, con el corte.</summary>
         [Fact]
         public void Credito_PdfDelCorteSePideAlServidorDeInformes()
