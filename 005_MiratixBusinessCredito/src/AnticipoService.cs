@@ -312,6 +312,8 @@ namespace Miratix.Business.Credito
                 Retenciones.IdImpuesto = Anticipo.IdImpuesto;
                 Retenciones.Base = Anticipo.BaseImpuesto;                
                 Retenciones.Impuesto = ImpuestoInfo.TipoImpuesto.Codigo;
+                Retenciones.TasaOCuota = Anticipo.TasaOCuota;
+                Retenciones.TipoFactor = ConvertirFactor(Anticipo.TipoFactor);
                 Detail.Impuestos.Retenciones.Add(Retenciones);
 
                 //Retenciones General

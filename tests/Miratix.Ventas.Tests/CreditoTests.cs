@@ -424,11 +424,14 @@ namespace Miratix.Ventas.Tests
         }
 
         /// <summary>
-        /// Anticipo de un deudor facturable (100 más IVA): FACTURAR emite su comprobante de ingreso con la serie de ingresos de
-        /// la sucursal contable y SALDAR el de egreso con la de crédito (la de los comprobantes de egreso), no con la de ingresos.
+        /// Anticipo de un deudor facturable (base 100 con IVA trasladado o ISR retenido, a tasa): FACTURAR emite su comprobante
+        /// de ingreso con la serie de ingresos de la sucursal contable y SALDAR el de egreso con la de crédito (la de los
+        /// comprobantes de egreso), no con la de ingresos.
         /// </summary>
-        [Fact]
-        public void Credito_AnticipoSaldadoEmiteElEgresoConLaSerieDeCredito()
+        [Theory]
+        [InlineData("002")]
+        [InlineData("001")]
+        public void Credito_AnticipoSaldadoEmiteElEgresoConLaSerieDeCredito(string tipoImpuesto)
         {
             var (ingresos, divisa, _) = Facturacion();
             int credito = (int)Enviar("api/contabilidad/cfdseries/update", new JObject { ["code"] = Codigo("S"), ["idCompany"] = 1, ["idBranch"] = 1,
@@ -447,7 +450,7 @@ namespace Miratix.Ventas.Tests
             JToken efectivo = Obtener("api/contabilidad/formas-pago/", "01", 1, new JObject { ["nombre"] = "Efectivo" });
             JToken formaPago = Obtener(Credito + "formaspago/", "01", 1, new JObject { ["nombre"] = "Efectivo", ["idFormaPagoBase"] = efectivo });
             JToken iva = Enviar("api/contabilidad/impuestos/update", new JObject { ["code"] = Codigo("I"), ["nombre"] = "IVA", ["factor"] = "T", ["idCompany"] = 1,
-                ["idBranch"] = 1, ["idTipoImpuesto"] = (int)Escalar("SELECT IdTipoImpuesto FROM Accounting.TiposImpuestos WHERE Codigo = '002'") })["identity"];
+                ["idBranch"] = 1, ["idTipoImpuesto"] = (int)Escalar("SELECT IdTipoImpuesto FROM Accounting.TiposImpuestos WHERE Codigo = @c", ("@c", tipoImpuesto)) })["identity"];
             string id = (string)Documento("anticipos", new JObject { ["idSucursal"] = 1, ["idDeudor"] = deudor, ["idFormaPago"] = formaPago, ["idImpuesto"] = iva,
                 ["baseImpuesto"] = 100, ["tipoFactor"] = "T", ["tasaOCuota"] = 0.16m, ["importeImpuesto"] = 16, ["importe"] = 116, ["concepto"] = "Anticipo" })["identity"];
 
