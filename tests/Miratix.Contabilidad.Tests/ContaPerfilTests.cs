@@ -30,16 +30,7 @@ namespace Miratix.Contabilidad.Tests
         public void Ficha_Aplicada_GeneraYAfectaSuPoliza()
         {
             AbrirPeriodoDeHoy();
-            int bancos = api.Cuenta("Bancos", 0, 1, true), ventas = api.Cuenta("Ventas", 0, 4, true);
-            var ficha = (JObject)api.Get(Fichas + "/create");
-            ficha["idSucursal"] = 1; ficha["tipoAfectacion"] = "C"; ficha["idCuentaAfectacion"] = bancos; ficha["importe"] = 321.5m;
-            ficha["observaciones"] = "Depósito";
-            string idFicha = (string)api.Post(Fichas + "/update", ficha)["identity"];
-            string perfil = "Fichas aplicadas " + ContaApi.Codigo("");
-            Configurar(int.Parse(idFicha.Substring(0, 3)), ventas, perfil);
-
-            api.Paso(Fichas, idFicha, 1);
-            api.Paso(Fichas, idFicha, 2);
+            var (idFicha, perfil, ventas) = FichaAplicada(321.5m, "Depósito", "Fichas aplicadas ");
 
             JToken poliza = api.Post("api/contabilidad/polizas-tit/search?idSucursal=1", new JObject { ["conditions"] = new JArray() })["rows"]
                 .Single(r => (string)r["concepto"] == perfil + " [" + idFicha + "]");
@@ -53,15 +44,7 @@ namespace Miratix.Contabilidad.Tests
         {
             AbrirPeriodoDeHoy();
             DivisaDeLaEmpresa();
-            int bancos = api.Cuenta("Bancos", 0, 1, true), ventas = api.Cuenta("Ventas", 0, 4, true);
-            var ficha = (JObject)api.Get(Fichas + "/create");
-            ficha["idSucursal"] = 1; ficha["tipoAfectacion"] = "C"; ficha["idCuentaAfectacion"] = bancos; ficha["importe"] = 80m;
-            ficha["observaciones"] = "Depósito cancelado";
-            string idFicha = (string)api.Post(Fichas + "/update", ficha)["identity"];
-            string perfil = "Fichas canceladas " + ContaApi.Codigo("");
-            Configurar(int.Parse(idFicha.Substring(0, 3)), ventas, perfil);
-            api.Paso(Fichas, idFicha, 1);
-            api.Paso(Fichas, idFicha, 2);
+            var (idFicha, perfil, _) = FichaAplicada(80m, "Depósito cancelado", "Fichas canceladas ");
             var polizas = new PolizaFacade();
 
             string idCancelacion = polizas.ContabilizarByDocumentoCancel(sesion, idFicha, new WorkflowStep { IdWorkflowStep = 2 });
@@ -123,6 +106,25 @@ namespace Miratix.Contabilidad.Tests
             var m = new MovimientoItem(sesion) { IdCuenta = idCuenta, IdEntidad = idEntidad, IdImporte = idImporte, Afectador = afectador, Orden = orden, TipoRenglon = "D" };
             m.SetAdded();
             return m;
+        }
+
+        /// <summary>
+        /// Ficha de depósito a Bancos por el importe dado, con su perfil de póliza contra Ventas, aplicada (pasos 1 y 2).
+        /// Devuelve la ficha, el nombre del perfil y la cuenta de Ventas.
+        /// </summary>
+        private (string idFicha, string perfil, int ventas) FichaAplicada(decimal importe, string observaciones, string nombrePerfil)
+        {
+            int bancos = api.Cuenta("Bancos", 0, 1, true), ventas = api.Cuenta("Ventas", 0, 4, true);
+            var ficha = (JObject)api.Get(Fichas + "/create");
+            ficha["idSucursal"] = 1; ficha["tipoAfectacion"] = "C"; ficha["idCuentaAfectacion"] = bancos; ficha["importe"] = importe;
+            ficha["observaciones"] = observaciones;
+            string idFicha = (string)api.Post(Fichas + "/update", ficha)["identity"];
+            string perfil = nombrePerfil + ContaApi.Codigo("");
+            Configurar(int.Parse(idFicha.Substring(0, 3)), ventas, perfil);
+
+            api.Paso(Fichas, idFicha, 1);
+            api.Paso(Fichas, idFicha, 2);
+            return (idFicha, perfil, ventas);
         }
 
         /// <summary>

@@ -449,9 +449,9 @@ namespace Miratix.Ventas.Tests
                 { ["rfc"] = "XEX" + RandomNumberGenerator.GetInt32(100000, 999999) + "AB1", ["razonSocial"] = "Cliente de prueba", ["idUsoCFDI"] = 3 } })["identity"];
             JToken efectivo = Obtener("api/contabilidad/formas-pago/", "01", 1, new JObject { ["nombre"] = "Efectivo" });
             JToken formaPago = Obtener(Credito + "formaspago/", "01", 1, new JObject { ["nombre"] = "Efectivo", ["idFormaPagoBase"] = efectivo });
-            JToken iva = Enviar("api/contabilidad/impuestos/update", new JObject { ["code"] = Codigo("I"), ["nombre"] = "IVA", ["factor"] = "T", ["idCompany"] = 1,
+            JToken impuesto = Enviar("api/contabilidad/impuestos/update", new JObject { ["code"] = Codigo("I"), ["nombre"] = "IVA", ["factor"] = "T", ["idCompany"] = 1,
                 ["idBranch"] = 1, ["idTipoImpuesto"] = (int)Escalar("SELECT IdTipoImpuesto FROM Accounting.TiposImpuestos WHERE Codigo = @c", ("@c", tipoImpuesto)) })["identity"];
-            string id = (string)Documento("anticipos", new JObject { ["idSucursal"] = 1, ["idDeudor"] = deudor, ["idFormaPago"] = formaPago, ["idImpuesto"] = iva,
+            string id = (string)Documento("anticipos", new JObject { ["idSucursal"] = 1, ["idDeudor"] = deudor, ["idFormaPago"] = formaPago, ["idImpuesto"] = impuesto,
                 ["baseImpuesto"] = 100, ["tipoFactor"] = "T", ["tasaOCuota"] = 0.16m, ["importeImpuesto"] = 16, ["importe"] = 116, ["concepto"] = "Anticipo" })["identity"];
 
             Avanzar("anticipos", id, "FACTURAR", new JObject());
