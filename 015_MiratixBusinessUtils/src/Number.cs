@@ -281,10 +281,10 @@ namespace Miratix.Business.Utils
 
                     case 2:
 
-                        // Offset 7 to 9 is the millions group; when it is empty the thousands
+                        // Offset 6 to 8 is the millions group; when it is empty the thousands
                         // group reads "mil millones" so the millions scale is not lost:
                         // 5,000,000,000 gives "cinco mil millones ".
-                        if ((a + b + c) >= 1 && int.Parse(valida.Substring(7, 3)) == 0)
+                        if ((a + b + c) >= 1 && int.Parse(valida.Substring(6, 3)) == 0)
                             enteros = "mil millones ";
                         else if ((a + b + c) >= 1)
                             enteros = "mil ";
@@ -329,7 +329,7 @@ namespace Miratix.Business.Utils
                     moneda = "Cero Pesos ";
                 else if ((double.Parse(valida) == 1) || (double.Parse(valida) < 2))
                     moneda = "Peso ";
-                else if (double.Parse(valida.Substring(4, 12)) == 0 || double.Parse(valida.Substring(10, 6)) == 0)
+                else if (double.Parse(valida.Substring(4, 12)) == 0 || double.Parse(valida.Substring(9, 6)) == 0)
                     moneda = "de Pesos ";
                 else
                     moneda = "Pesos ";

@@ -100,6 +100,9 @@ namespace Miratix.Kernel.Tests
             Assert.Equal("(UN MIL DOSCIENTOS TREINTA Y CUATRO PESOS 56/100 M.N.)", Number.ToText(1234.56m, "Ma", "MXN"));
             Assert.Equal("(Un Peso 00/100 USD)", Number.ToText(1m, "O", "USD"));
             Assert.Equal("un millon ", Number.ToText(1000000m, "Mi"));
+            // Miles de millones con sólo centenas en los millones, y cientos de miles redondos (sin "de")
+            Assert.Equal("cinco mil cien millones ", Number.ToText(5100000000m, "Mi"));
+            Assert.Equal("(doscientos mil pesos 00/100 m.n.)", Number.ToText(200000m, "Mi", "MXN"));
         }
 
         [Fact]
