@@ -102,9 +102,8 @@ namespace Miratix.Business.Compras
 
         public int GetTotalRecordsServiciosProveedor(int idProveedor, int idBranch, SearchConditionCollection conditions)
         {
-            // The caller's conditions are not passed on; an empty collection is used, so only the
-            // supplier and branch filter the result.
-            SearchConditionCollection conds = new SearchConditionCollection();
+            // The caller's conditions narrow the supplier's services of the branch.
+            SearchConditionCollection conds = conditions;
             SearchManager.SearchParameterCollection spc = new SearchManager.SearchParameterCollection();
             spc.Add("@IdProveedor", DbType.Int32).Value = idProveedor;
 
@@ -120,7 +119,7 @@ namespace Miratix.Business.Compras
         /// </summary>
         public int GetNumberOfPagesServiciosProveedor(int idProveedor, int idBranch, SearchConditionCollection conditions)
         {
-            SearchConditionCollection conds = new SearchConditionCollection();
+            SearchConditionCollection conds = conditions;
             SearchManager.SearchParameterCollection spc = new SearchManager.SearchParameterCollection();
             spc.Add("@IdProveedor", DbType.Int32).Value = idProveedor;
 
@@ -131,7 +130,7 @@ namespace Miratix.Business.Compras
 
         public DataTable SearchServiciosProveedor(int idProveedor, int idBranch, SearchConditionCollection conditions, SortOrderCollection sortOrder, int page, int pageSize)
         {
-            SearchConditionCollection conds = new SearchConditionCollection();
+            SearchConditionCollection conds = conditions;
             SearchManager.SearchParameterCollection spc = new SearchManager.SearchParameterCollection();
             spc.Add("@IdProveedor", DbType.Int32).Value = idProveedor;
 

@@ -84,6 +84,17 @@ namespace Miratix.Compras.Tests
             Assert.Equal(90m, (decimal)b.Enviar(HttpMethod.Get, "api/compras/proveedores/get-detail-proveedor-servicio?idProveedorServicio=" + guardado["id"], null)["costo"]);
         }
 
+        /// <summary>La búsqueda de los servicios del proveedor toma las condiciones de la petición.</summary>
+        [Fact]
+        public void ServiciosDelProveedor_LaBusquedaTomaSusCondiciones()
+        {
+            var condicion = new JObject { ["field"] = "Nombre", ["operator"] = "=", ["value"] = "Servicio que no da", ["valueType"] = "string" };
+            JToken resultado = b.Enviar(HttpMethod.Post, "api/compras/servicios/search-servicio-proveedor?idProveedor=" + b.Proveedor + "&idBranch=1",
+                new JObject { ["conditions"] = new JArray(condicion) });
+            Assert.Empty(resultado["rows"]);
+            Assert.Equal(0, (int)resultado["totalRows"]);
+        }
+
         /// <summary>
         /// El costo neto del proveedor resta los impuestos retenidos del artículo: costo 100 con IVA trasladado de 16 % e ISR
         /// retenido de 10 % da 106, y cada impuesto conserva su tipo de aplicación.

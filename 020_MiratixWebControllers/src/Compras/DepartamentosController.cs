@@ -102,17 +102,13 @@ namespace Miratix.Web.Controllers.Compras
             }
         }
 
-        /// <summary>
-        /// Reception centre rows are mapped to UsuarioItem, so only the fields that type shares
-        /// with those rows are filled.
-        /// </summary>
         [HttpGet]
         [Route("load-centros-recepcion")]
-        public List<UsuarioItem> GetCentrosRecepcion(int IdDepartamento)
+        public List<CentroRecepcionItem> GetCentrosRecepcion(int IdDepartamento)
         {
             try
             {
-                return DataTableUtils.ToList<UsuarioItem>(Facade.LoadCentrosRecepcion(SessionID, IdDepartamento));
+                return DataTableUtils.ToList<CentroRecepcionItem>(Facade.LoadCentrosRecepcion(SessionID, IdDepartamento));
             }
             catch (Exception ex)
             {
