@@ -71,7 +71,7 @@ namespace Miratix.Business.Contabilidad
                 AddendaInfo.EmitidoProveedor = xePedidos.SelectSingleNode("PedidoEmitidoProveedor", ns).InnerText;
 
                 //Cargar productos
-                XmlNodeList articulos = DSCargaRemisionProv.SelectNodes("/Articulos", ns);
+                XmlNodeList articulos = DSCargaRemisionProv.SelectNodes("Articulos", ns);
                 // Productos is created only when at least one article is found; with none it keeps
                 // its previous value.
                 if (articulos != null && articulos.Count > 0)
@@ -83,13 +83,13 @@ namespace Miratix.Business.Contabilidad
                         Dalvolio.ProductoInfo product = new Dalvolio.ProductoInfo();
                         // These lookups pass no namespace manager, so the names only match
                         // elements with no namespace prefix.
-                        product.EAN = xeArticulo.SelectSingleNode("/Codigo").InnerText;
-                        product.Cantidad = Decimal.Parse(xeArticulo.SelectSingleNode("/Cantidad").InnerText); 
-                        product.ValorUnitario = Decimal.Parse(xeArticulo.SelectSingleNode("/ValorUnitario").InnerText);
-                        product.ValorUnitario = Decimal.Parse(xeArticulo.SelectSingleNode("/ValorUnitario").InnerText);
-                        product.CostoNeto = Decimal.Parse(xeArticulo.SelectSingleNode("/CostoNeto").InnerText); 
-                        product.PorcentajeIEPS = Decimal.Parse(xeArticulo.SelectSingleNode("/PorcentajeIEPS").InnerText); 
-                        product.PorcentajeIVA = Decimal.Parse(xeArticulo.SelectSingleNode("/PorcentajeIVA").InnerText);
+                        product.EAN = xeArticulo.SelectSingleNode("Codigo").InnerText;
+                        product.Cantidad = Decimal.Parse(xeArticulo.SelectSingleNode("Cantidad").InnerText); 
+                        product.ValorUnitario = Decimal.Parse(xeArticulo.SelectSingleNode("ValorUnitario").InnerText);
+                        product.ValorUnitario = Decimal.Parse(xeArticulo.SelectSingleNode("ValorUnitario").InnerText);
+                        product.CostoNeto = Decimal.Parse(xeArticulo.SelectSingleNode("CostoNeto").InnerText); 
+                        product.PorcentajeIEPS = Decimal.Parse(xeArticulo.SelectSingleNode("PorcentajeIEPS").InnerText); 
+                        product.PorcentajeIVA = Decimal.Parse(xeArticulo.SelectSingleNode("PorcentajeIVA").InnerText);
                         AddendaInfo.Productos.Productos.Add(product);
                     }
                 }

@@ -240,5 +240,29 @@ namespace Miratix.Contabilidad.Tests
             Assert.Equal(new DateTime(2019, 3, 5), resultado.Fecha);
             Assert.Equal("facturas@proveedor.mx", resultado.Correo);
         }
+
+        private static string Hijos(string nombres, string valor)
+        {
+            return string.Concat(nombres.Split(' ').Select(n => "<" + n + ">" + valor + "</" + n + ">"));
+        }
+
+        /// <summary>Cada artículo de la addenda Dalvolio se lee de los hijos de su elemento Articulos.</summary>
+        [Fact]
+        public void AddendaDalvolio_LeeSusArticulos()
+        {
+            var xml = new XmlDocument();
+            xml.LoadXml("<Addenda><DSCargaRemisionProv><Remision>" + Hijos("Proveedor Remision Consecutivo Tienda TipoMoneda TipoBulto EntregaMercancia " +
+                "CantidadBultos Subtotal Descuentos IEPS IVA OtrosImpuestos Total CantidadPedidos Cita FolioNotaEntrada", "1") +
+                Hijos("FechaRemision FechaEntregaMercancia", "2024-03-05") + Hijos("CumpleReqFiscales", "true") + "</Remision><Pedidos>" +
+                Hijos("FolioPedido Tienda PedidoEmitidoProveedor", "1") + "</Pedidos><Articulos>" + Hijos("Codigo", "7501") +
+                Hijos("Cantidad ValorUnitario CostoNeto PorcentajeIEPS PorcentajeIVA", "2") + "</Articulos></DSCargaRemisionProv></Addenda>");
+            var leida = new Miratix.Business.Contabilidad.Dalvolio.AddendaDalvolioInfo();
+
+            new AddendaDalvolioConverter().CargarAdenda(leida, xml.DocumentElement, new XmlNamespaceManager(xml.NameTable));
+
+            var producto = Assert.Single(leida.Productos.Productos);
+            Assert.Equal("7501", producto.EAN);
+            Assert.Equal(2m, producto.Cantidad);
+        }
     }
 }
