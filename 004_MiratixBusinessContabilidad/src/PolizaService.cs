@@ -157,11 +157,12 @@ namespace Miratix.Business.Contabilidad
                 // procedure.
                 prmIdPolizaTit.Size = 18;
                 IDbDataParameter prmMessageResult = sp.Parameters["@MessageResult"];
+                prmMessageResult.Size = 1024;
+
+                DataTable dtMovimientos = sp.GetTable();
 
                 IdPolizaTit = prmIdPolizaTit.Value.ToString();
                 Mensaje = prmMessageResult.Value.ToString();
-
-                DataTable dtMovimientos = sp.GetTable();
 
                 SucursalService sucService = new SucursalService(this.SessionID, this.Connection, this.Transaction);
                 SucursalInfo sucInfo = sucService.GetDetailFromCache(idSucursal);
