@@ -888,10 +888,10 @@ returns setof bpm.CampoItems language sql stable as $$
     order by i."Path"
 $$;
 
--- Campos simples de un documento (0: de todos), para la lista de campos (DocumentoService.LoadFieldList).
-create or replace function bpm.fxDocumentoCampos(Id integer)
+-- Campos simples de la versión de un documento, para la lista de campos (DocumentoService.LoadFieldList).
+create or replace function bpm.fxDocumentoCampos(IdDocumento integer, Version integer)
 returns setof bpm.CampoItems language sql stable as $$
-    select i.* from bpm.CampoItems i where (i."IdDocumento" = Id or Id = 0) and not i."ComplexType" order by i."IdDocumento", i."Path"
+    select i.* from bpm.CampoItems i where i."IdDocumento" = IdDocumento and i."Version" = Version and not i."ComplexType" order by i."Path"
 $$;
 
 create or replace function bpm.fxCamposchildren(IdEmpresa integer, IdPadre integer)

@@ -97,6 +97,20 @@ namespace Miratix.Web.Tests
             Pedir(HttpMethod.Delete, ruta + "/delete?itemID=" + id);
         }
 
+        /// <summary>La búsqueda de asentamientos por código postal lo devuelve como texto, con su cero inicial.</summary>
+        [Fact]
+        public void Asentamiento_SeBuscaPorCodigoPostalConSuCeroInicial()
+        {
+            const string ruta = "api/kernel/general/asentamientos-humanos";
+            JObject item = (JObject)Pedir(HttpMethod.Get, ruta + "/create");
+            item["nombre"] = "Centro"; item["codigoPostal"] = "01000";
+            int id = Guardar(ruta, item);
+
+            JToken fila = Pedir(HttpMethod.Get, ruta + "/search-asentamiento?idBrach=1&keyword=" + item["code"] + "&codigoPostal=01000").Single();
+            Assert.Equal(id, (int)fila["id"]);
+            Assert.Equal("01000", (string)fila["codigoPostal"]);
+        }
+
         /// <summary>
         /// Una empresa guardada con nombre largo distinto del corto lo conserva: se guarda y se lee de su propia columna.
         /// </summary>

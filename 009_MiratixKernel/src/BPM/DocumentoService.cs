@@ -520,7 +520,8 @@ namespace Miratix.Kernel.BPM
             try
             {
                 FunctionSQL fx = new FunctionSQL("Bpm", "fxDocumentoCampos", Connection, Transaction);
-                fx.Parameters.Add("@Id", DbType.Int32).Value = 0;
+                fx.Parameters.Add("@IdDocumento", DbType.Int32).Value = idDocumento;
+                fx.Parameters.Add("@Version", DbType.Int32).Value = version;
                 DataTable tabla = fx.GetTable();
                 items = tabla.ToList<CampoItem>();
                 items.ForEach(field =>

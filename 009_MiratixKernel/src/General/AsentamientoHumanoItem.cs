@@ -10,7 +10,7 @@ namespace Miratix.Kernel.General
         public int ID { get; set; }
         public string Codigo { get; set; }
         public string Nombre { get; set; }
-        public int CodigoPostal { get; set; }
+        public string CodigoPostal { get; set; }
         public bool Activo { get; set; }
         public string Estatus { get; set; }
     }
