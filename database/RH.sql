@@ -6052,8 +6052,8 @@ create table if not exists RH.InterfazAdamDet (
     "IdTurno" integer not null default 0
 );
 
-create or replace function RH.InterfazAdamDetUPD(ID integer, IdInterfazAdam integer, Fecha timestamp, IdSucursal integer, IdEmpleado integer,
-    CodigoEmpleado varchar, Empleado varchar, IdIncidencia integer, Folio varchar, IdTurno integer) returns void language plpgsql as $$
+create or replace function RH.InterfazAdamDetUPD(INOUT ID integer, IdInterfazAdam integer, Fecha timestamp, IdSucursal integer, IdEmpleado integer,
+    CodigoEmpleado varchar, Empleado varchar, IdIncidencia integer, Folio varchar, IdTurno integer) returns integer language plpgsql as $$
 #variable_conflict use_variable
 begin
     update RH.InterfazAdamDet set "Fecha" = Fecha::date, "IdSucursal" = IdSucursal, "IdEmpleado" = IdEmpleado, "CodigoEmpleado" = coalesce(CodigoEmpleado, ''),
@@ -6062,7 +6062,8 @@ begin
     if not found then
         insert into RH.InterfazAdamDet ("IdInterfazAdam", "Fecha", "IdSucursal", "IdEmpleado", "CodigoEmpleado", "Empleado", "IdIncidencia", "Folio", "IdTurno")
         values (IdInterfazAdam, Fecha::date, IdSucursal, IdEmpleado, coalesce(CodigoEmpleado, ''), coalesce(Empleado, ''), IdIncidencia,
-            coalesce(Folio, ''), IdTurno);
+            coalesce(Folio, ''), IdTurno)
+        returning "ID" into ID;
     end if;
 end $$;
 

@@ -57,7 +57,7 @@ namespace Miratix.Business.RH
             {
                 StoredProcedure sp = new StoredProcedure("RH", "InterfazAdamDetUPD", Connection, Transaction);
 
-                sp.Parameters.Add("@ID", DbType.Int32).Value = record.ID;
+                sp.Parameters.Add("@ID", DbType.Int32, ParameterDirection.InputOutput).Value = record.ID;
                 sp.Parameters.Add("@IdInterfazAdam", DbType.Int32).Value = IdInterfazAdam;
                 sp.Parameters.Add("@Fecha", DbType.DateTime).Value = record.Fecha;
                 sp.Parameters.Add("@IdSucursal", DbType.Int32).Value = record.IdSucursal;
@@ -68,6 +68,7 @@ namespace Miratix.Business.RH
                 sp.Parameters.Add("@Folio", DbType.String).Value = record.Folio;
                 sp.Parameters.Add("@IdTurno", DbType.Int32).Value = record.IdTurno;
                 sp.Execute();
+                record.ID = (int)sp.Parameters["@ID"].Value;
             }
         }
 
