@@ -56,18 +56,16 @@ namespace Miratix.Business.Tesoreria
         }
         public bool CancelarAbonoEstadoCuenta(CuentaPorPagarInfo Documento, string IdPago, DateTime FechaPago)
         {
-            if (Documento.Total != Documento.Saldo)
-                throw new Exception("El Saldo del Documento [" + Documento.ReferenciaAlf + "-" +
-                                    Documento.ReferenciaNum.ToString() +
-                                    "] ya ha tenido abonos. Intente cancelar los abonos realizados para poder cancelar el documento");
-
-            // The operation type comes from configuration and is parsed as an int; a missing or
-            // non-numeric value throws before anything is posted.
-            var idOperacionTipo =
-                int.Parse(Configuration.GetValue("Configuracion/Credito/Conceptos", "VentaCredito"));
-            EstadoCuentaUpdate(
-                DateTime.Today, Documento.Identity, Documento.IdBeneficiario, idOperacionTipo,
-                Documento.ReferenciaAlf, Documento.ReferenciaNum, Documento.Total * -1, "", IdPago, FechaPago);
+            //Busca los abonos del pago en el estado de cuenta del documento y los revierte con su mismo tipo de operacion
+            SentenceSQL sqlAbonos = new SentenceSQL("SELECT IdOperacionTipo, SUM(Importe) FROM Treasury.EstadosCuenta " +
+                "WHERE IdCuentaPorPagar = @IdCuentaPorPagar AND IdPago = @IdPago GROUP BY IdOperacionTipo HAVING SUM(Importe) <> 0",
+                base.Connection, base.Transaction);
+            sqlAbonos.Parameters.Add("@IdCuentaPorPagar", DbType.String).Value = Documento.Identity;
+            sqlAbonos.Parameters.Add("@IdPago", DbType.String).Value = IdPago;
+            foreach (DataRow abono in sqlAbonos.GetTable().Rows)
+                EstadoCuentaUpdate(
+                    DateTime.Today, Documento.Identity, Documento.IdBeneficiario, (int)abono[0],
+                    Documento.ReferenciaAlf, Documento.ReferenciaNum, (decimal)abono[1] * -1, "", IdPago, FechaPago);
             return true;
         }
         /// <summary>

@@ -272,6 +272,30 @@ namespace Miratix.Compras.Tests
         }
 
         /// <summary>
+        /// Cancelar los abonos de un pago aplicado (PagoService.CancelarAbonarCuentasPorPagar) revierte lo pagado: la cuenta
+        /// por pagar de 950 con un pago de 600 vuelve a su saldo de 950.
+        /// </summary>
+        [Fact]
+        public void Pago_CancelarSusAbonosDevuelveElSaldoDeLaCuentaPorPagar()
+        {
+            var c = Catalogos();
+            string cxp = CuentaPorPagar(c.beneficiario, c.operacionCargo);
+            string pago = (string)Pago(c.beneficiario, c.pagoTipo, c.chequera, cxp, "", 600)["identity"];
+            Assert.Equal(350m, (decimal)Detalle("cuentas-por-pagar", cxp)["saldo"]);
+            IDbConnection conexion = DataServices.OpenConnection();
+            try
+            {
+                var servicio = new PagoService(sessionID, conexion);
+                servicio.CancelarAbonarCuentasPorPagar(servicio.GetDetail(pago));
+            }
+            finally
+            {
+                DataServices.CloseConnection(conexion);
+            }
+            Assert.Equal(950m, (decimal)Detalle("cuentas-por-pagar", cxp)["saldo"]);
+        }
+
+        /// <summary>
         /// La cadena completa: requisición → orden → recepción con el comprobante del proveedor → su paso CXP (Compras
         /// genera la cuenta por pagar con el beneficiario del proveedor) → contrarecibo → pago → conciliación bancaria.
         /// </summary>
