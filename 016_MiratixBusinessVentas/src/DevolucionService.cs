@@ -572,9 +572,10 @@ namespace Miratix.Business.Ventas
                         EntradaInfo e = new EntradaInfo();
                         EntradaService esv = new EntradaService(SessionID, Connection, Transaction);
                         esv.Cancelar(document.IdEntrada);
-                        AfectarSaldoVenta(document, true);
                     }
                 }
+
+                AfectarSaldoVenta(document, true);
             }
             else if (activity.Tag == "CFD")
             {

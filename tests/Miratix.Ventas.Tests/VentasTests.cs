@@ -382,6 +382,37 @@ namespace Miratix.Ventas.Tests
         }
 
         /// <summary>
+        /// La venta a crédito de una unidad de negocio que no afecta inventario no tiene salida del almacén, así que su
+        /// devolución de 1 pieza no genera entrada, pero la anota en la partida de la venta; cancelar la devolución (regresar
+        /// su paso) la quita.
+        /// </summary>
+        [Fact]
+        public void Ventas_DevolucionSinSalidaDelAlmacenSeCancelaYLaVentaQuedaSinDevuelto()
+        {
+            var (divisa, iva, _, pieza, articulo, _, _) = Entorno();
+            int unidad = Alta(Ventas + "unidades-negocio/", new JObject { ["nombre"] = "Mostrador" });
+            var precio = new JObject { ["precioBase"] = 80, ["divisa"] = new JObject { ["identity"] = divisa }, ["descuentos"] = new JObject(),
+                ["impuestos"] = new JArray(new JObject { ["idImpuesto"] = iva, ["base"] = 80, ["tasaOCuota"] = 0.16m }) };
+            string venta = (string)Venta(Cliente(new JObject()), precio, articulo, pieza, 2, new JObject { ["condicionesPago"] = "C", ["idUnidadNegocio"] = unidad })["identity"];
+            Aplicar("ventas", venta, new JObject());
+            JToken vendida = Leer(Ventas + "ventas/get-detail?documentID=" + venta);
+            Func<decimal> devuelto = () => (decimal)Leer(Ventas + "ventas/get-detail?documentID=" + venta)["details"].Single()["cantidadDevolucion"];
+
+            var dev = (JObject)Leer(Ventas + "devoluciones/create");
+            dev.Merge(new JObject { ["idSucursal"] = 1, ["idVenta"] = venta, ["fechaVenta"] = vendida["fechaSys"], ["idCliente"] = vendida["idCliente"],
+                ["idDivisa"] = divisa, ["tipoCambio"] = 1, ["idUnidadNegocio"] = unidad, ["details"] = new JArray(new JObject { ["id"] = 0, ["state"] = "ADDED",
+                    ["idArticulo"] = articulo, ["cantidad"] = 1, ["cantidadRef"] = 2, ["idUnidadMedida"] = pieza, ["precioUnitario"] = 80,
+                    ["impuestos"] = vendida["details"].Single()["impuestos"] }) });
+            string id = (string)Post(Ventas + "devoluciones/save", dev)["identity"];
+            Aplicar("devoluciones", id, new JObject());
+            Assert.True(string.IsNullOrWhiteSpace((string)Leer(Ventas + "devoluciones/get-detail?documentID=" + id)["idEntrada"]));
+            Assert.Equal(1m, devuelto());
+
+            Post(Ventas + "devoluciones/previous-step?documentID=" + id, new JObject());
+            Assert.Equal(0m, devuelto());
+        }
+
+        /// <summary>
         /// La venta de una unidad de negocio con serie de comprobantes (CSD de prueba, régimen, RFC y código postal de la
         /// empresa y la sucursal 1) se aplica a crédito y se factura: el comprobante se timbra y su XML se entrega. La
         /// devolución de una de las dos piezas genera la nota de crédito con su comprobante de egreso y la cobra contra la
