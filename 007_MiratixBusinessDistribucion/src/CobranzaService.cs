@@ -423,7 +423,7 @@ namespace Miratix.Business.Distribucion
 					cxc.FechaDocumentoRef = cobranza.FechaSys;
 
 					var cxcDetail = cxcService.CreateDetail();
-					cxcDetail.DescripcionConcepto = "DIST_DESFALCO";
+					cxcDetail.CodigoConcepto = "DIST_DESFALCO";
 					cxcDetail.DescripcionConcepto = "Pago faltante en la cobranza";
 					cxcDetail.Cantidad = 1;
 					cxcDetail.PrecioUnitario = importeVentas - cobranza.Importe;

@@ -84,14 +84,24 @@ namespace Miratix.Ventas.Tests
             Assert.Equal(new[] { 13m, 0m }, d.Stock(almacenRuta));
             Assert.Contains("Sólo se puede eliminar un documento en borrador.", d.Error(HttpMethod.Delete, Pedidos + "delete?documentID=" + vendido, null));
 
-            // La cobranza de la ruta vuelve venta cada pedido cobrado: lo vendido sale del almacén de la ruta
+            // La cobranza de la ruta vuelve venta cada pedido cobrado: lo vendido sale del almacén de la ruta; si la venta (120) supera
+            // lo que la cobranza toma del pedido (100), el faltante queda en una cuenta por cobrar al deudor del empleado con el
+            // concepto DIST_DESFALCO
             var cobranza = (JObject)d.Enviar(HttpMethod.Get, "api/distribucion/cobranzas/get-cobranza-docto?idRutaReparto=" + idRuta + "&fecha=" + hoy, null);
             Assert.Equal(120m, (decimal)cobranza["Importe"]);
+            string empleado = DistribucionBase.Codigo();
+            DistribucionBase.Sql("INSERT INTO RH.Empleados (Codigo, IdSucursal, IdDeudor) SELECT @e, 1, x.IdDeudor FROM Sales.Clientes x " +
+                "WHERE x.IdCliente = @c", ("@e", empleado), ("@c", d.ClienteVentas));
             cobranza["idSucursal"] = 1;
-            d.Enviar(HttpMethod.Post, "api/distribucion/cobranzas/enqueue-cobranza", cobranza);
+            cobranza["idEmpleado"] = (int)DistribucionBase.Escalar("SELECT x.IdEmpleado FROM RH.Empleados x WHERE x.Codigo = @e", ("@e", empleado));
+            cobranza.SelectTokens("details[*].documentsDet[?(@.idDocumento == '" + vendido + "')]").Single()["importe"] = 100;
+            string idCobranza = (string)d.Enviar(HttpMethod.Post, "api/distribucion/cobranzas/enqueue-cobranza", cobranza)["identity"];
             string venta = (string)d.Leer(Pedidos, vendido)["details"][0]["idVenta"];
             Assert.Equal(120m, (decimal)d.Leer("api/ventas/ventas/", venta)["total"]);
             Assert.Equal(new[] { 5m, 0m }, d.Stock(almacenRuta));
+            Assert.Equal("DIST_DESFALCO", DistribucionBase.Escalar("SELECT x.CodigoConcepto FROM Credit.CuentasPorCobrarDet x JOIN " +
+                "Credit.CuentasPorCobrarTit t ON t.IdCuentaPorCobrarTit = x.IdCuentaPorCobrarTit WHERE t.IdDocumentoRef = @c AND x.PrecioUnitario = 20",
+                ("@c", idCobranza)));
 
             // El conteo del regreso: de lo que volvió (2 + 3) se cuentan 4, que pasan al almacén de llenos; el faltante se vende
             JArray conteoDocs = (JArray)d.Enviar(HttpMethod.Get, "api/distribucion/conteos/load-documentos-conteo?idRutaReparto=" + idRuta + "&fecha=" + hoy + "&idEmpresa=1", null);
