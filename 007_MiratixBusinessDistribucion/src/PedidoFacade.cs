@@ -68,10 +68,9 @@ namespace Miratix.Business.Distribucion
 				{
 					pedido = objPedido.ToObject<PedidoInfo>();
 
-					// The branch is read from the first order only and reused for every later
-					// order. All orders in one call are therefore priced against that first
-					// branch's company and sales zone.
-					if (infoSucursal == null)
+					// The branch is read again only when an order's branch differs from the previous
+					// one, so each order is priced against its own branch's company and sales zone.
+					if (infoSucursal == null || infoSucursal.Identity != pedido.IdSucursal)
 						infoSucursal = svcSucursal.GetDetailFromCache(pedido.IdSucursal);
 
 					foreach (var detalle in pedido.Details)

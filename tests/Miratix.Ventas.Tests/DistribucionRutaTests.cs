@@ -137,21 +137,36 @@ namespace Miratix.Ventas.Tests
         }
 
         /// <summary>
-        /// Dos pedidos descargados del dispositivo (con su precio de 99) se encolan con el origen 36; el ejecutor de la cola
-        /// los tasa con los precios del servidor, los guarda y los aplica (cargados).
+        /// Tres pedidos descargados del dispositivo (con su precio de 99) se encolan con el origen 36; el ejecutor de la cola
+        /// los tasa con los precios del servidor, los guarda y los aplica (cargados). El primero es de otra sucursal, en cuya zona
+        /// de venta el artículo lleva IVA: cada pedido se tasa con la zona de su sucursal, así que sólo ése lleva el IVA.
         /// </summary>
         [Fact]
         public void PedidosDelDispositivo_SeEncolanYSeGuardanAplicadosConLosPreciosDelServidor()
         {
             int idRuta = DistribucionBase.Id(d.RutaReparto());
             string referencia = DistribucionBase.Codigo();
-            var pedidos = new JArray(new[] { 4m, 6m }.Select(cantidad => new JObject
+            int articulo = (int)d.Enviar(HttpMethod.Get, "api/distribucion/productos/get-detail-id?itemID=" + d.Producto, null)["articulo"]["identity"];
+            int zonaNorte = DistribucionBase.Id(d.Guardar("api/ventas/zonasventa/", new JObject { ["nombre"] = "Norte" }));
+            int iva = DistribucionBase.Id(d.Guardar("api/contabilidad/impuestos/", new JObject { ["nombre"] = "IVA", ["factor"] = "T" }));
+            var articuloVentas = (JObject)d.Enviar(HttpMethod.Get, "api/ventas/articulos/get-detail-id?itemID=" + articulo, null);
+            articuloVentas["impuestos"] = new JArray(new JObject
             {
-                ["idSucursal"] = 1, ["idCliente"] = d.Cliente, ["idRutaPreventa"] = d.RutaPreventa, ["idRutaReparto"] = idRuta, ["idFormaVenta"] = d.FormaVenta,
+                ["id"] = 0, ["state"] = "ADDED", ["idImpuesto"] = iva, ["idZonaVenta"] = zonaNorte, ["tasaOCuota"] = 0.16m
+            });
+            d.Enviar(HttpMethod.Post, "api/ventas/articulos/update", articuloVentas);
+            string codigo = DistribucionBase.Codigo();
+            int norte = Convert.ToInt32(DistribucionBase.Escalar("INSERT INTO dbo.Sucursales (Codigo, IdEmpresa, Nombre) VALUES (@c, 1, @c) RETURNING IdSucursal",
+                ("@c", codigo)));
+            DistribucionBase.Sql("INSERT INTO Sales.Sucursales (IdSucursal, Codigo, IdEmpresa, IdZonaVenta) VALUES (@s, @c, 1, @z)", ("@s", norte), ("@c", codigo),
+                ("@z", zonaNorte));
+            var pedidos = new JArray(new[] { (norte, 5m), (1, 4m), (1, 6m) }.Select(p => new JObject
+            {
+                ["idSucursal"] = p.Item1, ["idCliente"] = d.Cliente, ["idRutaPreventa"] = d.RutaPreventa, ["idRutaReparto"] = idRuta, ["idFormaVenta"] = d.FormaVenta,
                 ["idTipoPago"] = d.TipoPago, ["fechaEntrega"] = DateTimeOffset.Now, ["referencia"] = referencia,
                 ["details"] = new JArray(new JObject
                 {
-                    ["ID"] = 0, ["State"] = "ADDED", ["IdProducto"] = d.Producto, ["IdUnidadMedida"] = d.Pieza, ["CantidadPTA"] = cantidad, ["CantidadVTA"] = cantidad,
+                    ["ID"] = 0, ["State"] = "ADDED", ["IdProducto"] = d.Producto, ["IdUnidadMedida"] = d.Pieza, ["CantidadPTA"] = p.Item2, ["CantidadVTA"] = p.Item2,
                     ["PrecioUnitario"] = 99
                 })
             }));
@@ -166,16 +181,20 @@ namespace Miratix.Ventas.Tests
 
             // El precio del servidor: el que da Ventas al artículo del producto para el cliente del pedido, la empresa y la zona de venta
             // de la sucursal
-            int articulo = (int)d.Enviar(HttpMethod.Get, "api/distribucion/productos/get-detail-id?itemID=" + d.Producto, null)["articulo"]["identity"];
             int zona = (int)d.Enviar(HttpMethod.Get, "api/ventas/sucursales/get-detail-id?itemID=1", null)["idZonaVenta"];
             decimal precio = (decimal)d.Enviar(HttpMethod.Get, "api/ventas/articulos/precio-cliente?idArticulo=" + articulo + "&idCliente=" + d.Cliente +
                 "&idEmpresa=1&idZonaVenta=" + zona, null)["precioBase"];
             Assert.NotEqual(99m, precio);
-            Assert.Equal(2L, Convert.ToInt64(DistribucionBase.Escalar("SELECT COUNT(*) FROM Distribution.Pedidos WHERE Referencia = @r AND IdWorkflowStep = 2",
+            Assert.Equal(3L, Convert.ToInt64(DistribucionBase.Escalar("SELECT COUNT(*) FROM Distribution.Pedidos WHERE Referencia = @r AND IdWorkflowStep = 2",
                 ("@r", referencia))));
             Assert.Equal(new[] { precio, precio }, Enumerable.Range(0, 2).Select(i => Convert.ToDecimal(DistribucionBase.Escalar("SELECT x.PrecioUnitario FROM " +
                 "Distribution.PedidosDet x JOIN Distribution.Pedidos p ON p.IdPedido = x.IdPedido WHERE p.Referencia = @r AND x.CantidadPTA = @c",
                 ("@r", referencia), ("@c", i == 0 ? 4m : 6m)))));
+            // Sólo el pedido de Norte lleva el IVA de la zona de su sucursal
+            string impuestos = "SELECT {0} FROM Distribution.PedidosImpuestosDet x JOIN Distribution.Pedidos p ON p.IdPedido = x.IdPedido " +
+                "WHERE p.Referencia = @r AND p.IdSucursal = @s";
+            Assert.Equal(0.16m, Convert.ToDecimal(DistribucionBase.Escalar(string.Format(impuestos, "x.TasaOCuota"), ("@r", referencia), ("@s", norte))));
+            Assert.Equal(0L, Convert.ToInt64(DistribucionBase.Escalar(string.Format(impuestos, "COUNT(*)"), ("@r", referencia), ("@s", 1))));
         }
 
         /// <summary>
