@@ -365,6 +365,7 @@ namespace Miratix.Business.Credito
 
                         Miratix.Business.Credito.CobranzaFormaPagoDetail CobranzaFormaPago = new CobranzaFormaPagoDetail();
                         CobranzaFormaPago.IdCaja = 7; //Cobranza
+                        CobranzaFormaPago.FormaPagoDetail.Add(Forma);
                         service.Aplicar(Cobranza, CobranzaFormaPago, ((DateTimeOffset)row["FechaAfectacion"]).UtcDateTime);
 
                         service.Activate(Cobranza.Identity);//Activar la cobranza

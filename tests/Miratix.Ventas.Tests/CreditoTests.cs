@@ -576,23 +576,54 @@ namespace Miratix.Ventas.Tests
         }
 
         /// <summary>
+        /// Da de alta por SQL en la empresa 1 la llave fija de un catálogo si no existe (con las columnas dadas) y lleva la
+        /// secuencia de la tabla a la llave mayor, para que las altas por la API no choquen con ella.
+        /// </summary>
+        private static void Reservar(string tabla, string llave, int id, string columnas = "", string valores = "")
+        {
+            Sql("INSERT INTO " + tabla + " (" + llave + ", Codigo, IdEmpresa" + columnas + ") SELECT @Id, @Codigo, 1" + valores +
+                " WHERE NOT EXISTS (SELECT 1 FROM " + tabla + " WHERE " + llave + " = @Id)", ("@Id", id), ("@Codigo", Codigo("R")));
+            Sql("SELECT setval(pg_get_serial_sequence(@Tabla, @Llave), (SELECT MAX(" + llave + ") FROM " + tabla + "))",
+                ("@Tabla", tabla.ToLowerInvariant()), ("@Llave", llave));
+        }
+
+        /// <summary>
         /// La cobranza por redondeo lee la tabla temporal global ##AAA (CobranzaFacade.PorRedondeo): sin ella falla; con
-        /// ella, creada por otra conexión, la lee.
+        /// ella, creada por otra conexión, la lee. A la cuenta por cobrar abierta le genera la cobranza (sucursal 10, tipo de
+        /// cobro 30 y caja 7, fijos en PorRedondeo) con la forma de pago "01" por el saldo.
         /// </summary>
         [Fact]
         public void Credito_CobranzaPorRedondeoLeeLaTablaTemporalGlobal()
         {
+            var (deudor, cobroTipo, _) = Cartera(0);
+            string cxc = (string)CuentaPorCobrar(deudor, "1900-01-01T00:00:00", true)["identity"];
+            JObject efectivo = Requeridos("formaspago");
+            efectivo["nombre"] = "Efectivo";
+            JToken formaPago = Obtener(Credito + "formaspago/", "01", 1, efectivo);
+            Reservar("dbo.Sucursales", "IdSucursal", 10);
+            Catalogo("sucursales", new JObject { ["code"] = "SUC10", ["idBranch"] = 10 });
+            Reservar("Credit.CobrosTipos", "IdCobroTipo", 30);
+            var tipo = (JObject)Leer(Credito + "cobros-tipos/get-detail-id?itemID=30");
+            tipo.Merge(new JObject { ["idConcepto"] = Leer(Credito + "cobros-tipos/get-detail-id?itemID=" + cobroTipo)["idConcepto"], ["comprobantePago"] = false });
+            Enviar(Credito + "cobros-tipos/update", tipo);
+            Reservar("Credit.Cajas", "IdCaja", 7, ", IdImpresora, GenFactGlobal, IdCFDSerie, IdCuenta", ", 0, false, 0, 0");
+            if ((Guid)Leer(Credito + "cajas/get-detail-id?itemID=7")["idCorteActual"] == Guid.Empty)
+                Leer(Credito + "cajas/abrir?idCaja=7&idCajero=2&idTurno=1");
+
             Assert.False(Post(Credito + "cobranzas-tit/cobranza-por-redondeo", null).IsSuccessStatusCode);
             Sql("CREATE TABLE ##AAA (CXC varchar(18))");
             try
             {
-                Sql("INSERT INTO ##AAA (CXC) VALUES (@CXC)", ("@CXC", "000000000000000000"));
+                foreach (string id in new[] { "000000000000000000", cxc })
+                    Sql("INSERT INTO ##AAA (CXC) VALUES (@CXC)", ("@CXC", id));
                 Enviar(Credito + "cobranzas-tit/cobranza-por-redondeo", null);
             }
             finally
             {
                 Sql("DROP TABLE ##AAA");
             }
+            Assert.Equal(100m, Convert.ToDecimal(Escalar("SELECT F.Monto FROM Credit.CobranzasFormasPago F JOIN Credit.CobranzasDet D ON D.IdCobranzaTit = F.IdCobranzaTit " +
+                "WHERE D.IdCuentaPorCobrarTit = @Id AND F.IdFormaPago = @IdFormaPago", ("@Id", cxc), ("@IdFormaPago", (int)formaPago))));
         }
 
         private static T Esperar<T>(Func<T> leer, Func<T, bool> listo, TimeSpan limite, string que)
