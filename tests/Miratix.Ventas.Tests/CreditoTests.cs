@@ -202,7 +202,8 @@ namespace Miratix.Ventas.Tests
             int id = (int)guardado["identity"];
 
             Assert.Equal((string)guardado["code"], (string)Leer(ruta + "get-detail-id?itemID=" + id)["code"]);
-            Assert.Contains(((JArray)Enviar(ruta + "search?idBranch=1", new JObject { ["conditions"] = new JArray() })["rows"]), f => (int)f["id"] == id);
+            var condicion = new JObject { ["field"] = "Codigo", ["operator"] = "=", ["value"] = guardado["code"], ["valueType"] = "string" };
+            Assert.Contains(((JArray)Enviar(ruta + "search?idBranch=1", new JObject { ["conditions"] = new JArray(condicion) })["rows"]), f => (int)f["id"] == id);
             Enviar(ruta + "change-status?itemID=" + id + "&active=false", null);
             Assert.False((bool)Leer(ruta + "get-detail-id?itemID=" + id)["active"]);
             Assert.True(client.DeleteAsync(ruta + "delete?itemID=" + id).Result.IsSuccessStatusCode);
