@@ -102,15 +102,13 @@ namespace Miratix.Business.Compras
 
         public int GetTotalRecordsServiciosProveedor(int idProveedor, int idBranch, SearchConditionCollection conditions)
         {
-            // The caller's conditions narrow the supplier's services of the branch.
-            SearchConditionCollection conds = conditions;
             SearchManager.SearchParameterCollection spc = new SearchManager.SearchParameterCollection();
             spc.Add("@IdProveedor", DbType.Int32).Value = idProveedor;
 
             SearchManager sm = new SearchManager(this.SessionID, this.Connection, this.Transaction);
             // The local cache is turned off so supplier cost changes show up at once.
             sm.UseLocalCache = false;
-            return sm.GetTotalRecords(this.Schema + ".fxServiciosByProveedor", spc, idBranch, conds);
+            return sm.GetTotalRecords(this.Schema + ".fxServiciosByProveedor", spc, idBranch, conditions);
         }
 
         /// <summary>
@@ -119,24 +117,22 @@ namespace Miratix.Business.Compras
         /// </summary>
         public int GetNumberOfPagesServiciosProveedor(int idProveedor, int idBranch, SearchConditionCollection conditions)
         {
-            SearchConditionCollection conds = conditions;
             SearchManager.SearchParameterCollection spc = new SearchManager.SearchParameterCollection();
             spc.Add("@IdProveedor", DbType.Int32).Value = idProveedor;
 
             SearchManager sm = new SearchManager(this.SessionID, this.Connection, this.Transaction);
             sm.UseLocalCache = false;
-            return sm.GetNumberOfPages(this.Schema + ".fxServiciosByProveedor", spc, idBranch, conds);
+            return sm.GetNumberOfPages(this.Schema + ".fxServiciosByProveedor", spc, idBranch, conditions);
         }
 
         public DataTable SearchServiciosProveedor(int idProveedor, int idBranch, SearchConditionCollection conditions, SortOrderCollection sortOrder, int page, int pageSize)
         {
-            SearchConditionCollection conds = conditions;
             SearchManager.SearchParameterCollection spc = new SearchManager.SearchParameterCollection();
             spc.Add("@IdProveedor", DbType.Int32).Value = idProveedor;
 
             SearchManager sm = new SearchManager(this.SessionID, this.Connection, this.Transaction);
             sm.UseLocalCache = false;
-            return sm.Search(this.Schema + ".fxServiciosByProveedor", spc, idBranch, conds, sortOrder, page, pageSize);
+            return sm.Search(this.Schema + ".fxServiciosByProveedor", spc, idBranch, conditions, sortOrder, page, pageSize);
         }
 
         #endregion

@@ -56,7 +56,7 @@ namespace Miratix.Business.Tesoreria
         }
         public bool CancelarAbonoEstadoCuenta(CuentaPorPagarInfo Documento, string IdPago, DateTime FechaPago)
         {
-            //Busca los abonos del pago en el estado de cuenta del documento y los revierte con su mismo tipo de operacion
+            //Busca los abonos del pago en el estado de cuenta del documento y los revierte con su mismo tipo de operación
             SentenceSQL sqlAbonos = new SentenceSQL("SELECT IdOperacionTipo, SUM(Importe) FROM Treasury.EstadosCuenta " +
                 "WHERE IdCuentaPorPagar = @IdCuentaPorPagar AND IdPago = @IdPago GROUP BY IdOperacionTipo HAVING SUM(Importe) <> 0",
                 base.Connection, base.Transaction);
