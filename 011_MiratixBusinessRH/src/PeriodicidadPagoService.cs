@@ -180,15 +180,15 @@ namespace Miratix.Business.RH
 		}
 
 		/// <summary>
-		/// Counts whole days between the pay dates and ignores idEmpleado; 1 to 15 of the month
-		/// gives 14, not 15.
+		/// Counts the days of the pay period, both pay dates included, and ignores idEmpleado; 1 to
+		/// 15 of the month gives 15.
 		/// </summary>
 		public int GetAsistenciasEmpleado(int idEmpleado, PeriodoItem periodo)
 		{
 			try
 			{
 				var diferenciaFechas = periodo.FechaFinPago - periodo.FechaIniPago;
-				return (int)diferenciaFechas.TotalDays;
+				return (int)diferenciaFechas.TotalDays + 1;
 			}
 			catch (BusinessException ex)
 			{
