@@ -321,6 +321,10 @@ namespace Miratix.Business.Utils
                 centenas = "";
             }
 
+            // Without currency zero reads "cero"; with one, the currency word says "Cero Pesos".
+            if (cadena3 == string.Empty && divisa == string.Empty)
+                cadena3 = "cero ";
+
             if (divisa != string.Empty)
             {
                 // The currency word depends on the whole amount, cents included: below 1 is "Cero
@@ -363,10 +367,10 @@ namespace Miratix.Business.Utils
                     break;
 
                 case "O":
-                    // Two characters are capitalized because with a currency the text starts with
-                    // "(", so the first letter is the second character. Text shorter than two
-                    // characters throws here.
-                    cadena3 = cadena3.Substring(0, 2).ToUpper() + Number.Right(cadena3, cadena3.Length - 2);
+                    // Only the first letter is capitalized: with a currency the text starts with "(",
+                    // so the first letter is the second character.
+                    int letra = divisa != string.Empty ? 2 : 1;
+                    cadena3 = cadena3.Substring(0, letra).ToUpper() + Number.Right(cadena3, cadena3.Length - letra);
                     break;
             }
 

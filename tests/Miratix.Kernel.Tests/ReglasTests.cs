@@ -103,6 +103,8 @@ namespace Miratix.Kernel.Tests
             // Miles de millones con sólo centenas en los millones, y cientos de miles redondos (sin "de")
             Assert.Equal("cinco mil cien millones ", Number.ToText(5100000000m, "Mi"));
             Assert.Equal("(doscientos mil pesos 00/100 m.n.)", Number.ToText(200000m, "Mi", "MXN"));
+            // Oración sin divisa: sólo la primera letra en mayúscula, y el cero se lee
+            Assert.Equal(new[] { "Ciento cincuenta ", "Cero " }, new[] { Number.ToText(150m, "O"), Number.ToText(0m, "O") });
         }
 
         [Fact]
