@@ -200,10 +200,12 @@ namespace Miratix.Web.Tests
 
             flujo[2]["state"] = "MODIFIED";
             flujo[2]["statusText"] = "TERMINADO";
+            flujo[2]["duracion"] = 1.5m;
             Assert.True((bool)Ok(HttpMethod.Post, "workflow/save-workflow?idDocumento=" + doc + "&version=1", flujo));
 
             JToken leido = Ok(HttpMethod.Get, "workflow/load-workflow?idDocumento=" + doc + "&version=1");
             Assert.Equal("TERMINADO", (string)leido[2]["statusText"]);
+            Assert.Equal(1.5m, (decimal)leido[2]["duracion"]);
             Assert.Equal(new[] { "APROBAR", "RECHAZAR" }, leido[1]["options"].Select(o => (string)o["tag"]).OrderBy(t => t));
         }
 

@@ -298,8 +298,7 @@ namespace Miratix.Kernel.BPM
             spWorkflowUPD.Parameters.Add("@Order", DbType.Int32).Value = step.Order;
             spWorkflowUPD.Parameters.Add("@Icon", DbType.String).Value = step.Icon;
             spWorkflowUPD.Parameters.Add("@IdFormulario", DbType.Int32).Value = step.IdFormulario;
-            // Duracion is a decimal sent as Int32, so the fractional part does not survive.
-            spWorkflowUPD.Parameters.Add("@Duracion", DbType.Int32).Value = step.Duracion;
+            spWorkflowUPD.Parameters.Add("@Duracion", DbType.Decimal).Value = step.Duracion;
             spWorkflowUPD.Parameters.Add("@Offline", DbType.Boolean).Value = step.Offline;
 
             // A null NextStep is stored as 0, the same value the loader reads as "no next step".
