@@ -857,7 +857,7 @@ namespace Miratix.Kernel.Business
 		{
 			try
 			{
-				FunctionSQL fxDocumentExists = new FunctionSQL(DocumentSchema, DocumentTable, Connection, Transaction);
+				FunctionSQL fxDocumentExists = new FunctionSQL(DocumentSchema, "fx" + DocumentTable + "Exists", Connection, Transaction);
 				fxDocumentExists.Parameters.Add("@ID", DbType.String).Value = documentId;
 				return (bool)fxDocumentExists.GetScalar();
 			}
