@@ -134,9 +134,10 @@ namespace Miratix.Business.Contabilidad
             // The date and branch filter is sent to the procedure as SQL text, not as parameters.
             // One day is added to fechaFin, so an end date at midnight still covers the whole last
             // day. For example, fecha 1 Mar 00:00 and fechaFin 3 Mar 00:00 give 1 Mar to 4 Mar
-            // 00:00 in the same offset.
-            string WhereFechas = " WHERE Fecha BETWEEN '" + fecha.ToString("dd-MM-yyy HH:mm:ss zzz") +
-                "' AND '" + fechaFin.AddDays(1).ToString("dd-MM-yyy HH:mm:ss zzz") + "' AND IdSucursal=" + idSucursal;
+            // 00:00 in the same offset. The dates go in ISO 8601, which the server reads the same
+            // whatever its date setting.
+            string WhereFechas = " WHERE Fecha BETWEEN '" + fecha.ToString("yyyy-MM-ddTHH:mm:sszzz") +
+                "' AND '" + fechaFin.AddDays(1).ToString("yyyy-MM-ddTHH:mm:sszzz") + "' AND IdSucursal=" + idSucursal;
             string IdPolizaTit = "", Mensaje = "";
 
             try
