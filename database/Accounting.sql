@@ -1937,11 +1937,11 @@ $$;
 -- Renglones del comparativo: por UUID, lo que hay en el SAT y en el sistema. Compania es el RFC de la empresa (emisor si
 -- DocEmitido, receptor si DocRecibido; sin ninguno de los dos, ambos). Con alguna de las marcas de filtro, sólo los
 -- renglones que cumplen alguna. Conditions es el filtro de la búsqueda (texto de SearchManager). Operacion 0: los
--- renglones (página Pagina de NumRows; sin página, todos); 1: cuántos son.
+-- renglones (página Pagina de NumRows, en el orden de SortOrder o por fecha; sin página, todos); 1: cuántos son.
 create or replace function Accounting.ComprobantesSATComparativo(Compania varchar, FechaIni timestamp, FechaFin timestamp,
     TienePoliza boolean, NoTienePoliza boolean, ExistSiSatNoDorrivan boolean, ExistNoSatSiDorrivan boolean, CancSiSatNoDorrivan boolean,
     CancNoSatSiDorrivan boolean, IdSucursal integer, Operacion integer, Pagina integer, NumRows integer,
-    DocEmitido boolean default null, DocRecibido boolean default null, Conditions varchar default null)
+    DocEmitido boolean default null, DocRecibido boolean default null, Conditions varchar default null, SortOrder varchar default null)
 returns refcursor language plpgsql as $$
 #variable_conflict use_variable
 declare
@@ -1976,7 +1976,8 @@ begin
     if Operacion = 1 then
         open r for execute 'select count(*)::integer as "Cantidad" from (' || consulta || ') z';
     elsif coalesce(NumRows, 0) > 0 then
-        open r for execute consulta || format(' order by "Fecha", "UUID" limit %s offset %s', NumRows, greatest(coalesce(Pagina, 1) - 1, 0) * NumRows);
+        open r for execute consulta || coalesce(replace(replace(SortOrder, '[', '"'), ']', '"'), ' order by "Fecha", "UUID"')
+            || format(' limit %s offset %s', NumRows, greatest(coalesce(Pagina, 1) - 1, 0) * NumRows);
     else
         open r for execute consulta || ' order by "Fecha", "UUID"';
     end if;

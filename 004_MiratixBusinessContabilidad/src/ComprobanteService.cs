@@ -350,6 +350,10 @@ namespace Miratix.Business.Contabilidad
                 command.Parameters.Add("@Conditions", DbType.String).Value = GetSearchFilter(conditions, true);
             }
 
+            // The requested order goes as its ORDER BY text; without one the procedure keeps its own.
+            if (sortOrder != null && sortOrder.Count > 0)
+                command.Parameters.Add("@SortOrder", DbType.String).Value = GetSortOrder(sortOrder, true);
+
             return command.GetTable();
         }
 
