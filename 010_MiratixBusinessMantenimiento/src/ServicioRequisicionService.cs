@@ -96,8 +96,8 @@ namespace Miratix.Business.Mantenimiento
         }
 
         /// <summary>
-        /// Writes each line's quantities and cost. No header key is passed, so the procedure must
-        /// get the link elsewhere.
+        /// Writes each line's quantities and cost, with its own ID and the requisition's identity
+        /// as the header key.
         /// </summary>
         protected override void UpdateDetail(ServicioRequisicionInfo document, ServicioRequisicionDetail docDetail)
         {
