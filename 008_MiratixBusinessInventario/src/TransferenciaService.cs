@@ -281,12 +281,12 @@ namespace Miratix.Business.Inventario {
         }
 
         private bool ValidateDetail(TransferenciaInfo transferencia) {
-            // The count includes lines marked DELETED.
-            if (transferencia.Details.Count == 0) {
+            // Lines marked DELETED are left out of the count and of the per-line checks below.
+            if (transferencia.Details.Count(d => d.State != "DELETED") == 0) {
                 throw new BusinessException("El traspaso debe contener al menos una partida.");
             }
 
-            foreach (TransferenciaDetail detail in transferencia.Details) {
+            foreach (TransferenciaDetail detail in transferencia.Details.Where(d => d.State != "DELETED")) {
                 var serv = new AlmacenService(SessionID, Connection, Transaction);
                 var stock = serv.LoadStock(transferencia.IdAlmacenOrigen, detail.IdArticuloStock);
 
@@ -299,8 +299,6 @@ namespace Miratix.Business.Inventario {
                     detail.NumSerie = string.Empty;
                 }
 
-                // This loop also checks lines marked DELETED, so a deleted line with zero quantity
-                // still blocks saving.
                 if (detail.CantidadEnviada <= 0) {
                     throw new BusinessException("Todas las partidas deben contener una cantidad mayor a cero.");
                 }

@@ -157,6 +157,14 @@ namespace Miratix.Compras.Tests
             JObject transferencia = inv.Documento(ruta, new JObject { ["idAlmacenOrigen"] = inv.Almacen1, ["idSucursalDestino"] = 1 },
                 new JObject { ["IdArticuloStock"] = art, ["CantidadEnviada"] = 4, ["IdUnidadMedida"] = inv.Pieza });
 
+            // Las partidas borradas no cuentan: una borrada en cero no estorba y sin partidas vivas se rechaza.
+            var conBorrada = (JObject)transferencia.DeepClone();
+            ((JArray)conBorrada["details"]).Add(new JObject { ["IdArticuloStock"] = art, ["CantidadEnviada"] = 0, ["IdUnidadMedida"] = inv.Pieza, ["State"] = "DELETED" });
+            inv.Enviar(HttpMethod.Post, ruta + "update", conBorrada);
+            var sinPartidas = (JObject)transferencia.DeepClone();
+            sinPartidas["details"][0]["state"] = "DELETED";
+            Assert.Contains("El traspaso debe contener al menos una partida.", inv.Error(HttpMethod.Post, ruta + "update", sinPartidas));
+
             inv.Avanzar(ruta, transferencia, 1);
             Assert.Equal(new[] { 10m, 4m, 0m }, inv.Stock(inv.Almacen1, art));
             inv.Avanzar(ruta, transferencia, 2);
