@@ -200,7 +200,8 @@ namespace Miratix.Custom.Tests
         /// una sucursal nueva de la empresa (su id no es el de la empresa), sin abonos, queda como cuenta por cobrar aplicada de
         /// su deudor por su total (10 piezas a 12.50 más IVA), en un renglón con el pedido como documento de referencia;
         /// importar otra vez no la repite. Puesta en la lista de
-        /// recálculo, el recálculo rehace su detalle con el renglón del pedido, conserva el total y el estatus y la marca.
+        /// recálculo, el recálculo rehace su detalle con el renglón del pedido, conserva el total y el estatus y la marca, y
+        /// contesta bien aunque la transacción de Dorrivan traiga el pedido dos veces (la cuenta se confirma con el primero).
         /// </summary>
         [Fact]
         public void Dorrivan_ImportarSaldosDejaLaCuentaPorCobrarDelPedidoACredito()
@@ -238,6 +239,7 @@ namespace Miratix.Custom.Tests
             string id = (string)cuenta["identity"];
             Sql("INSERT INTO Credit.CuentasPorCobrarTitRecalculos (IdCuentaPorCobrarTit, IdDocumentoRef, FechaDocumentoRef, Total, Saldo, IdStatus, IdWorkflowStep) " +
                 "SELECT IdCuentaPorCobrarTit, IdDocumentoRef, FechaDocumentoRef, Total, Saldo, IdStatus, IdWorkflowStep FROM Credit.CuentasPorCobrarTit WHERE IdCuentaPorCobrarTit = @i", ("@i", id));
+            Sql("UPDATE Sales.PedidosTransacciones SET Transaccion = @x WHERE Sucursal = @s", ("@s", sucursal), ("@x", "<P>" + PedidoDorrivan(pedido, hoy, cliente, unidad) + PedidoDorrivan(pedido, hoy, cliente, unidad) + "</P>"));
             Enviar(client, Ruta + "importar-saldos-recalcular?idEmpresa=1", null);
             Assert.True((bool)Sql("SELECT Reprocesado FROM Credit.CuentasPorCobrarTitRecalculos WHERE IdCuentaPorCobrarTit = @i", ("@i", id)));
             cuenta = Leer(client, "api/credito/cuentas-por-cobrar-tit/get-detail?documentID=" + id);

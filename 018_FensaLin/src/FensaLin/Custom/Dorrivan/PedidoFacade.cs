@@ -229,6 +229,7 @@ namespace FensaLin.Custom.Dorrivan
                             {
                                 foreach (PedidoInfo pedidoTemp in Transaccion.Pedidos)
                                 {
+                                    if (Transaction.Connection == null) break; // la cuenta ya se confirmó o se deshizo con un pedido anterior
                                     //con la conexion del master de Onili
                                     dorrivanService = new PedidoService(sessionID, Connection, Transaction);
                                     cuentaPorCobrar.Details.Clear();
