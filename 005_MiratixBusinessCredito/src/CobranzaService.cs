@@ -349,7 +349,8 @@ namespace Miratix.Business.Credito
 
                 Parcialidad.NomBancoOrdExt = descripcionBanco;
 
-                Parcialidad.TipoCambioP = 1;
+                // Selling rate from MonedaP's currency to the company's (1 when they are the same or no rate is stored).
+                Parcialidad.TipoCambioP = DivisaSvc.LoadTipoCambio(DivisaSvc.GetDetailFromCache(contribuyentemasgrande.ClaveMoneda).Identity, EmpresaInfo.IdDivisa, IdEmpresa).PrecioVenta;
                 Parcialidad.CertPago = "";
                 Parcialidad.CadPago = "";
                 Parcialidad.SelloPago = "";

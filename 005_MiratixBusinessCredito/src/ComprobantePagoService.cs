@@ -175,8 +175,9 @@ namespace Miratix.Business.Credito
                     nombreBanco = banco.Nombre;
                 }
                 pago.NomBancoOrdExt = nombreBanco;
-                // The payment exchange rate is always 1, whatever MonedaP is.
-                pago.TipoCambioP = 1;
+                // The payment exchange rate is the selling rate from MonedaP's currency to the
+                // company's; LoadTipoCambio gives 1 when they are the same or no rate is stored.
+                pago.TipoCambioP = divisaService.LoadTipoCambio(divisaService.GetDetailFromCache(DetalleCliente.ClaveMoneda).Identity, empresaInfo.IdDivisa, SucursalInfo.IdCompany).PrecioVenta;
                 pago.CertPago = "";
                 pago.CadPago = "";
                 pago.SelloPago = "";

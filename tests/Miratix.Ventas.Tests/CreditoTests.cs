@@ -325,12 +325,24 @@ namespace Miratix.Ventas.Tests
         /// Cobranza aplicada de una cuenta por cobrar facturada (timbrada) de un deudor facturable, en una caja con la serie de
         /// Facturacion(); su tipo de cobro genera (y timbra) el comprobante de pago al aplicarse si se pide. La empresa 1 timbra
         /// con DIGIBOX e imprime los comprobantes de pago con un formato de prueba; el comprobante de pago lleva la divisa XXX.
+        /// Con una moneda que no es MXN, la cuenta por cobrar va en esa divisa, la empresa lleva la divisa MXN y el tipo de
+        /// cambio de la moneda a MXN se guarda por la API de divisas con venta 17.50 (compra 17.20).
         /// </summary>
-        private string CobranzaFacturada(bool comprobantePago)
+        private string CobranzaFacturada(bool comprobantePago, string moneda = "MXN")
         {
             var (serie, divisa, unidad) = Facturacion();
             Obtener("api/contabilidad/divisas/", "XXX", 0, new JObject { ["nombre"] = "Sin divisa", ["decimales"] = 2 });
             var empresa = (JObject)Leer("api/contabilidad/empresas/get-detail-id?itemID=1");
+            decimal tipoCambio = 1;
+            if (moneda != "MXN")
+            {
+                int extranjera = (int)Obtener("api/contabilidad/divisas/", moneda, 0, new JObject { ["nombre"] = moneda, ["decimales"] = 2 });
+                tipoCambio = 17.50m;
+                Enviar("api/contabilidad/divisas/update-tipos-cambio", new JArray(new JObject { ["state"] = "ADDED", ["idEmpresa"] = 1,
+                    ["idDivisaOrigen"] = extranjera, ["idDivisaDestino"] = divisa, ["precioCompra"] = 17.20m, ["precioVenta"] = tipoCambio, ["precioOtro"] = 17.20m }));
+                empresa["idDivisa"] = divisa;
+                divisa = extranjera;
+            }
             empresa["idPac"] = ((JArray)Leer("api/contabilidad/pacs/search-keyword?idBranch=1&keyword=DIGIBOX")).First(p => (string)p["codigo"] == "DIGIBOX")["id"];
             empresa["idFormatoPago"] = Enviar("api/kernel/general/formatos/update", new JObject { ["code"] = Codigo("F"), ["nombre"] = "Pago", ["idCompany"] = 1,
                 ["idBranch"] = 1, ["archivo"] = new JObject { ["_id"] = "", ["owner"] = "dbo-Formatos", ["contentType"] = "binary", ["extension"] = "rdlc",
@@ -347,7 +359,7 @@ namespace Miratix.Ventas.Tests
 
             string id = (string)Documento("cuentas-por-cobrar-tit", new JObject
             {
-                ["idSucursal"] = 1, ["idDeudor"] = deudor, ["condicionesPago"] = "C", ["idCFDSerie"] = serie, ["idDivisa"] = divisa, ["tipoCambio"] = 1,
+                ["idSucursal"] = 1, ["idDeudor"] = deudor, ["condicionesPago"] = "C", ["idCFDSerie"] = serie, ["idDivisa"] = divisa, ["tipoCambio"] = tipoCambio,
                 ["fechaDocumentoRef"] = "2026-01-01T00:00:00",
                 ["details"] = new JArray(new JObject { ["id"] = 0, ["state"] = "ADDED", ["idConcepto"] = 1, ["descripcionConcepto"] = "Venta",
                     ["claveProductoServicio"] = "01010101", ["idUnidadMedida"] = unidad, ["cantidad"] = 1, ["precioUnitario"] = 80 })
@@ -375,16 +387,29 @@ namespace Miratix.Ventas.Tests
 
         /// <summary>
         /// El comprobante de pago de una cobranza aplicada cuyo tipo de cobro no lo genera se genera sin condiciones: queda
-        /// timbrado (su XML lleva el timbre fiscal) y la acción contesta true.
+        /// timbrado (su XML lleva el timbre fiscal) y la acción contesta true. El pago lleva el tipo de cambio (venta) de su
+        /// moneda a la de la empresa: en pesos es 1 y no se escribe; en dólares, 17.50. Igual al regenerarlo y timbrarlo de
+        /// nuevo (timbrar-comprobante-pago).
         /// </summary>
-        [Fact]
-        public void Credito_ComprobantePagoSinCondicionesSeGeneraYSeTimbra()
+        [Theory]
+        [InlineData("MXN", null)]
+        [InlineData("USD", "17.50")]
+        public void Credito_ComprobantePagoSinCondicionesSeGeneraYSeTimbra(string moneda, string tipoCambioP)
         {
-            string cobranza = CobranzaFacturada(false);
+            string cobranza = CobranzaFacturada(false, moneda);
             Assert.Equal(string.Empty, (string)Leer(Credito + "cobranzas-tit/get-detail?documentID=" + cobranza)["idComprobantePago"]);
 
             Assert.True((bool)Enviar(Credito + "cobranzas-tit/generar-comprobante-pago-sin-condiciones?IdCobranza=" + cobranza, null));
-            Assert.Contains("tfd:TimbreFiscalDigital", XmlComprobantePago(cobranza));
+            string xml = XmlComprobantePago(cobranza);
+            Assert.Contains("tfd:TimbreFiscalDigital", xml);
+            string pago = Regex.Match(xml, "<pago10:Pago [^>]*>").Value;
+            Assert.Contains("MonedaP=\"" + moneda + "\"", pago);
+            Assert.Equal(tipoCambioP, Regex.Match(pago, "TipoCambioP=\"([^\"]*)\"") is { Success: true } m ? m.Groups[1].Value : null);
+
+            string comprobantePago = (string)Leer(Credito + "cobranzas-tit/get-detail?documentID=" + cobranza)["idComprobantePago"];
+            Assert.EndsWith(" Timbrado", Post(Credito + "cuentas-por-cobrar-tit/timbrar-comprobante-pago?idComprobantePago=" + comprobantePago, null).Content.ReadAsStringAsync().Result);
+            pago = Regex.Match(XmlComprobantePago(cobranza), "<pago10:Pago [^>]*>").Value;
+            Assert.Equal(tipoCambioP, Regex.Match(pago, "TipoCambioP=\"([^\"]*)\"") is { Success: true } r ? r.Groups[1].Value : null);
         }
 
         /// <summary>
